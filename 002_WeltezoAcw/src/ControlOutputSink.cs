@@ -1,0 +1,16 @@
+namespace Weltezo.Acw
+{
+    /// <summary>
+    /// Destination a control output is routed to.
+    /// </summary>
+    public enum ControlOutputSink
+    {
+        Dmx,
+        ShapeEngine,
+        PixelMapper,
+        Media,
+        FindFixture,
+        Unreachable,
+        Winamp
+    }
+}

@@ -1,0 +1,8 @@
+namespace Weltezo.Acw.Packages
+{
+    public interface IAcwPackageControl
+    {
+        void Startup();
+        void Shutdown();
+    }
+}

@@ -1,0 +1,17 @@
+namespace Weltezo.General.IconLibrary
+{
+	/// <summary>
+	/// Provides an enumeration of events that can occur with the icon library.
+	/// </summary>
+	public enum IconEvents
+	{
+		/// <summary>
+		/// A new icon has been added to the library.
+		/// </summary>
+		NewIcon,
+		/// <summary>
+		/// A poll has occurred on an icon in the library.
+		/// </summary>
+		Poll,
+	}
+}

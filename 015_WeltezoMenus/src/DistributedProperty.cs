@@ -1,0 +1,34 @@
+using System;
+
+namespace Weltezo.Menus
+{
+    /// <summary>
+    /// A property that is distributed to remote clients.
+    /// </summary>
+    public class DistributedProperty<TValue> : MenuProperty<TValue>
+    {
+        /// <summary>
+        /// Initializes a instance of <see cref="DistributedProperty&lt;TValue&gt;"/>
+        /// </summary>
+        /// <param name="value">The initial value</param>
+        public DistributedProperty(TValue value)
+            : base(value)
+        {
+            // Both constructors mark the property as persisted, so any distributed value is also
+            // stored.
+            Persist = true;
+        }
+
+        /// <summary>
+        /// Initialises a remote property 
+        /// </summary>
+        /// <param name="value">The current value</param>
+        /// <param name="coerceHandler">The delegate called when coercion is required</param>
+        /// <param name="valueChangeHandler">The delegate called when the value changes</param>
+        public DistributedProperty(TValue value, CoercionHandler<TValue> coerceHandler, EventHandler valueChangeHandler)
+            : base(value, coerceHandler, valueChangeHandler)
+        {
+            Persist = true;
+        }
+    }
+}

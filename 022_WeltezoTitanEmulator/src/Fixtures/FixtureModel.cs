@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.Xml.XPath;
+using Weltezo.Acw.Titan;
+using Weltezo.Personality;
+
+namespace Weltezo.TitanEmulator.Fixtures
+{
+    /// <summary>
+    /// Describes one fixture type read from saved show data, with one mode entry per personality
+    /// mode.
+    /// </summary>
+    class FixtureModel : AcwFixtureModelInformation
+    {
+        public Fixture Personality { get; set; }
+        public List<AcwFixtureModelModeInformation> Modes { get; protected set; }
+
+        internal void Load(XPathNavigator typeNode, IdManager idSource)
+        {
+            // Everything below reads from the parsed personality, so this must run first.
+            Personality= Fixture.ParseXml(typeNode, ParseFlags.Load, new ParseResults());
+
+            Manufacturer = Personality.Company;
+            Model = Personality.Name;
+            // The type id comes from manufacturer and model text, so two types with the same pair
+            // get the same id.
+            ModelId = GenerateTypeId(Manufacturer, Model, idSource);
+
+            Modes=new List<AcwFixtureModelModeInformation>();
+            foreach (var mode in Personality.Modes)
+            {
+                Modes.Add(CreateMode(mode, idSource));
+            }
+        }
+
+        private AcwFixtureModelModeInformation CreateMode(Mode mode, IdManager idSource)
+        {
+            return new AcwFixtureModelModeInformation
+            {
+                Manufacturer = Manufacturer,
+                Model = Model,
+                Mode = mode.Name,
+                Id = new AcwModelIdPair(ModelId, GenerateModeId(Manufacturer, Model, mode.Name, idSource)),
+                ShortName = Personality.ShortName,
+                ChannelCount = mode.Channels
+            };
+        }
+
+
+        public static int GenerateTypeId(string manufacturer, string model, IdManager idSource)
+        {
+            // The strings are joined with no separator, so "AB"+"C" and "A"+"BC" give the same
+            // key.
+            return idSource.StringToId(manufacturer+model);
+        }
+
+        public static int GenerateModeId(string manufacturer, string model, string mode, IdManager idSource)
+        {
+            return idSource.StringToId(manufacturer + model + mode);
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using Weltezo.Acw.Titan;
+using Weltezo.Acw.Titan.Entities;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.XPath;
+
+namespace Weltezo.TitanEmulator.Playbacks
+{
+    class Playback : PlaybackInformation
+    {
+        /// <summary>
+        /// Cues keyed by Id; the Cues list inherited from PlaybackInformation is rebuilt from these
+        /// keys after each add.
+        /// </summary>
+        Dictionary<int, PlaybackCue> cueIdMap = new Dictionary<int, PlaybackCue>();
+
+        internal PlaybackCueInformation GetCue(int cueId)
+        {
+            return cueIdMap[cueId].GetInformation();
+        }
+        internal PlaybackInformation GetInformation()
+        {
+            return this;
+        }
+
+
+        public void CreateCue(int id)
+        {
+            PlaybackCue playbackCue = new PlaybackCue();
+            playbackCue.Id = id;
+            // Add throws on a duplicate cue Id, leaving Cues unchanged.
+            cueIdMap.Add(playbackCue.Id, playbackCue);
+            Cues = cueIdMap.Keys.ToList();
+        }
+
+
+
+
+        internal LivePlaybackInformation GetLiveState(AcwOutputStream stream)
+        {
+            // The live state always reports no active cues.
+            return new LivePlaybackInformation(Id, stream){
+                ActiveCues = new List<int>()
+            };
+        }
+
+        public void Load(XPathNavigator node, IdManager idManager)
+        {
+            XPathNavigator idNode = node.SelectSingleNode("@ID");
+            Id = idNode.ValueAsInt;
+            // Reserves the loaded Id with the id manager so it is not handed out again; a missing
+            // ID attribute throws before this.
+            idManager.ClaimReservedId(Id);
+
+            XPathNavigator typeNode = node.SelectSingleNode("@Type");
+            base.Type = (AcwPlaybackType)typeNode.ValueAsInt;
+
+            XPathNavigator legendNode = node.SelectSingleNode("@Legend");
+            if (legendNode != null)
+            {
+                Name = legendNode.Value;
+            }
+
+            XPathNavigator iconNode = node.SelectSingleNode("@Icon");
+            if (iconNode != null)
+            {
+                IconId = iconNode.ValueAsInt;
+            }
+
+            XPathNavigator userNumberNode = node.SelectSingleNode("@UserNumber");
+            if (userNumberNode != null)
+            {
+                AcwUserNumber userNumber;
+                // The return value is ignored, so a failed parse continues with whatever
+                // userNumber holds afterwards.
+                AcwUserNumber.TryParse(userNumberNode.Value, out userNumber);
+                // A first component of -1 means no user number; a two-part number whose second
+                // part is -1 collapses to its first part, so "5.-1" becomes 5.
+                if (userNumber.Length >= 1 && userNumber[0] == -1)
+                    base.UserNumber = AcwUserNumber.Empty;
+                else
+                    base.UserNumber = userNumber.Length == 2 && userNumber[1] == -1 ?
+                       new AcwUserNumber(userNumber[0])
+                       : userNumber;
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Weltezo.Titan.Controllers.Console.Ups
+{
+    /// <summary>
+    /// Values rise with severity, from Ok at 0 to Critical at 3. The default is Ok.
+    /// </summary>
+    public enum UpsState
+    {
+        Ok,
+        Warning,
+        Low,
+        Critical
+    }
+}

@@ -1,0 +1,9 @@
+namespace Weltezo.Screens.Touch.Controls
+{
+    public enum FixtureCellDisplay
+    {
+        Never = 0,
+        IfUsed = 1,
+        Always = 2
+    }
+}

@@ -1,0 +1,7 @@
+namespace Weltezo.Screens.Touch.Controls
+{
+    internal interface ITimelineVisualSelector
+    {
+        ITimelineVisual GetDrawingVisual(object item);
+    }
+}

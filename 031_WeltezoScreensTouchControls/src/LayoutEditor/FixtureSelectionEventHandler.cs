@@ -1,0 +1,4 @@
+namespace Weltezo.Screens.Touch.Controls.LayoutEditor
+{
+    public delegate void FixtureSelectionEventHandler(object sender, FixtureSelectionEventArgs e);
+}

@@ -1,0 +1,10 @@
+namespace Weltezo.Screens.Touch.Controls
+{
+    public enum LoadSaveType
+    {
+        None = 0,
+        NewShow = 1,
+        LoadingShow = 2,
+        LoadingOldShow = 3
+    }
+}

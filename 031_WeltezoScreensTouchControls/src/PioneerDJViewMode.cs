@@ -1,0 +1,9 @@
+namespace Weltezo.Screens.Touch.Controls
+{
+    public enum PioneerDJViewMode
+    {
+        Full = 0,
+        Master = 1,
+        Condensed = 2
+    }
+}

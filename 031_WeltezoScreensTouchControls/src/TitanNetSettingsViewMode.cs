@@ -1,0 +1,8 @@
+namespace Weltezo.Screens.Touch.Controls
+{
+    public enum TitanNetSettingsViewMode
+    {
+        Node = 0,
+        DmxOverview = 1
+    }
+}

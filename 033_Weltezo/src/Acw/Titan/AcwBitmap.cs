@@ -1,0 +1,13 @@
+using System.Runtime.Serialization;
+
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// Adds no members of its own; everything it holds comes from AcwGraphic.
+    /// </summary>
+    [DataContract]
+    public class AcwBitmap : AcwGraphic
+    {
+     
+    }
+}

@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// Adds no members; it exists as a separate data contract type.
+    /// </summary>
+    [DataContract]
+    public class AcwScribbleIcon: AcwGraphic
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Weltezo.Acw.Titan
+{ 
+	/// <summary>
+	/// Master is 0, so an unset role reads as Master.
+	/// </summary>
+	public enum AcwShowSectionRoles
+	{
+		Master, Backup, Slave, MultiMaster
+	}
+}

@@ -1,0 +1,56 @@
+using System;
+
+
+
+using System.Runtime.Serialization;
+
+using Weltezo.Acw.Events;
+
+
+namespace Weltezo.Acw.Titan.IntensityMasters.Events
+{
+    [DataContract]
+	public class MasterChangedData : AcwEventData
+	{
+		/// <summary>
+		/// The base constructor stores id as Key and level as Value, and Id and Level read them
+		/// back.
+		/// </summary>
+		public MasterChangedData(int id, float level, string legend, string clientId)
+			: base(id, level)
+		{
+            Legend = legend;
+            ClientId = clientId;
+		}
+
+	    public int Id
+	    {
+	        // Unboxing cast: it throws if Key holds anything other than a boxed int.
+	        get { return (int) Key; }
+	    }
+
+	    public float Level
+	    {
+	        get { return Value; }
+	    }
+
+
+        [DataMember]
+        public String Legend { get; set; }
+
+        [DataMember]
+        public String ClientId { get; set; }
+
+        /// <summary>
+        /// EnterABMode and ABCommitted describe A/B preview mode and default to false.
+        /// </summary>
+        [DataMember]
+        public Boolean EnterABMode { get; set; }
+
+        /// <summary>
+        /// This is used in A/B preview mode to describe if this 
+        /// </summary>
+        [DataMember]
+        public Boolean ABCommitted { get; set; }
+	}
+}

@@ -1,0 +1,15 @@
+namespace Weltezo.Acw.Titan.Show
+{
+    /// <summary>
+    /// NoNewShowType is 0, so an unset value means no new show.
+    /// </summary>
+    public enum AcwNewShowType
+    {
+        NoNewShowType,
+        StartupNewShow,
+        ShutdownNewShow,
+        LoadShowNewShow,
+        WipeAllNewShow,
+        CheckNewShow
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Weltezo.Acw.Titan.Show
+{
+    /// <summary>
+    /// All is 31, every bit set, so a new part must also be added to All.
+    /// </summary>
+    [Flags]
+    public enum AcwShowParts
+    {
+        DmxSettings = 1,
+        UserSettings = 1 << 1,
+        Fixtures = 1 << 2,
+        Playbacks = 1 << 3,
+        SharedDfeData = 1 << 4,
+        All = DmxSettings | UserSettings | Fixtures | Playbacks | SharedDfeData
+    }
+}

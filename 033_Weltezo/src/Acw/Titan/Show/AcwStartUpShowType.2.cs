@@ -1,0 +1,11 @@
+namespace Weltezo.Acw.Titan.Show
+{
+    public enum AcwStartUpShowType
+    {
+        NewShow,
+
+        ShutdownShow,
+
+        UserShow
+    }
+}

@@ -1,0 +1,20 @@
+using System.Runtime.Serialization;
+using Weltezo.Acw.Titan.Default;
+
+namespace Weltezo.Acw.Titan.Show
+{
+	/// <summary>
+	/// Carries a status value alongside the InfoType inherited from the base.
+	/// </summary>
+	[DataContract]
+	public class LoadShowStatusInformation : LoadShowInformationNotification
+	{
+		public LoadShowStatusInformation()
+		{
+			
+		}
+
+		[DataMember]
+		public LoadShowProgressTypeState Status { get; set; }
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Weltezo.Branolia.Titan
+{
+    /// <summary>
+    /// Raised with only the id of the affected fixture.
+    /// </summary>
+    public class FixtureContaminatedEventArgs :
+        EventArgs
+    {
+        public Int32 FixtureId
+        { get; set; }
+    }
+}

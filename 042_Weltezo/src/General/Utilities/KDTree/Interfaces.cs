@@ -1,0 +1,17 @@
+namespace Weltezo.General.Utilities.KDTree {
+
+    /// <summary>
+    /// Points and box corners are double arrays with one entry per dimension. min and max bound the
+    /// box on each axis.
+    /// </summary>
+    internal interface IDistanceFunctions {
+        double Distance(double[] p1, double[] p2);
+        double DistanceToRectangle(double[] point, double[] min, double[] max);
+    }
+
+    internal interface IPositionalData {
+        double[] Position {
+            get;
+        }
+    }
+}

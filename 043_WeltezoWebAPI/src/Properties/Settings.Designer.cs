@@ -1,0 +1,26 @@
+namespace Weltezo.WebAPI.Properties {
+    
+    
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "16.1.0.0")]
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
+        
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        
+        public static Settings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Weltezo.Console.Menus.Common;\r\nWeltezo.Console.Menus.Windows;\r\nWeltezo.Console.M" +
+            "enus.Screen;\r\nWeltezo.Arena.Menus;")]
+        public string menuIncludes {
+            get {
+                return ((string)(this["menuIncludes"]));
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Weltezo.Titan.Controllers
+{
+    /// <summary>
+    /// Callback selecting the item at a group and index.
+    /// </summary>
+    public delegate void GroupItemSelectHandler(string group, int index);
+}

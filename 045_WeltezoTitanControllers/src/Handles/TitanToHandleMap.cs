@@ -1,0 +1,30 @@
+using Weltezo.Branolia.Info;
+using Weltezo.Branolia.Titan.Handles;
+using Weltezo.General.Utilities;
+using Weltezo.Titan.Controllers.Info;
+
+namespace Weltezo.Titan.Controllers.Handles
+{
+    /// <summary>
+    /// Int-keyed single map: a second handle claimed for the same id throws
+    /// HandleMapConflictException.
+    /// </summary>
+    public class TitanToHandleMap<T> : IdToHandleMap<int,T>
+         where T : Handle,ITitanItemHandle
+    {
+        public TitanToHandleMap(HandleController controller) : base(controller)
+        {
+        }
+    }
+
+
+    /// <summary>
+    /// Int-keyed multi map: several handles may share one id.
+    /// </summary>
+    public class TitanToHandleMultiMap<T>:IdToHandleMultiMap<int,T> where T:Handle,ITitanItemHandle
+    {
+        public TitanToHandleMultiMap(HandleController controller):base(controller)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Weltezo.Titan.Controllers
+{
+    /// <summary>
+    /// Callback with a mask id and an index.
+    /// </summary>
+    public delegate void MaskIdIndexHandler(string maskId, int index);
+}

@@ -1,0 +1,7 @@
+namespace Weltezo.Titan.Controllers
+{
+    /// <summary>
+    /// Callback that receives a string.
+    /// </summary>
+    public delegate void StringHandler(string index);
+}

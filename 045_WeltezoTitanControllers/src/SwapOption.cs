@@ -1,0 +1,11 @@
+namespace Weltezo.Titan.Controllers
+{
+    /// <summary>
+    /// How fixtures are swapped.
+    /// </summary>
+    public enum SwapOption
+    {
+        OneForOne,
+        RetainLayout
+    }
+}

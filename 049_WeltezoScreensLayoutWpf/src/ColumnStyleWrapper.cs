@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Weltezo.Screens.Layout.Wpf
+{
+	public class ColumnStyleWrapper : ColumnDefinition
+	{
+		public ColumnStyleWrapper(ScreenLayoutColumn columnStyle)
+		{
+			switch(columnStyle.SizeMode)
+			{
+				case SizeType.Percentage:
+					// A Size of 50 becomes 0.5*, so percentage columns share the leftover width in
+					// proportion to their sizes.
+					Width = new GridLength(columnStyle.Size / 100.0f, GridUnitType.Star);
+					break;
+				case SizeType.Pixels:
+					Width = new GridLength(columnStyle.Size);
+					break;
+				case SizeType.Auto:
+					Width = GridLength.Auto;
+					break;
+			}
+		}
+	}
+}
