@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+
+namespace Weltezo.General.ExceptionHandling
+{
+	/// <summary>
+	/// The program's exception manager. Each program's start calls Initialise; the name given
+	/// (for example the service's address prefix) tells whose log an entry is.
+	/// </summary>
+	public static class ExceptionManager
+	{
+		private static AbstractExceptionManager manager;
+
+		public static AbstractExceptionManager Manager
+		{
+			get { return manager; }
+		}
+
+		public static void Initialise()
+		{
+			Initialise(null);
+		}
+
+		public static void Initialise(string name)
+		{
+			manager = new WindowsExceptionManager(name);
+			manager.Initialise();
+		}
+
+		public static void LogException(Exception e, TraceEventType severityLevel)
+		{
+			if (manager == null)
+			{
+				Initialise();
+			}
+			manager.RecordException(e, severityLevel);
+		}
+	}
+}
