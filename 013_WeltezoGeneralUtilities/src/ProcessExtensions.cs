@@ -354,7 +354,7 @@ public static class ProcessExtensions
                 process.Handle,
                 (uint)process.Id,
                 fileHandle, flags,
-                0, 0, 0);
+                IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
         }
     }
 

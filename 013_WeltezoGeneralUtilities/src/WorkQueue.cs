@@ -324,7 +324,7 @@ namespace Weltezo.General.Utilities
                             this.handleExceptionAction(ex);
                         }
 
-                        Console.WriteLine(ex.ToString() + "<StackTrace>" + ex.StackTrace + "</StackTrace>");
+                        System.Console.WriteLine(ex.ToString() + "<StackTrace>" + ex.StackTrace + "</StackTrace>");
                     }
                 }
                 lock (_queLock)

@@ -18,7 +18,7 @@ namespace Weltezo.General.Utilities
     /// Provides device management for the purpose of monitoring or directly manipulating USB devices.
     /// </summary>
     [SuppressMessage("Microsoft.Design", "CA1060:MovePInvokesToNativeMethodsClass", Justification = "Class is intentionally kept internal only for this library's purpose.")]
-    internal class DeviceManager
+    public class DeviceManager
     {
         /// <summary>
         /// Compare window messages against this value before passing wParam and lParam to

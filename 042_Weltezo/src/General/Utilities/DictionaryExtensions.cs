@@ -9,7 +9,7 @@ namespace Weltezo.General.Utilities
     /// Extension helpers over IDictionary. The bulk Add overloads skip keys that are already
     /// present by default. None of them undo entries already added when a later Add throws.
     /// </summary>
-    internal static class DictionaryExtensions
+    public static class DictionaryExtensions
     {
         public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary,
             TKey key, TValue defaultValue = default(TValue))

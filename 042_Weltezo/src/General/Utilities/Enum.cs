@@ -8,7 +8,7 @@ namespace Weltezo.General.Utilities
     /// Caches the name of each value of one enum type so ToString skips the slow Enum.ToString
     /// path. Every value must fit in an int.
     /// </summary>
-    internal static class Enum<TEnum>
+    public static class Enum<TEnum>
         where TEnum : struct, IConvertible
     {
         private static Dictionary<int, string> stringMap;

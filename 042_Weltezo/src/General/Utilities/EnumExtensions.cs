@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Weltezo.General.Utilities
 {
-    internal static class EnumExtensions
+    public static class EnumExtensions
     {
         public static string GetDescription(this Enum value)
         {

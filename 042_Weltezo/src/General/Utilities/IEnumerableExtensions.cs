@@ -8,7 +8,7 @@ namespace Weltezo.General.Utilities
     /// Sequence helpers. Several of them enumerate their source more than once, so a one-shot or
     /// costly query is run again each time.
     /// </summary>
-    internal static class IEnumerableExtensions
+    public static class IEnumerableExtensions
     {
         /// <summary>
         /// Splits an <see cref="IEnumerable{TElement}"/> into <paramref name="n"/> parts.
@@ -668,6 +668,16 @@ namespace Weltezo.General.Utilities
             }
 
             return perm;
+        }
+
+        /// <summary>
+        /// A new array of the first length items.
+        /// </summary>
+        public static T[] Copy<T>(this T[] source, int length)
+        {
+            var result = new T[length];
+            Array.Copy(source, result, length);
+            return result;
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Net.Sockets;
 
 namespace Weltezo.General.Utilities
 {
-    internal static class IPAddressExtensions
+    public static class IPAddressExtensions
     {
         public static IPAddress GetBroadcastAddress(this IPAddress address, IPAddress subnetMask)
         {

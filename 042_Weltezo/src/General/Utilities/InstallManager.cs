@@ -11,7 +11,7 @@ namespace Weltezo.General.Utilities
 	/// Looks up installed products through msi.dll and through registry keys, and reports them as
 	/// Version objects.
 	/// </summary>
-	internal class InstallManager
+	public class InstallManager
 	{
 
 		enum INSTALLLOGMODE

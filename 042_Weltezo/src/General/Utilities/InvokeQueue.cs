@@ -8,10 +8,11 @@ namespace Weltezo.General.Utilities
     /// Invoke gives every item key 0, and these items never enter the unique map, so they never
     /// merge.
     /// </summary>
-    internal class InvokeQueue : InvokeQueue<int>
+    public class InvokeQueue : InvokeQueue<int>
     {
         public InvokeQueue() : base() { }
         public InvokeQueue(bool useThreadPool) : base(useThreadPool) { }
+        public InvokeQueue(bool useThreadPool = true, bool processOnlyLastSentAction = false) : base(useThreadPool, processOnlyLastSentAction) { }
 
         public InvokeQueueItem<int> Invoke(Delegate method, params object[] parameters)
         {
@@ -49,13 +50,23 @@ namespace Weltezo.General.Utilities
         }
     }
 
-    internal class InvokeQueue<T> : WorkQueue<InvokeQueueItem<T>>
+    public class InvokeQueue<T> : WorkQueue<InvokeQueueItem<T>>
     {
         private Dictionary<T, InvokeQueueItem<T>> uniqueInvokeItems = new Dictionary<T, InvokeQueueItem<T>>();
         private readonly Func<object[], object[], object[]> aggregateParametersDefault = (a, b) => b;
+        private readonly bool processOnlyLastSentAction;
 
         public InvokeQueue(bool useThreadPool) : base(useThreadPool) { }
         public InvokeQueue() : base() { }
+
+        /// <summary>
+        /// With processOnlyLastSentAction, an item that has newer items queued behind it is
+        /// skipped (its CompleteSignal is still set), so only the last one sent runs.
+        /// </summary>
+        public InvokeQueue(bool useThreadPool, bool processOnlyLastSentAction) : base(useThreadPool)
+        {
+            this.processOnlyLastSentAction = processOnlyLastSentAction;
+        }
 
         public override void Clear()
         {
@@ -124,6 +135,11 @@ namespace Weltezo.General.Utilities
                     uniqueInvokeItems.Remove(item.Key);
                 }
 
+                if (processOnlyLastSentAction && !IsEmpty)
+                {
+                    return;
+                }
+
                 // A zero timeout runs the method here. A positive one runs it on the thread pool
                 // and stops waiting after Timeout ms, leaving the method still running. Exceptions
                 // on that path go to OnUnhandledException, not to this caller.
@@ -164,7 +180,7 @@ namespace Weltezo.General.Utilities
         }
     }
 
-    internal class InvokeQueueItem : InvokeQueueItem<int>
+    public class InvokeQueueItem : InvokeQueueItem<int>
     {
         public InvokeQueueItem(int key, Delegate method, params object[] parameters) : base(key, method, parameters) { }
         public InvokeQueueItem(Delegate method, int timeout, params object[] parameters) : base(method, timeout, parameters) { }
@@ -174,7 +190,7 @@ namespace Weltezo.General.Utilities
     /// Holds one queued call. Key is default(T) when the timeout constructor is used.
     /// CompleteSignal is a manual-reset event and stays set once the call ends.
     /// </summary>
-    internal class InvokeQueueItem<T>
+    public class InvokeQueueItem<T>
     {
         private T key;
         private Delegate method;

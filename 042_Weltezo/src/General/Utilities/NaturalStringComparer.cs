@@ -8,7 +8,7 @@ namespace Weltezo.General.Utilities
     /// Orders digit runs by numeric value, so "file9" sorts before "file10". Spaces are removed
     /// before splitting, and splits are kept per distinct string.
     /// </summary>
-    internal class NaturalStringComparer : Comparer<string>, IDisposable
+    public class NaturalStringComparer : Comparer<string>, IDisposable
     {
         private Regex splitRegex = new Regex("([0-9]+)", RegexOptions.Compiled);
 

@@ -15,7 +15,7 @@ namespace Weltezo.General.Utilities
     /// Lists IPv4 UDP and TCP sockets with their owning processes through iphlpapi, and writes them
     /// as XML.
     /// </summary>
-    internal static class NetworkManager
+    public static class NetworkManager
     {
         #region Imports
 

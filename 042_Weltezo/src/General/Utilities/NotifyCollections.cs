@@ -11,7 +11,7 @@ namespace Weltezo.General.Utilities
     /// reference raise ItemAdded and ItemRemoved. Calls through Dictionary or IDictionary raise
     /// nothing. Each event carries the affected entries as a dictionary.
     /// </summary>
-    internal class NotifyDictionary<TKey, TValue> : Dictionary<TKey, TValue>
+    public class NotifyDictionary<TKey, TValue> : Dictionary<TKey, TValue>
     {
         public delegate void ItemHandler(IDictionary<TKey, TValue> items);
         public event ItemHandler ItemAdded;
@@ -146,7 +146,7 @@ namespace Weltezo.General.Utilities
     /// Wraps a List instead of deriving from it, so every change goes through these virtual members
     /// and raises events. Subclasses can override OnItemAdded and OnItemRemoved.
     /// </summary>
-    internal class NotifyList<T> : IList<T>, System.Collections.ICollection
+    public class NotifyList<T> : IList<T>, System.Collections.ICollection
     {
         protected readonly List<T> List;
 

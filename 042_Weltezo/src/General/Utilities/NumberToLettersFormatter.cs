@@ -7,7 +7,7 @@ namespace Weltezo.General.Utilities
     /// Handles the "L" format (either case) for int arguments only. Every other value and format
     /// falls back to the value's own formatting.
     /// </summary>
-    internal class NumberToLettersFormatter : IFormatProvider, ICustomFormatter
+    public class NumberToLettersFormatter : IFormatProvider, ICustomFormatter
     {
         public object GetFormat(Type formatType)
         {

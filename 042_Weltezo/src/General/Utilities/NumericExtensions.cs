@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Weltezo.General.Utilities
 {
-    internal static class NumericExtensions
+    public static class NumericExtensions
     {
         public static double DegreesToRadians(this double degrees)
         {

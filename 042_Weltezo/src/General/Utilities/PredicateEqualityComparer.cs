@@ -7,7 +7,7 @@ namespace Weltezo.General.Utilities
     /// Equality comes from the predicate. Two nulls are equal, and null never equals a non-null
     /// value.
     /// </summary>
-    internal class PredicateEqualityComparer<T> : EqualityComparer<T>
+    public class PredicateEqualityComparer<T> : EqualityComparer<T>
     {
         private Func<T, T, bool> predicate;
 

@@ -9,7 +9,7 @@ namespace Weltezo.General.Utilities
 	/// references show up here. Every mutating member throws NotSupportedException.
 	/// </summary>
 	[Serializable]
-	internal class ReadOnlyDictionary<TKey, TValue> : IDictionary<TKey, TValue>, ICollection<KeyValuePair<TKey, TValue>>, IEnumerable<KeyValuePair<TKey, TValue>>, IEnumerable
+	public class ReadOnlyDictionary<TKey, TValue> : IDictionary<TKey, TValue>, ICollection<KeyValuePair<TKey, TValue>>, IEnumerable<KeyValuePair<TKey, TValue>>, IEnumerable
 	{
 		private IDictionary<TKey, TValue> _dictionary;
 

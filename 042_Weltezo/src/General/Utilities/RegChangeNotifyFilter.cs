@@ -3,7 +3,7 @@ using System;
 namespace Weltezo.General.Utilities {
 
     [Flags]
-    internal enum RegChangeNotifyFilter {
+    public enum RegChangeNotifyFilter {
         /// <summary>
         /// These equal the Win32 REG_NOTIFY_CHANGE_NAME, ATTRIBUTES, LAST_SET and SECURITY flags.
         /// Combine them, for example Key | Value is 5.

@@ -11,7 +11,7 @@ namespace Weltezo.General.Utilities
 	/// <summary>
 	/// Provides p/invokes for the windows display management.
 	/// </summary>
-	static partial class ScreenManager
+	public static partial class ScreenManager
 	{
 		#region Helper types
 

@@ -7,7 +7,7 @@ namespace Weltezo.General.Utilities
     /// Two sources are equal when their selected keys are equal. A null source maps to
     /// default(Tkey) without calling the selector.
     /// </summary>
-    internal class SelectorEqualityComparer<TSource, Tkey> : EqualityComparer<TSource> where Tkey : IEquatable<Tkey>
+    public class SelectorEqualityComparer<TSource, Tkey> : EqualityComparer<TSource> where Tkey : IEquatable<Tkey>
     {
         private Func<TSource, Tkey> selector;
 

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 namespace Weltezo.General.Utilities
 {
-    internal static class StringExtensions
+    public static class StringExtensions
     {
         private static Regex pascalPattern = new Regex("([A-Z])", RegexOptions.Compiled);
         public static string PascalCaseToNatural(this string cammelText)

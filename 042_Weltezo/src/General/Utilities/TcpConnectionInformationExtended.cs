@@ -7,7 +7,7 @@ namespace Weltezo.General.Utilities
 	/// <summary>
 	/// TCP connection details plus the owning process ID from MIB_TCPROW_OWNER_PID.
 	/// </summary>
-	class TcpConnectionInformationExtended : TcpConnectionInformation
+	public class TcpConnectionInformationExtended : TcpConnectionInformation
 	{
 		private TcpState state;
 		private IPEndPoint localEndPoint;

@@ -2,7 +2,7 @@ using System;
 
 namespace Weltezo.General.Utilities
 {
-    internal static class TimeSpanExtensions
+    public static class TimeSpanExtensions
     {
         /// <summary>
         /// Floors a <paramref name="timeSpan"/> to a multiple of

@@ -8,7 +8,7 @@ namespace Weltezo.General.Utilities
 	/// UDP rows have no remote end point or state, only the local end point and the owning process
 	/// ID.
 	/// </summary>
-	class UdpConnectionInformation
+	public class UdpConnectionInformation
 	{
 		private IPEndPoint endPoint;
 		private int owningPid;

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace Weltezo.General.Utilities
 {
-    internal static class VersionExtensions
+    public static class VersionExtensions
     {
         /// <summary>
         /// Built from the four numeric parts rather than the version string, so free text in that

@@ -8,7 +8,7 @@ using System.ComponentModel;
 
 namespace Weltezo.General.Utilities
 {
-    internal static class XmlWriterExtensions
+    public static class XmlWriterExtensions
     {
         /// <summary>
         /// The name is encoded so that strings which are not valid XML names, such as generic type

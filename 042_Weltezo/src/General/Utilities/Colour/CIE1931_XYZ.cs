@@ -5,7 +5,7 @@ namespace Weltezo.General.Utilities.Colour {
     /// <summary>
     /// Tristimulus triple. Only Normalise sets Normalised, and equality and hashing ignore it.
     /// </summary>
-    internal struct CIE1931_XYZ : IEquatable<CIE1931_XYZ> {
+    public struct CIE1931_XYZ : IEquatable<CIE1931_XYZ> {
         public CIE1931_XYZ(double X, double Y, double Z)
             : this(X, Y, Z, false) { }
 

@@ -5,7 +5,7 @@ namespace Weltezo.General.Utilities.Colour {
     /// Chromaticity (x, y) plus luminance Y. Equality is exact on all three values. The hash sums
     /// the parts, so equal points hash alike.
     /// </summary>
-    internal struct CIE1931_xyY : IEquatable<CIE1931_xyY> {
+    public struct CIE1931_xyY : IEquatable<CIE1931_xyY> {
         public CIE1931_xyY((double x, double y) chromaticity, double luminance)
             : this() {
             Chromaticity = chromaticity;

@@ -9,7 +9,7 @@ namespace Weltezo.General.Utilities.Colour {
     /// Works out a drive level per component from the target colour. Results are cached in
     /// modelOutput, and the indexer recomputes them only after Invalidate clears them.
     /// </summary>
-    internal class ColourModel<TKey> {
+    public class ColourModel<TKey> {
         private bool overSaturate = false;
         private bool HasNonPureSaturatedComponents;
 

@@ -5,7 +5,7 @@ namespace Weltezo.General.Utilities.Colour {
     /// Hue is in degrees 0 to 360; saturation and intensity run 0 to 1. A ComponentType other than
     /// Colour marks a hue, saturation or intensity control channel rather than an emitter.
     /// </summary>
-    internal struct HSI {
+    public struct HSI {
         private double hue;
         private double saturation;
         private double intensity;

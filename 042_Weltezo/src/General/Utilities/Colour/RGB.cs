@@ -5,7 +5,7 @@ namespace Weltezo.General.Utilities.Colour {
     /// <summary>
     /// Channels are plain doubles, nominally 0 to 1; only Clamp enforces that range.
     /// </summary>
-    internal struct RGB {
+    public struct RGB {
         private double red;
         private double green;
         private double blue;

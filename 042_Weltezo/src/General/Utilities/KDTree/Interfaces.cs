@@ -4,12 +4,12 @@ namespace Weltezo.General.Utilities.KDTree {
     /// Points and box corners are double arrays with one entry per dimension. min and max bound the
     /// box on each axis.
     /// </summary>
-    internal interface IDistanceFunctions {
+    public interface IDistanceFunctions {
         double Distance(double[] p1, double[] p2);
         double DistanceToRectangle(double[] point, double[] min, double[] max);
     }
 
-    internal interface IPositionalData {
+    public interface IPositionalData {
         double[] Position {
             get;
         }

@@ -6,7 +6,7 @@ namespace Weltezo.General.Utilities.Colour.Filters
     /// Filter is a struct, and its colour caches live inside it. A copy taken from a list caches
     /// only in that copy, and setters on a copy leave the stored filter unchanged.
     /// </summary>
-    internal struct Filter
+    public struct Filter
     {
         private int index;
         private string indexPrefix;

@@ -5,7 +5,7 @@ namespace Weltezo.General.Utilities.Colour.Filters {
     /// <summary>
     /// Contents is a plain IEnumerable with no add or remove. ReadOnly is reported separately.
     /// </summary>
-    internal interface IFilterLibrary {
+    public interface IFilterLibrary {
         int UserId {
             get;
         }
