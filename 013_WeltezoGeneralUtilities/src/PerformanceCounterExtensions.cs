@@ -31,9 +31,9 @@ namespace Weltezo.General.Utilities
                 }
 
                 var counterCollection = new CounterCreationDataCollection();
-                // Union compares CounterCreationData by reference, so a counter that already
-                // exists and is also passed in appears twice.
-                counterCollection.AddRange(existingCounters.Union(counters).ToArray());
+                // Union compares by counter name, so a counter that already exists and is also
+                // passed in appears once.
+                counterCollection.AddRange(existingCounters.Union(counters, new SelectorEqualityComparer<CounterCreationData, string>(c => c.CounterName)).ToArray());
 
                 PerformanceCounterCategory.Create(category.CategoryName, string.Empty, PerformanceCounterCategoryType.SingleInstance, counterCollection);
             }

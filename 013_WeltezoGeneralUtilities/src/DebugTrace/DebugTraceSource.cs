@@ -10,8 +10,7 @@ namespace Weltezo.General.Utilities.DebugTrace {
     public static class DebugTraceSource {
 
         /// <summary>
-        /// Cached per name so each assembly shares one TraceSource; the dictionary is not locked,
-        /// so concurrent first calls can race.
+        /// Cached per name so each assembly shares one TraceSource; guarded by locking itself.
         /// </summary>
         private static Dictionary<string, TraceSource> sources = new Dictionary<string, TraceSource>();
 
@@ -29,13 +28,14 @@ namespace Weltezo.General.Utilities.DebugTrace {
         }
 
         public static TraceSource Get(string name) {
-            if (sources.TryGetValue(name, out var existing)) {
-                return existing;
+            lock (sources) {
+                if (sources.TryGetValue(name, out var existing)) {
+                    return existing;
+                }
+                var newSource = new TraceSource(name);
+                sources.Add(name, newSource);
+                return newSource;
             }
-            var newSource = new TraceSource(name);
-            // Add throws if another thread inserted the same name after the lookup.
-            sources.Add(name, newSource);
-            return newSource;
         }
     }
 }
