@@ -164,6 +164,23 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void MonitorsSortWithConsolePanelsFirst()
+        {
+            var ids = new[] { @"MONITOR\XYZ4", @"MONITOR\ADA3\{4d36e96e-e325-11ce-bfc1-08002be10318}\0002", @"MONITOR\AAA1", @"MONITOR\AMD2" }
+                .Select(ScreenManager.MonitorDevice.HardwareId.Parse);
+            var sorted = ids.OrderBy(id => id, new ScreenManager.MonitorDevice.PrefixComparer()).Select(id => id.Id);
+            Assert.Equal(new[] { "AAA1", "AMD2", "ADA3", "XYZ4" }, sorted);
+
+            var aaa = ScreenManager.MonitorDevice.HardwareId.Parse(@"monitor\AAA1\");
+            Assert.True(aaa == ScreenManager.MonitorDevice.HardwareId.Parse(@"MONITOR\AAA1"));
+            Assert.False(aaa == null);
+            Assert.False(aaa.Equals("AAA1"));
+            Assert.True((ScreenManager.MonitorDevice.HardwareId)null == null);
+            Assert.False(ScreenManager.MonitorDevice.HardwareId.TryParse(@"DISPLAY\AAA1", out _));
+            Assert.Throws<ArgumentException>(() => ScreenManager.MonitorDevice.HardwareId.Parse(@"MONITOR\AAA1\not-a-guid"));
+        }
+
+        [Fact]
         public void MetricsLevelRules()
         {
             Assert.Equal(MetricsLevel.Scaled, SystemParametersInfo.GetMetricsLevelForConsoleType(16));
