@@ -1,4 +1,3 @@
-using Weltezo.General.Utilities.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -67,7 +66,7 @@ namespace Weltezo.Acw
 		{
 			if ( StatusChanged != null )
 			{
-				foreach ( var item in StatusChanged.GetInvocationList() )
+				foreach ( EventHandler item in StatusChanged.GetInvocationList() )
 				{
 					try
 					{
@@ -654,7 +653,7 @@ namespace Weltezo.Acw
 		{
 			if ( Connected != null )
 			{
-				foreach ( var item in Connected.GetInvocationList() )
+				foreach ( EventHandler item in Connected.GetInvocationList() )
 				{
 					try
 					{
@@ -676,7 +675,7 @@ namespace Weltezo.Acw
 		{
 			if ( Disconnected != null )
 			{
-				foreach ( var item in Disconnected.GetInvocationList() )
+				foreach ( EventHandler item in Disconnected.GetInvocationList() )
 				{
 					try
 					{
@@ -698,7 +697,7 @@ namespace Weltezo.Acw
 		{
 			if ( Faulted != null )
 			{
-				foreach ( var item in Faulted.GetInvocationList() )
+				foreach ( EventHandler item in Faulted.GetInvocationList() )
 				{
 					try
 					{

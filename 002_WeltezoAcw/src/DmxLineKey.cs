@@ -27,9 +27,9 @@ namespace Weltezo.Acw
 
         public DmxLineKey(int universe, ControlOutputSink output)
         {
-            // Going through ulong keeps a negative universe in the low word without losing bits
-            // when it is combined.
-            var u = unchecked((ulong)universe);
+            // Going through uint keeps a negative universe in the low word without filling the
+            // output word when it is combined.
+            var u = unchecked((uint)universe);
             var o = unchecked((ulong)output);
 
             value = (long)u | (long)(o << 32);

@@ -1,20 +1,20 @@
 using System;
 using System.Diagnostics;
 using System.ServiceModel;
-using Weltezo.Branolia;
+using Weltezo.Acw;
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.AcnGateway  
+namespace Weltezo.Acw.AcnGateway  
 {
 	[DebuggerStepThrough]
 	[CallbackBehavior( ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false )]
-	public class AcnGateway : BranoliaClientBase<IAcnGateway>, IAcnGateway
+	public class AcnGateway : AcwClientBase<IAcnGateway>, IAcnGateway
 	{
 		/// <summary>
 		/// Named pipes reach only the local machine. This address must match the endpoint the
 		/// service hosts.
 		/// </summary>
-		public AcnGateway() : base( new NetNamedPipeBinding(), new EndpointAddress( "net.pipe://localhost/UsbExpert/Leds" ) ) { }
+		public AcnGateway() : base( new NetNamedPipeBinding(), new EndpointAddress( "net.pipe://localhost/Acn/Gateway" ) ) { }
 		public AcnGateway( System.ServiceModel.Channels.Binding binding, EndpointAddress endpoint ) : base( binding, endpoint ) { }
 		public AcnGateway( System.ServiceModel.Channels.Binding binding, EndpointAddress endpoint, bool autoconnect ) : base( binding, endpoint, autoconnect ){}
 

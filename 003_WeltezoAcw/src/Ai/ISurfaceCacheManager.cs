@@ -1,4 +1,3 @@
-using Weltezo.Acw.Utilities;
 using System.Collections.Generic;
 using Weltezo.Acw.Events;
 

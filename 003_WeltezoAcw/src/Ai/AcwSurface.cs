@@ -3,12 +3,12 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml;
 
-namespace Weltezo.Branolia.Ai
+namespace Weltezo.Acw.Ai
 {
     /// <summary>
-    /// Type converter allowing BranoliaVideoSourceList to be persisted as a string.
+    /// Type converter allowing AcwVideoSourceList to be persisted as a string.
     /// </summary>
-    public class BranoliaVideoSourceConverter : TypeConverter
+    public class AcwVideoSourceConverter : TypeConverter
     {
         /// <summary>
         /// Can convert from string.
@@ -22,7 +22,7 @@ namespace Weltezo.Branolia.Ai
         }
 
         /// <summary>
-        /// Read BranoliaVideoSourceList from string.
+        /// Read AcwVideoSourceList from string.
         /// </summary>
         public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
@@ -31,7 +31,7 @@ namespace Weltezo.Branolia.Ai
                 // The string is decoded back as UTF-8 bytes before deserialising.
                 using (System.IO.MemoryStream stream = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes((string)value)))
                 {
-                    DataContractSerializer serializer = new DataContractSerializer(typeof(BranoliaVideoSourceList));
+                    DataContractSerializer serializer = new DataContractSerializer(typeof(AcwVideoSourceList));
                     return serializer.ReadObject(stream);
                 }
             }
@@ -40,7 +40,7 @@ namespace Weltezo.Branolia.Ai
         }
 
         /// <summary>
-        /// Write string from BranoliaVideoSourceList.
+        /// Write string from AcwVideoSourceList.
         /// </summary>
         public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
         {
@@ -48,7 +48,7 @@ namespace Weltezo.Branolia.Ai
             {
                 using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
                 {
-                    DataContractSerializer serializer = new DataContractSerializer(typeof(BranoliaVideoSourceList));
+                    DataContractSerializer serializer = new DataContractSerializer(typeof(AcwVideoSourceList));
                     XmlWriter writer = XmlWriter.Create(stream);
                     serializer.WriteObject(writer, value);
                     // Flush before rewinding, or buffered output would be missing from the string.
