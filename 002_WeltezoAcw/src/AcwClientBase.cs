@@ -12,7 +12,7 @@ namespace Weltezo.Acw
 		{
 			foreach (OperationDescription op in this.ChannelFactory.Endpoint.Contract.Operations)
 			{
-				if (op.Behaviors[typeof(DataContractSerializerOperationBehavior)] is DataContractSerializerOperationBehavior dataContractBehavior)
+				if (op.Behaviors.Find<DataContractSerializerOperationBehavior>() is DataContractSerializerOperationBehavior dataContractBehavior)
 				{
 					dataContractBehavior.MaxItemsInObjectGraph = Int32.MaxValue;
 				}
@@ -39,7 +39,7 @@ namespace Weltezo.Acw
 		{
 			foreach (OperationDescription op in this.ChannelFactory.Endpoint.Contract.Operations)
 			{
-				if (op.Behaviors[typeof(DataContractSerializerOperationBehavior)] is DataContractSerializerOperationBehavior dataContractBehavior)
+				if (op.Behaviors.Find<DataContractSerializerOperationBehavior>() is DataContractSerializerOperationBehavior dataContractBehavior)
 				{
 					dataContractBehavior.MaxItemsInObjectGraph = Int32.MaxValue;
 				}

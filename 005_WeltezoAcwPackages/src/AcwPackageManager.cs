@@ -53,7 +53,7 @@ namespace Weltezo.Acw.Packages
 
         public TEntryInterface LoadObject<TEntryInterface>(string entryTypeName)
         {
-            if (entryAssembly != null)
+            if (domain != null)
             {
                 throw new InvalidOperationException("You already have an assembly loaded, please iunload it first.");
             }
@@ -116,7 +116,7 @@ namespace Weltezo.Acw.Packages
                 System.Console.WriteLine(ex.Message);
             }
 
-            entryAssembly = null;
+            domain = null;
         }
 
         NuGet.IPackageRepository repo;
