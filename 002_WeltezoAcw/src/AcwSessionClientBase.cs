@@ -110,7 +110,7 @@ namespace Weltezo.Acw
                 {
                     channelBinding = value;
                     // The pattern match is null-safe, so a null binding skips the tweak.
-                    if (channelBinding is NetTcpBinding netTcpBindingObj)
+                    if (channelBinding is NetTcpBinding netTcpBindingObj && netTcpBindingObj.ReliableSession != null) // null under Mono
                     {
                         // We're forced to leave a "stale" connection open because the InternetDuplextBinding doesn't allow us to dispose of it.
                         // we need to set the inactivity timeout to be something small to prevent the service client from clogging up with

@@ -72,6 +72,46 @@ namespace Weltezo.Tests
             Assert.Throws<FaultException<AcwEventNotFoundException>>(() => service.Subscribe(MediaEvents.UploadUpdate, subscriber, new SurfaceFilter(), "client", false));
         }
 
+        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+        class KeepAlive : IAcwServiceKeepAlive
+        {
+            public bool Ping() => true;
+        }
+
+        public class HubClient : AcwSessionClientBase<IAcwServiceKeepAlive>, IAcwServiceKeepAlive
+        {
+            public bool Ping() => Channel.Ping();
+        }
+
+        [Fact]
+        public void SessionManagerConnectsToHubAndRaisesEveryHandler()
+        {
+            var address = LocalTcp("Hub");
+            var host = new ServiceHost(new KeepAlive(), address);
+            host.AddServiceEndpoint(typeof(IAcwServiceKeepAlive), Tcp(), "");
+            host.Open();
+            var manager = new AcwSessionManager<IAcwServiceKeepAlive, HubClient>(address.ToString(),
+                new AcwClientDescription<IAcwServiceKeepAlive, HubClient>(Tcp(), ""), hub => hub.Ping());
+            var errors = new List<Exception>();
+            int connected = 0;
+            manager.UnhandledException += (s, e) => errors.Add((Exception)e.ExceptionObject);
+            manager.Connected += (s, e) => throw new InvalidOperationException("first handler");
+            manager.Connected += (s, e) => connected++;
+            try
+            {
+                manager.Start(true);
+                Assert.True(manager.IsHubConnected);
+                Assert.Equal(CommunicationState.Opened, manager.ClientsState);
+                Assert.Equal(1, connected);
+                Assert.IsType<InvalidOperationException>(Assert.Single(errors));
+            }
+            finally
+            {
+                manager.Dispose();
+                host.Abort();
+            }
+        }
+
         [Fact]
         public void DmxLineKeyKeepsNegativeUniverseAndParked()
         {
