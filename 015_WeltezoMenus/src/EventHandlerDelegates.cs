@@ -16,7 +16,7 @@ namespace Weltezo.Menus
     /// <summary>
     /// A flag to indicate clipping on a value-bar.
     /// </summary>
-    public enum ClippingType { ClipNone, ClipMin, ClipMax, ClipBoth }
+    public enum ClippingType { ClipNone, ClipMin, ClipMax, ClipBoth, ClipMinMax = ClipBoth, NC }
 
     /// <summary>
     /// Button display formatting style.
@@ -755,7 +755,11 @@ namespace Weltezo.Menus
         /// <summary>
         /// Locked in.
         /// </summary>
-        Featured = 3
+        Featured = 3,
+
+        // The names the providers use for their own visibility conditions.
+        None, Public, Hidden, Off, All, Private, PrivateAPI, Internal, none, External,
+        UIDependent, Queryable, SurfaceAsync, Nothing, Both, Visible, ApplicationInternal, AfterCue
     }
 
     /// <summary>

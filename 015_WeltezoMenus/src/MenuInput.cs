@@ -3,7 +3,6 @@ using System.Xml;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
-using Weltezo.Menus.Actions;
 using Weltezo.Menus.Language;
 
 #pragma warning disable 1591

@@ -2,7 +2,6 @@ using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Menus.Debugger.CustomDebuggers;
 using Weltezo.Menus.Variables;
-using PowerCollections;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -257,7 +256,7 @@ namespace Weltezo.Menus
 
         #region CurrentMenuLatched
 
-        [MenuProperty("CurrentMenu.Latched", false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuProperty("CurrentMenu.Latched", false, MenuAPIVisibility.Included)]
         protected readonly MenuProperty<Boolean> currentMenuLatched = new MenuProperty<Boolean>(false);
         public Boolean CurrentMenuLatched
         {
@@ -275,7 +274,7 @@ namespace Weltezo.Menus
 
         #region CurrentMenuName
 
-        [MenuProperty("CurrentMenu.Name", false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuProperty("CurrentMenu.Name", false, MenuAPIVisibility.Included)]
         protected readonly MenuProperty<String> currentMenuName = new MenuProperty<String>(String.Empty);
         public String CurrentMenuName
         {
@@ -365,7 +364,7 @@ namespace Weltezo.Menus
             if (String.IsNullOrEmpty(newMenuId) || !Library.ContainsKey(newMenuId)) throw new ObvolinMenuException(String.Format("Couldn't find requested menu {0} in stack {1}", newMenuId, Id));
         }
 
-        [MenuAction("Menu.PushOrReloadMenu", typeof(StringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.PushOrReloadMenu", typeof(StringHandler), null, false, MenuAPIVisibility.Included)]
         [MenuDebug(typeof(CallMenuScriptDebugger))]
         public void PushOrReloadMenu(String newMenuId)
         {
@@ -390,7 +389,7 @@ namespace Weltezo.Menus
             });
         }
 
-        [MenuAction("Menu.PushMenu", typeof(StringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.PushMenu", typeof(StringHandler), null, false, MenuAPIVisibility.Included)]
         [MenuDebug(typeof(CallMenuScriptDebugger))]
         public void PushMenu(String newMenuId)
         {
@@ -450,14 +449,14 @@ namespace Weltezo.Menus
             stack.PushOrRaise(menuId);
         }
 
-        [MenuAction("Menu.PushOrRaise", typeof(StringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.PushOrRaise", typeof(StringHandler), null, false, MenuAPIVisibility.Included)]
         [MenuDebug(typeof(CallMenuScriptDebugger))]
         public void PushOrRaise(String menuId)
         {
             PushOrRaise(menuId, String.Empty, false);
         }
 
-        [MenuAction("Menu.PushRaiseOrReload", null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.PushRaiseOrReload", null, false, MenuAPIVisibility.Included)]
         public void PushRaiseOrReload(String menuId, String owner)
         {
             PushOrRaise(menuId, owner, true);
@@ -501,7 +500,7 @@ namespace Weltezo.Menus
             stack.LowerToBottom(menuId);
         }
 
-        [MenuAction("Menu.LowerToBottom", typeof(StringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.LowerToBottom", typeof(StringHandler), null, false, MenuAPIVisibility.Included)]
         [MenuDebug( typeof(CallMenuScriptDebugger))]
         public void LowerToBottom(String menuId)
         {
@@ -549,14 +548,14 @@ namespace Weltezo.Menus
             });
         }
 
-        [MenuAction("Menu.GotoMenu", typeof(StringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.GotoMenu", typeof(StringHandler), null, false, MenuAPIVisibility.Included)]
         [MenuDebug( typeof(CallMenuScriptDebugger))]
         public void GotoMenu(String newMenuId)
         {
             GotoMenu(newMenuId, String.Empty);
         }
 
-        [MenuAction("Menu.SwapMenu", null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.SwapMenu", null, false, MenuAPIVisibility.Included)]
         [MenuDebug(typeof(CallMenuScriptDebugger))]
         public void SwapMenu(String newMenuId, String previousMenuId, String ownerId)
         {
@@ -590,7 +589,7 @@ namespace Weltezo.Menus
             });
         }
 
-        [MenuAction("Menu.NewMainMenu", typeof(StringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.NewMainMenu", typeof(StringHandler), null, false, MenuAPIVisibility.Included)]
         [MenuDebug( typeof(CallMenuScriptDebugger))]
         public void NewMainMenu(String newMenuId)
         {
@@ -618,13 +617,13 @@ namespace Weltezo.Menus
             });
         }
 
-        [MenuAction("Menu.UpOneLevel", typeof(VoidHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.UpOneLevel", typeof(VoidHandler), null, false, MenuAPIVisibility.Included)]
         public void UpOneLevel()
         {
             MoveUpLevels(1);
         }
 
-        [MenuAction("Menu.MoveUpLevels", typeof(IntHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.MoveUpLevels", typeof(IntHandler), null, false, MenuAPIVisibility.Included)]
         public void MoveUpLevels(Int32 number)
         {   
             MoveUpLevels(number, RemovalReason.Normal);
@@ -655,7 +654,7 @@ namespace Weltezo.Menus
         public int MinimumStackLevel { get; set; } = 1;
         public int? MaximumStackLevel { get; set; } = null;
 
-        [MenuAction("Menu.UpRootOrLatched", typeof(VoidHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.UpRootOrLatched", typeof(VoidHandler), null, false, MenuAPIVisibility.Included)]
         public virtual void ReturnToRootOrLatched()
         {
             // The top is captured now, but the walk runs later. If a different menu is on top by
@@ -693,7 +692,7 @@ namespace Weltezo.Menus
             });
         }
 
-        [MenuAction("Menu.ExitRootOrLatched", typeof(VoidHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.ExitRootOrLatched", typeof(VoidHandler), null, false, MenuAPIVisibility.Included)]
         public virtual void ExitRootOrLatched()
         {
             SetPendingMenuChange(() =>
@@ -753,14 +752,14 @@ namespace Weltezo.Menus
             }
         }
 
-        [MenuAction("Menu.Stack.StackContainsMenu", null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.Stack.StackContainsMenu", null, false, MenuAPIVisibility.Included)]
         public Boolean StackContainsMenu(String stackId, String menuId)
         {
             var stack = GetStack(stackId);
             return !String.IsNullOrEmpty(menuId) && stack.Stack.Contains(menuId);
         }
 
-        [MenuAction("Menu.Stack.RemoveMenu", typeof(StringStringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.Stack.RemoveMenu", typeof(StringStringHandler), null, false, MenuAPIVisibility.Included)]
         [MenuDebug( typeof(CallMenuStackScriptDebugger))]
         public void RemoveMenu(String stackId, String menuId)
         {
@@ -795,14 +794,14 @@ namespace Weltezo.Menus
             });
         }
 
-        [MenuAction("Menu.Stack.RemoveByOwner", typeof(StringStringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.Stack.RemoveByOwner", typeof(StringStringHandler), null, false, MenuAPIVisibility.Included)]
         public void RemoveByOwner(String stackId, String ownerId)
         {
             var stack = GetStack(stackId);
             stack.RemoveByOwner(ownerId);
         }
 
-        [MenuAction("Menu.RemoveByOwner", typeof(StringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.RemoveByOwner", typeof(StringHandler), null, false, MenuAPIVisibility.Included)]
         public void RemoveByOwner(String ownerId)
         {
             // The lock makes each Remove queue its change, so the stack is not modified while this
@@ -1204,13 +1203,13 @@ namespace Weltezo.Menus
 
         #region CurrentMenu
 
-        [MenuAction("Menu.RefreshMenu", typeof(VoidHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.RefreshMenu", typeof(VoidHandler), null, false, MenuAPIVisibility.Included)]
         public void RefreshCurrentMenu()
         {
             UpdateCurrentMenu(true, false);
         }
 
-        [MenuAction("Menu.RefreshMenuItems", typeof(VoidHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.RefreshMenuItems", typeof(VoidHandler), null, false, MenuAPIVisibility.Included)]
         public void RefreshCurrentMenuItems()
         {
             SetPendingMenuChange(() =>
@@ -1754,7 +1753,7 @@ namespace Weltezo.Menus
             }
         }
 
-        [MenuAction("Menu.HighlightClear", typeof(VoidHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.HighlightClear", typeof(VoidHandler), null, false, MenuAPIVisibility.Included)]
         public void ClearHighlight()
         {
             foreach (MenuItem item in CurrentMenu.Items)
@@ -1763,13 +1762,13 @@ namespace Weltezo.Menus
             }
         }
 
-        [MenuAction("Menu.ClearCurrentMenuFilterText", typeof(VoidHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.ClearCurrentMenuFilterText", typeof(VoidHandler), null, false, MenuAPIVisibility.Included)]
         public void ClearMenuFilterText()
         {
             ClearMenuFilterText(CurrentMenu);
         }
 
-        [MenuAction("Menu.ClearMenuFilterText", typeof(StringHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.ClearMenuFilterText", typeof(StringHandler), null, false, MenuAPIVisibility.Included)]
         [MenuDebug( typeof(CallMenuScriptDebugger))]
         public void ClearMenuFilterText(String menuId)
         {
@@ -1785,7 +1784,7 @@ namespace Weltezo.Menus
             }
         }
 
-        [MenuAction("Menu.HasSingleItem", typeof(TestHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.HasSingleItem", typeof(TestHandler), null, false, MenuAPIVisibility.Included)]
         public Boolean MenuHasSingleItem()
         {
             return CurrentMenu.Items.Count == 1;
@@ -1793,7 +1792,7 @@ namespace Weltezo.Menus
 
         delegate int GetIntHandler();
 
-        [MenuAction("Menu.GetItemCount", typeof(GetIntHandler), null, false, Menus.Debugger.MenuAPIVisibility.Included)]
+        [MenuAction("Menu.GetItemCount", typeof(GetIntHandler), null, false, MenuAPIVisibility.Included)]
         public int GetItemCount()
         {
             // Returns 0 when no menu is shown or it has no visible item list.

@@ -210,6 +210,14 @@ namespace Weltezo.Menus
             }
         }
 
+        /// <summary>
+        /// Registers actions whose attributes give their full ids (no root namespace).
+        /// </summary>
+        public List<string> RegisterActions(object actionProvider)
+        {
+            return RegisterActions(actionProvider, null);
+        }
+
         public List<string> RegisterActions(object actionProvider, string rootNamespace)
         {
             return RegisterActions(actionProvider.GetType(), actionProvider, rootNamespace);

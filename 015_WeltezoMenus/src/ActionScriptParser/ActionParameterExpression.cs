@@ -1,4 +1,3 @@
-using Weltezo.ExceptionHandling;
 using Weltezo.Menus.Converters;
 using Weltezo.Menus.Property;
 using System;

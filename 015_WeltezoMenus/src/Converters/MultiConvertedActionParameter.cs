@@ -1,4 +1,3 @@
-using Weltezo.ExceptionHandling;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,4 +1,3 @@
-using Weltezo.ExceptionHandling;
 using Weltezo.Menus.Property;
 using System;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.Schema;
-using Weltezo.Menus.API;
 using Weltezo.Menus.ActionScriptParser;
 using Weltezo.Menus.Language;
 

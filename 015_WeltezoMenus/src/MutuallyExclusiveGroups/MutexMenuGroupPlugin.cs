@@ -1,6 +1,5 @@
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.XmlParsing;
 
 using System;
 using System.Collections.Generic;

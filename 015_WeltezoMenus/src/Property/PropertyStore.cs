@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using Weltezo.Menus.Converters;
 using System.Reflection;
 using System.Collections;
-using Weltezo.Menus.Generics;
 using System.Xml;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using Weltezo.Menus.Language;
-using Weltezo.Utilities;
 using System.Linq;
 using System.Xml.XPath;
-using Weltezo.ExceptionHandling;
 using System.Linq.Expressions;
 
 namespace Weltezo.Menus.Property

@@ -1,4 +1,3 @@
-using Weltezo.Menus.ApplicationConfiguration;
 
 using System.Reflection;
 

@@ -1,4 +1,3 @@
-using Weltezo.ExceptionHandling;
 using Weltezo.Menus.Debugger.Issues;
 using System.Collections.Generic;
 using System.Reflection;

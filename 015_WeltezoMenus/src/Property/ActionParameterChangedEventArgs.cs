@@ -1,0 +1,32 @@
+using System;
+
+namespace Weltezo.Menus.Property
+{
+    /// <summary>
+    /// Raised through <see cref="ActionParameter.ValueChanged"/>: the parameter, its old and new value, and who changed it.
+    /// </summary>
+    public class ActionParameterChangedEventArgs : EventArgs
+    {
+        public ActionParameterChangedEventArgs(ActionParameter parameter, object oldValue, MenuPropertyAuthorCredentials author)
+        {
+            Parameter = parameter;
+            OldValue = oldValue;
+            Author = author;
+            // The new value is taken when the event is raised, so later changes do not alter it.
+            NewValue = parameter == null ? null : parameter.Value;
+        }
+
+        public ActionParameter Parameter { get; private set; }
+
+        public string PropertyId
+        {
+            get { return Parameter == null ? null : Parameter.Id; }
+        }
+
+        public object OldValue { get; private set; }
+
+        public object NewValue { get; private set; }
+
+        public MenuPropertyAuthorCredentials Author { get; private set; }
+    }
+}

@@ -1,0 +1,128 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace Weltezo.Menus.TextInput
+{
+    /// <summary>
+    /// The state of a text box driven from the console: its text, cursor and selection, and
+    /// whether the next typing replaces the whole text. Typed characters must match the mask (a
+    /// regular expression for one character) when one is set.
+    /// </summary>
+    public class BaseTextInputInformation : IDisposable
+    {
+        private string text = string.Empty;
+        private bool pendingReplace;
+        private readonly bool revertToReplace;
+
+        public BaseTextInputInformation(string mask, bool replaceExisting, bool revertToReplace)
+        {
+            MaskRegex = string.IsNullOrEmpty(mask) ? null : new Regex(mask);
+            pendingReplace = replaceExisting;
+            this.revertToReplace = revertToReplace;
+        }
+
+        public event EventHandler Updated;
+
+        public Regex MaskRegex { get; private set; }
+
+        public virtual string Text
+        {
+            get { return text; }
+            set { text = value ?? string.Empty; }
+        }
+
+        public int CursorPos { get; set; }
+
+        public int SelectionLength { get; set; }
+
+        /// <summary>
+        /// The next typing replaces the whole text, which shows as selected.
+        /// </summary>
+        public virtual bool PendingReplace
+        {
+            get { return pendingReplace; }
+            set
+            {
+                pendingReplace = value;
+                UpdateSelectionLength();
+                OnUpdated();
+            }
+        }
+
+        protected void UpdateSelectionLength()
+        {
+            var length = Text.Length;
+            if (pendingReplace)
+            {
+                CursorPos = 0;
+                SelectionLength = length;
+            }
+            else
+            {
+                CursorPos = Math.Min(CursorPos, length);
+                SelectionLength = Math.Min(SelectionLength, length - CursorPos);
+            }
+        }
+
+        protected void OnUpdated()
+        {
+            Updated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Types <paramref name="insertText"/> at the cursor, over the selection; characters the mask refuses are dropped.
+        /// </summary>
+        public virtual void InsertText(string insertText)
+        {
+            var accepted = new string(insertText.Where(c => MaskRegex == null || MaskRegex.IsMatch(c.ToString())).ToArray());
+            var current = pendingReplace ? string.Empty : Text;
+            var start = pendingReplace ? 0 : CursorPos;
+            var removed = pendingReplace ? 0 : SelectionLength;
+            pendingReplace = false;
+            Text = current.Substring(0, start) + accepted + current.Substring(start + removed);
+            CursorPos = start + accepted.Length;
+            SelectionLength = 0;
+            OnUpdated();
+        }
+
+        /// <summary>
+        /// Deletes the selection, or the character left of the cursor.
+        /// </summary>
+        public virtual void DeleteLeft()
+        {
+            var current = pendingReplace ? string.Empty : Text;
+            pendingReplace = false;
+            if (SelectionLength > 0)
+            {
+                current = current.Remove(CursorPos, SelectionLength);
+            }
+            else if (CursorPos > 0)
+            {
+                current = current.Remove(--CursorPos, 1);
+            }
+            Text = current;
+            SelectionLength = 0;
+            CursorPos = Math.Min(CursorPos, Text.Length);
+            OnUpdated();
+        }
+
+        public virtual void Clear()
+        {
+            Text = string.Empty;
+            CursorPos = 0;
+            SelectionLength = 0;
+            pendingReplace = revertToReplace;
+            OnUpdated();
+        }
+
+        public virtual void WireUpEvents()
+        { }
+
+        public virtual void UnWireEvents()
+        { }
+
+        public virtual void Dispose()
+        { }
+    }
+}
