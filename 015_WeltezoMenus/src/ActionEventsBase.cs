@@ -12,7 +12,7 @@ namespace Weltezo.Menus
     /// </summary>
     public abstract class ActionEventsBase : IActionEvents, IPersistMenu, IDisposable
     {
-        private readonly List<MenuEvent> events = new List<MenuEvent>();
+        protected readonly List<MenuEvent> events = new List<MenuEvent>();
 
         public string Id { get; set; }
 
@@ -22,6 +22,21 @@ namespace Weltezo.Menus
         }
 
         public bool IsDisposed { get; private set; }
+
+        public void AddEvent(MenuEvent menuEvent)
+        {
+            events.Add(menuEvent);
+        }
+
+        public void AddEvents(IEnumerable<MenuEvent> menuEvents)
+        {
+            events.AddRange(menuEvents);
+        }
+
+        public void ClearEvents()
+        {
+            events.Clear();
+        }
 
         public virtual void LoadXml(XmlNode node, MenuLanguage language)
         {

@@ -142,6 +142,14 @@ namespace Weltezo.Menus
             return newValue;
         }
 
+        /// <summary>
+        /// Sets the value back to <see cref="DefaultValue"/>.
+        /// </summary>
+        public void Reset()
+        {
+            SetValue(DefaultValue, MenuPropertyAuthorCredentials.Empty, false);
+        }
+
         public void SetClippingFromType(ClippingType type)
         {
             clipping = type;

@@ -27,7 +27,7 @@ namespace Weltezo.Menus
                                 /// compare equal and converting 1 to a string gives only one of the
                                 /// names. Values 11 to 15 are each distinct.
                                 /// </summary>
-                                OnOff = 11, Previous = 12, Next = 13, Alert = 14, Collapsed = 15 };
+                                OnOff = 11, Previous = 12, Next = 13, Alert = 14, Collapsed = 15, RadioButton = 16, RadioList = 17 };
 
     /// <summary>
     /// Indicates a flag being sent to or from Menu components in a IEnumerable(int> context.
@@ -674,7 +674,7 @@ namespace Weltezo.Menus
     /// <summary>
     /// Specifies the originating source of user actions from the connected hardware interface.
     /// </summary>
-    public enum InputSources { None, Panel, Keyboard, Menu, Preview, Stimulus }
+    public enum InputSources { None, Panel, Keyboard, Menu, Preview, Stimulus, PreviewRange }
 
     /// <summary>
     /// Integer index and boolean flag values.
@@ -874,6 +874,8 @@ namespace Weltezo.Menus
         /// A custom event message.
         /// </summary>
         User = 20,
+
+        OnFaderChange = 21,
     }
 
     /// <summary>

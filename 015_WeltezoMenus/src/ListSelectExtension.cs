@@ -258,7 +258,7 @@ namespace Weltezo.Menus
                                     }
                                 }
                             };
-                            Menu.AddMenuItem(item);
+                            Menu.AddMenuItem(item, Menu.Groups, false);
                         }
                     }
                 }

@@ -12,7 +12,7 @@ namespace Weltezo.Menus
     {
         public string HandledExceptionName { get; private set; }
 
-        public MenuAction Action { get; private set; }
+        public MenuEvent Action { get; private set; }
 
         public void LoadXml(XmlNode node, MenuTypeChecker typeValidator, MenuLibrary library)
         {
@@ -21,7 +21,7 @@ namespace Weltezo.Menus
             {
                 throw new ObvolinMenuException("An error handler needs the type of the exception it handles.");
             }
-            Action = new MenuAction(library);
+            Action = new MenuEvent(library);
             Action.LoadXml(node, null);
         }
     }

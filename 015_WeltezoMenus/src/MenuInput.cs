@@ -84,6 +84,11 @@ namespace Weltezo.Menus
 
         bool rangeSelectEnabled;
 
+        /// <summary>
+        /// Whether this input hides the same input of inherited menus (the <c>override</c> attribute).
+        /// </summary>
+        public OverrideInput Overrides { get; set; }
+
         public bool RangeSelectEnabled {
             // The current page can force this to true. The stored flag is only the fallback, so
             // after setting false this can still read true.
@@ -120,6 +125,9 @@ namespace Weltezo.Menus
                     SetStaticEventParameter("id", Id);
                 }
                 
+                if (node.Attributes.GetNamedItem("override") != null)
+                    Overrides = (OverrideInput)Enum.Parse(typeof(OverrideInput), node.Attributes.GetNamedItem("override").Value);
+
                 if (node.Attributes.GetNamedItem("rangeSelect") != null)
                     RangeSelectEnabled = bool.Parse( node.Attributes.GetNamedItem("rangeSelect").Value );
 

@@ -257,11 +257,11 @@ namespace Weltezo.Menus
                             {
                                 if (methodInfo.ReturnType == typeof(void))
                                 {
-                                    delegateType = Expression.GetActionType(methodInfo.GetParameters().Select(p => p.ParameterType).ToArray());
+                                    delegateType = System.Linq.Expressions.Expression.GetActionType(methodInfo.GetParameters().Select(p => p.ParameterType).ToArray());
                                 }
                                 else
                                 {
-                                    delegateType = Expression.GetFuncType(methodInfo.GetParameters().Select(p => p.ParameterType).Concat(new Type[] { methodInfo.ReturnType }).ToArray());
+                                    delegateType = System.Linq.Expressions.Expression.GetFuncType(methodInfo.GetParameters().Select(p => p.ParameterType).Concat(new Type[] { methodInfo.ReturnType }).ToArray());
                                 }
                             }
 
@@ -697,10 +697,10 @@ namespace Weltezo.Menus
 
                             if (action.Breakpoint)
                             {
-                                Debugger.Break();
+                                System.Diagnostics.Debugger.Break();
                             }
 
-                            result = action.CompiledScript.Execute(new ExecutionContext()
+                            result = action.CompiledScript.Execute(new ActionScriptParser.ExecutionContext()
                             {
                                 StrictMode = strictMode,
                                 ContextSource = action,

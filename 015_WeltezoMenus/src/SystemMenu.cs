@@ -94,3 +94,14 @@ namespace Weltezo.Menus
         }
     }
 }
+
+namespace Weltezo.Menus
+{
+    public class MenuFactory : IMenuFactory
+    {
+        public IMenu New(string id, MenuLibrary parentLibrary, PluginManager pluginManager)
+        {
+            return new Menu(id, parentLibrary, pluginManager);
+        }
+    }
+}

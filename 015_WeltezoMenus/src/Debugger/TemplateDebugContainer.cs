@@ -23,7 +23,7 @@ namespace Weltezo.Menus.Debugger
                 {
                     MenuDebugger.ReportError(
                         new Issues.MenuDebugError(
-                            new Issues.MenuDebugMessage(Item.Id), 
+                            new Issues.MenuDebugMessage(Item.Id, 0), 
                             string.Format("You can not use local menu variables in a template.\n{0}", Item.Id)));
                 }
             }

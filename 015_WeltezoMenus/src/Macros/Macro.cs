@@ -179,9 +179,9 @@ namespace Weltezo.Menus.Macros
                             // also refuses to record OnPreviewRangeSelect, so this covers steps
                             // that reached the macro by other means.
                             if (step.HasScript && step.FunctionId == "Menu.InjectInput" &&
-                                step.CompiledScript.Arguments.Count > 0 &&
-                                step.CompiledScript.Arguments[0] is ActionScriptParser.LitteralExpression &&
-                                (((ActionScriptParser.LitteralExpression)step.CompiledScript.Arguments[0]).Value as String) == "OnPreviewRangeSelect")
+                                ((ActionScriptParser.ActionScriptFunctionExpression)step.CompiledScript).Arguments.Count > 0 &&
+                                ((ActionScriptParser.ActionScriptFunctionExpression)step.CompiledScript).Arguments[0] is ActionScriptParser.LitteralExpression &&
+                                (((ActionScriptParser.LitteralExpression)((ActionScriptParser.ActionScriptFunctionExpression)step.CompiledScript).Arguments[0]).Value as String) == "OnPreviewRangeSelect")
                             {
                                 continue;
                             }

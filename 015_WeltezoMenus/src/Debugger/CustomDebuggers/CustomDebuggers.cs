@@ -159,7 +159,7 @@ namespace Weltezo.Menus.Debugger.CustomDebuggers
                     // subtype of the property's type passes.
                     if (v != null && pv != null && !pv.GetType().IsAssignableFrom(v.GetType()))
                     {
-                        this.MenuDebugger.ReportError(new MenuDebugError(message, string.Format("Unable set the property '{0}' with value of type '{1}' and value '{2}'. Consider using a property converter to convert to the correct type.", prop.Value.ToString(), v.GetType().Name, v)));
+                        MenuDebugger.ReportError(new MenuDebugError(message, string.Format("Unable set the property '{0}' with value of type '{1}' and value '{2}'. Consider using a property converter to convert to the correct type.", prop.Value.ToString(), v.GetType().Name, v)));
                     }
                 }
             }

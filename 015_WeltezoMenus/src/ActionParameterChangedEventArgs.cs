@@ -1,6 +1,7 @@
 using System;
+using Weltezo.Menus.Property;
 
-namespace Weltezo.Menus.Property
+namespace Weltezo.Menus
 {
     /// <summary>
     /// Raised through <see cref="ActionParameter.ValueChanged"/>: the parameter, its old and new value, and who changed it.
