@@ -134,6 +134,11 @@ namespace Weltezo.Menus
             return ProviderBase.Executor.PropertyExists(id);
         }
 
+        public ActionParameter GetProperty(string id)
+        {
+            return ProviderBase.Executor.GetProperty(id);
+        }
+
         public ActionParameter GetProperty(MenuPropertyLink link)
         {
             return ProviderBase.Executor.GetProperty(link);
