@@ -14,7 +14,16 @@ namespace Weltezo.Menus
             : base(id, parentLibrary, pluginManager)
         { }
 
+        /// <summary>
+        /// The stack a main menu opens on (the <c>stack</c> attribute).
+        /// </summary>
         public string StackId { get; set; }
+
+        public override void LoadXml(XmlNode node, MenuLanguage language)
+        {
+            StackId = node.SelectSingleNode("@stack")?.Value ?? StackId;
+            base.LoadXml(node, language);
+        }
     }
 
     /// <summary>
