@@ -6,6 +6,7 @@ using Weltezo.Menus;
 using Weltezo.Menus.ActionScriptParser;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Providers;
+using Weltezo.Menus.Triggers;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -23,6 +24,11 @@ namespace Weltezo.Tests
 
             [MenuAction("Apply")]
             public void Apply(int value) => Received.Add(value);
+
+            public readonly List<ActionParameterChangedEventArgs> Changes = new List<ActionParameterChangedEventArgs>();
+
+            [MenuPropertyChanged("Level")]
+            private void LevelChanged(object sender, ActionParameterChangedEventArgs e) => Changes.Add(e);
         }
 
         private static MenuManager Load(string menus)
@@ -50,6 +56,111 @@ namespace Weltezo.Tests
                 manager.Executor.FlushWorkQueue(System.TimeSpan.FromSeconds(5));
                 Assert.Equal(new[] { 41 }, target.Received);
             }
+        }
+    
+        [Fact]
+        public void PropertySetThroughExecutorIsReadBackAndReportsOldValueAndAuthor()
+        {
+            var executor = new ScriptExecutor();
+            var target = new LevelProvider();
+            executor.RegisterProperties(target, "Test");
+
+            executor.SetProperty("Test.Level", 30, MenuPropertyAuthorCredentials.User);
+            executor.SetProperty("Test.Level", 30, MenuPropertyAuthorCredentials.User);
+
+            Assert.Equal(30, executor.GetProperty("Test.Level").Value);
+            var change = Assert.Single(target.Changes);
+            Assert.Equal(20, change.OldValue);
+            Assert.Equal(30, change.NewValue);
+            Assert.Equal(MenuPropertyAuthorCredentials.User, change.Author);
+            Assert.Throws<ObvolinPropertyException>(() => executor.SetProperty("Test.Missing", 1, MenuPropertyAuthorCredentials.User));
+        }
+
+        private class RecordingAction : ITriggerAction
+        {
+            public static readonly List<ActionParameter[]> Runs = new List<ActionParameter[]>();
+            public void Run(params ActionParameter[] actionVariables) => Runs.Add(actionVariables);
+            public string TypeId => "record";
+            public void Save(System.Xml.XmlWriter writer) { }
+            public string Description { get; set; }
+        }
+
+        private class RecordingFactory : ITriggerActionFactory
+        {
+            public ITriggerAction CreateInstance(System.Xml.XPath.XPathNavigator node) => new RecordingAction();
+        }
+
+        private class LevelStimulus : Stimulus
+        {
+            public int Level;
+            public override IEnumerable<string> Keys => new[] { "Fader1" };
+            public override string ClassName => "Fader";
+            public override string Group => null;
+            public override int Index => 1;
+        }
+
+        private class LevelAdaptor : ITriggerStimulusAdaptor
+        {
+            public TriggerEventArgs GetData(Stimulus stimulus) => new TriggerEventArgs { RawLevel = ((LevelStimulus)stimulus).Level, Level = ((LevelStimulus)stimulus).Level / 255f };
+            public void Arm(string key, ITriggerAction action) { }
+            public void Disarm(string key) { }
+            public string TypeId => "level";
+            public void Save(System.Xml.XmlWriter writer) { }
+            public void Load(System.Xml.XPath.XPathNavigator node) { }
+        }
+
+        static MenusTests()
+        {
+            Trigger.RegisterActionType("record", new RecordingFactory());
+            Trigger.RegisterAdaptorType(new LevelAdaptor());
+        }
+
+        [Fact]
+        public void TriggerMappingFiresItsActionOnlyAtOrAboveThreshold()
+        {
+            var mapping = new TriggerMapping();
+            var xml = "<triggerMapping id='1' enabled='true'><actionTrigger key='Fader1'><action type='record'/>" +
+                "<adaptor type='level'/><threshold value='100'/></actionTrigger></triggerMapping>";
+            var navigator = new System.Xml.XPath.XPathDocument(new StringReader(xml)).CreateNavigator();
+            navigator.MoveToFirstChild();
+            mapping.Load(navigator);
+            RecordingAction.Runs.Clear();
+
+            mapping.Fire(new LevelStimulus { Level = 50 });
+            mapping.Fire(new LevelStimulus { Level = 255 });
+
+            var run = Assert.Single(RecordingAction.Runs);
+            Assert.Equal(1f, run.Single(p => p.Id == "level").Value);
+        }
+
+        [Theory]
+        [InlineData("10 - 3 - 2 * 2", 3)]
+        [InlineData("(1 + 2) * 3", 9)]
+        [InlineData("!(1 > 2) && 2 >= 2", true)]
+        [InlineData("1 == 2 || 1.5 < 2", true)]
+        [InlineData("\"a\"\"b\"", "a\"b")]
+        [InlineData("{ if (Test.Level > 10) { 1; } else { 2; } }", 1)]
+        public void ScriptExpressionsFollowPrecedenceAndLeftToRightOrder(string script, object expected)
+        {
+            var executor = new ScriptExecutor();
+            executor.RegisterProperties(new LevelProvider(), "Test");
+            Assert.Equal(expected, executor.Run(new MenuEvent { Script = script }));
+        }
+
+        [Theory]
+        [InlineData("Test.Apply(1", "CLOSEBRACKET")]
+        [InlineData("1 + 2; 3", "EOF")]
+        [InlineData("{ Test.Apply(1) }", "SEMICOLON")]
+        public void BadScriptFailsToCompileNamingTheExpectedToken(string script, string expected)
+        {
+            var e = Assert.Throws<ObvolinActionScriptException>(() => new MenuEvent { Script = script });
+            Assert.Contains("Expected " + expected, e.Message);
+        }
+
+        [Fact]
+        public void CallingAnUnregisteredActionThrows()
+        {
+            Assert.Throws<ObvolinActionScriptNotFoundException>(() => new ScriptExecutor().Run(new MenuEvent { Script = "Nobody.Home(1)" }));
         }
     }
 }
