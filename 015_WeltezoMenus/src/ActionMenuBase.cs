@@ -114,7 +114,7 @@ namespace Weltezo.Menus
         /// </summary>
         internal virtual void SetStaticEventParameter(string parameterName, object value)
         {
-            foreach (var menuEvent in Events)
+            foreach (var menuEvent in events)
             {
                 menuEvent.SetStaticParameter(parameterName, value);
             }

@@ -13,7 +13,7 @@ namespace Weltezo.Menus
     /// <summary>
     /// A named value of the menu system: a property in a <see cref="PropertyStore"/>, an argument to
     /// a script or an event parameter. Setting a different value raises <see cref="ValueChanged"/>
-    /// with <see cref="ActionParameterChangedEventArgs"/>; a value that itself notifies changes
+    /// with <see cref="ActionParameterChangedEventArgs"/>; a value set that itself notifies changes
     /// (<see cref="IChangeNotify"/>) passes its changes on.
     /// </summary>
     public class ActionParameter : IChangeNotify
@@ -28,10 +28,6 @@ namespace Weltezo.Menus
         {
             Id = id;
             this.value = value;
-            if (value is IChangeNotify)
-            {
-                ((IChangeNotify)value).ValueChanged += OnChildValueChanged;
-            }
         }
 
         public ActionParameter(string id, object defaultValue, object value)

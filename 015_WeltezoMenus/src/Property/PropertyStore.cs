@@ -858,7 +858,7 @@ namespace Weltezo.Menus.Property
             }
             catch (ArgumentException e)
             {
-                throw new ObvolinPropertyException("Attempt to register a converter with an Id that is already registered: " + converter.Id, e);
+                throw new ObvolinPropertyException("Attempt to register a converter with an Id that is already registered: " + id, e);
             }
         }
 

@@ -61,11 +61,24 @@ namespace Weltezo.Menus.Providers
             return ids;
         }
 
+        public void RegisterProperty(string id)
+        {
+            Executor.RegisterProperty(id);
+            registeredProperties.Add(id);
+        }
+
         public ActionParameter RegisterProperty(string id, object defaultValue)
         {
             var property = Executor.RegisterProperty(id, defaultValue);
             registeredProperties.Add(id);
             return property;
+        }
+
+        public ActionScript RegisterAction(string id, Delegate callback, string description = null)
+        {
+            var script = Executor.RegisterAction(id, callback, description);
+            registeredActions.Add(id);
+            return script;
         }
 
         public bool TryRegisterAction(string id, Delegate callback, string description)
@@ -76,6 +89,11 @@ namespace Weltezo.Menus.Providers
                 return true;
             }
             return false;
+        }
+
+        public void RegisterEvent(string name)
+        {
+            Executor.RegisterEvent(name);
         }
 
         public bool TryRegisterEvent(string name)
@@ -91,6 +109,14 @@ namespace Weltezo.Menus.Providers
         public void BeginFireEvent(string name, params ActionParameter[] parameters)
         {
             Executor.BeginFireEvent(name, parameters);
+        }
+
+        /// <summary>
+        /// Tells the listeners of <paramref name="id"/> that its value changed inside.
+        /// </summary>
+        public void FirePropertyChangedEvents(string id)
+        {
+            Executor.FirePropertyChangedEvents(id, null);
         }
 
         public bool PropertyExists(string id)
