@@ -14,7 +14,8 @@ namespace Weltezo.Menus
     /// A named value of the menu system: a property in a <see cref="PropertyStore"/>, an argument to
     /// a script or an event parameter. Setting a different value raises <see cref="ValueChanged"/>
     /// with <see cref="ActionParameterChangedEventArgs"/>; a value set that itself notifies changes
-    /// (<see cref="IChangeNotify"/>) passes its changes on.
+    /// (<see cref="IChangeNotify"/>) passes its changes on. A <see cref="PropertyDelta"/> set is added to
+    /// the current value.
     /// </summary>
     public class ActionParameter : IChangeNotify
     {
@@ -74,6 +75,10 @@ namespace Weltezo.Menus
         /// </summary>
         public virtual bool SetValue(object newValue, MenuPropertyAuthorCredentials author, bool forceChanged = false)
         {
+            if (newValue is PropertyDelta delta)
+            {
+                newValue = value == null ? delta.Delta : (dynamic)value + (dynamic)delta.Delta;
+            }
             newValue = CoerceValue(newValue);
             var oldValue = value;
             if (!forceChanged && !ForceChange() && Equals(oldValue, newValue))

@@ -735,6 +735,10 @@ namespace Weltezo.Menus
         /// Raise exceptions if a {Group} definition should contain a 'namespace' property on the group_index, none allowed.
         /// </summary>
         IgnoreEmptyNamespace = 0x0,
+
+        None = 0x0,
+
+        Never = 0x1,
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ namespace Weltezo.Tests
         }
     
         [Fact]
-        public void PropertySetThroughExecutorIsReadBackAndReportsOldValueAndAuthor()
+        public void PropertySetThroughExecutorIsReadBackAndReportsChanges()
         {
             var executor = new ScriptExecutor();
             var target = new LevelProvider();
@@ -74,6 +74,9 @@ namespace Weltezo.Tests
             Assert.Equal(30, change.NewValue);
             Assert.Equal(MenuPropertyAuthorCredentials.User, change.Author);
             Assert.Throws<ObvolinPropertyException>(() => executor.SetProperty("Test.Missing", 1, MenuPropertyAuthorCredentials.User));
+
+            executor.SetProperty("Test.Level", new PropertyDelta(-5), MenuPropertyAuthorCredentials.Owner);
+            Assert.Equal(25, target.Changes[1].NewValue);
         }
 
         private class RecordingAction : ITriggerAction
