@@ -56,5 +56,6 @@ namespace Weltezo.Menus.ActionScriptParser
         BOOLEAN,
         RELATIONAL,
         WHITESPACE,
+        NUMBER,
     }
 }

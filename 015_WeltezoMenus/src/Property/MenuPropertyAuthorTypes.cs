@@ -41,6 +41,11 @@ namespace Weltezo.Menus.Property
         /// <summary>
         /// Used when performing undo operations.
         /// </summary>
-        Undo = 6
+        Undo = 6,
+
+        // The other authors the controllers and screens name.
+        Animation, Controller, Default, Device, DistributedSyncFromLoad, External, File, General, LocalProgrammer,
+        MenuPropertyChanged, MenuSystem, NewHandle, Normal, Persistence, Processing, Programmer, RemoteAuthor, Script,
+        StringUpdate, Synchronisation, TextInput, Titan, ViewModel, Workspace
     }
 }
