@@ -53,10 +53,10 @@ namespace Weltezo.Menus
         /// </summary>
         public bool IsStatic { get; set; }
 
-        public bool IsString
-        {
-            get { return GetValueType() == typeof(string); }
-        }
+        /// <summary>
+        /// The value is literal text, not the id of a property.
+        /// </summary>
+        public bool IsString { get; set; }
 
         public virtual object Value
         {
