@@ -210,6 +210,14 @@ namespace Weltezo.Menus
             }
         }
 
+        /// <summary>
+        /// Registers actions whose attributes give their full ids (no root namespace).
+        /// </summary>
+        public List<string> RegisterActions(object actionProvider)
+        {
+            return RegisterActions(actionProvider, null);
+        }
+
         public List<string> RegisterActions(object actionProvider, string rootNamespace)
         {
             return RegisterActions(actionProvider.GetType(), actionProvider, rootNamespace);
@@ -249,11 +257,11 @@ namespace Weltezo.Menus
                             {
                                 if (methodInfo.ReturnType == typeof(void))
                                 {
-                                    delegateType = Expression.GetActionType(methodInfo.GetParameters().Select(p => p.ParameterType).ToArray());
+                                    delegateType = System.Linq.Expressions.Expression.GetActionType(methodInfo.GetParameters().Select(p => p.ParameterType).ToArray());
                                 }
                                 else
                                 {
-                                    delegateType = Expression.GetFuncType(methodInfo.GetParameters().Select(p => p.ParameterType).Concat(new Type[] { methodInfo.ReturnType }).ToArray());
+                                    delegateType = System.Linq.Expressions.Expression.GetFuncType(methodInfo.GetParameters().Select(p => p.ParameterType).Concat(new Type[] { methodInfo.ReturnType }).ToArray());
                                 }
                             }
 
@@ -689,10 +697,10 @@ namespace Weltezo.Menus
 
                             if (action.Breakpoint)
                             {
-                                Debugger.Break();
+                                System.Diagnostics.Debugger.Break();
                             }
 
-                            result = action.CompiledScript.Execute(new ExecutionContext()
+                            result = action.CompiledScript.Execute(new ActionScriptParser.ExecutionContext()
                             {
                                 StrictMode = strictMode,
                                 ContextSource = action,
