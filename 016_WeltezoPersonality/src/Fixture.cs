@@ -190,7 +190,6 @@ namespace Weltezo.Personality
         [DisplayName("Display Name")]
         [Description("Display name of this fixture. Maximum length of 10 characters.")]
         [Browsable(true)]
-        [Editor(typeof(Editors.CharcterLength), typeof(System.Drawing.Design.UITypeEditor))]
         public string ShortName
         {
             get
@@ -899,7 +898,7 @@ namespace Weltezo.Personality
                     }
                 }
 
-                var wheel = WheelConverter.D4WheelIndex(attribute.Page, attribute.Bank, attribute.Wheel);
+                var wheel = ModeAttribute.BuildWheelIndex(attribute.Page, attribute.Bank, attribute.Wheel);
                 xml.WriteAttributeString("Wheel", wheel.ToString());
 
                 xml.WriteEndElement();

@@ -484,7 +484,6 @@ namespace Weltezo.Personality
 
         [Category("Effects")]
         [Browsable(true)]
-        [Editor(typeof(ColourEditer), typeof(UITypeEditor))]
         [MergableProperty(true)]  
         public virtual String Colour
         {

@@ -80,7 +80,11 @@ namespace Weltezo.Personality
 		/// Customized range mapping to overcome differences
 		/// </summary>
 		[Description("Custom Range")]
-		CustomRange	
+		CustomRange,
+		/// <summary>
+		/// Nothing is displayed for the function, and it has no value to locate at
+		/// </summary>
+		Blank
 	}
 	
 }

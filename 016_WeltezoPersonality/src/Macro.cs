@@ -120,7 +120,7 @@ namespace Weltezo.Personality
 				MacroStep1.Code = ((Attribute)function.Parent).Id+ ":" + function.Id;
 				// Only non-simple displays carry a value, which is RangeEnd truncated to int.
 				// Example: 75.9 gives ":75".
-				if(function.Display.Type != FunctionDisplayType.Simple)
+				if(function.Display.Type != DisplayTextFormat.TextOnly)
 				{
 					MacroStep1.Code += string.Format(":{0}", (int)function.RangeEnd);
 				}

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using Weltezo.Personality.Converters;
-using Weltezo.Personality.Editors;
 
 namespace Weltezo.Personality
 {
@@ -124,7 +123,6 @@ namespace Weltezo.Personality
 		[Category("References")]
 		[DisplayName("Classic Pearl Reference")]
 		[Description("Links the mode to equivalent R20 personality. This should match the device name within the R20 personality and is a maximum of 11 characters long with no spaces. This reference is also used by Visualiser.")]
-		[Editor(typeof(CharcterLength), typeof(System.Drawing.Design.UITypeEditor))]
 		public string PearlRef
 		{
 			get { return pearlRef; }
@@ -153,7 +151,6 @@ namespace Weltezo.Personality
 		[Category("References")]
 		[DisplayName("Diamond 2/3 Reference")]
 		[Description("Links the mode to equivalent D2 personality. This should match the device name within the D2 personality and is a maximum of 11 characters long.")]
-		[Editor(typeof(CharcterLength), typeof(System.Drawing.Design.UITypeEditor))]
 		public string DiamondRef
 		{
 			get { return diamondRef; }

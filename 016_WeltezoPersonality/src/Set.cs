@@ -294,7 +294,7 @@ namespace Weltezo.Personality
 			if (correctLevel)
 			{
 				// Step functions take no level, so the level is cleared to the -1 "none" marker.
-				if (function.Display.Type == AttributeDisplayType.Step)
+				if (function.Display.Type == DisplayTextFormat.TextOnly)
 				{
 					this.Level = -1;
 				}

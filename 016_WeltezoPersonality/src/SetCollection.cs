@@ -92,14 +92,14 @@ namespace Weltezo.Personality
 			newSetting.AttributeId = ((Attribute)ExistingFunction.Parent).Id;
             newSetting.FunctionId = ExistingFunction.Id;
             // A level of -1 or lower asks for a default level; Step functions never take a level.
-            if (level > -1 && ExistingFunction.Display.Type != Weltezo.Personality.AttributeDisplayType.Step)
+            if (level > -1 && ExistingFunction.Display.Type != DisplayTextFormat.TextOnly)
             {
                 //We Have a custom level, Set it!
                 newSetting.Level = level;
             }
             else
             {
-                if (ExistingFunction.Display.Type == Weltezo.Personality.AttributeDisplayType.Step)
+                if (ExistingFunction.Display.Type == DisplayTextFormat.TextOnly)
                     newSetting.Level = -1;
                 else
                     newSetting.Level = ExistingFunction.DMXStart + ((ExistingFunction.DMXEnd - ExistingFunction.DMXStart) >> 1);

@@ -56,7 +56,7 @@ namespace Weltezo.Personality
                     {
                         // Switch functions and zero-width ranges count as fully on, which also
                         // avoids dividing by zero below.
-                        if ((function.Display.Type == DisplayModes.Switch) || (function.RangeStart == function.RangeEnd))
+                        if ((function.Display.Type == DisplayTextFormat.TextOnly) || (function.RangeStart == function.RangeEnd))
                         {
                             return 255;
                         }

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
-using Weltezo.Personality.Device;
 
 namespace Weltezo.Personality.Converters
 {
@@ -45,7 +44,7 @@ namespace Weltezo.Personality.Converters
                     // 171, its high byte.
                     return Convert.ToString(ScaleResolution(int.Parse(value.ToString()), attribute.MaxResolution, ResolutionValues._8_Bit));
                 case PersonalityHelper.DMXInputTypes.Percentage:
-                    if (attribute.MaxResolution == ResolutionValues.NoResolution)
+                    if (attribute.MaxResolution == ResolutionValues.None)
                     {
                         value = 0;
                     }
@@ -218,7 +217,7 @@ namespace Weltezo.Personality.Converters
                 throw new ArgumentOutOfRangeException(string.Format("Value out of range. {0} Bit decimal values must be between 0 and {1}.",(int)InputResolution * 8, InputResolution.GetMaxDmxValue()), innerException: null);
             }
 
-            if (OutputResolution == ResolutionValues.NoResolution)
+            if (OutputResolution == ResolutionValues.None)
             {
                 Value = 0;
             }
