@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 using Weltezo.Personality.FixtureResources;
 
@@ -12,7 +12,12 @@ namespace Weltezo.Personality.Library
     [Serializable]
     public class PersonalityLibraryIndex
     {
-        private readonly List<Mode> modes = new List<Mode>();
+        private readonly ModeCollection modes;
+
+        public PersonalityLibraryIndex()
+        {
+            modes = new ModeCollection(this);
+        }
 
         public string Path { get; set; }
 
@@ -35,9 +40,29 @@ namespace Weltezo.Personality.Library
 
         public int PaletteCount { get; set; }
 
-        public List<Mode> Modes
+        public Collection<Mode> Modes
         {
             get { return modes; }
+        }
+
+        /// <summary>
+        /// Links each mode added to its personality, also when the cache is read back.
+        /// </summary>
+        [Serializable]
+        private class ModeCollection : Collection<Mode>
+        {
+            private readonly PersonalityLibraryIndex fixture;
+
+            public ModeCollection(PersonalityLibraryIndex fixture)
+            {
+                this.fixture = fixture;
+            }
+
+            protected override void InsertItem(int index, Mode item)
+            {
+                item.Fixture = fixture;
+                base.InsertItem(index, item);
+            }
         }
 
         /// <summary>
