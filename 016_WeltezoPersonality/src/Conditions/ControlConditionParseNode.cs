@@ -24,11 +24,11 @@ namespace Weltezo.Personality.Conditions
             ControlConditionParseNode pn = this.Nodes[0] as ControlConditionParseNode;
             switch (pn.Token.Type)
             {
-                case TokenType.NUMBER:
+                case TokenType.CHARLIST:
                 case TokenType.STRING:
                     ControlReferenceExpression ctrlref = new ControlReferenceExpression();
-                    // A number or quoted string becomes a control name: surrounding spaces, then
-                    // single quotes, are stripped, so ' Dimmer ' gives Dimmer.
+                    // A quoted string becomes a control name: surrounding spaces, then single
+                    // quotes, are stripped, so ' Dimmer ' gives Dimmer. Numbers stay numbers.
                     ctrlref.ControlName = pn.Token.Text.Trim().Trim('\'');
                     return ctrlref;
                 default:
