@@ -135,5 +135,45 @@ namespace Weltezo.Tests
 
             Assert.Throws<PersonalityException>(() => Fixture.ParseXml(text.Replace("'Dimmer %3p',0~100", "'Dimmer %3p'"), ParseFlags.Empty, null));
         }
+
+        [Fact]
+        public void ConditionsPickFunctionsFromOtherControlsAndReportBadOnes()
+        {
+            var rotation = @"
+    <Attribute ID=""GoboRot"" Name=""Rotate"" Group=""G"">
+      <Condition Name=""Stars"" ID=""2,9"" If=""'Gobo1' == 2 || 'Dimmer' &gt; 50"" />
+      <Else ID=""1"" />
+      <Function ID=""1"" Name=""Index"" Display=""'Index'"" Dmx=""0~127"" />
+      <Function ID=""2"" Name=""Spin"" Display=""'Spin'"" Dmx=""128~255"" />
+    </Attribute>
+    <Attribute ID=""Prism"" Name=""Prism"" Group=""B"">
+      <Condition Name=""Broken"" ID=""1"" If=""'Gobo1' =="" />
+      <Function ID=""1"" Name=""In"" Display=""'In'"" Dmx=""0~255"" />
+    </Attribute>";
+            var results = new ParseResults();
+            var fixture = Fixture.ParseXml(Personality("Acme", "Spot 1", rotation), ParseFlags.Empty, results);
+
+            Assert.Equal(2, results.Count);
+            Assert.All(results, e => Assert.True(e.IsFixed));
+            Assert.Contains("Function ID '9'", results.First().Message);
+            Assert.Empty(fixture.LookupAttribute("Prism").Conditions);
+
+            var attribute = fixture.LookupAttribute("GoboRot");
+            var condition = attribute.Conditions.Single();
+            Assert.Equal("2", condition.FunctionIDs);
+            Assert.Equal("1", attribute.ElseCondition.FunctionIDs);
+            Assert.True(condition.Execute(id => id == "Gobo1" ? 2 : 0));
+            Assert.True(condition.Execute(id => id == "Dimmer" ? 60 : 0));
+            Assert.False(condition.Execute(id => 1));
+            Assert.Equal(new[] { "Dimmer", "Gobo1" }, condition.GetConditionAttributes().OrderBy(id => id));
+
+            var reread = Fixture.ParseXml(fixture.ToXmlString(), ParseFlags.Empty, new ParseResults());
+            Assert.Equal("'Gobo1' == 2 || 'Dimmer' > 50", condition.If);
+            Assert.Equal(condition.If, reread.LookupAttribute("GoboRot").Conditions.Single().If);
+
+            Assert.Throws<PersonalityException>(() => condition.If = "'Nope' == 1");
+            condition.If = "'Gobo1' != 1";
+            Assert.Contains("GoboRot", fixture.LookupAttribute("Gobo1").Functions.First().Update);
+        }
     }
 }

@@ -10,7 +10,13 @@ namespace Weltezo.Menus.ActionScriptParser
             None = 0x00,
             NewLines = 0x01,
             AllBrackets = 0x02,
-            NoSpaces = 0x04
+            NoSpaces = 0x04,
+            /// <summary>
+            /// Asked for by 016's conditions, whose text is parsed back: no operation printed as a
+            /// call and no dotted name. The printers here print neither in any case.
+            /// </summary>
+            NoLiftedOperations = 0x08,
+            NoPeriods = 0x10
         }
 
         /// <summary>
