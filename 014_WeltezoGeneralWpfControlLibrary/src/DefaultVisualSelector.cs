@@ -1,5 +1,3 @@
-using ExtensionMethods;
-
 namespace Weltezo.General.WpfControlLibrary
 {
 	internal sealed class DefaultVisualSelector : ITransitionVisualSelector

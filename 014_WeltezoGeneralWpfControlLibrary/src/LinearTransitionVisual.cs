@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ExtensionMethods;
 
 namespace Weltezo.General.WpfControlLibrary
 {

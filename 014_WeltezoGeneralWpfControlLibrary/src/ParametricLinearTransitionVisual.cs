@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ExtensionMethods;
 
 namespace Weltezo.General.WpfControlLibrary
 {

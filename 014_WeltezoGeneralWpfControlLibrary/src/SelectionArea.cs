@@ -1,4 +1,3 @@
-using Weltezo.General.Utilities.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -469,7 +468,7 @@ namespace Weltezo.General.WpfControlLibrary
         }
 
         #region Helper properties
-        static bool IsControlKeyPressed { get { return (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control; } }
+        static bool IsControlKeyPressed { get { return (System.Windows.Input.Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control; } }
         SelectionArea FocusedArea {
             get { return focusedAreas[Scope]; }
             // Assigning through the indexer also adds a scope key that is missing.

@@ -8,6 +8,7 @@ namespace Weltezo.General.WpfControlLibrary
 		Nudge,
 		Snap,
 		Grab,
-		Disabled
+		Disabled,
+		Jump
 	}
 }

@@ -42,6 +42,10 @@ namespace Weltezo.General.WpfControlLibrary
          this.lasso.RenderTransform = transform;
          this.InvalidateArrange();
       }
+      public void Refresh(Rect rect)
+      {
+         this.Refresh(rect, null);
+      }
       public void Refresh(ControlTemplate template)
       {
          this.lasso.Template = template;

@@ -351,7 +351,7 @@ namespace Weltezo.General.WpfControlLibrary
          get
          {
             // True whenever Control is held, whatever other modifiers are down.
-            return (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+            return (System.Windows.Input.Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
          }
       }
 

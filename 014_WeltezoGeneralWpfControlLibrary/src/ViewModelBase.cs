@@ -1,0 +1,27 @@
+using System;
+using System.ComponentModel;
+
+namespace Weltezo.General.WpfControlLibrary;
+
+/// <summary>
+/// Base of the view models: raises PropertyChanged by name, and Dispose runs OnDispose, where
+/// subclasses detach what they hooked.
+/// </summary>
+public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
+{
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    protected virtual void OnPropertyChanged(string propertyName)
+    {
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+
+    protected virtual void OnDispose()
+    {
+    }
+
+    public void Dispose()
+    {
+        OnDispose();
+    }
+}
