@@ -16,7 +16,7 @@ namespace Weltezo.General.IconLibrary
 	/// A scribble is a series of strokes that can be simply represented as a thumbnail image but transformed into any
 	/// desired resolution and set of dimensions.
 	/// </summary>
-	public class ScribbleIcon : INotifyPropertyChanged
+	public class ScribbleIcon : INotifyPropertyChanged, IScribbleIcon
 	{
 		/// <summary>
 		/// Provides an Xml helper and data model that can convert the strokes into xml. The xml is serialised to a file.
