@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace Weltezo.General.WpfControlLibrary;
 
@@ -8,9 +10,8 @@ namespace Weltezo.General.WpfControlLibrary;
 /// </summary>
 public class IntensityBar : Slider
 {
-    public IntensityBar()
+    static IntensityBar()
     {
-        Minimum = 0.0;
-        Maximum = 1.0;
+        RangeBase.MaximumProperty.OverrideMetadata(typeof(IntensityBar), new FrameworkPropertyMetadata(1.0));
     }
 }
