@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
-using Weltezo.Install.EntityFormat.Models;
-using Weltezo.Acw.UsbExpert.Common.Data;
 using System.Runtime.InteropServices;
 
 namespace Weltezo.Acw.UsbExpert.Option
@@ -13,9 +11,9 @@ namespace Weltezo.Acw.UsbExpert.Option
     /// service callback functions that are used to send information back to the service.
     /// </summary>
     [Guid("87ED572D-7EAA-4A9F-8DED-724F3CA0FC51")]
-    [ServiceContract]
+    [ServiceContract(Name = "IOptionEvents")]
     [ComVisible(true)]
-    public interface IOptionEvents
+    public interface IOptionEventsContract
     {
         /// <summary>
         /// One-way call, so the service is not held up by the application and no reply or fault
@@ -32,8 +30,8 @@ namespace Weltezo.Acw.UsbExpert.Option
     /// </summary>
     [Guid("450DED56-AB2F-4AC1-9166-94E4D198067F")]
     [ComVisible(true)]
-    [ServiceContract]
-    public interface IOptions
+    [ServiceContract(Name = "IOptions")]
+    public interface IOptionsContract
     {
         /// <summary>
         /// Sets a system option parameter for a bumpmap controller or panel.

@@ -65,7 +65,7 @@ namespace Weltezo.Acw.UsbExpert.Option
     [Guid("47C1AD2C-9728-4049-8BE8-33735CB010A6")]
     [ClassInterface(ClassInterfaceType.None)]
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
-    public class Options : AcwSubscriberBase<IOptionsPublisher>, IOptions, IOptionEvents
+    public class Options : AcwSubscriberBase<IOptionsPublisher>, IOptions, IOptionEvents, IOptionEventsContract
     {
         /// <summary>
         /// Uses its own named-pipe endpoint, separate from the other subscribers.
@@ -100,6 +100,12 @@ namespace Weltezo.Acw.UsbExpert.Option
         {
             if (OptionChanged != null)
                 OptionChanged(data);
+        }
+
+        // The service calls back through the WCF contract; the COM sink raises the event.
+        void IOptionEventsContract.OptionChanged(List<OptionData> data)
+        {
+            ((IOptionEvents)this).OptionChanged(data);
         }
 
 

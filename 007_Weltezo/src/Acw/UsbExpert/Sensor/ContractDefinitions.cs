@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
-using Weltezo.Install.EntityFormat.Models;
-using Weltezo.Acw.UsbExpert.Common.Data;
 using System.Runtime.InteropServices;
 
 namespace Weltezo.Acw.UsbExpert.Sensor
@@ -14,8 +12,8 @@ namespace Weltezo.Acw.UsbExpert.Sensor
     /// </summary>
     [Guid("6EB113CA-07EF-4C1A-8E38-02A727C56BFF")]
     [ComVisible(true)]
-    [ServiceContract]
-    public interface ISensorEvents
+    [ServiceContract(Name = "ISensorEvents")]
+    public interface ISensorEventsContract
     {
         /// <summary>
         /// One-way call, so the service does not wait for the application and any exception raised
@@ -30,8 +28,8 @@ namespace Weltezo.Acw.UsbExpert.Sensor
     /// application functions that are used to send information from the application to the 
     /// service functions.
     /// </summary>
-    [ServiceContract]
-    public interface ISensors
+    [ServiceContract(Name = "ISensors")]
+    public interface ISensorsContract
     {
         /// <summary>
         /// One-way call: the caller gets no result here, and the readings come back later through

@@ -66,7 +66,7 @@ namespace Weltezo.Acw.UsbExpert.Sensor
     [Guid("019FE06D-2EB7-443D-BE84-A14827E9BE34")]
     [ClassInterface(ClassInterfaceType.None)]
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
-    public class Sensors : AcwSubscriberBase<ISensorPublisher>, ISensors, ISensorEvents
+    public class Sensors : AcwSubscriberBase<ISensorPublisher>, ISensors, ISensorEvents, ISensorEventsContract
     {
         /// <summary>
         /// Each subscriber talks to its own named-pipe endpoint on the local machine, so the
@@ -101,6 +101,12 @@ namespace Weltezo.Acw.UsbExpert.Sensor
         {
             if (NewSensorLevel != null)
                 NewSensorLevel(data);
+        }
+
+        // The service calls back through the WCF contract; the COM sink raises the event.
+        void ISensorEventsContract.NewSensorLevel(List<SensorLevel> data)
+        {
+            ((ISensorEvents)this).NewSensorLevel(data);
         }
         #endregion
     }

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
 
     /// <summary>
     /// To request screen properties, the applications sends a screen properties message with some of the fields zero.

@@ -1,4 +1,4 @@
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
     /// <summary>
     /// Has no DataContract, so every public property is serialized by name under the
     /// DataContractSerializer's default rules.

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
     /// <summary>
     /// The state of a wheel.
     /// </summary>

@@ -1,15 +1,15 @@
 using System.Collections.Generic;
 using System.ServiceModel;
-using Weltezo.Branolia.UsbExpert.Contracts;
+using Weltezo.Acw.UsbExpert.Contracts;
 
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
     /// <summary>
     /// Not COM-visible like Leds and Panels, so it is for .NET callers only.
     /// </summary>
     [CallbackBehavior(
     ConcurrencyMode = ConcurrencyMode.Multiple,
     UseSynchronizationContext = false )]
-    public class Screens : BranoliaSubscriberBase<IScreenPublisher>, IScreens {
+    public class Screens : AcwSubscriberBase<IScreenPublisher>, IScreens {
         public Screens() : base( new EndpointAddress( "net.pipe://localhost/UsbExpert/Screens" ) ) {}
 
         /// <summary>

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
     /// <summary>
     /// A panel item with a led colour.
     /// </summary>

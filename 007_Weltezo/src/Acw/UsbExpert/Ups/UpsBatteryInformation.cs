@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.UsbExpert.Ups {
+namespace Weltezo.Acw.UsbExpert.Ups {
     /// <summary>
     /// Has no parameterless constructor; the DataContractSerializer builds objects without running
     /// a constructor, so field initializers such as batteryStatus are skipped on deserialize.

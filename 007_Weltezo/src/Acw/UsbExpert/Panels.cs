@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using Weltezo.Branolia.UsbExpert.Contracts;
+using Weltezo.Acw.UsbExpert.Contracts;
 
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
     /// <summary>
     /// IPanelsEvents is the COM event source, so its method names must stay as COM clients expect.
     /// </summary>
@@ -14,7 +14,7 @@ namespace Weltezo.Branolia.UsbExpert {
     [CallbackBehavior(
         ConcurrencyMode = ConcurrencyMode.Multiple,
         UseSynchronizationContext = false )]
-    public class Panels : BranoliaSubscriberBase<IPanelPublisher>, IPanels, IPanelsEvents, IPanelReader {
+    public class Panels : AcwSubscriberBase<IPanelPublisher>, IPanels, IPanelsEvents, IPanelReader {
         public Panels() : base( new EndpointAddress( "net.pipe://localhost/UsbExpert/Panels" ) ) {}
 
 

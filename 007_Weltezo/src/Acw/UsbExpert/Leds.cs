@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using Weltezo.Branolia.UsbExpert.Contracts;
+using Weltezo.Acw.UsbExpert.Contracts;
 
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
     /// <summary>
     /// Visible to COM so non-.NET hosts can use it; the fixed GUID must stay the same or registered
     /// clients break.
@@ -12,7 +12,7 @@ namespace Weltezo.Branolia.UsbExpert {
     [CallbackBehavior(
         ConcurrencyMode = ConcurrencyMode.Multiple,
         UseSynchronizationContext = false )]
-    public class Leds : BranoliaSubscriberBase<ILedPublisher>, ILeds, ILedWriter {
+    public class Leds : AcwSubscriberBase<ILedPublisher>, ILeds, ILedWriter {
         /// <summary>
         /// The pipe name must match the one the driver service listens on.
         /// </summary>

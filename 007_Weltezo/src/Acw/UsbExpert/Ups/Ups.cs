@@ -1,11 +1,11 @@
 using System.ServiceModel;
-using Weltezo.Branolia.UsbExpert.Contracts;
+using Weltezo.Acw.UsbExpert.Contracts;
 
-namespace Weltezo.Branolia.UsbExpert.Ups {
+namespace Weltezo.Acw.UsbExpert.Ups {
     [CallbackBehavior(
         ConcurrencyMode = ConcurrencyMode.Multiple,
         UseSynchronizationContext = false)]
-    public class Ups : BranoliaSubscriberBase<IUpsPublisher>, IUps, IUpsEvents{
+    public class Ups : AcwSubscriberBase<IUpsPublisher>, IUps, IUpsEvents{
         /// <summary>
         /// The pipe must match the driver's Ups endpoint.
         /// </summary>

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
     /// <summary>
     /// The screen image to to draw on the panel screen.
     /// </summary>
@@ -12,7 +12,7 @@ namespace Weltezo.Branolia.UsbExpert {
         /// LayerIndex is not set here and stays zero unless assigned, so the image goes to layer
         /// zero by default.
         /// </summary>
-        public ScreenImage( int panelId, int itemId, BranoliaBitmap image ) : base( panelId, itemId ) {
+        public ScreenImage( int panelId, int itemId, AcwBitmap image ) : base( panelId, itemId ) {
             Image = image;
         }
 
@@ -26,6 +26,6 @@ namespace Weltezo.Branolia.UsbExpert {
         /// The image.
         /// </summary>
         [DataMember]
-        public BranoliaBitmap Image { get; set; }
+        public AcwBitmap Image { get; set; }
     }
 }

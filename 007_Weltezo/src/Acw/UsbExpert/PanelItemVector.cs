@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
     /// <summary>
     /// A panel item with a value change that can be bi-directional.
     /// </summary>

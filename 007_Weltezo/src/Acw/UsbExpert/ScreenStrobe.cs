@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.UsbExpert {
+namespace Weltezo.Acw.UsbExpert {
     /// <summary>
     /// Information about the backlight strobe for a screen
     /// </summary>
