@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ServiceModel.Channels;
 using System.ServiceModel;
 using System.Threading;
@@ -44,6 +45,13 @@ namespace Weltezo.Acw.UsbExpert
 		}
 		public AcwSubscriberBase(EndpointAddress endpoint)
 		{
+			// A client endpoint for this contract in the program's config (net.tcp where there are
+			// no named pipes) takes the place of the fixed pipe address.
+			if (HasConfiguredEndpoint())
+			{
+				Initialise(null);
+				return;
+			}
 			this.endpoint = endpoint;
 			var readerQuotas = new System.Xml.XmlDictionaryReaderQuotas();
 			
@@ -73,9 +81,17 @@ namespace Weltezo.Acw.UsbExpert
 		{
 			Task.Run(() =>
 			{
-				channels = new DuplexChannelFactory<TChannel>(new InstanceContext(this), binding);
+				channels = binding == null
+					? new DuplexChannelFactory<TChannel>(new InstanceContext(this), "*")
+					: new DuplexChannelFactory<TChannel>(new InstanceContext(this), binding);
 				keepAliveTimer = new Timer(TryConnect);
 			}).Wait();
+		}
+
+		static bool HasConfiguredEndpoint()
+		{
+			var client = System.Configuration.ConfigurationManager.GetSection("system.serviceModel/client") as System.ServiceModel.Configuration.ClientSection;
+			return client != null && client.Endpoints.Cast<System.ServiceModel.Configuration.ChannelEndpointElement>().Any(e => e.Contract == typeof(TChannel).FullName);
 		}
 
 		public bool Connected { get; private set; }
