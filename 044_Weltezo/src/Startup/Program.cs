@@ -5,6 +5,8 @@ using System.Diagnostics;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.VirtualPanel;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo( "Weltezo.Tests" )]
+
 namespace Startup
 {
 	internal static class Program

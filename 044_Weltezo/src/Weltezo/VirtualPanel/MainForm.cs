@@ -2,11 +2,14 @@ namespace Weltezo.VirtualPanel
 {
 	using System;
 	using System.ComponentModel;
+	using System.Diagnostics;
 	using System.Drawing;
+	using System.IO;
 	using System.Xml;
 	using System.Windows.Forms;
 	using UsbBridge;
-	using VirtualPanel.Controllers;
+	using Weltezo.VirtualPanel.Exceptions;
+	using global::VirtualPanel.Controllers;
 
 	/// <summary>
 	/// Main application window
@@ -47,7 +50,7 @@ namespace Weltezo.VirtualPanel
 		{
 			get
 			{
-				return null;
+				return _panel;
 			}
 		}
 		#endregion
@@ -65,6 +68,7 @@ namespace Weltezo.VirtualPanel
 
 			// Create device form controller
 			_bridge = UsbPanelBridge.GetInstance();
+			_controller = VirtualPanelController.GetInstance();
 
 			// Show splash screen
 			_splash = new Splash();
@@ -101,80 +105,175 @@ namespace Weltezo.VirtualPanel
 		#region Methods
 		private string GetLastPanelFile()
 		{
-			return null;
+			return Application.UserAppDataRegistry.GetValue( "LastPanelFile" ) as string;
 		}
 
 		private void SetLastPanelFile( string fileName )
 		{
+			Application.UserAppDataRegistry.SetValue( "LastPanelFile", fileName );
 		}
 
 		private void LoadDefaultPanel()
 		{
+			// The plain panel definition that ships beside the program.
+			LoadPanel( Path.Combine( Application.StartupPath, "VirtualPanel.xml" ) );
 		}
 
 		private void LoadPanel( string fileName )
 		{
+			var info = new PanelDefinitionInfo();
+			info.LoadXml( fileName );
+			PanelBase panel;
+			try
+			{
+				if( !info.Valid )
+				{
+					throw new PanelLayoutException();
+				}
+				_panelDocument = new XmlDocument { XmlResolver = null };
+				_panelDocument.Load( fileName );
+				_rootNode = _panelDocument.DocumentElement;
+				_controller.ClearAll();
+				panel = new PanelBase( _rootNode );
+			}
+			catch( PanelLayoutException )
+			{
+				MessageBox.Show( this, fileName + " is not a panel definition.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning );
+				return;
+			}
+			if( _panel != null )
+			{
+				_panelHost.Controls.Remove( _panel );
+				_panel.Dispose();
+			}
+			_panel = panel;
+			_panelHost.Controls.Add( _panel );
+			_panelFile = fileName;
+			SetLastPanelFile( fileName );
+			Text = info.Name + " - " + _panel.PanelName;
+			OnResizeClick( this, EventArgs.Empty );
+			if( _bridge.IsConnected() )
+			{
+				_bridge.RefreshPanels();
+			}
 		}
 		#endregion
 
 		#region Menu item event handlers
 		private void OnOpenClick( object sender, EventArgs e )
 		{
+			OpenLoadDialogue();
 		}
 
 		private void OnOptionsClick( object sender, EventArgs e )
 		{
+			OpenConfigureDialogue();
 		}
 
 		private void OnAboutClick( object sender, EventArgs e )
 		{
+			_about.ShowDialog( this );
 		}
 
 		private void OnEditClick( object sender, EventArgs e )
 		{
+			// The panel definition opens in the system's editor for XML.
+			if( _panelFile != null )
+			{
+				Process.Start( _panelFile );
+			}
 		}
 
 		private void OnResizeClick( object sender, EventArgs e )
 		{
+			if( _panel != null )
+			{
+				ClientSize = new Size( _panel.Width, _panel.Height + _menuStrip.Height );
+			}
 		}
 
 		public void OpenLoadDialogue()
 		{
+			using( var dialogue = new OpenFileDialog { Filter = "Panel definitions (*.xml)|*.xml", FileName = _panelFile } )
+			{
+				if( dialogue.ShowDialog( this ) == DialogResult.OK )
+				{
+					LoadPanel( dialogue.FileName );
+				}
+			}
 		}
 		#endregion
 
 		#region Overrides
 		private void OnPanelKeyDown( object sender, KeyEventArgs e )
 		{
+			// F5 redraws the panel and announces it to the service again.
+			if( e.KeyCode == Keys.F5 )
+			{
+				_controller.Refresh();
+				_bridge.RefreshPanels();
+				e.Handled = true;
+			}
 		}
 
 		protected override bool ProcessCmdKey( ref Message msg, Keys keyData )
 		{
-			return true;
+			return base.ProcessCmdKey( ref msg, keyData );
 		}
 
 		private void OnFormKeyDown( object sender, KeyEventArgs e )
 		{
+			OnPanelKeyDown( sender, e );
 		}
 		#endregion
 
 		#region UI Event handlers
 		private void OnFormActivated( object sender, EventArgs e )
 		{
+			_controller.Refresh();
 		}
 
 		private void OnFormDeactivate( object sender, EventArgs e ) { }
 
 		private void OnFormShown( object sender, EventArgs e )
 		{
+			_splash.Close();
+			_bridge.Connect();
 		}
 
 		private void OnVisibleChanged( object sender, EventArgs e )
 		{
+			// The window comes back where it was left, once, when first shown.
+			if( Visible && !_isLoaded )
+			{
+				_isLoaded = true;
+				var settings = Properties.Settings.Default;
+				if( settings.PanelSize.Width > 0 )
+				{
+					Location = settings.PanelLocation;
+					Size = settings.PanelSize;
+				}
+				WindowState = settings.PanelState;
+				TopMost = settings.PanelTopMost;
+			}
 		}
 
 		private void ShutDown()
 		{
+			if( _isClosing )
+			{
+				return;
+			}
+			_isClosing = true;
+			var settings = Properties.Settings.Default;
+			settings.PanelState = WindowState;
+			if( WindowState == FormWindowState.Normal )
+			{
+				settings.PanelLocation = Location;
+				settings.PanelSize = Size;
+			}
+			settings.Save();
+			_bridge.Disconnect();
 		}
 
 		private void OnMouseEnterForm( object sender, EventArgs e )
@@ -183,28 +282,41 @@ namespace Weltezo.VirtualPanel
 
 		private void OnExitClick( object sender, EventArgs e )
 		{
+			Close();
 		}
 
 		private void OnFormClosing( object sender, FormClosingEventArgs e )
 		{
+			ShutDown();
 		}
 
 		private void OnResetClick( object sender, EventArgs e )
 		{
+			_controller.ResetButtons();
+			_bridge.ResetPanels();
 		}
 
 		private void OnMenuOpening( object sender, EventArgs e )
 		{
+			_editMenuItem.Enabled = _panelFile != null;
+			_resizeMenuItem.Enabled = _panel != null;
 		}
 
 		private void OpenConfigureDialogue()
 		{
+			_options.LockChecked();
+			_options.ShowDialog( this );
 		}
 		#endregion
 
 		#region Dispose methods
 		protected override void Dispose(bool disposing)
 		{
+			if( disposing )
+			{
+				components?.Dispose();
+			}
+			base.Dispose( disposing );
 		}
 		#endregion
 	}

@@ -22,7 +22,11 @@ namespace Weltezo.VirtualPanel.Properties
         {
             get
             {
-                return null;
+                if (resourceMan == null)
+                {
+                    resourceMan = new ResourceManager("Weltezo.VirtualPanel.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
             }
         }
 
@@ -31,26 +35,28 @@ namespace Weltezo.VirtualPanel.Properties
         {
             get
             {
-                return null;
+                return resourceCulture;
             }
             set
             {
+                resourceCulture = value;
             }
         }
 
+        // Null where the program's resources hold no such image.
         internal static Bitmap GetSplashImage()
         {
-            return null;
+            return (Bitmap)ResourceLoader.GetObject("Splash", resourceCulture);
         }
 
         internal static Bitmap GetToolbarImage()
         {
-            return null;
+            return (Bitmap)ResourceLoader.GetObject("Toolbar", resourceCulture);
         }
 
         internal static Icon GetAppIcon()
         {
-            return null;
+            return (Icon)ResourceLoader.GetObject("AppIcon", resourceCulture);
         }
     }
 }

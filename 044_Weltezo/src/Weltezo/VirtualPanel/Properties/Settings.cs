@@ -19,7 +19,7 @@ namespace Weltezo.VirtualPanel.Properties
         {
             get
             {
-                return null;
+                return defaultInstance;
             }
         }
 
@@ -28,10 +28,11 @@ namespace Weltezo.VirtualPanel.Properties
         {
             get
             {
-                return default(Point);
+                return ((Point)(this["PanelLocation"]));
             }
             set
             {
+                this["PanelLocation"] = value;
             }
         }
 
@@ -40,10 +41,11 @@ namespace Weltezo.VirtualPanel.Properties
         {
             get
             {
-                return default(Size);
+                return ((Size)(this["PanelSize"]));
             }
             set
             {
+                this["PanelSize"] = value;
             }
         }
 
@@ -52,10 +54,11 @@ namespace Weltezo.VirtualPanel.Properties
         {
             get
             {
-                return default(FormWindowState);
+                return ((FormWindowState)(this["PanelState"]));
             }
             set
             {
+                this["PanelState"] = value;
             }
         }
 
@@ -64,10 +67,11 @@ namespace Weltezo.VirtualPanel.Properties
         {
             get
             {
-                return true;
+                return ((bool)(this["PanelTopMost"]));
             }
             set
             {
+                this["PanelTopMost"] = value;
             }
         }
     }
