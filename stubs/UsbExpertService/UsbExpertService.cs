@@ -50,9 +50,9 @@ namespace UsbExpertService
                 {
                     call(other.Value);
                 }
-                catch (Exception e) when (e is CommunicationException || e is TimeoutException)
+                catch (Exception)
                 {
-                    // a client that has gone away is dropped
+                    // a client that has gone away is dropped (Mono reports a closed connection in several ways)
                     lock (subscribers)
                     {
                         subscribers.Remove(other.Key);
@@ -185,7 +185,7 @@ namespace UsbExpertService
         /// </summary>
         public static List<ServiceHost> Start(string baseAddress)
         {
-            var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue, MaxBufferPoolSize = int.MaxValue };
+            var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue, MaxBufferPoolSize = int.MaxValue, ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max };
             var services = new (object, Type, string)[]
             {
                 (new HubService(), typeof(IHubPublisher), "Hub"),

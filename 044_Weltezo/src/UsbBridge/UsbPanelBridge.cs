@@ -139,11 +139,6 @@ namespace UsbBridge
 		#region Operations
 		private void OnPanelItemReceived( UsbPanelItem item )
 		{
-			// The service asks a panel for its state: the virtual panel answers with its LEDs.
-			if( IsOwnPanel( item.PanelId ) )
-			{
-				UpdateLeds();
-			}
 			_panelItemChanged?.Invoke( item );
 		}
 
@@ -204,10 +199,9 @@ namespace UsbBridge
 			{
 				_hub.RemoveVirtualPanel( panelId );
 			}
-			_screens.Disconnect();
-			_leds.Disconnect();
-			_panels.Disconnect();
-			_hub.Disconnect();
+			// The clients close side by side; a service that does not answer within two seconds is not waited for.
+			var closing = new Action[] { _screens.Disconnect, _leds.Disconnect, _panels.Disconnect, _hub.Disconnect };
+			System.Threading.Tasks.Task.WaitAll( closing.Select( System.Threading.Tasks.Task.Run ).ToArray(), 2000 );
 		}
 
 		private void StopWorker()
@@ -314,11 +308,6 @@ namespace UsbBridge
 			{
 				return _buttons.Values.Select( b => b.PanelId ).Distinct().ToList();
 			}
-		}
-
-		private bool IsOwnPanel( int panelId )
-		{
-			return PanelIds().Contains( panelId );
 		}
 
 		private void ProcessQueue()

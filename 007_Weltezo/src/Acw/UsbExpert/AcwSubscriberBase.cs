@@ -68,6 +68,7 @@ namespace Weltezo.Acw.UsbExpert
 			binding.ReceiveTimeout = new TimeSpan(0, 0, 50);
 			binding.MaxBufferPoolSize = int.MaxValue;
 			binding.MaxReceivedMessageSize = int.MaxValue;
+			binding.ReaderQuotas = readerQuotas;
 			Initialise(binding);
 		}
 		
