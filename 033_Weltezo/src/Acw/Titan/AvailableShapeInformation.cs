@@ -1,5 +1,4 @@
 using System;
-using Weltezo.Acw.Titan.Customers;
 using System.Runtime.Serialization;
 
 namespace Weltezo.Acw.Titan

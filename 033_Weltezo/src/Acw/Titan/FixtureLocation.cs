@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.XPath;
 using Weltezo.General.Utilities.EqualityHelper;
-using Weltezo.General.Utilities.Sorting.Comparison;
 using Math=System.Math;
 
 namespace Weltezo.Acw.Titan

@@ -1,9 +1,7 @@
 using System.Runtime.Serialization;
 using Weltezo.General.Utilities;
-using Weltezo.Acw.Titan.Masters;
 
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.General.EventArgs;
 
 namespace Weltezo.Acw.Titan
 {

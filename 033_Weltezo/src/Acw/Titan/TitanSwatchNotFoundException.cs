@@ -1,4 +1,3 @@
-using Weltezo.Acw.Types.Exceptions;
 using System;
 using System.Runtime.Serialization;
 

@@ -1,4 +1,3 @@
-using Weltezo.Acw.Types.Exceptions;
 using System.Runtime.Serialization;
 
 namespace Weltezo.Acw.Titan

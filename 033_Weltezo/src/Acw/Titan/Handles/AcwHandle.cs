@@ -1,153 +1,194 @@
-using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
-using System.Linq;
+using System.Xml.Serialization;
 using System.Xml.XPath;
-using System.Collections.Generic;
 
 namespace Weltezo.Acw.Titan.Handles
 {
     /// <summary>
-    /// A playback handle slot: a console id, a location, a type that is also used as the XML
-    /// element name, and string properties.
+    /// A placed on-screen handle: type, Titan id, grid location, size and string properties. Save
+    /// writes the same XML shape the XPathNavigator constructor reads.
     /// </summary>
     [DataContract]
     public class AcwHandle : IExtensibleDataObject
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="AcwHandle"/> class.
-        /// </summary>
-        /// <param name="source">The source.</param>
-        public AcwHandle(AcwHandle source)
-        {
-            titanId = source.titanId;
-            handleLocation = source.handleLocation;
-            // The properties dictionary is copied so that edits do not leak back to the source.
-            // The location is a struct, so it is copied by value.
-            properties = new Dictionary<string, string>(source.properties);
-            type = source.type;
-            
-        }
+        [DataMember()]
+        private readonly int titanId;
+
+        [DataMember()]
+        private readonly AcwHandleLocation handleLocation;
+
+        [DataMember()]
+        private Dictionary<string, string> properties;
+
+        private ExtensionDataObject extensionData;
+
+        [DataMember()]
+        private readonly string type;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="AcwHandle"/> class.
+        /// Data contract deserialization skips constructors and field initializers, so a stream
+        /// without dimensions arrives as 0 by 0 and fails validation in OnDeserialized.
         /// </summary>
-        /// <param name="location">The location.</param>
-        /// <param name="type">The type.</param>
-        /// <param name="id">The id.</param>
-        /// <param name="properties">The properties.</param>
-        public AcwHandle(AcwHandleLocation location, string type, int id, IDictionary<string, string> properties)
+        [DataMember()]
+        private readonly AcwHandleDimensions dimensions = AcwHandleDimensions.Unity;
+
+        public AcwHandle(AcwHandle source)
+        {
+            this.titanId = source.titanId;
+            this.handleLocation = source.handleLocation;
+            // Copies the dictionary so property edits on one handle do not reach the other;
+            // location and dimensions are structs and copy by assignment.
+            this.properties = new Dictionary<string, string>(source.properties);
+            this.type = source.type;
+            this.dimensions = source.Dimensions;
+        }
+
+        public AcwHandle(AcwHandleLocation location, string type, int id, IDictionary<string, string> properties) :
+            this(location, AcwHandleDimensions.Unity, type, id, properties)
+        {
+
+        }
+
+        public AcwHandle(AcwHandleLocation location, AcwHandleDimensions dimensions, string type, int id, IDictionary<string, string> properties)
         {
             this.titanId = id;
             this.handleLocation = location;
+            // Takes its own copy of the caller's dictionary; a null dictionary throws
+            // ArgumentNullException.
             this.properties = new Dictionary<string, string>(properties);
             this.type = type;
+            this.dimensions = dimensions;
+            // Throws for a width or height below 1, and for a height above 1.
+            ValidateDimensions();
         }
 
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="AcwHandle"/> class.
-        /// </summary>
-        /// <param name="node">The node.</param>
         public AcwHandle(XPathNavigator node)
         {
-            if (node == null)
-                throw new ArgumentNullException("node", "Parameter node was null for construction of an AcwHandle.");
+            if (node == null) throw new System.ArgumentNullException("node", "Parameter node was null for construction of an AcwHandle.");
 
-            // The element name becomes Type, which Save writes back out as the element name.
-            type = node.Name;
-            int parsedInt = -1;
-            XPathNavigator selectedNode = node.SelectSingleNode("@titanId");
-            if (selectedNode != null && int.TryParse(selectedNode.Value, out parsedInt))
-                titanId = parsedInt;
-            
-            // A missing acwHandleLocation child would pass null, and the AcwHandleLocation
-            // constructor throws on null.
-            selectedNode = node.SelectSingleNode("acwHandleLocation");
-            var parsedHandleLocation = new AcwHandleLocation(selectedNode);
-            handleLocation = parsedHandleLocation;
-            
+            // The element name is the handle type, matching the element Save writes.
+            this.type = node.Name;
 
-            var temp = node
-                .Select("property[@id]")
-                .Cast<XPathNavigator>()
-                .Select(element => new KeyValuePair<string, string>((element.SelectSingleNode("@id").Value), element.Value ))
-                ;
+            // pTitanId is copied only on a successful parse, so a missing or non-numeric titanId
+            // leaves TitanId at 0.
+            int pTitanId = -1;
 
-            var tempDictionary = new Dictionary<string, string>(3);
-            foreach (var pair in temp)
+            var navTest = node.SelectSingleNode("@titanId");
+            if (navTest != null && int.TryParse(navTest.Value, out pTitanId))
             {
-                // Add throws on duplicate property ids.
-                tempDictionary.Add(pair.Key, pair.Value);
+                titanId = pTitanId;
             }
 
-            properties = new Dictionary<string, string>(tempDictionary);
+            navTest = node.SelectSingleNode($"{AcwHandleLocation.XmlNodeName}");
+            // With no location child this passes null, and the location constructor throws
+            // ArgumentNullException.
+            this.handleLocation = new AcwHandleLocation(navTest);
+
+            // Width and height fall back to 1 when absent or unparsable, so such XML loads as a
+            // 1x1 handle.
+            if (!int.TryParse(node.SelectSingleNode("@width")?.Value, out int width))
+            {
+                width = 1;
+            }
+
+            if (!int.TryParse(node.SelectSingleNode("@height")?.Value, out int height))
+            {
+                height = 1;
+            }
+
+            dimensions = (width, height);
+            ValidateDimensions();
+
+            // Only property elements with an id attribute are read; the element text becomes the
+            // value.
+            var propertyList = node.Select("property[@id]")
+                .Cast<XPathNavigator>().Select(element => new KeyValuePair<string,string>(element.SelectSingleNode("@id").Value, element.Value));
+            var mapping = new Dictionary<string, string>(3);
+
+            foreach (var property in propertyList)
+            {
+                // Add throws ArgumentException on a repeated id, so duplicate property ids stop
+                // the load.
+                mapping.Add(property.Key, property.Value);
+            }
+
+            this.properties = new Dictionary<string, string>(mapping);
         }
 
+        /// <summary>
+        /// Deserialization bypasses the constructors, so the dimension rules are enforced here.
+        /// </summary>
+        [OnDeserialized()]
+        void OnDeserialized(StreamingContext context)
+        {
+            ValidateDimensions();
+        }
 
         /// <summary>
-        /// Sets the property value.
+        /// Sets a property value on this handle instance.
         /// </summary>
-        /// <param name="propertyKey">The property key.</param>
-        /// <param name="propertyValue">The property value.</param>
-        /// <returns></returns>
-        public bool SetPropertyValue( string propertyKey, string propertyValue )
+        /// <param name="propertyKey">The property to set</param>
+        /// <param name="propertyValue">The value to set the property</param>
+        /// <returns>True if the property changed, false otherwise</returns>
+        public bool SetPropertyValue(string propertyKey, string propertyValue)
         {
-            string oldValue;
-            var retVal = (!properties.TryGetValue(propertyKey, out oldValue) ||
-                oldValue != propertyValue);
-            if (retVal)
+            // A key that is not yet present counts as a change, even when the new value is null.
+            bool hasPropertyChanged = !properties.TryGetValue(propertyKey, out string existingValue) || existingValue != propertyValue;
+
+            if (hasPropertyChanged)
+            {
                 properties[propertyKey] = propertyValue;
-            return retVal;
+            }
+
+            return hasPropertyChanged;
         }
 
-        [DataMember]
-        private readonly int titanId;
-        /// <summary>
-        /// Gets the titan id.
-        /// </summary>
-        /// <value>The titan id.</value>
-        public int TitanId { get { return titanId; } }
-
-        [DataMember]
-        private readonly AcwHandleLocation handleLocation;
-        [DataMember]
-        private Dictionary<string, string> properties;
-
-        /// <summary>
-        /// Gets the properties.
-        /// </summary>
-        /// <value>The properties.</value>
-        public Dictionary<string, string> Properties { get { return properties; } }
-
-        /// <summary>
-        /// Gets the handle location.
-        /// </summary>
-        /// <value>The handle location.</value>
-        public AcwHandleLocation HandleLocation { get { return handleLocation; } }
-
-        [DataMember]
-        private readonly string type;
-        /// <summary>
-        /// Gets the type.
-        /// </summary>
-        /// <value>The type.</value>
-        public string Type
+        public int TitanId
         {
-            get { return type; }
+            get { return titanId; }
         }
 
         /// <summary>
-        /// Saves the specified writer.
+        /// Returns the live dictionary; edits made through it get no change report from
+        /// SetPropertyValue.
         /// </summary>
-        /// <param name="writer">The writer.</param>
+        public Dictionary<string, string> Properties
+        {
+            get { return properties; }
+        }
+
+        public AcwHandleLocation HandleLocation => handleLocation;
+
+        public string Type => type;
+
+        public AcwHandleDimensions Dimensions => dimensions;
+
+        protected void ValidateDimensions()
+        {
+            // A height of 0 or less is reported as out of range before the multi-row check can
+            // run.
+            if (!this.Dimensions.Valid)
+                throw new System.ArgumentOutOfRangeException("Dimensions", "All dimension components must be > 0");
+            if (Dimensions.Height > 1)
+                throw new System.NotImplementedException("Multi-row handles are not yet supported.");
+        }
+
+        /// <summary>
+        /// Attributes first, then the location element, then one property element per entry. The
+        /// finally blocks close each element even if a write throws.
+        /// </summary>
         public void Save(XmlWriter writer)
         {
             writer.WriteStartElement(Type);
-            // The try/finally blocks keep start and end elements balanced even if a write throws.
             try
             {
                 writer.WriteAttributeString("titanId", TitanId.ToString());
+                writer.WriteAttributeString("width", Dimensions.Width.ToString());
+                writer.WriteAttributeString("height", Dimensions.Height.ToString());
+
                 HandleLocation.Save(writer);
 
                 foreach (var property in Properties)
@@ -156,6 +197,8 @@ namespace Weltezo.Acw.Titan.Handles
                     try
                     {
                         writer.WriteAttributeString("id", property.Key);
+                        // Written as element text, which the loader reads back through
+                        // element.Value.
                         writer.WriteValue(property.Value);
                     }
                     finally
@@ -170,11 +213,16 @@ namespace Weltezo.Acw.Titan.Handles
             }
         }
 
-        private System.Runtime.Serialization.ExtensionDataObject extensionData;
         public ExtensionDataObject ExtensionData
         {
-            get { return extensionData; }
-            set { extensionData = value; }
+            get
+            {
+                return extensionData;
+            }
+            set
+            {
+                extensionData = value;
+            }
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan.Shapes.Events;
-using Weltezo.Acw.Titan.Default;
 
 namespace Weltezo.Acw.Titan.Shapes
 {

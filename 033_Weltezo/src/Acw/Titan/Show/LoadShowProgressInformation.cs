@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Weltezo.Acw.Titan.Default;
 
 namespace Weltezo.Acw.Titan.Show
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Weltezo.Acw.External.LTCServer;
 
 namespace Weltezo.Acw.Titan.Timeline
 {

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using Weltezo.Acw.Events;
-using Weltezo.Acw.Titan.Events;
 
 namespace Weltezo.Acw.Titan.Fixtures.Events
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using Weltezo.Acw.Events;
-using Weltezo.Acw.Titan.Events;
 
 namespace Weltezo.Acw.Titan.IntensityMasters.Events
 {

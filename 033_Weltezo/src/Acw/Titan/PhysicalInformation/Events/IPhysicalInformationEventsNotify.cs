@@ -1,6 +1,5 @@
 using System.ServiceModel;
 using Weltezo.Acw.Events;
-using Weltezo.Acw.Titan.Events;
 
 namespace Weltezo.Acw.Titan.PhysicalInformation.Events
 {

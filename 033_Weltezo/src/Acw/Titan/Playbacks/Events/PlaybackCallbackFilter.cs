@@ -1,5 +1,4 @@
 using Weltezo.Acw.Events;
-using Weltezo.Acw.Titan.Internal;
 
 
 namespace Weltezo.Acw.Titan.Playbacks.Events

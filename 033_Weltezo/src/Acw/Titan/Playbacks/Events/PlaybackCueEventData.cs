@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using Weltezo.Acw.Events;
-using Weltezo.Acw.Titan.Internal;
 
 namespace Weltezo.Acw.Titan.Playbacks.Events
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Weltezo.Acw.Events;
-using Weltezo.Acw.Titan.Internal;
 
 namespace Weltezo.Acw.Titan.Playbacks.Events
 {

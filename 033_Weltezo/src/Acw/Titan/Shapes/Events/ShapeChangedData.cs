@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Weltezo.Acw.Events;
-using Weltezo.Acw.Titan.Default;
 
 namespace Weltezo.Acw.Titan.Shapes.Events
 {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
-using Weltezo.Branolia.Titan.RDM;
+using Weltezo.Acw.Titan.RDM;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
   [DataContract]
   public class PlayerNotFoundException : TitanNotFoundException
@@ -41,16 +41,16 @@ namespace Weltezo.Branolia.Titan
   {
 	  public RdmDeviceNotFoundException() { }
 
-	  public RdmDeviceNotFoundException(string message, BranoliaUId deviceId)
+	  public RdmDeviceNotFoundException(string message, AcwUId deviceId)
 		  : base(message)
 	  {
 		  this.DeviceId = deviceId;
 	  }
 
-	  private BranoliaUId deviceId;
+	  private AcwUId deviceId;
 
 	  [DataMember]
-	  public BranoliaUId DeviceId
+	  public AcwUId DeviceId
 	  {
 		  get
 		  {
@@ -127,94 +127,6 @@ namespace Weltezo.Branolia.Titan
       {
         this.controlId = value;
       }
-    }
-  }
-
-  [DataContract]
-  public class TitanCueNotFoundException : TitanException
-  {
-    public TitanCueNotFoundException()
-    {
-    }
-
-    public TitanCueNotFoundException(string message)
-      : base(message)
-    {
-    }
-  }
-
-  [DataContract]
-  public class TitanCurveNotFoundException : TitanException
-  {
-    public TitanCurveNotFoundException()
-    {
-    }
-
-    public TitanCurveNotFoundException(string message, int curveId)
-      : base(message)
-    {
-      this.CurveId = curveId;
-    }
-
-    private int curveId;
-
-    [DataMember]
-    public int CurveId
-    {
-      get
-      {
-        return this.curveId;
-      }
-      set
-      {
-        this.curveId = value;
-      }
-    }
-  }
-
-  [DataContract]
-  public class TitanDeviceNotFoundException : TitanException
-  {
-    public TitanDeviceNotFoundException()
-    {
-    }
-
-    public TitanDeviceNotFoundException(string message, string deviceId)
-      : base(message)
-    {
-      this.DeviceId = deviceId;
-    }
-
-    /// <summary>
-    /// The empty-string default applies only when built in code. A deserialized instance without
-    /// DeviceId gets null.
-    /// </summary>
-    private string deviceId = "";
-
-    [DataMember]
-    public string DeviceId
-    {
-      get
-      {
-        return this.deviceId;
-      }
-      set
-      {
-        this.deviceId = value;
-      }
-    }
-  }
-
-  [DataContract]
-  public class TitanEmptyProgrammerException : TitanException
-  {
-    public TitanEmptyProgrammerException()
-    {
-    }
-
-    public TitanEmptyProgrammerException(string message)
-      : base(message)
-    {
     }
   }
 
@@ -341,35 +253,6 @@ namespace Weltezo.Branolia.Titan
       set
       {
         this.fixtureId = value;
-      }
-    }
-  }
-
-  [DataContract]
-  public class TitanIconNotFoundException : TitanNotFoundException
-  {
-    public TitanIconNotFoundException()
-    {
-    }
-
-    public TitanIconNotFoundException(string message, int iconId)
-      : base(message)
-    {
-      this.IconId = iconId;
-    }
-
-    private int iconId;
-
-    [DataMember]
-    public int IconId
-    {
-      get
-      {
-        return this.iconId;
-      }
-      set
-      {
-        this.iconId = value;
       }
     }
   }
@@ -591,14 +474,14 @@ namespace Weltezo.Branolia.Titan
     /// The message ends with the severity's enum name, and the severity itself is also kept as a
     /// data member.
     /// </summary>
-    public TitanLoadShowLoadXmlException(BranoliaTraceEventType severityLevel)
+    public TitanLoadShowLoadXmlException(AcwTraceEventType severityLevel)
       : this("An error occurred loading the show. Severity: " + severityLevel.ToString())
     {
       this.SeverityLevel = severityLevel;
     }
 
     [DataMember]
-    public BranoliaTraceEventType SeverityLevel { get; set; }
+    public AcwTraceEventType SeverityLevel { get; set; }
   }
 
   [DataContract]
@@ -672,18 +555,6 @@ namespace Weltezo.Branolia.Titan
   }
 
   [DataContract]
-  public class TitanNewShowException : TitanException
-  {
-    public TitanNewShowException()
-    {
-    }
-
-    public TitanNewShowException(string message) : base(message)
-    {
-    }
-  }
-
-  [DataContract]
   public class TitanNoMaskShapeFoundException : TitanException
   {
     public TitanNoMaskShapeFoundException()
@@ -716,35 +587,6 @@ namespace Weltezo.Branolia.Titan
 
     public TitanNotSupportedException(string message) : base(message)
     {
-    }
-  }
-
-  [DataContract]
-  public class TitanPaletteNotFoundException : TitanNotFoundException
-  {
-    public TitanPaletteNotFoundException()
-    {
-    }
-
-    public TitanPaletteNotFoundException(string message, int paletteId)
-      : base(message)
-    {
-      this.PaletteId = paletteId;
-    }
-
-    private int paletteId;
-
-    [DataMember]
-    public int PaletteId
-    {
-      get
-      {
-        return this.paletteId;
-      }
-      set
-      {
-        this.paletteId = value;
-      }
     }
   }
 
@@ -837,35 +679,6 @@ namespace Weltezo.Branolia.Titan
   }
 
   [DataContract]
-  public class TitanPlaybackNotFoundException : TitanNotFoundException
-  {
-    public TitanPlaybackNotFoundException()
-    {
-    }
-
-    public TitanPlaybackNotFoundException(string message, int playbackId)
-      : base(message)
-    {
-      this.PlaybackId = playbackId;
-    }
-
-    private int playbackId;
-
-    [DataMember]
-    public int PlaybackId
-    {
-      get
-      {
-        return this.playbackId;
-      }
-      set
-      {
-        this.playbackId = value;
-      }
-    }
-  }
-
-  [DataContract]
   public class TitanSaveShowException : TitanException
   {
     public TitanSaveShowException()
@@ -893,32 +706,4 @@ namespace Weltezo.Branolia.Titan
     }
   }
 
-  [DataContract]
-  public class TitanShapeNotFoundException : TitanNotFoundException
-  {
-    public TitanShapeNotFoundException()
-    {
-    }
-
-    public TitanShapeNotFoundException(string message, int shapeId)
-      : base(message)
-    {
-      this.ShapeId = shapeId;
-    }
-
-    private int shapeId;
-
-    [DataMember]
-    public int ShapeId
-    {
-      get
-      {
-        return this.shapeId;
-      }
-      set
-      {
-        this.shapeId = value;
-      }
-    }
-  }
 }

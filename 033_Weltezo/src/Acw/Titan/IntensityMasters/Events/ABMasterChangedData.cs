@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.Titan.IntensityMasters.Events
+namespace Weltezo.Acw.Titan.IntensityMasters.Events
 {
     /// <summary>
     /// Adds the change kind; the base constructor sets id, level, legend, client and the expiry
@@ -12,7 +12,7 @@ namespace Weltezo.Branolia.Titan.IntensityMasters.Events
         [DataMember()]
         public ABMasterChange ChangeType { get; set; }
 
-        public ABMasterChangedData(int id, ABMasterChange changeType, float level, string legend, BranoliaClientId clientId) : base(id, level, legend, clientId)
+        public ABMasterChangedData(int id, ABMasterChange changeType, float level, string legend, AcwClientId clientId) : base(id, level, legend, clientId)
         {
             this.ChangeType = changeType;
         }

@@ -1,16 +1,16 @@
 using System.Runtime.Serialization;
 
-using Weltezo.Branolia.Events;
+using Weltezo.Acw.Events;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
   [DataContract]
-  public class BranoliaDmxLineData : BranoliaEventData
+  public class AcwDmxLineData : AcwEventData
   {
     /// <summary>
     /// Key is computed once here from Line. A subclass that changes Line later must set Key again.
     /// </summary>
-    public BranoliaDmxLineData(int line, byte[] data)
+    public AcwDmxLineData(int line, byte[] data)
     {
       this.Line = line;
       this.Data = data;

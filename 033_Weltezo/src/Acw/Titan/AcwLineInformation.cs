@@ -1,10 +1,10 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
   [DataContract]
-  public class BranoliaLineInformation : IExtensibleDataObject
+  public class AcwLineInformation : IExtensibleDataObject
   {
     /// <summary>
     /// Not a data member. Each side derives it from Assignment, so it has no meaning when

@@ -1,13 +1,13 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
   /// <summary>
   /// Class returned by Ping method 
   /// </summary>
   [DataContract]
-  public class BranoliaDfeNodePingReply
+  public class AcwDfeNodePingReply
   {
     /// <summary>
     /// Node status.  True if node is connected and communication is possible - False otherwise.
@@ -24,7 +24,7 @@ namespace Weltezo.Branolia.Titan
     /// <summary>
     /// A new reply reports Status false and a zero interval until the node fills them in.
     /// </summary>
-    public BranoliaDfeNodePingReply()
+    public AcwDfeNodePingReply()
     {
 
     }

@@ -3,17 +3,17 @@ using System.Runtime.Serialization;
 using System.Net.NetworkInformation;
 using System.Net;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
     /// <summary>
     /// Describes a network adaptor
     /// </summary>
     [DataContract]
-    public class BranoliaAdaptorSettings : IExtensibleDataObject
+    public class AcwAdaptorSettings : IExtensibleDataObject
     {
         #region - Public Constructors -
 
-        public BranoliaAdaptorSettings()
+        public AcwAdaptorSettings()
         {
         }
 
@@ -22,7 +22,7 @@ namespace Weltezo.Branolia.Titan
         /// address and mask are rebuilt from their bytes, so the copy holds its own IPAddress
         /// objects.
         /// </summary>
-        public BranoliaAdaptorSettings(BranoliaAdaptorSettings source)
+        public AcwAdaptorSettings(AcwAdaptorSettings source)
         {
             if (source != null)
             {
@@ -53,9 +53,9 @@ namespace Weltezo.Branolia.Titan
             }
         }
 
-        public BranoliaAdaptorSettings Clone()
+        public AcwAdaptorSettings Clone()
         {
-            return new BranoliaAdaptorSettings(this);
+            return new AcwAdaptorSettings(this);
         }
 
         #endregion

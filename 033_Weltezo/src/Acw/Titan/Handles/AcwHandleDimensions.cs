@@ -1,13 +1,13 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.Titan.Handles
+namespace Weltezo.Acw.Titan.Handles
 {
     /// <summary>
     /// Handle size in grid cells; Valid requires both parts to be above 0.
     /// </summary>
     [DataContract]
-    public struct BranoliaHandleDimensions
+    public struct AcwHandleDimensions
     {
         [DataMember]
         public readonly int Width;
@@ -15,7 +15,7 @@ namespace Weltezo.Branolia.Titan.Handles
         [DataMember]
         public readonly int Height;
 
-        public BranoliaHandleDimensions(int width, int height)
+        public AcwHandleDimensions(int width, int height)
         {
             Width = width;
             Height = height;
@@ -70,9 +70,9 @@ namespace Weltezo.Branolia.Titan.Handles
             return (footprintOffset, 0);
         }
 
-        public static implicit operator BranoliaHandleDimensions((int Width, int Height) dim)
+        public static implicit operator AcwHandleDimensions((int Width, int Height) dim)
         {
-            return new BranoliaHandleDimensions(width: dim.Width, height: dim.Height);
+            return new AcwHandleDimensions(width: dim.Width, height: dim.Height);
         }
 
         public override string ToString()
@@ -83,6 +83,6 @@ namespace Weltezo.Branolia.Titan.Handles
         /// <summary>
         /// Default 1x1 size.
         /// </summary>
-        public static BranoliaHandleDimensions Unity = (Width: 1, Height: 1);
+        public static AcwHandleDimensions Unity = (Width: 1, Height: 1);
     }
 }

@@ -1,17 +1,15 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Weltezo.Branolia.Ai;
-using Weltezo.Branolia.Titan.Entities;
-using Weltezo.Branolia.Titan.Core;
-using Weltezo.Branolia.Titan.Metadata;
+using Weltezo.Acw.Ai;
+using Weltezo.Acw.Titan.Entities;
 
-namespace Weltezo.Branolia.Titan.Media
+namespace Weltezo.Acw.Titan.Media
 {
     /// <summary>
     /// Surface settings sent as a data contract; the base type supplies the shared entity fields.
     /// </summary>
     [DataContract]
-    public class TitanSurfaceInformation : BranoliaTitanEntityInformation
+    public class TitanSurfaceInformation : AcwTitanEntityInformation
     {
         [DataMember]
         public TitanSurfaceType SurfaceType { get; set; }

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.Titan.Media
+namespace Weltezo.Acw.Titan.Media
 {
     /// <summary>
     /// Closed set of surface property keys. Each constant string has one matching instance, made in

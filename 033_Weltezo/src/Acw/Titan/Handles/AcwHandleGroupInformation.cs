@@ -1,18 +1,17 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Weltezo.Branolia.Ai.Metadata;
 
-namespace Weltezo.Branolia.Titan.Handles
+namespace Weltezo.Acw.Titan.Handles
 {
     /// <summary>
     /// Paging state for a handle group. PageLegend maps page index to legend, may skip pages, and
     /// is null if not sent.
     /// </summary>
     [DataContract()]
-    public class BranoliaHandleGroupInformation
+    public class AcwHandleGroupInformation
     {
         /// <summary>
-        /// Gets or sets the identifier for BranoliaHandle group
+        /// Gets or sets the identifier for AcwHandle group
         /// </summary>
         [DataMember()]
         public string Id { get; set; }

@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.Serialization;
-using Weltezo.Branolia.Events;
+using Weltezo.Acw.Events;
 
-namespace Weltezo.Branolia.Titan.PhysicalInformation.Events
+namespace Weltezo.Acw.Titan.PhysicalInformation.Events
 {
     /// <summary>
     /// Data describing a Physical element (track, dimmer, etc.) that has changed.
@@ -10,7 +10,7 @@ namespace Weltezo.Branolia.Titan.PhysicalInformation.Events
     /// it's level or it's active flag
     /// </summary>
     [DataContract]
-    public class PhysicalChangedData : BranoliaEventData
+    public class PhysicalChangedData : AcwEventData
     {
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace Weltezo.Branolia.Titan.PhysicalInformation.Events
         /// <param name="elementType">the type of element that changed (dimmer)</param>
         /// <param name="clientId">the client Id of a Titan client that initiated the change, or -1 if
         /// the change did not come from a Titan client.</param>
-        public PhysicalChangedData(int elementId, string elementType, BranoliaClientId clientId)
+        public PhysicalChangedData(int elementId, string elementType, AcwClientId clientId)
         {
             // PropertyId is left null here, so unless a caller sets it, this notice is keyed as
             // not being tied to one property.
@@ -72,7 +72,7 @@ namespace Weltezo.Branolia.Titan.PhysicalInformation.Events
         /// the change did not come from a Titan client.
         /// </summary>
         [DataMember()]
-        public BranoliaClientId ClientId { get; set; }
+        public AcwClientId ClientId { get; set; }
 
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace Weltezo.Branolia.Titan.Media
+namespace Weltezo.Acw.Titan.Media
 {
     /// <summary>
     /// Value type: a copy holds the same GroupIds sequence reference, not a duplicate of it.
