@@ -36,38 +36,6 @@ namespace Weltezo.Acw.Titan
         OverwriteProgrammer
     }
 
-    public enum TimelineControlActionType
-    {
-        PreloadFadingIn,
-        FadingInPlayback,
-        FadingInCue,
-        Active,
-        FadingOut,
-        ReleaseFadingOut,
-        Finished,
-        FinishedActive,
-        InitialValues
-    }
-
-    public enum TimelineScrubbingType
-    {
-        None,
-        Forwards,
-        Backwards
-    }
-
-    public enum LiveCueState
-    {
-        None,
-        Unloaded,
-        FadeManual,
-        FadeAuto,
-        FadePaused,
-        FadeStopped,
-        Complete,
-        CompleteLinkPending
-    }
-
     public enum ProgrammerType
     {
         Programmer,

@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using Weltezo.Acw.Graphics;
 
 namespace Weltezo.Acw.Titan
 {

@@ -52,5 +52,13 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         /// </summary>
         [DataMember]
         public Boolean ABCommitted { get; set; }
+
+        /// <summary>
+        /// The master id alone is the key; level, legend and client do not tell notices apart.
+        /// </summary>
+        public override object BuildKey()
+        {
+            return Key;
+        }
 	}
 }

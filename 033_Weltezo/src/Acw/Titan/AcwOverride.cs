@@ -1,0 +1,10 @@
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// Override of a setting; Default keeps the setting of the owner.
+    /// </summary>
+    public enum AcwOverride
+    {
+        Default
+    }
+}

@@ -1,0 +1,56 @@
+using System.Runtime.Serialization;
+
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// A control level: ScaledValue runs from 0 to 1 across the function's range, DisplayValue is
+    /// the same level between StartValue and EndValue (0 to 100 unless a range is given).
+    /// </summary>
+    [DataContract]
+    public class AcwRangeValue
+    {
+        public AcwRangeValue()
+        {
+            EndValue = 100f;
+        }
+
+        [DataMember]
+        public float ScaledValue { get; set; }
+
+        [DataMember]
+        public float StartValue { get; set; }
+
+        [DataMember]
+        public float EndValue { get; set; }
+
+        public float DisplayValue
+        {
+            get { return StartValue + ScaledValue * (EndValue - StartValue); }
+        }
+
+        public static AcwRangeValue Zero
+        {
+            get { return new AcwRangeValue(); }
+        }
+
+        public static AcwRangeValue FromScaledValue(float scaledValue)
+        {
+            return new AcwRangeValue { ScaledValue = scaledValue };
+        }
+
+        /// <summary>
+        /// A display value on the default 0 to 100 range: 50 gives a scaled value of 0.5.
+        /// </summary>
+        public static AcwRangeValue FromDisplayValue(float displayValue)
+        {
+            var value = new AcwRangeValue();
+            value.ScaledValue = (displayValue - value.StartValue) / (value.EndValue - value.StartValue);
+            return value;
+        }
+
+        public override string ToString()
+        {
+            return DisplayValue.ToString();
+        }
+    }
+}

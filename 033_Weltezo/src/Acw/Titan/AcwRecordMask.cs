@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// Attribute groups to record, clear or time, one bit each (the IPCGBES banks, FX and Time);
+    /// (AcwRecordMask)511 is every group.
+    /// </summary>
+    [System.Flags]
+    public enum AcwRecordMask
+    {
+        None = 0,
+        Undefined = None,
+        Intensity = 1,
+        Shutter = Intensity,
+        Position = 2,
+        Colour = 4,
+        Gobo = 8,
+        Beam = 16,
+        Effect = 32,
+        Effects = Effect,
+        Special = 64,
+        FX = 128,
+        Time = 256,
+        AllAttributes = Intensity | Position | Colour | Gobo | Beam | Effect | Special | FX,
+        All = AllAttributes | Time
+    }
+
+    /// <summary>
+    /// The single groups of <see cref="AcwRecordMask"/> and their short text.
+    /// </summary>
+    public static class AcwRecordMaskExtensions
+    {
+        /// <summary>
+        /// Each single group, in bank order.
+        /// </summary>
+        public static readonly AcwRecordMask[] AllMaskEntries =
+        {
+            AcwRecordMask.Intensity, AcwRecordMask.Position, AcwRecordMask.Colour, AcwRecordMask.Gobo,
+            AcwRecordMask.Beam, AcwRecordMask.Effect, AcwRecordMask.Special, AcwRecordMask.FX, AcwRecordMask.Time
+        };
+
+        /// <summary>
+        /// The initials of the groups set in the mask, in bank order: Intensity|Colour gives "IC".
+        /// </summary>
+        public static string ToString(AcwRecordMask mask)
+        {
+            var letters = new Dictionary<AcwRecordMask, string>
+            {
+                { AcwRecordMask.Intensity, "I" }, { AcwRecordMask.Position, "P" }, { AcwRecordMask.Colour, "C" },
+                { AcwRecordMask.Gobo, "G" }, { AcwRecordMask.Beam, "B" }, { AcwRecordMask.Effect, "E" },
+                { AcwRecordMask.Special, "S" }, { AcwRecordMask.FX, "F" }, { AcwRecordMask.Time, "T" }
+            };
+            return string.Concat(AllMaskEntries.Where(m => (mask & m) == m).Select(m => letters[m]));
+        }
+    }
+}

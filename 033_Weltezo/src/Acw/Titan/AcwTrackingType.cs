@@ -1,0 +1,15 @@
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// How a recorded value tracks through later cues.
+    /// </summary>
+    public enum AcwTrackingType
+    {
+        NotSet,
+        Mixed,
+        Block,
+        CueOnly,
+        Solo,
+        SoloIndex
+    }
+}

@@ -1,0 +1,12 @@
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// The kind of a DMX node or module; ModuleId is its number.
+    /// </summary>
+    public enum DmxNodeTypes
+    {
+        None,
+        ExpertDmx,
+        ArtNet
+    }
+}

@@ -1,0 +1,14 @@
+namespace Weltezo.Acw.Titan
+{
+    public enum LiveCueState
+    {
+        None,
+        Unloaded,
+        FadeManual,
+        FadeAuto,
+        FadePaused,
+        FadeStopped,
+        Complete,
+        CompleteLinkPending
+    }
+}

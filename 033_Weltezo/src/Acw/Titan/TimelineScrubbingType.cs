@@ -1,0 +1,9 @@
+namespace Weltezo.Acw.Titan
+{
+    public enum TimelineScrubbingType
+    {
+        None,
+        Forwards,
+        Backwards
+    }
+}
