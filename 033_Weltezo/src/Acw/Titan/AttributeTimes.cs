@@ -187,16 +187,16 @@ namespace Weltezo.Acw.Titan
             {
                 // When both times are present they are written only if showUnset is set, or if
                 // either one is fixed or off.
-                if (showUnset || this.Delay.Time.TimeType == AcwTimeType.Fixed || this.Delay.Time == AcwTimeUsage.Off || this.Fade.Time.TimeType == AcwTimeType.Fixed || this.Fade.Time == AcwTimeUsage.Off)
+                if (showUnset || this.Delay.Time.TimeType == AcwTimeUsage.Value || this.Delay.Time == AcwTimeUsage.Off || this.Fade.Time.TimeType == AcwTimeUsage.Value || this.Fade.Time == AcwTimeUsage.Off)
                 {
-                    result += "D" + (pad ? " = " : "=") + this.Delay.ToString(abbreviate) + (this.Delay.Time.TimeType == AcwTimeType.Fixed ? "s" : "");
-                    result += (newline ? "\n" : "," + (pad ? " " : "")) + "F" + (pad ? " = " : "=") + this.Fade.ToString(abbreviate) + (this.Fade.Time.TimeType == AcwTimeType.Fixed ? "s" : "");
+                    result += "D" + (pad ? " = " : "=") + this.Delay.ToString(abbreviate) + (this.Delay.Time.TimeType == AcwTimeUsage.Value ? "s" : "");
+                    result += (newline ? "\n" : "," + (pad ? " " : "")) + "F" + (pad ? " = " : "=") + this.Fade.ToString(abbreviate) + (this.Fade.Time.TimeType == AcwTimeUsage.Value ? "s" : "");
                 }
                 else
                 {
-                    if (this.Fade.Time.TimeType == AcwTimeType.Fixed)
+                    if (this.Fade.Time.TimeType == AcwTimeUsage.Value)
                     {
-                        result += "F" + (pad ? " = " : "=") + this.Fade.ToString(abbreviate) + (this.Fade.Time.TimeType == AcwTimeType.Fixed ? "s" : "");
+                        result += "F" + (pad ? " = " : "=") + this.Fade.ToString(abbreviate) + (this.Fade.Time.TimeType == AcwTimeUsage.Value ? "s" : "");
                     }
                 }
             }

@@ -11,8 +11,8 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         /// <summary>
         /// Returns true only when the client takes master notifications and the event id has a
         /// handler; otherwise the client is not notified and false is returned. Every handled case
-        /// casts data to a collection of MasterChangedData, so any other payload throws
-        /// InvalidCastException.
+        /// casts data to a collection of MasterChangedData (ABMasterChangedData for
+        /// MasterABModeChange), so any other payload throws InvalidCastException.
         /// </summary>
         public bool NotifyClient(IAcwEventNotify<MasterEvents> client,
             MasterEvents eventId, AcwEventData data)
@@ -44,7 +44,7 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
                         return true;
 
                     case MasterEvents.MasterABModeChange:
-                        notifyMaster.OnMasterABModeChange((AcwEventDataCollection<MasterChangedData>)data);
+                        notifyMaster.OnMasterABModeChange((AcwEventDataCollection<ABMasterChangedData>)data);
                         return true;
                 }
             }
