@@ -13,21 +13,18 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
 	public class MasterChangedData : AcwEventData
 	{
 		/// <summary>
-		/// The base constructor stores id as Key and level as Value, and Id and Level read them
-		/// back.
+		/// The base constructor stores id as Key and level as Value; Level reads Value back.
 		/// </summary>
 		public MasterChangedData(int id, float level, string legend, string clientId)
 			: base(id, level)
 		{
+            Id = id;
             Legend = legend;
             ClientId = clientId;
 		}
 
-	    public int Id
-	    {
-	        // Unboxing cast: it throws if Key holds anything other than a boxed int.
-	        get { return (int) Key; }
-	    }
+	    [DataMember]
+	    public int Id { get; protected set; }
 
 	    public float Level
 	    {
@@ -58,7 +55,7 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         /// </summary>
         public override object BuildKey()
         {
-            return Key;
+            return Id;
         }
 	}
 }

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
+using Weltezo.Acw;
+using Weltezo.Acw.Events;
+using Weltezo.Acw.Titan;
+using Weltezo.Acw.Titan.Handles;
+using Weltezo.Acw.Titan.IntensityMasters.Events;
+using Xunit;
+
+namespace Weltezo.Tests
+{
+    public class ContractsTests
+    {
+        static T RoundTrip<T>(T value)
+        {
+            var serializer = new DataContractSerializer(typeof(T));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, value);
+                stream.Position = 0;
+                return (T)serializer.ReadObject(stream);
+            }
+        }
+
+        [Fact]
+        public void TransactionTokensTravelWithTheirIdAndANewTokenIsANewTransaction()
+        {
+            var token = new AcwTransactionToken(AcwClientId.Parse("Panel"), 3, "Record") { System = true };
+            var copy = RoundTrip(token);
+
+            Assert.Equal(token.TransactionId, copy.TransactionId);
+            Assert.Equal(AcwClientId.Parse("Panel"), copy.ClientId);
+            Assert.True(copy.System);
+            Assert.NotEqual(token.TransactionId, new AcwTransactionToken(token.ClientId, 3, "Record").TransactionId);
+            Assert.Equal(Guid.Empty, AcwTransactionToken.Null.TransactionId);
+        }
+
+        [Fact]
+        public void HandlesKeepDimensionsThroughSerialisationAndRefuseMultiRow()
+        {
+            var handle = new AcwHandle(new AcwHandleLocation("Playbacks", 1, 4), (2, 1), "Playback", 12,
+                new Dictionary<string, string> { { "Legend", "Wash" } });
+            var copy = RoundTrip(handle);
+
+            Assert.Equal(12, copy.TitanId);
+            Assert.Equal(2, copy.Dimensions.Width);
+            Assert.Equal(handle.HandleLocation, copy.HandleLocation);
+            Assert.Equal("Wash", copy.Properties["Legend"]);
+            Assert.Throws<NotImplementedException>(() => new AcwHandle(handle.HandleLocation, (1, 2), "Playback", 1, new Dictionary<string, string>()));
+        }
+
+        [Fact]
+        public void IdPairsParseTheirOwnTextAndProgrammerPairsCompareByIds()
+        {
+            Assert.True(AcwPlaybackIdPair.TryParse(new AcwPlaybackIdPair(12, 3).ToString(), out var pair));
+            Assert.Equal(new AcwPlaybackIdPair(12, 3), pair);
+            Assert.False(AcwPlaybackIdPair.TryParse("12.3.1", out _));
+            Assert.NotEqual(new AcwPlaybackIdPair(1, 2).GetHashCode(), new AcwPlaybackIdPair(2, 1).GetHashCode());
+
+            var programmer = RoundTrip(new AcwProgrammerIdPair(new AcwPlaybackIdPair(5, 1)));
+            Assert.True(programmer == new AcwProgrammerIdPair(5, 1));
+            Assert.True(AcwProgrammerIdPair.Empty.IsEmpty);
+        }
+
+        [Fact]
+        public void FrameCountsConvertBetweenRates()
+        {
+            Assert.Equal(200, AcwFrameRateConverter.ConvertFrameRateValue(50, AcwFrameRate.Fps25, AcwFrameRate.Fps100));
+            Assert.Equal(AcwFrameRate.Fps29DF, AcwFrameRateConverter.GetFrameRateFromFrames(29));
+            Assert.Equal(30, AcwFrameRateConverter.GetFrameRateValue(AcwFrameRate.Fps29DF));
+        }
+
+        [Fact]
+        public void AttributeTimesMarkOnlyFixedTimesInSeconds()
+        {
+            var times = new AttributeTimes(1, 2, 3, AcwRecordMask.Colour)
+            {
+                Delay = new AttributeTime(2f),
+                Fade = new AttributeTime(AcwTimeUsage.Global)
+            };
+            Assert.True(times.IsGroup());
+            Assert.StartsWith("D=", times.ToString(false, false, false, false));
+            Assert.EndsWith("s,F=Global", times.ToString(false, false, false, false));
+
+            times.Delay = new AttributeTime(AcwTimeUsage.Global);
+            Assert.Equal("", times.ToString(false, false, false, false));
+        }
+
+        class MasterClient : INotifyMasterEvents
+        {
+            public AcwEventDataCollection<ABMasterChangedData> ABChanges;
+            public void OnEvent(MasterEvents id, AcwEventData eventData) { }
+            public void OnMasterLevelChanged(AcwEventDataCollection<MasterChangedData> masters) { }
+            public void OnMasterLegendChanged(AcwEventDataCollection<MasterChangedData> masters) { }
+            public void OnSpeedMasterPropertyChanged(AcwEventDataCollection<MasterChangedData> masters) { }
+            public void OnMasterReleased(AcwEventDataCollection<MasterChangedData> masters) { }
+            public void OnMasterPropertyChanged(AcwEventDataCollection<MasterChangedData> masters) { }
+            public void OnMasterABModeChange(AcwEventDataCollection<ABMasterChangedData> masters) => ABChanges = masters;
+        }
+
+        [Fact]
+        public void MasterFilterHandsABModeChangesOnAsABData()
+        {
+            var data = new AcwEventDataCollection<ABMasterChangedData>();
+            var change = new ABMasterChangedData(4, ABMasterChange.Committed, 0.5f, "AB", AcwClientId.Parse("Panel"));
+            data.Add(change.BuildKey(), change);
+            var client = new MasterClient();
+
+            Assert.True(new MasterCallbackFilter().NotifyClient(client, MasterEvents.MasterABModeChange, data));
+            Assert.Same(data, client.ABChanges);
+            Assert.Equal(4, RoundTrip(change).Key);
+        }
+    }
+}
