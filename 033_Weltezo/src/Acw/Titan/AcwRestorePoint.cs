@@ -1,0 +1,34 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// One step of the console's undo history: the transaction it undoes, the programmer it was
+    /// made in and whether it has been undone.
+    /// </summary>
+    [DataContract]
+    public class AcwRestorePoint
+    {
+        [DataMember]
+        public int RestorePointId { get; set; }
+
+        [DataMember]
+        public AcwRestoreType Type { get; set; }
+
+        [DataMember]
+        public int ProgrammerPlaybackId { get; set; }
+
+        [DataMember]
+        public int ProgrammerCueId { get; set; }
+
+        [DataMember]
+        public Guid TransactionId { get; set; }
+
+        [DataMember]
+        public string Description { get; set; }
+
+        [DataMember]
+        public bool HasBeenUndone { get; set; }
+    }
+}
