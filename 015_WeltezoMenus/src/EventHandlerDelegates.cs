@@ -1259,6 +1259,11 @@ namespace Weltezo.Menus
         /// Disabled, visible to users at all steps.
         /// </summary>
         Disabled = 3,
+
+        /// <summary>
+        /// Visible only while connected to a console.
+        /// </summary>
+        ConnectedOnly = 4,
     }
 
     /// <summary>

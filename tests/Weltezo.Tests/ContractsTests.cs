@@ -1,12 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
+using System.Text;
+using System.Xml;
+using System.Xml.XPath;
 using Weltezo.Acw;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Acw.Titan.IntensityMasters.Events;
+using Weltezo.Acw.Titan.Timeline;
+using Weltezo.Menus.Language;
+using Weltezo.Titan.PixelMapper.Info;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -111,6 +118,45 @@ namespace Weltezo.Tests
             Assert.True(new MasterCallbackFilter().NotifyClient(client, MasterEvents.MasterABModeChange, data));
             Assert.Same(data, client.ABChanges);
             Assert.Equal(4, RoundTrip(change).Key);
+        }
+
+        [Fact]
+        public void TimelinesSaveAndLoadTheirTreeAndSyncToASource()
+        {
+            var timeline = new TimelineInfo { Id = 1 };
+            var track = new TimelineTrackInfo { Id = 2 };
+            timeline.AddTrack(track);
+            track.AddTrigger(new TimelineTriggerInfo { Id = 5, Action = new FirePlaybackActionInfo { Id = 9, Level = 0.5 } });
+
+            var xml = new StringBuilder();
+            using (var writer = XmlWriter.Create(xml))
+                timeline.Save(writer);
+            var loaded = (TimelineInfo)EffectInfoFactory.CreateInfoObject(TimelineInfo.ItemTypeId);
+            var node = new XPathDocument(new StringReader(xml.ToString())).CreateNavigator().SelectSingleNode("*");
+            loaded.Load(node, new MenuLanguage(), EffectInfoFactory.CreateInfoObject);
+
+            var trigger = loaded.Tracks.Single().Triggers.Single();
+            Assert.Equal("Timeline:1/TimelineTrack:2/TimelineTrigger:5", trigger.Path.ToString());
+            Assert.Same(trigger, loaded.Find(trigger.Path));
+            Assert.Equal(0.5, ((FirePlaybackActionInfo)trigger.Action).Level);
+
+            var source = EffectInfoFactory.Clone(timeline);
+            source.AddTrack(new TimelineTrackInfo { Id = 3 });
+            source.DeleteTrack(source.Tracks[0]);
+            loaded.Sync(source, EffectInfoFactory.CreateInfoObject);
+            Assert.Equal(new[] { 3 }, loaded.Tracks.Select(t => t.Id));
+        }
+
+        [Fact]
+        public void TimelineActionsComeBackFromTheirBlobAsTheirKind()
+        {
+            var stream = new MemoryStream();
+            new FirePlaybackActionInfo { Id = 4, Command = AcwEngineQueueCommands.KillPlayback, Level = 0.25 }.Write(new BinaryWriter(stream));
+
+            var action = (FirePlaybackActionInfo)TimelineActionInfo.Read(new BinaryReader(new MemoryStream(stream.ToArray())));
+            Assert.Equal(4, action.Id);
+            Assert.Equal(AcwEngineQueueCommands.KillPlayback, action.Command);
+            Assert.Equal(0.25, action.Level);
         }
     }
 }

@@ -42,7 +42,11 @@ namespace Weltezo.Acw.Titan.Timeline
 			else
 			{
 				// The existing Action is updated in place rather than replaced by the source's
-				// instance.
+				// instance; a new one is made only when there is none or it is of another kind.
+				if (Action is null || Action.TypeId != sourceAsTimelineTrigger.Action.TypeId)
+				{
+					Action = (TimelineActionInfo)objectFactory(sourceAsTimelineTrigger.Action.TypeId);
+				}
 				Action.Sync(sourceAsTimelineTrigger.Action);
 			}
 		}
