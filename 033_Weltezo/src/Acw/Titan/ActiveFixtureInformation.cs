@@ -1,0 +1,44 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// A fixture a device shares: its id on the device and what the console knows it by.
+    /// </summary>
+    [DataContract]
+    public class ActiveFixtureInformation : IExtensibleDataObject
+    {
+        [DataMember]
+        public string Id { get; set; }
+
+        [DataMember]
+        public int DeskId { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+
+        [DataMember]
+        public string Legend { get; set; }
+
+        [DataMember]
+        public string Manufacturer { get; set; }
+
+        [DataMember]
+        public AcwUserNumber UserNumber { get; set; }
+
+        [DataMember]
+        public int DmxChannelCount { get; set; }
+
+        [DataMember]
+        public DmxAssignment DmxAddress { get; set; }
+
+        [DataMember]
+        public AtlaBaseKey AtlaBaseId { get; set; }
+
+        [DataMember]
+        public Guid CaptureId { get; set; }
+
+        public ExtensionDataObject ExtensionData { get; set; }
+    }
+}

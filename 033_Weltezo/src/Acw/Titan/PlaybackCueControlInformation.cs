@@ -1,0 +1,30 @@
+using System.Runtime.Serialization;
+
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// A control of one fixture as recorded in a cue: the control's information and times, and
+    /// the fixture it belongs to. A new one starts with empty times to fill in.
+    /// </summary>
+    [DataContract]
+    public class PlaybackCueControlInformation : FixtureControlInformation
+    {
+        public PlaybackCueControlInformation()
+        {
+            Times = new AttributeTimes();
+        }
+
+        /// <summary>
+        /// A copy for another fixture: shares the source's times, as FixtureControlInformation's
+        /// copy does.
+        /// </summary>
+        public PlaybackCueControlInformation(PlaybackCueControlInformation source)
+            : base(source)
+        {
+            FixtureId = source.FixtureId;
+        }
+
+        [DataMember]
+        public int FixtureId { get; set; }
+    }
+}

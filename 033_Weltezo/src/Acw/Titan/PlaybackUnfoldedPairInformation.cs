@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace Weltezo.Acw.Titan
+{
+    /// <summary>
+    /// The unfolded playback a handle shows.
+    /// </summary>
+    [DataContract]
+    public class PlaybackUnfoldedPairInformation
+    {
+        [DataMember]
+        public PlaybackUnfoldedInformation Playback { get; set; }
+    }
+}
