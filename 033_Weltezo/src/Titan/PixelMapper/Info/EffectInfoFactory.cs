@@ -12,11 +12,39 @@ namespace Weltezo.Titan.PixelMapper.Info
     public static class EffectInfoFactory
     {
         static readonly Lazy<Dictionary<string, Type>> types = new Lazy<Dictionary<string, Type>>(() =>
-            typeof(EffectInfoBase).Assembly.GetTypes()
-                .Where(t => typeof(EffectInfoBase).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
+            LoadableTypes()
+                .Where(IsInfoType)
                 .Select(t => new { Type = t, Field = t.GetField("ItemTypeId", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly) })
                 .Where(x => x.Field != null && x.Field.IsLiteral)
                 .ToDictionary(x => (string)x.Field.GetRawConstantValue(), x => x.Type));
+
+        /// <summary>
+        /// The assembly's types that load here (types built on a framework the host lacks, such
+        /// as WPF under Mono, are skipped here and in IsInfoType).
+        /// </summary>
+        static IEnumerable<Type> LoadableTypes()
+        {
+            try
+            {
+                return typeof(EffectInfoBase).Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
+
+        static bool IsInfoType(Type type)
+        {
+            try
+            {
+                return typeof(EffectInfoBase).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
 
         /// <summary>
         /// A new item of the named type; an unknown name throws KeyNotFoundException.
