@@ -14,6 +14,7 @@ using Weltezo.Acw.Titan.IntensityMasters.Events;
 using Weltezo.Acw.Titan.Timeline;
 using Weltezo.Menus.Language;
 using Weltezo.Titan.PixelMapper.Info;
+using Weltezo.Titan.PixelMapper.Info.Shapes;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -157,6 +158,69 @@ namespace Weltezo.Tests
             Assert.Equal(4, action.Id);
             Assert.Equal(AcwEngineQueueCommands.KillPlayback, action.Command);
             Assert.Equal(0.25, action.Level);
+        }
+
+        static T Reload<T>(T item) where T : EffectInfoBase
+        {
+            var xml = new StringBuilder();
+            using (var writer = XmlWriter.Create(xml))
+                item.Save(writer);
+            var loaded = EffectInfoFactory.CreateInfoObject(item.TypeId);
+            loaded.Load(new XPathDocument(new StringReader(xml.ToString())).CreateNavigator().SelectSingleNode("*"), new MenuLanguage(), EffectInfoFactory.CreateInfoObject);
+            return (T)loaded;
+        }
+
+        [Fact]
+        public void EffectsSaveAndLoadTheirLayersElementsAndAnimationsAndSyncToASource()
+        {
+            var effect = new EffectInfo { Id = 1, MasterSpeed = 120, RunCycles = 2 };
+            var layer = new LayerInfo { Id = 2, UseMaster = true };
+            effect.AddLayer(layer);
+            effect.AddAnimation(new AnimationInfo { Id = 3 });
+            var element = new ElementInfo { Id = 4 };
+            layer.AddElement(element);
+            element.AddAnimation(new AnimationInfo { Id = 5 });
+
+            var loaded = Reload(effect);
+            Assert.Equal(120, loaded.MasterSpeed);
+            Assert.True(loaded.Layers.Single().UseMaster);
+            Assert.Equal(new[] { 3 }, loaded.Animations.Select(a => a.Id));
+            var animation = loaded.Layers[0].Elements.Single().Animations.Single();
+            Assert.Equal("Effect:1/Layer:2/Element:4/Animation:5", animation.Path.ToString());
+            Assert.Same(animation, loaded.Find(animation.Path));
+
+            var source = EffectInfoFactory.Clone(effect);
+            Assert.True(source.Layers[0].DeleteElement(4));
+            source.Layers[0].AddElement(new ElementInfo { Id = 6 });
+            loaded.Sync(source, EffectInfoFactory.CreateInfoObject);
+            Assert.Equal(new[] { 6 }, loaded.Layers[0].Elements.Select(e => e.Id));
+        }
+
+        [Fact]
+        public void ShapesKeepTheirLayersKeyFramesAndTransitionsThroughXmlAndBlobs()
+        {
+            var super = new SuperShapeInfo { Id = 1, Cycles = 3, TaggedProperties = AcwShapeTaggedProperty.Size };
+            var layer = new KeyFrameShapeInfo { Id = 2 };
+            super.AddLayer(layer);
+            layer.AddKeyFrame(new KeyFrameInfo { Id = 7, StartTime = 0.5, CueId = 9, Transition = new LinearKeyFrameTransitionInfo { Id = 1 } });
+
+            var loaded = Reload(super);
+            Assert.Equal(3, loaded.Cycles);
+            Assert.Equal(AcwShapeTaggedProperty.Size, loaded.TaggedProperties);
+            Assert.IsType<KeyFrameShapeInfo>(loaded.Layers.Single());
+            var keyFrame = (KeyFrameInfo)Reload(layer).Find(KeyFrameInfo.CreatePath(2, 7));
+            Assert.Equal(9, keyFrame.CueId);
+            Assert.IsType<LinearKeyFrameTransitionInfo>(keyFrame.Transition);
+
+            var stream = new MemoryStream();
+            keyFrame.Transition.Write(new BinaryWriter(stream));
+            Assert.IsType<LinearKeyFrameTransitionInfo>(KeyFrameTransitionInfo.Read(new BinaryReader(new MemoryStream(stream.ToArray()))));
+
+            int changes = 0;
+            loaded.PropertyBehaviourChanged += (s, e) => changes++;
+            loaded.TaggedProperties = AcwShapeTaggedProperty.Size;
+            loaded.TaggedProperties = AcwShapeTaggedProperty.Phase;
+            Assert.Equal(1, changes);
         }
     }
 }

@@ -30,5 +30,11 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public bool HasBeenUndone { get; set; }
+
+        /// <summary>
+        /// The order of the step in the history: a later step has a higher number.
+        /// </summary>
+        [DataMember]
+        public long SequenceId { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
@@ -97,6 +98,14 @@ namespace Weltezo.Titan.PixelMapper.Info
         public virtual void Sync(EffectInfoBase source, Func<string, EffectInfoBase> objectFactory)
         {
             Sync(source);
+            if (source.GetType() == GetType())
+            {
+                for (int i = 0; i < childLists.Count; i++)
+                {
+                    var children = childLists[i];
+                    SyncChildren(children.Items().ToList(), source.childLists[i].Items().ToList(), children.Add, children.Remove, objectFactory);
+                }
+            }
         }
 
         /// <summary>
@@ -163,10 +172,97 @@ namespace Weltezo.Titan.PixelMapper.Info
 
         protected virtual void LoadChildren(XPathNavigator node, MenuLanguage language, Func<string, EffectInfoBase> objectFactory)
         {
+            foreach (var children in childLists)
+            {
+                foreach (var child in LoadChildren<EffectInfoBase>(node, language, children.NodeName, Path, objectFactory))
+                {
+                    children.Add(child);
+                }
+            }
         }
 
         protected virtual void SaveChildren(XmlWriter writer)
         {
+            foreach (var children in childLists)
+            {
+                SaveChildren(writer, children.NodeName, children.Items());
+            }
+        }
+
+        /// <summary>
+        /// The lists of children registered by derived types: each is saved under its own element,
+        /// and synced, walked, searched and kept on this item's path.
+        /// </summary>
+        private readonly List<ChildList> childLists = new List<ChildList>();
+
+        private sealed class ChildList
+        {
+            public string NodeName;
+            public Func<IEnumerable<EffectInfoBase>> Items;
+            public Action<EffectInfoBase> Add;
+            public Action<EffectInfoBase> Remove;
+        }
+
+        /// <summary>
+        /// Registers a list of children, saved under the named element.
+        /// </summary>
+        protected void RegisterChildren<T>(string nodeName, IList<T> children)
+            where T : EffectInfoBase
+        {
+            childLists.Add(new ChildList
+            {
+                NodeName = nodeName,
+                Items = () => children,
+                Add = child => AddChild(children, (T)child),
+                Remove = child => RemoveChild(children, (T)child),
+            });
+        }
+
+        /// <summary>
+        /// Adds a child below this item and raises ElementChanged.
+        /// </summary>
+        protected void AddChild<T>(IList<T> children, T child)
+            where T : EffectInfoBase
+        {
+            children.Add(child);
+            child.Path = Path.PushHead(child.TypeId, child.Id);
+            RaiseElementChanged();
+        }
+
+        /// <summary>
+        /// Removes a child and raises ElementChanged; false when it was not there.
+        /// </summary>
+        protected bool RemoveChild<T>(IList<T> children, T child)
+            where T : EffectInfoBase
+        {
+            bool removed = children.Remove(child);
+            RaiseElementChanged();
+            return removed;
+        }
+
+        /// <summary>
+        /// Writes the item, with its children, as a blob that ReadBlob reads back.
+        /// </summary>
+        protected void WriteBlob(BinaryWriter writer)
+        {
+            var text = new StringWriter();
+            using (var xml = XmlWriter.Create(text))
+            {
+                Save(xml);
+            }
+            writer.Write(text.ToString());
+        }
+
+        /// <summary>
+        /// Reads an item that WriteBlob wrote, as the kind named by its element.
+        /// </summary>
+        protected static EffectInfoBase ReadBlob(BinaryReader reader)
+        {
+            var node = new XPathDocument(new StringReader(reader.ReadString())).CreateNavigator();
+            node.MoveToFirstChild();
+            var item = EffectInfoFactory.CreateInfoObject(node.Name);
+            item.Load(node, new MenuLanguage(), EffectInfoFactory.CreateInfoObject);
+            return item;
         }
 
         /// <summary>
@@ -210,6 +306,10 @@ namespace Weltezo.Titan.PixelMapper.Info
         public virtual void WalkTree(Action<EffectInfoBase> action)
         {
             action(this);
+            foreach (var child in childLists.SelectMany(c => c.Items()).ToList())
+            {
+                child.WalkTree(action);
+            }
         }
 
         /// <summary>
@@ -233,7 +333,7 @@ namespace Weltezo.Titan.PixelMapper.Info
         /// </summary>
         protected virtual EffectInfoBase FindChild(string type, int id)
         {
-            return null;
+            return FindChild(childLists.SelectMany(c => c.Items()), type, id);
         }
 
         protected static T FindChild<T>(IEnumerable<T> children, string type, int id)
@@ -247,6 +347,10 @@ namespace Weltezo.Titan.PixelMapper.Info
         /// </summary>
         protected virtual void UpdateChildPaths(EffectPath path)
         {
+            foreach (var children in childLists)
+            {
+                UpdateChildPaths(children.Items(), path);
+            }
         }
 
         protected static void UpdateChildPaths<T>(IEnumerable<T> children, EffectPath path)

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+
+namespace Weltezo.Titan.PixelMapper.Info
+{
+    /// <summary>
+    /// An element of a layer (what is drawn), with the animations that run on it.
+    /// </summary>
+    public class ElementInfo : EffectInfoBase
+    {
+        public const string ItemTypeId = "Element";
+
+        public ElementInfo()
+        {
+            RegisterChildren("animations", Animations);
+        }
+
+        public override string TypeId
+        {
+            get { return ItemTypeId; }
+        }
+
+        public IList<AnimationInfo> Animations { get; } = new List<AnimationInfo>();
+
+        public void AddAnimation(AnimationInfo animation)
+        {
+            AddChild(Animations, animation);
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using Weltezo.Menus;
+
+namespace Weltezo.Titan.PixelMapper.Info.Shapes
+{
+    /// <summary>
+    /// A shape of the shape library (an effect that moves attributes over fixtures): its legend,
+    /// display name, whether it is off and whether it is held in a programmer.
+    /// PropertyBehaviourChanged tells that how its properties behave (which are tagged into the
+    /// programmer) has changed.
+    /// </summary>
+    public abstract class ShapeInfoBase : EffectInfoBase
+    {
+        [MenuProperty("Legend")]
+        protected readonly MenuProperty<string> legend = new MenuProperty<string>(string.Empty) { Persist = true };
+
+        [MenuProperty("DisplayName")]
+        protected readonly MenuProperty<string> displayName = new MenuProperty<string>(string.Empty) { Persist = true };
+
+        [MenuProperty("IsOff")]
+        protected readonly MenuProperty<bool> isOff = new MenuProperty<bool>(false) { Persist = true };
+
+        private bool inProgrammer;
+
+        public event EventHandler PropertyBehaviourChanged;
+
+        protected void RaisePropertyBehaviourChanged()
+        {
+            PropertyBehaviourChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public string Legend
+        {
+            get => legend.Value;
+            set => legend.Value = value;
+        }
+
+        public string DisplayName
+        {
+            get => displayName.Value;
+            set => displayName.Value = value;
+        }
+
+        public bool IsOff
+        {
+            get => isOff.Value;
+            set => isOff.Value = value;
+        }
+
+        public bool InProgrammer
+        {
+            get { return inProgrammer; }
+            set
+            {
+                if (inProgrammer != value)
+                {
+                    inProgrammer = value;
+                    RaisePropertyBehaviourChanged();
+                }
+            }
+        }
+    }
+}
