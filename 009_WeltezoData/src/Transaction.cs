@@ -373,9 +373,9 @@ namespace Weltezo.Data
                             {
                                 UndoOperation.GetSerializer().WriteObject(xmlWriter, undo);
                             }
-                            // After operations append and others go to the front; the list is
+                            // End operations append and Begining ones go to the front; the list is
                             // reversed on reading, so front ones undo last.
-                            if (undo.Order == UndoOrder.After)
+                            if (undo.Order == InsertOrder.End)
                             {
                                 serializedUndoOperations.Add(memoryStream.ToArray());
                             }

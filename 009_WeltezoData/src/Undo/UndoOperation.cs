@@ -54,8 +54,9 @@ namespace Weltezo.Data.Undo
         }
 
         /// <summary>
-        /// Not a DataMember, so Order is lost when an entry is serialised.
+        /// Where the operation goes among the others of its transaction; kept when serialised.
         /// </summary>
+        [DataMember]
         public InsertOrder Order { get; set; }
     }
 }
