@@ -25,7 +25,7 @@ namespace Weltezo.Titan.Data
 		/// Unique, so two masters can never share the same master type.
 		/// </summary>
 		[DbField("MasterType", DbType = "blob", Unique = true)]
-		AcwMaster masterType = null;
+		AcwMaster masterType = AcwMaster.Empty;
         
 		//Scale
 		public const string ScalePropertyId = "Scale";

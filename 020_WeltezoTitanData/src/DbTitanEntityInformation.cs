@@ -41,7 +41,7 @@ namespace Weltezo.Titan.Data
 		/// that are set must differ.
 		/// </summary>
 		[DbField("UserNumber", DbType = "blob", Nullable = true, Unique = true)]
-		AcwUserNumber userNumber = null;
+		AcwUserNumber userNumber = AcwUserNumber.Empty;
 
 		//Xml node name
 		public override string XmlNodeName { get { return NodeName; } }

@@ -1,5 +1,4 @@
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Data.DbEntities;
 using Weltezo.Data.SqlCommand;
 
 namespace Weltezo.Titan.Data

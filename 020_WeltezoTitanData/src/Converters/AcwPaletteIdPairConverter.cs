@@ -32,8 +32,8 @@ namespace Weltezo.Titan.Data.Converters
             using (MemoryStream ms = new MemoryStream(buffer))
             using (BinaryWriter bw = new BinaryWriter(ms))
             {
-                bw.Write(nativeValue.playbackId);
-                bw.Write(nativeValue.cueId);
+                bw.Write(nativeValue.PlaybackId);
+                bw.Write(nativeValue.CueId);
             }
 
             return buffer;
