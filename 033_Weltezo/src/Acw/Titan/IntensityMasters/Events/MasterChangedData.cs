@@ -13,21 +13,18 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
 	public class MasterChangedData : AcwEventData
 	{
 		/// <summary>
-		/// The base constructor stores id as Key and level as Value, and Id and Level read them
-		/// back.
+		/// The base constructor stores id as Key and level as Value; Level reads Value back.
 		/// </summary>
 		public MasterChangedData(int id, float level, string legend, string clientId)
 			: base(id, level)
 		{
+            Id = id;
             Legend = legend;
             ClientId = clientId;
 		}
 
-	    public int Id
-	    {
-	        // Unboxing cast: it throws if Key holds anything other than a boxed int.
-	        get { return (int) Key; }
-	    }
+	    [DataMember]
+	    public int Id { get; protected set; }
 
 	    public float Level
 	    {
@@ -52,5 +49,13 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         /// </summary>
         [DataMember]
         public Boolean ABCommitted { get; set; }
+
+        /// <summary>
+        /// The master id alone is the key; level, legend and client do not tell notices apart.
+        /// </summary>
+        public override object BuildKey()
+        {
+            return Id;
+        }
 	}
 }
