@@ -3,10 +3,17 @@ using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using Weltezo.Acw;
+using Weltezo.Acw.Titan;
+using Weltezo.Acw.Titan.Users;
 using Weltezo.Data;
 using Weltezo.Data.DbProperties;
 using Weltezo.Data.SqlCommand;
 using Weltezo.Data.Undo;
+using Weltezo.Menus;
+using Weltezo.Menus.Property;
+using Weltezo.Titan.Data;
+using Weltezo.Titan.Data.Converters;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -22,11 +29,7 @@ namespace Weltezo.Tests
             [DbField("Name", Nullable = true)]
             private string name;
 
-            public string Name
-            {
-                get => name;
-                set { Update("Name", name, value); name = value; }
-            }
+            public string Name => name;
 
             public void Set(InsertCommand insert, int id, string name)
             {
@@ -34,6 +37,28 @@ namespace Weltezo.Tests
                 this.name = name;
                 Insert(insert, "Id", id);
                 Insert(insert, "Name", name);
+            }
+        }
+
+        [DbObject("Dimmers", SupportsXmlSerialization = false)]
+        public class Dimmer : DbMenuPropertyObject
+        {
+            [DbField("Id", PrimaryKey = true)]
+            private int id = 1;
+
+            [MenuProperty("Level"), DbMenuProperty("Level")]
+            private readonly MenuProperty<float> level = new MenuProperty<float>(0.5f);
+        }
+
+        static DataTests()
+        {
+            // the host registers how the show's value types are stored
+            DbTypeConverter.TryRegisterConverter<AcwColour, AcwColourDbTypeConverter>();
+            DbXmlSerialiser.TryRegisterConverter<AcwColour, AcwColourXmlSerialiser>();
+            DbXmlSerialiser.TryRegisterConverter<AcwUserNumber, AcwUserNumberXmlSerialiser>();
+            if (!DbTypeConverter.TryGetConverter(typeof(AcwUserNumber), out _))
+            {
+                DbTypeConverter.RegisterConverter(typeof(AcwUserNumber), new AcwUserNumberTypeConverter());
             }
         }
 
@@ -48,6 +73,8 @@ namespace Weltezo.Tests
                 DbObjectFactory.CreateTable(typeof(TransactionScript), transaction);
                 DbObjectFactory.CreateTable(typeof(Transaction), transaction);
                 DbObjectFactory.CreateTable(typeof(Lamp), transaction);
+                DbObjectFactory.CreateTable(typeof(Dimmer), transaction);
+                DbObjectFactory.CreateTable(typeof(DbUserInformation), transaction);
                 transaction.Commit();
             }
         }
@@ -80,6 +107,8 @@ namespace Weltezo.Tests
             return script;
         }
 
+        private string[] Legends() => new DbObjectSelector<DbUserInformation>().Select(connection).Select(u => u.Legend).ToArray();
+
         private string[] Names() => new DbObjectSelector<Lamp>().Select(connection).Select(l => l.Name).ToArray();
 
         [Fact]
@@ -87,22 +116,38 @@ namespace Weltezo.Tests
         {
             Run(t =>
             {
-                using (var insert = new InsertOperation(t, new Lamp())) ((Lamp)insert.NewObject).Set(insert, 1, "spot");
-                using (var insert = new InsertOperation(t, new Lamp())) ((Lamp)insert.NewObject).Set(insert, 2, "wash");
+                foreach (var name in new[] { "Anna", "Ben" })
+                {
+                    var info = new AcwUserInformation { Id = name.Length, Legend = name, Halo = new AcwColour(0xff0000), PropertySectionId = "s" };
+                    using (var insert = new InsertOperation(t, new DbUserInformation())) ((DbUserInformation)insert.NewObject).LoadInfo(info, insert);
+                }
             });
-            var lamps = new DbObjectSelector<Lamp>().Select(connection);
-            var update = Run(t => lamps.ForEach(l => l.Name += " 2"));
-            Assert.Equal(new[] { "spot 2", "wash 2" }, Names());
-            Assert.Equal("wash 2", new DbObjectSelector<Lamp>(2).Select(connection).Single().Name);
+            var users = new DbObjectSelector<DbUserInformation>().Select(connection);
+            var update = Run(t => users.ForEach(u => u.Legend += " 2"));
+            Assert.Equal(new[] { "Ben 2", "Anna 2" }, Legends());
+            var read = (AcwUserInformation)new DbObjectSelector<DbUserInformation>(4).Select(connection).Single().GetInfo();
+            Assert.Equal(("Anna 2", "s", new AcwColour(0xff0000).ToString(), AcwUserNumber.Empty), (read.Legend, read.PropertySectionId, read.Halo.ToString(), read.UserNumber));
 
             var log = new DbObjectSelector<Transaction>().Select(connection).Single(l => l.TransactionScriptId == update.TransactionId);
             Run(t => log.RunUndo(op =>
             {
                 var undo = (UndoUpdateOperation)op;
-                new DbObjectSelector<Lamp>(undo.Id).Select(connection).Single().SetPropertyValue(undo.PropertyId, undo.OldValue);
+                new DbObjectSelector<DbUserInformation>(undo.Id).Select(connection).Single().SetPropertyValue(undo.PropertyId, undo.OldValue);
             }));
-            Assert.Equal(new[] { "spot", "wash" }, Names());
+            Assert.Equal(new[] { "Ben", "Anna" }, Legends());
         }
+
+        [Fact]
+        public void MenuPropertyChangesAreStoredOnlyFromOtherAuthorsThanTheDatabase()
+        {
+            Run(t => new InsertOperation(t, new Dimmer()).Dispose());
+            var dimmer = new DbObjectSelector<Dimmer>(1).Select(connection).Single();
+            Assert.Equal(0.5f, dimmer.GetPropertyValue<float>("Level"));
+            dimmer.SetFieldFromDatabase("Level", 0.2);
+            Run(t => dimmer.SetPropertyValue("Level", 0.8f, MenuPropertyAuthorCredentials.Owner));
+            Assert.Equal(0.8f, new DbObjectSelector<Dimmer>(1).Select(connection).Single().GetPropertyValue<float>("Level"));
+        }
+
         [Fact]
         public void BuildersWriteTheirSqlWithValuesAsParameters()
         {
@@ -115,10 +160,10 @@ namespace Weltezo.Tests
             select.Where(new DbObjectSelector<Lamp>(2));
             Assert.Equal("SELECT Id, Name FROM Lamps WHERE Id = @id0 ORDER BY Name DESC LIMIT 1;", select.OrderByDescending("Name").Limit(1).SqlCommand);
             var sql = new FreeFormCommand("SELECT sql FROM sqlite_master WHERE name = ?");
-            sql.Value(null, "Lamps");
+            sql.Value(null, "Users");
             string created = null;
             sql.RunQuery(connection, r => created = r.GetString(0));
-            Assert.Equal("CREATE TABLE Lamps (Id integer NOT NULL, Name text, PRIMARY KEY (Id))", created);
+            Assert.Equal("CREATE TABLE Users (Id integer NOT NULL, Legend text UNIQUE , IconId integer NOT NULL, Halo blob, UserNumber blob UNIQUE , PropertySectionId text, PRIMARY KEY (Id))", created);
         }
 
         [Fact]
