@@ -116,6 +116,8 @@ namespace Weltezo.Shell
                 if (_titanProcess == null)  // If not run before create a new TitanProcess.
                 {
                     _titanProcess = new ProcessEx();
+                    // Attached once per process object, before it starts, so a quick exit is seen.
+                    _titanProcess.Exited += new EventHandler(this.onExited);
                 }
 
                 exitCode = null;
@@ -132,10 +134,6 @@ namespace Weltezo.Shell
                     _titanProcess.StartAsChild( parentWindowHandle );
                 }
 
-                // The handler is attached after the start call, so an exit that happens very
-                // quickly may be raised before it is in place. It is attached on every Start, and
-                // the same ProcessEx is reused until onExited sets the field to null.
-                _titanProcess.Exited += new EventHandler(this.onExited);
                 return true;
             }
             return false;

@@ -17,7 +17,7 @@ namespace Weltezo.Shell
         {
             // Reads true only while both the local flag and the service report a connection, so a
             // dropped service reads as disconnected without Disconnect being called.
-            get { return isConnected && panelService.Connected; }
+            get { return isConnected && panelService.IsAlive(); }
             set { isConnected = value; }
         }
 
@@ -50,8 +50,9 @@ namespace Weltezo.Shell
 
         public void Disconnect()
         {
-            // Does nothing when IsConnected reads false.
-            if (IsConnected)
+            // Does nothing unless Connect succeeded; a dropped link is still disconnected, so the
+            // service stops retrying.
+            if (isConnected)
             {
                 panelService.Disconnect();
                 IsConnected = false;
