@@ -223,6 +223,10 @@ namespace Weltezo.MidiUSB
             {
                 if (midiOutput != null)
                 {
+                    // The message is the count bytes from offset.
+                    var message = new byte[count];
+                    Array.Copy(buffer, offset, message, 0, count);
+                    buffer = message;
                     // The message kind comes from the status byte at buffer[0].
                     switch (buffer[0])
                     {
@@ -245,7 +249,7 @@ namespace Weltezo.MidiUSB
                         default:
                             // The high nibble is the command and the low nibble the channel. For
                             // example, 0x93 is NoteOn (0x90) on channel 3, counted from 0.
-                            midiOutput.Send(new ChannelMessage((ChannelCommand)(buffer[0] & 0xF0), buffer[0] & 0x0F, buffer[1], buffer[2]));
+                            midiOutput.Send(new ChannelMessage((ChannelCommand)(buffer[0] & 0xF0), buffer[0] & 0x0F, buffer[1], count > 2 ? buffer[2] : 0));
                             break;
                     }
                 }

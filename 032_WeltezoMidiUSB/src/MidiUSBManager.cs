@@ -172,6 +172,8 @@ namespace Weltezo.MidiUSB
         {
             if (disposing)
             {
+                DeviceManagement.DeviceAttached -= DeviceChangeEventHandler;
+                DeviceManagement.DeviceRemoved -= DeviceChangeEventHandler;
                 usbDeviceManager.Dispose();
                 foreach (var device in devices)
                 {
