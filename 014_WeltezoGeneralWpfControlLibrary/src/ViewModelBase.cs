@@ -11,6 +11,11 @@ public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
 {
     public event PropertyChangedEventHandler PropertyChanged;
 
+    /// <summary>
+    /// The name a list shows for the item.
+    /// </summary>
+    public virtual string DisplayName { get; protected set; }
+
     protected virtual void OnPropertyChanged(string propertyName)
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -10,6 +10,7 @@ namespace Weltezo.Keyboard
     using System.Globalization;
     using Weltezo.General.ExceptionHandling;
     using System.Diagnostics;
+    using System.Collections.Generic;
 
     public class KeyConverter : IMultiValueConverter
     {
@@ -73,6 +74,80 @@ namespace Weltezo.Keyboard
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
             return null;
+        }
+    }
+    /// <summary>
+    /// Sends the on-screen keyboard's keys, named as VK members, to the program that has the focus
+    /// (the keyboard window never takes it). A key pressed and held (Shift, Ctrl, Alt) stays down
+    /// until the next key is pressed and released, or until ReleaseStickyKeys. CapsLock is the
+    /// system's Caps Lock; with AutoShift the window sets it from the text being edited.
+    /// </summary>
+    public class VirtualKeyboard
+    {
+        private readonly List<VK> stickyKeys = new List<VK>();
+        private readonly KeyConverter keyConverter = new KeyConverter();
+
+        public bool AutoShift { get; set; } = true;
+
+        public bool CapsLock
+        {
+            get { return (NativeWin32.GetKeyState((int)VK.CAPITAL) & 1) != 0; }
+            set
+            {
+                if (value != CapsLock)
+                {
+                    NativeWin32.SendKey(VK.CAPITAL, true);
+                    NativeWin32.SendKey(VK.CAPITAL, false);
+                }
+            }
+        }
+
+        public void PressAndRelease(string key)
+        {
+            VK code = (VK)Enum.Parse(typeof(VK), key);
+            NativeWin32.SendKey(code, true);
+            NativeWin32.SendKey(code, false);
+            ReleaseStickyKeys();
+        }
+
+        /// <summary>
+        /// Presses a key that stays down; pressed again, it comes up.
+        /// </summary>
+        public void PressAndHold(string key)
+        {
+            VK code = (VK)Enum.Parse(typeof(VK), key);
+            bool wasDown = stickyKeys.Remove(code);
+            if (!wasDown)
+            {
+                stickyKeys.Add(code);
+            }
+            NativeWin32.SendKey(code, !wasDown);
+        }
+
+        public void ReleaseStickyKeys()
+        {
+            foreach (var code in stickyKeys)
+            {
+                NativeWin32.SendKey(code, false);
+            }
+            stickyKeys.Clear();
+        }
+
+        /// <summary>
+        /// The Caps Lock key: it turns auto-shift on and off with Caps Lock.
+        /// </summary>
+        public void ToggleCapsLockAndAutoShift()
+        {
+            CapsLock = !CapsLock;
+            AutoShift = CapsLock;
+        }
+
+        /// <summary>
+        /// The character the key types with the keys now held and Caps Lock.
+        /// </summary>
+        public string GetKeyCharacter(string key)
+        {
+            return (string)keyConverter.Convert(new object[] { key, null, stickyKeys.Contains(VK.SHIFT), CapsLock, stickyKeys.Contains(VK.CONTROL), stickyKeys.Contains(VK.MENU) }, typeof(string), null, CultureInfo.CurrentCulture);
         }
     }
 }

@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using Weltezo.General.IconLibrary;
+using Weltezo.General.WpfControlLibrary;
+
+namespace Weltezo.Keyboard
+{
+    /// <summary>
+    /// A scribble icon in one of the keyboard's icon lists; in delete mode it can be selected.
+    /// </summary>
+    public class ImageLibraryItem : ViewModelBase
+    {
+        public ImageLibraryItem(ScribbleIcon icon)
+        {
+            Icon = icon;
+        }
+
+        public ScribbleIcon Icon { get; }
+
+        private bool isSelected;
+        public bool IsSelected
+        {
+            get { return isSelected; }
+            set
+            {
+                if (value != isSelected)
+                {
+                    isSelected = value;
+                    OnPropertyChanged("IsSelected");
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A place the image browser starts from: the pictures folder or a removable, network or CD drive.
+    /// </summary>
+    public class BaseDirectoryItem : ViewModelBase
+    {
+        private readonly string name;
+
+        public BaseDirectoryItem(string path, string name, DriveType driveType)
+        {
+            Path = new Uri(path);
+            this.name = name;
+            DriveType = driveType;
+        }
+
+        public BaseDirectoryItem(DriveInfo drive)
+            : this(drive.RootDirectory.FullName, drive.Name, drive.DriveType)
+        {
+        }
+
+        public Uri Path { get; }
+
+        public DriveType DriveType { get; }
+
+        /// <summary>
+        /// True for this folder and any folder below it.
+        /// </summary>
+        public bool IsRootOf(Uri path)
+        {
+            if (path == null)
+            {
+                return false;
+            }
+            string root = Path.LocalPath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            return (path.LocalPath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private bool isSelected;
+        public bool IsSelected
+        {
+            get { return isSelected; }
+            set
+            {
+                if (value != isSelected)
+                {
+                    isSelected = value;
+                    OnPropertyChanged("IsSelected");
+                }
+            }
+        }
+
+        public override string ToString()
+        {
+            return name;
+        }
+    }
+}
