@@ -9,14 +9,13 @@ namespace ACNGateway
 {
     public class AcnGatewayService : ServiceBase
     {
-        GatewayController gateway = new GatewayController();
+        GatewayController gateway;
 
         private System.ComponentModel.IContainer components;
 
         public AcnGatewayService()
         {
-            // Set up before OnStart and OnStop log through it; the field initialiser above runs
-            // earlier still.
+            // Set up before OnStart and OnStop log through it.
             ExceptionManager.Initialise();
 
             InitializeComponent();
@@ -26,6 +25,7 @@ namespace ACNGateway
         {
             try
             {
+                gateway = new GatewayController();
                 gateway.Start();
             }
             catch (Exception ex)
@@ -39,7 +39,6 @@ namespace ACNGateway
         {
             try
             {
-                // Never recreated, so this instance cannot restart it.
                 gateway.Dispose();
             }
             catch (Exception ex)

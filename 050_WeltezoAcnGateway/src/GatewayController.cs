@@ -157,7 +157,7 @@ namespace Weltezo.Acn.Gateway
                 }
 
                 //  Setup listeners
-                foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces().Where(item => item.OperationalStatus == OperationalStatus.Up))
+                foreach (var networkInterface in StreamingAcnToUsbExpert.AcnInterfaces())
                 {
                     for (int i = 0; i < networkInterface.GetIPProperties().UnicastAddresses.Count; i++)
                     {
@@ -321,6 +321,16 @@ namespace Weltezo.Acn.Gateway
         }
 
         public StreamingAcnToUsbExpert DmxBridge { get; protected set; }
+
+        public StreamInformation DmxStreams
+        {
+            get { return DmxBridge.LastStream; }
+        }
+
+        public PortInformation DmxPorts
+        {
+            get { return DmxBridge.FirstPort; }
+        }
 
         /// <summary>
         /// These calls can arrive at the same time from several pipe clients.

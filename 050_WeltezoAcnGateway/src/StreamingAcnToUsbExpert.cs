@@ -6,10 +6,10 @@ namespace Weltezo.Acn.Gateway
     using global::Acn.Rdm.Broker;
     using global::Acn.Rdm.Packets.Net.EndpointDeviceListChange;
     using global::Acn.Sockets;
+    using Weltezo.Acw.AcnGateway;
     using Weltezo.Acw.UsbExpert;
     using Weltezo.Acw.UsbExpert.Contracts;
     using Weltezo.Acw.UsbExpert.Dmx;
-    using Weltezo.Acw.UsbExpert.Dmx.Sacn;
     using Weltezo.General.ExceptionHandling;
     using Weltezo.Acn.Gateway.Setting;
     using System;
@@ -86,7 +86,7 @@ namespace Weltezo.Acn.Gateway
             // One socket is opened per IPv4 unicast address that has a mask, on interfaces that
             // are up. IPv6 addresses are skipped. A failure on one address is logged and the
             // others are still opened.
-            foreach (NetworkInterface netInterface in NetworkInterface.GetAllNetworkInterfaces().Where(item => item.OperationalStatus == OperationalStatus.Up))
+            foreach (NetworkInterface netInterface in AcnInterfaces())
             {
                 for (int i = 0; i < netInterface.GetIPProperties().UnicastAddresses.Count; i++)
                 {
@@ -114,6 +114,16 @@ namespace Weltezo.Acn.Gateway
             // Run once here so panels that are already connected are picked up. The hub events
             // cover later changes.
             UpdateDmxPorts();
+        }
+
+        /// <summary>
+        /// The interfaces the gateway listens on: the one the AcnInterface setting names, or else every interface
+        /// that is up.
+        /// </summary>
+        public static IEnumerable<NetworkInterface> AcnInterfaces()
+        {
+            string name = System.Configuration.ConfigurationManager.AppSettings["AcnInterface"];
+            return NetworkInterface.GetAllNetworkInterfaces().Where(item => string.IsNullOrEmpty(name) ? item.OperationalStatus == OperationalStatus.Up : item.Name == name);
         }
 
         void newSocket_UnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -415,7 +425,7 @@ namespace Weltezo.Acn.Gateway
                     // is removed from it, so what remains afterwards are ports that disappeared.
                     List<DmxPort> availablePorts = new List<DmxPort>(outputPorts);
 
-                    foreach (PanelInformation panel in usbHub.GetPanelsByRole(PanelRoles.Output))
+                    foreach (PanelInformation panel in usbHub.GetPanelsByRole(PanelRoles.Dmx))
                     {
                         foreach (DmxPortInformation dmxPort in panel.DmxPorts)
                         {
@@ -530,8 +540,61 @@ namespace Weltezo.Acn.Gateway
             }
         }
 
+        /// <summary>
+        /// The sACN streams heard, by source and universe.
+        /// </summary>
+        Dictionary<Tuple<Guid, int>, StreamInformation> dmxStreams = new Dictionary<Tuple<Guid, int>, StreamInformation>();
+
+        /// <summary>
+        /// The stream heard last, or null before any.
+        /// </summary>
+        public StreamInformation LastStream
+        {
+            get
+            {
+                lock (dmxStreams)
+                    return dmxStreams.Values.OrderByDescending(item => item.LastHeard).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// The first output port, with the universe bridged to it (0 for none), or null when there is no port.
+        /// </summary>
+        public PortInformation FirstPort
+        {
+            get
+            {
+                DmxPort port = OutputPorts.FirstOrDefault();
+                if (port == null)
+                    return null;
+
+                int universe;
+                dmxPortBridges.TryGetValue(port.EndpointID, out universe);
+
+                return new PortInformation
+                {
+                    Index = port.EndpointID,
+                    Label = port.Settings.GetLabelOrDefault(port.EndpointID),
+                    PanelId = port.Settings.PanelId,
+                    PortId = port.Settings.PortId,
+                    BridgeUniverse = universe
+                };
+            }
+        }
+
         private void StreamingAcn_NewPacket(object sender, NewPacketEventArgs<StreamingAcnDmxPacket> e)
         {
+            lock (dmxStreams)
+            {
+                StreamInformation stream;
+                var key = Tuple.Create(e.Packet.Root.SenderId, (int)e.Packet.Framing.Universe);
+                if (!dmxStreams.TryGetValue(key, out stream))
+                    dmxStreams[key] = stream = new StreamInformation { Id = e.Packet.Root.SenderId, Universe = e.Packet.Framing.Universe };
+                stream.SourceName = e.Packet.Framing.SourceName;
+                stream.Priority = e.Packet.Framing.Priority;
+                stream.LastHeard = DateTime.UtcNow;
+            }
+
             try
             {
                 BridgeDmx(e.Packet.Root.SenderId, e.Packet.Framing.Universe, e.Packet.Dmx.Data, e.Packet.Framing.Priority, e.Packet.Framing.SyncPacketAddress);

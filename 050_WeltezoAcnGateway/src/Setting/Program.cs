@@ -1,5 +1,5 @@
 namespace Weltezo.Acn.Gateway.Setting {
-    using Acn.Rdm.Packets.Net;
+    using EndpointMode = global::Acn.Rdm.Packets.Net.EndpointMode;
     using Weltezo.Acw.UsbExpert;
     using System;
     using System.Collections.Generic;
