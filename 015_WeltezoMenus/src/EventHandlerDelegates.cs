@@ -16,7 +16,7 @@ namespace Weltezo.Menus
     /// <summary>
     /// A flag to indicate clipping on a value-bar.
     /// </summary>
-    public enum ClippingType { ClipNone, ClipMin, ClipMax, ClipBoth }
+    public enum ClippingType { ClipNone, ClipMin, ClipMax, ClipBoth, ClipMinMax = ClipBoth, NC }
 
     /// <summary>
     /// Button display formatting style.
@@ -27,7 +27,7 @@ namespace Weltezo.Menus
                                 /// compare equal and converting 1 to a string gives only one of the
                                 /// names. Values 11 to 15 are each distinct.
                                 /// </summary>
-                                OnOff = 11, Previous = 12, Next = 13, Alert = 14, Collapsed = 15 };
+                                OnOff = 11, Previous = 12, Next = 13, Alert = 14, Collapsed = 15, RadioButton = 16, RadioList = 17 };
 
     /// <summary>
     /// Indicates a flag being sent to or from Menu components in a IEnumerable(int> context.
@@ -674,7 +674,7 @@ namespace Weltezo.Menus
     /// <summary>
     /// Specifies the originating source of user actions from the connected hardware interface.
     /// </summary>
-    public enum InputSources { None, Panel, Keyboard, Menu, Preview, Stimulus }
+    public enum InputSources { None, Panel, Keyboard, Menu, Preview, Stimulus, PreviewRange }
 
     /// <summary>
     /// Integer index and boolean flag values.
@@ -735,6 +735,10 @@ namespace Weltezo.Menus
         /// Raise exceptions if a {Group} definition should contain a 'namespace' property on the group_index, none allowed.
         /// </summary>
         IgnoreEmptyNamespace = 0x0,
+
+        None = 0x0,
+
+        Never = 0x1,
     }
 
     /// <summary>
@@ -755,7 +759,11 @@ namespace Weltezo.Menus
         /// <summary>
         /// Locked in.
         /// </summary>
-        Featured = 3
+        Featured = 3,
+
+        // The names the providers use for their own visibility conditions.
+        None, Public, Hidden, Off, All, Private, PrivateAPI, Internal, none, External,
+        UIDependent, Queryable, SurfaceAsync, Nothing, Both, Visible, ApplicationInternal, AfterCue
     }
 
     /// <summary>
@@ -870,6 +878,8 @@ namespace Weltezo.Menus
         /// A custom event message.
         /// </summary>
         User = 20,
+
+        OnFaderChange = 21,
     }
 
     /// <summary>
