@@ -180,18 +180,20 @@ namespace UsbExpertService
     public static class UsbExpertHost
     {
         /// <summary>
-        /// Opens Hub, Panels, Leds and Screens under baseAddress (net.tcp://host:port/path), each on its own port
+        /// Opens Hub, Panels, Leds, Screens and Dmx under baseAddress (net.tcp://host:port/path), each on its own port
         /// from the given one up (Mono's net.tcp does not share a port between services).
         /// </summary>
         public static List<ServiceHost> Start(string baseAddress)
         {
             var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue, MaxBufferPoolSize = int.MaxValue, ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max };
+            var hub = new HubService();
             var services = new (object, Type, string)[]
             {
-                (new HubService(), typeof(IHubPublisher), "Hub"),
+                (hub, typeof(IHubPublisher), "Hub"),
                 (new PanelService(), typeof(IPanelPublisher), "Panels"),
                 (new LedService(), typeof(ILedPublisher), "Leds"),
                 (new ScreenService(), typeof(IScreenPublisher), "Screens"),
+                (new DmxService(hub), typeof(IDmxPublisher), "Dmx"),
             };
             var hosts = new List<ServiceHost>();
             var address = new UriBuilder(baseAddress);
@@ -209,7 +211,17 @@ namespace UsbExpertService
         static void Main(string[] args)
         {
             string baseAddress = args.Length > 0 ? args[0] : ConfigurationManager.AppSettings["BaseAddress"];
-            Start(baseAddress);
+            var hosts = Start(baseAddress);
+            // a DMX output panel with this many ports, as a USB DMX dongle would bring
+            int dmxPorts;
+            if (int.TryParse(ConfigurationManager.AppSettings["DmxPanelPorts"], out dmxPorts) && dmxPorts > 0)
+            {
+                ((HubService)hosts[0].SingletonInstance).AddVirtualPanel(new PanelInformation
+                {
+                    PanelId = 1, DeviceId = 1, Index = 1, Name = "DMX", Roles = PanelRoles.Dmx, DmxPortCount = dmxPorts,
+                    DmxPorts = Enumerable.Range(1, dmxPorts).Select(port => new Weltezo.Acw.UsbExpert.Dmx.DmxPortInformation { PanelId = 1, ItemId = port }).ToList(),
+                });
+            }
             Console.WriteLine("UsbExpert stand-in listening on " + baseAddress);
             Thread.Sleep(Timeout.Infinite);
         }

@@ -143,6 +143,11 @@ namespace Weltezo.Acw.UsbExpert
 				{
 					connectedChannel.Abort();
 				}
+				catch (TimeoutException)
+				{
+					// a service that does not answer the close in time is let go, as one that has gone
+					connectedChannel?.Abort();
+				}
 				finally
 				{
 					connectedChannel = null;
