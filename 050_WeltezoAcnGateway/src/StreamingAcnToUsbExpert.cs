@@ -767,7 +767,7 @@ namespace Weltezo.Acn.Gateway
         [RdmMessage(RdmCommands.GetCommand, RdmParameters.EndpointDevicesListChange)]
         RdmPacket GetEndpointDeviceListChange(RdmPacket packet)
         {
-            global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Reply request = packet as global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Reply;
+            global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Get request = packet as global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Get;
 
             if (request != null)
             {

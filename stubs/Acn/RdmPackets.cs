@@ -90,6 +90,11 @@ namespace Acn.Rdm.Packets.Net.EndpointDevices
 
 namespace Acn.Rdm.Packets.Net.EndpointDeviceListChange
 {
+    public class Get : EndpointPacket
+    {
+        public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointDevicesListChange) { }
+    }
+
     public class Reply : EndpointPacket
     {
         public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevicesListChange) { }

@@ -75,8 +75,16 @@ namespace Mono.Zeroconf
             var text = TxtRecord != null ? TxtRecord.ToArray() : new byte[0];
             WriteRecord(message, instance, 16, 0x8001, timeToLive, text.Length > 0 ? text : new byte[1]);
             var datagram = ((MemoryStream)message.BaseStream).ToArray();
-            using (var udp = new UdpClient())
-                udp.Send(datagram, datagram.Length, multicastDns);
+            try
+            {
+                using (var udp = new UdpClient())
+                    udp.Send(datagram, datagram.Length, multicastDns);
+            }
+            catch (SocketException ex)
+            {
+                // no multicast route (a machine without a network): the service is registered but not announced
+                System.Diagnostics.Trace.TraceWarning("{0} not announced: {1}", instance, ex.Message);
+            }
         }
 
         static void WriteRecord(BinaryWriter message, string name, short type, int recordClass, int timeToLive, byte[] data)

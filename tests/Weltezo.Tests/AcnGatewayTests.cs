@@ -153,7 +153,7 @@ namespace Weltezo.Tests
         }
 
         [Fact]
-        public void RdmListsTheEndpointsAndSetsTheUniverseOfOne()
+        public void RdmListsTheEndpointsSetsTheUniverseOfOneAndReportsItsDeviceListChange()
         {
             var controller = new RdmEndPoint(new IPEndPoint(IPAddress.Loopback, RdmNetSocket.RdmNetPort), 0);
             var list = (global::Acn.Rdm.Packets.Net.EndpointList.Reply)gateway.Gateway.DmxBridge.ProcessPacket(controller, new RdmRawPacket(RdmCommands.GetCommand, RdmParameters.EndpointList));
@@ -164,6 +164,9 @@ namespace Weltezo.Tests
             Assert.Equal(12, reply.UniverseNumber);
             gateway.Send(12, 44);
             gateway.LevelsUntil(4, 44);
+
+            var change = (global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Reply)gateway.Gateway.DmxBridge.ProcessPacket(controller, new global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Get { EndpointID = 4 });
+            Assert.Equal(new[] { 4, gateway.Gateway.DmxBridge.EndpointDeviceListChangeNumber }, new[] { (int)change.EndpointID, change.ListChangeNumber });
         }
     }
 }
