@@ -42,26 +42,26 @@ namespace Weltezo.Acw.Titan.Clients
 		/// Each read of these properties makes a remote call and returns a fresh list, so hold the
 		/// result instead of reading the property repeatedly in a loop.
 		/// </summary>
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.PlaybackInformation> Playbacks {
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.PlaybackInformation> Playbacks {
 			get { return Channel.Playbacks; }
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.PlaybackCueInformation> PlaybackMemories {
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.PlaybackCueInformation> PlaybackMemories {
 			get { return Channel.PlaybackMemories; }
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.PlaybackCueListInformation> PlaybackCueLists {
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.PlaybackCueListInformation> PlaybackCueLists {
 			get { return Channel.PlaybackCueLists; }
 		}
 		/// <summary>
 		/// Every member below passes its arguments straight to Channel unchanged, so null lists,
 		/// missing ids and service faults come back exactly as the service produces them.
 		/// </summary>
-		public virtual void MovePlaybackCues(AcwTransactionToken token, int sourcePlaybackId, System.Collections.Generic.List<int> sourceCueIds, int destinationPlaybackId, int destinationCueId, bool insertAfter, float cueNumberHint, Weltezo.Acw.AcwClientId clientId)
+		public virtual void MovePlaybackCues(AcwTransactionToken token, int sourcePlaybackId, System.Collections.Generic.List<int> sourceCueIds, int destinationPlaybackId, int destinationCueId, bool insertAfter, float cueNumberHint, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			// Edits take an AcwTransactionToken and, where given, the caller's AcwClientId; they
 			// are forwarded as received, so the caller owns the token's scope.
 			Channel.MovePlaybackCues(token, sourcePlaybackId, sourceCueIds, destinationPlaybackId, destinationCueId, insertAfter, cueNumberHint, clientId);
 		}
-		public virtual Weltezo.Acw.Titan.Structures.AcwProgrammerRateSettings TagRateSettingsIntoProgrammer(Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, Weltezo.Acw.Titan.Structures.AcwProgrammerRateSettings rateSettings)
+		public virtual Weltezo.Acw.Titan.AcwProgrammerRateSettings TagRateSettingsIntoProgrammer(Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, Weltezo.Acw.Titan.AcwProgrammerRateSettings rateSettings)
 		{
 			return Channel.TagRateSettingsIntoProgrammer(programmerIds, rateSettings);
 		}
@@ -73,19 +73,19 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			return Channel.TryGetPlaybackType(playbackId);
 		}
-		public virtual Weltezo.Acw.Titan.Structures.PlaybackInformation GetPlayback(int playbackId)
+		public virtual Weltezo.Acw.Titan.PlaybackInformation GetPlayback(int playbackId)
 		{
 			return Channel.GetPlayback(playbackId);
 		}
-		public virtual Weltezo.Acw.Titan.Structures.PlaybackCueInformation GetPlaybackCue(int playbackId, int cueId)
+		public virtual Weltezo.Acw.Titan.PlaybackCueInformation GetPlaybackCue(int playbackId, int cueId)
 		{
 			return Channel.GetPlaybackCue(playbackId, cueId);
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.PlaybackCueInformation> GetPlaybackCues(int playbackId)
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.PlaybackCueInformation> GetPlaybackCues(int playbackId)
 		{
 			return Channel.GetPlaybackCues(playbackId);
 		}
-		public virtual Weltezo.Acw.Titan.Structures.PlaybackCueInformation GetPlaybackMemory(int playbackId)
+		public virtual Weltezo.Acw.Titan.PlaybackCueInformation GetPlaybackMemory(int playbackId)
 		{
 			return Channel.GetPlaybackMemory(playbackId);
 		}
@@ -118,67 +118,67 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.SetReleaseToHome(releaseToHome);
 		}
-		public virtual Weltezo.Acw.Titan.Structures.PlaybackUnfoldedPairInformation GetPlaybackUnfolded(int playbackId)
+		public virtual Weltezo.Acw.Titan.PlaybackUnfoldedPairInformation GetPlaybackUnfolded(int playbackId)
 		{
 			return Channel.GetPlaybackUnfolded(playbackId);
 		}
-		public virtual System.Collections.Generic.List<int> UnfoldPlayback(AcwTransactionToken token, int playbackId, Weltezo.Acw.AcwClientId clientId)
+		public virtual System.Collections.Generic.List<int> UnfoldPlayback(AcwTransactionToken token, int playbackId, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.UnfoldPlayback(token, playbackId, clientId);
 		}
-		public virtual void DeleteUnfoldPlayback(AcwTransactionToken token, int playbackId, Weltezo.Acw.AcwClientId clientId)
+		public virtual void DeleteUnfoldPlayback(AcwTransactionToken token, int playbackId, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.DeleteUnfoldPlayback(token, playbackId, clientId);
 		}
-		public virtual int StorePlayback(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, AcwPlaybackType playbackType, AcwRecordMode recordMode, AcwRecordMask mask, AcwRecordMask forceStoreGroups, AcwRecordMask aliasControlsGroups, bool recordPaletteReferences, Weltezo.Acw.AcwClientId clientId)
+		public virtual int StorePlayback(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, AcwPlaybackType playbackType, AcwRecordMode recordMode, AcwRecordMask mask, AcwRecordMask forceStoreGroups, AcwRecordMask aliasControlsGroups, bool recordPaletteReferences, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.StorePlayback(token, programmerIds, playbackType, recordMode, mask, forceStoreGroups, aliasControlsGroups, recordPaletteReferences, clientId);
 		}
-		public virtual int StoreLinkedPlayback(AcwTransactionToken token, int parentPlaybackId, Weltezo.Acw.AcwClientId clientId)
+		public virtual int StoreLinkedPlayback(AcwTransactionToken token, int parentPlaybackId, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.StoreLinkedPlayback(token, parentPlaybackId, clientId);
 		}
-		public virtual int StoreEmptyPlayback(AcwTransactionToken token, AcwPlaybackType playbackType, Weltezo.Acw.AcwClientId clientId)
+		public virtual int StoreEmptyPlayback(AcwTransactionToken token, AcwPlaybackType playbackType, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.StoreEmptyPlayback(token, playbackType, clientId);
 		}
-		public virtual int StorePlaybackCue(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, int playbackId, AcwRecordMode recordMode, AcwRecordMask mask, float cueNumber, Weltezo.Acw.AcwClientId clientId)
+		public virtual int StorePlaybackCue(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, int playbackId, AcwRecordMode recordMode, AcwRecordMask mask, float cueNumber, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.StorePlaybackCue(token, programmerIds, playbackId, recordMode, mask, cueNumber, clientId);
 		}
-		public virtual int CopyPlayback(AcwTransactionToken token, int sourcePlaybackId, Weltezo.Acw.AcwClientId clientId)
+		public virtual int CopyPlayback(AcwTransactionToken token, int sourcePlaybackId, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.CopyPlayback(token, sourcePlaybackId, clientId);
 		}
-		public virtual int MutatePlayback(AcwTransactionToken token, int sourcePlaybackId, AcwPlaybackType playbackType, Weltezo.Acw.AcwClientId clientId)
+		public virtual int MutatePlayback(AcwTransactionToken token, int sourcePlaybackId, AcwPlaybackType playbackType, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.MutatePlayback(token, sourcePlaybackId, playbackType, clientId);
 		}
-		public virtual void DeletePlayback(AcwTransactionToken token, int playbackId, Weltezo.Acw.AcwClientId clientId)
+		public virtual void DeletePlayback(AcwTransactionToken token, int playbackId, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.DeletePlayback(token, playbackId, clientId);
 		}
-		public virtual System.Collections.Generic.List<int> ConvertPlayback(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, System.Collections.Generic.List<int> sourcePlaybacks, int destinationPlaybackId, System.Collections.Generic.List<AcwFixtureLocation> fixtures, string legend, AcwPlaybackType playbackType, Weltezo.Acw.AcwClientId clientId)
+		public virtual System.Collections.Generic.List<int> ConvertPlayback(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, System.Collections.Generic.List<int> sourcePlaybacks, int destinationPlaybackId, System.Collections.Generic.List<AcwFixtureLocation> fixtures, string legend, AcwPlaybackType playbackType, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.ConvertPlayback(token, programmerIds, sourcePlaybacks, destinationPlaybackId, fixtures, legend, playbackType, clientId);
 		}
-		public virtual void UpdatePlaybackCue(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, int playbackId, int cueId, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, Weltezo.Acw.AcwClientId clientId)
+		public virtual void UpdatePlaybackCue(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, int playbackId, int cueId, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.UpdatePlaybackCue(token, programmerIds, playbackId, cueId, recordMode, updateMode, trackingMode, mask, overwrite, updateOnly, clientId);
 		}
-		public virtual void UpdatePlaybackCues(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.Structures.AcwPlaybackIdPair> playbackIdPairs, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, Weltezo.Acw.AcwClientId clientId)
+		public virtual void UpdatePlaybackCues(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.AcwPlaybackIdPair> playbackIdPairs, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.UpdatePlaybackCues(token, programmerIds, playbackIdPairs, recordMode, updateMode, trackingMode, mask, overwrite, updateOnly, clientId);
 		}
-		public virtual int InsertPlaybackCue(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, int playbackId, float cueNumber, AcwRecordMode recordMode, AcwRecordMask mask, Weltezo.Acw.AcwClientId clientId)
+		public virtual int InsertPlaybackCue(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, int playbackId, float cueNumber, AcwRecordMode recordMode, AcwRecordMask mask, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.InsertPlaybackCue(token, programmerIds, playbackId, cueNumber, recordMode, mask, clientId);
 		}
-		public virtual void DeletePlaybackCue(AcwTransactionToken token, int playbackId, int cueId, Weltezo.Acw.AcwClientId clientId)
+		public virtual void DeletePlaybackCue(AcwTransactionToken token, int playbackId, int cueId, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.DeletePlaybackCue(token, playbackId, cueId, clientId);
 		}
-		public virtual void DeleteEffectFromCue(AcwTransactionToken token, int playbackId, int cueId, int effectId, Weltezo.Acw.AcwClientId clientId)
+		public virtual void DeleteEffectFromCue(AcwTransactionToken token, int playbackId, int cueId, int effectId, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.DeleteEffectFromCue(token, playbackId, cueId, effectId, clientId);
 		}
@@ -194,19 +194,19 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.ChangePlaybackCueNumber(token, playbackId, cueId, cueNumber);
 		}
-		public virtual void SetPlaybackPropertyValue(AcwTransactionToken token, int playbackId, TitanProperty<Weltezo.Acw.Titan.Structures.PlaybackProperties> value)
+		public virtual void SetPlaybackPropertyValue(AcwTransactionToken token, int playbackId, TitanProperty<Weltezo.Acw.Titan.PlaybackProperties> value)
 		{
 			Channel.SetPlaybackPropertyValue(token, playbackId, value);
 		}
-		public virtual void SetPlaybackCuePropertyValue(AcwTransactionToken token, int playbackId, int cueId, TitanProperty<Weltezo.Acw.Titan.Structures.PlaybackCueProperties> value)
+		public virtual void SetPlaybackCuePropertyValue(AcwTransactionToken token, int playbackId, int cueId, TitanProperty<Weltezo.Acw.Titan.PlaybackCueProperties> value)
 		{
 			Channel.SetPlaybackCuePropertyValue(token, playbackId, cueId, value);
 		}
-		public virtual void SetProgrammerCueTimePropertyValue(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value)
+		public virtual void SetProgrammerCueTimePropertyValue(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value)
 		{
 			Channel.SetProgrammerCueTimePropertyValue(token, programmer, value);
 		}
-		public virtual void AlterCuePropertyTimeSource(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value, bool addFlag)
+		public virtual void AlterCuePropertyTimeSource(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value, bool addFlag)
 		{
 			Channel.AlterCuePropertyTimeSource(token, programmer, value, addFlag);
 		}
@@ -222,11 +222,11 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.SwitchOnPlaybackCueFixtures(token, playbackId, cueId, fixtureIds, mask);
 		}
-		public virtual void SwitchOffPlaybackCueFixtureControls(AcwTransactionToken token, System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.CueControlLink> controls, Weltezo.Acw.Titan.Structures.CueControlLink.AcwCueControlProperty cueControlPropertiesToOff)
+		public virtual void SwitchOffPlaybackCueFixtureControls(AcwTransactionToken token, System.Collections.Generic.List<Weltezo.Acw.Titan.CueControlLink> controls, Weltezo.Acw.Titan.CueControlLink.AcwCueControlProperty cueControlPropertiesToOff)
 		{
 			Channel.SwitchOffPlaybackCueFixtureControls(token, controls, cueControlPropertiesToOff);
 		}
-		public virtual void SwitchOnPlaybackCueFixtureControls(AcwTransactionToken token, System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.CueControlLink> controls, Weltezo.Acw.Titan.Structures.CueControlLink.AcwCueControlProperty cueControlPropertiesToOn)
+		public virtual void SwitchOnPlaybackCueFixtureControls(AcwTransactionToken token, System.Collections.Generic.List<Weltezo.Acw.Titan.CueControlLink> controls, Weltezo.Acw.Titan.CueControlLink.AcwCueControlProperty cueControlPropertiesToOn)
 		{
 			Channel.SwitchOnPlaybackCueFixtureControls(token, controls, cueControlPropertiesToOn);
 		}
@@ -238,27 +238,27 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.RemoveBlockedShapesFromPlaybackCue(token, playbackId, shapeIds);
 		}
-		public virtual void RemoveFixturesFromCue(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwPlaybackIdPair playbackCueId, System.Collections.Generic.IEnumerable<int> fixtureIds)
+		public virtual void RemoveFixturesFromCue(AcwTransactionToken token, Weltezo.Acw.Titan.AcwPlaybackIdPair playbackCueId, System.Collections.Generic.IEnumerable<int> fixtureIds)
 		{
 			Channel.RemoveFixturesFromCue(token, playbackCueId, fixtureIds);
 		}
-		public virtual Weltezo.Acw.Titan.Structures.AcwLoadPlaybackResults LoadPlayback(int playbackId, AcwLoadPlaybackType loadType, Weltezo.Acw.AcwOutputStream stream, Weltezo.Acw.AcwClientId clientId)
+		public virtual Weltezo.Acw.Titan.AcwLoadPlaybackResults LoadPlayback(int playbackId, AcwLoadPlaybackType loadType, Weltezo.Acw.Titan.AcwOutputStream stream, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.LoadPlayback(playbackId, loadType, stream, clientId);
 		}
-		public virtual void PreLoadPlayback(int playbackId, float time, Weltezo.Acw.AcwOutputStream stream, Weltezo.Acw.AcwClientId clientId)
+		public virtual void PreLoadPlayback(int playbackId, float time, Weltezo.Acw.Titan.AcwOutputStream stream, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.PreLoadPlayback(playbackId, time, stream, clientId);
 		}
-		public virtual void KillPlayback(int playbackId, float fadeTime, AcwRecordMask releaseMask, bool releaseToHome, Weltezo.Acw.AcwOutputStream stream, Weltezo.Acw.AcwClientId clientId)
+		public virtual void KillPlayback(int playbackId, float fadeTime, AcwRecordMask releaseMask, bool releaseToHome, Weltezo.Acw.Titan.AcwOutputStream stream, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.KillPlayback(playbackId, fadeTime, releaseMask, releaseToHome, stream, clientId);
 		}
-		public virtual bool ReleasePlayback(int playbackId, float fadeTime, bool useMasterReleaseTime, AcwRecordMask releaseMask, bool useMasterReleaseMask, bool releaseToHome, Weltezo.Acw.AcwOutputStream stream, AcwDefaultPlaybackPriorities priority, Weltezo.Acw.AcwClientId clientId)
+		public virtual bool ReleasePlayback(int playbackId, float fadeTime, bool useMasterReleaseTime, AcwRecordMask releaseMask, bool useMasterReleaseMask, bool releaseToHome, Weltezo.Acw.Titan.AcwOutputStream stream, AcwDefaultPlaybackPriorities priority, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.ReleasePlayback(playbackId, fadeTime, useMasterReleaseTime, releaseMask, useMasterReleaseMask, releaseToHome, stream, priority, clientId);
 		}
-		public virtual float SetPlaybackLevel(int playbackId, LevelAdjust level, Weltezo.Acw.Titan.Structures.AcwGlobalReleaseSettings releaseOnKill, AcwClientId clientId, AcwOutputStream stream)
+		public virtual float SetPlaybackLevel(int playbackId, LevelAdjust level, Weltezo.Acw.Titan.AcwGlobalReleaseSettings releaseOnKill, AcwClientId clientId, AcwOutputStream stream)
 		{
 			// The channel's result is cast to float before returning; keep this cast if the
 			// contract's return type changes, since callers expect a float level.
@@ -281,36 +281,36 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.ClearPlaybackManualInterceptLevel(playback, client, stream);
 		}
-		public virtual void SetPlaybackEffectSpeedMultiplier(AcwTransactionToken token, int playbackId, float level, Weltezo.Acw.AcwClientId client)
+		public virtual void SetPlaybackEffectSpeedMultiplier(AcwTransactionToken token, int playbackId, float level, Weltezo.Acw.Titan.AcwClientId client)
 		{
 			Channel.SetPlaybackEffectSpeedMultiplier(token, playbackId, level, client);
 		}
-		public virtual void FlashPlayback(int playbackId, bool flashEnable, Weltezo.Acw.Titan.Structures.AcwFlashOptions options, float releaseTime, bool releaseToHome, AcwRecordMask releaseMask, Weltezo.Acw.AcwClientId clientId, Weltezo.Acw.AcwOutputStream stream)
+		public virtual void FlashPlayback(int playbackId, bool flashEnable, Weltezo.Acw.Titan.AcwFlashOptions options, float releaseTime, bool releaseToHome, AcwRecordMask releaseMask, Weltezo.Acw.Titan.AcwClientId clientId, Weltezo.Acw.Titan.AcwOutputStream stream)
 		{
 			// The @ prefix on options only escapes the identifier; it is the same parameter.
 			Channel.FlashPlayback(playbackId, flashEnable, @options, releaseTime, releaseToHome, releaseMask, clientId, stream);
 		}
-		public virtual void SwopPlayback(int playbackId, bool swopEnable, float releaseTime, bool releaseToHome, AcwRecordMask releaseMask, bool swopAllShapes, Weltezo.Acw.AcwClientId clientId, Weltezo.Acw.AcwOutputStream stream)
+		public virtual void SwopPlayback(int playbackId, bool swopEnable, float releaseTime, bool releaseToHome, AcwRecordMask releaseMask, bool swopAllShapes, Weltezo.Acw.Titan.AcwClientId clientId, Weltezo.Acw.Titan.AcwOutputStream stream)
 		{
 			Channel.SwopPlayback(playbackId, swopEnable, releaseTime, releaseToHome, releaseMask, swopAllShapes, clientId, stream);
 		}
-		public virtual Weltezo.Acw.Titan.Structures.PlaybackCueControlInformation GetCueControlInformation(int cueId, int fixtureId, int controlId)
+		public virtual Weltezo.Acw.Titan.PlaybackCueControlInformation GetCueControlInformation(int cueId, int fixtureId, int controlId)
 		{
 			return Channel.GetCueControlInformation(cueId, fixtureId, controlId);
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.PlaybackCueControlInformation> GetCueControlInformationForFixtures(int cueId, System.Collections.Generic.IEnumerable<int> fixtureIds, AcwRecordMask attributeGroup)
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.PlaybackCueControlInformation> GetCueControlInformationForFixtures(int cueId, System.Collections.Generic.IEnumerable<int> fixtureIds, AcwRecordMask attributeGroup)
 		{
 			return Channel.GetCueControlInformationForFixtures(cueId, fixtureIds, attributeGroup);
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.PlaybackCueControlInformation> GetCueControlInformationAllFixtures(int cueId, AcwRecordMask attributeGroup)
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.PlaybackCueControlInformation> GetCueControlInformationAllFixtures(int cueId, AcwRecordMask attributeGroup)
 		{
 			return Channel.GetCueControlInformationAllFixtures(cueId, attributeGroup);
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.PlaybackCueControlPalettes> GetCueControlPalettesAllFixtures(int cueId)
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.PlaybackCueControlPalettes> GetCueControlPalettesAllFixtures(int cueId)
 		{
 			return Channel.GetCueControlPalettesAllFixtures(cueId);
 		}
-		public virtual void SetCueControlInformation(AcwTransactionToken token, System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.PlaybackCueControlInformation> info, AcwOutputStream stream, Weltezo.Acw.AcwClientId clientId)
+		public virtual void SetCueControlInformation(AcwTransactionToken token, System.Collections.Generic.List<Weltezo.Acw.Titan.PlaybackCueControlInformation> info, AcwOutputStream stream, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.SetCueControlInformation(token, info, stream, clientId);
 		}
@@ -326,35 +326,35 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.DeleteRedundantCueControlValues(token, playbackId, cueIds, cueControlsToDelete);
 		}
-		public virtual void SetCueControlHardValue(AcwTransactionToken token, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.Structures.CueControlLink> controls, bool addPowerOnValues)
+		public virtual void SetCueControlHardValue(AcwTransactionToken token, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.CueControlLink> controls, bool addPowerOnValues)
 		{
 			Channel.SetCueControlHardValue(token, controls, addPowerOnValues);
 		}
-		public virtual void SetCueControlTrackingMode(AcwTransactionToken token, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.Structures.CueControlLink> controls, AcwTrackingType trackingMode)
+		public virtual void SetCueControlTrackingMode(AcwTransactionToken token, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.CueControlLink> controls, AcwTrackingType trackingMode)
 		{
 			Channel.SetCueControlTrackingMode(token, controls, trackingMode);
 		}
-		public virtual System.Collections.Generic.HashSet<int> GetCueControlIdsForFixtures(Weltezo.Acw.Titan.Structures.AcwPlaybackIdPair playbackCue, System.Collections.Generic.IEnumerable<int> fixtureIds)
+		public virtual System.Collections.Generic.HashSet<int> GetCueControlIdsForFixtures(Weltezo.Acw.Titan.AcwPlaybackIdPair playbackCue, System.Collections.Generic.IEnumerable<int> fixtureIds)
 		{
 			return Channel.GetCueControlIdsForFixtures(playbackCue, fixtureIds);
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.AttributeTimes> GetCueAttributeGroupTimes(int cueId, System.Collections.Generic.IEnumerable<int> fixtureIds, AcwRecordMask attributeGroup)
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.AttributeTimes> GetCueAttributeGroupTimes(int cueId, System.Collections.Generic.IEnumerable<int> fixtureIds, AcwRecordMask attributeGroup)
 		{
 			return Channel.GetCueAttributeGroupTimes(cueId, fixtureIds, attributeGroup);
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.AttributeTimes> GetCueAttributeGroupTimesAllFixtures(int cueId, AcwRecordMask attributeGroup)
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.AttributeTimes> GetCueAttributeGroupTimesAllFixtures(int cueId, AcwRecordMask attributeGroup)
 		{
 			return Channel.GetCueAttributeGroupTimesAllFixtures(cueId, attributeGroup);
 		}
-		public virtual Weltezo.Acw.Titan.Structures.AttributeTimes GetCueAttributeTimes(int cueId, int fixtureId, int attributeId)
+		public virtual Weltezo.Acw.Titan.AttributeTimes GetCueAttributeTimes(int cueId, int fixtureId, int attributeId)
 		{
 			return Channel.GetCueAttributeTimes(cueId, fixtureId, attributeId);
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.AttributeTimes> GetCueAttributeTimesAllFixtures(int cueId, int attributeId)
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.AttributeTimes> GetCueAttributeTimesAllFixtures(int cueId, int attributeId)
 		{
 			return Channel.GetCueAttributeTimesAllFixtures(cueId, attributeId);
 		}
-		public virtual void SetCueAttributeTimes(AcwTransactionToken token, System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.AttributeTimes> times, AcwOutputStream stream, Weltezo.Acw.AcwClientId clientId)
+		public virtual void SetCueAttributeTimes(AcwTransactionToken token, System.Collections.Generic.List<Weltezo.Acw.Titan.AttributeTimes> times, AcwOutputStream stream, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.SetCueAttributeTimes(token, times, stream, clientId);
 		}
@@ -381,7 +381,7 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			return Channel.IsPlaybackLevelMatched(playbackId, startLevel, endLevel, accuracy, stream);
 		}
-		public virtual void SetPlaybackAutoload(AcwTransactionToken token, int playbackId, int cueId, Weltezo.Acw.Titan.Structures.AutoloadInformation action)
+		public virtual void SetPlaybackAutoload(AcwTransactionToken token, int playbackId, int cueId, Weltezo.Acw.Titan.AutoloadInformation action)
 		{
 			Channel.SetPlaybackAutoload(token, playbackId, cueId, action);
 		}
@@ -397,15 +397,15 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.RemoveMacroLink(token, playbackId, cueId, macroId);
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.FixtureControlPlaybackCueInformation> GetAvailableUpdates(Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, AcwRecordMask mask)
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.FixtureControlPlaybackCueInformation> GetAvailableUpdates(Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, AcwRecordMask mask)
 		{
 			return Channel.GetAvailableUpdates(programmerIds, mask);
 		}
-		public virtual void PerformCueUpdate(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask)
+		public virtual void PerformCueUpdate(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, System.Collections.Generic.List<Weltezo.Acw.Titan.FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask)
 		{
 			Channel.PerformCueUpdate(token, programmerIds, fixtureControlCues, mask);
 		}
-		public virtual void PerformPaletteUpdate(AcwTransactionToken token, Weltezo.Acw.Titan.Structures.AcwProgrammerIdPair programmerIds, int paletteId, System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask, bool autoUpdatePalettePlaybacks)
+		public virtual void PerformPaletteUpdate(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, int paletteId, System.Collections.Generic.List<Weltezo.Acw.Titan.FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask, bool autoUpdatePalettePlaybacks)
 		{
 			Channel.PerformPaletteUpdate(token, programmerIds, paletteId, fixtureControlCues, mask, autoUpdatePalettePlaybacks);
 		}

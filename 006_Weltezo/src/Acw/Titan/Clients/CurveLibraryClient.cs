@@ -26,10 +26,10 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 		}
 
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Structures.CurveInformation> Curves {
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.CurveInformation> Curves {
 			get { return Channel.Curves; }
 		}
-		public virtual Weltezo.Acw.Titan.Structures.CurveInformation GetCurve(int curveId)
+		public virtual Weltezo.Acw.Titan.CurveInformation GetCurve(int curveId)
 		{
 			return Channel.GetCurve(curveId);
 		}

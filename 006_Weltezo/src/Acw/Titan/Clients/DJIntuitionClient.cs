@@ -29,7 +29,7 @@ namespace Weltezo.Acw.Titan.Clients
         /// The transaction token is passed through unchanged; the call returns nothing, so any
         /// failure can only surface as an exception from the channel.
         /// </summary>
-        public void BindDJTapToMaster(Weltezo.Acw.AcwTransactionToken token, int deckId, Weltezo.Acw.AcwMaster master) {
+        public void BindDJTapToMaster(Weltezo.Acw.AcwTransactionToken token, int deckId, Weltezo.Acw.Titan.AcwMaster master) {
             base.Channel.BindDJTapToMaster(token, deckId, master);
         }
         

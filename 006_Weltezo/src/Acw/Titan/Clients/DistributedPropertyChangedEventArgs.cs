@@ -10,7 +10,7 @@ namespace Weltezo.Acw.Titan.Clients
 	{
 		private Weltezo.Acw.Titan.DistributedProperties.AcwDistributedProperty distributedProperty = null;
 		private string showSection;
-		private Weltezo.Acw.AcwClientId clientId;
+		private Weltezo.Acw.Titan.AcwClientId clientId;
 
 		public virtual Weltezo.Acw.Titan.DistributedProperties.AcwDistributedProperty DistributedProperty {
 			get { return distributedProperty; }

@@ -87,12 +87,12 @@ namespace Weltezo.Acw.Titan.Clients
         /// The bool result is returned as the service gives it; this proxy adds no retry or local
         /// check.
         /// </summary>
-        public virtual bool TryClaimHandle(Weltezo.Acw.AcwTransactionToken token, Weltezo.Acw.Titan.Handles.AcwHandle handle, string showSectionId, Weltezo.Acw.AcwClientId clientId)
+        public virtual bool TryClaimHandle(Weltezo.Acw.AcwTransactionToken token, Weltezo.Acw.Titan.Handles.AcwHandle handle, string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId)
         {
             return base.Channel.TryClaimHandle(token, handle, showSectionId, clientId);
         }
 
-        public virtual bool TryReleaseHandles(Weltezo.Acw.AcwTransactionToken token, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.Handles.AcwHandleLocation> locations, string showSectionId, Weltezo.Acw.AcwClientId clientId, bool delete)
+        public virtual bool TryReleaseHandles(Weltezo.Acw.AcwTransactionToken token, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.Handles.AcwHandleLocation> locations, string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId, bool delete)
         {
             return base.Channel.TryReleaseHandles(token, locations, showSectionId, clientId, delete);
         }
@@ -101,12 +101,12 @@ namespace Weltezo.Acw.Titan.Clients
         /// swapIfRequired is forwarded unchanged; a move that ends as a swap is reported later
         /// through HandlesMoved with IsSwap set.
         /// </summary>
-        public virtual bool TryMoveHandle(Weltezo.Acw.AcwTransactionToken token, Weltezo.Acw.Titan.Handles.AcwHandleLocation fromLocation, Weltezo.Acw.Titan.Handles.AcwHandleLocation toLocation, string showSectionId, Weltezo.Acw.AcwClientId clientId, bool swapIfRequired)
+        public virtual bool TryMoveHandle(Weltezo.Acw.AcwTransactionToken token, Weltezo.Acw.Titan.Handles.AcwHandleLocation fromLocation, Weltezo.Acw.Titan.Handles.AcwHandleLocation toLocation, string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId, bool swapIfRequired)
         {
             return base.Channel.TryMoveHandle(token, fromLocation, toLocation, showSectionId, clientId, swapIfRequired);
         }
 
-        public virtual void SetPropertyValue(Weltezo.Acw.AcwTransactionToken token, string showSectionId, Weltezo.Acw.AcwClientId clientId, Weltezo.Acw.Titan.Handles.AcwHandleLocation handle, string propertyKey, string propertyValue)
+        public virtual void SetPropertyValue(Weltezo.Acw.AcwTransactionToken token, string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId, Weltezo.Acw.Titan.Handles.AcwHandleLocation handle, string propertyKey, string propertyValue)
         {
             base.Channel.SetPropertyValue(token, showSectionId, clientId, handle, propertyKey, propertyValue);
         }
@@ -115,17 +115,17 @@ namespace Weltezo.Acw.Titan.Clients
         /// Unlike most edits here this takes no transaction token, so it is not grouped with
         /// token-bound changes.
         /// </summary>
-        public virtual void SetPageIndex(string group, int index, string showSectionId, Weltezo.Acw.AcwClientId clientId, bool setShared)
+        public virtual void SetPageIndex(string group, int index, string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId, bool setShared)
         {
             base.Channel.SetPageIndex(group, index, showSectionId, clientId, setShared);
         }
 
-        public virtual void SetPageLegend(Weltezo.Acw.AcwTransactionToken token, string group, int index, string legend, string showSectionId, Weltezo.Acw.AcwClientId clientId)
+        public virtual void SetPageLegend(Weltezo.Acw.AcwTransactionToken token, string group, int index, string legend, string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId)
         {
             base.Channel.SetPageLegend(token, group, index, legend, showSectionId, clientId);
         }
 
-        public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Handles.AcwHandleGroupInformation> GetGroupInformation(string showSectionId, Weltezo.Acw.AcwClientId clientId, bool getShared)
+        public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.Handles.AcwHandleGroupInformation> GetGroupInformation(string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId, bool getShared)
         {
             return base.Channel.GetGroupInformation(showSectionId, clientId, getShared);
         }
@@ -159,7 +159,7 @@ namespace Weltezo.Acw.Titan.Clients
             return base.Channel.CreateShowSection(token, showSectionId);
         }
 
-        public virtual bool CopyShowSection(Weltezo.Acw.AcwTransactionToken token, string sourceShowSectionId, string newShowSectionId, Weltezo.Acw.AcwClientId clientId)
+        public virtual bool CopyShowSection(Weltezo.Acw.AcwTransactionToken token, string sourceShowSectionId, string newShowSectionId, Weltezo.Acw.Titan.AcwClientId clientId)
         {
             return base.Channel.CopyShowSection(token, sourceShowSectionId, newShowSectionId, clientId);
         }
@@ -173,12 +173,12 @@ namespace Weltezo.Acw.Titan.Clients
         /// Returns the service's answer unchanged; callers need a true result before expecting
         /// notifications for that section.
         /// </summary>
-        public virtual bool SubscribeToShowSection(string showSectionId, Weltezo.Acw.AcwClientId clientId)
+        public virtual bool SubscribeToShowSection(string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId)
         {
             return base.Channel.SubscribeToShowSection(showSectionId, clientId);
         }
 
-        public virtual void UnsubscribeToShowSection(string showSectionId, Weltezo.Acw.AcwClientId clientId)
+        public virtual void UnsubscribeToShowSection(string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId)
         {
             base.Channel.UnsubscribeToShowSection(showSectionId, clientId);
         }

@@ -54,12 +54,12 @@ namespace Weltezo.Acw.Titan.Clients
         /// Level edits carry a client id, not a transaction token, so they are not grouped with
         /// token-bound edits.
         /// </summary>
-        public virtual bool SetMasterLevel(Weltezo.Acw.AcwClientId clientId, int masterId, Weltezo.Menus.Maths.LevelAdjust level)
+        public virtual bool SetMasterLevel(Weltezo.Acw.Titan.AcwClientId clientId, int masterId, Weltezo.Menus.Maths.LevelAdjust level)
         {
             return base.Channel.SetMasterLevel(clientId, masterId, level);
         }
 
-        public virtual void FlashMaster(int titanId, bool flashIn, bool active, Weltezo.Acw.AcwClientId clientId)
+        public virtual void FlashMaster(int titanId, bool flashIn, bool active, Weltezo.Acw.Titan.AcwClientId clientId)
         {
             base.Channel.FlashMaster(titanId, flashIn, active, clientId);
         }
@@ -89,17 +89,17 @@ namespace Weltezo.Acw.Titan.Clients
             base.Channel.ResetMasterLevel(token, masterId);
         }
 
-        public virtual int GetMasterId(Weltezo.Acw.AcwMasterType masterType, int index)
+        public virtual int GetMasterId(Weltezo.Acw.Titan.AcwMasterType masterType, int index)
         {
             return base.Channel.GetMasterId(masterType, index);
         }
 
-        public virtual void SetRateMasterBPM(Weltezo.Acw.AcwClientId clientId, int masterId, Weltezo.Menus.Maths.LevelAdjust level)
+        public virtual void SetRateMasterBPM(Weltezo.Acw.Titan.AcwClientId clientId, int masterId, Weltezo.Menus.Maths.LevelAdjust level)
         {
             base.Channel.SetRateMasterBPM(clientId, masterId, level);
         }
 
-        public virtual void SetSpeedMultiplier(int masterId, Weltezo.Menus.Maths.LevelAdjust level, Weltezo.Acw.AcwClientId clientId)
+        public virtual void SetSpeedMultiplier(int masterId, Weltezo.Menus.Maths.LevelAdjust level, Weltezo.Acw.Titan.AcwClientId clientId)
         {
             base.Channel.SetSpeedMultiplier(masterId, level, clientId);
         }
@@ -122,7 +122,7 @@ namespace Weltezo.Acw.Titan.Clients
             base.Channel.SetResetSpeedMultiplierOnSync(token, masterId, reset);
         }
 
-        public virtual void ReleaseSpeedMasterProperty(Weltezo.Acw.AcwClientId clientId, int masterId, string propertyId)
+        public virtual void ReleaseSpeedMasterProperty(Weltezo.Acw.Titan.AcwClientId clientId, int masterId, string propertyId)
         {
             base.Channel.ReleaseSpeedMasterProperty(clientId, masterId, propertyId);
         }
@@ -151,17 +151,17 @@ namespace Weltezo.Acw.Titan.Clients
         /// dateTime is sent as given; its Kind is not normalized here, so the caller decides local
         /// or UTC time.
         /// </summary>
-        public virtual void SetAndSyncMaster(Weltezo.Acw.AcwClientId clientId, int masterId, double bpm, System.DateTime dateTime, bool compensateForScale, AcwOverride resetSpeedMultiplierOverride)
+        public virtual void SetAndSyncMaster(Weltezo.Acw.Titan.AcwClientId clientId, int masterId, double bpm, System.DateTime dateTime, bool compensateForScale, AcwOverride resetSpeedMultiplierOverride)
         {
             base.Channel.SetAndSyncMaster(clientId, masterId, bpm, dateTime, compensateForScale, resetSpeedMultiplierOverride);
         }
 
-        public virtual void AdjustMasterEdgeTime(Weltezo.Acw.AcwClientId clientId, int masterId, float timeDelta)
+        public virtual void AdjustMasterEdgeTime(Weltezo.Acw.Titan.AcwClientId clientId, int masterId, float timeDelta)
         {
             base.Channel.AdjustMasterEdgeTime(clientId, masterId, timeDelta);
         }
 
-        public virtual bool InvertMaster(Weltezo.Acw.AcwClientId clientId, int masterId)
+        public virtual bool InvertMaster(Weltezo.Acw.Titan.AcwClientId clientId, int masterId)
         {
             return base.Channel.InvertMaster(clientId, masterId);
         }

@@ -57,7 +57,7 @@ namespace Weltezo.Acw.Titan.Clients
         /// <returns>
         /// Information about the live playback state.
         /// </returns>
-        public virtual Weltezo.Acw.Titan.LivePlaybackInformation LiveState(int playbackId, Weltezo.Acw.AcwOutputStream stream)
+        public virtual Weltezo.Acw.Titan.LivePlaybackInformation LiveState(int playbackId, Weltezo.Acw.Titan.AcwOutputStream stream)
         {
             // The state is reported for one output stream. The same playback id can give different
             // states on different streams.
@@ -76,7 +76,7 @@ namespace Weltezo.Acw.Titan.Clients
         /// <param name="clientId">
         /// The client id ensuring actions are not repeated.
         /// </param>
-        public virtual void Pause(int playbackId, Weltezo.Acw.AcwOutputStream stream, AcwClientId clientId)
+        public virtual void Pause(int playbackId, Weltezo.Acw.Titan.AcwOutputStream stream, AcwClientId clientId)
         {
             // Every command here sends a clientId. By the parameter text, the service uses it to
             // avoid repeating an action, so reuse the same id for one logical client.
@@ -98,7 +98,7 @@ namespace Weltezo.Acw.Titan.Clients
         /// <param name="clientId">
         /// The client id ensuring actions are not repeated.
         /// </param>
-        public virtual void Play(int playbackId, float overrideFadeTime, Weltezo.Acw.AcwOutputStream stream, AcwClientId clientId)
+        public virtual void Play(int playbackId, float overrideFadeTime, Weltezo.Acw.Titan.AcwOutputStream stream, AcwClientId clientId)
         {
             // Unlike SnapToCue and SnapNext, Play takes an override fade time. Its unit is not
             // stated here, though GoToCue documents its own as seconds.
@@ -186,7 +186,7 @@ namespace Weltezo.Acw.Titan.Clients
         /// <param name="clientId">
         /// The client id ensuring actions are not repeated.
         /// </param>
-        public virtual void SnapToCue(int playbackId, int cueId, Weltezo.Acw.AcwOutputStream stream, AcwClientId clientId)
+        public virtual void SnapToCue(int playbackId, int cueId, Weltezo.Acw.Titan.AcwOutputStream stream, AcwClientId clientId)
         {
             // Takes no fade time, so none can be forced here.
             base.Channel.SnapToCue(playbackId, cueId, stream, clientId);
@@ -207,7 +207,7 @@ namespace Weltezo.Acw.Titan.Clients
         /// <param name="clientId">
         /// The client id ensuring actions are not repeated.
         /// </param>
-        public virtual void AutoFireRecordedCue(int playbackId, int cueId, Weltezo.Acw.AcwOutputStream stream, AcwClientId clientId)
+        public virtual void AutoFireRecordedCue(int playbackId, int cueId, Weltezo.Acw.Titan.AcwOutputStream stream, AcwClientId clientId)
         {
             // Per its summary, this is meant for a cue recorded while playback is running.
             base.Channel.AutoFireRecordedCue(playbackId, cueId, stream, clientId);

@@ -31,7 +31,7 @@ public class PhysicalInformationUpdatedEventArgs : System.EventArgs
     /// This identifies the client linked to the change, so a receiver can tell its own changes
     /// apart from those of other clients.
     /// </summary>
-    private Weltezo.Acw.AcwClientId clientId;
+    private Weltezo.Acw.Titan.AcwClientId clientId;
 
     public virtual int ElementId
     {
@@ -69,7 +69,7 @@ public class PhysicalInformationUpdatedEventArgs : System.EventArgs
         }
     }
 
-    public virtual Weltezo.Acw.AcwClientId ClientId
+    public virtual Weltezo.Acw.Titan.AcwClientId ClientId
     {
         get
         {

@@ -25,7 +25,7 @@ namespace Weltezo.Acw.Titan.Clients {
         /// Returns the playback information of the new programmer, whose ids are used in later
         /// calls.
         /// </summary>
-        public virtual Weltezo.Acw.Titan.PlaybackInformation CreateProgrammer(AcwClientId clientId, Weltezo.Acw.Settings.AcwOutputStream stream, ProgrammerType programmerType) {
+        public virtual Weltezo.Acw.Titan.PlaybackInformation CreateProgrammer(AcwClientId clientId, Weltezo.Acw.Titan.AcwOutputStream stream, ProgrammerType programmerType) {
             return base.Channel.CreateProgrammer(clientId, stream, programmerType);
         }
         
@@ -57,7 +57,7 @@ namespace Weltezo.Acw.Titan.Clients {
         /// previousCue is passed next to programmerIds, so the service gets both the cue being
         /// tried and the one before it.
         /// </summary>
-        public virtual void TryCue(AcwProgrammerIdPair programmerIds, AcwProgrammerIdPair previousCue, Weltezo.Acw.Settings.AcwOutputStream stream, AcwClientId clientId) {
+        public virtual void TryCue(AcwProgrammerIdPair programmerIds, AcwProgrammerIdPair previousCue, Weltezo.Acw.Titan.AcwOutputStream stream, AcwClientId clientId) {
             base.Channel.TryCue(programmerIds, previousCue, stream, clientId);
         }
         

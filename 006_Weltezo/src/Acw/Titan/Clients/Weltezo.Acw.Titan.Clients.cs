@@ -55,19 +55,19 @@ namespace Weltezo.Acw.Titan.Clients
 			return base.Channel.GetItemInformation(type, titanId);
 		}
 		
-		public virtual int GetTitanIdFromUserNumber(string type, Weltezo.Acw.AcwUserNumber userNumber) {
+		public virtual int GetTitanIdFromUserNumber(string type, Weltezo.Acw.Titan.AcwUserNumber userNumber) {
 			return base.Channel.GetTitanIdFromUserNumber(type, userNumber);
 		}
 		
-		public virtual Weltezo.Acw.AcwUserNumber GetUserNumber(string type, int titanId) {
+		public virtual Weltezo.Acw.Titan.AcwUserNumber GetUserNumber(string type, int titanId) {
 			return base.Channel.GetUserNumber(type, titanId);
 		}
 		
-		public virtual void SetUserNumber(Weltezo.Acw.AcwTransactionToken token, string type, int titanId, Weltezo.Acw.AcwUserNumber userNumber) {
+		public virtual void SetUserNumber(Weltezo.Acw.AcwTransactionToken token, string type, int titanId, Weltezo.Acw.Titan.AcwUserNumber userNumber) {
 			base.Channel.SetUserNumber(token, type, titanId, userNumber);
 		}
 		
-		public virtual void SetUserNumbers(Weltezo.Acw.AcwTransactionToken token, string type, System.Collections.Generic.Dictionary<int, Weltezo.Acw.AcwUserNumber> idToUserNumber) {
+		public virtual void SetUserNumbers(Weltezo.Acw.AcwTransactionToken token, string type, System.Collections.Generic.Dictionary<int, Weltezo.Acw.Titan.AcwUserNumber> idToUserNumber) {
 			base.Channel.SetUserNumbers(token, type, idToUserNumber);
 		}
 		
@@ -76,11 +76,11 @@ namespace Weltezo.Acw.Titan.Clients
 		/// start. A caller that numbers several batches should pass the same variable each time.
 		/// The first flag travels unchanged to the service.
 		/// </summary>
-		public virtual System.Collections.Generic.Dictionary<int, Weltezo.Acw.AcwUserNumber> GetSequentialUserNumberMapping(string type, System.Collections.Generic.IEnumerable<int> entityIds, System.Collections.Generic.HashSet<int> idsToIgnore, ref Weltezo.Acw.AcwUserNumber start, bool first) {
+		public virtual System.Collections.Generic.Dictionary<int, Weltezo.Acw.Titan.AcwUserNumber> GetSequentialUserNumberMapping(string type, System.Collections.Generic.IEnumerable<int> entityIds, System.Collections.Generic.HashSet<int> idsToIgnore, ref Weltezo.Acw.Titan.AcwUserNumber start, bool first) {
 			return base.Channel.GetSequentialUserNumberMapping(type, entityIds, idsToIgnore, ref start, first);
 		}
 		
-		public virtual bool DoesUserNumberExist(string type, Weltezo.Acw.AcwUserNumber userNumber) {
+		public virtual bool DoesUserNumberExist(string type, Weltezo.Acw.Titan.AcwUserNumber userNumber) {
 			return base.Channel.DoesUserNumberExist(type, userNumber);
 		}
 		
@@ -89,11 +89,11 @@ namespace Weltezo.Acw.Titan.Clients
 		/// AssignNextFreeUserNumber performs the search and the assignment in one call under a
 		/// transaction token.
 		/// </summary>
-		public virtual Weltezo.Acw.AcwUserNumber GetNextFreeUserNumber(string type, Weltezo.Acw.AcwUserNumber start, bool searchup) {
+		public virtual Weltezo.Acw.Titan.AcwUserNumber GetNextFreeUserNumber(string type, Weltezo.Acw.Titan.AcwUserNumber start, bool searchup) {
 			return base.Channel.GetNextFreeUserNumber(type, start, searchup);
 		}
 		
-		public virtual Weltezo.Acw.AcwUserNumber AssignNextFreeUserNumber(Weltezo.Acw.AcwTransactionToken token, string type, int titanId, Weltezo.Acw.AcwUserNumber start, bool searchup) {
+		public virtual Weltezo.Acw.Titan.AcwUserNumber AssignNextFreeUserNumber(Weltezo.Acw.AcwTransactionToken token, string type, int titanId, Weltezo.Acw.Titan.AcwUserNumber start, bool searchup) {
 			return base.Channel.AssignNextFreeUserNumber(token, type, titanId, start, searchup);
 		}
 		
@@ -125,11 +125,11 @@ namespace Weltezo.Acw.Titan.Clients
 		/// Subscription is per type and per clientId. Callbacks arrive on the duplex channel and
 		/// are raised as the events below.
 		/// </summary>
-		public virtual void SubscribeToEvents(string type, Weltezo.Acw.AcwClientId clientId) {
+		public virtual void SubscribeToEvents(string type, Weltezo.Acw.Titan.AcwClientId clientId) {
 			base.Channel.SubscribeToEvents(type, clientId);
 		}
 		
-		public virtual void UnSubscribeFromEvents(string type, Weltezo.Acw.AcwClientId clientId) {
+		public virtual void UnSubscribeFromEvents(string type, Weltezo.Acw.Titan.AcwClientId clientId) {
 			base.Channel.UnSubscribeFromEvents(type, clientId);
 		}
 		
@@ -251,7 +251,7 @@ namespace Weltezo.Acw.Titan.Clients
 		/// Not transactional: it takes a clientId and programmer ids instead of a token. The list
 		/// of SetLevelReturn values comes back from the service.
 		/// </summary>
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.SetLevelReturn> UpdateGroupMaster(Weltezo.Acw.AcwClientId clientId, Weltezo.Acw.AcwProgrammerIdPair programmerIds, int groupId, Weltezo.Menus.Maths.LevelAdjust level, bool presetOnly, System.Collections.Generic.List<bool> zeroedSinceClear, bool bBlind, Weltezo.Acw.AcwOutputStream stream) {
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.SetLevelReturn> UpdateGroupMaster(Weltezo.Acw.Titan.AcwClientId clientId, Weltezo.Acw.AcwProgrammerIdPair programmerIds, int groupId, Weltezo.Menus.Maths.LevelAdjust level, bool presetOnly, System.Collections.Generic.List<bool> zeroedSinceClear, bool bBlind, Weltezo.Acw.Titan.AcwOutputStream stream) {
 			return base.Channel.UpdateGroupMaster(clientId, programmerIds, groupId, level, presetOnly, zeroedSinceClear, bBlind, stream);
 		}
 		
@@ -259,7 +259,7 @@ namespace Weltezo.Acw.Titan.Clients
 		/// accuracy is the tolerance passed to the service for the level comparison. The level must
 		/// be on the same output stream to compare meaningfully.
 		/// </summary>
-		public virtual bool IsGroupLevelMatched(int groupId, Weltezo.Menus.Maths.LevelAdjust level, float accuracy, Weltezo.Acw.AcwOutputStream stream) {
+		public virtual bool IsGroupLevelMatched(int groupId, Weltezo.Menus.Maths.LevelAdjust level, float accuracy, Weltezo.Acw.Titan.AcwOutputStream stream) {
 			return base.Channel.IsGroupLevelMatched(groupId, level, accuracy, stream);
 		}
 		
@@ -279,11 +279,11 @@ namespace Weltezo.Acw.Titan.Clients
 			return base.Channel.GetGroupMasterInfo(groupId);
 		}
 		
-		public virtual void ResetGroupMasters(Weltezo.Acw.AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, Weltezo.Acw.AcwOutputStream stream, bool presetOnly, bool blindActive) {
+		public virtual void ResetGroupMasters(Weltezo.Acw.AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, Weltezo.Acw.Titan.AcwOutputStream stream, bool presetOnly, bool blindActive) {
 			base.Channel.ResetGroupMasters(token, programmerIds, stream, presetOnly, blindActive);
 		}
 		
-		public virtual void ResetGroupMaster(Weltezo.Acw.AcwTransactionToken token, int groupId, Weltezo.Acw.AcwProgrammerIdPair programmerIds, Weltezo.Acw.AcwOutputStream stream, bool presetOnly, bool blindOnly) {
+		public virtual void ResetGroupMaster(Weltezo.Acw.AcwTransactionToken token, int groupId, Weltezo.Acw.AcwProgrammerIdPair programmerIds, Weltezo.Acw.Titan.AcwOutputStream stream, bool presetOnly, bool blindOnly) {
 			base.Channel.ResetGroupMaster(token, groupId, programmerIds, stream, presetOnly, blindOnly);
 		}
 		
@@ -315,11 +315,11 @@ namespace Weltezo.Acw.Titan.Clients
 			base.Channel.RemoveFixturesFromAllGroups(token, fixtureIds);
 		}
 		
-		public virtual void SetGroupUserNumber(Weltezo.Acw.AcwTransactionToken token, int groupId, Weltezo.Acw.AcwUserNumber userNumber) {
+		public virtual void SetGroupUserNumber(Weltezo.Acw.AcwTransactionToken token, int groupId, Weltezo.Acw.Titan.AcwUserNumber userNumber) {
 			base.Channel.SetGroupUserNumber(token, groupId, userNumber);
 		}
 		
-		public virtual void SetGroupUserNumbers(Weltezo.Acw.AcwTransactionToken token, System.Collections.Generic.Dictionary<int, Weltezo.Acw.AcwUserNumber> idToUserNumber) {
+		public virtual void SetGroupUserNumbers(Weltezo.Acw.AcwTransactionToken token, System.Collections.Generic.Dictionary<int, Weltezo.Acw.Titan.AcwUserNumber> idToUserNumber) {
 			base.Channel.SetGroupUserNumbers(token, idToUserNumber);
 		}
 		
@@ -327,19 +327,19 @@ namespace Weltezo.Acw.Titan.Clients
 		/// As in the entity store, start is passed by ref and updated by the service for chaining
 		/// batches.
 		/// </summary>
-		public virtual System.Collections.Generic.Dictionary<int, Weltezo.Acw.AcwUserNumber> GetSequentialUserNumberMapping(System.Collections.Generic.IEnumerable<int> ids, System.Collections.Generic.HashSet<int> idsToIgnore, ref Weltezo.Acw.AcwUserNumber start, bool first) {
+		public virtual System.Collections.Generic.Dictionary<int, Weltezo.Acw.Titan.AcwUserNumber> GetSequentialUserNumberMapping(System.Collections.Generic.IEnumerable<int> ids, System.Collections.Generic.HashSet<int> idsToIgnore, ref Weltezo.Acw.Titan.AcwUserNumber start, bool first) {
 			return base.Channel.GetSequentialUserNumberMapping(ids, idsToIgnore, ref start, first);
 		}
 		
-		public virtual Weltezo.Acw.AcwUserNumber GetNextFreeGroupUserNumber(Weltezo.Acw.AcwUserNumber start, bool searchup) {
+		public virtual Weltezo.Acw.Titan.AcwUserNumber GetNextFreeGroupUserNumber(Weltezo.Acw.Titan.AcwUserNumber start, bool searchup) {
 			return base.Channel.GetNextFreeGroupUserNumber(start, searchup);
 		}
 		
-		public virtual Weltezo.Acw.Titan.GroupInformation GetGroupFromUserNumber(Weltezo.Acw.AcwUserNumber userNumber) {
+		public virtual Weltezo.Acw.Titan.GroupInformation GetGroupFromUserNumber(Weltezo.Acw.Titan.AcwUserNumber userNumber) {
 			return base.Channel.GetGroupFromUserNumber(userNumber);
 		}
 		
-		public virtual bool DoesUserNumberExist(Weltezo.Acw.AcwUserNumber userNumber) {
+		public virtual bool DoesUserNumberExist(Weltezo.Acw.Titan.AcwUserNumber userNumber) {
 			return base.Channel.DoesUserNumberExist(userNumber);
 		}
 		
@@ -391,31 +391,31 @@ namespace Weltezo.Acw.Titan.Clients
 		/// Flash, FlashTimed and Swop take no token and are keyed by clientId, so each enable=true
 		/// should be matched by an enable=false from the same clientId.
 		/// </summary>
-		public virtual void Flash(int groupId, bool enable, Weltezo.Acw.AcwClientId clientId) {
+		public virtual void Flash(int groupId, bool enable, Weltezo.Acw.Titan.AcwClientId clientId) {
 			base.Channel.Flash(groupId, enable, clientId);
 		}
 		
-		public virtual void FlashTimed(int groupId, bool enable, Weltezo.Acw.AcwClientId clientId) {
+		public virtual void FlashTimed(int groupId, bool enable, Weltezo.Acw.Titan.AcwClientId clientId) {
 			base.Channel.FlashTimed(groupId, enable, clientId);
 		}
 		
-		public virtual void Swop(int groupId, bool enable, Weltezo.Acw.AcwClientId clientId) {
+		public virtual void Swop(int groupId, bool enable, Weltezo.Acw.Titan.AcwClientId clientId) {
 			base.Channel.Swop(groupId, enable, clientId);
 		}
 		
-		public virtual void FlashFader(Weltezo.Acw.AcwTransactionToken token, int groupId, bool enable, Weltezo.Acw.AcwClientId clientId, Weltezo.Acw.AcwProgrammerIdPair programmerIds, Weltezo.Acw.AcwOutputStream stream) {
+		public virtual void FlashFader(Weltezo.Acw.AcwTransactionToken token, int groupId, bool enable, Weltezo.Acw.Titan.AcwClientId clientId, Weltezo.Acw.AcwProgrammerIdPair programmerIds, Weltezo.Acw.Titan.AcwOutputStream stream) {
 			base.Channel.FlashFader(token, groupId, enable, clientId, programmerIds, stream);
 		}
 		
-		public virtual void FlashFaderTimed(Weltezo.Acw.AcwTransactionToken token, int groupId, bool enable, Weltezo.Acw.AcwClientId clientId, Weltezo.Acw.AcwProgrammerIdPair programmerIds, Weltezo.Acw.AcwOutputStream stream) {
+		public virtual void FlashFaderTimed(Weltezo.Acw.AcwTransactionToken token, int groupId, bool enable, Weltezo.Acw.Titan.AcwClientId clientId, Weltezo.Acw.AcwProgrammerIdPair programmerIds, Weltezo.Acw.Titan.AcwOutputStream stream) {
 			base.Channel.FlashFaderTimed(token, groupId, enable, clientId, programmerIds, stream);
 		}
 		
-		public virtual void SetFadeIn(Weltezo.Acw.AcwTransactionToken token, int groupId, Weltezo.Acw.AcwTimeSpan time) {
+		public virtual void SetFadeIn(Weltezo.Acw.AcwTransactionToken token, int groupId, Weltezo.Acw.Titan.AcwTimeSpan time) {
 			base.Channel.SetFadeIn(token, groupId, time);
 		}
 		
-		public virtual void SetFadeOut(Weltezo.Acw.AcwTransactionToken token, int groupId, Weltezo.Acw.AcwTimeSpan time) {
+		public virtual void SetFadeOut(Weltezo.Acw.AcwTransactionToken token, int groupId, Weltezo.Acw.Titan.AcwTimeSpan time) {
 			base.Channel.SetFadeOut(token, groupId, time);
 		}
 		
@@ -442,7 +442,7 @@ namespace Weltezo.Acw.Titan.Clients
 
 		private string showSection;
 
-		private Weltezo.Acw.AcwClientId clientId;
+		private Weltezo.Acw.Titan.AcwClientId clientId;
 		
 		public virtual Weltezo.Acw.Titan.Handles.AcwHandle Handle {
 			get {
@@ -462,7 +462,7 @@ namespace Weltezo.Acw.Titan.Clients
 			}
 		}
 
-		public virtual Weltezo.Acw.AcwClientId ClientId {
+		public virtual Weltezo.Acw.Titan.AcwClientId ClientId {
 			get {
 				return this.clientId;
 			}
@@ -482,7 +482,7 @@ namespace Weltezo.Acw.Titan.Clients
 
 		private string showSection;
 
-		private Weltezo.Acw.AcwClientId clientId;
+		private Weltezo.Acw.Titan.AcwClientId clientId;
 
 		/// <summary>
 		/// Set when the handles went away because they were deleted, as opposed to a plain release.
@@ -507,7 +507,7 @@ namespace Weltezo.Acw.Titan.Clients
 			}
 		}
 
-		public virtual Weltezo.Acw.AcwClientId ClientId {
+		public virtual Weltezo.Acw.Titan.AcwClientId ClientId {
 			get {
 				return this.clientId;
 			}
@@ -540,7 +540,7 @@ namespace Weltezo.Acw.Titan.Clients
 
 		private string showSection;
 
-		private Weltezo.Acw.AcwClientId clientId;
+		private Weltezo.Acw.Titan.AcwClientId clientId;
 		
 		public virtual Weltezo.Acw.Titan.Handles.AcwHandleLocation Source {
 			get {
@@ -578,7 +578,7 @@ namespace Weltezo.Acw.Titan.Clients
 			}
 		}
 
-		public virtual Weltezo.Acw.AcwClientId ClientId {
+		public virtual Weltezo.Acw.Titan.AcwClientId ClientId {
 			get {
 				return this.clientId;
 			}
@@ -596,7 +596,7 @@ namespace Weltezo.Acw.Titan.Clients
 
 		private string showSection;
 
-		private Weltezo.Acw.AcwClientId clientId;
+		private Weltezo.Acw.Titan.AcwClientId clientId;
 
 		/// <summary>
 		/// Marks whether the page change applies beyond the client in ClientId.
@@ -630,7 +630,7 @@ namespace Weltezo.Acw.Titan.Clients
 			}
 		}
 
-		public virtual Weltezo.Acw.AcwClientId ClientId {
+		public virtual Weltezo.Acw.Titan.AcwClientId ClientId {
 			get {
 				return this.clientId;
 			}
@@ -659,7 +659,7 @@ namespace Weltezo.Acw.Titan.Clients
 
 		private string showSection;
 
-		private Weltezo.Acw.AcwClientId clientId;
+		private Weltezo.Acw.Titan.AcwClientId clientId;
 		
 		public virtual string Group {
 			get {
@@ -697,7 +697,7 @@ namespace Weltezo.Acw.Titan.Clients
 			}
 		}
 
-		public virtual Weltezo.Acw.AcwClientId ClientId {
+		public virtual Weltezo.Acw.Titan.AcwClientId ClientId {
 			get {
 				return this.clientId;
 			}
@@ -721,7 +721,7 @@ namespace Weltezo.Acw.Titan.Clients
 
 		private string showSection;
 
-		private Weltezo.Acw.AcwClientId clientId;
+		private Weltezo.Acw.Titan.AcwClientId clientId;
 		
 		public virtual Weltezo.Acw.Titan.Handles.AcwHandleLocation Location {
 			get {
@@ -759,7 +759,7 @@ namespace Weltezo.Acw.Titan.Clients
 			}
 		}
 
-		public virtual Weltezo.Acw.AcwClientId ClientId {
+		public virtual Weltezo.Acw.Titan.AcwClientId ClientId {
 			get {
 				return this.clientId;
 			}
