@@ -1,6 +1,6 @@
 using System;
 using Weltezo.General.WpfControlLibrary;
-using Weltezo.Branolia.Titan.Clients;
+using Weltezo.Acw.Titan.Clients;
 using Weltezo.General.Utilities.Colour;
 
 namespace Weltezo.General.WpfControlLibrary

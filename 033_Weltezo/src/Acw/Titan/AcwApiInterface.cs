@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using Weltezo.Acw.Titan.DistributedProperties;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Acw.Titan.Events;
 using Weltezo.Acw.Titan.Fixtures.Events;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Acw.Titan.IntensityMasters;
 using Weltezo.Acw.Titan.PhysicalInformation.Events;
 using Weltezo.Acw.Titan.Playbacks;
-using Weltezo.Acw.Titan.Stage;
-using Weltezo.Acw.Titan.Teams;
-using Weltezo.Acw.Titan.Universe;
 
 namespace Weltezo.Acw.Titan
 {

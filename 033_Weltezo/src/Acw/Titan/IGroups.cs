@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Weltezo.Acw.Ai;
 using Weltezo.Menus.Maths;
-using Protocols.LanProtocol;
 using Weltezo.Acw.Titan.Exceptions;
 using System.ServiceModel;
 

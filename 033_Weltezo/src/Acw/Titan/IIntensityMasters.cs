@@ -1,5 +1,4 @@
 using System;
-using Protocols.LanProtocol;
 using Weltezo.Acw.Titan.Exceptions;
 using Weltezo.Menus.Maths;
 using System.ServiceModel;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Protocols.LanProtocol;
 using Weltezo.Acw.Titan.Exceptions;
 using System.ServiceModel;
 

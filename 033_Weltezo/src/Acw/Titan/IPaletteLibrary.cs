@@ -1,10 +1,5 @@
 using System.Collections.Generic;
 using System.ServiceModel;
-using Weltezo.Acw.Titan.ContextSelection.Operations;
-using Weltezo.Acw.Titan.FeatureFlags;
-using Weltezo.Acw.Titan.Palettes;
-using Weltezo.Titan.Palettes.Commands;
-using Weltezo.Titan.SharedDataLib;
 
 namespace Weltezo.Acw.Titan
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using Weltezo.Acw.Titan.Exceptions;
 using Weltezo.Menus.Property;
-using PhysicalLib.SharedData;
 
 namespace Weltezo.Acw.Titan
 {

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.Net.NetworkInformation;
 using System.ServiceModel;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
-using Weltezo.Titan.Utilities;
 using Weltezo.Acw.Titan.Show;
 using Weltezo.Menus.Property;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using Weltezo.Acw.Titan.Exceptions;
-using Weltezo.Acw.Titan.MessageContracts;
 using Weltezo.Menus.Maths;
 
 namespace Weltezo.Acw.Titan

@@ -21,58 +21,6 @@ namespace Weltezo.Acw.Titan.Clients
         }
     }
     
-    /// <summary>
-    /// Fader level notices use the same data type as plain timeline changes, kept as a separate
-    /// class so handlers can be told apart.
-    /// </summary>
-    public class TimelineFaderLevelChangedEventArgs : System.EventArgs
-    {
-        
-        private Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineChangedData> timelineStates;
-        
-        public virtual Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineChangedData> TimelineStates {
-            get {
-                return this.timelineStates;
-            }
-            set {
-                this.timelineStates = value;
-            }
-        }
-    }
-    
-    /// <summary>
-    /// Holds the active state data for the timelines whose active flag changed.
-    /// </summary>
-    public class TimelineActiveChangedEventArgs : System.EventArgs
-    {
-        
-        private Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelinesActiveChangedData> activeStates;
-        
-        public virtual Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelinesActiveChangedData> ActiveStates {
-            get {
-                return this.activeStates;
-            }
-            set {
-                this.activeStates = value;
-            }
-        }
-    }
-    
-    public class TimelineLiveRecordEventArgs : System.EventArgs
-    {
-        
-        private Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineLiveRecordData> timelineLiveRecordStates;
-        
-        public virtual Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineLiveRecordData> TimelineLiveRecordStates {
-            get {
-                return this.timelineLiveRecordStates;
-            }
-            set {
-                this.timelineLiveRecordStates = value;
-            }
-        }
-    }
-    
     public class TimelineTrackChangedEventArgs : System.EventArgs
     {
         
@@ -84,21 +32,6 @@ namespace Weltezo.Acw.Titan.Clients
             }
             set {
                 this.trackStates = value;
-            }
-        }
-    }
-    
-    public class TimelineTriggerChangedEventArgs : System.EventArgs
-    {
-        
-        private Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineTriggerChangedData> triggerStates;
-        
-        public virtual Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineTriggerChangedData> TriggerStates {
-            get {
-                return this.triggerStates;
-            }
-            set {
-                this.triggerStates = value;
             }
         }
     }
@@ -142,16 +75,12 @@ namespace Weltezo.Acw.Titan.Clients
         }
         
         public event System.EventHandler<TimelineChangedEventArgs> TimelineChanged;
-        
-        public event System.EventHandler<TimelineFaderLevelChangedEventArgs> TimelineFaderLevelChanged;
-        
-        public event System.EventHandler<TimelineActiveChangedEventArgs> TimelineActiveChanged;
-        
-        public event System.EventHandler<TimelineLiveRecordEventArgs> TimelineLiveRecord;
 
         public event System.EventHandler<TimelineTrackChangedEventArgs> TimelineTrackChanged;
         
-        public event System.EventHandler<TimelineTriggerChangedEventArgs> TimelineTriggerChanged;
+        public event System.EventHandler<TimelineTrackTriggerGroupChangedEventArgs> TimelineTrackTriggerGroupChanged;
+        
+        public event System.EventHandler<TimelineTrackTriggerChangedEventArgs> TimelineTrackTriggerChanged;
 
         /// <summary>
         /// Forwarded unchanged; the filter and masterClient meaning is set by the server.
@@ -199,61 +128,6 @@ namespace Weltezo.Acw.Titan.Clients
             }
         }
         
-        /// <summary>
-        /// Fader level changes arrive as TimelineChangedData, the same type as plain timeline
-        /// changes.
-        /// </summary>
-        void Weltezo.Acw.Titan.Timeline.Events.INotifyTimelineEvents.OnTimelineFaderLevelChanged(Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineChangedData> timelineStates)
-        {
-            try
-            {
-                if (this.TimelineFaderLevelChanged != null)
-                {
-                    var e = new TimelineFaderLevelChangedEventArgs();
-                    e.TimelineStates = timelineStates;
-                    this.TimelineFaderLevelChanged(this, e);
-                }
-            }
-            catch (System.Exception ex)
-            {
-                this.RaiseUnhandledException(ex);
-            }
-        }
-        
-        void Weltezo.Acw.Titan.Timeline.Events.INotifyTimelineEvents.OnTimelineActiveChanged(Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelinesActiveChangedData> activeStates)
-        {
-            try
-            {
-                if (this.TimelineActiveChanged != null)
-                {
-                    var e = new TimelineActiveChangedEventArgs();
-                    e.ActiveStates = activeStates;
-                    this.TimelineActiveChanged(this, e);
-                }
-            }
-            catch (System.Exception ex)
-            {
-                this.RaiseUnhandledException(ex);
-            }
-        }
-        
-        void Weltezo.Acw.Titan.Timeline.Events.INotifyTimelineEvents.OnTimelineLiveRecord(Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineLiveRecordData> timelineLiveRecordStates)
-        {
-            try
-            {
-                if (this.TimelineLiveRecord != null)
-                {
-                    var e = new TimelineLiveRecordEventArgs();
-                    e.TimelineLiveRecordStates = timelineLiveRecordStates;
-                    this.TimelineLiveRecord(this, e);
-                }
-            }
-            catch (System.Exception ex)
-            {
-                this.RaiseUnhandledException(ex);
-            }
-        }
-
         void Weltezo.Acw.Titan.Timeline.Events.INotifyTimelineEvents.OnTimelineTrackChanged(Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineTrackChangedData> trackStates)
         {
             try
@@ -271,15 +145,32 @@ namespace Weltezo.Acw.Titan.Clients
             }
         }
         
-        void Weltezo.Acw.Titan.Timeline.Events.INotifyTimelineEvents.OnTimelineTriggerChanged(Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineTriggerChangedData> triggerStates)
+        void Weltezo.Acw.Titan.Timeline.Events.INotifyTimelineEvents.OnTimelineTrackTriggerGroupChanged(Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineTriggerGroupChangedData> triggerGroupStates)
         {
             try
             {
-                if (this.TimelineTriggerChanged != null)
+                if (this.TimelineTrackTriggerGroupChanged != null)
                 {
-                    var e = new TimelineTriggerChangedEventArgs();
+                    var e = new TimelineTrackTriggerGroupChangedEventArgs();
+                    e.TriggerGroupStates = triggerGroupStates;
+                    this.TimelineTrackTriggerGroupChanged(this, e);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                this.RaiseUnhandledException(ex);
+            }
+        }
+        
+        void Weltezo.Acw.Titan.Timeline.Events.INotifyTimelineEvents.OnTimelineTrackTriggerChanged(Weltezo.Acw.Events.AcwEventDataCollection<Weltezo.Acw.Titan.Timeline.Events.TimelineTrackTriggerChangedData> triggerStates)
+        {
+            try
+            {
+                if (this.TimelineTrackTriggerChanged != null)
+                {
+                    var e = new TimelineTrackTriggerChangedEventArgs();
                     e.TriggerStates = triggerStates;
-                    this.TimelineTriggerChanged(this, e);
+                    this.TimelineTrackTriggerChanged(this, e);
                 }
             }
             catch (System.Exception ex)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using Weltezo.Acw.Ai.Locking;
 using Weltezo.Acw.Titan.Exceptions;
 
 namespace Weltezo.Acw.Titan.DistributedProperties

@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System.ServiceModel;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
     /// <summary>
     /// Provides Programmer interface
     /// </summary>
     [ServiceContract(SessionMode = SessionMode.Required)]
-    public interface IProgrammer : IBranoliaServiceKeepAlive
+    public interface IProgrammer : IAcwServiceKeepAlive
     {
         /// <summary>
         /// Create a programmer 
@@ -21,7 +21,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [ServiceKnownType(typeof(PlaybackProgrammerInformation))]
-        PlaybackInformation CreateProgrammer(BranoliaClientId clientId, BranoliaOutputStream stream, ProgrammerType programmerType);
+        PlaybackInformation CreateProgrammer(AcwClientId clientId, AcwOutputStream stream, ProgrammerType programmerType);
 
         /// <summary>
         /// Gets the programmer playback Ids for a client ID, only return valid Ids
@@ -30,7 +30,7 @@ namespace Weltezo.Branolia.Titan
         /// <returns>Collection of programmer Ids</returns>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        ContextProgrammerCollection GetPanelProgrammerPlaybacks(BranoliaClientId clientId);
+        ContextProgrammerCollection GetPanelProgrammerPlaybacks(AcwClientId clientId);
 
         /// <summary>
         /// Checks whether a panel programmer exists for a client ID
@@ -39,7 +39,7 @@ namespace Weltezo.Branolia.Titan
         /// <returns>True if a panel programmer exists otherwise false</returns>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        bool DoesPanelProgrammerExist(BranoliaClientId clientId);
+        bool DoesPanelProgrammerExist(AcwClientId clientId);
 
         /// <summary>
         /// Gets the fixture IDs that are in the programmer 
@@ -47,7 +47,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="programmerIds">Programmer playback Ids to check on</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        IEnumerable<int> GetProgrammerFixtures(BranoliaProgrammerIdPair programmerIds);
+        IEnumerable<int> GetProgrammerFixtures(AcwProgrammerIdPair programmerIds);
 
         /// <summary>
         /// Gets the palette IDs that are in the programmer 
@@ -55,7 +55,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="programmerIds">Programmer playback Ids to check on</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        IEnumerable<int> GetPalettesInProgrammer(BranoliaProgrammerIdPair programmerIds);
+        IEnumerable<int> GetPalettesInProgrammer(AcwProgrammerIdPair programmerIds);
 
         /// <summary>
         /// Gets the palette IDs which are applied to programmer source attributes
@@ -63,7 +63,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="programmerPlaybackIds">programmer playback Ids to check on</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        BranoliaAppliedProgrammerPalettes GetPalettesAppliedInProgrammers(params int[] programmerPlaybackIds);
+        AcwAppliedProgrammerPalettes GetPalettesAppliedInProgrammers(params int[] programmerPlaybackIds);
 
         /// <summary>
         /// TryCue a programmer
@@ -74,7 +74,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">Client requesting the update</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void TryCue(BranoliaProgrammerIdPair programmerIds, BranoliaProgrammerIdPair previousCue, BranoliaOutputStream stream, BranoliaClientId clientId);
+        void TryCue(AcwProgrammerIdPair programmerIds, AcwProgrammerIdPair previousCue, AcwOutputStream stream, AcwClientId clientId);
 
         /// <summary>
         /// Add/Edit fixtures in an exact order
@@ -84,7 +84,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">Client requesting the update</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void AddEditFixturesOrdered(List<BranoliaFixtureLocation> fixtures, BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void AddEditFixturesOrdered(List<AcwFixtureLocation> fixtures, AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Selects fixtures in an exact order for editing their information
@@ -94,7 +94,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">Client requesting the update</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void SetEditFixturesOrdered(List<BranoliaFixtureLocation> fixtures, BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void SetEditFixturesOrdered(List<AcwFixtureLocation> fixtures, AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Updates the edit order of fixtures in an exact order
@@ -104,7 +104,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">Client requesting the update</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void UpdateEditFixturesOrder(List<BranoliaFixtureLocation> fixtures, BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void UpdateEditFixturesOrder(List<AcwFixtureLocation> fixtures, AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Test fixture sub fixture is in the programmer
@@ -114,7 +114,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="programmerIds">Programmers to test on</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        bool IsFixtureControlInProgrammer(int FixtureId, int ControlId, BranoliaProgrammerIdPair programmerIds);
+        bool IsFixtureControlInProgrammer(int FixtureId, int ControlId, AcwProgrammerIdPair programmerIds);
 
         /// <summary>
         /// Populate fixtures for shape with 100% dim 
@@ -124,7 +124,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">The client id performing this action</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void LocateShapeFixturesDimmer(int shapeId, BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void LocateShapeFixturesDimmer(int shapeId, AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Put programmer into blind mode
@@ -134,7 +134,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">The client id performing this action</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void SetBlindMode(bool BlindModeActive, BranoliaProgrammerIdPair blindProgrammerIds, BranoliaClientId clientId);
+        void SetBlindMode(bool BlindModeActive, AcwProgrammerIdPair blindProgrammerIds, AcwClientId clientId);
 
         /// <summary>
         /// Set Preset Level
@@ -144,7 +144,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">The client id performing this action</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void SetPresetLevel(List<FixtureLevel> levels, BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void SetPresetLevel(List<FixtureLevel> levels, AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Clear programmer
@@ -154,7 +154,7 @@ namespace Weltezo.Branolia.Titan
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
         [OperationContract]
-        void ClearProgrammer(ClearOptions clearOptions, BranoliaClientId clientId);
+        void ClearProgrammer(ClearOptions clearOptions, AcwClientId clientId);
 
         /// <summary>
         /// Locate programmer cue times (wait, up, down and delay)
@@ -162,7 +162,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="programmers">Programmers to use</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void LocateProgrammerCueTimes(BranoliaProgrammerIdPair programmers);
+        void LocateProgrammerCueTimes(AcwProgrammerIdPair programmers);
 
         /// <summary>
         /// Locate object ids, some types can only be located by themselves
@@ -175,8 +175,8 @@ namespace Weltezo.Branolia.Titan
         /// <param name="programmerIds">programmer to locate on</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void LocateFixtures(BranoliaClientId clientId, IEnumerable<BranoliaFixtureLocation> fixtureIds, BranoliaRecordMask mask,
-                            BranoliaLocateMode locateMode, BranoliaProgrammerIdPair programmerIds);
+        void LocateFixtures(AcwClientId clientId, IEnumerable<AcwFixtureLocation> fixtureIds, AcwRecordMask mask,
+                            AcwLocateMode locateMode, AcwProgrammerIdPair programmerIds);
 
         /// <summary>
         /// Locate fixture controls
@@ -188,8 +188,8 @@ namespace Weltezo.Branolia.Titan
         /// <param name="programmerIds">programmer to locate on</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void LocateFixtureControls(BranoliaClientId clientId, IEnumerable<BranoliaFixtureLocation> fixtureIds, List<int> controlIds,
-                                    BranoliaProgrammerIdPair programmerIds);
+        void LocateFixtureControls(AcwClientId clientId, IEnumerable<AcwFixtureLocation> fixtureIds, List<int> controlIds,
+                                    AcwProgrammerIdPair programmerIds);
 
         /// <summary>
         /// Record to locate - record with the ability to locate
@@ -204,8 +204,8 @@ namespace Weltezo.Branolia.Titan
         /// for the duration of the transaction</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void RecordLocate(BranoliaTransactionToken token, BranoliaRecordMask mask, BranoliaRecordMask aliasControlsGroups, bool shared,
-                           BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void RecordLocate(AcwTransactionToken token, AcwRecordMask mask, AcwRecordMask aliasControlsGroups, bool shared,
+                           AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Record release - record and release from programmer
@@ -220,8 +220,8 @@ namespace Weltezo.Branolia.Titan
         /// for the duration of the transaction</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void RecordRelease(BranoliaTransactionToken token, BranoliaRecordMask mask, BranoliaRecordMask aliasControlsGroups, bool shared,
-                           BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void RecordRelease(AcwTransactionToken token, AcwRecordMask mask, AcwRecordMask aliasControlsGroups, bool shared,
+                           AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Gets all the controls in the program
@@ -231,7 +231,7 @@ namespace Weltezo.Branolia.Titan
         /// <returns>List of fixture and their controls and associated palette to lookup</returns>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        List<FixtureControlInformation> GetAllControlsInProgrammer(BranoliaRecordMask mask, BranoliaProgrammerIdPair programmerIds);
+        List<FixtureControlInformation> GetAllControlsInProgrammer(AcwRecordMask mask, AcwProgrammerIdPair programmerIds);
 
         /// <summary>
         /// Includes a whole playback into the programmer
@@ -242,7 +242,7 @@ namespace Weltezo.Branolia.Titan
         /// for the duration of the transaction</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void IncludePlayback(int playbackId, BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void IncludePlayback(int playbackId, AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Includes a cue from a playback into the programmer
@@ -254,7 +254,7 @@ namespace Weltezo.Branolia.Titan
         /// for the duration of the transaction</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void IncludeCue(int playbackId, int cueId, BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void IncludeCue(int playbackId, int cueId, AcwProgrammerIdPair programmerIds, AcwClientId clientId);
         
         /// <summary>
         /// Includes a cue from a playback into the programmer, but only for certain fixtures or attributes
@@ -269,8 +269,8 @@ namespace Weltezo.Branolia.Titan
         /// for the duration of the transaction</param>
         [FaultContract(typeof(TitanException))]
         [OperationContract]
-        void IncludeCueFiltered(int playbackId, int cueId, List<int> fixtureIds, BranoliaRecordMask attributeMask, 
-            bool includeCueTimes, BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void IncludeCueFiltered(int playbackId, int cueId, List<int> fixtureIds, AcwRecordMask attributeMask, 
+            bool includeCueTimes, AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Guess palette type used
@@ -282,7 +282,7 @@ namespace Weltezo.Branolia.Titan
         /// <returns>Palette mode</returns>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        BranoliaPaletteMode GuessRecordPaletteMode(BranoliaRecordMask mask, BranoliaRecordMask forceRecordGroups, BranoliaRecordMask aliasControlsGroups, BranoliaProgrammerIdPair programmerIds);
+        AcwPaletteMode GuessRecordPaletteMode(AcwRecordMask mask, AcwRecordMask forceRecordGroups, AcwRecordMask aliasControlsGroups, AcwProgrammerIdPair programmerIds);
 
         /// <summary>
         /// Save restore point
@@ -293,7 +293,7 @@ namespace Weltezo.Branolia.Titan
         /// <returns>Id of new snapshot</returns>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        int SaveRestorePoint(BranoliaProgrammerIdPair programmerIds, bool includePaletteReferenceInSnapShot, BranoliaClientId clientId);
+        int SaveRestorePoint(AcwProgrammerIdPair programmerIds, bool includePaletteReferenceInSnapShot, AcwClientId clientId);
 
         /// <summary>
         /// Load a restore point into programmers
@@ -304,7 +304,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">Client using service</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void LoadRestorePoint(int restorePointId, RestoreMode mode, BranoliaProgrammerIdPair programmerIds, BranoliaClientId clientId);
+        void LoadRestorePoint(int restorePointId, RestoreMode mode, AcwProgrammerIdPair programmerIds, AcwClientId clientId);
 
         /// <summary>
         /// Delete snapshot
@@ -313,7 +313,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">Client using service</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void DeleteRestorePoint(int restorePointId, BranoliaClientId clientId);
+        void DeleteRestorePoint(int restorePointId, AcwClientId clientId);
 
         /// <summary>
         /// Refires a programmer - A refire is a straight shot of the programmer. Only attributes that have been recorded(in the programmer) are 
@@ -322,7 +322,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="programmerIds">Programmers to refire</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void RefireProgrammer(BranoliaProgrammerIdPair programmerIds);
+        void RefireProgrammer(AcwProgrammerIdPair programmerIds);
 
         /// <summary>
         /// Enter AB mode. If currently in AB mode a new AB cue will be prepared. If not then a preset A
@@ -332,7 +332,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">Client using service</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void EnterABMode(BranoliaProgrammerIdPair liveProgrammerIds, BranoliaProgrammerIdPair abProgrammerIds, BranoliaClientId clientId);
+        void EnterABMode(AcwProgrammerIdPair liveProgrammerIds, AcwProgrammerIdPair abProgrammerIds, AcwClientId clientId);
 
         /// <summary>
         /// Commit the AB mode state
@@ -344,7 +344,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="exitAbMode">Exit AB mode</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void CommitABMode(BranoliaClientId clientId, BranoliaProgrammerIdPair liveProgrammerIds, BranoliaProgrammerIdPair abProgrammerIds, BranoliaTimeSpan fadeTime, bool exitAbMode);
+        void CommitABMode(AcwClientId clientId, AcwProgrammerIdPair liveProgrammerIds, AcwProgrammerIdPair abProgrammerIds, AcwTimeSpan fadeTime, bool exitAbMode);
 
         /// <summary>
         /// Commit a programmer to any playback - includes tracking
@@ -356,8 +356,8 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">Client using service</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void CommitProgrammer(BranoliaProgrammerIdPair sourceProgrammerIds, BranoliaProgrammerIdPair destProgrammerIds, 
-            float fadeTime, float fixtureOverlap, BranoliaClientId clientId);
+        void CommitProgrammer(AcwProgrammerIdPair sourceProgrammerIds, AcwProgrammerIdPair destProgrammerIds, 
+            float fadeTime, float fixtureOverlap, AcwClientId clientId);
 
         /// <summary>
         /// Discard AB mode state - will remain in A / AB mode
@@ -368,7 +368,7 @@ namespace Weltezo.Branolia.Titan
         /// <param name="clientId">Client using service</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void DiscardABMode(BranoliaProgrammerIdPair abProgrammerIds, BranoliaProgrammerIdPair liveProgrammerIds, bool exitABMode, BranoliaClientId clientId);
+        void DiscardABMode(AcwProgrammerIdPair abProgrammerIds, AcwProgrammerIdPair liveProgrammerIds, bool exitABMode, AcwClientId clientId);
 
         /// <summary>
         /// Preload the current AB state (copy to local to allow instant switch back to the AB scene
@@ -377,6 +377,6 @@ namespace Weltezo.Branolia.Titan
         /// <param name="preloadTime">Preloaded time to use</param>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void PreloadABState(BranoliaClientId clientId, BranoliaTimeSpan preloadTime);
+        void PreloadABState(AcwClientId clientId, AcwTimeSpan preloadTime);
     }
 }

@@ -1,10 +1,10 @@
-using Weltezo.Branolia.Titan.Fixtures;
+using Weltezo.Acw.Titan.Fixtures;
 using Weltezo.Menus.Maths;
 using System.ServiceModel;
 using System.Collections.Generic;
 
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
     //The service contract is defined in IFixtures.
     [ServiceContract(SessionMode = SessionMode.Required)]
@@ -134,7 +134,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        FixtureInformation GetFixtureFromUserNumber(BranoliaUserNumber userNumber);
+        FixtureInformation GetFixtureFromUserNumber(AcwUserNumber userNumber);
 
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        List<int> GetFixtureIdsFromUserNumbers(List<BranoliaUserNumber> userNumbers);
+        List<int> GetFixtureIdsFromUserNumbers(List<AcwUserNumber> userNumbers);
 
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        List<int> GetFixtureIdsWithActivePalette(BranoliaProgrammerIdPair programmerIds, int paletteId);
+        List<int> GetFixtureIdsWithActivePalette(AcwProgrammerIdPair programmerIds, int paletteId);
 
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        bool DoesUserNumberExist(BranoliaUserNumber userNumber);
+        bool DoesUserNumberExist(AcwUserNumber userNumber);
 
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Weltezo.Branolia.Titan
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanPatchException))]
         [FaultContract(typeof(TitanNotFoundException))]
-        int PatchFixture(BranoliaTransactionToken token, string manufacturerName, string fixtureName, string fixtureMode, DmxAssignment dmxAddress, BranoliaUserNumber userNumber);
+        int PatchFixture(AcwTransactionToken token, string manufacturerName, string fixtureName, string fixtureMode, DmxAssignment dmxAddress, AcwUserNumber userNumber);
 
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanPatchException))]
-        List<int> PatchFixtures(BranoliaTransactionToken token, string manufacturer, string model, string mode, DmxAssignment nextAddress, BranoliaUserNumber userNumber, int number);
+        List<int> PatchFixtures(AcwTransactionToken token, string manufacturer, string model, string mode, DmxAssignment nextAddress, AcwUserNumber userNumber, int number);
 
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace Weltezo.Branolia.Titan
         [FaultContract(typeof(TitanFixtureNotFoundException))]
         [FaultContract(typeof(TitanAddressInUseException))]
         [FaultContract(typeof(TitanNotFoundException))]
-        void ExchangeFixtures(BranoliaTransactionToken token, Dictionary<int, DmxAssignment> fixturesWithAddresses, string fixtureManufacturer, string fixtureName, string fixtureMode, bool isPersonalityUpdate);
+        void ExchangeFixtures(AcwTransactionToken token, Dictionary<int, DmxAssignment> fixturesWithAddresses, string fixtureManufacturer, string fixtureName, string fixtureMode, bool isPersonalityUpdate);
 
 
         /// <summary>
@@ -214,15 +214,15 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        [ServiceKnownType(typeof(BranoliaExchangeMappedControlBase))]
-        [ServiceKnownType(typeof(BranoliaExchangeSingleControl))]
-        [ServiceKnownType(typeof(BranoliaExchangeMultiSourceControl))]
-        [ServiceKnownType(typeof(BranoliaFunctionMappingBase))]
-        [ServiceKnownType(typeof(BranoliaFunctionMapping))]
-        [ServiceKnownType(typeof(BranoliaSpecificRangeFunctionMapping))]
-        [ServiceKnownType(typeof(BranoliaSourceFixedPointMappingInformation))]
-        [ServiceKnownType(typeof(BranoliaUnmappedFunctionMapping))]
-        List<BranoliaFixtureExchangeInformation> GetFixtureExchangesCompleted();
+        [ServiceKnownType(typeof(AcwExchangeMappedControlBase))]
+        [ServiceKnownType(typeof(AcwExchangeSingleControl))]
+        [ServiceKnownType(typeof(AcwExchangeMultiSourceControl))]
+        [ServiceKnownType(typeof(AcwFunctionMappingBase))]
+        [ServiceKnownType(typeof(AcwFunctionMapping))]
+        [ServiceKnownType(typeof(AcwSpecificRangeFunctionMapping))]
+        [ServiceKnownType(typeof(AcwSourceFixedPointMappingInformation))]
+        [ServiceKnownType(typeof(AcwUnmappedFunctionMapping))]
+        List<AcwFixtureExchangeInformation> GetFixtureExchangesCompleted();
 
 
         /// <summary>
@@ -231,22 +231,22 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        [ServiceKnownType(typeof(BranoliaUserMappingBase))]
-        [ServiceKnownType(typeof(BranoliaUserMappingControlEdit))]
-        [ServiceKnownType(typeof(BranoliaUserMappingFunctionEdit))]
-        [ServiceKnownType(typeof(BranoliaUserMappingFixedPointEdit))]
-        [ServiceKnownType(typeof(BranoliaUserMappingRangeEdit))]
-        [ServiceKnownType(typeof(BranoliaUserMappingFixedRangeEdit))]
-        [ServiceKnownType(typeof(BranoliaUserMappingMultiSourceFunctionEdit))]
-        [ServiceKnownType(typeof(BranoliaExchangeMappedControlBase))]
-        [ServiceKnownType(typeof(BranoliaExchangeSingleControl))]
-        [ServiceKnownType(typeof(BranoliaExchangeMultiSourceControl))]
-        [ServiceKnownType(typeof(BranoliaFunctionMappingBase))]
-        [ServiceKnownType(typeof(BranoliaFunctionMapping))]
-        [ServiceKnownType(typeof(BranoliaSpecificRangeFunctionMapping))]
-        [ServiceKnownType(typeof(BranoliaSourceFixedPointMappingInformation))]
-        [ServiceKnownType(typeof(BranoliaUnmappedFunctionMapping))]
-        BranoliaFixtureExchangeInformation SetFixtureExchangeMapping(BranoliaTransactionToken token, BranoliaExchangeNameInformation exchangeFixtures, List<BranoliaUserMappingBase> userEdits, bool applyNow);
+        [ServiceKnownType(typeof(AcwUserMappingBase))]
+        [ServiceKnownType(typeof(AcwUserMappingControlEdit))]
+        [ServiceKnownType(typeof(AcwUserMappingFunctionEdit))]
+        [ServiceKnownType(typeof(AcwUserMappingFixedPointEdit))]
+        [ServiceKnownType(typeof(AcwUserMappingRangeEdit))]
+        [ServiceKnownType(typeof(AcwUserMappingFixedRangeEdit))]
+        [ServiceKnownType(typeof(AcwUserMappingMultiSourceFunctionEdit))]
+        [ServiceKnownType(typeof(AcwExchangeMappedControlBase))]
+        [ServiceKnownType(typeof(AcwExchangeSingleControl))]
+        [ServiceKnownType(typeof(AcwExchangeMultiSourceControl))]
+        [ServiceKnownType(typeof(AcwFunctionMappingBase))]
+        [ServiceKnownType(typeof(AcwFunctionMapping))]
+        [ServiceKnownType(typeof(AcwSpecificRangeFunctionMapping))]
+        [ServiceKnownType(typeof(AcwSourceFixedPointMappingInformation))]
+        [ServiceKnownType(typeof(AcwUnmappedFunctionMapping))]
+        AcwFixtureExchangeInformation SetFixtureExchangeMapping(AcwTransactionToken token, AcwExchangeNameInformation exchangeFixtures, List<AcwUserMappingBase> userEdits, bool applyNow);
 
 
         /// <summary>
@@ -254,15 +254,15 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        [ServiceKnownType(typeof(BranoliaExchangeMappedControlBase))]
-        [ServiceKnownType(typeof(BranoliaExchangeSingleControl))]
-        [ServiceKnownType(typeof(BranoliaExchangeMultiSourceControl))]
-        [ServiceKnownType(typeof(BranoliaFunctionMappingBase))]
-        [ServiceKnownType(typeof(BranoliaFunctionMapping))]
-        [ServiceKnownType(typeof(BranoliaSpecificRangeFunctionMapping))]
-        [ServiceKnownType(typeof(BranoliaSourceFixedPointMappingInformation))]
-        [ServiceKnownType(typeof(BranoliaUnmappedFunctionMapping))]
-        BranoliaFixtureExchangeInformation CancelPendingExchangeMappingEdits(BranoliaExchangeNameInformation exchangeFixtures);
+        [ServiceKnownType(typeof(AcwExchangeMappedControlBase))]
+        [ServiceKnownType(typeof(AcwExchangeSingleControl))]
+        [ServiceKnownType(typeof(AcwExchangeMultiSourceControl))]
+        [ServiceKnownType(typeof(AcwFunctionMappingBase))]
+        [ServiceKnownType(typeof(AcwFunctionMapping))]
+        [ServiceKnownType(typeof(AcwSpecificRangeFunctionMapping))]
+        [ServiceKnownType(typeof(AcwSourceFixedPointMappingInformation))]
+        [ServiceKnownType(typeof(AcwUnmappedFunctionMapping))]
+        AcwFixtureExchangeInformation CancelPendingExchangeMappingEdits(AcwExchangeNameInformation exchangeFixtures);
 
 
 
@@ -271,26 +271,26 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        [ServiceKnownType(typeof(BranoliaExchangeMappedControlBase))]
-        [ServiceKnownType(typeof(BranoliaExchangeSingleControl))]
-        [ServiceKnownType(typeof(BranoliaExchangeMultiSourceControl))]
-        [ServiceKnownType(typeof(BranoliaFunctionMappingBase))]
-        [ServiceKnownType(typeof(BranoliaFunctionMapping))]
-        [ServiceKnownType(typeof(BranoliaSpecificRangeFunctionMapping))]
-        [ServiceKnownType(typeof(BranoliaSourceFixedPointMappingInformation))]
-        [ServiceKnownType(typeof(BranoliaUnmappedFunctionMapping))]
-        BranoliaFixtureExchangeInformation ResetExchangeMapping(BranoliaTransactionToken token, BranoliaExchangeNameInformation exchange);
+        [ServiceKnownType(typeof(AcwExchangeMappedControlBase))]
+        [ServiceKnownType(typeof(AcwExchangeSingleControl))]
+        [ServiceKnownType(typeof(AcwExchangeMultiSourceControl))]
+        [ServiceKnownType(typeof(AcwFunctionMappingBase))]
+        [ServiceKnownType(typeof(AcwFunctionMapping))]
+        [ServiceKnownType(typeof(AcwSpecificRangeFunctionMapping))]
+        [ServiceKnownType(typeof(AcwSourceFixedPointMappingInformation))]
+        [ServiceKnownType(typeof(AcwUnmappedFunctionMapping))]
+        AcwFixtureExchangeInformation ResetExchangeMapping(AcwTransactionToken token, AcwExchangeNameInformation exchange);
 
 
 
         /// <summary>
-        /// Copy a fixture. Returns a dictionary BranoliaTitan new fixture id to source id.
+        /// Copy a fixture. Returns a dictionary AcwTitan new fixture id to source id.
         /// Copy a set of fixtures.
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        Dictionary<int, int> CopyFixtures(BranoliaTransactionToken token, IEnumerable<int> sourceFixtureId, bool copyLegend);
+        Dictionary<int, int> CopyFixtures(AcwTransactionToken token, IEnumerable<int> sourceFixtureId, bool copyLegend);
 
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void DeleteFixtures(BranoliaTransactionToken token, IEnumerable<int> fixtureIds);
+        void DeleteFixtures(AcwTransactionToken token, IEnumerable<int> fixtureIds);
 
 
 
@@ -311,7 +311,7 @@ namespace Weltezo.Branolia.Titan
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
         [FaultContract(typeof(TitanPatchException))]
-        void AssignPendingDimmerAddress(BranoliaTransactionToken token, int fixtureId, DmxAssignment dmxAddress);
+        void AssignPendingDimmerAddress(AcwTransactionToken token, int fixtureId, DmxAssignment dmxAddress);
 
         /// <summary>
         /// Add a dmx channel to a fixture
@@ -320,7 +320,7 @@ namespace Weltezo.Branolia.Titan
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
         [FaultContract(typeof(TitanPatchException))]
-        void AddControlDmxChannel(BranoliaTransactionToken token, int fixtureId, int controlId, DmxAssignment dmxAddress);
+        void AddControlDmxChannel(AcwTransactionToken token, int fixtureId, int controlId, DmxAssignment dmxAddress);
 
         /// <summary>
         /// Remove a dmx channel from a fixture
@@ -328,7 +328,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void RemoveControlDmxChannel(BranoliaTransactionToken token, int fixtureId, int controlId, DmxAssignment dmxAddress);
+        void RemoveControlDmxChannel(AcwTransactionToken token, int fixtureId, int controlId, DmxAssignment dmxAddress);
 
 
         /// <summary>
@@ -358,7 +358,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void SetPresetLevel(BranoliaProgrammerIdPair programmerIds, List<FixtureLevel> levels, BranoliaClientId clientId);
+        void SetPresetLevel(AcwProgrammerIdPair programmerIds, List<FixtureLevel> levels, AcwClientId clientId);
 
 
 
@@ -372,7 +372,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        SetLevelReturn SetLevelIfMatched(BranoliaProgrammerIdPair programmerIds, int fixtureId, LevelAdjust level, bool presetOnly, bool zeroedSinceClear, bool blind, BranoliaClientId clientId);
+        SetLevelReturn SetLevelIfMatched(AcwProgrammerIdPair programmerIds, int fixtureId, LevelAdjust level, bool presetOnly, bool zeroedSinceClear, bool blind, AcwClientId clientId);
 
 
         /// <summary>
@@ -381,7 +381,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void ZeroPresetLevels(List<int> excludeFixtures, BranoliaClientId clientId);
+        void ZeroPresetLevels(List<int> excludeFixtures, AcwClientId clientId);
 
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void FlashFixture(List<int> fixtureIds, float level, bool on, bool xFade, BranoliaClientId clientId, BranoliaOutputStream stream);
+        void FlashFixture(List<int> fixtureIds, float level, bool on, bool xFade, AcwClientId clientId, AcwOutputStream stream);
 
 
         /// <summary>
@@ -399,7 +399,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SwopFixture(List<int> fixtureIds, bool swopped, BranoliaClientId clientId, BranoliaOutputStream stream);
+        void SwopFixture(List<int> fixtureIds, bool swopped, AcwClientId clientId, AcwOutputStream stream);
 
 
         /// <summary>
@@ -407,7 +407,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        List<BranoliaFixturePersonalityInformation> GetAllPersonalities();
+        List<AcwFixturePersonalityInformation> GetAllPersonalities();
 
 
         /// <summary>
@@ -415,7 +415,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        IEnumerable<BranoliaFixturePersonalityInformation> GetPersonalityInformation(string manufacturer, string model);
+        IEnumerable<AcwFixturePersonalityInformation> GetPersonalityInformation(string manufacturer, string model);
 
 
         /// <summary>
@@ -424,7 +424,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        BranoliaBitmap GetPersonalityThumbnail(string manufacturer, string model);
+        AcwBitmap GetPersonalityThumbnail(string manufacturer, string model);
 
 
         /// <summary>
@@ -433,7 +433,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
         [FaultContract(typeof(TitanException))]
-        void SetFixtureNotes(BranoliaTransactionToken token, int fixtureId, string Notes);
+        void SetFixtureNotes(AcwTransactionToken token, int fixtureId, string Notes);
 
 
         /// <summary>
@@ -442,7 +442,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
         [FaultContract(typeof(TitanException))]
-        void SetFixtureLegend(BranoliaTransactionToken token, int FixtureId, string Legend);
+        void SetFixtureLegend(AcwTransactionToken token, int FixtureId, string Legend);
 
 
         /// <summary>
@@ -451,7 +451,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
         [FaultContract(typeof(TitanException))]
-        void SetFixtureIcon(BranoliaTransactionToken token, int FixtureId, int iconId);
+        void SetFixtureIcon(AcwTransactionToken token, int FixtureId, int iconId);
 
 
         /// <summary>
@@ -460,14 +460,14 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
         [FaultContract(typeof(TitanException))]
-        void SetFixtureHalo(BranoliaTransactionToken token, int fixtureId, BranoliaColour newHalo);
+        void SetFixtureHalo(AcwTransactionToken token, int fixtureId, AcwColour newHalo);
 
         /// <summary>
         /// Return the next available user number after the start one
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        BranoliaUserNumber GetNextAvailableFixtureNumber(BranoliaUserNumber StartFrom);
+        AcwUserNumber GetNextAvailableFixtureNumber(AcwUserNumber StartFrom);
 
         /// <summary>
         /// Set fixture user number
@@ -475,7 +475,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureUserNumber(BranoliaTransactionToken token, int fixtureId, BranoliaUserNumber userNumber);
+        void SetFixtureUserNumber(AcwTransactionToken token, int fixtureId, AcwUserNumber userNumber);
 
 
         /// <summary>
@@ -484,17 +484,17 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureUserNumbers(BranoliaTransactionToken token, Dictionary<int, BranoliaUserNumber> idToUserNumber);
+        void SetFixtureUserNumbers(AcwTransactionToken token, Dictionary<int, AcwUserNumber> idToUserNumber);
 
 
         /// <summary>
-        /// Get and sort a number sequential use number mapping for a range of BranoliaTitan ids
+        /// Get and sort a number sequential use number mapping for a range of AcwTitan ids
         /// Also passed in parameter is a set of ids that will be handled,
         /// but not assigned the passed etc.
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        Dictionary<int, BranoliaUserNumber> GetSequentialUserNumberMapping(IEnumerable<int> ids, HashSet<int> idsToIgnore, ref BranoliaUserNumber start, bool first);
+        Dictionary<int, AcwUserNumber> GetSequentialUserNumberMapping(IEnumerable<int> ids, HashSet<int> idsToIgnore, ref AcwUserNumber start, bool first);
 
 
         /// <summary>
@@ -519,7 +519,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void SetFixturePanTiltSwapped(BranoliaTransactionToken token, List<int> fixtureIds, bool panTiltSwap);
+        void SetFixturePanTiltSwapped(AcwTransactionToken token, List<int> fixtureIds, bool panTiltSwap);
 
 
         /// <summary>
@@ -538,7 +538,7 @@ namespace Weltezo.Branolia.Titan
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanPatchException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureDmxAddress(BranoliaTransactionToken token, int FixtureId, DmxAssignment dmxAddress);
+        void SetFixtureDmxAddress(AcwTransactionToken token, int FixtureId, DmxAssignment dmxAddress);
 
 
         /// <summary>
@@ -548,7 +548,7 @@ namespace Weltezo.Branolia.Titan
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanPatchException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void RepatchFixtures(BranoliaTransactionToken token, Dictionary<int, DmxAssignment> addresses);
+        void RepatchFixtures(AcwTransactionToken token, Dictionary<int, DmxAssignment> addresses);
 
 
 
@@ -557,7 +557,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void ParkFixtures(BranoliaTransactionToken token, List<int> FixturesIds);
+        void ParkFixtures(AcwTransactionToken token, List<int> FixturesIds);
 
 
         /// <summary>
@@ -565,7 +565,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        IEnumerable<int> ParkFixturesInDmxRange(BranoliaTransactionToken token, IEnumerable<DmxAssignment> addresses, int width);
+        IEnumerable<int> ParkFixturesInDmxRange(AcwTransactionToken token, IEnumerable<DmxAssignment> addresses, int width);
 
 
         /// <summary>
@@ -591,7 +591,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void SetFixtureControlEffectBlocked(BranoliaTransactionToken token, BranoliaProgrammerIdPair programmerIds, List<int> fixtureIds, int controlId, bool block);
+        void SetFixtureControlEffectBlocked(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, List<int> fixtureIds, int controlId, bool block);
    
 
         /// <summary>
@@ -600,14 +600,14 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        List<FixtureControlInformation> GetFixtureControls(int fixtureId, BranoliaRecordMask group);
+        List<FixtureControlInformation> GetFixtureControls(int fixtureId, AcwRecordMask group);
 
         /// <summary>
         /// Returns all the control groups that are present for the given fixtures
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        BranoliaRecordMask GetAvailableControlGroups(IEnumerable<int> fixtures);
+        AcwRecordMask GetAvailableControlGroups(IEnumerable<int> fixtures);
 
 
         /// <summary>
@@ -616,7 +616,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        [ServiceKnownType(typeof(BranoliaFixtureControlFunctionLookupValue))]
+        [ServiceKnownType(typeof(AcwFixtureControlFunctionLookupValue))]
         FixtureControlInformation GetFixtureControl(int FixtureId, int ControlId);
 
 
@@ -651,7 +651,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        BranoliaBitmap GetFixtureSwatch(int swatchId);
+        AcwBitmap GetFixtureSwatch(int swatchId);
 
 
 
@@ -669,7 +669,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureControlCurrentValue(BranoliaProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, ControlValue Value, bool Programmer, BranoliaClientId clientId);
+        void SetFixtureControlCurrentValue(AcwProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, ControlValue Value, bool Programmer, AcwClientId clientId);
 
         /// <summary>
         /// Set the range value of a fixtures control
@@ -677,7 +677,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureControlFunctionValue(BranoliaProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, BranoliaRangeValue Value, bool Programmer, BranoliaClientId clientId);
+        void SetFixtureControlFunctionValue(AcwProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, AcwRangeValue Value, bool Programmer, AcwClientId clientId);
 
         /// <summary>
         /// Sets a relative change in the control value. The range is -1 to +1
@@ -685,7 +685,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureControlValueDelta(BranoliaProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, float Delta, bool Programmer, BranoliaClientId clientId);
+        void SetFixtureControlValueDelta(AcwProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, float Delta, bool Programmer, AcwClientId clientId);
 
 
         /// <summary>
@@ -694,7 +694,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void IncrementFixtureControlValue(BranoliaClientId clientId, BranoliaProgrammerIdPair programmerIds, FixtureSelection FixtureId, int ControlId, float Value, double timeDelta, bool Programmer, FanCurve Fan, int RevolutionsForFullRange, BranoliaAccelerationOptions accelerationOptions);
+        void IncrementFixtureControlValue(AcwClientId clientId, AcwProgrammerIdPair programmerIds, FixtureSelection FixtureId, int ControlId, float Value, double timeDelta, bool Programmer, FanCurve Fan, int RevolutionsForFullRange, AcwAccelerationOptions accelerationOptions);
 
 
 
@@ -705,7 +705,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureControlOff(BranoliaProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, bool setOff);
+        void SetFixtureControlOff(AcwProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, bool setOff);
 
         /// <summary>
         /// Sets whether a fixture control is On
@@ -713,7 +713,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureControlOn(BranoliaProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, bool setOn);
+        void SetFixtureControlOn(AcwProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, bool setOn);
 
         /// <summary>
         /// Sets whether a set of fixture controls are off
@@ -721,7 +721,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureOff(BranoliaProgrammerIdPair programmerIds, List<int> FixtureId, BranoliaRecordMask mask);
+        void SetFixtureOff(AcwProgrammerIdPair programmerIds, List<int> FixtureId, AcwRecordMask mask);
 
 
         /// <summary>
@@ -730,7 +730,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void SetFixtureOn(BranoliaProgrammerIdPair programmerIds, List<int> FixtureId, BranoliaRecordMask mask);
+        void SetFixtureOn(AcwProgrammerIdPair programmerIds, List<int> FixtureId, AcwRecordMask mask);
 
 
         /// <summary>
@@ -755,7 +755,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void Align(BranoliaProgrammerIdPair programmerIds, int masterFixtureId, List<int> fixtureIds, BranoliaRecordMask attributeGroups, BranoliaClientId clientId);
+        void Align(AcwProgrammerIdPair programmerIds, int masterFixtureId, List<int> fixtureIds, AcwRecordMask attributeGroups, AcwClientId clientId);
 
 
         /// <summary>
@@ -765,7 +765,7 @@ namespace Weltezo.Branolia.Titan
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanNotFoundException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void AlignFixtures(BranoliaProgrammerIdPair programmerIds, List<BranoliaFixtureLocation> srcFixtures, List<BranoliaFixtureLocation> destFixtures, AlignOptions alignOptions, BranoliaClientId clientId);
+        void AlignFixtures(AcwProgrammerIdPair programmerIds, List<AcwFixtureLocation> srcFixtures, List<AcwFixtureLocation> destFixtures, AlignOptions alignOptions, AcwClientId clientId);
 
 
         /// <summary>
@@ -774,7 +774,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void FlipPanAndTilt(BranoliaClientId clientId, BranoliaProgrammerIdPair programmerIds, List<int> fixtureIds);
+        void FlipPanAndTilt(AcwClientId clientId, AcwProgrammerIdPair programmerIds, List<int> fixtureIds);
 
 
         /// <summary>
@@ -784,7 +784,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void Highlight(List<int> fixtureIds, bool blind,bool showOrientation, BranoliaClientId clientId);
+        void Highlight(List<int> fixtureIds, bool blind,bool showOrientation, AcwClientId clientId);
 
 
         /// <summary>
@@ -794,7 +794,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void Lowlight(List<int> fixtureIds, bool blind, BranoliaClientId clientId);
+        void Lowlight(List<int> fixtureIds, bool blind, AcwClientId clientId);
 
 
         /// <summary>
@@ -803,7 +803,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void HighlightLowlight(List<int> highlightFixtureIds, List<int> lowlightFixtureIds, bool blind, bool showOrientation, BranoliaClientId clientId);
+        void HighlightLowlight(List<int> highlightFixtureIds, List<int> lowlightFixtureIds, bool blind, bool showOrientation, AcwClientId clientId);
 
 
         /// <summary>
@@ -812,7 +812,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void StoreHighlightState(BranoliaProgrammerIdPair programmerIds, List<int> fixtureIds, BranoliaRecordMask mask, BranoliaRecordMask forceGroupsMask, BranoliaClientId clientId);
+        void StoreHighlightState(AcwProgrammerIdPair programmerIds, List<int> fixtureIds, AcwRecordMask mask, AcwRecordMask forceGroupsMask, AcwClientId clientId);
 
 
         /// <summary>
@@ -821,7 +821,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void StoreLowlightState(BranoliaProgrammerIdPair programmerIds, List<int> fixtureIds, BranoliaRecordMask mask, BranoliaRecordMask forceGroupsMask, BranoliaClientId clientId);
+        void StoreLowlightState(AcwProgrammerIdPair programmerIds, List<int> fixtureIds, AcwRecordMask mask, AcwRecordMask forceGroupsMask, AcwClientId clientId);
 
 
         /// <summary>
@@ -831,7 +831,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void ClearHighlightLowlight(IEnumerable<int> fixtureIds, BranoliaClientId clientId);
+        void ClearHighlightLowlight(IEnumerable<int> fixtureIds, AcwClientId clientId);
 
 
         /// <summary>
@@ -880,7 +880,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        int PatchActiveFixture(BranoliaTransactionToken token, string activeFixtureId, DmxAssignment dmxAddress, BranoliaUserNumber userNumber, string legend);
+        int PatchActiveFixture(AcwTransactionToken token, string activeFixtureId, DmxAssignment dmxAddress, AcwUserNumber userNumber, string legend);
 
 
         /// <summary>
@@ -889,7 +889,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        void AssignActiveFixture(BranoliaTransactionToken token, int fixtureId, string activeFixtureId);
+        void AssignActiveFixture(AcwTransactionToken token, int fixtureId, string activeFixtureId);
 
 
 
@@ -938,7 +938,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void SetControlOffsetToDifferenceFromPalette(BranoliaProgrammerIdPair programmerIds, List<int> fixtureIds, int paletteId);
+        void SetControlOffsetToDifferenceFromPalette(AcwProgrammerIdPair programmerIds, List<int> fixtureIds, int paletteId);
 
 
         /// <summary>
@@ -946,7 +946,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void SetControlOffsetToDifferenceFromLocate(BranoliaProgrammerIdPair programmerIds, List<int> fixtureIds);
+        void SetControlOffsetToDifferenceFromLocate(AcwProgrammerIdPair programmerIds, List<int> fixtureIds);
 
 
         /// <summary>
@@ -954,7 +954,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void SetControlOffsetToDifferenceFromRelease(BranoliaProgrammerIdPair programmerIds, List<int> fixtureIds);
+        void SetControlOffsetToDifferenceFromRelease(AcwProgrammerIdPair programmerIds, List<int> fixtureIds);
 
 
         /// <summary>
@@ -979,7 +979,7 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        void ResetFixturesBehaviour(List<int> fixtureIds, bool rootBehaviour, BranoliaRecordMask controlMask);
+        void ResetFixturesBehaviour(List<int> fixtureIds, bool rootBehaviour, AcwRecordMask controlMask);
 
 
         /// <summary>
@@ -1023,7 +1023,7 @@ namespace Weltezo.Branolia.Titan
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
         [FaultContract(typeof(TitanModeNotFoundException))]
-        void UpdatePersonality(BranoliaTransactionToken token, int fixtureTypeId);
+        void UpdatePersonality(AcwTransactionToken token, int fixtureTypeId);
 
 
         /// <summary>
@@ -1040,7 +1040,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        BranoliaColour GetFixtureColour(BranoliaProgrammerIdPair programmerIds, int fixtureId);
+        AcwColour GetFixtureColour(AcwProgrammerIdPair programmerIds, int fixtureId);
 
         /// <summary>
         /// Returns the output colour of a set of fixtures
@@ -1048,7 +1048,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        Dictionary<int, BranoliaColour> GetFixtureColours(BranoliaProgrammerIdPair programmerIds, List<int> fixtureIds);
+        Dictionary<int, AcwColour> GetFixtureColours(AcwProgrammerIdPair programmerIds, List<int> fixtureIds);
 
 
         /// <summary>
@@ -1087,7 +1087,7 @@ namespace Weltezo.Branolia.Titan
         /// <summary>
         /// Retrieve a list of the available fixture models
         /// </summary>
-        List<BranoliaFixtureModelInformation> FixtureModels
+        List<AcwFixtureModelInformation> FixtureModels
         {
             // Going by the two summaries, the difference from FixtureModelsIncludingNonPatched is
             // that models with no patched instances are left out here. Code that needs to offer
@@ -1103,7 +1103,7 @@ namespace Weltezo.Branolia.Titan
         /// <summary>
         /// Retrieve a list of the available fixture models including those that have no patched instances
         /// </summary>
-        List<BranoliaFixtureModelInformation> FixtureModelsIncludingNonPatched
+        List<AcwFixtureModelInformation> FixtureModelsIncludingNonPatched
         {
             // This is a superset of FixtureModels: it also includes models that have no patched
             // instances, so it can be larger and slower to transfer. The result is a serialized
@@ -1122,7 +1122,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        BranoliaFixtureModelInformation GetFixtureModelInfo(int fixtureModelId);
+        AcwFixtureModelInformation GetFixtureModelInfo(int fixtureModelId);
 
         /// <summary>
         /// Retrieve information about a fixture model
@@ -1130,7 +1130,7 @@ namespace Weltezo.Branolia.Titan
         [OperationContract]
         [FaultContract(typeof(TitanException))]
         [FaultContract(typeof(TitanFixtureNotFoundException))]
-        BranoliaFixtureModelInformation GetFixtureModelInfoForFixtureId(int fixtureId);
+        AcwFixtureModelInformation GetFixtureModelInfoForFixtureId(int fixtureId);
 
 
         /// <summary>
@@ -1145,9 +1145,9 @@ namespace Weltezo.Branolia.Titan
         /// <summary>
         /// Retrieve a list of the available fixture models
         /// </summary>
-        List<BranoliaFixtureModelModeInformation> FixtureModelModes
+        List<AcwFixtureModelModeInformation> FixtureModelModes
         {
-            // Each entry is an BranoliaFixtureModelModeInformation, so this list is keyed by model
+            // Each entry is an AcwFixtureModelModeInformation, so this list is keyed by model
             // and mode rather than by model alone. To look up a single entry by its mode id, or
             // for a given fixture, use GetFixtureModelModeInfo and
             // GetFixtureModelModeInfoForFixtureId. The whole list is sent on every read, and the
@@ -1163,14 +1163,14 @@ namespace Weltezo.Branolia.Titan
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        BranoliaFixtureModelModeInformation GetFixtureModelModeInfo(int fixtureTypeModeId);
+        AcwFixtureModelModeInformation GetFixtureModelModeInfo(int fixtureTypeModeId);
 
         /// <summary>
         /// Retrieve information about a fixture model
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(TitanException))]
-        BranoliaFixtureModelModeInformation GetFixtureModelModeInfoForFixtureId(int fixtureId);
+        AcwFixtureModelModeInformation GetFixtureModelModeInfoForFixtureId(int fixtureId);
 
 
         /// <summary>
@@ -1192,7 +1192,7 @@ namespace Weltezo.Branolia.Titan
         /// Returns the colour of a cued fixture if cached in the fixture on stage
         /// </summary>
         [OperationContract]
-        BranoliaColour GetFixtureCueColourCached(int fixtureId, int cueId);
+        AcwColour GetFixtureCueColourCached(int fixtureId, int cueId);
 
 
         /// <summary>
@@ -1221,7 +1221,7 @@ namespace Weltezo.Branolia.Titan
         /// Pass true or false
         /// </summary>
         [OperationContract]
-        void SetFixtureControlxFade(BranoliaProgrammerIdPair programmerIds, IEnumerable<int> fixtureIds, int controlId, bool xFadeOn);
+        void SetFixtureControlxFade(AcwProgrammerIdPair programmerIds, IEnumerable<int> fixtureIds, int controlId, bool xFadeOn);
 
 
         /// <summary>
