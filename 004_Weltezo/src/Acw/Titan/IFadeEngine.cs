@@ -1,12 +1,7 @@
 using Weltezo.Acw.Ai;
 using Weltezo.Acw.Dfe.Database;
-using Weltezo.Acw.Titan.PixelMapper.Info;
-using Weltezo.Acw.Titan.PixelMapper.Info.Shapes;
 using Weltezo.Acw.Titan.Timeline;
-using Weltezo.Acw.Titan.Timer;
 using Weltezo.Acw.Titan.TrackingData;
-using Weltezo.Acw.Titan.UpdateChainData;
-using Weltezo.Acw.Titan.UpdateMiddlewareChainData;
 using Weltezo.Menus.Maths;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
 using System;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Weltezo.Acw.Ai;
 using Weltezo.Acw.Dfe.MediaProcessing;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Inspection;
 using Weltezo.Acw.Titan.Media;
 using Weltezo.Acw.Titan.PixelMapper;
 using Weltezo.Menus.Property;

@@ -2,10 +2,7 @@ using System;
 using System.ServiceModel;
 using System.Collections.Generic;
 using System.CodeDom;
-using Weltezo.Acw.Titan.Enumerations;
-using Weltezo.Acw.Titan.Structures;
 using Weltezo.Menus.Maths;
-using Weltezo.Acw.IpcShared;
 using DateTime = System.DateTime;
 using Weltezo.Acw;
 
@@ -61,9 +58,13 @@ namespace Weltezo.Acw.Titan.Clients
 			// are forwarded as received, so the caller owns the token's scope.
 			Channel.MovePlaybackCues(token, sourcePlaybackId, sourceCueIds, destinationPlaybackId, destinationCueId, insertAfter, cueNumberHint, clientId);
 		}
-		public virtual Weltezo.Acw.Titan.AcwProgrammerRateSettings TagRateSettingsIntoProgrammer(Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, Weltezo.Acw.Titan.AcwProgrammerRateSettings rateSettings)
+		public virtual Weltezo.Acw.Titan.AcwProgrammerRateSettings TagRateSettingsIntoProgrammer(Weltezo.Acw.AcwProgrammerIdPair programmerIds, Weltezo.Acw.Titan.AcwProgrammerRateSettings rateSettings)
 		{
 			return Channel.TagRateSettingsIntoProgrammer(programmerIds, rateSettings);
+		}
+		public virtual System.Collections.Generic.List<PlaybackProperties> GetPlaybackProperties(AcwPlaybackType type)
+		{
+			return Channel.GetPlaybackProperties(type);
 		}
 		public virtual bool PlaybackExists(int playbackId)
 		{
@@ -130,7 +131,7 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.DeleteUnfoldPlayback(token, playbackId, clientId);
 		}
-		public virtual int StorePlayback(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, AcwPlaybackType playbackType, AcwRecordMode recordMode, AcwRecordMask mask, AcwRecordMask forceStoreGroups, AcwRecordMask aliasControlsGroups, bool recordPaletteReferences, Weltezo.Acw.Titan.AcwClientId clientId)
+		public virtual int StorePlayback(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, AcwPlaybackType playbackType, AcwRecordMode recordMode, AcwRecordMask mask, AcwRecordMask forceStoreGroups, AcwRecordMask aliasControlsGroups, bool recordPaletteReferences, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.StorePlayback(token, programmerIds, playbackType, recordMode, mask, forceStoreGroups, aliasControlsGroups, recordPaletteReferences, clientId);
 		}
@@ -142,7 +143,7 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			return Channel.StoreEmptyPlayback(token, playbackType, clientId);
 		}
-		public virtual int StorePlaybackCue(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, int playbackId, AcwRecordMode recordMode, AcwRecordMask mask, float cueNumber, Weltezo.Acw.Titan.AcwClientId clientId)
+		public virtual int StorePlaybackCue(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, int playbackId, AcwRecordMode recordMode, AcwRecordMask mask, float cueNumber, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.StorePlaybackCue(token, programmerIds, playbackId, recordMode, mask, cueNumber, clientId);
 		}
@@ -158,19 +159,19 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.DeletePlayback(token, playbackId, clientId);
 		}
-		public virtual System.Collections.Generic.List<int> ConvertPlayback(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, System.Collections.Generic.List<int> sourcePlaybacks, int destinationPlaybackId, System.Collections.Generic.List<AcwFixtureLocation> fixtures, string legend, AcwPlaybackType playbackType, Weltezo.Acw.Titan.AcwClientId clientId)
+		public virtual System.Collections.Generic.List<int> ConvertPlayback(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, System.Collections.Generic.List<int> sourcePlaybacks, int destinationPlaybackId, System.Collections.Generic.List<AcwFixtureLocation> fixtures, string legend, AcwPlaybackType playbackType, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.ConvertPlayback(token, programmerIds, sourcePlaybacks, destinationPlaybackId, fixtures, legend, playbackType, clientId);
 		}
-		public virtual void UpdatePlaybackCue(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, int playbackId, int cueId, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, Weltezo.Acw.Titan.AcwClientId clientId)
+		public virtual void UpdatePlaybackCue(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, int playbackId, int cueId, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.UpdatePlaybackCue(token, programmerIds, playbackId, cueId, recordMode, updateMode, trackingMode, mask, overwrite, updateOnly, clientId);
 		}
-		public virtual void UpdatePlaybackCues(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.AcwPlaybackIdPair> playbackIdPairs, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, Weltezo.Acw.Titan.AcwClientId clientId)
+		public virtual void UpdatePlaybackCues(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.AcwPlaybackIdPair> playbackIdPairs, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.UpdatePlaybackCues(token, programmerIds, playbackIdPairs, recordMode, updateMode, trackingMode, mask, overwrite, updateOnly, clientId);
 		}
-		public virtual int InsertPlaybackCue(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, int playbackId, float cueNumber, AcwRecordMode recordMode, AcwRecordMask mask, Weltezo.Acw.Titan.AcwClientId clientId)
+		public virtual int InsertPlaybackCue(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, int playbackId, float cueNumber, AcwRecordMode recordMode, AcwRecordMask mask, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.InsertPlaybackCue(token, programmerIds, playbackId, cueNumber, recordMode, mask, clientId);
 		}
@@ -202,11 +203,11 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.SetPlaybackCuePropertyValue(token, playbackId, cueId, value);
 		}
-		public virtual void SetProgrammerCueTimePropertyValue(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value)
+		public virtual void SetProgrammerCueTimePropertyValue(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value)
 		{
 			Channel.SetProgrammerCueTimePropertyValue(token, programmer, value);
 		}
-		public virtual void AlterCuePropertyTimeSource(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value, bool addFlag)
+		public virtual void AlterCuePropertyTimeSource(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value, bool addFlag)
 		{
 			Channel.AlterCuePropertyTimeSource(token, programmer, value, addFlag);
 		}
@@ -246,9 +247,9 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			return Channel.LoadPlayback(playbackId, loadType, stream, clientId);
 		}
-		public virtual void PreLoadPlayback(int playbackId, float time, Weltezo.Acw.Titan.AcwOutputStream stream, Weltezo.Acw.Titan.AcwClientId clientId)
+		public virtual void PreLoadPlayback(int playbackId, float time, Weltezo.Acw.Titan.AcwOutputStream stream)
 		{
-			Channel.PreLoadPlayback(playbackId, time, stream, clientId);
+			Channel.PreLoadPlayback(playbackId, time, stream);
 		}
 		public virtual void KillPlayback(int playbackId, float fadeTime, AcwRecordMask releaseMask, bool releaseToHome, Weltezo.Acw.Titan.AcwOutputStream stream, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
@@ -258,11 +259,11 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			return Channel.ReleasePlayback(playbackId, fadeTime, useMasterReleaseTime, releaseMask, useMasterReleaseMask, releaseToHome, stream, priority, clientId);
 		}
-		public virtual float SetPlaybackLevel(int playbackId, LevelAdjust level, Weltezo.Acw.Titan.AcwGlobalReleaseSettings releaseOnKill, AcwClientId clientId, AcwOutputStream stream)
+		public virtual float SetPlaybackLevel(int playbackId, LevelAdjust level, AcwClientId clientId, AcwOutputStream stream)
 		{
 			// The channel's result is cast to float before returning; keep this cast if the
 			// contract's return type changes, since callers expect a float level.
-			return (float)Channel.SetPlaybackLevel(playbackId, level, releaseOnKill, clientId, stream);
+			return (float)Channel.SetPlaybackLevel(playbackId, level, clientId, stream);
 		}
 		public virtual float GetPlaybackLevel(int playbackId, AcwOutputStream stream)
 		{
@@ -397,15 +398,15 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.RemoveMacroLink(token, playbackId, cueId, macroId);
 		}
-		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.FixtureControlPlaybackCueInformation> GetAvailableUpdates(Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, AcwRecordMask mask)
+		public virtual System.Collections.Generic.List<Weltezo.Acw.Titan.FixtureControlPlaybackCueInformation> GetAvailableUpdates(Weltezo.Acw.AcwProgrammerIdPair programmerIds, AcwRecordMask mask)
 		{
 			return Channel.GetAvailableUpdates(programmerIds, mask);
 		}
-		public virtual void PerformCueUpdate(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, System.Collections.Generic.List<Weltezo.Acw.Titan.FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask)
+		public virtual void PerformCueUpdate(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, System.Collections.Generic.List<Weltezo.Acw.Titan.FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask)
 		{
 			Channel.PerformCueUpdate(token, programmerIds, fixtureControlCues, mask);
 		}
-		public virtual void PerformPaletteUpdate(AcwTransactionToken token, Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, int paletteId, System.Collections.Generic.List<Weltezo.Acw.Titan.FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask, bool autoUpdatePalettePlaybacks)
+		public virtual void PerformPaletteUpdate(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, int paletteId, System.Collections.Generic.List<Weltezo.Acw.Titan.FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask, bool autoUpdatePalettePlaybacks)
 		{
 			Channel.PerformPaletteUpdate(token, programmerIds, paletteId, fixtureControlCues, mask, autoUpdatePalettePlaybacks);
 		}

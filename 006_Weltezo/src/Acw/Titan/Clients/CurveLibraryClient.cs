@@ -1,6 +1,5 @@
 using System.ServiceModel;
 using System.Collections.Generic;
-using Weltezo.Acw.IpcShared;
 
 namespace Weltezo.Acw.Titan.Clients
 {

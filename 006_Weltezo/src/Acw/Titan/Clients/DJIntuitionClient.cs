@@ -11,7 +11,7 @@ namespace Weltezo.Acw.Titan.Clients
     /// </summary>
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ServiceModel.CallbackBehaviorAttribute(UseSynchronizationContext=false, ConcurrencyMode=System.ServiceModel.ConcurrencyMode.Multiple)]
-    public class DJIntuitionClient : Weltezo.Acw.AcwSessionClientBase<Weltezo.Acw.Titan.Clients.IDJIntuition>, Weltezo.Acw.Titan.Clients.IDJIntuition {
+    public class DJIntuitionClient : Weltezo.Acw.AcwSessionClientBase<Weltezo.Acw.Titan.IDJIntuition>, Weltezo.Acw.Titan.IDJIntuition {
         
         /// <summary>
         /// The binding and endpoint are handed to the base class, which creates the channel that

@@ -256,9 +256,9 @@ namespace Weltezo.Acw.Titan.Clients
         {
                Channel.SetFixtureControlxFade(programmerIds, fixtureIds, controlId, xFadeOn);
         }
-        public virtual bool DoesSynergyPersonalityExist(Weltezo.Acw.Ai.TitanSurfaceType surfaceType)
+        public virtual bool DoesSynergyPersonalityExist()
         {
-            return Channel.DoesSynergyPersonalityExist(surfaceType);
+            return Channel.DoesSynergyPersonalityExist();
         }
         /// <summary>
         /// The width is the number of consecutive channels the slot must hold, counted from the

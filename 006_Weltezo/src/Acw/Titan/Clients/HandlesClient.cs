@@ -47,10 +47,10 @@ namespace Weltezo.Acw.Titan.Clients
         public event EventHandler<HandleClaimedEventArgs> HandleClaimed;
 
         /// <summary>
-        /// Raised from a pool thread started by OnHandlesReleased, not from the callback thread
+        /// Raised from a pool thread started by OnHandleReleased, not from the callback thread
         /// itself.
         /// </summary>
-        public event EventHandler<HandlesReleasedEventArgs> HandlesReleased;
+        public event EventHandler<HandleReleasedEventArgs> HandleReleased;
 
         /// <summary>
         /// Raised synchronously on the callback thread; a slow handler holds up that callback.
@@ -92,9 +92,9 @@ namespace Weltezo.Acw.Titan.Clients
             return base.Channel.TryClaimHandle(token, handle, showSectionId, clientId);
         }
 
-        public virtual bool TryReleaseHandles(Weltezo.Acw.AcwTransactionToken token, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.Handles.AcwHandleLocation> locations, string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId, bool delete)
+        public virtual bool TryReleaseHandle(Weltezo.Acw.AcwTransactionToken token, Weltezo.Acw.Titan.Handles.AcwHandleLocation location, string showSectionId, Weltezo.Acw.Titan.AcwClientId clientId, bool delete)
         {
-            return base.Channel.TryReleaseHandles(token, locations, showSectionId, clientId, delete);
+            return base.Channel.TryReleaseHandle(token, location, showSectionId, clientId, delete);
         }
 
         /// <summary>
@@ -228,22 +228,20 @@ namespace Weltezo.Acw.Titan.Clients
         /// Runs handlers on a pool thread like OnHandleClaimed, so a release may reach subscribers
         /// before or after other notifications sent near the same time.
         /// </summary>
-        Task IHandlesNotifications.OnHandlesReleased(IEnumerable<AcwHandle> handles, string showSection, AcwClientId clientId, bool deleted)
+        Task IHandlesNotifications.OnHandleReleased(AcwHandle handle, string showSection, AcwClientId clientId, bool deleted)
         {
             return Task.Run(() =>
             {
                 try
                 {
-                    if (HandlesReleased != null)
+                    if (HandleReleased != null)
                     {
-                        HandlesReleasedEventArgs args = new HandlesReleasedEventArgs();
-                        // The sequence is handed over as received, not copied; enumerating it
-                        // again later sees the same instance.
-                        args.Handles = handles;
+                        HandleReleasedEventArgs args = new HandleReleasedEventArgs();
+                        args.Handle = handle;
                         args.ShowSection = showSection;
                         args.ClientId = clientId;
                         args.Deleted = deleted;
-                        this.HandlesReleased(this, args);
+                        this.HandleReleased(this, args);
                     }
                 }
                 catch (Exception ex)

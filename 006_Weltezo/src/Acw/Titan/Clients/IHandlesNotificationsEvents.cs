@@ -7,7 +7,7 @@ namespace Weltezo.Acw.Titan.Clients {
     /// </summary>
     public interface IHandlesNotificationsEvents {
         event EventHandler<HandleClaimedEventArgs> HandleClaimed;
-        event EventHandler<HandlesReleasedEventArgs> HandlesReleased;
+        event EventHandler<HandleReleasedEventArgs> HandleReleased;
         event EventHandler<HandlesMovedEventArgs> HandlesMoved;
         event EventHandler HandlesReset;
         event EventHandler<PageIndexChangedEventArgs> PageIndexChanged;

@@ -66,7 +66,7 @@ namespace Weltezo.Acw.Titan.Clients
             base.Channel.DeleteIcon(token, id);
         }
 
-        public virtual Weltezo.Acw.Graphics.AcwGraphic GetRenderedIcon(int id, int width, int height, Weltezo.Acw.Graphics.AcwGraphicStretchMode stretch)
+        public virtual Weltezo.Acw.Graphics.AcwGraphic GetRenderedIcon(int id, int width, int height, Weltezo.Acw.Titan.AcwGraphicStretchMode stretch)
         {
             return base.Channel.GetRenderedIcon(id, width, height, stretch);
         }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.ServiceModel;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Menus;
 using Weltezo.Menus;
 using Weltezo.Menus.Maths;
 

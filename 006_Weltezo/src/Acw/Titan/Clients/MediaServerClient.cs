@@ -123,7 +123,7 @@ namespace Weltezo.Acw.Titan.Clients
         
         public virtual System.Collections.Generic.IEnumerable<Weltezo.Acw.Ai.AiSurfaceInformation> GetAllSurfacesOnServer(string serverDeviceId) { return base.Channel.GetAllSurfacesOnServer(serverDeviceId); }
 
-        public virtual System.Collections.Generic.IEnumerable<Weltezo.Acw.Ai.AiSurfaceInformation> GetUnmatchedSurfacesOnServer(string serverDeviceId, bool mediaNodeError) { return base.Channel.GetUnmatchedSurfacesOnServer(serverDeviceId, mediaNodeError); }
+        public virtual System.Collections.Generic.IEnumerable<Weltezo.Acw.Ai.AiSurfaceInformation> GetUnmatchedSurfacesOnServer(string serverDeviceId) { return base.Channel.GetUnmatchedSurfacesOnServer(serverDeviceId); }
         
         public virtual System.Tuple<int, System.Collections.Generic.IEnumerable<int>> LinkSurfaceFromServer(AcwTransactionToken token, string serverDeviceId, int titanSurfaceId, Weltezo.Acw.Ai.AiSurfaceInformation aiSurface) { return base.Channel.LinkSurfaceFromServer(token, serverDeviceId, titanSurfaceId, aiSurface); }
         

@@ -5,9 +5,6 @@ using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.Ai;
-using Weltezo.Acw.Gui;
-using Weltezo.Acw.Helpers;
-using Weltezo.Acw.Ui;
 
 namespace Weltezo.Acw.Titan.Clients
 {

@@ -71,7 +71,7 @@ namespace Weltezo.Acw.Titan.Clients
     /// </summary>
     [System.Diagnostics.DebuggerStepThrough]
     [CallbackBehaviorAttribute(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
-    public class PhysicalInformationEventsClient : AcwSessionDuplexClientBase<IPhysicalInformationEvents>, IPhysicalInformationEvents, INotifyPhysicalInformationEventsEvents
+    public class PhysicalInformationEventsClient : AcwSessionDuplexClientBase<IPhysicalInformationEvents>, IPhysicalInformationEvents, INotifyPhysicalInformationEventsEvents, INotifyPhysicalInformationEvents
     {
         public PhysicalInformationEventsClient(Binding binding, EndpointAddress endpoint)
         {

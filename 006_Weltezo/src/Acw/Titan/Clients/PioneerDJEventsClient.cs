@@ -17,7 +17,7 @@ namespace Weltezo.Acw.Titan.Clients
 	[CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
 	public class PioneerDJEventsClient : AcwSessionDuplexClientBase<
 		IPioneerDJEvents
-	>, IPioneerDJEvents, INotifyPioneerDJEventsEvents
+	>, IPioneerDJEvents, INotifyPioneerDJEventsEvents, INotifyPioneerDJEvents
 	{
 		/// <summary>
 		/// Constructs a new Events Client.

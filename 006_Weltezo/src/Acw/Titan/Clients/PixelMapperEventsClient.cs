@@ -33,7 +33,7 @@ namespace Weltezo.Acw.Titan.Clients
 	[CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
 	public class PixelMapperEventsClient : AcwSessionDuplexClientBase<
 		IPixelMapperEvents
-	>, IPixelMapperEvents, INotifyPixelMapperEventsEvents
+	>, IPixelMapperEvents, INotifyPixelMapperEventsEvents, INotifyPixelMapperEvents
 	{
 		/// <summary>
 		/// Constructs a new Events Client.

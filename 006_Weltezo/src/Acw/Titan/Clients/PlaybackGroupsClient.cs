@@ -72,7 +72,7 @@ namespace Weltezo.Acw.Titan.Clients {
             return base.Channel.DoesPlaybackGroupExist(playbackGroupId);
         }
         
-        public virtual void SetPlaybackGroupPropertyValue(AcwTransactionToken token, int playbackGroupId, Weltezo.Acw.Titan.TitanProperty<Weltezo.Acw.Titan.PlaybackGroups.PlaybackGroupProperties> value) {
+        public virtual void SetPlaybackGroupPropertyValue(AcwTransactionToken token, int playbackGroupId, Weltezo.Acw.Titan.TitanProperty<Weltezo.Acw.Titan.PlaybackGroupProperties> value) {
             base.Channel.SetPlaybackGroupPropertyValue(token, playbackGroupId, value);
         }
         

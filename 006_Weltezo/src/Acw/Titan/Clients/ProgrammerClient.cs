@@ -93,8 +93,8 @@ namespace Weltezo.Acw.Titan.Clients {
         /// Takes no programmer ids. Which programmers are cleared is decided by clearOptions and
         /// clientId.
         /// </summary>
-        public virtual bool ClearProgrammer(ClearOptions clearOptions, AcwClientId clientId) {
-            return base.Channel.ClearProgrammer(clearOptions, clientId);
+        public virtual void ClearProgrammer(ClearOptions clearOptions, AcwClientId clientId) {
+            base.Channel.ClearProgrammer(clearOptions, clientId);
         }
         
         public virtual void LocateProgrammerCueTimes(AcwProgrammerIdPair programmers) {

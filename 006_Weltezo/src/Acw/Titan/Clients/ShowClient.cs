@@ -152,9 +152,9 @@ namespace Weltezo.Acw.Titan.Clients
             this.Channel.RecoverDatabaseShow();
         }
         
-        public virtual void ReloadTitanNetErrorShow(bool shutdownFile, Weltezo.Acw.Titan.Show.AcwShowParts showPartsToIgnore, AcwClientId clientId)
+        public virtual void ReloadTitanNetErrorShow(bool shutdownFile, AcwClientId clientId)
         {
-            this.Channel.ReloadTitanNetErrorShow(shutdownFile, showPartsToIgnore, clientId);
+            this.Channel.ReloadTitanNetErrorShow(shutdownFile, clientId);
         }
         
         public virtual void SaveShowIntoDirectory(string showName, string tag, string showDir, AcwClientId clientId)
@@ -305,9 +305,9 @@ namespace Weltezo.Acw.Titan.Clients
             this.Channel.StartUpdateFade();
         }
         
-        public virtual void AdvanceFade(TimeSpan time, bool waitForNotifications, IEnumerable<string> managersToSkipAsyncProcessing)
+        public virtual void AdvanceFade(TimeSpan time, bool waitForNotifications)
         {
-            this.Channel.AdvanceFade(time, waitForNotifications, managersToSkipAsyncProcessing);
+            this.Channel.AdvanceFade(time, waitForNotifications);
         }
         
         public virtual void ConnectLinesToTestNode(List<int> lines, string nodeId, string url)

@@ -2,15 +2,15 @@ using System;
 
 using System.Runtime.Serialization;
 
-using Weltezo.Branolia.Events;
+using Weltezo.Acw.Events;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
   /// <summary>
   /// Holds a performance entry for a single frame.
   /// </summary>
   [DataContract]
-  public class BranoliaDfePerformanceEntry
+  public class AcwDfePerformanceEntry
   {
     [DataMember]
     public System.TimeSpan TimeStamp { get; set; }
@@ -24,7 +24,7 @@ namespace Weltezo.Branolia.Titan
     /// <summary>
     /// All three timings start at TimeSpan.Zero and are filled through the setters.
     /// </summary>
-    public BranoliaDfePerformanceEntry()
+    public AcwDfePerformanceEntry()
     {
 
     }

@@ -3,15 +3,15 @@ using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
     [DataContract]
     public class FixtureRoleInformation : IExtensibleDataObject
     {
-        private Dictionary<Int32, BranoliaFixtureRole> roleInfo = new Dictionary<Int32, BranoliaFixtureRole>();
+        private Dictionary<Int32, AcwFixtureRole> roleInfo = new Dictionary<Int32, AcwFixtureRole>();
 
         [DataMember]
-        public Dictionary<Int32, BranoliaFixtureRole> RoleInfo
+        public Dictionary<Int32, AcwFixtureRole> RoleInfo
         {
             get { return this.roleInfo; }
             set { this.roleInfo = value; }
@@ -24,7 +24,7 @@ namespace Weltezo.Branolia.Titan
             this.RoleInfo = RoleInfo.Concat(source.RoleInfo).ToDictionary(x=>x.Key, x=>x.Value);
         }
 
-        public void Add(int fixtureId, BranoliaFixtureRole role)
+        public void Add(int fixtureId, AcwFixtureRole role)
         {
             // Throws ArgumentException for a fixture id that already has a role.
             this.RoleInfo.Add(fixtureId, role);
@@ -32,12 +32,12 @@ namespace Weltezo.Branolia.Titan
 
         public void GetFixtureRole(
             Int32 fixtureId,
-            out BranoliaFixtureRole roleInfo)
+            out AcwFixtureRole roleInfo)
         {
             // An unknown fixture id gives NoRole instead of an error.
             if (!RoleInfo.TryGetValue(fixtureId,out roleInfo))
             {
-                roleInfo=BranoliaFixtureRole.NoRole;
+                roleInfo=AcwFixtureRole.NoRole;
             }
         }
 
