@@ -71,24 +71,6 @@ namespace Weltezo.Acw.Titan.Clients
         
         public virtual System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.Media.TitanSurfaceInformation> GetAllSurfaceInformation() { return base.Channel.GetAllSurfaceInformation(); }
         
-        /// <summary>
-        /// The MediaNodeError group of calls works together: read surface info, claim nodes, assign
-        /// or link surfaces, then query matched surfaces and new layer ids.
-        /// </summary>
-        public virtual System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.Media.TitanSurfaceInformation> GetSurfaceInfoForMediaNodeError() { return base.Channel.GetSurfaceInfoForMediaNodeError(); }
-        
-        public virtual void ClaimNodesForMediaNodeError() { base.Channel.ClaimNodesForMediaNodeError(); }
-        
-        public virtual void AssignSurfaceForMediaNodeError(int surfaceId, string serverId, int outputIndex) { base.Channel.AssignSurfaceForMediaNodeError(surfaceId, serverId, outputIndex); }
-        
-        public virtual void LinkSurfaceForMediaNodeError(int surfaceId, string serverId, Weltezo.Acw.Ai.AiSurfaceInformation aiSurface) { base.Channel.LinkSurfaceForMediaNodeError(surfaceId, serverId, aiSurface); }
-        
-        public virtual System.Collections.Generic.IEnumerable<int> GetMatchedSurfacesForMediaNodeError() { return base.Channel.GetMatchedSurfacesForMediaNodeError(); }
-        
-        public virtual void UnassignAllSurfacesForMediaNodeError() { base.Channel.UnassignAllSurfacesForMediaNodeError(); }
-        
-        public virtual System.Collections.Generic.IEnumerable<int> GetNewLayerIdsForMediaNodeError() { return base.Channel.GetNewLayerIdsForMediaNodeError(); }
-        
         public virtual bool DoesSurfaceExist(int surfaceId) { return base.Channel.DoesSurfaceExist(surfaceId); }
         
         /// <summary>
@@ -96,8 +78,6 @@ namespace Weltezo.Acw.Titan.Clients
         /// changes are grouped under the given transaction token.
         /// </summary>
         public virtual System.Tuple<int, System.Collections.Generic.IEnumerable<int>> CreateSurface(AcwTransactionToken token, Weltezo.Acw.Ai.TitanSurfaceType type) { return base.Channel.CreateSurface(token, type); }
-        
-        public virtual System.Tuple<int, System.Collections.Generic.IEnumerable<int>> CopySurface(AcwTransactionToken token, int sourceSurfaceId) { return base.Channel.CopySurface(token, sourceSurfaceId); }
         
         public virtual void DeleteSurface(AcwTransactionToken token, int surfaceId) { base.Channel.DeleteSurface(token, surfaceId); }
 
@@ -110,8 +90,6 @@ namespace Weltezo.Acw.Titan.Clients
         public virtual void SetSurfaceLayerSpeedSource(AcwTransactionToken token, int layerId, Weltezo.Acw.Titan.AcwMaster master) { base.Channel.SetSurfaceLayerSpeedSource(token, layerId, master); }
         
         public virtual void CreateAndAssignTestSurface(AcwTransactionToken token, string serverDeviceId, string url) { base.Channel.CreateAndAssignTestSurface(token, serverDeviceId, url); }
-        
-        public virtual bool IsPrismConnected(string serverDeviceId) { return base.Channel.IsPrismConnected(serverDeviceId); }
         
         public virtual void AssignSurface(AcwTransactionToken token, int surfaceId, string serverDeviceId, int outputIndex) { base.Channel.AssignSurface(token, surfaceId, serverDeviceId, outputIndex); }
         
