@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
+using Weltezo.Acw.Titan.Handles;
 using Weltezo.Acw.Titan.Timeline.Events;
 using Xunit;
 
@@ -80,6 +81,22 @@ namespace Weltezo.Tests
             {
                 host.Abort(); // the client is not disposed: Mono's duplex close waits out its timeout
             }
+        }
+
+        [Fact]
+        public void HandlesClientRaisesOneReleasedHandle()
+        {
+            var client = new HandlesClient();
+            var released = new TaskCompletionSource<HandleReleasedEventArgs>();
+            client.HandleReleased += (s, e) => released.TrySetResult(e);
+            var handle = new AcwHandle(new AcwHandleLocation("Playbacks", 0, 1), "Playback", 12, new Dictionary<string, string>());
+
+            ((IHandlesNotifications)client).OnHandleReleased(handle, "Playbacks", new AcwClientId("desk"), true);
+
+            Assert.True(released.Task.Wait(10000));
+            Assert.Equal(12, released.Task.Result.Handle.TitanId);
+            Assert.Equal("Playbacks", released.Task.Result.ShowSection);
+            Assert.True(released.Task.Result.Deleted);
         }
     }
 }
