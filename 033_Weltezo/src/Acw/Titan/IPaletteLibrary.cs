@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ServiceModel;
+using Weltezo.Titan.Controllers;
 
 namespace Weltezo.Acw.Titan
 {

@@ -2,16 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.ServiceModel;
+using Weltezo.Titan.Controllers;
 using System.Xml.Serialization;
-using Weltezo.Acw.Errors;
-using Weltezo.Acw.Titan.General;
 using Weltezo.Acw.Titan.Shapes;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
-using Weltezo.Titan.Utilities;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
 using Weltezo.Titan.PixelMapper.Info;
-using Weltezo.Titan.PixelMapper.Types;
 
 namespace Weltezo.Acw.Titan {
     /// <summary>

@@ -167,10 +167,6 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.UpdatePlaybackCue(token, programmerIds, playbackId, cueId, recordMode, updateMode, trackingMode, mask, overwrite, updateOnly, clientId);
 		}
-		public virtual void UpdatePlaybackCues(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.AcwPlaybackIdPair> playbackIdPairs, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, Weltezo.Acw.Titan.AcwClientId clientId)
-		{
-			Channel.UpdatePlaybackCues(token, programmerIds, playbackIdPairs, recordMode, updateMode, trackingMode, mask, overwrite, updateOnly, clientId);
-		}
 		public virtual int InsertPlaybackCue(AcwTransactionToken token, Weltezo.Acw.AcwProgrammerIdPair programmerIds, int playbackId, float cueNumber, AcwRecordMode recordMode, AcwRecordMask mask, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			return Channel.InsertPlaybackCue(token, programmerIds, playbackId, cueNumber, recordMode, mask, clientId);
@@ -274,18 +270,6 @@ namespace Weltezo.Acw.Titan.Clients
 		{
 			Channel.SetPlaybackManualLevel(playbackId, level, clientId, stream);
 		}
-		public virtual void SetPlaybackManualInterceptLevel(int playback, LevelAdjust level, AcwClientId client, AcwOutputStream stream)
-		{
-			Channel.SetPlaybackManualInterceptLevel(playback, level, client, stream);
-		}
-		public virtual void ClearPlaybackManualInterceptLevel(int playback, AcwClientId client, AcwOutputStream stream)
-		{
-			Channel.ClearPlaybackManualInterceptLevel(playback, client, stream);
-		}
-		public virtual void SetPlaybackEffectSpeedMultiplier(AcwTransactionToken token, int playbackId, float level, Weltezo.Acw.Titan.AcwClientId client)
-		{
-			Channel.SetPlaybackEffectSpeedMultiplier(token, playbackId, level, client);
-		}
 		public virtual void FlashPlayback(int playbackId, bool flashEnable, Weltezo.Acw.Titan.AcwFlashOptions options, float releaseTime, bool releaseToHome, AcwRecordMask releaseMask, Weltezo.Acw.Titan.AcwClientId clientId, Weltezo.Acw.Titan.AcwOutputStream stream)
 		{
 			// The @ prefix on options only escapes the identifier; it is the same parameter.
@@ -314,26 +298,6 @@ namespace Weltezo.Acw.Titan.Clients
 		public virtual void SetCueControlInformation(AcwTransactionToken token, System.Collections.Generic.List<Weltezo.Acw.Titan.PlaybackCueControlInformation> info, AcwOutputStream stream, Weltezo.Acw.Titan.AcwClientId clientId)
 		{
 			Channel.SetCueControlInformation(token, info, stream, clientId);
-		}
-		/// <summary>
-		/// The nested dictionary is forwarded whole, so its key meaning is defined by the service
-		/// contract, not here.
-		/// </summary>
-		public virtual void DeleteCueControlValues(AcwTransactionToken token, int playbackId, System.Collections.Generic.IEnumerable<int> cueIds, System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>> cueControlsToDelete)
-		{
-			Channel.DeleteCueControlValues(token, playbackId, cueIds, cueControlsToDelete);
-		}
-		public virtual void DeleteRedundantCueControlValues(AcwTransactionToken token, int playbackId, System.Collections.Generic.IEnumerable<int> cueIds, System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>> cueControlsToDelete)
-		{
-			Channel.DeleteRedundantCueControlValues(token, playbackId, cueIds, cueControlsToDelete);
-		}
-		public virtual void SetCueControlHardValue(AcwTransactionToken token, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.CueControlLink> controls, bool addPowerOnValues)
-		{
-			Channel.SetCueControlHardValue(token, controls, addPowerOnValues);
-		}
-		public virtual void SetCueControlTrackingMode(AcwTransactionToken token, System.Collections.Generic.IEnumerable<Weltezo.Acw.Titan.CueControlLink> controls, AcwTrackingType trackingMode)
-		{
-			Channel.SetCueControlTrackingMode(token, controls, trackingMode);
 		}
 		public virtual System.Collections.Generic.HashSet<int> GetCueControlIdsForFixtures(Weltezo.Acw.Titan.AcwPlaybackIdPair playbackCue, System.Collections.Generic.IEnumerable<int> fixtureIds)
 		{

@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw;
+using Weltezo.Titan.Controllers;
 
 namespace Weltezo.Acw.Titan.Clients
 {

@@ -6,6 +6,7 @@ namespace Weltezo.Acw.Titan.Clients
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.ServiceModel;
+    using Weltezo.Titan.Controllers;
     
     /// <summary>
     /// A client class for communicating with the ShapeLibrary service.

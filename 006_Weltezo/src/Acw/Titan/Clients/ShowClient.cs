@@ -250,11 +250,6 @@ namespace Weltezo.Acw.Titan.Clients
             return this.Channel.ImportGroups(token, groupsIds, showId);
         }
         
-        public virtual System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<int>> ImportLayouts(AcwTransactionToken token, System.Collections.Generic.IEnumerable<int> layoutIds, Weltezo.Acw.Titan.Show.AcwShowId showId)
-        {
-            return this.Channel.ImportLayouts(token, layoutIds, showId);
-        }
-        
         public virtual System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<int>> ImportUsersAsync(AcwTransactionToken token, System.Collections.Generic.Dictionary<int, int> userMapping, Weltezo.Acw.Titan.Show.AcwShowId showId, bool updateProfiles)
         {
             return this.Channel.ImportUsersAsync(token, userMapping, showId, updateProfiles);
@@ -340,7 +335,7 @@ namespace Weltezo.Acw.Titan.Clients
             return this.Channel.GetCurrentShowDataDirectory();
         }
         
-        public virtual Weltezo.Acw.Titan.Show.AcwIdPoolMappings GetIdPoolMappings()
+        public virtual Weltezo.Acw.Titan.AcwIdPoolMappings GetIdPoolMappings()
         {
             return this.Channel.GetIdPoolMappings();
         }

@@ -193,11 +193,6 @@ namespace Weltezo.Acw.Titan.Clients
             base.Channel.SetServerModeToDefault();
         }
         
-        public virtual void TriggerGC()
-        {
-            base.Channel.TriggerGC();
-        }
-
         /// <summary>
         /// The explicit interface member shares the name of the Ping event; the event is raised
         /// from here.
