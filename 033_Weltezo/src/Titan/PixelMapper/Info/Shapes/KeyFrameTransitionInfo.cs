@@ -31,4 +31,54 @@ namespace Weltezo.Titan.PixelMapper.Info.Shapes
             get { return ItemTypeId; }
         }
     }
+
+    /// <summary>
+    /// A move from the previous key frame along a curve set by its parameters.
+    /// </summary>
+    public class ParametricLinearKeyFrameTransitionInfo : KeyFrameTransitionInfo
+    {
+        public const string ItemTypeId = "ParametricLinearTransition";
+
+        public override string TypeId
+        {
+            get { return ItemTypeId; }
+        }
+    }
+
+    /// <summary>
+    /// A move that follows a curve bounded by the two key frames (ease, ease both, bounce).
+    /// </summary>
+    public abstract class BoundedKeyFrameTransitionInfo : KeyFrameTransitionInfo
+    {
+    }
+
+    public class EaseKeyFrameTransitionInfo : BoundedKeyFrameTransitionInfo
+    {
+        public const string ItemTypeId = "EaseTransition";
+
+        public override string TypeId
+        {
+            get { return ItemTypeId; }
+        }
+    }
+
+    public class EaseBothKeyFrameTransitionInfo : BoundedKeyFrameTransitionInfo
+    {
+        public const string ItemTypeId = "EaseBothTransition";
+
+        public override string TypeId
+        {
+            get { return ItemTypeId; }
+        }
+    }
+
+    public class BounceTransitionInfo : BoundedKeyFrameTransitionInfo
+    {
+        public const string ItemTypeId = "BounceTransition";
+
+        public override string TypeId
+        {
+            get { return ItemTypeId; }
+        }
+    }
 }
