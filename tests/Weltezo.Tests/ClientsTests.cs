@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.IO;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using Weltezo.Acw.Events;
@@ -97,6 +99,29 @@ namespace Weltezo.Tests
             Assert.Equal(12, released.Task.Result.Handle.TitanId);
             Assert.Equal("Playbacks", released.Task.Result.ShowSection);
             Assert.True(released.Task.Result.Deleted);
+        }
+
+        [Fact]
+        public void AppliedPalettesAnswerPerProgrammerAfterTheWireAndRolesPerFixture()
+        {
+            var sent = new AcwAppliedProgrammerPalettes();
+            sent.PaletteIds[1] = new List<int> { 4, 5 };
+            var serializer = new DataContractSerializer(typeof(AcwAppliedProgrammerPalettes));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, sent);
+            stream.Position = 0;
+            var palettes = (AcwAppliedProgrammerPalettes)serializer.ReadObject(stream);
+            Assert.True(palettes.DoesProgrammerHavePaletteApplied(1, 5));
+            Assert.False(palettes.DoesProgrammerHavePaletteApplied(1, 6));
+            Assert.False(palettes.DoesProgrammerHavePaletteApplied(2, 4));
+
+            var roles = new FixtureRoleInformation();
+            var other = new FixtureRoleInformation();
+            other.Add(7, AcwFixtureRole.NoRole);
+            roles.AddFromSource(other);
+            Assert.Throws<ArgumentException>(() => roles.AddFromSource(other));
+            roles.GetFixtureRole(9, out AcwFixtureRole role);
+            Assert.Equal(AcwFixtureRole.NoRole, role);
         }
     }
 }
