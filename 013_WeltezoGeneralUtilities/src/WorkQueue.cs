@@ -330,12 +330,14 @@ namespace Weltezo.General.Utilities
                 lock (_queLock)
                 {
                     process = Count > 0;
+                    // Set under the lock that saw the queue empty, so an Enqueue's Reset is never
+                    // undone by a late Set while its item waits or runs.
+                    if (!process)
+                    {
+                        this.flushed.Set();
+                    }
                 }
             }
-
-            // Set when the queue was seen empty, even if Enqueue adds an item and resets flushed
-            // just after.
-            this.flushed.Set();
         }
 
         /// <summary>Event firing method.</summary>
