@@ -148,7 +148,12 @@ namespace Weltezo.Menus
         /// </summary>
         public void Reset()
         {
-            SetValue(DefaultValue, MenuPropertyAuthorCredentials.Empty, false);
+            Reset(MenuPropertyAuthorCredentials.Empty);
+        }
+
+        public virtual void Reset(MenuPropertyAuthorCredentials author)
+        {
+            SetValue(DefaultValue, author, false);
         }
 
         public void SetClippingFromType(ClippingType type)

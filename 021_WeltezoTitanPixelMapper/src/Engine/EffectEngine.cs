@@ -71,7 +71,7 @@ namespace Weltezo.Titan.PixelMapper.Engine
 
 				// UseMasterSpeed takes the external BPM, otherwise the effect's own speed is used.
 				// Both are scaled by SpeedScale.
-				if(SpeedSource == EffectSpeedSource.UseMasterSpeed)
+				if(SpeedSource == EffectSpeedSource.MasterBPM)
 				{
 					clock.BPM = MasterBPM * SpeedScale;
 				}
@@ -82,7 +82,7 @@ namespace Weltezo.Titan.PixelMapper.Engine
 				if(Effect.RunCycles == 0)
 				{
 					// Run forever
-					clock.FillBehaviour = EffectFillBehaviour.Repeat;
+					clock.FillBehaviour = EffectFillBehaviour.Disabled;
 				}
 				else
 				{

@@ -50,7 +50,7 @@ namespace Weltezo.Titan.PixelMapper.Engine
                 // clock rate.
                 Clock.RateFactor = GeneratorInfo.SpawnRate * GeneratorInfo.Speed;
                 Clock.RateRandomFactor = GeneratorInfo.SpawnRandom;
-                Clock.FillBehaviour = EffectFillBehaviour.Visibility;
+                Clock.FillBehaviour = EffectFillBehaviour.StopGenerator;
                 Clock.RunCycles = GeneratorInfo.SpawnCycles;
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Weltezo.Menus;
-using Weltezo.Menus.Events;
 using Weltezo.Menus.Property;
 
 namespace Weltezo.Titan.PixelMapper.Engine

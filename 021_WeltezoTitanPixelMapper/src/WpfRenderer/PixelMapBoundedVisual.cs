@@ -34,6 +34,14 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
 			base.SetTransform();
 		}
 
+		/// <summary>
+		/// A bounded element holds no elements of its own, so a child gets an empty visual.
+		/// </summary>
+		protected override Visual GenerateVisualChild(EffectElement element)
+		{
+			return new DrawingVisual();
+		}
+
 		protected override void UpdateZoomProperties()
 		{
 			// Zoom 2 and width 0.3 give ScaleX 0.6.

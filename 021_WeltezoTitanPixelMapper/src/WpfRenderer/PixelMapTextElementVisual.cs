@@ -47,7 +47,7 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
 			FontStyle style =new FontStyle();
 			TextDecorationCollection textDecorations = new TextDecorationCollection();
 	
-			if ((fontStyle & PixelMapperFontStyle.Normal) == PixelMapperFontStyle.Normal)
+			if ((fontStyle & PixelMapperFontStyle.Regular) == PixelMapperFontStyle.Regular)
 				style = FontStyles.Normal;
 		
 			if ((fontStyle & PixelMapperFontStyle.Bold) == PixelMapperFontStyle.Bold)

@@ -8,9 +8,10 @@ namespace Weltezo.Titan.PixelMapper.Info
     /// <summary>
     /// A pixel-map effect: its master settings (speed in BPM, cycles to run, spool, fill,
     /// background and colour mix, motion blur), its layers of elements and the animations that
-    /// run over the whole effect. Saved as XML with the layers and animations as children.
+    /// run over the whole effect (the animations of the element it is). Saved as XML with the
+    /// layers and animations as children.
     /// </summary>
-    public class EffectInfo : EffectInfoBase
+    public class EffectInfo : ElementInfo
     {
         public const string ItemTypeId = "Effect";
 
@@ -53,7 +54,6 @@ namespace Weltezo.Titan.PixelMapper.Info
         public EffectInfo()
         {
             RegisterChildren("layers", Layers);
-            RegisterChildren("animations", Animations);
         }
 
         public override string TypeId
@@ -62,8 +62,6 @@ namespace Weltezo.Titan.PixelMapper.Info
         }
 
         public IList<LayerInfo> Layers { get; } = new List<LayerInfo>();
-
-        public IList<AnimationInfo> Animations { get; } = new List<AnimationInfo>();
 
         public double MasterSpeed
         {
@@ -128,11 +126,6 @@ namespace Weltezo.Titan.PixelMapper.Info
         public void AddLayer(LayerInfo layer)
         {
             AddChild(Layers, layer);
-        }
-
-        public void AddAnimation(AnimationInfo animation)
-        {
-            AddChild(Animations, animation);
         }
 
         /// <summary>

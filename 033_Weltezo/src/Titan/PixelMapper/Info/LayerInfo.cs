@@ -5,10 +5,10 @@ using Weltezo.Menus;
 namespace Weltezo.Titan.PixelMapper.Info
 {
     /// <summary>
-    /// A layer of an effect: its elements and its colour mix, or the master's mix when UseMaster
-    /// is set.
+    /// A layer of an effect (an element holding elements): its elements and its colour mix, or
+    /// the master's mix when UseMaster is set.
     /// </summary>
-    public class LayerInfo : EffectInfoBase
+    public class LayerInfo : ElementInfo
     {
         public const string ItemTypeId = "Layer";
 
