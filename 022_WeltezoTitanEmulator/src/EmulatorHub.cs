@@ -3,26 +3,22 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Xml.XPath;
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.Titan.Fixtures;
 using Weltezo.Acw.Titan.Fixtures.Events;
-using Weltezo.Acw.Titan.Groups;
-using Weltezo.Acw.Titan.Groups.Events;
 using Weltezo.Acw.Titan.PixelMapper;
 using Weltezo.Acw.Titan.Playbacks;
 using Weltezo.Acw.Titan.Playbacks.Events;
-using Weltezo.Acw.Titan.Programmer;
 using Weltezo.TitanEmulator.Fixtures;
 using Weltezo.TitanEmulator.Programmer;
 using Weltezo.Acw.Titan.Show;
-using Weltezo.TitanEmulator.Show;
 using IFixtures = Weltezo.Acw.Titan.IFixtures;
 using IGroups = Weltezo.Acw.Titan.IGroups;
 using IProgrammer = Weltezo.Acw.Titan.IProgrammer;
 using Weltezo.Acw.Titan.Shapes;
 using Weltezo.Acw.Titan.Handles;
-using Weltezo.Acw.Titan.Handles.Events;
 
 namespace Weltezo.TitanEmulator
 {
@@ -201,6 +197,7 @@ namespace Weltezo.TitanEmulator
         /// </summary>
         protected void Initialise()
         {
+            managers.Clear();
             IdManager = new IdManager();
             managers.Add(IdManager);
             
@@ -236,7 +233,7 @@ namespace Weltezo.TitanEmulator
 
         /// <summary>
         /// Only builds the managers; no show is loaded until LoadSimpleShow, LoadEmbededShow or
-        /// LoadShow is called. Calling Start twice appends a second set of managers to the list.
+        /// LoadShow is called. Calling Start again replaces the managers with a new set.
         /// </summary>
         public void Start()
         {
@@ -329,11 +326,6 @@ namespace Weltezo.TitanEmulator
             get { throw new NotImplementedException(); }
         }
 
-        public AcwSecurityMode SecurityMode
-        {
-            get { return AcwSecurityMode.System; }
-        }
-
         public bool ShapeEngineCountersEnabled
         {
             get { throw new NotImplementedException(); }
@@ -387,14 +379,13 @@ namespace Weltezo.TitanEmulator
                                ComputerName = "TitanEmulator",
                                Legend = "Titan Emulator",
                                EndPointAddress = "Local",
-                               ConsoleType = AcwTitanConsoleType.Server,
                                IdColour = new AcwColour(255, 255, 0, 0)
                            };
             }
         }
-        public void ConnectAsBackup(string masterServerUrl, AcwClientId clientId, string showSectionId, bool remoteMode)
+        public System.Threading.Tasks.Task ConnectAsBackup(string masterServerUrl, AcwClientId clientId, string showSectionId, bool remoteMode)
         {
-            
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         public void RestoreFromBackup(string masterServerUrl)
@@ -428,18 +419,19 @@ namespace Weltezo.TitanEmulator
             throw new NotImplementedException();
         }
 
-        public void SetDeviceIdColour(Acw.Titan.AcwColour colour)
+        public void SetDeviceIdColour(AcwColour colour)
         {
             throw new NotImplementedException();
         }
 
         /// <summary>
-        /// Only stored here; CommunicationDelay below does not read it.
+        /// How long CommunicationDelay waits, standing for a round trip to a console.
         /// </summary>
         public static TimeSpan CommunicationDelayTime { get; set; }
 
         public static void CommunicationDelay()
         {
+            System.Threading.Thread.Sleep(CommunicationDelayTime);
         }
 
         public bool BlockNewBackupConnections
@@ -461,6 +453,11 @@ namespace Weltezo.TitanEmulator
         }
 
         public void TerminateAllClients()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetServerModeToDefault()
         {
             throw new NotImplementedException();
         }

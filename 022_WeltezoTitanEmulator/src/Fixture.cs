@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.XPath;
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Personality;
 using Weltezo.TitanEmulator.Fixtures;
@@ -64,7 +65,7 @@ namespace Weltezo.TitanEmulator
             }
 
             type = fixtureTypeMap[FixtureModel.GenerateTypeId(manufacturer, fixture, idManager)];
-            FixtureModelModeId = new AcwModelIdPair(type.ModelId, FixtureModel.GenerateModeId(manufacturer, fixture, mode, idManager));
+            FixtureModelModeId = new AcwModelIdPair(type.Id, FixtureModel.GenerateModeId(manufacturer, fixture, mode, idManager));
 
             Mode pfm = type.Personality.LookupMode(mode);
 

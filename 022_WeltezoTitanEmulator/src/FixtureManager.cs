@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Linq;
 using Weltezo.TitanEmulator.Fixtures;
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Fixtures;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan.Fixtures.Events;
 using Weltezo.Acw.Titan.Clients;
+using Weltezo.Menus.Maths;
 
 namespace Weltezo.TitanEmulator
 {
@@ -42,13 +44,15 @@ namespace Weltezo.TitanEmulator
         public IdManager IdManager { get; set; }
 
         /// <summary>
-        /// Only the patched fixtures are cleared. Fixture types and their modes stay in
-        /// fixtureTypeMap and dummyFixtures across a Reset.
+        /// Clears the fixture types and their modes with the patched fixtures, since the next show
+        /// brings its own types and the reset IdManager gives them new ids.
         /// </summary>
         public void Reset()
         {
             this.fixtureIdMap.Clear();
             this.userNumberMap.Clear();
+            this.fixtureTypeMap.Clear();
+            this.dummyFixtures.Clear();
         }
 
         public void Load(XPathNavigator node)
@@ -71,13 +75,12 @@ namespace Weltezo.TitanEmulator
                 // A later Type with the same ModelId replaces the earlier model here. The modes of
                 // the earlier model were already added to dummyFixtures and remain listed in
                 // FixtureModelModes.
-                this.fixtureTypeMap[fixture.ModelId] = fixture;
+                this.fixtureTypeMap[fixture.Id] = fixture;
 
                 foreach (AcwFixtureModelModeInformation dummyFixture in fixture.Modes)
                 {
                     // Add, unlike the indexer used for fixtureTypeMap, throws ArgumentException
-                    // when a ModelModeId is already in the map. Reset leaves this map alone, so
-                    // the mode ids loaded earlier are still present when Load runs again.
+                    // when a ModelModeId is already in the map.
                     this.dummyFixtures.Add(dummyFixture.Id.ModelModeId, dummyFixture);
                 }
             }
@@ -136,7 +139,7 @@ namespace Weltezo.TitanEmulator
         /// No subscriptions are recorded. This type raises no fixture events, so subscribing or
         /// unsubscribing has no effect.
         /// </summary>
-        public void Subscribe(FixtureEvents eventId, IAcwEventFilter filter, string clientId)
+        public void Subscribe(FixtureEvents eventId, IAcwEventFilter filter, string clientId, bool masterClient)
         {
             // Ignored
         }
@@ -256,9 +259,9 @@ namespace Weltezo.TitanEmulator
             // DoesNotExist instead, and separates dummy fixtures from real ones.
             if (this.fixtureIdMap.TryGetValue(fixtureId, out fixture))
             {
-                return fixture.IsDummy ? FixtureExists.DoesExistDummy : FixtureExists.DoesExist;
+                return fixture.IsDummy ? FixtureExists.Dummy : FixtureExists.True;
             }
-            return FixtureExists.DoesNotExist;
+            return FixtureExists.False;
         }
         
         public ControlDefaultValues GetFixtureControlDefaultValues(int fixtureId, int controlId)
@@ -339,7 +342,7 @@ namespace Weltezo.TitanEmulator
             EmulatorHub.CommunicationDelay();
             // FixtureSelection is walked through its Fixtures locations, and only each location's
             // Id is used for the lookup.
-            foreach (FixtureLocation loc in FixtureIds.Fixtures)
+            foreach (AcwFixtureLocation loc in FixtureIds.Fixtures)
             {
                 Fixture fixture = fixtureIdMap[loc.Id];
                 fixture.IncrementControlValue(ControlId, Value, timeDelta);
@@ -374,7 +377,7 @@ namespace Weltezo.TitanEmulator
             throw new NotImplementedException();
         }
 
-        public void AlignFixtures(AcwProgrammerIdPair programmerIds, List<FixtureLocation> srcFixtures, List<FixtureLocation> destFixtures, AlignOptions alignOptions, AcwClientId clientId)
+        public void AlignFixtures(AcwProgrammerIdPair programmerIds, List<AcwFixtureLocation> srcFixtures, List<AcwFixtureLocation> destFixtures, AlignOptions alignOptions, AcwClientId clientId)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotImplementedException();
@@ -476,25 +479,25 @@ namespace Weltezo.TitanEmulator
             get { EmulatorHub.CommunicationDelay(); return dummyFixtures.Values.ToList(); }
         }
 
-        public void FlashFixture(List<int> fixtureIds, float level, bool on, AcwClientId clientId, AcwOutputStream stream)
+        public void FlashFixture(List<int> fixtureIds, float level, bool on, bool xFade, AcwClientId clientId, AcwOutputStream stream)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotImplementedException();
         }
 
-        public void FlipPanAndTilt(AcwProgrammerIdPair programmerIds, List<int> fixtureIds)
+        public void FlipPanAndTilt(AcwClientId clientId, AcwProgrammerIdPair programmerIds, List<int> fixtureIds)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotImplementedException();
         }
 
-        public void FreezeFixtureControl(AcwTransactionToken token, List<int> fixtureIds, int controlId, bool frozen)
+        public void FreezeFixtureControl(List<int> fixtureIds, int controlId, bool frozen)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotImplementedException();
         }
 
-        public void FreezeFixtures(AcwTransactionToken token, List<int> fixtureIds, bool frozen)
+        public void FreezeFixtures(List<int> fixtureIds, bool frozen)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotImplementedException();
@@ -685,7 +688,7 @@ namespace Weltezo.TitanEmulator
             throw new NotImplementedException();
         }
 
-        public int PatchActiveFixture(AcwTransactionToken token, string activeFixtureId, DmxAssignment dmxAddress, AcwUserNumber userNumber)
+        public int PatchActiveFixture(AcwTransactionToken token, string activeFixtureId, DmxAssignment dmxAddress, AcwUserNumber userNumber, string legend)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotImplementedException();
@@ -742,7 +745,7 @@ namespace Weltezo.TitanEmulator
             throw new NotImplementedException();
         }
 
-        public void SetFixtureControlInverted(AcwTransactionToken token, List<int> fixtureIds, int controlId, bool inverted)
+        public void SetFixtureControlInverted(List<int> fixtureIds, int controlId, bool inverted)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotImplementedException();
@@ -829,8 +832,7 @@ namespace Weltezo.TitanEmulator
         public SetLevelReturn SetLevelIfMatched(
             AcwProgrammerIdPair programmerIds,
             int fixtureId,
-            float oldLevel,
-            float newLevel,
+            LevelAdjust level,
             bool presetOnly,
             bool zeroedSinceClear,
             bool blind,
@@ -935,7 +937,7 @@ namespace Weltezo.TitanEmulator
         /// <summary>
         /// This group throws NotImplementedException at once, with no communication delay.
         /// </summary>
-        public void SetControlOffsetToDifferenceFromPalette(Weltezo.Acw.Titan.AcwProgrammerIdPair programmerIds, List<int> fixtureIds, int paletteId)
+        public void SetControlOffsetToDifferenceFromPalette(AcwProgrammerIdPair programmerIds, List<int> fixtureIds, int paletteId)
         {
             throw new NotImplementedException();
         }
@@ -1145,7 +1147,7 @@ namespace Weltezo.TitanEmulator
             throw new NotImplementedException();
         }
 
-        public void ExchangeFixtures(AcwTransactionToken token, IEnumerable<int> fixtureIds, string manufacturerName, string fixtureName,
+        public void ExchangeFixtures(AcwTransactionToken token, Dictionary<int, DmxAssignment> fixturesWithAddresses, string manufacturerName, string fixtureName,
             string fixtureMode, bool isPersonalityUpdate)
         {
             throw new NotImplementedException();
@@ -1169,6 +1171,80 @@ namespace Weltezo.TitanEmulator
         public AcwColour GetFixtureCueColourCached(int fixtureId, int cueId)
         {
             throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Same rule as GetFixture: an unknown id throws KeyNotFoundException.
+        /// </summary>
+        public IEnumerable<FixtureInformation> GetFixtures(IEnumerable<int> fixtureIds)
+        {
+            EmulatorHub.CommunicationDelay();
+            return fixtureIds.Select(id => (FixtureInformation)this.fixtureIdMap[id]).ToList();
+        }
+
+        public Dictionary<int, int> CopyFixtures(AcwTransactionToken token, IEnumerable<int> sourceFixtureId, bool copyLegend)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteFixtures(AcwTransactionToken token, IEnumerable<int> fixtureIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool DoesSynergyPersonalityExist()
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<ActiveFixtureInformation> GetActiveFixtures(IEnumerable<string> activeFixtureId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<AcwFixturePersonalityInformation> GetAllPersonalities()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AcwRecordMask GetAvailableControlGroups(IEnumerable<int> fixtures)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<string> GetModesOfFixture(string manufacturer, string model)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<AcwFixturePersonalityInformation> GetPersonalityInformation(string manufacturer, string model)
+        {
+            throw new NotImplementedException();
+        }
+
+        public AcwBitmap GetPersonalityThumbnail(string manufacturer, string model)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<int> ParkFixturesInDmxRange(AcwTransactionToken token, IEnumerable<DmxAssignment> addresses, int width)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetFixtureControlxFade(AcwProgrammerIdPair programmerIds, IEnumerable<int> fixtureIds, int controlId, bool xFadeOn)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<AcwFixtureModelInformation> FixtureModelsIncludingNonPatched
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public int GlobalFixtureId
+        {
+            get { throw new NotImplementedException(); }
         }
 
         #endregion

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Acw.Titan.Clients;
@@ -227,7 +229,7 @@ namespace Weltezo.TitanEmulator
 			remove{pageLegendChanged -= value;}
 		}
 
-		public void OnHandleClaimed(AcwHandle handle, String showSection, AcwClientId clientId)
+		public Task OnHandleClaimed(AcwHandle handle, String showSection, AcwClientId clientId)
 		{
 			// Copies the delegate to a local first so a handler removed on another thread between
 			// the null check and the call cannot cause a null invocation.
@@ -240,9 +242,10 @@ namespace Weltezo.TitanEmulator
 					ClientId = clientId
 				});
 			}
+			return Task.CompletedTask;
 		}
 
-		public void OnHandleReleased(AcwHandle handle, String showSection, AcwClientId clientId, bool deleted)
+		public Task OnHandleReleased(AcwHandle handle, String showSection, AcwClientId clientId, bool deleted)
 		{
 			EventHandler<HandleReleasedEventArgs> e =  handleReleased;
 			if(e != null)
@@ -254,6 +257,7 @@ namespace Weltezo.TitanEmulator
 		    		Deleted = deleted
 				});
 			}
+			return Task.CompletedTask;
 		}
 
 		public void OnHandlesMoved(AcwHandleLocation source, AcwHandleLocation destination, bool isSwap, String showSection, AcwClientId clientId)

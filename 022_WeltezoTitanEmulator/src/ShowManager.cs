@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.Titan.Show;
@@ -24,8 +25,8 @@ namespace Weltezo.TitanEmulator
         #region Constructor
         public ShowManager()
         {
-            // A new instance reports NotStarted until Load runs, the same state Reset returns to.
-            this.LoadState = LoadStates.NotStarted;
+            // A new instance reports NoShow until Load runs, the same state Reset returns to.
+            this.LoadState = LoadStates.NoShow;
         }
         #endregion
 
@@ -33,13 +34,13 @@ namespace Weltezo.TitanEmulator
 
         #region Public methods
         /// <summary>
-        /// Drops every stored section and returns to NotStarted, so a later Load starts from an
+        /// Drops every stored section and returns to NoShow, so a later Load starts from an
         /// empty set.
         /// </summary>
         public void Reset()
         {
             this.showSections.Clear();
-            this.LoadState = LoadStates.NotStarted;
+            this.LoadState = LoadStates.NoShow;
         }
         #endregion
 
@@ -332,8 +333,8 @@ namespace Weltezo.TitanEmulator
         }
         #endregion
 
-        #region Implementation of SaveShowAndStreamToClientAsync(string,string,string,string,AcwClientId)
-        public void SaveShowAndStreamToClientAsync(string serverShowFileDirectory, string showName, string serverShowFileName, string clientFilePath, AcwClientId clientId)
+        #region Implementation of SaveShowAndStreamToClientAsync(string,string,string,string,int,AcwClientId)
+        public void SaveShowAndStreamToClientAsync(string serverShowFileDirectory, string clientShowFileDirectory, string showName, string tag, int quickSaveId, AcwClientId clientId)
         {
             throw new NotImplementedException();
         }
@@ -418,11 +419,11 @@ namespace Weltezo.TitanEmulator
         #endregion
 
         #region Event OnLoadFinished
-        public void OnLoadFinished(string showDirectory, string showName, string fileExtension, AcwClientId clientId, AcwTitanShowFileType loadType)
+        public void OnLoadFinished(string showFullPath, string showName, AcwClientId clientId, AcwTitanShowFileType loadType)
         {
             if (this.LoadFinished != null)
             {
-                this.LoadFinished(this, new LoadFinishedEventArgs { ShowDirectory = showDirectory, ShowName = showName, FileExtension = fileExtension, ClientId = clientId, LoadType = loadType });
+                this.LoadFinished(this, new LoadFinishedEventArgs { ShowFullPath = showFullPath, ShowName = showName, ClientId = clientId, LoadType = loadType });
             }
         }
         #endregion
@@ -472,11 +473,11 @@ namespace Weltezo.TitanEmulator
         /// progressReport is not copied into SaveFinishedEventArgs, so SaveFinished handlers never
         /// see it.
         /// </summary>
-        public void OnSaveFinished(string showDirectory, string showName, string fileExtension, AcwClientId clientId, AcwTitanShowFileType saveType, SaveShowProgressInformation progressReport)
+        public void OnSaveFinished(string showFullPath, string showName, AcwClientId clientId, AcwTitanShowFileType saveType, SaveShowProgressInformation progressReport)
         {
             if (this.SaveFinished != null)
             {
-                this.SaveFinished(this, new SaveFinishedEventArgs { ShowDirectory = showDirectory, ShowName = showName, FileExtension = fileExtension, ClientId = clientId, SaveType = saveType });
+                this.SaveFinished(this, new SaveFinishedEventArgs { ShowFullPath = showFullPath, ShowName = showName, ClientId = clientId, SaveType = saveType });
             }
         }
         #endregion
@@ -641,8 +642,8 @@ namespace Weltezo.TitanEmulator
         #endregion
 
         #region IShow members
-        #region Implementation of OnLoadWarning(TitanLoadShowException)
-        public void OnLoadWarning(TitanLoadShowException ex)
+        #region Implementation of OnLoadWarning(TitanLoadShowLoadXmlException)
+        public void OnLoadWarning(TitanLoadShowLoadXmlException ex)
         {
             throw new NotImplementedException();
         }
@@ -776,6 +777,56 @@ namespace Weltezo.TitanEmulator
 
         #region Implementation of GetTempDirectory()
         public string GetTempDirectory()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GetCurrentShowDataDirectory()
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<List<AcwShowInformation>> GetServerShows()
+        {
+            throw new NotImplementedException();
+        }
+
+        public TitanProperty<ShowProperties> GetShowPropertyValue(ShowProperties propertyId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetShowPropertyValue(AcwTransactionToken token, TitanProperty<ShowProperties> value)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<Dictionary<int, int>> ImportFixtures(AcwTransactionToken token, IEnumerable<int> fixtureIds, AcwShowId showId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<IEnumerable<int>> ImportGroups(AcwTransactionToken token, IEnumerable<int> groupsIds, AcwShowId showId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<IEnumerable<int>> ImportPalettes(AcwTransactionToken token, IEnumerable<int> paletteIds, AcwShowId showId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<IEnumerable<int>> ImportPlaybacks(AcwTransactionToken token, IEnumerable<int> playbackIds, AcwShowId showId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RecoverDatabaseShow()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateStartupShowLockFile()
         {
             throw new NotImplementedException();
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.XPath;
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Fixtures.Events;
 using Weltezo.Personality;
@@ -28,21 +29,14 @@ namespace Weltezo.TitanEmulator.Fixtures
         }
 
         /// <summary>
-        /// Only LiveLevel is written, whatever programmer says. Range parts the incoming value does
-        /// not carry are left as they were.
+        /// Only LiveLevel is written, whatever programmer says. The scaled value is taken; the
+        /// display value follows from it on the control's own range.
         /// </summary>
         internal void SetValue(ControlValue value, bool programmer)
         {
 
             LiveLevel.FunctionId = value.FunctionId;
-            if (value.RangeValue.HasDisplayValue)
-            {
-                LiveLevel.RangeValue.DisplayValue = value.RangeValue.DisplayValue;
-            }
-            if (value.RangeValue.HasScaledValue)
-            {
-                LiveLevel.RangeValue.ScaledValue = value.RangeValue.ScaledValue;
-            }
+            LiveLevel.RangeValue.ScaledValue = value.RangeValue.ScaledValue;
             PostControlChanged();
         }
 
@@ -118,7 +112,16 @@ namespace Weltezo.TitanEmulator.Fixtures
                 throw new IndexOutOfRangeException("Request for unkown function id");
             }
 
-            var v = new ControlValue(functionId, rangeValue, function.MinValue, function.MaxValue, function.Invert);
+            // rangeValue is on the function's display range; an inverted function runs from its
+            // max down to its min.
+            var range = function.Invert
+                ? new AcwRangeValue { StartValue = function.MaxValue, EndValue = function.MinValue }
+                : new AcwRangeValue { StartValue = function.MinValue, EndValue = function.MaxValue };
+            if (range.EndValue != range.StartValue)
+            {
+                range.ScaledValue = (rangeValue - range.StartValue) / (range.EndValue - range.StartValue);
+            }
+            var v = new ControlValue(functionId, range);
             return v;
         }
 
@@ -210,7 +213,8 @@ namespace Weltezo.TitanEmulator.Fixtures
         /// </summary>
         public static ControlValue Clone(this ControlValue source)
         {
-            ControlValue clone = new ControlValue(source.FunctionId, new AcwRangeValue(source.RangeValue));
+            var range = source.RangeValue;
+            ControlValue clone = new ControlValue(source.FunctionId, new AcwRangeValue { ScaledValue = range.ScaledValue, StartValue = range.StartValue, EndValue = range.EndValue });
             return clone;
         }
     }

@@ -40,7 +40,7 @@ namespace Weltezo.TitanEmulator.Fixtures
                 MinValue = personality.RangeStart;
                 MaxValue = personality.RangeEnd;
             }
-            Precision = personality.Display.DecimalPlaces;
+            Precision = (float)personality.Display.DecimalPlaces;
             this.Name = personality.Name;
         }
     }

@@ -11,19 +11,19 @@ namespace Weltezo.TitanEmulator.Fixtures
     /// </summary>
     class FixtureModel : AcwFixtureModelInformation
     {
-        public Fixture Personality { get; set; }
+        public Weltezo.Personality.Fixture Personality { get; set; }
         public List<AcwFixtureModelModeInformation> Modes { get; protected set; }
 
         internal void Load(XPathNavigator typeNode, IdManager idSource)
         {
             // Everything below reads from the parsed personality, so this must run first.
-            Personality= Fixture.ParseXml(typeNode, ParseFlags.Load, new ParseResults());
+            Personality= Weltezo.Personality.Fixture.ParseXml(typeNode, ParseFlags.Empty, new ParseResults());
 
             Manufacturer = Personality.Company;
             Model = Personality.Name;
             // The type id comes from manufacturer and model text, so two types with the same pair
             // get the same id.
-            ModelId = GenerateTypeId(Manufacturer, Model, idSource);
+            Id = GenerateTypeId(Manufacturer, Model, idSource);
 
             Modes=new List<AcwFixtureModelModeInformation>();
             foreach (var mode in Personality.Modes)
@@ -39,7 +39,7 @@ namespace Weltezo.TitanEmulator.Fixtures
                 Manufacturer = Manufacturer,
                 Model = Model,
                 Mode = mode.Name,
-                Id = new AcwModelIdPair(ModelId, GenerateModeId(Manufacturer, Model, mode.Name, idSource)),
+                Id = new AcwModelIdPair(base.Id, GenerateModeId(Manufacturer, Model, mode.Name, idSource)),
                 ShortName = Personality.ShortName,
                 ChannelCount = mode.Channels
             };

@@ -91,7 +91,7 @@ namespace Weltezo.TitanEmulator.Groups
             throw new System.NotImplementedException();
         }
 
-        public void DeleteGroup(AcwTransactionToken token, int groupId)
+        public bool DeleteGroup(AcwTransactionToken token, int groupId)
         {
             EmulatorHub.CommunicationDelay();
             throw new System.NotImplementedException();
@@ -166,7 +166,7 @@ namespace Weltezo.TitanEmulator.Groups
             throw new System.NotImplementedException();
         }
 
-        public void SetGroupFixtureOrder(AcwTransactionToken token, int groupId, List<FixtureLocation> locations)
+        public void SetGroupFixtureOrder(AcwTransactionToken token, int groupId, List<AcwFixtureLocation> locations)
         {
             EmulatorHub.CommunicationDelay();
             throw new System.NotImplementedException();
@@ -231,7 +231,7 @@ namespace Weltezo.TitanEmulator.Groups
             throw new System.NotImplementedException();
         }
 
-        public int StoreGroup(AcwTransactionToken token, string name, List<int> fixtureIds)
+        public int StoreGroup(AcwTransactionToken token, string name, List<AcwFixtureLocation> fixtures)
         {
             EmulatorHub.CommunicationDelay();
             throw new System.NotImplementedException();
@@ -265,7 +265,7 @@ namespace Weltezo.TitanEmulator.Groups
             return group.Id;
         }
 
-        public bool IsGroupLevelMatched(int groupId, LevelAdjust level, float accuracy)
+        public bool IsGroupLevelMatched(int groupId, LevelAdjust level, float accuracy, AcwOutputStream stream)
         {
             throw new System.NotImplementedException();
         }
@@ -310,17 +310,17 @@ namespace Weltezo.TitanEmulator.Groups
             throw new System.NotImplementedException();
         }
 
-        public void ResetGroupMasters(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, bool presetOnly, bool blindActive)
+        public void ResetGroupMasters(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, AcwOutputStream stream, bool presetOnly, bool blindActive)
         {
             throw new System.NotImplementedException();
         }
 
-        public void ResetGroupMaster(AcwTransactionToken token, int groupId, AcwProgrammerIdPair programmerIds, bool presetOnly, bool blindOnly)
+        public void ResetGroupMaster(AcwTransactionToken token, int groupId, AcwProgrammerIdPair programmerIds, AcwOutputStream stream, bool presetOnly, bool blindOnly)
         {
             throw new System.NotImplementedException();
         }
 
-        public List<SetLevelReturn> UpdateGroupMaster(AcwClientId clientId, AcwProgrammerIdPair programmerIds, int groupId, LevelAdjust level, bool presetOnly, List<bool> zeroedSinceClear, bool bBlind)
+        public List<SetLevelReturn> UpdateGroupMaster(AcwClientId clientId, AcwProgrammerIdPair programmerIds, int groupId, LevelAdjust level, bool presetOnly, List<bool> zeroedSinceClear, bool bBlind, AcwOutputStream stream)
         {
             throw new System.NotImplementedException();
         }
@@ -339,6 +339,56 @@ namespace Weltezo.TitanEmulator.Groups
         }
 
         public IEnumerable<GroupInformation> FindGroupsContainingFixture(int fixtureId)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void Flash(int groupId, bool enable, AcwClientId clientId)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void FlashTimed(int groupId, bool enable, AcwClientId clientId)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void FlashFader(AcwTransactionToken token, int groupId, bool enable, AcwClientId clientId, AcwProgrammerIdPair programmerIds, AcwOutputStream stream)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void FlashFaderTimed(AcwTransactionToken token, int groupId, bool enable, AcwClientId clientId, AcwProgrammerIdPair programmerIds, AcwOutputStream stream)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void Swop(int groupId, bool enable, AcwClientId clientId)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void SetFadeIn(AcwTransactionToken token, int groupId, AcwTimeSpan time)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void SetFadeOut(AcwTransactionToken token, int groupId, AcwTimeSpan time)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void GenerateMissingTypeGroups(AcwTransactionToken token)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public bool IsGroupInUseByShapes(int groupId)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void UpdateFixturesInGroup(AcwTransactionToken token, int groupId, IEnumerable<int> fixturesToAdd, IEnumerable<int> fixturesToRemove)
         {
             throw new System.NotImplementedException();
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Linq;
 
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 
 
@@ -16,8 +17,7 @@ namespace Weltezo.TitanEmulator.Playbacks
         /// </summary>
         Dictionary<int, Playback> playbackIdMap = new Dictionary<int, Playback>();
         /// <summary>
-        /// Only Reset and DoesUserNumberExist touch this map in this class, so it stays empty
-        /// unless filled elsewhere, and every user number then reads as free.
+        /// The same playbacks keyed by user number, filled by Load(Playback) beside playbackIdMap.
         /// </summary>
         Dictionary<AcwUserNumber, Playback> userNumberMap = new Dictionary<AcwUserNumber, Playback>();
 
@@ -46,6 +46,7 @@ namespace Weltezo.TitanEmulator.Playbacks
         public void Load(Playback playback)
         {
             playbackIdMap.Add(playback.Id, playback);
+            userNumberMap[playback.UserNumber] = playback;
         }
 
         #region IManager Members
@@ -61,7 +62,7 @@ namespace Weltezo.TitanEmulator.Playbacks
         #region IPaletteLibrary
 
 
-        public void ApplyPaletteOrdered(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, int PaletteId, List<FixtureLocation> Fixtures, List<int> groups, AcwTimeSpan paletteTime, AcwTimeSpan masterTime, float FixtureOverlap, FireFlags firingOptions, AcwClientId clientId, AcwOutputStream stream)
+        public void ApplyPaletteOrdered(AcwProgrammerIdPair programmerIds, int PaletteId, List<AcwFixtureLocation> Fixtures, List<int> groups, SelectionPattern selectionPattern, AcwTimeSpan paletteTime, AcwTimeSpan masterTime, float FixtureOverlap, FireFlags firingOptions, AcwClientId clientId, AcwOutputStream stream)
         {
             // Every query pays the simulated network delay first, so even unimplemented calls wait
             // before throwing NotImplementedException.
@@ -108,7 +109,7 @@ namespace Weltezo.TitanEmulator.Playbacks
         }
 
 
-        public List<int> GetPaletteFixtures(int paletteId, AcwPaletteMode fixtureTypes)
+        public List<AcwFixtureLocation> GetPaletteFixtures(int paletteId, AcwPaletteMode fixtureTypes)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotImplementedException();
@@ -126,7 +127,12 @@ namespace Weltezo.TitanEmulator.Playbacks
             throw new NotImplementedException();
         }
 
-        public void IncludePalette(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, int PaletteId, List<FixtureLocation> Fixtures, AcwClientId clientId)
+        public Dictionary<int, List<AcwPlaybackIdPair>> GetPlaybackCuesUsingPalettes(IEnumerable<int> paletteFilter)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void IncludePalette(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, int PaletteId, List<AcwFixtureLocation> Fixtures, AcwClientId clientId)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotImplementedException();
@@ -151,7 +157,7 @@ namespace Weltezo.TitanEmulator.Playbacks
         {
             return new PaletteInformation()
             {
-                Name = playback.Name,
+                Legend = playback.Legend,
                 UserNumber = playback.UserNumber,
                 IconId = playback.IconId
             };
@@ -187,11 +193,11 @@ namespace Weltezo.TitanEmulator.Playbacks
         public AcwUserNumber GetNextFreeUserNumber(AcwUserNumber start, bool searchup)
         {
             EmulatorHub.CommunicationDelay();
-            // Each step keeps only the first component plus one, so a two-part number such as 3.2
-            // becomes 4 after one step; searchup is ignored and the search always moves upward.
+            // Each step keeps only the first component, so a two-part number such as 3.2 becomes 4
+            // after one step up.
             while (DoesUserNumberExist(start))
             {
-                start = new AcwUserNumber(start[0] + 1);
+                start = new AcwUserNumber(start[0] + (searchup ? 1 : -1));
             }
             return start;
         }

@@ -37,11 +37,38 @@ namespace Weltezo.TitanEmulator.Playbacks
 
 
 
+        /// <summary>
+        /// The live cue, or null while the playback is not live; a playback with no cues goes
+        /// live on cue 0. One state serves every output stream.
+        /// </summary>
+        int? liveCue;
+
+        internal bool IsLive
+        {
+            get { return liveCue.HasValue; }
+        }
+
+        /// <summary>
+        /// Steps to the cue after the live one, back to the first after the last.
+        /// </summary>
+        internal LivePlaybackInformation Fire(AcwOutputStream stream)
+        {
+            int next = liveCue.HasValue ? Cues.IndexOf(liveCue.Value) + 1 : 0;
+            liveCue = Cues.Count == 0 ? 0 : Cues[next % Cues.Count];
+            return GetLiveState(stream);
+        }
+
+        internal void Release()
+        {
+            liveCue = null;
+        }
+
         internal LivePlaybackInformation GetLiveState(AcwOutputStream stream)
         {
-            // The live state always reports no active cues.
             return new LivePlaybackInformation(Id, stream){
-                ActiveCues = new List<int>()
+                State = IsLive ? LivePlaybackStates.Running : LivePlaybackStates.Stopped,
+                LiveCue = liveCue ?? 0,
+                ActiveCues = IsLive && Cues.Count > 0 ? new List<int> { liveCue.Value } : new List<int>()
             };
         }
 
@@ -59,7 +86,7 @@ namespace Weltezo.TitanEmulator.Playbacks
             XPathNavigator legendNode = node.SelectSingleNode("@Legend");
             if (legendNode != null)
             {
-                Name = legendNode.Value;
+                Legend = legendNode.Value;
             }
 
             XPathNavigator iconNode = node.SelectSingleNode("@Icon");

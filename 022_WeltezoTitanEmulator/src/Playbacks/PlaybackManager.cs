@@ -6,6 +6,7 @@ using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Playbacks.Events;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan.Entities;
+using Weltezo.Menus.Maths;
 using System.Xml.XPath;
 
 namespace Weltezo.TitanEmulator.Playbacks
@@ -13,7 +14,7 @@ namespace Weltezo.TitanEmulator.Playbacks
     /// <summary>
     /// Both maps are emptied together by Reset so no cue points at a removed playback.
     /// </summary>
-    class PlaybackManager : IManager, IAcwServiceKeepAlive
+    class PlaybackManager : IManager, ILivePlayback, ICueLibrary, IPlaybackEvents, IAcwServiceKeepAlive
     {
         private Dictionary<int, Playback> playbackIdMap = new Dictionary<int, Playback>(); 
         private Dictionary<int, int> cueIdToPlaybackIdMap = new Dictionary<int, int>(); 
@@ -60,7 +61,7 @@ namespace Weltezo.TitanEmulator.Playbacks
             set { }
         }
 
-        public void Subscribe(Weltezo.Acw.Titan.Playbacks.Events.PlaybackEvents eventId, Weltezo.Acw.Events.IAcwEventFilter filter, string clientId)
+        public void Subscribe(Weltezo.Acw.Titan.Playbacks.Events.PlaybackEvents eventId, Weltezo.Acw.Events.IAcwEventFilter filter, string clientId, bool masterClient)
         {
         }
 
@@ -131,8 +132,36 @@ namespace Weltezo.TitanEmulator.Playbacks
             get 
             {
                 EmulatorHub.CommunicationDelay();
-                return new List<int>();
+                return playbackIdMap.Values.Where(p => p.IsLive).Select(p => p.Id).ToList();
             }
+        }
+
+        /// <summary>
+        /// Fires the playback's next cue (its first when it is not live) and posts its new live
+        /// state. The fade time is not used: the cue is live at once.
+        /// </summary>
+        public void Play(int playbackId, float overrideFadeTime, AcwOutputStream stream, AcwClientId clientId)
+        {
+            EmulatorHub.CommunicationDelay();
+            EmulatorHub.NotificationManager.PostLiveStateChanged(playbackIdMap[playbackId].Fire(stream));
+        }
+
+        public void FireNextCue(int playbackId, AcwOutputStream stream, AcwClientId clientId)
+        {
+            Play(playbackId, -1f, stream, clientId);
+        }
+
+        /// <summary>
+        /// Answers whether the playback was live; times, masks and priority are not used.
+        /// </summary>
+        public bool ReleasePlayback(int playbackId, float fadeTime, bool useMasterReleaseTime, AcwRecordMask releaseMask, bool useMasterReleaseMask, bool releaseToHome, AcwOutputStream stream, AcwDefaultPlaybackPriorities priority, AcwClientId clientId)
+        {
+            EmulatorHub.CommunicationDelay();
+            var playback = playbackIdMap[playbackId];
+            bool wasLive = playback.IsLive;
+            playback.Release();
+            EmulatorHub.NotificationManager.PostLiveStateChanged(playback.GetLiveState(stream));
+            return wasLive;
         }
 
         public LivePlaybackInformation LiveState(int playbackId, AcwOutputStream stream)
@@ -158,6 +187,461 @@ namespace Weltezo.TitanEmulator.Playbacks
         public void SetReleaseToHome(bool releaseToHome)
         {
             EmulatorHub.CommunicationDelay();
+        }
+
+        public void AddBlockedShapesToPlaybackCue(AcwTransactionToken token, AcwPlaybackIdPair playbackId, IEnumerable<int> shapeIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddMacroLink(AcwTransactionToken token, int playbackId, int cueId, string macroId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AlterCuePropertyTimeSource(AcwTransactionToken token, AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value, bool addFlag)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void ChangePlaybackCueNumber(AcwTransactionToken token, int playbackId, int cueId, float cueNumber)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<int> ConvertPlayback(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, List<int> sourcePlaybacks, int destinationPlaybackId, List<AcwFixtureLocation> fixtures, string legend, AcwPlaybackType playbackType, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int CopyPlayback(AcwTransactionToken token, int sourcePlaybackId, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void CopyPlaybackCues(AcwTransactionToken token, int sourcePlaybackId, List<int> sourceCueIds, int destinationPlaybackId, int destinationCueId, bool insertAfter, float cueNumberHint, bool copyLegend, bool copyTrackedValues, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteEffectFromCue(AcwTransactionToken token, int playbackId, int cueId, int effectId, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeletePlayback(AcwTransactionToken token, int playbackId, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeletePlaybackCue(AcwTransactionToken token, int playbackId, int cueId, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteUnfoldPlayback(AcwTransactionToken token, int playbackId, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void FlashPlayback(int playbackId, bool flashEnable, AcwFlashOptions options, float releaseTime, bool releaseToHome, AcwRecordMask releaseMask, AcwClientId clientId, AcwOutputStream stream)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<FixtureControlPlaybackCueInformation> GetAvailableUpdates(AcwProgrammerIdPair programmerIds, AcwRecordMask mask)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<AttributeTimes> GetCueAttributeGroupTimes(int cueId, IEnumerable<int> fixtureIds, AcwRecordMask attributeGroup)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<AttributeTimes> GetCueAttributeGroupTimesAllFixtures(int cueId, AcwRecordMask attributeGroup)
+        {
+            throw new NotImplementedException();
+        }
+
+        public AttributeTimes GetCueAttributeTimes(int cueId, int fixtureId, int attributeId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<AttributeTimes> GetCueAttributeTimesAllFixtures(int cueId, int attributeId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public HashSet<int> GetCueControlIdsForFixtures(AcwPlaybackIdPair playbackCue, IEnumerable<int> fixtureIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public PlaybackCueControlInformation GetCueControlInformation(int cueId, int fixtureId, int controlId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<PlaybackCueControlInformation> GetCueControlInformationAllFixtures(int cueId, AcwRecordMask attributeGroup)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<PlaybackCueControlInformation> GetCueControlInformationForFixtures(int cueId, IEnumerable<int> fixtureIds, AcwRecordMask attributeGroup)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<PlaybackCueControlPalettes> GetCueControlPalettesAllFixtures(int cueId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<int> GetCueEffects(int cueId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Dictionary<int, AcwRecordMask> GetCueTimeGroupsForFixtures(int cueId, List<int> fixtureIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<int> GetCuesWhereFixtureUsed(int fixId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int GetNextCueIdToAdvanceTo(int playbackId, bool reverseDirection, AcwOutputStream stream)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<int> GetPalettesWhereFixtureUsed(int fixId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public AcwFixtureLocation GetPlaybackCueFixtureOrder(int playbackId, int cueId, int fixtureId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<PlaybackCueInformation> GetPlaybackCues(int playbackId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public float GetPlaybackLevel(int playbackId, AcwOutputStream stream)
+        {
+            throw new NotImplementedException();
+        }
+
+        public PlaybackCueInformation GetPlaybackMemory(int playbackId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<PlaybackProperties> GetPlaybackProperties(AcwPlaybackType type)
+        {
+            throw new NotImplementedException();
+        }
+
+        public PlaybackUnfoldedPairInformation GetPlaybackUnfolded(int playbackId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<int> GetPlaybacksWhereFixtureUsed(int fixId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int InsertPlaybackCue(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, int playbackId, float cueNumber, AcwRecordMode recordMode, AcwRecordMask mask, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsLoaded(int playbackId, AcwOutputStream stream)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsPlaybackLevelMatched(int playbackId, float startLevel, float endLevel, float accuracy, AcwOutputStream stream)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void KillPlayback(int playbackId, float fadeTime, AcwRecordMask releaseMask, bool releaseToHome, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public AcwLoadPlaybackResults LoadPlayback(int playbackId, AcwLoadPlaybackType loadType, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void MovePlaybackCues(AcwTransactionToken token, int sourcePlaybackId, List<int> sourceCueIds, int destinationPlaybackId, int destinationCueId, bool insertAfter, float cueNumberHint, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int MutatePlayback(AcwTransactionToken token, int sourcePlaybackId, AcwPlaybackType playbackType, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void PerformCueUpdate(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, List<FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void PerformPaletteUpdate(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, int paletteId, List<FixtureControlPlaybackCueInformation> fixtureControlCues, AcwRecordMask mask, bool autoUpdatePalettePlaybacks)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void PreLoadPlayback(int playbackId, float time, AcwOutputStream stream)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RemoveAutoload(AcwTransactionToken token, int playbackId, int cueId, int targetPlaybackId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RemoveBlockedShapesFromPlaybackCue(AcwTransactionToken token, AcwPlaybackIdPair playbackId, IEnumerable<int> shapeIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RemoveFixturesFromCue(AcwTransactionToken token, AcwPlaybackIdPair playbackCueId, IEnumerable<int> fixtureIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RemoveMacroLink(AcwTransactionToken token, int playbackId, int cueId, string macroId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RenamePlayback(AcwTransactionToken token, int playbackId, string name)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RenumberPlaybackCues(AcwTransactionToken token, int playbackId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetCueAttributeTimes(AcwTransactionToken token, List<AttributeTimes> times, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetCueControlInformation(AcwTransactionToken token, List<PlaybackCueControlInformation> info, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetPlaybackAutoload(AcwTransactionToken token, int playbackId, int cueId, AutoloadInformation action)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetPlaybackCueFixtureOrder(AcwTransactionToken token, int playbackId, int cueId, AcwFixtureLocation fixtureOrder)
+        {
+            throw new NotImplementedException();
+        }
+
+        public float SetPlaybackLevel(int playbackId, LevelAdjust level, AcwClientId clientId, AcwOutputStream stream)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetPlaybackManualLevel(int playbackId, LevelAdjust level, AcwClientId clientId, AcwOutputStream stream)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetPlaybackPropertyValue(AcwTransactionToken token, int playbackId, TitanProperty<PlaybackProperties> value)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetPlaybackReleaseMask(AcwTransactionToken token, int playbackId, AcwRecordMask releaseAttributes)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetPlaybackSpeedAndSync(AcwTransactionToken token, int playbackId, float bpm, DateTime dateTime, bool setTemporarySpeed)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetProgrammerCueTimePropertyValue(AcwTransactionToken token, AcwProgrammerIdPair programmer, TitanProperty<PlaybackCueProperties> value)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int StoreEmptyPlayback(AcwTransactionToken token, AcwPlaybackType playbackType, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int StoreLinkedPlayback(AcwTransactionToken token, int parentPlaybackId, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int StorePlayback(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, AcwPlaybackType playbackType, AcwRecordMode recordMode, AcwRecordMask mask, AcwRecordMask forceStoreGroups, AcwRecordMask aliasControlsGroups, bool recordPaletteReferences, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int StorePlaybackCue(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, int playbackId, AcwRecordMode recordMode, AcwRecordMask mask, float cueNumber, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SwitchOffPlaybackCueFixtureControls(AcwTransactionToken token, List<CueControlLink> controls, CueControlLink.AcwCueControlProperty cueControlPropertiesToOff)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SwitchOffPlaybackCueFixtures(AcwTransactionToken token, int playbackId, int cueId, List<int> fixtureIds, AcwRecordMask mask)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SwitchOnPlaybackCueFixtureControls(AcwTransactionToken token, List<CueControlLink> controls, CueControlLink.AcwCueControlProperty cueControlPropertiesToOn)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SwitchOnPlaybackCueFixtures(AcwTransactionToken token, int playbackId, int cueId, List<int> fixtureIds, AcwRecordMask mask)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SwopPlayback(int playbackId, bool swopEnable, float releaseTime, bool releaseToHome, AcwRecordMask releaseMask, bool swopAllShapes, AcwClientId clientId, AcwOutputStream stream)
+        {
+            throw new NotImplementedException();
+        }
+
+        public AcwProgrammerRateSettings TagRateSettingsIntoProgrammer(AcwProgrammerIdPair programmerIds, AcwProgrammerRateSettings rateSettings)
+        {
+            throw new NotImplementedException();
+        }
+
+        public AcwPlaybackType TryGetPlaybackType(int playbackId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<int> UnfoldPlayback(AcwTransactionToken token, int playbackId, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdatePlaybackCue(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, int playbackId, int cueId, AcwRecordMode recordMode, AcwUpdateMode updateMode, AcwTrackingType trackingMode, AcwRecordMask mask, bool overwrite, bool updateOnly, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<PlaybackCueListInformation> PlaybackCueLists
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public List<PlaybackCueInformation> PlaybackMemories
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public void CancelLiveLinkPending(int playbackId, AcwOutputStream stream, AcwClientId client)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void GoBackToPlaybackPreviousCue(int playbackId, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void GoToCue(int playbackId, int cueId, float overrideFadeTime, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Pause(int playbackId, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void ReviewLivePlaybackCue(int playbackId, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetNextCue(int playbackId, int cueId, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SnapBack(int playbackId, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SnapNext(int playbackId, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SnapToCue(int playbackId, int cueId, AcwOutputStream stream, AcwClientId clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool DoesUserNumberExist(AcwUserNumber userNumber)
+        {
+            throw new NotImplementedException();
+        }
+
+        public AcwUserNumber GetNextFreeUserNumber(AcwUserNumber start, bool searchup)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Dictionary<int, AcwUserNumber> GetSequentialUserNumberMapping(IEnumerable<int> ids, HashSet<int> idsToIgnore, ref AcwUserNumber start, bool first)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int GetTitanIdFromUserNumber(AcwUserNumber userNumber)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetUserNumber(AcwTransactionToken token, int titanId, AcwUserNumber userNumber)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetUserNumbers(AcwTransactionToken token, Dictionary<int, AcwUserNumber> idToUserNumber)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<AcwEventDefinition<Weltezo.Acw.Titan.Playbacks.Events.PlaybackEvents>> AvailableEvents
+        {
+            get { throw new NotImplementedException(); }
         }
     }
 }

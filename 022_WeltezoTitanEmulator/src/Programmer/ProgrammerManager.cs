@@ -93,7 +93,7 @@ namespace Weltezo.TitanEmulator.Programmer
         /// <summary>
         /// Add the given fixtures to the edit window.
         /// </summary>
-        public void AddEditFixturesOrdered(List<FixtureLocation> fixtures, AcwProgrammerIdPair programmerIds, AcwClientId clientId)
+        public void AddEditFixturesOrdered(List<AcwFixtureLocation> fixtures, AcwProgrammerIdPair programmerIds, AcwClientId clientId)
         {
             // Every service call waits first, so callers see a delay like a real console round
             // trip, even when the call goes on to throw.
@@ -103,13 +103,13 @@ namespace Weltezo.TitanEmulator.Programmer
             programmerFixtures.UnionWith(fixtures.Select(f => f.Id));
         }
 
-        public void SetEditFixturesOrdered(List<FixtureLocation> fixtures, AcwProgrammerIdPair programmerIds, AcwClientId clientId)
+        public void SetEditFixturesOrdered(List<AcwFixtureLocation> fixtures, AcwProgrammerIdPair programmerIds, AcwClientId clientId)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotSupportedException();
         }
 
-        public void UpdateEditFixturesOrder(List<FixtureLocation> fixtures, AcwProgrammerIdPair programmerIds, AcwClientId clientId)
+        public void UpdateEditFixturesOrder(List<AcwFixtureLocation> fixtures, AcwProgrammerIdPair programmerIds, AcwClientId clientId)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotSupportedException();
@@ -202,7 +202,7 @@ namespace Weltezo.TitanEmulator.Programmer
             throw new NotSupportedException();
         }
 
-        public void LocateFixtureControls(List<int> fixtureIds, List<int> controlIds, AcwProgrammerIdPair programmerIds)
+        public void LocateFixtureControls(AcwClientId clientId, IEnumerable<AcwFixtureLocation> fixtureIds, List<int> controlIds, AcwProgrammerIdPair programmerIds)
         {
             EmulatorHub.CommunicationDelay();
             throw new NotSupportedException();
@@ -212,23 +212,21 @@ namespace Weltezo.TitanEmulator.Programmer
         /// Locates the fixtures with the given mask.  This method also updates the edit window
         /// with the list fo fixtures given.
         /// </summary>
+        /// <param name="clientId"></param>
         /// <param name="fixtureIds"></param>
         /// <param name="mask"></param>
         /// <param name="locateMode"></param>
         /// <param name="programmerIds"></param>
-        public void LocateFixtures(List<int> fixtureIds, AcwRecordMask mask, AcwLocateMode locateMode, AcwProgrammerIdPair programmerIds)
+        public void LocateFixtures(AcwClientId clientId, IEnumerable<AcwFixtureLocation> fixtureIds, AcwRecordMask mask, AcwLocateMode locateMode, AcwProgrammerIdPair programmerIds)
         {
             EmulatorHub.CommunicationDelay();
 
-            // Each fixture's X position is its index in the list and Y is always 0. For example,
-            // ids [7, 3] become (7, x 0) and (3, x 1).
-            List<FixtureLocation> fixtures = fixtureIds.Select((value, position) => new FixtureLocation() { Id = value, XPosition = position, YPosition = 0.0f }).ToList();
-            // Called with an empty client id, since locating is not tied to a panel here. This
-            // also adds its own communication delay on top of the one above.
-            AddEditFixturesOrdered(fixtures, programmerIds, AcwClientId.Empty);
+            List<AcwFixtureLocation> fixtures = fixtureIds.ToList();
+            // This also adds its own communication delay on top of the one above.
+            AddEditFixturesOrdered(fixtures, programmerIds, clientId);
             // Drives Bright to full (scaled 1.0) on the located fixtures. The mask and locate mode
             // are not used. FixtureManager must be set before this is called.
-            FixtureManager.SetFixtureControlCurrentValue(programmerIds, fixtureIds, (int)AcwFixtureControl.Bright, new ControlValue((int)AcwValueType.RangeValue, new AcwRangeValue() { ScaledValue = 1.0f }), true, AcwClientId.Empty);
+            FixtureManager.SetFixtureControlCurrentValue(programmerIds, fixtures.Select(f => f.Id).ToList(), (int)AcwFixtureControl.Bright, new ControlValue((int)AcwValueType.RangeValue, new AcwRangeValue() { ScaledValue = 1.0f }), true, AcwClientId.Empty);
 
         }
 
@@ -291,6 +289,11 @@ namespace Weltezo.TitanEmulator.Programmer
             throw new NotSupportedException();
         }
 
+        public AcwAppliedProgrammerPalettes GetPalettesAppliedInProgrammers(params int[] programmerPlaybackIds)
+        {
+            throw new NotSupportedException();
+        }
+
         public void RefireProgrammer(AcwProgrammerIdPair programmerIds)
         {
             throw new NotSupportedException();
@@ -316,7 +319,7 @@ namespace Weltezo.TitanEmulator.Programmer
             throw new NotSupportedException();
         }
 
-        public void DiscardABMode(AcwProgrammerIdPair abProgrammerIds, AcwProgrammerIdPair liveProgrammerIds, AcwClientId clientId)
+        public void DiscardABMode(AcwProgrammerIdPair abProgrammerIds, AcwProgrammerIdPair liveProgrammerIds, bool exitABMode, AcwClientId clientId)
         {
             throw new NotSupportedException();
         }

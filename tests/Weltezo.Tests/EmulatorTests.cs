@@ -1,0 +1,109 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using Weltezo.Acw;
+using Weltezo.Acw.Titan;
+using Weltezo.Acw.Titan.Clients;
+using Weltezo.TitanEmulator;
+using Xunit;
+
+namespace Weltezo.Tests
+{
+    public class EmulatorTests
+    {
+        private static readonly AcwClientId Panel = new AcwClientId("panel-1");
+
+        /// <summary>
+        /// As 017's TitanEmulatorSession connects: Start, the simple show, then the hub's services.
+        /// </summary>
+        private static EmulatorHub Connect()
+        {
+            var hub = new EmulatorHub();
+            hub.Start();
+            hub.LoadSimpleShow();
+            return hub;
+        }
+
+        [Fact]
+        public void SimpleShowListsFixturesFiresAPlaybackAndLocatesInTheProgrammer()
+        {
+            var hub = Connect();
+
+            Assert.Equal(new[] { 1001, 1002, 1003 }, hub.Fixtures.Fixtures.Select(f => f.Id).OrderBy(id => id));
+            Assert.Equal(1002, hub.Fixtures.GetFixtureFromUserNumber(new AcwUserNumber(2)).Id);
+            Assert.Equal("All Spots", hub.Groups.GetGroup(3001).Legend);
+            Assert.Equal("Centre", hub.PaletteLibrary.GetPalette(2002).Legend);
+
+            LiveStateChangedEventArgs live = null;
+            hub.PlaybackEvents.LiveStateChanged += (s, e) => live = e;
+            hub.LivePlayback.Play(2001, -1f, AcwOutputStream.Live, Panel);
+            Assert.Equal(new[] { 2001 }, hub.LivePlayback.LivePlaybacks);
+            Assert.Equal(LivePlaybackStates.Running, live.LivePlaybackInfo.Single().State);
+            Assert.True(hub.CueLibrary.ReleasePlayback(2001, 0, false, AcwRecordMask.All, false, false, AcwOutputStream.Live, default(AcwDefaultPlaybackPriorities), Panel));
+            Assert.Empty(hub.LivePlayback.LivePlaybacks);
+
+            var programmer = hub.Programmer.GetPanelProgrammerPlaybacks(Panel).LiveProgrammer;
+            ControlChangedEventArgs changed = null;
+            hub.FixtureEvents.ControlChanged += (s, e) => changed = e;
+            hub.Programmer.LocateFixtures(Panel, new[] { new AcwFixtureLocation(1001) }, AcwRecordMask.All, AcwLocateMode.Normal, programmer);
+            Assert.Equal(new[] { 1001 }, hub.Programmer.GetProgrammerFixtures(programmer));
+            var dimmer = hub.Fixtures.GetFixtureControl(1001, (int)AcwFixtureControl.Bright);
+            Assert.Equal(1f, dimmer.LiveLevel.RangeValue.ScaledValue);
+            Assert.Equal(100f, dimmer.LiveLevel.RangeValue.DisplayValue);
+            Assert.Equal(1001, changed.FixtureControls.Single().FixtureId);
+            Assert.Equal(0f, hub.Fixtures.GetFixtureControl(1002, (int)AcwFixtureControl.Bright).LiveLevel.RangeValue.ScaledValue);
+        }
+
+        [Fact]
+        public void ProgrammerPlaybackStepsThroughItsCueAndCueLookupFindsItsPlayback()
+        {
+            var hub = Connect();
+            var programmer = hub.Programmer.GetPanelProgrammerPlaybacks(Panel).LiveProgrammer;
+            Assert.Equal(programmer.PlaybackId, hub.Programmer.GetPanelProgrammerPlaybacks(Panel).LiveProgrammer.PlaybackId);
+            Assert.Equal(programmer.CueId, hub.CueLibrary.GetPlaybackCue(0, programmer.CueId).Id);
+
+            hub.LivePlayback.FireNextCue(programmer.PlaybackId, AcwOutputStream.Live, Panel);
+            hub.LivePlayback.FireNextCue(programmer.PlaybackId, AcwOutputStream.Live, Panel);
+            var state = hub.LivePlayback.LiveState(programmer.PlaybackId, AcwOutputStream.Live);
+            Assert.Equal(new[] { programmer.CueId }, state.ActiveCues);
+            Assert.Equal(programmer.CueId, state.LiveCue);
+        }
+
+        [Fact]
+        public void ReconnectAndReloadStartFromTheNewShow()
+        {
+            var hub = Connect();
+            hub.Groups.SetGroupUserNumber(default(AcwTransactionToken), 3001, new AcwUserNumber(7));
+            Assert.True(hub.Groups.DoesUserNumberExist(new AcwUserNumber(7)));
+
+            // FullConnect after Disconnect runs Start and the show again on the same hub.
+            hub.Start();
+            hub.LoadSimpleShow();
+            hub.LoadSimpleShow();
+            Assert.Equal(3, hub.Fixtures.Fixtures.Count);
+            Assert.Single(hub.Fixtures.FixtureModelModes);
+            Assert.False(hub.Groups.DoesUserNumberExist(new AcwUserNumber(7)));
+
+            var show = "<ShowData><IDPool ID='1001' /><FixtureInfo><FixtureTypes /><FixtureData /></FixtureInfo><Playbacks><Playback ID='1001' Type='1' /></Playbacks><Groups /><acw.sections /></ShowData>";
+            hub.LoadShow(new MemoryStream(Encoding.UTF8.GetBytes(show)));
+            Assert.Empty(hub.Fixtures.Fixtures);
+            Assert.True(hub.CueLibrary.PlaybackExists(1001));
+            Assert.False(hub.CueLibrary.PlaybackExists(2001));
+        }
+
+        [Fact]
+        public void IdsAndUserNumbersFollowTheirRules()
+        {
+            var hub = Connect();
+            // 1 to 3 are taken, 4 is free; a show id not listed in its IDPool is a corrupt show.
+            Assert.Equal(new AcwUserNumber(4), hub.Fixtures.GetNextAvailableFixtureNumber(new AcwUserNumber(1)));
+            Assert.Equal(new[] { 1003, 1001 }, hub.Fixtures.GetFixtureIdsFromUserNumbers(new[] { 3, 9, 1 }.Select(n => new AcwUserNumber(n)).ToList()));
+            Assert.Equal(FixtureExists.False, hub.Fixtures.DoesFixtureExist(5));
+            Assert.Equal(new AcwUserNumber(2), hub.PaletteLibrary.GetNextFreeUserNumber(new AcwUserNumber(1), true));
+            Assert.Equal(new AcwUserNumber(0), hub.PaletteLibrary.GetNextFreeUserNumber(new AcwUserNumber(1), false));
+
+            var show = "<ShowData><IDPool ID='1001' /><FixtureInfo><FixtureTypes /><FixtureData /></FixtureInfo><Playbacks><Playback ID='1002' Type='1' /></Playbacks><Groups /><acw.sections /></ShowData>";
+            Assert.Throws<System.IndexOutOfRangeException>(() => hub.LoadShow(new MemoryStream(Encoding.UTF8.GetBytes(show))));
+        }
+    }
+}
