@@ -5,6 +5,7 @@ using System.Linq;
 
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
+using Weltezo.Titan.Controllers;
 
 
 namespace Weltezo.TitanEmulator.Playbacks
