@@ -13,8 +13,25 @@ namespace Weltezo.Screens.Layout.Gdi
         /// </summary>
         /// <param name="rowStyle">The ScreenLayoutColumn we are wrapping</param>
         public ColumnStyleWrapper(ScreenLayoutColumn rowStyle)
-            : base(rowStyle.SizeMode, rowStyle.Size)
+            : base(ToWinForms(rowStyle.SizeMode), rowStyle.Size)
         {
+        }
+
+        /// <summary>
+        /// A row or column with no size (Default) keeps its Size of 100 as a percentage, so such
+        /// rows and columns share the space evenly.
+        /// </summary>
+        internal static System.Windows.Forms.SizeType ToWinForms(SizeType sizeMode)
+        {
+            switch (sizeMode)
+            {
+                case SizeType.Absolute:
+                    return System.Windows.Forms.SizeType.Absolute;
+                case SizeType.AutoSize:
+                    return System.Windows.Forms.SizeType.AutoSize;
+                default:
+                    return System.Windows.Forms.SizeType.Percent;
+            }
         }
     }
 }

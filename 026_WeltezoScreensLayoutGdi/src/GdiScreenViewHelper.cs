@@ -153,7 +153,7 @@ namespace Weltezo.Screens.Layout.Gdi
         {
             // Horizontal panels stack children down rows in column 0, so their sizes are row
             // styles. Vertical panels place children across columns in row 0.
-            if (orientation == PanelOrientation.Horizontal)
+            if (orientation == PanelOrientation.Row)
             {
                 panel.RowStyles.Clear();
             }
@@ -165,7 +165,7 @@ namespace Weltezo.Screens.Layout.Gdi
 
         protected override Control GetPanelChild(ScreenPanel panel, PanelOrientation orientation, int index)
         {
-            if (orientation == PanelOrientation.Horizontal)
+            if (orientation == PanelOrientation.Row)
             {
                 // Reads ScreenPanel's own cell map and returns null for an empty cell.
                 return panel.GetControlAtPosition(0, index);
@@ -257,7 +257,7 @@ namespace Weltezo.Screens.Layout.Gdi
 
         protected override void AddContentToPanel(ScreenPanel panel, PanelOrientation orientation, int index, Control contentControl)
         {
-            if (orientation == PanelOrientation.Horizontal)
+            if (orientation == PanelOrientation.Row)
             {
                 // Must use the same column/row convention as GetPanelChild: horizontal is (0,
                 // index), vertical is (index, 0).
@@ -281,6 +281,25 @@ namespace Weltezo.Screens.Layout.Gdi
                 AutoSize = true,
                 Dock = DockStyle.Fill
             };
+        }
+
+        protected override ScreenPanel CreateScroll(Control content, ScrollBarVisibility verticalScroll, ScrollBarVisibility horizontalScroll)
+        {
+            // A one-cell panel around the content that scrolls unless both directions are
+            // disabled.
+            ScreenPanel scroll = CreatePanel();
+            scroll.AutoScroll = verticalScroll != ScrollBarVisibility.Disabled || horizontalScroll != ScrollBarVisibility.Disabled;
+            if (content != null)
+            {
+                scroll.Add(content, 0, 0);
+            }
+            return scroll;
+        }
+
+        protected override IScreenControl CreateStackRegionControl(IScreenControl screenControl, ScreenLayoutStackRegion stackRegion)
+        {
+            // GDI screens have no floating windows; the region shows the error placeholder.
+            throw new EllaLinException("Stack regions are not shown on GDI screens: " + stackRegion.StackId);
         }
 
         protected override void PrepareNewControl(ScreenLayoutControl layoutControl, IScreenControl screenControl)

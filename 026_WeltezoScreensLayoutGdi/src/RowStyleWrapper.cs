@@ -13,7 +13,7 @@ namespace Weltezo.Screens.Layout.Gdi
         /// </summary>
         /// <param name="rowStyle">The ScreenLayoutRow we are wrapping</param>
         public RowStyleWrapper(ScreenLayoutRow rowStyle)
-            : base(rowStyle.SizeMode, rowStyle.Size)
+            : base(ColumnStyleWrapper.ToWinForms(rowStyle.SizeMode), rowStyle.Size)
         {
         }
     }

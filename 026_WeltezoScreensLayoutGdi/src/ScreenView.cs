@@ -7,6 +7,7 @@ using Weltezo.Menus;
 using Weltezo.Screens.Layout.Gdi;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Framework;
+using Screen = Weltezo.Screens.Framework.Screen;
 
 namespace Weltezo.Screens.Layout.Gdi
 {

@@ -5,8 +5,6 @@ using Weltezo.Menus;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Keyboard;
-using Weltezo.Menus.Console;
-using Weltezo.Menus.CommandMode;
 using Weltezo.Menus.Debugger;
 using Weltezo.Menus.Debugger.Issues;
 

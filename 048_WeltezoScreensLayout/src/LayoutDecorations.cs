@@ -14,6 +14,14 @@ namespace Weltezo.Screens.Layout
         /// than with equality.
         /// </summary>
         Adjusters = Border | ResizeHandles,
-        All = Border | ResizeHandles | Selected
+        All = Border | ResizeHandles | Selected,
+        /// <summary>
+        /// The layout overlay decorations WindowStack picks: Quick for quick draw, Adjust for
+        /// adjusting, AdjustWithTitle for the active window.
+        /// </summary>
+        Quick = 8,
+        Adjust = 16,
+        AdjustWithTitle = 32,
+        None = Off
     }
 }

@@ -8,8 +8,6 @@ using Weltezo.Menus;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Keyboard;
-using Weltezo.Menus.Console;
-using Weltezo.Menus.CommandMode;
 
 using Weltezo.Screens.Layout.Stack;
 

@@ -4,8 +4,6 @@ using Weltezo.Menus;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Keyboard;
-using Weltezo.Menus.Console;
-using Weltezo.Menus.CommandMode;
 using Weltezo.Menus.Debugger;
 
 namespace Weltezo.Screens.Layout

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using Weltezo.Menus;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Property;
-using Weltezo.Menus.CommandMode;
 
 namespace Weltezo.Screens.Layout
 {

@@ -2,7 +2,6 @@ using System.Xml;
 
 using Weltezo.Menus;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.CommandMode;
 
 namespace Weltezo.Screens.Layout
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using Weltezo.Menus;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.Actions;
 using System.Diagnostics;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus.Providers;

@@ -18,6 +18,11 @@ namespace Weltezo.Screens.Layout
         /// <summary>
         /// The scrollbar is not allowed and the scrolling is control disabled.
         /// </summary>
-        Disabled
+        Disabled,
+
+        /// <summary>
+        /// The scrollbar is always shown
+        /// </summary>
+        Visible
     }
 }

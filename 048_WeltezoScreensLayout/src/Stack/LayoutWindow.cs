@@ -33,7 +33,8 @@ namespace Weltezo.Screens.Layout.Stack
         {
             Hidden,
             Partial,
-            Visible
+            Visible,
+            Overlapping
         }
 
         private float defaultWidth = 1.0f;

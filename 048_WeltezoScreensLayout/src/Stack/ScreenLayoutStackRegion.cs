@@ -5,11 +5,9 @@ using System.Xml;
 using System.Xml.XPath;
 
 using Weltezo.General.ExceptionHandling;
-using Weltezo.Menus.Common;
 using Weltezo.Menus;
 using Weltezo.Menus.Language;
 using System.Drawing;
-using Weltezo.Menus.Colours;
 
 namespace Weltezo.Screens.Layout.Stack
 {

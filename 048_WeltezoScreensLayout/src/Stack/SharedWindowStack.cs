@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Weltezo.Menus;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.Layout;
 using Weltezo.Menus.Debugger;
 using Weltezo.Screens.Layout.Stack;
 using Weltezo.General.ExceptionHandling;

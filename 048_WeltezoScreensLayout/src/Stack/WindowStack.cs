@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 
 using Weltezo.Menus;
-using Weltezo.Screens.Layout.Decorations;
 
 namespace Weltezo.Screens.Layout.Stack
 {

@@ -1,6 +1,5 @@
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
-using Weltezo.Menus.Extensions.Instance;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Providers;
