@@ -14,7 +14,7 @@ namespace Weltezo.Menus
     {
         protected readonly List<MenuEvent> events = new List<MenuEvent>();
 
-        public string Id { get; set; }
+        public virtual string Id { get; set; }
 
         public virtual List<MenuEvent> Events
         {

@@ -144,6 +144,21 @@ namespace Weltezo.Menus
         }
 
         /// <summary>
+        /// Takes the id, flags, default and value of <paramref name="source"/>; the value is set as
+        /// <paramref name="author"/>.
+        /// </summary>
+        public void Copy(ActionParameter source, MenuPropertyAuthorCredentials author)
+        {
+            Id = source.Id;
+            DefaultValue = source.DefaultValue;
+            Persist = source.Persist;
+            IsStatic = source.IsStatic;
+            IsString = source.IsString;
+            clipping = source.clipping;
+            SetValue(source.Value, author);
+        }
+
+        /// <summary>
         /// Sets the value back to <see cref="DefaultValue"/>.
         /// </summary>
         public void Reset()

@@ -13,10 +13,21 @@ namespace Weltezo.Menus
     /// <c>&lt;parameter id="..." type="System.Int32" assembly="..."&gt;text&lt;/parameter&gt;</c>;
     /// without a type the text is a string.
     /// </summary>
-    public class ActionParameterDictionary : Dictionary<string, ActionParameter>
+    public class ActionParameterDictionary : Dictionary<string, ActionParameter>, IDisposable
     {
+        private readonly bool notifyChildChanges;
+
         public ActionParameterDictionary()
         { }
+
+        /// <param name="notifyChildChanges">Raise <see cref="ChildValueChanged"/> when a parameter
+        /// added through Add or Set changes its value.</param>
+        public ActionParameterDictionary(bool notifyChildChanges)
+        {
+            this.notifyChildChanges = notifyChildChanges;
+        }
+
+        public event EventHandler<ActionParameterChangedEventArgs> ChildValueChanged;
 
         public ActionParameterDictionary(IEnumerable<ActionParameter> parameters)
         {
@@ -29,6 +40,7 @@ namespace Weltezo.Menus
         public void Add(ActionParameter parameter)
         {
             Add(parameter.Id, parameter);
+            Watch(parameter);
         }
 
         /// <summary>
@@ -36,7 +48,37 @@ namespace Weltezo.Menus
         /// </summary>
         public void Set(ActionParameter parameter)
         {
+            if (TryGetValue(parameter.Id, out var old) && old != null)
+            {
+                old.ValueChanged -= Parameter_ValueChanged;
+            }
             this[parameter.Id] = parameter;
+            Watch(parameter);
+        }
+
+        private void Watch(ActionParameter parameter)
+        {
+            if (notifyChildChanges && parameter != null)
+            {
+                parameter.ValueChanged += Parameter_ValueChanged;
+            }
+        }
+
+        private void Parameter_ValueChanged(object sender, EventArgs e)
+        {
+            ChildValueChanged?.Invoke(this, e as ActionParameterChangedEventArgs);
+        }
+
+        /// <summary>
+        /// Stops watching the parameters and empties the dictionary.
+        /// </summary>
+        public void Dispose()
+        {
+            foreach (var parameter in Values.Where(p => p != null))
+            {
+                parameter.ValueChanged -= Parameter_ValueChanged;
+            }
+            Clear();
         }
 
         public ActionParameter[] ToArray()

@@ -1822,7 +1822,11 @@ namespace Weltezo.Menus
             Normal,
             EnsureSingleton,
             MutexMenu,
-            MaximumStackLevel
+            MaximumStackLevel,
+            // the window stacks' reasons (048)
+            OverlayMoved,
+            CloseButton,
+            Removed
         }
 
         #endregion

@@ -21,13 +21,13 @@ namespace Weltezo.Screens.Layout.Gdi
         /// A row or column with no size (Default) keeps its Size of 100 as a percentage, so such
         /// rows and columns share the space evenly.
         /// </summary>
-        internal static System.Windows.Forms.SizeType ToWinForms(SizeType sizeMode)
+        internal static System.Windows.Forms.SizeType ToWinForms(Layout.SizeType sizeMode)
         {
             switch (sizeMode)
             {
-                case SizeType.Absolute:
+                case Layout.SizeType.Absolute:
                     return System.Windows.Forms.SizeType.Absolute;
-                case SizeType.AutoSize:
+                case Layout.SizeType.AutoSize:
                     return System.Windows.Forms.SizeType.AutoSize;
                 default:
                     return System.Windows.Forms.SizeType.Percent;

@@ -200,13 +200,13 @@ namespace Weltezo.Screens.Layout.Stack
             XmlNode closeVisibleNode = node.SelectSingleNode("properties/buttons/close/@visible");
             if (closeVisibleNode != null)
             {
-                closeVisible = ActionParameter.ParseValue("closeVisible", closeVisibleNode.Value, this);
+                closeVisible = ActionParameter.ParseValue("closeVisible", closeVisibleNode.Value, language, "System.Boolean", null);
             }
 
             XmlNode menuVisibleNode = node.SelectSingleNode("properties/buttons/menu/@visible");
             if (menuVisibleNode != null)
             {
-                menuVisible = ActionParameter.ParseValue("menuVisible", menuVisibleNode.Value, this);
+                menuVisible = ActionParameter.ParseValue("menuVisible", menuVisibleNode.Value, language, "System.Boolean", null);
             }
 
             foreach (XmlNode regionNameNode in node.SelectNodes("properties/regions/region[@id]"))

@@ -242,7 +242,7 @@ namespace Weltezo.Screens.Layout.Stack
             if (!Monitor.TryEnter(changeMenuLock, lockTimeout))
             {
                 var ex = new TimeoutException("While waiting update a menu a timeout occurred. Only one thread may update a menu at a time and it was already in use.");
-                ex.Data["ChangeMenuDescription"] = changeMenuDescription;
+                IncludeChangeMenuDescription(ex);
                 throw ex;
             }
 
@@ -252,10 +252,10 @@ namespace Weltezo.Screens.Layout.Stack
                 // Recorded only so that a timed-out caller can report which update was running;
                 // cleared in the finally.
                 lock (menuStackLock)
-                    changeMenuDescription =
+                    SetChangeMenuDescription(
                         $"UpdateCurrentMenu\nForceUpdate: {forceUpdate}\nUpdateItemsOnly: {updateItemsOnly}" +
                         $"\nCurrentMenu: {( CurrentMenu != null ? CurrentMenu.Id : string.Empty )}" +
-                        $"\nStack: {string.Join("\n\t", Stack.ToList())}";
+                        $"\nStack: {string.Join("\n\t", Stack.ToList())}");
 
                 var treeChanged = false;
 
@@ -322,7 +322,7 @@ namespace Weltezo.Screens.Layout.Stack
             }
             finally
             {
-                changeMenuDescription = string.Empty;
+                SetChangeMenuDescription(null);
                 Monitor.Exit(changeMenuLock);
                 UnlockMenuChanges();
             }

@@ -176,7 +176,7 @@ namespace Weltezo.Screens.Layout.Stack
 
                             if (w.Persist)
                             {
-                                if (!visibleOnly || w.Visible == MenuAPIVisibility.Visible)
+                                if (!visibleOnly || w.Visible == LayoutWindow.Visibility.Visible)
                                 {
                                     var wnd = WorkspaceWindow.Record(w, true);
                                     wnd.StackId = windowStack.Id;
@@ -497,7 +497,7 @@ namespace Weltezo.Screens.Layout.Stack
                     foreach (var parameter in vars.LocalVariables)
                     {
                         ActionParameter value = new ActionParameter();
-                        if (layoutWindow.TryGetProperty(parameter.Id, ref value))
+                        if (layoutWindow.TryGetProperty(parameter.Id, out value))
                         {
                             value.Reset();
                         }
@@ -650,7 +650,7 @@ namespace Weltezo.Screens.Layout.Stack
                     ActionParameter value = new ActionParameter();
                     // A variable the window can report is stored as a new parameter filled from
                     // its live value; otherwise the declared variable is stored.
-                    if (layoutWindow.TryGetProperty(item.Id, ref value))
+                    if (layoutWindow.TryGetProperty(item.Id, out value))
                     {
                         ActionParameter copy = new ActionParameter();
                         copy.Copy(value, MenuPropertyAuthorCredentials.Empty);
@@ -723,7 +723,7 @@ namespace Weltezo.Screens.Layout.Stack
                     writer.WriteAttributeString("horizontalScrollOffset", HorizontalScrollOffset.ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
 
-                    Variables.Save(writer);
+                    Variables.SaveXml(writer);
                 }
                 finally
                 {
@@ -832,7 +832,7 @@ namespace Weltezo.Screens.Layout.Stack
                     // stack id, matching Record giving closed windows an empty StackId.
                     Open = !string.IsNullOrEmpty(StackId);
                 }
-                Variables.AddValuesFromXml(node, provider);
+                Variables.AddValuesFromXml(node, provider, null);
             }
 
             public const string XmlNodeName = "workspaceWindow";
