@@ -12,6 +12,7 @@ using Xunit;
 namespace Weltezo.Tests
 {
     /// <summary>The menu system shares one static executor, so these tests run one at a time.</summary>
+    [Collection("Menu system")]
     public class MenusTests
     {
         [MenuProvider("Test")]
