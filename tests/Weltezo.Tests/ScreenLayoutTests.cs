@@ -46,6 +46,7 @@ namespace Weltezo.Tests
                 var menus = new MenuManager();
                 screens.MenuSystem = menus;
                 Load(menus, Layout);
+                Assert.Empty(menus.MenuLoadErrors);
                 var view = (ScreenView)screens.AddScreen(7, 0, "Desk", 0, "Main");
 
                 var rows = Assert.IsType<ScreenPanel>(Assert.Single(view.Controls.OfType<WinForms.Control>()));
