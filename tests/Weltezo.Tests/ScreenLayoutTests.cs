@@ -1,9 +1,16 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Text;
 using System.Xml;
 using System.Xml.XPath;
+using Weltezo.Acw.UsbExpert;
+using PanelScreens = Weltezo.Acw.UsbExpert.Screens;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;
@@ -39,37 +46,64 @@ namespace Weltezo.Tests
             "</columns></row></rows></screenLayout></screens></mainMenu>";
 
         [Fact]
-        public void GdiScreenManagerBuildsTheLayoutIntoWinFormsControls()
+        public void GdiScreenManagerBuildsTheLayoutIntoWinFormsControlsAndDrawsItOnThePanel()
         {
-            using (var screens = new GdiScreenManager())
+            // the panel-service stand-in that the USB tests start, and a panel with two screens on it
+            RuntimeHelpers.RunClassConstructor(typeof(UsbExpertTests).TypeHandle);
+            var panel = new PanelScreens();
+            var images = new BlockingCollection<ScreenImage>();
+            panel.OnDrawScreen += images.Add;
+            panel.OnRequestProperties += item => panel.NewProperties(new List<ScreenProperties>
             {
-                var menus = new MenuManager();
-                screens.MenuSystem = menus;
-                Load(menus, Layout);
-                Assert.Empty(menus.MenuLoadErrors);
-                var view = (ScreenView)screens.AddScreen(7, 0, "Desk", 0, "Main");
+                new ScreenProperties { PanelId = item.PanelId, Index = 0, Width = 120, Height = 64 },
+                new ScreenProperties { PanelId = item.PanelId, Index = 1, Width = 50, Height = 20 },
+            });
 
-                var rows = Assert.IsType<ScreenPanel>(Assert.Single(view.Controls.OfType<WinForms.Control>()));
-                Assert.Equal(2, rows.RowStyles.Count);
-                Assert.Equal(WinForms.SizeType.Percent, rows.RowStyles[0].SizeType);
-                Assert.Equal(30f, rows.RowStyles[0].Height);
-                // no height: an even share (Size 100 as a percentage)
-                Assert.Equal(WinForms.SizeType.Percent, rows.RowStyles[1].SizeType);
-                Assert.Equal(100f, rows.RowStyles[1].Height);
-                // the reference takes the menu's definition of "Top" for the screen group
-                Assert.IsType<ScreenBlankControl>(rows.GetControlAtPosition(0, 0));
+            // One manager a process (its "Blank" factory is registered once), left open: Mono's
+            // duplex close waits for its timeout.
+            var screens = new GdiScreenManager();
+            var menus = new MenuManager();
+            screens.MenuSystem = menus;
+            Load(menus, Layout);
+            Assert.Empty(menus.MenuLoadErrors);
+            var view = (ScreenView)screens.AddScreen(9, 0, "Desk", 0, "Main");
 
-                var columns = Assert.IsType<ScreenPanel>(rows.GetControlAtPosition(0, 1));
-                Assert.Equal(2, columns.ColumnStyles.Count);
-                Assert.Equal(WinForms.SizeType.Absolute, columns.ColumnStyles[0].SizeType);
-                Assert.Equal(40f, columns.ColumnStyles[0].Width);
-                Assert.Equal(WinForms.SizeType.AutoSize, columns.ColumnStyles[1].SizeType);
-                var blank = Assert.IsType<ScreenBlankControl>(columns.GetControlAtPosition(0, 0));
-                Assert.Equal(new WinForms.Padding(4, 2, 4, 2), blank.Margin);
-                // a control type no factory makes shows the error placeholder
-                var placeholder = Assert.IsType<WinForms.Label>(columns.GetControlAtPosition(1, 0));
-                Assert.Contains("Unknown", placeholder.Text);
+            var rows = Assert.IsType<ScreenPanel>(Assert.Single(view.Controls.OfType<WinForms.Control>()));
+            Assert.Equal(2, rows.RowStyles.Count);
+            Assert.Equal(WinForms.SizeType.Percent, rows.RowStyles[0].SizeType);
+            Assert.Equal(30f, rows.RowStyles[0].Height);
+            // no height: an even share (Size 100 as a percentage)
+            Assert.Equal(WinForms.SizeType.Percent, rows.RowStyles[1].SizeType);
+            Assert.Equal(100f, rows.RowStyles[1].Height);
+            // the reference takes the menu's definition of "Top" for the screen group
+            Assert.IsType<ScreenBlankControl>(rows.GetControlAtPosition(0, 0));
+
+            var columns = Assert.IsType<ScreenPanel>(rows.GetControlAtPosition(0, 1));
+            Assert.Equal(2, columns.ColumnStyles.Count);
+            Assert.Equal(WinForms.SizeType.Absolute, columns.ColumnStyles[0].SizeType);
+            Assert.Equal(40f, columns.ColumnStyles[0].Width);
+            Assert.Equal(WinForms.SizeType.AutoSize, columns.ColumnStyles[1].SizeType);
+            var blank = Assert.IsType<ScreenBlankControl>(columns.GetControlAtPosition(0, 0));
+            Assert.Equal(new WinForms.Padding(4, 2, 4, 2), blank.Margin);
+            // a control type no factory makes shows the error placeholder
+            var placeholder = Assert.IsType<WinForms.Label>(columns.GetControlAtPosition(1, 0));
+            Assert.Contains("Unknown", placeholder.Text);
+
+            // shown, the screen takes the size of its own screen on the panel and draws itself there
+            panel.Connect();
+            screens.ShowAll();
+            // the panel's answer comes back on the UI thread, as in the program's message loop
+            for (int i = 0; i < 200 && images.Count == 0; i++)
+            {
+                WinForms.Application.DoEvents();
+                Thread.Sleep(50);
             }
+            WinForms.Application.DoEvents();
+            Assert.True(images.TryTake(out var image));
+            Assert.Equal(9, image.PanelId);
+            Assert.Equal(new Size(120, 64), view.Size);
+            using (var bitmap = AcwBitmap.LocalBitmap(image.Image))
+                Assert.Equal(new Size(120, 64), bitmap.Size);
         }
 
         [Fact]

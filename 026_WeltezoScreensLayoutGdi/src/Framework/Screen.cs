@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Threading;
 using System.Windows.Forms;
 using Weltezo.Acw.UsbExpert;
 
@@ -19,14 +18,11 @@ namespace Weltezo.Screens.Framework
         private int screenHeight;
         private AcwScreenConnector acwConnector;
 
-        /// <summary>
-        /// The context of the thread that built the screen, where its controls are changed.
-        /// </summary>
-        private SynchronizationContext uiThread;
-
         public Screen()
         {
-            uiThread = SynchronizationContext.Current;
+            // The handle ties the screen to the thread that built it, where its controls are
+            // changed.
+            CreateHandle();
         }
 
         /// <summary>
@@ -106,13 +102,13 @@ namespace Weltezo.Screens.Framework
         /// </summary>
         public void BeginInvokeOnUiSynchronizationContextIfRequired(Action action)
         {
-            if (uiThread == null || uiThread == SynchronizationContext.Current)
+            if (InvokeRequired)
             {
-                action();
+                BeginInvoke(action);
             }
             else
             {
-                uiThread.Post((o) => { action(); }, null);
+                action();
             }
         }
 
