@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.ServiceModel;
-using Weltezo.Acw.Titan.ContextSelection.Operations;
-using Weltezo.Acw.Titan.FeatureFlags;
-using Weltezo.Acw.Titan.Palettes;
-using Weltezo.Titan.Palettes.Commands;
-using Weltezo.Titan.SharedDataLib;
+using Weltezo.Titan.Controllers;
 
 namespace Weltezo.Acw.Titan
 {
