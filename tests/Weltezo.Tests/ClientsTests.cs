@@ -82,7 +82,6 @@ namespace Weltezo.Tests
             finally
             {
                 host.Abort(); // the client is not disposed: Mono's duplex close waits out its timeout
-                System.Transactions.Transaction.Current = null; // Mono's WCF client leaves an ambient transaction on this thread
             }
         }
 

@@ -67,6 +67,7 @@ namespace Weltezo.Tests
 
         public DataTests()
         {
+            System.Transactions.Transaction.Current = null; // Mono's WCF clients in other tests leave an ambient transaction on the thread
             connection = SqliteHelper.CreateDatabase(file);
             using (var transaction = connection.BeginTransaction())
             {
