@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
@@ -76,6 +77,7 @@ namespace Weltezo.Tests
                 DbObjectFactory.CreateTable(typeof(Lamp), transaction);
                 DbObjectFactory.CreateTable(typeof(Dimmer), transaction);
                 DbObjectFactory.CreateTable(typeof(DbUserInformation), transaction);
+                DbObjectFactory.CreateTable(typeof(DbGroupInformation), transaction);
                 transaction.Commit();
             }
         }
@@ -136,6 +138,30 @@ namespace Weltezo.Tests
                 new DbObjectSelector<DbUserInformation>(undo.Id).Select(connection).Single().SetPropertyValue(undo.PropertyId, undo.OldValue);
             }));
             Assert.Equal(new[] { "Ben", "Anna" }, Legends());
+        }
+
+        [Fact]
+        public void GroupWithMasterLevelAndFixtureLocationsIsInsertedUpdatedAndReadBack()
+        {
+            var info = new GroupInformation { Id = 7, Legend = "Spots" };
+            info.MasterInfo.Levels[AcwOutputStream.Live].Level = 0.4f;
+            info.FixtureLocations.Add(3, new AcwFixtureLocation(3, 1f, 2f));
+            Run(t =>
+            {
+                using (var insert = new InsertOperation(t, new DbGroupInformation())) ((DbGroupInformation)insert.NewObject).LoadInfo(info, insert);
+            });
+            var group = new DbObjectSelector<DbGroupInformation>(7).Select(connection).Single();
+            Assert.Equal((0.4f, 2f), (group.MasterInfo.LiveLevel.Level, group.FixtureLocations[3].YPosition));
+
+            var master = new GroupMasterInfo { FadeIn = AcwTimeSpan.FromSeconds(2) };
+            master.Levels[AcwOutputStream.Live].Level = 0.6f;
+            Run(t =>
+            {
+                group.MasterInfo = master;
+                group.FixtureLocations = new Dictionary<int, AcwFixtureLocation>(group.FixtureLocations) { [4] = new AcwFixtureLocation(4, 5f, 6f) };
+            });
+            var read = (GroupInformation)new DbObjectSelector<DbGroupInformation>(7).Select(connection).Single().GetInfo();
+            Assert.Equal((0.6f, 2f, "3 4", 5f), (read.MasterInfo.LiveLevel.Level, read.MasterInfo.FadeIn.TotalSeconds, string.Join(" ", read.FixtureLocations.Keys), read.FixtureLocations[4].XPosition));
         }
 
         [Fact]

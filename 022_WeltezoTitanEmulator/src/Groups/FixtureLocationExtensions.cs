@@ -1,5 +1,5 @@
 using System.Xml.XPath;
-using Weltezo.Acw.Titan;
+using Weltezo.Acw;
 
 namespace Weltezo.TitanEmulator.Groups
 {
@@ -8,7 +8,7 @@ namespace Weltezo.TitanEmulator.Groups
         /// <summary>
         /// Each attribute is optional; a missing one leaves that property as it was.
         /// </summary>
-        public static void Load(this FixtureLocation location, XPathNavigator node)
+        public static void Load(this AcwFixtureLocation location, XPathNavigator node)
         {
             var idNode = node.SelectSingleNode("@id");
             if (idNode != null) { location.Id = idNode.ValueAsInt; }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.XPath;
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 
 namespace Weltezo.TitanEmulator.Groups
@@ -12,14 +13,14 @@ namespace Weltezo.TitanEmulator.Groups
         /// </summary>
         public void SetFixtures(IEnumerable<int> fixtureIds)
         {
-            FixtureLocations=new Dictionary<int, FixtureLocation>();
+            FixtureLocations=new Dictionary<int, AcwFixtureLocation>();
 
             int x = 0;
             foreach (var id in fixtureIds)
             {
                 // A duplicate id overwrites the earlier entry, but x still advances, leaving a gap
                 // in the row.
-                FixtureLocations[id] = new FixtureLocation
+                FixtureLocations[id] = new AcwFixtureLocation
                 {
                     Id = id,
                     XPosition = x++
@@ -41,7 +42,7 @@ namespace Weltezo.TitanEmulator.Groups
             Legend = node.GetAttribute("Legend", "");
             foreach (XPathNavigator fixtureNode in node.Select("Fixture"))
             {
-                var location = new FixtureLocation();
+                var location = new AcwFixtureLocation();
                 location.Load(fixtureNode);
                 // Locations are keyed by id; a Fixture node without an id attribute leaves the id
                 // at its default, and later such nodes overwrite it.

@@ -43,6 +43,34 @@ namespace Weltezo.Acw.Titan
             get { return levelSetByClientId; }
             set { levelSetByClientId = value; }
         }
+        /// <summary>
+        /// The level of the master on each output stream.
+        /// </summary>
+        [DataMember()]
+        public CustomInitStreamMultiplexer<GroupMasterLevelInfo> Levels
+        {
+            get { return levels; }
+            set { levels = value; }
+        }
+        /// <summary>
+        /// The level of the master on the live output stream.
+        /// </summary>
+        public GroupMasterLevelInfo LiveLevel
+        {
+            get { return levels[AcwOutputStream.Live]; }
+        }
+        [DataMember()]
+        public AcwTimeSpan FadeIn
+        {
+            get { return fadeIn; }
+            set { fadeIn = value; }
+        }
+        [DataMember()]
+        public AcwTimeSpan FadeOut
+        {
+            get { return fadeOut; }
+            set { fadeOut = value; }
+        }
         [DataMember()]
         public HashSet<int> FixturesTakenOver
         {
@@ -53,6 +81,9 @@ namespace Weltezo.Acw.Titan
         float scale = 1.0f;
         float level = 1.0f;
         string levelSetByClientId = String.Empty;
+        CustomInitStreamMultiplexer<GroupMasterLevelInfo> levels = new CustomInitStreamMultiplexer<GroupMasterLevelInfo>(() => new GroupMasterLevelInfo());
+        AcwTimeSpan fadeIn;
+        AcwTimeSpan fadeOut;
 
         HashSet<int> fixturesTakenOver = new HashSet<int>();
         

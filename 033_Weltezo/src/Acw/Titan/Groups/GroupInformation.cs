@@ -18,7 +18,7 @@ namespace Weltezo.Acw.Titan
             // DataContract deserialization runs no constructors or field initializers.
             // FixtureLocations and MasterInfo can therefore be null after loading, which is why
             // FixtureIds and the Id setter check for null.
-            FixtureLocations = new Dictionary<int, FixtureLocation>();
+            FixtureLocations = new Dictionary<int, AcwFixtureLocation>();
             MasterInfo = new GroupMasterInfo();
             
         }
@@ -61,7 +61,7 @@ namespace Weltezo.Acw.Titan
 
         /// <summary>Get/set the locations of fixtures in this group</summary>
         [DataMember]
-        public Dictionary<int, FixtureLocation> FixtureLocations { get; set; }
+        public Dictionary<int, AcwFixtureLocation> FixtureLocations { get; set; }
 
         /// <summary>
         /// Get/set the width of the group
