@@ -284,11 +284,11 @@ namespace Weltezo.Citp
 
         void StartAcw()
         {
-            // The hub shares this controller's selection manager, and local clients reach it over
-            // the named pipe below.
+            // The hub shares this controller's selection manager, and local clients reach it at
+            // the address in the settings (a named pipe unless the config names another).
             acwCitpHub = new AcwCitpHub(selection);
             acwCitpHub.Start(new[]{
-                new Uri("net.pipe://localhost/Citp/Hub")
+                new Uri(Properties.Settings.Default.CitpHubAddress)
             });
         }
 

@@ -11,6 +11,7 @@ using Weltezo.General.Utilities;
 using Microsoft.Win32;
 using System;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Xml;
 
 namespace Weltezo.Citp
@@ -99,9 +100,17 @@ namespace Weltezo.Citp
 			pipeBinding.MaxReceivedMessageSize = int.MaxValue;
 			pipeBinding.ReaderQuotas = quotas;
 
-			var hubDescription = new AcwClientDescription<ITitanHub, TitanHubClient>(pipeBinding, "Hub");
+			// The engine's address comes from the settings; Mono has no named pipes, so a net.tcp
+			// address gets a TCP binding with the same limits.
+			var address = Properties.Settings.Default.TitanAddress;
+			Binding binding = pipeBinding;
+			if (address.StartsWith(Uri.UriSchemeNetTcp))
+				binding = new NetTcpBinding(SecurityMode.None) { SendTimeout = pipeBinding.SendTimeout, ReceiveTimeout = pipeBinding.ReceiveTimeout,
+					MaxBufferPoolSize = int.MaxValue, MaxReceivedMessageSize = int.MaxValue, ReaderQuotas = quotas };
 
-			acwManager = new AcwSessionManager<ITitanHub, TitanHubClient>("net.pipe://localhost/Titan/", hubDescription,
+			var hubDescription = new AcwClientDescription<ITitanHub, TitanHubClient>(binding, "Hub");
+
+			acwManager = new AcwSessionManager<ITitanHub, TitanHubClient>(address, hubDescription,
 				hub => hub.DeviceInfo != null
 			);
 			// Exceptions from the session manager are logged through the same handler as
@@ -111,36 +120,36 @@ namespace Weltezo.Citp
 			acwManager.Disconnected += acwManager_Disconnected;
 
 			// Register shows
-			acwManager.RegisterClient(new AcwClientDescription<IShow, TitanShow>(pipeBinding, "Show"));
+			acwManager.RegisterClient(new AcwClientDescription<IShow, TitanShow>(binding, "Show"));
 
 			// Register libraries
-			acwManager.RegisterClient(new AcwClientDescription<ICueLibrary, CueLibraryClient>(pipeBinding, "CueLibrary"));
-			acwManager.RegisterClient(new AcwClientDescription<IPaletteLibrary, PaletteLibraryClient>(pipeBinding, "PaletteLibrary"));
+			acwManager.RegisterClient(new AcwClientDescription<ICueLibrary, CueLibraryClient>(binding, "CueLibrary"));
+			acwManager.RegisterClient(new AcwClientDescription<IPaletteLibrary, PaletteLibraryClient>(binding, "PaletteLibrary"));
 
 			// Register fixture library
-			acwManager.RegisterClient(new AcwClientDescription<IFixtures, FixturesClient>(pipeBinding, "Fixtures"));
+			acwManager.RegisterClient(new AcwClientDescription<IFixtures, FixturesClient>(binding, "Fixtures"));
 			// The third type argument is the callback contract that carries this service's
 			// notifications.
-			acwManager.RegisterClient(new AcwClientDescription<IFixtureEvents, FixtureEventsClient, INotifyFixtureEventsEvents>(pipeBinding, "Fixtures/Events"));
+			acwManager.RegisterClient(new AcwClientDescription<IFixtureEvents, FixtureEventsClient, INotifyFixtureEventsEvents>(binding, "Fixtures/Events"));
 
-			acwManager.RegisterClient(new AcwClientDescription<IProgrammer, ProgrammerClient>(pipeBinding, "Programmer"));
-			acwManager.RegisterClient(new AcwClientDescription<IGroups, GroupsClient>(pipeBinding, "Groups"));
+			acwManager.RegisterClient(new AcwClientDescription<IProgrammer, ProgrammerClient>(binding, "Programmer"));
+			acwManager.RegisterClient(new AcwClientDescription<IGroups, GroupsClient>(binding, "Groups"));
 
-			acwManager.RegisterClient(new AcwClientDescription<IActiveFixture, ActiveFixtureClient, IActiveFixtureUpdateEvents>(pipeBinding, "ActiveFixture"));
+			acwManager.RegisterClient(new AcwClientDescription<IActiveFixture, ActiveFixtureClient, IActiveFixtureUpdateEvents>(binding, "ActiveFixture"));
 
-			acwManager.RegisterClient(new AcwClientDescription<IDmx, DmxClient, IDfeStateNotificationEvents>(pipeBinding, "Dmx"));
+			acwManager.RegisterClient(new AcwClientDescription<IDmx, DmxClient, IDfeStateNotificationEvents>(binding, "Dmx"));
 
 			// More icons.
-			acwManager.RegisterClient(new AcwClientDescription<IIcons, IconsClient>(pipeBinding, "Icons"));
+			acwManager.RegisterClient(new AcwClientDescription<IIcons, IconsClient>(binding, "Icons"));
 
 			// Handles
-			acwManager.RegisterClient(new AcwClientDescription<IHandles, HandlesClient, IHandlesNotificationsEvents>(pipeBinding, "Handles"));
+			acwManager.RegisterClient(new AcwClientDescription<IHandles, HandlesClient, IHandlesNotificationsEvents>(binding, "Handles"));
 
-			acwManager.RegisterClient(new AcwClientDescription<IEventLog, EventLogClient, IEventLogNotificationsEvents>(pipeBinding, "EventLog"));
+			acwManager.RegisterClient(new AcwClientDescription<IEventLog, EventLogClient, IEventLogNotificationsEvents>(binding, "EventLog"));
 
 			// Physical information.
-			acwManager.RegisterClient(new AcwClientDescription<IPhysicalInformation, PhysicalInformationClient, IPhysicalInformation>(pipeBinding, "PhysicalInformation"));
-			acwManager.RegisterClient(new AcwClientDescription<IPhysicalInformationEvents, PhysicalInformationEventsClient, INotifyPhysicalInformationEventsEvents>(pipeBinding, "PhysicalInformation/Events"));
+			acwManager.RegisterClient(new AcwClientDescription<IPhysicalInformation, PhysicalInformationClient, IPhysicalInformation>(binding, "PhysicalInformation"));
+			acwManager.RegisterClient(new AcwClientDescription<IPhysicalInformationEvents, PhysicalInformationEventsClient, INotifyPhysicalInformationEventsEvents>(binding, "PhysicalInformation/Events"));
 
 			// The worker is started before the session, so the queue is running before any client
 			// exists that could forward fixture notifications.

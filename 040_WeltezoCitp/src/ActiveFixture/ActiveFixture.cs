@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using Weltezo.Acw.Citp.Fido;
 using Weltezo.Citp.PersonalityMapping;
 using Weltezo.General.ExceptionHandling;
 using System.Diagnostics;

@@ -77,7 +77,7 @@ namespace Weltezo.Citp.ActiveFixture
         /// <returns></returns>
         public List<LayerPersonalityMapping> LookupLayerPersonalities(string mediaServerName, List<Guid> layerPersonalityIds)
         {
-            XmlNode personality = mapping.NameSearch(mediaServerName);
+            XmlNode personality = this.mapping.NameSearch(mediaServerName);
             if (personality == null)
             {
                 throw new ApplicationException(

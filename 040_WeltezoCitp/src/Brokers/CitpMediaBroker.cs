@@ -15,7 +15,6 @@ using Weltezo.Acw.Titan.Clients;
 using Weltezo.Citp.ActiveFixture;
 using Weltezo.Citp.PersonalityMapping;
 using Weltezo.Citp.Titan;
-using Weltezo.Citp.Traffic;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Personality;

@@ -54,7 +54,7 @@ namespace Weltezo.Citp.DmxFilter
         uint shift = 0;
         // Offsets are walked in reverse so the last offset is the least significant byte. For
         // offsets [0,1] and bytes 0x12, 0x34, the value is 0x34 + (0x12 << 8) = 0x1234.
-        foreach (int offset in slot.Control.ChannelOffsets.Reverse())
+        foreach (int offset in slot.Control.ChannelOffsets.AsEnumerable().Reverse())
         {
           int index = offset + slot.FixtureAddress.AbsoluteAddress() - startAddress.AbsoluteAddress();
           // A channel outside this block keeps its byte from the current live level, so a block
@@ -88,7 +88,7 @@ namespace Weltezo.Citp.DmxFilter
         int value = 0;
         uint shift = 0;
         bool dirty = false;
-        foreach (int offset in slot.Control.ChannelOffsets.Reverse())
+        foreach (int offset in slot.Control.ChannelOffsets.AsEnumerable().Reverse())
         {
           DmxAssignment dmx = new DmxAssignment(slot.FixtureAddress.AbsoluteAddress() + offset);
           

@@ -25,5 +25,23 @@ namespace Weltezo.Citp.Properties {
                 return ((string)(this["FixtureDefinitionsFile"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("net.pipe://localhost/Titan/")]
+        public string TitanAddress {
+            get {
+                return ((string)(this["TitanAddress"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("net.pipe://localhost/Citp/Hub")]
+        public string CitpHubAddress {
+            get {
+                return ((string)(this["CitpHubAddress"]));
+            }
+        }
     }
 }
