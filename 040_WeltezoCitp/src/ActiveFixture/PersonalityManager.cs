@@ -182,8 +182,8 @@ namespace Weltezo.Citp.ActiveFixture
                     }
                 }
             }
-            //Stop the code from continuing if a statement from an or operator is found
-            if (result == true)
+            //Stop the code from continuing once the operands of an or/and test have decided it (an or with no true operand is false)
+            if (result == true || splitString[0] != "==")
                 return result;
             // Here the test is a single comparison. For "l1 + l2 == 13", splitting on "==" and
             // rejoining gives tokens l1, +, l2, 13; for "l2 == 5" it gives l2, 5, so layerA

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using Weltezo.Acw;
+using Weltezo.Acw.Citp.Clients;
+using Weltezo.Citp;
+using Weltezo.Citp.ActiveFixture;
+using Weltezo.Citp.PersonalityMapping;
+using Weltezo.Citp.Titan;
+using Xunit;
+
+namespace Weltezo.Tests
+{
+    public class CitpTests
+    {
+        class HubSubscriber : ICitpHubEvents
+        {
+            public List<int> Selection;
+            public void NewSelection(List<int> fixtureIds) => Selection = fixtureIds;
+        }
+
+        [Fact]
+        public void SelectionsPassBetweenConsoleAndVisualiserThroughHub()
+        {
+            var selection = new SelectionManager();
+            var hub = new AcwCitpHub(selection);
+            var console = new HubSubscriber();
+            hub.AddSubscriber(console);
+            int toVisualiser = 0;
+            selection.CitpUpdateRequired += (s, e) => toVisualiser++;
+
+            // the console's selection (through the hub) is sent on to the visualiser
+            hub.UpdateSelection(new List<int> { 3, 4 });
+            Assert.Equal(new[] { 3, 4 }, selection.ConsoleSelection);
+            Assert.Equal(1, toVisualiser);
+
+            // the visualiser's selection reaches the console's subscribers; the same ids again do not
+            selection.UpdateCitpSelection(new List<int> { 5 });
+            Assert.Equal(new[] { 5 }, console.Selection);
+            console.Selection = null;
+            selection.UpdateConsoleSelection(new List<int> { 5 });
+            Assert.Equal(1, toVisualiser);
+        }
+
+        const string LibraryKey = @"HKEY_LOCAL_MACHINE\Software\Weltezo\Titan\Libraries";
+
+        /// <summary>
+        /// A personality library folder (as the console's registry names it) with one media server
+        /// personality and the CITP mapping file; restores the registry afterwards.
+        /// </summary>
+        static void WithMapping(Action<PersonalityManager> test)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "citp-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "server.xml"),
+                @"<Fixture><Mode Name=""Full"" Channels=""20"" /><Mode Name=""Lite"" Channels=""10"" /></Fixture>");
+            var mapping = Path.Combine(folder, "mapping.xml");
+            File.WriteAllText(mapping, @"<FixtureDefinitions>
+  <Fixture nameSearch=""^Server"">
+    <Personality>
+      <Layer id=""11111111-1111-1111-1111-111111111111"" name=""A"" mode=""Full"" fileName=""server.xml"" />
+      <Layer id=""22222222-2222-2222-2222-222222222222"" name=""B"" mode=""Lite"" fileName=""server.xml"" number=""2"" />
+    </Personality>
+    <Patch test=""l1 + l2 == 13""><Layer name=""Sum"" mode=""Full"" fileName=""server.xml"" /></Patch>
+    <Patch test=""l2 == 5 || l1 == 7""><Layer name=""Either"" mode=""Lite"" fileName=""server.xml"" /></Patch>
+    <Patch test=""l1 == 99"" default=""true""><Layer name=""Default"" mode=""Full"" fileName=""server.xml"" /></Patch>
+  </Fixture>
+</FixtureDefinitions>");
+            var before = Registry.GetValue(LibraryKey, "FixtureLibraryPath", null);
+            Registry.SetValue(LibraryKey, "FixtureLibraryPath", folder);
+            try
+            {
+                test(new PersonalityManager { Mapping = new FixtureDefinitionsLoader(mapping) });
+            }
+            finally
+            {
+                if (before != null)
+                    Registry.SetValue(LibraryKey, "FixtureLibraryPath", before);
+                else
+                    Registry.LocalMachine.OpenSubKey(@"Software\Weltezo\Titan\Libraries", true).DeleteValue("FixtureLibraryPath");
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void MediaServerLayersMapByPersonalityIdsInTheServersOrder()
+        {
+            WithMapping(manager =>
+            {
+                var layers = manager.LookupLayerPersonalities("Server 4",
+                    new List<Guid> { new Guid("22222222-2222-2222-2222-222222222222"), Guid.NewGuid(), new Guid("11111111-1111-1111-1111-111111111111") });
+
+                Assert.Equal(new[] { "B", "A" }, layers.Select(l => l.LayerName));
+                Assert.Equal(new[] { 0, 1 }, layers.Select(l => l.LayerIndex));
+                Assert.Equal(new[] { 10, 20 }, layers.Select(l => l.ChannelCount));
+                Assert.Throws<ApplicationException>(() => manager.LookupLayerPersonalities("Other", new List<Guid>()));
+            });
+        }
+
+        [Fact]
+        public void MediaServerPatchPicksTheFirstMatchingTestOrTheDefault()
+        {
+            WithMapping(manager =>
+            {
+                string Patch(params int[] addresses) =>
+                    manager.LookupLayerPatch("Server 4", addresses.Select(a => new DmxAssignment(0, a)).ToList()).Single().LayerName;
+
+                Assert.Equal("Sum", Patch(6, 7));
+                Assert.Equal("Either", Patch(1, 5));
+                Assert.Equal("Either", Patch(7, 1));
+                Assert.Equal("Default", Patch(2, 3));
+            });
+        }
+    }
+}
