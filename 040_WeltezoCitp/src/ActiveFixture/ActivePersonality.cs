@@ -279,7 +279,7 @@ namespace Weltezo.Citp.ActiveFixture
             rawDMX.Id = rawDMXVal;
             rawDMX.Name = "Raw DMX";
             DisplayFormat displayFormat = new DisplayFormat();
-            displayFormat.DecimalPlaces = DecimalPlaces.NoDecimalPlaces;
+            displayFormat.DecimalPlaces = DecimalPlaces.None;
             displayFormat.Type = DisplayTextFormat.FormatCH;
             rawDMX.RangeEnd = 255f;
             rawDMX.RangeStart = 0f;
