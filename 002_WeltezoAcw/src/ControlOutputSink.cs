@@ -11,6 +11,10 @@ namespace Weltezo.Acw
         Media,
         FindFixture,
         Unreachable,
-        Winamp
+        Winamp,
+        /// <summary>
+        /// No other sink: the control goes out as plain DMX.
+        /// </summary>
+        Off = Dmx
     }
 }

@@ -52,7 +52,7 @@ namespace Weltezo.Citp
 				if (acw.EventLog != null)
 					acw.EventLog.AddLogEntry(
 						new AcwEventLogEntry(
-							AcwEventLogCategory.CitpStateChanged,
+							AcwEventLogCategory.CITP,
 							summary,
 							message,
 							type,

@@ -226,9 +226,9 @@ namespace Weltezo.Citp
 
 		AcwClientId clientId = AcwClientId.Empty;
 
-		public ITitanHub Hub
+		public TitanHubClient Hub
 		{
-			get { return (ITitanHub)acwManager.HubClient; }
+			get { return (TitanHubClient)acwManager.HubClient; }
 		}
 
 		#region Show Library & Connection
@@ -237,7 +237,7 @@ namespace Weltezo.Citp
 		/// connected. The first delegate registers this client's section as a visualiser, the
 		/// second removes it, and both raise ShowConnectionChanged.
 		/// </summary>
-		public IShow Show
+		public TitanShow Show
 		{
 			get
 			{
@@ -317,8 +317,8 @@ namespace Weltezo.Citp
 						{
 							// Both subscriptions use the same id, so the single UnSubscribeAll
 							// below removes both.
-							client.Subscribe(FixtureEvents.FixtureListChanged, new AcwAllowAllEventFilter(), ClientId.ClientId);
-							client.Subscribe(FixtureEvents.EditorStateChanged, new AcwAllowAllEventFilter(), ClientId.ClientId);
+							client.Subscribe(FixtureEvents.FixtureChanged, new AcwAllowAllEventFilter(), ClientId.ClientId, false);
+							client.Subscribe(FixtureEvents.EditorStateChanged, new AcwAllowAllEventFilter(), ClientId.ClientId, false);
 						},
 						client =>
 						{
@@ -493,9 +493,9 @@ namespace Weltezo.Citp
 					physicalInformationEvents = acwManager.GetClient<PhysicalInformationEventsClient, IPhysicalInformationEvents>(
 						client =>
 						{
-							client.Subscribe(PhysicalInformationEvents.PhysicalCreated, new AcwAllowAllEventFilter(), ClientId.ClientId);
-							client.Subscribe(PhysicalInformationEvents.PhysicalDeleted, new AcwAllowAllEventFilter(), ClientId.ClientId);
-							client.Subscribe(PhysicalInformationEvents.PhysicalUpdated, new AcwAllowAllEventFilter(), ClientId.ClientId);
+							client.Subscribe(PhysicalInformationEvents.Created, new AcwAllowAllEventFilter(), ClientId.ClientId, false);
+							client.Subscribe(PhysicalInformationEvents.Deleted, new AcwAllowAllEventFilter(), ClientId.ClientId, false);
+							client.Subscribe(PhysicalInformationEvents.Updated, new AcwAllowAllEventFilter(), ClientId.ClientId, false);
 						},
 						client =>
 						{

@@ -143,9 +143,14 @@ namespace Acn.Rdm
     /// <summary>
     /// An RDM unique id: the 16 bit ESTA manufacturer id and a 32 bit device id, written "MMMM:DDDDDDDD" in hex.
     /// </summary>
-    public class UId : IEquatable<UId>
+    public class UId : IEquatable<UId>, IComparable<UId>
     {
         public static readonly UId Empty = new UId(0, 0);
+
+        /// <summary>The empty id.</summary>
+        public UId() { }
+
+        public UId(UId source) : this(source.ManufacturerId, source.DeviceId) { }
 
         static readonly Random random = new Random();
 
@@ -174,6 +179,12 @@ namespace Acn.Rdm
             if (parts.Length != 2)
                 throw new FormatException(string.Format("'{0}' is not an RDM id of the form MMMM:DDDDDDDD.", value));
             return new UId(ushort.Parse(parts[0], NumberStyles.HexNumber), uint.Parse(parts[1], NumberStyles.HexNumber));
+        }
+
+        /// <summary>Orders by manufacturer, then device.</summary>
+        public int CompareTo(UId other)
+        {
+            return ManufacturerId != other.ManufacturerId ? ManufacturerId.CompareTo(other.ManufacturerId) : DeviceId.CompareTo(other.DeviceId);
         }
 
         public bool Equals(UId other)

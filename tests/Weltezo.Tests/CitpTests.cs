@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Citp.Packets.PInf;
+using Citp.Sockets;
 using Microsoft.Win32;
 using Weltezo.Acw;
 using Weltezo.Acw.Citp.Clients;
@@ -15,6 +19,27 @@ namespace Weltezo.Tests
 {
     public class CitpTests
     {
+        [Fact]
+        public void ServiceAnnouncesTheConsoleToACitpPeerOnThisMachine()
+        {
+            var seen = new TaskCompletionSource<CitpPInfPeerLocation>();
+            using (var peer = new CitpMulticastSocket())
+            using (var controller = new CitpController())
+            {
+                peer.NewPacket += (s, e) =>
+                {
+                    if (e.Packet is CitpPInfPeerLocation location && location.Type == "LightingConsole")
+                        seen.TrySetResult(location);
+                };
+                peer.Open(IPAddress.Loopback);
+                controller.Start();
+
+                Assert.True(seen.Task.Wait(10000));
+                Assert.Equal("Weltezo Titan", seen.Task.Result.Name);
+                Assert.Equal(0, seen.Task.Result.ListeningTCPPort);
+            }
+        }
+
         class HubSubscriber : ICitpHubEvents
         {
             public List<int> Selection;

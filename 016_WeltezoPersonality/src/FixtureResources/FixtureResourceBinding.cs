@@ -80,6 +80,21 @@ namespace Weltezo.Personality.FixtureResources
             }
         }
 
+        /// <summary>
+        /// Binds to the item with this id, adding an empty one to the library when it lacks it;
+        /// its data comes later from the source the url names.
+        /// </summary>
+        public void CreateFromUrl(string id, Uri url)
+        {
+            if (library != null && library.GetResource(id) == null)
+            {
+                T item = (T)Activator.CreateInstance(typeof(T));
+                item.Id = id;
+                library.Add(item);
+            }
+            ResourceId = id;
+        }
+
         public bool IsEmpty()
         {
             return string.IsNullOrEmpty(resourceId);

@@ -284,7 +284,7 @@ namespace Weltezo.Citp.ActiveFixture
             }
         }
 
-        public void AddSwatch(Acn.Rdm.UId device, Uri swatchID, string filename)
+        public void AddSwatch(global::Acn.Rdm.UId device, Uri swatchID, string filename)
         {
            // A later call with the same Uri replaces the stored file name.
            Swatches[swatchID] = filename;
@@ -294,7 +294,7 @@ namespace Weltezo.Citp.ActiveFixture
 
 
         // Adds a byte[] for a swatch
-        public void AddSwatch(Acn.Rdm.UId device, Uri swatchId, byte[] thumbnailBuffer)
+        public void AddSwatch(global::Acn.Rdm.UId device, Uri swatchId, byte[] thumbnailBuffer)
         {
             if (thumbnailBuffer != null)
             {
@@ -390,7 +390,7 @@ namespace Weltezo.Citp.ActiveFixture
         /// <param name="device"></param>
         /// <param name="swatchID"></param>
         /// <param name="thumbnail"></param>
-        public void AddSwatch(Acn.Rdm.UId device, Uri swatchID, Bitmap thumbnail)
+        public void AddSwatch(global::Acn.Rdm.UId device, Uri swatchID, Bitmap thumbnail)
         {
             
             if (thumbnail != null)
@@ -410,7 +410,7 @@ namespace Weltezo.Citp.ActiveFixture
             }
         }
 
-        public string GetSwatch(Acn.Rdm.UId Device, Uri swatchID)
+        public string GetSwatch(global::Acn.Rdm.UId Device, Uri swatchID)
         {
             string filename;
             // A null Uri returns null here instead of reaching the dictionary, which would throw
@@ -462,7 +462,7 @@ namespace Weltezo.Citp.ActiveFixture
         }
 
         // Clears ALL of the fixtures Out
-        public int RemoveAll(Acn.Rdm.UId DeviceID)
+        public int RemoveAll(global::Acn.Rdm.UId DeviceID)
         {
             // Every fixture is removed, not only those of the given device.
             Fixtures.Clear();

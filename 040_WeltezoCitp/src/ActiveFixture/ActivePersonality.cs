@@ -130,7 +130,7 @@ namespace Weltezo.Citp.ActiveFixture
 
         public void LoadXmlString(string xmlPersonality)
         {
-            PersonalityData = Fixture.ParseXml(xmlPersonality, ParseFlags.Build, null);
+            PersonalityData = Fixture.ParseXml(xmlPersonality, ParseFlags.Empty, null);
         }
 
         HashSet<string> updatesAdded = new HashSet<string>();
@@ -280,7 +280,7 @@ namespace Weltezo.Citp.ActiveFixture
             rawDMX.Name = "Raw DMX";
             DisplayFormat displayFormat = new DisplayFormat();
             displayFormat.DecimalPlaces = DecimalPlaces.None;
-            displayFormat.Type = DisplayTextFormat.FormatCH;
+            displayFormat.Type = DisplayTextFormat.Value;
             rawDMX.RangeEnd = 255f;
             rawDMX.RangeStart = 0f;
             rawDMX.Display = displayFormat;

@@ -32,7 +32,7 @@ namespace Weltezo.Citp.ActiveFixture
 		}
 	
 		public FixtureId(string id) :
-			base(Acn.Rdm.UId.Parse(id))
+			base(global::Acn.Rdm.UId.Parse(id))
 		{
 			var x = id.Split(':');
 			if (x.Length < 3)

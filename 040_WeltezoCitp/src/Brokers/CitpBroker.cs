@@ -17,7 +17,7 @@ namespace Weltezo.Citp.Brokers
     using global::Citp.Packets;
     using global::Citp.Packets.PInf;
     using global::Citp.Sockets;
-    using Acn.Rdm;
+    using global::Acn.Rdm;
 
     /// <summary>
     /// Base class for one CITP peer connection. It turns console session events into Synchronize

@@ -714,7 +714,7 @@ namespace Weltezo.Citp.Brokers
 
                     var swatch = new ActiveFixtureSwatch
                     {
-                        Type = GraphicFormats.PNG,
+                        Type = GraphicFormats.PngImage,
                         Id = new ActiveFixtureSwatchId
                         {
                             DeviceId = DeviceId.ToString(),

@@ -150,7 +150,7 @@ namespace Weltezo.Citp.Brokers
             mask = AcwRecordMask.Simple;
             force = AcwRecordMask.None;
             alias = AcwRecordMask.None;
-            recordMode = AcwRecordMode.Fixture;
+            recordMode = AcwRecordMode.RecordCueModeFixture;
 
             RecordCueOption[] options;
 
@@ -182,8 +182,8 @@ namespace Weltezo.Citp.Brokers
                 if (value.Contains("Position"))
                 {
                     group = "Positions";
-                    mask = AcwRecordMask.Positioning;
-                    force = AcwRecordMask.Positioning;
+                    mask = AcwRecordMask.Position;
+                    force = AcwRecordMask.Position;
                 }
                 else if (value.Contains("Gobo"))
                 {
@@ -215,11 +215,11 @@ namespace Weltezo.Citp.Brokers
                 string value = options[0].Value;
                 if (value.Contains("Fixture"))
                 {
-                    recordMode = AcwRecordMode.Fixture;
+                    recordMode = AcwRecordMode.RecordCueModeFixture;
                 }
                 else if (value.Contains("Stage"))
                 {
-                    recordMode = AcwRecordMode.Stage;
+                    recordMode = AcwRecordMode.RecordCueModeStage;
                 }
                 else if (value.Contains("Channel"))
                 {
@@ -228,7 +228,7 @@ namespace Weltezo.Citp.Brokers
                 }
                 else
                 {
-                    recordMode = AcwRecordMode.Fixture;
+                    recordMode = AcwRecordMode.RecordCueModeFixture;
                 }
             }
         }
@@ -310,7 +310,7 @@ namespace Weltezo.Citp.Brokers
                 // other change type reaches the property switch only if it is Updated.
                 switch (data.ChangeType)
                 {
-                    case AcwFixtureChangeType.Added:
+                    case AcwFixtureChangeType.Patched:
                         {
                             theFixture = Acw.Fixtures.GetFixture(data.FixtureId);
                             if (theFixture == null)
@@ -345,7 +345,7 @@ namespace Weltezo.Citp.Brokers
                         deletedFixtures.Add(data.FixtureId);
                         continue;
 
-                    case AcwFixtureChangeType.PersonalityOrModeChanged:
+                    case AcwFixtureChangeType.Exchanged:
                         {
                             theFixture = Acw.Fixtures.GetFixture(data.FixtureId);
                             if (theFixture == null)
@@ -358,7 +358,7 @@ namespace Weltezo.Citp.Brokers
                         }
                 }
 
-                if (data.ChangeType != AcwFixtureChangeType.Updated)
+                if (data.ChangeType != AcwFixtureChangeType.Property)
                 {
                     continue;
                 }
@@ -814,7 +814,7 @@ namespace Weltezo.Citp.Brokers
 
                     foreach (var node in Acw.Dmx.DfeNodes)
                     {
-                        var dmxNodes = Acw.Dmx.GetDmxNodes(node.Id, type: AcwDmxNodeFilter.Outputs);
+                        var dmxNodes = Acw.Dmx.GetDmxNodes(node.Id, filter: AcwDmxNodeFilter.Outputs);
                         if (dmxNodes != null)
                         {
                             foreach (var port in dmxNodes)
@@ -823,9 +823,9 @@ namespace Weltezo.Citp.Brokers
 
                                 switch (port.Type)
                                 {
-                                    case DmxNodeTypes.ArtNetOutput:
+                                    case DmxNodeTypes.ArtNet:
                                         {
-                                            var nodeUniverse = port.Properties.FirstOrDefault(item => item.Name == "Universe");
+                                            var nodeUniverse = port.Properties.FirstOrDefault(item => item.PropertyId == DmxNodeProperties.Universe);
                                             // Universe is split into quotient and remainder by 16.
                                             // For example, Universe 37 gives "ArtNet/2/5/1".
                                             connectionString = $"ArtNet/{(int)nodeUniverse.Value / 16}/{(int)nodeUniverse.Value % 16}/1";
@@ -834,7 +834,7 @@ namespace Weltezo.Citp.Brokers
 
                                     case DmxNodeTypes.SacnOutput:
                                         {
-                                            var nodeUniverse = port.Properties.FirstOrDefault(item => item.Name == "Universe");
+                                            var nodeUniverse = port.Properties.FirstOrDefault(item => item.PropertyId == DmxNodeProperties.Universe);
                                             // Universe 37 gives "BSRE1.31/37/1".
                                             connectionString = $"BSRE1.31/{(int)nodeUniverse.Value}/1";
                                         }
@@ -1249,7 +1249,7 @@ namespace Weltezo.Citp.Brokers
 
             // A fixture counts as new when it has no console id or the console does not know its
             // id. The others already exist and only get their position stored below.
-            var newFixtures = fixtures.Where(item => item.FixtureId == 0 || Acw.Fixtures.DoesFixtureExist((int)item.FixtureId) == FixtureExists.No);
+            var newFixtures = fixtures.Where(item => item.FixtureId == 0 || Acw.Fixtures.DoesFixtureExist((int)item.FixtureId) == FixtureExists.False);
             // ToList fixes this set before anything is patched, so fixtures patched in this call
             // are never treated as existing ones.
             var updateFixtures = fixtures.Except(newFixtures).ToList();
@@ -1395,7 +1395,7 @@ namespace Weltezo.Citp.Brokers
 
                 if (fixtureId > 0)
                 {
-                    if (Acw.Fixtures.DoesFixtureExist(fixtureId) != FixtureExists.Yes)
+                    if (Acw.Fixtures.DoesFixtureExist(fixtureId) != FixtureExists.True)
                     {
                         removeIds.Add(fixtureId);
                     }

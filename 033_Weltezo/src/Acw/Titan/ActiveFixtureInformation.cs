@@ -39,6 +39,18 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public Guid CaptureId { get; set; }
 
+        [DataMember]
+        public string ModeName { get; set; }
+
+        [DataMember]
+        public bool HasPersonality { get; set; }
+
+        /// <summary>
+        /// Where the device has the fixture; null when it gives no position.
+        /// </summary>
+        [DataMember]
+        public PhysicalFixtureInformation Location { get; set; }
+
         public ExtensionDataObject ExtensionData { get; set; }
     }
 }

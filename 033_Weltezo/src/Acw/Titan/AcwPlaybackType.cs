@@ -12,6 +12,7 @@ namespace Weltezo.Acw.Titan
         Memory,
         Macro,
         Programmer,
-        PlaybackTypeCue
+        PlaybackTypeCue,
+        None
     }
 }

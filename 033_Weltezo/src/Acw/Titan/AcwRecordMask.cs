@@ -24,7 +24,14 @@ namespace Weltezo.Acw.Titan
         FX = 128,
         Time = 256,
         AllAttributes = Intensity | Position | Colour | Gobo | Beam | Effect | Special | FX,
-        All = AllAttributes | Time
+        All = AllAttributes | Time,
+        /// <summary>
+        /// The CITP recorder's names: a plain record takes every attribute, gobo split and
+        /// rotation are gobo attributes.
+        /// </summary>
+        Simple = AllAttributes,
+        Split = Gobo,
+        Rotate = Gobo
     }
 
     /// <summary>

@@ -9,6 +9,10 @@ namespace Weltezo.Acw.Titan
 		RecordCueModeFixture = 2,
 		RecordCueModeStage = 3,
 		RecordCueModeMask = 4,
-		RecordCueModeProgrammerToProgrammer = 5
+		RecordCueModeProgrammerToProgrammer = 5,
+		/// <summary>
+		/// Records channel (dimmer) levels.
+		/// </summary>
+		Dimmer = 6
 	}
 }

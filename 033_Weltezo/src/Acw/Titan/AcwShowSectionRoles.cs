@@ -5,6 +5,6 @@ namespace Weltezo.Acw.Titan
 	/// </summary>
 	public enum AcwShowSectionRoles
 	{
-		Master, Backup, Slave, MultiMaster
+		Master, Backup, Slave, MultiMaster, Visualiser
 	}
 }

@@ -13,6 +13,14 @@ namespace Weltezo.Acw.Titan
         {
         }
 
+        /// <summary>
+        /// A raw DMX value (all the control's bytes, most significant first).
+        /// </summary>
+        public ControlValue(int dmxValue)
+        {
+            DmxValue = dmxValue;
+        }
+
         public ControlValue(int functionId, AcwRangeValue rangeValue)
         {
             FunctionId = functionId;
@@ -30,5 +38,8 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public ControlValueSource Source { get; set; }
+
+        [DataMember]
+        public int DmxValue { get; set; }
     }
 }

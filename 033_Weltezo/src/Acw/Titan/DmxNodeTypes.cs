@@ -7,6 +7,7 @@ namespace Weltezo.Acw.Titan
     {
         None,
         ExpertDmx,
-        ArtNet
+        ArtNet,
+        SacnOutput
     }
 }

@@ -158,5 +158,15 @@ namespace Weltezo.Acw.Titan
             get;
             set;
         }
+
+        /// <summary>
+        /// The id of the active fixture (of a visualiser or media server) this fixture stands for.
+        /// </summary>
+        [DataMember]
+        public string ActiveFixtureId
+        {
+            get;
+            set;
+        }
 	} // public class FixtureInformation : AcwTitanEntityInformation
 } // namespace Weltezo.Acw.Titan

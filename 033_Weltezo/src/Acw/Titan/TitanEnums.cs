@@ -236,7 +236,11 @@ namespace Weltezo.Acw.Titan {
         /// Connected is 1 and All is 2.
         /// </summary>
         Connected,
-        All
+        All,
+        /// <summary>
+        /// The output ports only.
+        /// </summary>
+        Outputs
     }
     /// <summary>
     /// Commands that can be appled to the TitanOne display engine via the Api command buffer

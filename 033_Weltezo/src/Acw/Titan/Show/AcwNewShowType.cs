@@ -10,6 +10,7 @@ namespace Weltezo.Acw.Titan.Show
         ShutdownNewShow,
         LoadShowNewShow,
         WipeAllNewShow,
-        CheckNewShow
+        CheckNewShow,
+        MergeNewShow
     }
 }
