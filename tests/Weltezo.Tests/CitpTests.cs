@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
+using Citp.Packets.Msex;
 using Citp.Packets.PInf;
 using Citp.Sockets;
 using Microsoft.Win32;
@@ -11,6 +13,7 @@ using Weltezo.Acw;
 using Weltezo.Acw.Citp.Clients;
 using Weltezo.Citp;
 using Weltezo.Citp.ActiveFixture;
+using Weltezo.Citp.Brokers;
 using Weltezo.Citp.PersonalityMapping;
 using Weltezo.Citp.Titan;
 using Xunit;
@@ -79,8 +82,11 @@ namespace Weltezo.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), "citp-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "server.xml"),
-                @"<Fixture><Mode Name=""Full"" Channels=""20"" /><Mode Name=""Lite"" Channels=""10"" /></Fixture>");
+            File.WriteAllText(Path.Combine(folder, "server.xml"), @"<Fixture Name=""Server"" ShortName=""Srv"" Company=""Media"">
+  <Control><Attribute ID=""Clip"" Name=""Clip"" Group=""S""><Function ID=""1"" Name=""None"" Display=""'None'"" Dmx=""0~255"" /></Attribute></Control>
+  <Mode Name=""Full"" Channels=""20""><Include><Attribute ID=""Clip"" ChannelOffset=""1"" Wheel=""1"" /></Include></Mode>
+  <Mode Name=""Lite"" Channels=""10""><Include><Attribute ID=""Clip"" ChannelOffset=""1"" Wheel=""1"" /></Include></Mode>
+</Fixture>");
             var mapping = Path.Combine(folder, "mapping.xml");
             File.WriteAllText(mapping, @"<FixtureDefinitions>
   <Fixture nameSearch=""^Server"">
@@ -121,6 +127,51 @@ namespace Weltezo.Tests
                 Assert.Equal(new[] { 0, 1 }, layers.Select(l => l.LayerIndex));
                 Assert.Equal(new[] { 10, 20 }, layers.Select(l => l.ChannelCount));
                 Assert.Throws<ApplicationException>(() => manager.LookupLayerPersonalities("Other", new List<Guid>()));
+            });
+        }
+
+        [Fact]
+        public void MediaServerLayersBecomeActiveFixturesAndTheBrokerAnswersInTheSharedMsexVersion()
+        {
+            WithMapping(manager =>
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var tcp = new TcpClient();
+                tcp.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                var server = new CitpClient(listener.AcceptTcpClient());
+                listener.Stop();
+                var request = new TaskCompletionSource<CitpMsexGetElementLibraryInformation>();
+                server.NewPacket += (s, e) => { if (e.Packet is CitpMsexGetElementLibraryInformation r) request.TrySetResult(r); };
+                server.Start();
+                var session = new TitanSessionManager();
+                session.Start();
+                // as the controller registers a server that announced itself
+                var broker = new CitpMediaBroker(tcp, session, null, manager) { Endpoint = new IPEndPoint(IPAddress.Loopback, 4809) };
+                broker.ProcessPeerInformation(new CitpPInfPeerLocation { Name = "Server 4", Type = "MediaServer", ListeningTCPPort = 1 });
+                try
+                {
+                    var information = new CitpMsexServerInformation { MsexVersion = CitpMsexVersions.Msex12Version, ProductName = "Server 4" };
+                    information.SupportedMsexVersions.AddRange(new[] { CitpMsexVersions.Msex11Version, new Version(1, 9) });
+                    foreach (var source in new[] { "BSRE1.31/2/11/PersonalityID={11111111-1111-1111-1111-111111111111}",
+                                                   "BSRE1.31/2/11/PersonalityID={22222222-2222-2222-2222-222222222222}" })
+                        information.DmxLayers.Add(DmxLayer.Parse(source));
+                    broker.ProcessPacket(information);
+
+                    Assert.True(request.Task.Wait(10000));
+                    Assert.Equal(CitpMsexVersions.Msex11Version, request.Task.Result.MsexVersion);
+                    // channel 11 is address 10; the second layer on the same address is parked
+                    Assert.Equal(2, broker.Fixtures.Count());
+                    var first = new FixtureId(broker.DeviceId, 0);
+                    Assert.Equal(new[] { 2, 10, 20 }, new[] { broker.Fixtures.GetDmxUniverse(first), broker.Fixtures.GetDMXAddress(first), broker.Fixtures.GetDMXChannelCount(first) });
+                    Assert.True(new DmxAssignment(0, broker.Fixtures.GetDMXAddress(new FixtureId(broker.DeviceId, 1))).IsParked());
+                }
+                finally
+                {
+                    broker.Dispose();
+                    server.Dispose();
+                    session.Dispose();
+                }
             });
         }
 
