@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Citp.Packets;
+using Citp.Packets.CaEx;
 using Citp.Packets.Msex;
 using Citp.Packets.PInf;
+using Citp.Packets.SDmx;
 using Citp.Sockets;
 using Microsoft.Win32;
 using Weltezo.Acw;
@@ -14,6 +18,7 @@ using Weltezo.Acw.Citp.Clients;
 using Weltezo.Citp;
 using Weltezo.Citp.ActiveFixture;
 using Weltezo.Citp.Brokers;
+using Weltezo.Citp.DmxFilter;
 using Weltezo.Citp.PersonalityMapping;
 using Weltezo.Citp.Titan;
 using Xunit;
@@ -45,31 +50,66 @@ namespace Weltezo.Tests
 
         class HubSubscriber : ICitpHubEvents
         {
-            public List<int> Selection;
-            public void NewSelection(List<int> fixtureIds) => Selection = fixtureIds;
+            public readonly BlockingCollection<List<int>> Selections = new BlockingCollection<List<int>>();
+            public void NewSelection(List<int> fixtureIds) => Selections.Add(fixtureIds);
+        }
+
+        /// <summary>The console's end of a TCP connection (as the controller opens it) and the peer's end, started.</summary>
+        static TcpClient Connect(out CitpClient peer, BlockingCollection<CitpPacket> received)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var console = new TcpClient();
+            console.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+            peer = new CitpClient(listener.AcceptTcpClient());
+            listener.Stop();
+            peer.NewPacket += (s, e) => received.Add(e.Packet);
+            peer.Start();
+            return console;
+        }
+
+        static T Next<T>(BlockingCollection<CitpPacket> received) where T : CitpPacket
+        {
+            while (received.TryTake(out var packet, 10000))
+                if (packet is T wanted)
+                    return wanted;
+            throw new TimeoutException(typeof(T).Name);
         }
 
         [Fact]
-        public void SelectionsPassBetweenConsoleAndVisualiserThroughHub()
+        public void VisualiserIsToldWhatTheConsoleOffersAndSelectionsPassBothWaysThroughTheHub()
         {
+            var received = new BlockingCollection<CitpPacket>();
+            var tcp = Connect(out var visualiser, received);
             var selection = new SelectionManager();
             var hub = new AcwCitpHub(selection);
             var console = new HubSubscriber();
             hub.AddSubscriber(console);
-            int toVisualiser = 0;
-            selection.CitpUpdateRequired += (s, e) => toVisualiser++;
+            var session = new TitanSessionManager();
+            session.Start();
+            var broker = new CitpVisualiserBroker(tcp, session, null, new TitanDmxFilter(session), new PersonalityManager(), selection);
+            try
+            {
+                broker.Start();
+                Assert.Contains(DmxCapabilities.External_Universe_Source, Next<SDmxCapabilities>(received).Capabilities);
+                Assert.Equal(new[] { "Type", "Mode" }, Next<CaExSetCueRecordingCapabilities>(received).Options.Select(o => o.Name));
+                Next<CaExEnterShow>(received);
+                Next<CaExFixtureListRequest>(received);
 
-            // the console's selection (through the hub) is sent on to the visualiser
-            hub.UpdateSelection(new List<int> { 3, 4 });
-            Assert.Equal(new[] { 3, 4 }, selection.ConsoleSelection);
-            Assert.Equal(1, toVisualiser);
+                visualiser.BeginSend(new CaExFixtureSelection { FixtureIds = new List<uint> { 5, 6 } });
+                Assert.True(console.Selections.TryTake(out var fromVisualiser, 10000));
+                Assert.Equal(new[] { 5, 6 }, fromVisualiser);
 
-            // the visualiser's selection reaches the console's subscribers; the same ids again do not
-            selection.UpdateCitpSelection(new List<int> { 5 });
-            Assert.Equal(new[] { 5 }, console.Selection);
-            console.Selection = null;
-            selection.UpdateConsoleSelection(new List<int> { 5 });
-            Assert.Equal(1, toVisualiser);
+                // the console's selection goes to the visualiser without the ids below 1
+                hub.UpdateSelection(new List<int> { 0, 3 });
+                Assert.Equal(new uint[] { 3 }, Next<CaExFixtureSelection>(received).FixtureIds);
+            }
+            finally
+            {
+                broker.Dispose();
+                visualiser.Dispose();
+                session.Dispose();
+            }
         }
 
         const string LibraryKey = @"HKEY_LOCAL_MACHINE\Software\Weltezo\Titan\Libraries";
@@ -135,15 +175,8 @@ namespace Weltezo.Tests
         {
             WithMapping(manager =>
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                var tcp = new TcpClient();
-                tcp.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-                var server = new CitpClient(listener.AcceptTcpClient());
-                listener.Stop();
-                var request = new TaskCompletionSource<CitpMsexGetElementLibraryInformation>();
-                server.NewPacket += (s, e) => { if (e.Packet is CitpMsexGetElementLibraryInformation r) request.TrySetResult(r); };
-                server.Start();
+                var received = new BlockingCollection<CitpPacket>();
+                var tcp = Connect(out var server, received);
                 var session = new TitanSessionManager();
                 session.Start();
                 // as the controller registers a server that announced itself
@@ -158,8 +191,7 @@ namespace Weltezo.Tests
                         information.DmxLayers.Add(DmxLayer.Parse(source));
                     broker.ProcessPacket(information);
 
-                    Assert.True(request.Task.Wait(10000));
-                    Assert.Equal(CitpMsexVersions.Msex11Version, request.Task.Result.MsexVersion);
+                    Assert.Equal(CitpMsexVersions.Msex11Version, Next<CitpMsexGetElementLibraryInformation>(received).MsexVersion);
                     // channel 11 is address 10; the second layer on the same address is parked
                     Assert.Equal(2, broker.Fixtures.Count());
                     var first = new FixtureId(broker.DeviceId, 0);
