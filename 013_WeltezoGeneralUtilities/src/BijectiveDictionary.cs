@@ -32,6 +32,16 @@ namespace Weltezo.General.Utilities
             return byKey.TryGetValue(key, out value);
         }
 
+        public bool TryGetValue(TKey key, out TValue value)
+        {
+            return byKey.TryGetValue(key, out value);
+        }
+
+        public bool ContainsValue(TValue value)
+        {
+            return byValue.ContainsKey(value);
+        }
+
         public TKey GetByValue(TValue value)
         {
             return byValue[value];

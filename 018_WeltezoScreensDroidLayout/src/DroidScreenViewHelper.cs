@@ -188,7 +188,7 @@ namespace Weltezo.Screens.Droid.Layout
 		{
 			// The panel orientation is the opposite of the layout orientation. A horizontal layout
 			// stacks its rows vertically, and a vertical one lines up its columns horizontally.
-			panel.Orientation = orientation == PanelOrientation.Horizontal ? Android.Widget.Orientation.Vertical : Android.Widget.Orientation.Horizontal;
+			panel.Orientation = orientation == PanelOrientation.Row ? Android.Widget.Orientation.Vertical : Android.Widget.Orientation.Horizontal;
 
 			panel.Add(contentControl, index);
 		}
@@ -211,7 +211,7 @@ namespace Weltezo.Screens.Droid.Layout
 			return factory.NewControl(DroidParent.Context);
 		}
 
-		protected override ScreenPanel CreateScroll(View content, bool verticalScroll, bool horizontalScroll)
+		protected override ScreenPanel CreateScroll(View content, ScrollBarVisibility verticalScroll, ScrollBarVisibility horizontalScroll)
 		{
 			throw new NotImplementedException();
 		}

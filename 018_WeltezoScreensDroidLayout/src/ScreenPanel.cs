@@ -96,10 +96,10 @@ namespace Weltezo.Screens.Droid.Layout
 					
 					break;
 				
-				case SizeType.Universal:
+				case SizeType.AutoSize:
 				
-					// Universal and Relative both wrap their content. Relative also takes weight 1
-					// of the leftover space, while Universal takes none.
+					// AutoSize and Default both wrap their content. Default (no size given) also
+					// takes weight 1 of the leftover space, while AutoSize takes none.
 					if (Orientation == Android.Widget.Orientation.Horizontal)
 					{
 						layoutParams.Width = LayoutParams.WrapContent;
@@ -115,7 +115,7 @@ namespace Weltezo.Screens.Droid.Layout
 					
 					break;
 				
-				case SizeType.Relative:
+				case SizeType.Default:
 				
 					if (Orientation == Android.Widget.Orientation.Horizontal)
 					{

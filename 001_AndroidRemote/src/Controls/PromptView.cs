@@ -241,7 +241,7 @@ namespace AndroidRemote.Controls
             // Set the text area.
             PromptText = this.currentPromptItem.ToString();
             // Throws if the caption has no icon, so prompt items are expected to have one.
-            this.IconName = this.currentPromptItem.Caption.Icon.Name;
+            this.IconName = this.currentPromptItem.Caption.Icon.Key;
         }
         #endregion
 

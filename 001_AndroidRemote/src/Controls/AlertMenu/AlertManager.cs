@@ -131,9 +131,9 @@ namespace AndroidRemote.Controls.AlertMenu
 				}
 			}
 			// Cancelling or dismissing removes the menu from the stack so it is not shown again.
-			builder.SetNegativeButton("Cancel", (sender, args) => { AlertStack.Remove(menuId); });
+			builder.SetNegativeButton("Cancel", (sender, args) => { AlertStack.Remove(menuId, MenuStack.RemovalReason.Normal); });
 			var dialog = builder.Create();
-			dialog.DismissEvent += (sender, args) => { AlertStack.Remove(menuId); };
+			dialog.DismissEvent += (sender, args) => { AlertStack.Remove(menuId, MenuStack.RemovalReason.Normal); };
 			dialog.Show();
 			return dialog;
 		}

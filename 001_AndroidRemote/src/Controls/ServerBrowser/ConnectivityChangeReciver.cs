@@ -1,7 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Net;
-using Java.Net;
 using System;
 
 namespace AndroidRemote.Controls.ServerBrowser

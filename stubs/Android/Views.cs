@@ -1,0 +1,204 @@
+// Stand-in for Android's views and widgets (Android.Views, Android.Widget), only the members 001, 008 and 018 call.
+// Plain: a view holds its properties (text, background, padding, layout parameters, tag), a view group holds its
+// children in order; nothing is measured or drawn, so sizes stay 0. A test raises a view's events with
+// PerformClick and PerformLongClick, as a touch would.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+
+namespace Android.Views
+{
+    [Flags]
+    public enum GravityFlags { NoGravity = 0, CenterVertical = 16 }
+
+    public class View : Java.Lang.Object
+    {
+        public View(Context context) { Context = context; }
+        public View(Context context, IAttributeSet attrs) : this(context) { }
+        public View(Context context, IAttributeSet attrs, int defStyle) : this(context) { }
+        protected View(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
+
+        public Context Context { get; }
+        public Resources Resources { get { return Context == null ? null : Context.Resources; } }
+        public Java.Lang.Object Tag { get; set; }
+        public ViewGroup.LayoutParams LayoutParameters { get; set; }
+        public ViewGroup Parent { get; internal set; }
+        public int Width { get; private set; }
+        public int Height { get; private set; }
+        public Drawable Background { get; private set; }
+        public int PaddingLeft { get; private set; }
+        public int PaddingTop { get; private set; }
+        public int PaddingRight { get; private set; }
+        public int PaddingBottom { get; private set; }
+        public bool LongClickable { get; set; }
+
+        /// <summary>Queues the action on the UI thread (the main looper).</summary>
+        public bool Post(Action action)
+        {
+            Looper.PostToMain(action);
+            return true;
+        }
+
+        public void SetBackgroundResource(int id) { Background = Resources.GetDrawable(id); }
+        public void SetBackgroundDrawable(Drawable drawable) { Background = drawable; }
+
+        public void SetPadding(int left, int top, int right, int bottom)
+        {
+            PaddingLeft = left;
+            PaddingTop = top;
+            PaddingRight = right;
+            PaddingBottom = bottom;
+        }
+
+        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
+
+        public event EventHandler Click;
+        public event EventHandler<LongClickEventArgs> LongClick;
+
+        public bool PerformClick()
+        {
+            Click?.Invoke(this, EventArgs.Empty);
+            return Click != null;
+        }
+
+        /// <summary>Returns whether a handler took the long press.</summary>
+        public bool PerformLongClick()
+        {
+            var args = new LongClickEventArgs();
+            LongClick?.Invoke(this, args);
+            return args.Handled;
+        }
+
+        public class LongClickEventArgs : EventArgs
+        {
+            public bool Handled { get; set; }
+        }
+    }
+
+    public abstract class ViewGroup : View
+    {
+        readonly List<View> children = new List<View>();
+
+        protected ViewGroup(Context context) : base(context) { }
+        protected ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        protected ViewGroup(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+
+        public int ChildCount { get { return children.Count; } }
+
+        public View GetChildAt(int index) { return index >= 0 && index < children.Count ? children[index] : null; }
+
+        public int IndexOfChild(View child) { return children.IndexOf(child); }
+
+        public void AddView(View child) { AddView(child, -1); }
+
+        /// <summary>Inserts the child at <paramref name="index"/> (-1: at the end).</summary>
+        public void AddView(View child, int index)
+        {
+            if (child.Parent != null)
+                throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            if (index < 0)
+                children.Add(child);
+            else
+                children.Insert(index, child);
+            child.Parent = this;
+        }
+
+        public void RemoveView(View child)
+        {
+            if (children.Remove(child))
+                child.Parent = null;
+        }
+
+        public void RemoveAllViews()
+        {
+            foreach (var child in children)
+                child.Parent = null;
+            children.Clear();
+        }
+
+        public class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1;
+            public const int WrapContent = -2;
+
+            public LayoutParams(int width, int height)
+            {
+                Width = width;
+                Height = height;
+            }
+
+            public int Width { get; set; }
+            public int Height { get; set; }
+        }
+    }
+}
+
+namespace Android.Widget
+{
+    using Android.Views;
+
+    public enum Orientation { Horizontal = 0, Vertical = 1 }
+
+    public class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public FrameLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+    }
+
+    public class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context) { }
+
+        public Orientation Orientation { get; set; }
+
+        public new class LayoutParams : ViewGroup.LayoutParams
+        {
+            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
+
+            public float Weight { get; set; }
+        }
+    }
+
+    public class TextView : View
+    {
+        readonly Drawable[] compoundDrawables = new Drawable[4];
+
+        public TextView(Context context) : base(context) { }
+
+        public string Text { get; set; }
+        public float TextSize { get; set; }
+        public Color TextColor { get; private set; }
+        public GravityFlags Gravity { get; set; }
+        public int TextAppearance { get; private set; }
+
+        public void SetTextColor(Color color) { TextColor = color; }
+        public void SetTextAppearance(Context context, int resId) { TextAppearance = resId; }
+
+        /// <summary>Left, top, right and bottom.</summary>
+        public Drawable[] GetCompoundDrawables() { return (Drawable[])compoundDrawables.Clone(); }
+
+        public void SetCompoundDrawables(Drawable left, Drawable top, Drawable right, Drawable bottom)
+        {
+            compoundDrawables[0] = left;
+            compoundDrawables[1] = top;
+            compoundDrawables[2] = right;
+            compoundDrawables[3] = bottom;
+        }
+
+        public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom)
+        {
+            SetCompoundDrawables(left, top, right, bottom);
+        }
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context) { }
+    }
+}
