@@ -11,6 +11,10 @@ namespace Weltezo.Acw
         Media,
         FindFixture,
         Unreachable,
-        Winamp
+        Winamp,
+        AIMediaSystem,
+        TitanMedia,
+        MediaEngine,
+        Universe1
     }
 }

@@ -11,6 +11,12 @@ namespace Weltezo.Acw.Ai {
         [EnumMemberAttribute]
         ValueChange,
         [EnumMemberAttribute]
-        Continuous
+        Continuous,
+        [EnumMemberAttribute]
+        UseOverlay,
+        [EnumMemberAttribute]
+        Blocked,
+        [EnumMemberAttribute]
+        UseContent
     }
 }

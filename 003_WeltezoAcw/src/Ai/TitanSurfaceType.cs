@@ -13,6 +13,8 @@ namespace Weltezo.Acw.Ai {
         ModularLED = 1,
         Projector = 2,
         Prism = 3,
+        Video3d512x512 = 4,
+        PrototypePrism = 5,
     }
 
 

@@ -221,7 +221,7 @@ namespace Weltezo.TitanMedia.AI
                         overrideSpeedMultiplier = fido.PlaybackInfoCache.GetMasterLevel(speedSource) * fido.PlaybackInfoCache.GetRateGrandMasterLevel();
                         break;
                     // bpm master
-                    case AcwMasterType.BpmMaster:
+                    case AcwMasterType.BPMMaster:
                         overrideStepMultiplier = fido.PlaybackInfoCache.GetMasterLevel(speedSource) * fido.PlaybackInfoCache.GetBpmMasterMultiplier(speedSource);
                         // The mode flag chooses the rounded rate grand master level over the raw
                         // level.

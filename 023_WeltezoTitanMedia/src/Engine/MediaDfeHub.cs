@@ -5,9 +5,7 @@ using Weltezo.Acw.Titan;
 
 using Weltezo.Titan;
 using Weltezo.Titan.Fixtures;
-using Weltezo.Titan.Surfaces;
 using Weltezo.Titan.Managers;
-using Weltezo.Titan.Layers;
 
 using Weltezo.TitanMedia.Managers;
 
@@ -18,10 +16,7 @@ using System.ServiceModel;
 
 using Weltezo.General.ExceptionHandling;
 
-using Weltezo.Titan.FixtureLibraryInterface;
-using Weltezo.Acw.Titan.DfeCommon;
 using Weltezo.Titan.Dfe;
-using Weltezo.Titan.Fixtures.FixtureShapes.Effects;
 
 #endregion
 
@@ -80,7 +75,7 @@ namespace Weltezo.TitanMedia.Engine
                 fido.MediaServer.GetAutoNdiPreviewState(ref autoNdi);
                 info.AutoNdiPreviews = autoNdi;
 
-                MediaServerType mst = MediaServerType.Unused;
+                MediaServerType mst = MediaServerType.Undefined;
                 fido.MediaServer.GetMediaServerType(ref mst);
                 // Puts the server type before the existing identifier, split by ";", so readers
                 // can take the first field.

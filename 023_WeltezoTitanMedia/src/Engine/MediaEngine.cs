@@ -699,7 +699,7 @@ public class MediaEngine : FadeEngineSink, IMediaEngine, IAcwServiceKeepAlive, I
 
                 // Surfaces of unknown type are not matched or created, but their properties are
                 // still applied below if a match exists.
-                foreach (TitanSurfaceDescription titanSurface in titanSurfaces.Where(s => s.SurfaceType != AcwSurfaceTypes.Unknown))
+                foreach (TitanSurfaceDescription titanSurface in titanSurfaces.Where(s => s.SurfaceType != TitanSurfaceType.Undefined))
                 {
                     var aiSurface = aiSurfaces.FirstOrDefault(s => s.TitanId == titanSurface.Id);
 
@@ -1263,7 +1263,7 @@ public class MediaEngine : FadeEngineSink, IMediaEngine, IAcwServiceKeepAlive, I
         };
 
         // Ignore invalid media.
-        if (information.SwatchState != AcwSwatchState.Valid)
+        if (information.SwatchState != AcwSwatchState.Ready)
         {
             return information;
         }
@@ -1956,16 +1956,16 @@ public class MediaEngine : FadeEngineSink, IMediaEngine, IAcwServiceKeepAlive, I
 
         // Only structural surface and layer changes invalidate the surface caches. Media changes
         // do not.
-        if (updateType == AcwMediaEngineChangeType.CreateSurface ||
-            updateType == AcwMediaEngineChangeType.DeleteSurface ||
-            updateType == AcwMediaEngineChangeType.CreateSurfaceLayers ||
-            updateType == AcwMediaEngineChangeType.DeleteSurfaceLayers ||
-            updateType == AcwMediaEngineChangeType.UpdateSurfaces)
+        if (updateType == AcwMediaEngineChangeType.SurfaceAdded ||
+            updateType == AcwMediaEngineChangeType.SurfaceDeleted ||
+            updateType == AcwMediaEngineChangeType.SurfaceLayerAdded ||
+            updateType == AcwMediaEngineChangeType.SurfaceLayerDeleted ||
+            updateType == AcwMediaEngineChangeType.SurfaceChanged)
         {
             this.fido.SurfaceCacheManager.ClearAiSurfaceCaches();
         }
 
-        this.fido.Notifications.OnMediaNotification(updateType, surfaceId, layerId, bankIndex, mediaIndex, this.fido.FactorySettings.DeviceId);
+        ((IDfeNodeFido)this.fido).Notifications.OnMediaNotification(updateType, surfaceId, layerId, bankIndex, mediaIndex, this.fido.FactorySettings.DeviceId);
     }
     #endregion IMediaEngine
 

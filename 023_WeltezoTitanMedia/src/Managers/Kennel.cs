@@ -4,46 +4,17 @@ using System;
 using System.Windows.Forms;
 
 using Weltezo.Titan;
-using Weltezo.Titan.BackupManagement;
 using Weltezo.Titan.Managers;
-using Weltezo.Titan.Panel;
 
 using Weltezo.General.ExceptionHandling;
 using System.ServiceModel;
-using Weltezo.Titan.Shell;
 using System.Diagnostics;
-using Weltezo.Titan.TitanPanelLite;
 using Weltezo.Titan.Fixtures;
-using Weltezo.Titan.Entities;
-using Weltezo.Titan.Graphics;
 using Weltezo.TitanMedia.Engine;
-using Weltezo.TitanMedia.DataSpace;
-using Weltezo.Titan.Media;
 using Weltezo.Acw.Ai;
-using Weltezo.Acw.Titan.MediaServers;
-using Weltezo.Titan.MediaServers;
-using Weltezo.Titan.Render;
-using Weltezo.TitanMedia.CoreAccess;
-using Weltezo.Titan.UserInteractionLib;
-using Weltezo.TitanMedia.ControlRequestProcessors;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.DataSpace;
-using Weltezo.Titan.Database.SQL;
-using Weltezo.Titan.Fixtures.FixtureControlFunctionAddressingModes;
-using Weltezo.Acw.Titan.DfeCommon;
-using Weltezo.Titan.Layers;
-using Weltezo.Titan.MediaLib;
-using Weltezo.Titan.PhysicalLayer;
-using Weltezo.Titan.Surfaces;
 using Weltezo.Titan.Time;
-using Weltezo.Titan.UserInteraction;
-using Weltezo.Titan.Virtual.DataSpace;
-using Weltezo.Titan.Virtual;
 
-using Weltezo.Titan.Database.SQL.WinWrapper;
-using Weltezo.Titan.Database.SQL.LinuxWrapper;
-using Weltezo.Titan.Context;
-using Weltezo.Titan.DistributedProperties;
 
 #endregion
 

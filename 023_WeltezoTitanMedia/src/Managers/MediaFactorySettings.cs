@@ -134,7 +134,7 @@ namespace Weltezo.TitanMedia.Managers
 					Id = DeviceId,
 					Legend = DeviceLegend,
 					IdColour = new AcwColour(255, 255, 0, 0),
-					SoftwareVersion = BuildVersion,
+					SoftwareVersion = BuildVersion.ToString(),
 					ServerMode = AcwDeviceMode.None,
 					OwnerName = DeviceLegend,
 					OwnerError = false,

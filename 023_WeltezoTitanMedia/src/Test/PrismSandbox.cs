@@ -83,7 +83,7 @@ namespace Weltezo.TitanMedia.Test
 
         public override bool GetMediaServerType(ref MediaServerType type)
         {
-            type = MediaServerType.PrismMediaServer;
+            type = MediaServerType.Prism;
             return true;
         }
 

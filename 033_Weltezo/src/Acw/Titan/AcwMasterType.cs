@@ -18,6 +18,8 @@ namespace Weltezo.Acw.Titan
         BPMMaster,
         ABMaster,
         VideoMaster,
-        LocalMaster
+        LocalMaster,
+        DecimalMaster,
+        Surface
     }
 }

@@ -5,6 +5,6 @@ namespace Weltezo.Acw.Titan
 	/// </summary>
 	public enum AcwOutputStream
 	{
-		Live, Blind, AB, StreamCount, NoStream
+		Live, Blind, AB, StreamCount, NoStream, OutputStream
 	}
 }

@@ -19,5 +19,8 @@ namespace Weltezo.Acw.Titan
         public string BackupTarget { get; set; }
 
         public bool IsMatchingSoftwareVersion { get; set; }
+
+        [DataMember]
+        public System.Collections.Generic.List<AcwTitanNetDeviceInformation> Clients { get; set; }
     }
 }

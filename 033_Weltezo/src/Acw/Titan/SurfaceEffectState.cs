@@ -28,6 +28,8 @@ namespace Weltezo.Acw.Titan
       /// </summary>
       public static readonly SurfaceEffectState Empty = new SurfaceEffectState(0, 0, 0);
 
+      public bool IsEmpty => Equals(Empty);
+
       public override int GetHashCode()
       {
          // Combines the three fields in a fixed order, so swapping SurfaceId and EffectId changes
