@@ -67,8 +67,13 @@ namespace Weltezo.Titan.Dfe
         protected readonly List<IOutputSink> sinkOutputs = new List<IOutputSink>();
         readonly object engineLock = new object();
 
-        public FadeEngineSink(IDfeNodeFido fido, DfeHubSink hubSink) { }
-        public FixtureStore FixtureStore { get; } = new FixtureStore();
+        readonly IDfeNodeFido fido;
+
+        public FadeEngineSink(IDfeNodeFido fido, DfeHubSink hubSink)
+        {
+            this.fido = fido;
+        }
+        public FixtureStore FixtureStore => fido.FixtureStore;
         public bool Ping() { return true; }
         public virtual void Dispose() { }
         public virtual void Initialise() { }

@@ -20,6 +20,7 @@ namespace Weltezo.Titan
         IDfeNodeDmx DmxManager { get; }
         IDfeDatabaseManager Database { get; }
         IFactorySettings FactorySettings { get; }
+        Fixtures.FixtureStore FixtureStore { get; }
     }
 
     public interface IDatabaseManager { }

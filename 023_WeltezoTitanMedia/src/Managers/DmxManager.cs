@@ -12,10 +12,7 @@ namespace Weltezo.TitanMedia.Managers
     /// </summary>
     public class DmxManager : IDmxConfigNegotiator, IDfeNodeDmx, IAcwServiceKeepAlive
     {
-        /// <summary>
-        /// A new empty list is returned on every read, so anything added to it is lost.
-        /// </summary>
-        public List<DmxModuleInformation> Modules => new List<DmxModuleInformation>();
+        public List<DmxModuleInformation> Modules { get; } = new List<DmxModuleInformation>();
         public List<DmxNodeInformation> GetDmxNodes(AcwDmxNodeFilter filter)
         {
             return new List<DmxNodeInformation>();
