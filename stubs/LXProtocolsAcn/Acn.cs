@@ -63,16 +63,12 @@ namespace LXProtocols.Acn.Helpers
 
         public string ServiceType { get; set; }
 
-        public bool Running { get; private set; }
-
         public void Stop()
         {
-            Running = false;
         }
 
         public void Dispose()
         {
-            Stop();
         }
     }
 }

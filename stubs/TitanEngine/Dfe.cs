@@ -15,9 +15,6 @@ using Weltezo.Titan.Managers;
 namespace Weltezo.Acw.Titan
 {
     /// <summary>
-    /// Publishes the fade engine's events to its subscribers.
-    /// </summary>
-    /// <summary>
     /// The engine's factory palettes (release, locate, highlight...). The stand-in has none.
     /// </summary>
     public static class AcwFactoryPaletteIds
@@ -29,6 +26,9 @@ namespace Weltezo.Acw.Titan
         public static readonly int[] Lowlight = new int[0];
     }
 
+    /// <summary>
+    /// Publishes the fade engine's events to its subscribers.
+    /// </summary>
     public class AcwFadeEngineEventsBase
     {
         public void StartPulse() { }
@@ -124,11 +124,11 @@ namespace Weltezo.Titan.Dfe
     /// </summary>
     public class DfeDmx
     {
-        public IDfeNodeDmx Dmx { get; private set; }
+        IDfeNodeDmx dmx;
 
         public void Initialise(IDfeNodeDmx dmx)
         {
-            Dmx = dmx;
+            this.dmx = dmx;
         }
     }
 }

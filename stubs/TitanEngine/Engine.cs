@@ -35,6 +35,9 @@ namespace Weltezo.Titan
 
     public enum EntityType { Fixture }
 
+    /// <summary>
+    /// The desk types 038 names (the stand-in's own numbering; TitanMedia as AcwDeskType.TitanMediaEngine).
+    /// </summary>
     public enum DeskType { TiMouse = 4, TitanMobile = 6, TitanMobile1 = 7, TitanMobile2 = 8, TitanMedia = 13 }
 
     [Flags]
