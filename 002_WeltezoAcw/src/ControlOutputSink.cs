@@ -12,6 +12,10 @@ namespace Weltezo.Acw
         FindFixture,
         Unreachable,
         Winamp,
+        AIMediaSystem,
+        TitanMedia,
+        MediaEngine,
+        Universe1,
         /// <summary>
         /// No other sink: the control goes out as plain DMX.
         /// </summary>
