@@ -173,5 +173,13 @@ namespace Weltezo.Menus
         {
             ProviderBase.Executor.SetProperty(id, value, MenuPropertyAuthorCredentials.Empty);
         }
+
+        /// <summary>
+        /// Raises the named menu event without waiting for its scripts.
+        /// </summary>
+        public void BeginFireEvent(string name, params ActionParameter[] parameters)
+        {
+            ProviderBase.Executor.BeginFireEvent(name, parameters);
+        }
     }
 }

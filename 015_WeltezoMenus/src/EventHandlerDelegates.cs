@@ -880,6 +880,11 @@ namespace Weltezo.Menus
         User = 20,
 
         OnFaderChange = 21,
+
+        /// <summary>
+        /// A command from a screen control: the id names it (Activate, Close, Layout...), the group its target.
+        /// </summary>
+        Command = 22,
     }
 
     /// <summary>

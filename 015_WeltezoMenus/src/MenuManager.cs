@@ -938,6 +938,14 @@ namespace Weltezo.Menus
         }
 
         /// <summary>
+        /// Used to inject an input that has no index, such as a command, into all running menus.
+        /// </summary>
+        public void InjectInput(MenuEventTypes eventType, string id, string group)
+        {
+            InjectInput(eventType, id, group, 0);
+        }
+
+        /// <summary>
         /// Used to inject an input into all running menus.
         /// </summary>
         public void InjectInput(InputSources inputSource, MenuEventTypes eventType, string id, string group, int index, params ActionParameter[] parameters)

@@ -9,15 +9,15 @@ namespace Weltezo.Screens.Layout.Wpf
 		{
 			switch(columnStyle.SizeMode)
 			{
-				case SizeType.Percentage:
+				case SizeType.Percent:
 					// A Size of 50 becomes 0.5*, so percentage columns share the leftover width in
 					// proportion to their sizes.
 					Width = new GridLength(columnStyle.Size / 100.0f, GridUnitType.Star);
 					break;
-				case SizeType.Pixels:
+				case SizeType.Absolute:
 					Width = new GridLength(columnStyle.Size);
 					break;
-				case SizeType.Auto:
+				case SizeType.AutoSize:
 					Width = GridLength.Auto;
 					break;
 			}

@@ -25,9 +25,9 @@ namespace Weltezo.Screens.Layout.Wpf
 			base.OnInfoUpdated();
 			if (Info != null)
 			{
-				// This is true only for the PreviousMenuLink style, and it is false when there is
+				// This is true only for the Previous style, and it is false when there is
 				// no item.
-				IsPreviousButton = (Info.DisplayStyle == DisplayStyles.PreviousMenuLink);
+				IsPreviousButton = (Info.DisplayStyle == DisplayStyles.Previous);
 			}
 			else
 			{

@@ -7,7 +7,6 @@ using Weltezo.General.WpfControlLibrary;
 using Weltezo.General.IconLibrary;
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.Console;
 
 namespace Weltezo.Screens.Layout.Wpf
 {
@@ -115,13 +114,13 @@ namespace Weltezo.Screens.Layout.Wpf
 			if (parentMenuItem != null)
 			{
 				// The item's MoveAfter is checked before the page's. Either one closes the pop-up
-				// and ends the edit. DoNothing keeps the pop-up open for more choices.
-				if(parentMenuItem.MoveAfter != null && parentMenuItem.MoveAfter != MenuMove.DoNothing)
+				// and ends the edit. hold keeps the pop-up open for more choices.
+				if(parentMenuItem.MoveAfter != null && parentMenuItem.MoveAfter != MenuMove.hold)
 				{
 					parentMenuItemModel.PopUpOpen = false;
 					parentMenuItem.BeginFireEvent("MenuItemModels.FinishEditMenuProperty");
 				}
-				else if (parentMenuItem.CurrentPage.MoveAfter != null && parentMenuItem.CurrentPage.MoveAfter != MenuMove.DoNothing)
+				else if (parentMenuItem.CurrentPage.MoveAfter != null && parentMenuItem.CurrentPage.MoveAfter != MenuMove.hold)
 				{
 					parentMenuItemModel.PopUpOpen = false;
 					parentMenuItem.BeginFireEvent("MenuItemModels.FinishEditMenuProperty");

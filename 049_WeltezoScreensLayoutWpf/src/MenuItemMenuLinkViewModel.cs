@@ -11,7 +11,6 @@ using Weltezo.General.IconLibrary;
 using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.Console;
 
 namespace Weltezo.Screens.Layout.Wpf
 {
@@ -169,7 +168,7 @@ namespace Weltezo.Screens.Layout.Wpf
 							}
 						}
 
-						Items.SyncModels(items, (info, model) => model.SyncData(WindowViewModel, this.TouchStack.Id, this, info.Key, string.Empty, info.Value));
+						Items.SyncModels(items, (info, model) => model.SyncData(WindowViewModel, this.TouchStack.Id, this, info.Key, string.Empty, info.Value, null));
 					}
 					else
 					{

@@ -7,7 +7,6 @@ using Weltezo.General.IconLibrary;
 using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.Console;
 
 namespace Weltezo.Screens.Layout.Wpf
 {

@@ -27,9 +27,9 @@ namespace Weltezo.Screens.Layout.Wpf
 			case CaptionContentAlignment.MiddleLeft:
 			case CaptionContentAlignment.BottomLeft:
 				return TextAlignment.Left;
-			case CaptionContentAlignment.TopCentre:
-			case CaptionContentAlignment.MiddleCentre:
-			case CaptionContentAlignment.BottomCentre:
+			case CaptionContentAlignment.TopCenter:
+			case CaptionContentAlignment.MiddleCenter:
+			case CaptionContentAlignment.BottomCenter:
 				return TextAlignment.Center;
 			case CaptionContentAlignment.TopRight:
 			case CaptionContentAlignment.MiddleRight:
@@ -48,7 +48,7 @@ namespace Weltezo.Screens.Layout.Wpf
 				return HorizontalAlignment.Left;
 			case MenuIconHorizontalAlignment.Right:
 				return HorizontalAlignment.Right;
-			case MenuIconHorizontalAlignment.Centre:
+			case MenuIconHorizontalAlignment.Center:
 			default:
 				return HorizontalAlignment.Center;
 			}
@@ -204,10 +204,10 @@ namespace Weltezo.Screens.Layout.Wpf
 				else
 				{
 					// The context property is used only when it is a MenuProperty. Such a button
-					// is enabled unless the property is HiddenLocked; without one,
+					// is enabled unless the property is Disabled; without one,
 					// Info.ShowMenuItem decides.
 					menuProperty = ((PagedActionMenuBase)Info).ContextProperty as MenuProperty;
-					IsEnabled = ((menuProperty != null) ? menuProperty.Visible != VisibilityMode.HiddenLocked : Info.ShowMenuItem(false));
+					IsEnabled = ((menuProperty != null) ? menuProperty.Visible != VisibilityMode.Disabled : Info.ShowMenuItem(false));
 					// With mixed values the caption is the parent text, plus a second line "*"
 					// when there is non-parent text. For example, "Colour" becomes "Colour\n*".
 					if (menuProperty != null && menuProperty.MixedValues)
@@ -384,38 +384,38 @@ namespace Weltezo.Screens.Layout.Wpf
 		private void UpdateDisplayStyle()
 		{
 			// With no Info the button is vacant.
-			DisplayStyles displayStyle = DisplayStyles.ValueWithoutCaptionAndWithoutNiceBox;
+			DisplayStyles displayStyle = DisplayStyles.Vacant;
 			if (Info != null)
 			{
 				displayStyle = Info.DisplayStyle;
-				if (displayStyle == DisplayStyles.Normal)
+				if (displayStyle == DisplayStyles.Button)
 				{
 					if (((PagedActionMenuBase)Info).ToggleProperty)
 					{
-						displayStyle = DisplayStyles.BinaryMenuLink;
+						displayStyle = DisplayStyles.RadioGroup;
 					}
 					// This check comes after the toggle check, so child links win over
-					// BinaryMenuLink.
+					// RadioGroup.
 					if (((ActionMenuBase)Info).ChildMenuLinks.Count > 0)
 					{
-						displayStyle = DisplayStyles.NavigationMenuLink;
+						displayStyle = DisplayStyles.Navigation;
 					}
 				}
-				// A bound option property that is HiddenUnlocked makes the button vacant whatever
+				// A bound option property that is Hidden makes the button vacant whatever
 				// its style.
-				if (((PagedActionMenuBase)Info).OptionBoundPropertyName != null && ((ActionProvider)Info).TryGetProperty(((PagedActionMenuBase)Info).OptionBoundPropertyName.PropertyId, out ActionParameter boundProperty) && boundProperty is MenuProperty && ((MenuProperty)(object)boundProperty).Visible == VisibilityMode.HiddenUnlocked)
+				if (((PagedActionMenuBase)Info).OptionBoundPropertyName != null && Info.TryGetProperty(((PagedActionMenuBase)Info).OptionBoundPropertyName.PropertyId, out ActionParameter boundProperty) && boundProperty is MenuProperty && ((MenuProperty)(object)boundProperty).Visible == VisibilityMode.Hidden)
 				{
-					displayStyle = DisplayStyles.ValueWithoutCaptionAndWithoutNiceBox;
+					displayStyle = DisplayStyles.Vacant;
 				}
 			}
-			// At most one flag is true. Styles not listed here, such as PreviousMenuLink, leave
+			// At most one flag is true. Styles not listed here, such as Previous, leave
 			// all flags false.
-			IsActionButton = (displayStyle == DisplayStyles.CallAction);
-			IsTextEntryVisible = (displayStyle == DisplayStyles.TextEntry || displayStyle == DisplayStyles.TitanText);
-			IsRadioGroup = (displayStyle == DisplayStyles.BinaryMenuLink);
-			IsVacant = (displayStyle == DisplayStyles.ValueWithoutCaptionAndWithoutNiceBox);
-			IsNavigation = (displayStyle == DisplayStyles.NavigationMenuLink);
-			IsDefault = (displayStyle == DisplayStyles.Default);
+			IsActionButton = (displayStyle == DisplayStyles.ActionButton);
+			IsTextEntryVisible = (displayStyle == DisplayStyles.TextInput || displayStyle == DisplayStyles.LooksLikeTextInput);
+			IsRadioGroup = (displayStyle == DisplayStyles.RadioGroup);
+			IsVacant = (displayStyle == DisplayStyles.Vacant);
+			IsNavigation = (displayStyle == DisplayStyles.Navigation);
+			IsDefault = (displayStyle == DisplayStyles.DefaultAction);
 		}
 
 		public bool IsActionButton

@@ -14,15 +14,15 @@ namespace Weltezo.Screens.Layout.Wpf
     {
       switch (rowStyle.SizeMode)
       {
-        case SizeType.PIXELS:
+        case SizeType.Absolute:
           this.Height = new WPF.GridLength(rowStyle.Size);
           break;
-        case SizeType.PERCENT:
+        case SizeType.Percent:
           // Percent becomes a proportional star weight, so it is measured against the other star
           // rows rather than a fixed total.
           this.Height = new WPF.GridLength(rowStyle.Size / 100, WPF.GridUnitType.Star);
           break;
-        case SizeType.AUTO:
+        case SizeType.AutoSize:
           this.Height = WPF.GridLength.Auto;
           break;
         // An unknown size mode leaves the row at RowDefinition's default height.

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
 
-using Action = Weltezo.Menus.Action;
 
 namespace Weltezo.Screens.Layout.Wpf
 {

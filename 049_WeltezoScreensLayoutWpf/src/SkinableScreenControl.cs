@@ -250,11 +250,11 @@ namespace Weltezo.Screens.Layout.Wpf
     }
 
     /// <summary>
-    /// AUTO means the local size defers to the global one.
+    /// Global means the local size defers to the global one.
     /// </summary>
-    private DiscreteSize localSize = DiscreteSize.AUTO;
+    private DiscreteSize localSize = DiscreteSize.Global;
 
-    private DiscreteSize globalSize = DiscreteSize.SMALL;
+    private DiscreteSize globalSize = DiscreteSize.Small;
 
     /// <summary>
     /// Set up our font size
@@ -263,9 +263,9 @@ namespace Weltezo.Screens.Layout.Wpf
     {
       if (this.Dispatcher.CheckAccess())
       {
-        // A local size wins unless it is AUTO. For example, local AUTO with global LARGE gives 18,
-        // and local TINY with global LARGE gives 8.
-        this.FontSize = this.ToFontSize((this.localSize != DiscreteSize.AUTO) ? this.localSize : this.globalSize);
+        // A local size wins unless it is Global. For example, local Global with global Large gives 18,
+        // and local Tiny with global Large gives 8.
+        this.FontSize = this.ToFontSize((this.localSize != DiscreteSize.Global) ? this.localSize : this.globalSize);
       }
       else
       {
@@ -292,7 +292,7 @@ namespace Weltezo.Screens.Layout.Wpf
       {
         // Null, empty strings and other types return false, and callers then keep the current
         // size.
-        size = DiscreteSize.SMALL;
+        size = DiscreteSize.Small;
         return false;
       }
       return true;
@@ -302,16 +302,14 @@ namespace Weltezo.Screens.Layout.Wpf
     {
       switch (size)
       {
-        case DiscreteSize.HUGE:
+        case DiscreteSize.Huge:
           return 24;
-        case DiscreteSize.LARGE:
+        case DiscreteSize.Large:
           return 18;
-        case DiscreteSize.MEDIUM:
+        case DiscreteSize.Normal:
           return 14;
-        case DiscreteSize.TINY:
+        case DiscreteSize.Tiny:
           return 8;
-        case DiscreteSize.MINUSCULE:
-          return 6;
         //Small and default
         default:
           return 11;

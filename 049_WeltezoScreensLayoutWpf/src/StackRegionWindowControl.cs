@@ -115,7 +115,7 @@ namespace Weltezo.Screens.Layout.Wpf
 																   new UIPropertyMetadata( null ) );
 			LayoutWindowVisibilityProperty = DependencyProperty.Register("LayoutWindowVisibility", typeof(LayoutWindow.Visibility),
 																		 typeof( StackRegionWindowControl ),
-																		 new UIPropertyMetadata( LayoutWindow.Visibility.Normal ) );
+																		 new UIPropertyMetadata( LayoutWindow.Visibility.Visible ) );
 			SourceWindowIdProperty = DependencyProperty.Register("SourceWindowId", typeof(string),
 																 typeof( StackRegionWindowControl ) );
 			TitleProperty = DependencyProperty.Register("Title", typeof(string),
@@ -411,7 +411,7 @@ namespace Weltezo.Screens.Layout.Wpf
 			}
 			else
 			{
-				this.LayoutWindowVisibility = LayoutWindow.Visibility.Normal;
+				this.LayoutWindowVisibility = LayoutWindow.Visibility.Visible;
 			}
 		}
 
@@ -821,18 +821,18 @@ namespace Weltezo.Screens.Layout.Wpf
 					case ScrollRequest.Directions.Vertical:
 						switch( scroll.Scroll )
 						{
-							case ScrollRequest.Behaviour.Absolute:
+							case ScrollRequest.Behaviour.AbsoluteScroll:
 								ContextWindowScroller.ScrollToVerticalOffset( scroll.Count );
 								break;
 
-							case ScrollRequest.Behaviour.Relative:
+							case ScrollRequest.Behaviour.Scroll:
 								// Relative requests add Count to the current offset. For example,
 								// an offset of 120 with a Count of -40 scrolls to 80. WPF clamps
 								// the result to the scrollable range.
 								ContextWindowScroller.ScrollToVerticalOffset( ContextWindowScroller.VerticalOffset + scroll.Count );
 								break;
 
-							case ScrollRequest.Behaviour.Home:
+							case ScrollRequest.Behaviour.Start:
 								ContextWindowScroller.ScrollToTop();
 								break;
 
@@ -861,15 +861,15 @@ namespace Weltezo.Screens.Layout.Wpf
 					case ScrollRequest.Directions.Horizontal:
 						switch( scroll.Scroll )
 						{
-							case ScrollRequest.Behaviour.Absolute:
+							case ScrollRequest.Behaviour.AbsoluteScroll:
 								ContextWindowScroller.ScrollToHorizontalOffset( scroll.Count );
 								break;
 
-							case ScrollRequest.Behaviour.Relative:
+							case ScrollRequest.Behaviour.Scroll:
 								ContextWindowScroller.ScrollToHorizontalOffset( ContextWindowScroller.HorizontalOffset + scroll.Count );
 								break;
 
-							case ScrollRequest.Behaviour.Home:
+							case ScrollRequest.Behaviour.Start:
 								ContextWindowScroller.ScrollToLeftEnd();
 								break;
 

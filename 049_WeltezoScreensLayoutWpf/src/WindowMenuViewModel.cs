@@ -1,10 +1,8 @@
 using Weltezo.Menus;
-using Weltezo.Menus.Titan;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Weltezo.Titan.Models;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus.Providers;
 using System.Windows.Threading;
@@ -105,8 +103,8 @@ namespace Weltezo.Screens.Layout.Wpf
 
         private void CreatePreviousAndNextMenuItems()
         {
-            this.previousMenuItem = new MenuItem() { DisplayStyle = DisplayStyles.IconPreviousPage };
-            this.nextMenuItem = new MenuItem() { DisplayStyle = DisplayStyles.IconNextPage };
+            this.previousMenuItem = new MenuItem() { DisplayStyle = DisplayStyles.Previous };
+            this.nextMenuItem = new MenuItem() { DisplayStyle = DisplayStyles.Next };
         }
 
         public ObservableCollection<MenuItemViewModel> Items
@@ -510,7 +508,7 @@ namespace Weltezo.Screens.Layout.Wpf
                 var items = CurrentMenu.VisibleItems.ToList();
                 // Placeholder buttons are not counted when deciding whether paging is needed. The
                 // value -1 is never read in unlimited mode.
-                int count = UnlimitedItems ? -1 : items.Count(item => item.DisplayStyle != DisplayStyles.IconEmpty);
+                int count = UnlimitedItems ? -1 : items.Count(item => item.DisplayStyle != DisplayStyles.Vacant);
 
                 lock (currentMenuItemsLock)
                 {
@@ -556,7 +554,7 @@ namespace Weltezo.Screens.Layout.Wpf
                             {
                                 // I am a button between the previous and Next button indices
                                 // An empty button
-                                CurrentMenuItems.Add(new Tuple<int, MenuItem>(i, new MenuItem() { DisplayStyle = DisplayStyles.IconEmpty }));
+                                CurrentMenuItems.Add(new Tuple<int, MenuItem>(i, new MenuItem() { DisplayStyle = DisplayStyles.Vacant }));
                             }
                             else if (offset < items.Count)
                             {
@@ -566,7 +564,7 @@ namespace Weltezo.Screens.Layout.Wpf
                             else
                             {
                                 // Add an empty button
-                                CurrentMenuItems.Add(new Tuple<int, MenuItem>(i, new MenuItem() { DisplayStyle = DisplayStyles.IconEmpty }));
+                                CurrentMenuItems.Add(new Tuple<int, MenuItem>(i, new MenuItem() { DisplayStyle = DisplayStyles.Vacant }));
                             }
                         }
                     }
@@ -637,7 +635,7 @@ namespace Weltezo.Screens.Layout.Wpf
                 MenuItem item = findButton[0].Item2;
                 // Empty, paging and group buttons are handled here. Only real items are forwarded
                 // with the stack id.
-                if (item.DisplayStyle == DisplayStyles.IconEmpty)
+                if (item.DisplayStyle == DisplayStyles.Vacant)
                 {
                     return;
                 }
@@ -683,7 +681,7 @@ namespace Weltezo.Screens.Layout.Wpf
             {
                 return "MenuItemMenuLinkViewModel";
             }
-            else if (item.DisplayStyle == DisplayStyles.Page)
+            else if (item.DisplayStyle == DisplayStyles.Button)
             {
                 var hasMenuItem = false;
                 var hasMenuToggle = false;
@@ -765,27 +763,27 @@ namespace Weltezo.Screens.Layout.Wpf
             {
                 switch (item.DisplayStyle)
                 {
-                    case DisplayStyles.IconNextPage:
-                    case DisplayStyles.IconPreviousPage:
+                    case DisplayStyles.Next:
+                    case DisplayStyles.Previous:
                         return "MenuItemChangePageViewModel";
 
-                    case DisplayStyles.Text:
+                    case DisplayStyles.TextInput:
                         if ((item.Caption != null) && ( item.Caption.TextInputType == "Picture"))
                         {
                             return "MenuItemPictureTextViewModel";
                         }
                         return "MenuItemTextViewModel";
 
-                    case DisplayStyles.Link:
+                    case DisplayStyles.Navigation:
                         return "MenuItemLinkViewModel";
 
-                    case DisplayStyles.TextDisplay:
+                    case DisplayStyles.LooksLikeTextInput:
                         return "MenuItemTextViewModel";
 
                     case DisplayStyles.OnOff:
                         return "MenuItemOnOffViewModel";
 
-                    case DisplayStyles.Toggle:
+                    case DisplayStyles.RadioButton:
                         return "MenuItemToggleViewModel";
                 }
             }
@@ -802,7 +800,7 @@ namespace Weltezo.Screens.Layout.Wpf
             {
                 case "MenuItemToggleViewModel": return new MenuItemToggleViewModel(stackId);
                 case "MenuItemTextViewModel": return new MenuItemTextViewModel(stackId);
-                case "MenuItemPictureTextViewModel": return new MenuItemPictureTextViewModel(stackId);
+                // needs 030 WpfIconController, not built yet: case "MenuItemPictureTextViewModel": return new MenuItemPictureTextViewModel(stackId);
                 case "MenuItemLinkViewModel":
                     {
                         // Inside a parent, a link becomes an option of that parent's pop-up.

@@ -1,9 +1,6 @@
-using Weltezo.Acw.Titan.Framework.ValueHandlers.Rgb;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
-using Weltezo.Menus.Titan;
-using Weltezo.Titan.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
