@@ -551,9 +551,9 @@ namespace Weltezo.Screens.Layout.WpfUsb
             {
                 if (screen != null)
                 {
-                    // Only properties for this panel apply. Width and height each queue their own
-                    // rebuild when they change.
-                    if (this.ScreenId == screen.PanelId)
+                    // Only properties for this panel's screen at this index apply. Width and height
+                    // each queue their own rebuild when they change.
+                    if (this.ScreenId == screen.PanelId && this.HardwareIndex == screen.Index)
                     {
                         this.ScreenWidth = screen.Width;
                         this.ScreenHeight = screen.Height;
