@@ -197,8 +197,7 @@ namespace Weltezo.Screens.Layout.Wpf
 
     protected override void SetRowColumnSpan(ScreenLayoutSection section, FrameworkElement control)
     {
-      Grid.SetRowSpan(control, section.RowSpan);
-      Grid.SetColumnSpan(control, section.ColumnSpan);
+      // As on the other back ends, each section takes one cell.
     }
 
     protected override ScreenPanel CreatePanel()
