@@ -3,7 +3,6 @@ namespace Weltezo.Titan.Controllers
 	using System;
 
 	using Menus;
-	using Menus.Helpers;
 	using Menus.Property;
 
 

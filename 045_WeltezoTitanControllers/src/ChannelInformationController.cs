@@ -2,11 +2,7 @@ using System;
 using System.Linq;
 
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Universe;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Store.Graphical;
-using Weltezo.Titan.Store.UserObjects;
-using Weltezo.Titan.Universe;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.General.ParallelExtensions;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.CommandParser;
@@ -15,11 +14,8 @@ using Weltezo.Titan.Controllers.Editor;
 using Weltezo.Titan.Controllers.Editor.Selection;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Custom.Fixture;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Playbacks.Editor;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Utility;
 using HandleController = Weltezo.Titan.Controllers.Handles.HandleController;
 
 namespace Weltezo.Titan.Controllers

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Store.UserObjects;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -6,11 +6,8 @@ using System.ServiceModel;
 using Weltezo.Acw.Titan;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Titan.Controllers.Handles;
-using Weltezo.Titan.Controllers.Handles.Core;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Common;
-using Weltezo.Titan.Controllers.Handles.Fixtures.FixtureControl;
 
 
 namespace Weltezo.Titan.Controllers

@@ -5,7 +5,6 @@ using System.Linq;
 using System.ServiceModel;
 
 using Weltezo.Acw;
-using Weltezo.Acw.Serializables;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 
@@ -14,15 +13,12 @@ using Weltezo.General.Utilities;
 
 using Weltezo.Menus;
 
-using Weltezo.Screens.Layout.Permissions;
 
 using Weltezo.Titan;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Exceptions;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Purgable;
-using Weltezo.Titan.Controllers.Preferences;
 
 namespace Weltezo.Titan.Controllers
 {

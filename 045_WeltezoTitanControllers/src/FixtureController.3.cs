@@ -8,17 +8,13 @@ using Weltezo.Titan.Controllers.Session;
 using Weltezo.Menus;
 using Weltezo.Menus.Maths;
 using Weltezo.Screens.Layout;
-using Weltezo.Paging;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Usb;
 using Weltezo.Acw.Ai;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Enums;
 using Weltezo.Titan.Controllers.Exceptions;
-using Weltezo.Titan.Controllers.Preferences;
 using AcwException = Weltezo.Personality.AcwException;
 
 namespace Weltezo.Titan.Controllers

@@ -11,19 +11,10 @@ using Weltezo.Acw.Titan.Fixtures.Events;
 using Weltezo.Acw.Titan.PixelMapper;
 using Weltezo.Menus;
 using Weltezo.Personality;
-using Weltezo.Personality.Ai;
-using Weltezo.Titan.Controllers.Captures;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.ProgHistories;
-using Weltezo.Titan.Controllers.Search;
-using Weltezo.Titan.Controllers.TitanCommands;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Shared;
-using Weltezo.Titan.Shared.Information;
-using Weltezo.Titan.Shared.Information.Fixtures;
-using Weltezo.Titan.Shared.Information.Programmers;
 
 #endregion WELTEZO ACW APIs
 
@@ -33,16 +24,11 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 
-using Weltezo.Acw.Titan.Fixtures.Control.Profile;
 using Weltezo.General.IconLibrary;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Screens.Layout;
-using Weltezo.Titan.Controllers.Handles.Playback;
-using Weltezo.Titan.Controllers.Search.Visitors;
 using System.Diagnostics;
-using Weltezo.Titan.Controllers.Hash;
-using Weltezo.Titan.Controllers.Handles.Programmer;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -13,18 +13,12 @@ using Weltezo.Acw.Titan.Fixtures.Events;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.General.Utilities.Threading;
-using Weltezo.General.Utilities.Threading.Notifications;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Infrastructure;
-using Weltezo.Titan.Controllers.CommandBasedTools;
 using Weltezo.Acw.Titan.Clients;
 using System.ServiceModel;
-using Weltezo.Titan.Controllers.Lookup;
-using Weltezo.Titan.Log;
-using Weltezo.Acw.Titan.Special;
 namespace Weltezo.Titan.Controllers
 {
 	/// <summary>

@@ -12,7 +12,6 @@ using Weltezo.Acw.Ai;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
-using Weltezo.Acw.Titan.Expressions;
 using Weltezo.Acw.Titan.Fixtures.Events;
 using Weltezo.Acw.Titan.PixelMapper;
 using Weltezo.General.ExceptionHandling;
@@ -20,14 +19,11 @@ using Weltezo.General.Utilities;
 using Weltezo.General.Utilities.Threading;
 using Weltezo.Menus;
 using Weltezo.Screens.Layout;
-using Weltezo.Titan.Controllers.Extensions;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Layouts;
 using Weltezo.Titan.Controllers.Media;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Core.Controllers.Customisations;
 
 #endregion
 

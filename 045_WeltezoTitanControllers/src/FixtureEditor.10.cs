@@ -12,8 +12,6 @@ using Weltezo.Titan.Controllers.Editor.Selection;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Undo;
-using Weltezo.Titan.Interface.Platform.Interface.Custom;
-using Weltezo.Titan.Interface.Wysiwyg;
 
 namespace Weltezo.Titan.Controllers
 {

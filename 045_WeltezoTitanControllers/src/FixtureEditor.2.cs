@@ -2,31 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Wellavio.AcwResponses;
 using Weltezo.Acw.Titan.PixelMapper;
-using Weltezo.General.Maths;
-using Weltezo.GUI.LongRunPropertyChange;
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.Database;
 using Weltezo.Titan.Controllers.Editor;
-using Weltezo.Titan.Controllers.Editor.Group.Pixels;
-using Weltezo.Titan.Controllers.Editor.Persist;
 using Weltezo.Titan.Controllers.Editor.Programmer.Fan;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Helper;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Playbacks.Abcd;
-using Weltezo.Titan.Controllers.Playbacks.ExecutionGroups;
 using Weltezo.Titan.Controllers.Programmer;
-using Weltezo.Titan.Controllers.ProgrammerPersist;
-using Weltezo.Titan.Controllers.Submasters;
 using Weltezo.Titan.Controllers.Undo;
 using Weltezo.Titan.Controllers.Visualiser;
-using Weltezo.Titan.Database.Structures;
-using Weltezo.Titan.Manager;
-using Weltezo.Titan.Models;
-using Weltezo.Titan.Models.Contracts;
 using Wintellect.PowerCollections;
 using IpcgbesMask = Weltezo.Titan.Controllers.Editor.Selection.Mask.IpcgbesMask;
 
@@ -37,9 +22,7 @@ namespace Weltezo.Titan.Controllers
     /// </summary>
     public partial class FixtureEditor : ProgrammerEditorItem, IUndoController, IDistributedMenuProperties
     {
-        private MenuProperty<WheelAttributesEditor> wheelAttributes = new MenuProperty<WheelAttributesEditor>(null);
 
-        private MenuProperty<bool> editorInUse = new MenuProperty<bool>(false);
 
         /// <summary>
         /// Most subscriptions are made after Reset and after every bank has an entry, so those
@@ -265,7 +248,6 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
-        private Handles.Custom.FixtureHandle contextFixture;
         /// <summary>
         /// Releases the old handle before switching. It registers on the new handle only when that
         /// handle's fixture info is available. A null or unresolved fixture leaves an empty name
@@ -316,7 +298,6 @@ namespace Weltezo.Titan.Controllers
             RefreshAttributeGroupsWithContextFixture();
         }
 
-        private MenuProperty<Handles.Custom.FixtureHandle> selectedViewFixtureHandle = new MenuProperty<Handles.Custom.FixtureHandle>(null);
         public Handles.Custom.FixtureHandle SelectedViewFixtureHandle
         {
             get { return selectedViewFixtureHandle.Value; }
@@ -342,21 +323,18 @@ namespace Weltezo.Titan.Controllers
             selectedViewFixtureUserNumber.Value = SelectedViewFixtureHandle.Info.FixtureInfo.UserNumber;
         }
 
-        protected MenuProperty<string> selectedViewFixtureNameProperty = new MenuProperty<string>(string.Empty);
         public string SelectedViewFixtureName
         {
             get { return selectedViewFixtureNameProperty.Value; }
             set { selectedViewFixtureNameProperty.Value = value; }
         }
 
-        protected MenuProperty<AcwUserNumber> selectedViewFixtureUserNumber = new MenuProperty<AcwUserNumber>(AcwUserNumber.Empty);
         public AcwUserNumber SelectedViewFixtureUserNumber
         {
             get { return selectedViewFixtureUserNumber.Value; }
             set { selectedViewFixtureUserNumber.Value = value; }
         }
 
-        private MenuProperty<AttributeElement> wheelsControlAttribute = new MenuProperty<AttributeElement>(AttributeElement.Level);
         public AttributeElement WheelsControlAttribute
         {
             get { return wheelsControlAttribute.Value; }
@@ -389,7 +367,6 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
-        private MenuProperty<FixtureActions> editPhysicalFixturesMode = new MenuProperty<FixtureActions>(FixtureActions.None);
         public FixtureActions EditPhysicalFixturesMode
         {
             get { return editPhysicalFixturesMode.Value; }
@@ -581,7 +558,6 @@ namespace Weltezo.Titan.Controllers
             return attribute != null && attribute.SelectedFunction != null;
         }
 
-        public IAttribute contextAttribute;
         /// <summary>
         /// This setter owns the previous fixture attribute: on replacement it unhooks and disposes
         /// it. An attribute must not be assigned here while it is still used elsewhere.
@@ -628,248 +604,144 @@ namespace Weltezo.Titan.Controllers
         /// <summary>
         /// -1 means no wheel has been picked yet.
         /// </summary>
-        private MenuProperty<int> currentWheel = new MenuProperty<int>(-1);
         public int CurrentWheel
         {
             get { return currentWheel.Value; }
             set { currentWheel.Value = value; }
         }
 
-        private MenuProperty<int> contextAttributeId = new MenuProperty<int>(0);
         public int ContextAttributeId
         {
             get { return contextAttributeId.Value; }
             private set { contextAttributeId.Value = value; }
         }
 
-        private MenuProperty<string> contextAttributeAttributeId = new MenuProperty<string>(string.Empty);
         public string ContextAttributeAttributeId
         {
             get { return contextAttributeAttributeId.Value; }
             private set { contextAttributeAttributeId.Value = value; }
         }
 
-        private MenuProperty<string> contextAttributeValue = new MenuProperty<string>(string.Empty);
         public string ContextAttributeValue
         {
             get { return contextAttributeValue.Value; }
             private set { contextAttributeValue.SetValue(value, Weltezo.Menus.Property.MenuPropertyAuthorCredentials.System); }
         }
 
-        private MenuProperty<string> contextAttributeDescription = new MenuProperty<string>(string.Empty);
         public string ContextAttributeDescription
         {
             get { return contextAttributeDescription.Value; }
             private set { contextAttributeDescription.Value = value; }
         }
 
-        private MenuProperty<FixtureFunctionTypes> contextAttributeFunctionType = new MenuProperty<FixtureFunctionTypes>(FixtureFunctionTypes.None);
         public FixtureFunctionTypes ContextAttributeFunctionType
         {
             get { return contextAttributeFunctionType.Value; }
             private set { contextAttributeFunctionType.Value = value; }
         }
 
-        private MenuProperty<int> contextAttributeFunctionId = new MenuProperty<int>(0);
         public int ContextAttributeFunctionId
         {
             get { return contextAttributeFunctionId.Value; }
             private set { contextAttributeFunctionId.Value = value; }
         }
 
-        private MenuProperty<bool> contextAttributeInProgrammer = new MenuProperty<bool>(false);
         public bool ContextAttributeInProgrammer
         {
             get { return contextAttributeInProgrammer.Value; }
             private set { contextAttributeInProgrammer.Value = value; }
         }
 
-        private MenuProperty<bool> contextAttributeIsOff = new MenuProperty<bool>(false);
         public bool ContextAttributeIsOff
         {
             get { return contextAttributeIsOff.Value; }
             private set { contextAttributeIsOff.Value = value; }
         }
 
-        private MenuProperty<bool> contextAttributeIsOn = new MenuProperty<bool>(false);
         public bool ContextAttributeIsOn
         {
             get { return contextAttributeIsOn.Value; }
             private set { contextAttributeIsOn.Value = value; }
         }
 
-        private MenuProperty<bool> contextAttributeIsFrozen = new MenuProperty<bool>(false);
         public bool ContextAttributeIsFrozen
         {
             get { return contextAttributeIsFrozen.Value; }
             private set { contextAttributeIsFrozen.Value = value; }
         }
 
-        private MenuProperty<bool> contextAttributeIsEffectBlocked = new MenuProperty<bool>(false);
 
-        private MenuProperty<bool> contextAttributeIsEffectUnblocked = new MenuProperty<bool>(false);
 
-        private MenuProperty<bool> contextAttributeHasNegativeRange = new MenuProperty<bool>(false);
 
-        private MenuProperty<bool> contextAttributeIsBooleanValue = new MenuProperty<bool>(false);
 
-        private MenuProperty<bool> contextAttributeIsxFade = new MenuProperty<bool>(false);
 
-        private MenuProperty<int> attrbuteAId = new MenuProperty<int>(0);
 
-        private MenuProperty<string> attrbuteAName = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<string> attributeAValue = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<bool> attributeAIsValid = new MenuProperty<bool>(false);
 
-        private MenuProperty<int> attrbuteBId = new MenuProperty<int>(0);
 
-        private MenuProperty<string> attrbuteBName = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<string> attributeBValue = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<bool> attributeBIsValid = new MenuProperty<bool>(false);
 
-        private MenuProperty<int> attrbuteCId = new MenuProperty<int>(0);
 
-        private MenuProperty<string> attrbuteCName = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<string> attributeCValue = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<bool> attributeCIsValid = new MenuProperty<bool>(false);
 
-        private MenuProperty<int> attrbuteDId = new MenuProperty<int>(0);
 
-        private MenuProperty<string> attrbuteDName = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<string> attributeDValue = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<bool> attributeDIsValid = new MenuProperty<bool>(false);
 
-        private MenuProperty<int> attrbuteEId = new MenuProperty<int>(0);
 
-        private MenuProperty<string> attrbuteEName = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<string> attributeEValue = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<bool> attributeEIsValid = new MenuProperty<bool>(false);
 
         // This lock object is shared also with AttributeGroup
-        internal readonly object attributesLock = new object();
 
         /// <summary>
         /// SortedDictionary enumerates the banks in AttributeBankNames order.
         /// </summary>
-        readonly SortedDictionary<AttributeBankNames, AttributeGroup> contextAttributeGroups = new SortedDictionary<AttributeBankNames, AttributeGroup>();
-        readonly Dictionary<string, IAttribute> contextAttributes = new Dictionary<string, IAttribute>();
-        readonly Dictionary<AttributeBankNames, string> selectedAttributeWithinGroup = new Dictionary<AttributeBankNames, string>();
 
-        private MenuProperty<AttributeBankNames> selectedAttributeBank = new MenuProperty<AttributeBankNames>(AttributeBankNames.All);
 
         /// <summary>
         /// The last bank stashed is the first one restored.
         /// </summary>
-        private readonly Stack<AttributeBankNames> stashedAttributeBanks = new Stack<AttributeBankNames>();
 
-        private MenuProperty<bool> fanModeEnabled = new MenuProperty<bool>(false);
 
-        private MenuProperty<FanCurveDefinition> selectedFanCurve = new MenuProperty<FanCurveDefinition>(new FanCurveDefinition("line", "line"));
 
         /// <summary>
         /// The default id matches the "line" curve that selectedFanCurve and activeFanCurve start
         /// with; keep them in step.
         /// </summary>
-        private MenuProperty<string> selectedFanCurveId = new DistributedProperty<string>("line")
-        {
-            DisplayName = "Selected Fan Curve"
-        };
 
-        private MenuProperty<string> selectedFanCurveName = new MenuProperty<string>(string.Empty);
 
-        private MenuProperty<FanCurveDefinition> activeFanCurve = new MenuProperty<FanCurveDefinition>(new FanCurveDefinition("line", "line"));
 
-        private MenuProperty<FanGroupOptions> fanGroupOptions = new DistributedProperty<FanGroupOptions>(FanGroupOptions.IgnoreGroups)
-        {
-            DisplayName = "Fan Group Options"
-        };
 
-        private MenuProperty<FanMidPointOptions> fanMidPointOptions = new MenuProperty<FanMidPointOptions>(FanMidPointOptions.Middle);
 
-        private MenuProperty<int> fanSegmentCount = new DistributedProperty<int>(1)
-        {
-            DisplayName = "Fan Segment Count"
-        };
 
-        private MenuProperty<List<FanCurveDefinition>> availableFanCurveDefinitions = new MenuProperty<List<FanCurveDefinition>>(new List<FanCurveDefinition>());
 
-        private readonly FanCurveDefinition disabledFanModeFanCurve = new FanCurveDefinition("no fan", "no fan");
 
-        private MenuProperty<Handle> fanMidPointFixtureHandle = new MenuProperty<Handle>(null);
 
-        private float midPoint = 0.5f;
 
-        internal readonly object cachedFanOrderLock = new object();
 
-        private MenuProperty<bool> clearAlignMask = new DistributedProperty<bool>(true)
-        {
-            DisplayName = "Align Mask"
-        };
 
-        private MenuProperty<AlignMode> alignMode = new DistributedProperty<AlignMode>(default(AlignMode))
-        {
-            DisplayName = "Align Mode"
-        };
 
-        private MenuProperty<bool> alignAddAllToProgrammer = new DistributedProperty<bool>(false);
 
-        private MenuProperty<bool> alignCopyPaletteReferences = new DistributedProperty<bool>(false);
         #endregion
 
         #region Highlight
 
-        private readonly Set<int> highlightFixtureIds = new Set<int>();
-        private MenuProperty<bool> highlight = new MenuProperty<bool>(false);
 
         #endregion
 
         /// <summary>
         /// -1 is the clear value and is shown as "Disabled" rather than as a number.
         /// </summary>
-        private readonly FloatMenuPropertyConverter limitConverter = new FloatMenuPropertyConverter { ClearValue = -1.0f, Aliases = new Dictionary<object, string> { { -1.0f, "Disabled" } } };
 
         /// <summary>
         /// Rotations are held between 0 and 360 degrees and shown as whole degrees, so 12.6
         /// displays as "13°". DisplayIndex places X, Y and Z in that order within the Rotate group.
         /// </summary>
-        private CoercedDoubleProperty rotateXProperty = new CoercedDoubleProperty(0d, true)
-        {
-            MinValue = 0d,
-            MaxValue = 360d,
-            DisplayName = "Rotate X",
-            DisplayGroup = "Rotate",
-            DisplayIndex = 0d,
-            FormatString = "0°"
-        };
 
-        private CoercedDoubleProperty rotateYProperty = new CoercedDoubleProperty(0d, true)
-        {
-            MinValue = 0d,
-            MaxValue = 360d,
-            DisplayName = "Rotate Y",
-            DisplayGroup = "Rotate",
-            DisplayIndex = 1d,
-            FormatString = "0°"
-        };
 
-        private CoercedDoubleProperty rotateZProperty = new CoercedDoubleProperty(0d, true)
-        {
-            MinValue = 0d,
-            MaxValue = 360d,
-            DisplayName = "Rotate Z",
-            DisplayGroup = "Rotate",
-            DisplayIndex = 2d,
-            FormatString = "0°"
-        };
     }
 }

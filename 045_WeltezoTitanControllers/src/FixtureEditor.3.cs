@@ -10,8 +10,6 @@ using Weltezo.Acw.Titan.Fixtures;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Weltezo.Personality.Fixture.FixtureLibrary;
-using Weltezo.Screens.Layout.Visualiser.Positions;
 using Weltezo.Titan.Controllers.Editor.Programmer.Fan;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;

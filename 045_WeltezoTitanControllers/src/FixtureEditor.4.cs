@@ -13,8 +13,6 @@ using Weltezo.Titan.Controllers.Editor.Programmer.Fan;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Time;
-using Weltezo.Titan.Controllers.Selection;
 using Weltezo.Titan.Controllers.Undo;
 using Weltezo.Titan.Controllers.Handles.Custom;
 

@@ -4,36 +4,18 @@ using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 
-using Weltezo.Acw.AdvancedDMX;
-using Weltezo.Acw.Ai.Meta.Data;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Objects;
 using Weltezo.Acw.Titan.Clients;
-using Weltezo.Acw.Titan.Objects.Storage;
-using Weltezo.Acw.Titan.SdkHandles;
-using Weltezo.Acw.VisualiserIcons;
 
 using Weltezo.General.ExceptionHandling;
-using Weltezo.General.Utilities.DataStructures.Metas;
-using Weltezo.General.Utilities.Tick;
 
 using Weltezo.Menus;
 
 using Weltezo.Screens.Layout;
 
-using Weltezo.Titan.Controllers.Handles.Activities;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.History;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Interfaces.Fixtures;
-using Weltezo.Titan.Controllers.Phases;
-using Weltezo.Titan.Controllers.Properties;
 using Weltezo.Titan.Controllers.Undo;
-using Weltezo.Titan.Lib.Activities;
-using Weltezo.Titan.Lib.Control;
-using Weltezo.Titan.Lib.Debugging;
-using Weltezo.Titan.Lib.Validation;
-using Weltezo.Titan.Programmer;
 namespace Weltezo.Titan.Controllers
 {
 	public partial class FixtureEditor : ProgrammerEditorItem, IUndoController, IDistributedMenuProperties

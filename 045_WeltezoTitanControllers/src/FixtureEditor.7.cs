@@ -9,7 +9,6 @@ using Weltezo.General.Utilities;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Editor.Programmer;
 using Weltezo.Titan.Controllers.Editor.Programmer.Fan;
-using Weltezo.Titan.Controllers.Editor.Programmer.XY;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;

@@ -3,26 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using Acn;
-using Weltezo.Acw.Management;
-using Weltezo.Acw.Operationdispatcher;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
-using Weltezo.Acw.Titan.Conductor.Protocol;
 using Weltezo.Acw.Titan.Fixtures;
-using Weltezo.Acw.Titan.Playback;
-using Weltezo.Acw.Titan.Universe;
-using Weltezo.General.Utilities.Extensions;
 using Weltezo.Menus;
 using Weltezo.Personality;
 using Weltezo.Titan.Controllers.Editor;
 using Weltezo.Titan.Controllers.Editor.Programmer.Fan;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Mapping;
-using Weltezo.Titan.Controllers.Selection;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Undo;
-using Weltezo.Utility.Log4Net;
 using Wintellect.PowerCollections;
 
 namespace Weltezo.Titan.Controllers
@@ -164,7 +155,7 @@ namespace Weltezo.Titan.Controllers
         private PlaybackController playbackController;
 
         [MenuProperty("WheelAttributes", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<WheelAttributesEditor> wheelAttributes;
+        private readonly MenuProperty<WheelAttributesEditor> wheelAttributes = new MenuProperty<WheelAttributesEditor>(null);
 
         /// <summary>
         ///     Returns false if an editor that overrides the behaviour of the programmer is in progess.
@@ -172,32 +163,32 @@ namespace Weltezo.Titan.Controllers
         ///     from showing.
         /// </summary>
         [MenuProperty("EditorInUse", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<bool> editorInUse;
+        protected readonly MenuProperty<bool> editorInUse = new MenuProperty<bool>(false);
 
-        private float midPoint;
+        private float midPoint = 0.5f;
 
         /// <summary>
         /// Holds a fan curve separately from the selected and active curves, for use when fan mode
         /// is disabled.
         /// </summary>
-        private FanCurveDefinition disabledFanModeFanCurve;
+        private FanCurveDefinition disabledFanModeFanCurve = new FanCurveDefinition("no fan", "no fan");
 
         private FixtureHandle contextFixture;
 
         [MenuProperty("SelectedViewFixtureHandle", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<FixtureHandle> selectedViewFixtureHandle;
+        private readonly MenuProperty<FixtureHandle> selectedViewFixtureHandle = new MenuProperty<Handles.Custom.FixtureHandle>(null);
 
         [MenuProperty("SelectedViewFixtureName", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<string> selectedViewFixtureNameProperty;
+        private readonly MenuProperty<string> selectedViewFixtureNameProperty = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("SelectedViewFixtureUserNumber", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<AcwUserNumber> selectedViewFixtureUserNumber;
+        private readonly MenuProperty<AcwUserNumber> selectedViewFixtureUserNumber = new MenuProperty<AcwUserNumber>(AcwUserNumber.Empty);
 
         [MenuProperty("WheelsControlAttribute", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<AttributeElement> wheelsControlAttribute;
+        private readonly MenuProperty<AttributeElement> wheelsControlAttribute = new MenuProperty<AttributeElement>(AttributeElement.Level);
 
         [MenuProperty("EditPhysicalFixturesMode", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<FixtureActions> editPhysicalFixturesMode;
+        private readonly MenuProperty<FixtureActions> editPhysicalFixturesMode = new MenuProperty<FixtureActions>(FixtureActions.None);
 
         /// <summary>
         /// Tracks a change to the edit mode separately from the mode value itself.
@@ -206,54 +197,54 @@ namespace Weltezo.Titan.Controllers
 
         private IAttribute contextAttribute;
         [MenuProperty("CurrentWheel", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<int> currentWheel;
+        private readonly MenuProperty<int> currentWheel = new MenuProperty<int>(-1);
 
         [MenuProperty("ContextAttribute.Id", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<int> contextAttributeId;
+        private readonly MenuProperty<int> contextAttributeId = new MenuProperty<int>(0);
 
         [MenuProperty("ContextAttribute.AttributeId", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<string> contextAttributeAttributeId;
+        private readonly MenuProperty<string> contextAttributeAttributeId = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("ContextAttribute.Value", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<string> contextAttributeValue;
+        private readonly MenuProperty<string> contextAttributeValue = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("ContextAttribute.Description", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<string> contextAttributeDescription;
+        private readonly MenuProperty<string> contextAttributeDescription = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("ContextAttribute.FunctionType", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<FixtureFunctionTypes> contextAttributeFunctionType;
+        private readonly MenuProperty<FixtureFunctionTypes> contextAttributeFunctionType = new MenuProperty<FixtureFunctionTypes>(FixtureFunctionTypes.None);
 
 
         [MenuProperty("ContextAttribute.FunctionId", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<int> contextAttributeFunctionId;
+        private readonly MenuProperty<int> contextAttributeFunctionId = new MenuProperty<int>(0);
 
         [MenuProperty("ContextAttribute.InProgrammer", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> contextAttributeInProgrammer;
+        private readonly MenuProperty<bool> contextAttributeInProgrammer = new MenuProperty<bool>(false);
 
         [MenuProperty("ContextAttribute.IsOff", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> contextAttributeIsOff;
+        private readonly MenuProperty<bool> contextAttributeIsOff = new MenuProperty<bool>(false);
 
         [MenuProperty("ContextAttribute.IsOn", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> contextAttributeIsOn;
+        private readonly MenuProperty<bool> contextAttributeIsOn = new MenuProperty<bool>(false);
 
         [MenuProperty("ContextAttribute.IsFrozen", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> contextAttributeIsFrozen;
+        private readonly MenuProperty<bool> contextAttributeIsFrozen = new MenuProperty<bool>(false);
 
         [MenuProperty("ContextAttribute.IsEffectBlocked", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> contextAttributeIsEffectBlocked;
+        private readonly MenuProperty<bool> contextAttributeIsEffectBlocked = new MenuProperty<bool>(false);
 
         [MenuProperty("ContextAttribute.IsEffectUnblocked", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> contextAttributeIsEffectUnblocked;
+        private readonly MenuProperty<bool> contextAttributeIsEffectUnblocked = new MenuProperty<bool>(false);
 
         [MenuProperty("ContextAttribute.HasNegativeRange", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> contextAttributeHasNegativeRange;
+        private readonly MenuProperty<bool> contextAttributeHasNegativeRange = new MenuProperty<bool>(false);
 
 
         [MenuProperty("ContextAttribute.IsBoolean", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> contextAttributeIsBooleanValue;
+        private readonly MenuProperty<bool> contextAttributeIsBooleanValue = new MenuProperty<bool>(false);
 
         [MenuProperty("ContextAttribute.IsxFade", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> contextAttributeIsxFade;
+        private readonly MenuProperty<bool> contextAttributeIsxFade = new MenuProperty<bool>(false);
 
         private ActionParameter wheelPageStrideProperty;
         private ActionParameter wheelAllocationProperty;
@@ -265,64 +256,64 @@ namespace Weltezo.Titan.Controllers
         /// should check the IsValid flag before using the other three.
         /// </summary>
         [MenuProperty("AttributeAId", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<int> attrbuteAId;
+        protected readonly MenuProperty<int> attrbuteAId = new MenuProperty<int>(0);
 
         [MenuProperty("AttributeAName", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attrbuteAName;
+        protected readonly MenuProperty<string> attrbuteAName = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeAValue", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attributeAValue;
+        protected readonly MenuProperty<string> attributeAValue = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeAIsValid", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<bool> attributeAIsValid;
+        protected readonly MenuProperty<bool> attributeAIsValid = new MenuProperty<bool>(false);
 
         [MenuProperty("AttributeBId", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<int> attrbuteBId;
+        protected readonly MenuProperty<int> attrbuteBId = new MenuProperty<int>(0);
 
         [MenuProperty("AttributeBName", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attrbuteBName;
+        protected readonly MenuProperty<string> attrbuteBName = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeBValue", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attributeBValue;
+        protected readonly MenuProperty<string> attributeBValue = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeBIsValid", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<bool> attributeBIsValid;
+        protected readonly MenuProperty<bool> attributeBIsValid = new MenuProperty<bool>(false);
 
         [MenuProperty("AttributeCId", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<int> attrbuteCId;
+        protected readonly MenuProperty<int> attrbuteCId = new MenuProperty<int>(0);
 
         [MenuProperty("AttributeCName", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attrbuteCName;
+        protected readonly MenuProperty<string> attrbuteCName = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeCValue", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attributeCValue;
+        protected readonly MenuProperty<string> attributeCValue = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeCIsValid", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<bool> attributeCIsValid;
+        protected readonly MenuProperty<bool> attributeCIsValid = new MenuProperty<bool>(false);
 
         [MenuProperty("AttributeDId", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<int> attrbuteDId;
+        protected readonly MenuProperty<int> attrbuteDId = new MenuProperty<int>(0);
 
         [MenuProperty("AttributeDName", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attrbuteDName;
+        protected readonly MenuProperty<string> attrbuteDName = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeDValue", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attributeDValue;
+        protected readonly MenuProperty<string> attributeDValue = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeDIsValid", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<bool> attributeDIsValid;
+        protected readonly MenuProperty<bool> attributeDIsValid = new MenuProperty<bool>(false);
 
         [MenuProperty("AttributeEId", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<int> attrbuteEId;
+        protected readonly MenuProperty<int> attrbuteEId = new MenuProperty<int>(0);
 
         [MenuProperty("AttributeEName", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attrbuteEName;
+        protected readonly MenuProperty<string> attrbuteEName = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeEValue", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<string> attributeEValue;
+        protected readonly MenuProperty<string> attributeEValue = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("AttributeEIsValid", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<bool> attributeEIsValid;
+        protected readonly MenuProperty<bool> attributeEIsValid = new MenuProperty<bool>(false);
 
 
         /// <summary>
@@ -330,75 +321,84 @@ namespace Weltezo.Titan.Controllers
         /// on pool threads rather than the UI context. State reached from those callbacks can be
         /// touched by more than one thread at once.
         /// </summary>
-        private object attributesLock;
+        private object attributesLock = new object();
 
         /// <summary>
         /// Sorted by bank name, so enumeration follows the order of AttributeBankNames rather than
         /// insertion order.
         /// </summary>
-        private SortedDictionary<AttributeBankNames, AttributeGroup> contextAttributeGroups;
+        private SortedDictionary<AttributeBankNames, AttributeGroup> contextAttributeGroups = new SortedDictionary<AttributeBankNames, AttributeGroup>();
         /// <summary>
         /// Keyed by attribute id string. Each id maps to one attribute, and adding a repeated key
         /// throws.
         /// </summary>
-        private Dictionary<string, IAttribute> contextAttributes;
+        private Dictionary<string, IAttribute> contextAttributes = new Dictionary<string, IAttribute>();
 
         /// <summary>
         ///     Provides a mapping from an attribute bank name to name of the currently selected
         ///     attribute. Providing a null attribute name will cause it to remember it's last
         ///     selection.
         /// </summary>
-        private Dictionary<AttributeBankNames, string> selectedAttributeWithinGroup;
+        private Dictionary<AttributeBankNames, string> selectedAttributeWithinGroup = new Dictionary<AttributeBankNames, string>();
 
         [MenuProperty("SelectedAttributeBank", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<AttributeBankNames> selectedAttributeBank;
+        protected readonly MenuProperty<AttributeBankNames> selectedAttributeBank = new MenuProperty<AttributeBankNames>(AttributeBankNames.All);
 
         /// <summary>
         /// Banks are restored in reverse order of stashing, so nested stashes unwind innermost
         /// first.
         /// </summary>
-        protected Stack<AttributeBankNames> stashedAttributeBanks;
+        protected Stack<AttributeBankNames> stashedAttributeBanks = new Stack<AttributeBankNames>();
 
         #endregion
 
         #region Fan Editor
 
         [MenuProperty("Fan.FanModeEnabled", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<bool> fanModeEnabled;
+        private readonly MenuProperty<bool> fanModeEnabled = new MenuProperty<bool>(false);
 
         [MenuProperty("Fan.SelectedFanCurve", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<FanCurveDefinition> selectedFanCurve;
+        private readonly MenuProperty<FanCurveDefinition> selectedFanCurve = new MenuProperty<FanCurveDefinition>(new FanCurveDefinition("line", "line"));
 
         /// <summary>
         /// A distributed property, unlike the plain menu properties around it. Its value is shared
         /// beyond this editor.
         /// </summary>
         [MenuProperty("Fan.SelectedFanCurveId", false, MenuAPIVisibility.Hidden)]
-        private readonly DistributedProperty<string> selectedFanCurveId;
+        private readonly DistributedProperty<string> selectedFanCurveId = new DistributedProperty<string>("line")
+        {
+            DisplayName = "Selected Fan Curve"
+        };
 
         [MenuProperty("Fan.SelectedFanCurve.Name", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<string> selectedFanCurveName;
+        private readonly MenuProperty<string> selectedFanCurveName = new MenuProperty<string>(string.Empty);
 
         [MenuProperty("Fan.ActiveFanCurve", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<FanCurveDefinition> activeFanCurve;
+        private readonly MenuProperty<FanCurveDefinition> activeFanCurve = new MenuProperty<FanCurveDefinition>(new FanCurveDefinition("line", "line"));
 
         [MenuProperty("Fan.GroupOptions", false, MenuAPIVisibility.Hidden)]
-        private readonly DistributedProperty<FanGroupOptions> fanGroupOptions;
+        private readonly DistributedProperty<FanGroupOptions> fanGroupOptions = new DistributedProperty<FanGroupOptions>(FanGroupOptions.IgnoreGroups)
+        {
+            DisplayName = "Fan Group Options"
+        };
 
         [MenuProperty("Fan.MidPointOptions", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<FanMidPointOptions> fanMidPointOptions;
+        private readonly MenuProperty<FanMidPointOptions> fanMidPointOptions = new MenuProperty<FanMidPointOptions>(FanMidPointOptions.Middle);
 
         [MenuProperty("Fan.SegmentCount", false, MenuAPIVisibility.Hidden)]
-        private readonly DistributedProperty<int> fanSegmentCount;
+        private readonly DistributedProperty<int> fanSegmentCount = new DistributedProperty<int>(1)
+        {
+            DisplayName = "Fan Segment Count"
+        };
 
         [MenuProperty("Fan.AvailableCurveDefinitions", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<List<FanCurveDefinition>> availableFanCurveDefinitions;
+        private readonly MenuProperty<List<FanCurveDefinition>> availableFanCurveDefinitions = new MenuProperty<List<FanCurveDefinition>>(new List<FanCurveDefinition>());
 
         [MenuProperty("Fan.MidPointFixtureHandle", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<Handle> fanMidPointFixtureHandle;
+        private readonly MenuProperty<Handle> fanMidPointFixtureHandle = new MenuProperty<Handle>(null);
 
         private FixtureSelection cachedFanOrder;
-        private object cachedFanOrderLock;
+        private object cachedFanOrderLock = new object();
         #endregion
 
         #region Align
@@ -410,16 +410,22 @@ namespace Weltezo.Titan.Controllers
         public const string AlignMaskId = "Align";
 
         [MenuProperty("ClearAlignMask", false, MenuAPIVisibility.Hidden)]
-        private readonly DistributedProperty<bool> clearAlignMask;
+        private readonly DistributedProperty<bool> clearAlignMask = new DistributedProperty<bool>(true)
+        {
+            DisplayName = "Align Mask"
+        };
 
         [MenuProperty("AlignMode", false, MenuAPIVisibility.Hidden)]
-        private readonly DistributedProperty<AlignMode> alignMode;
+        private readonly DistributedProperty<AlignMode> alignMode = new DistributedProperty<AlignMode>(default(AlignMode))
+        {
+            DisplayName = "Align Mode"
+        };
 
         [MenuProperty("AlignAddAllToProgrammer", false, MenuAPIVisibility.Hidden)]
-        private readonly DistributedProperty<bool> alignAddAllToProgrammer;
+        private readonly DistributedProperty<bool> alignAddAllToProgrammer = new DistributedProperty<bool>(false);
 
         [MenuProperty("AlignCopyPaletteReferences", false, MenuAPIVisibility.Hidden)]
-        private readonly DistributedProperty<bool> alignCopyPaletteReferences;
+        private readonly DistributedProperty<bool> alignCopyPaletteReferences = new DistributedProperty<bool>(false);
 
         #endregion
 
@@ -432,16 +438,16 @@ namespace Weltezo.Titan.Controllers
         /// Duplicate fixture ids collapse to one entry, so a fixture is highlighted once however
         /// often it is added.
         /// </summary>
-        private Set<int> highlightFixtureIds;
+        private Set<int> highlightFixtureIds = new Set<int>();
 
         [MenuProperty("Highlight", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<bool> highlight;
+        protected readonly MenuProperty<bool> highlight = new MenuProperty<bool>(false);
 
         // Flags if the Highlight applies to the small orientation marker
         protected bool showHighlightOrientation;
 
         [MenuPropertyConverter("LimitConverter")]
-        private readonly FloatMenuPropertyConverter limitConverter;
+        private readonly FloatMenuPropertyConverter limitConverter = new FloatMenuPropertyConverter { ClearValue = -1.0f, Aliases = new Dictionary<object, string> { { -1.0f, "Disabled" } } };
 
         #endregion
 
@@ -453,7 +459,15 @@ namespace Weltezo.Titan.Controllers
         public const string RotateXPropertyId = "RotateX";
 
         [MenuProperty("RotateX", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<double> rotateXProperty;
+        protected readonly MenuProperty<double> rotateXProperty = new CoercedDoubleProperty(0d, true)
+        {
+            MinValue = 0d,
+            MaxValue = 360d,
+            DisplayName = "Rotate X",
+            DisplayGroup = "Rotate",
+            DisplayIndex = 0d,
+            FormatString = "0°"
+        };
 
         /// <summary>
         ///     The identifier for the 'RotateY'-attribute
@@ -461,7 +475,15 @@ namespace Weltezo.Titan.Controllers
         public const string RotateYPropertyId = "RotateY";
 
         [MenuProperty("RotateY", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<double> rotateYProperty;
+        protected readonly MenuProperty<double> rotateYProperty = new CoercedDoubleProperty(0d, true)
+        {
+            MinValue = 0d,
+            MaxValue = 360d,
+            DisplayName = "Rotate Y",
+            DisplayGroup = "Rotate",
+            DisplayIndex = 1d,
+            FormatString = "0°"
+        };
 
         /// <summary>
         ///     The identifier for the 'RotateZ'-attribute
@@ -469,7 +491,15 @@ namespace Weltezo.Titan.Controllers
         public const string RotateZPropertyId = "RotateZ";
 
         [MenuProperty("RotateZ", false, MenuAPIVisibility.Hidden)]
-        protected readonly MenuProperty<double> rotateZProperty;
+        protected readonly MenuProperty<double> rotateZProperty = new CoercedDoubleProperty(0d, true)
+        {
+            MinValue = 0d,
+            MaxValue = 360d,
+            DisplayName = "Rotate Z",
+            DisplayGroup = "Rotate",
+            DisplayIndex = 2d,
+            FormatString = "0°"
+        };
 
         private bool disposed;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Weltezo.Acw.Titan;
 using Weltezo.General.Utilities;
-using Weltezo.Titan.Online;
 
 namespace Weltezo.Titan.Controllers
 {

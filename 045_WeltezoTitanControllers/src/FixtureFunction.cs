@@ -6,7 +6,6 @@ namespace Weltezo.Titan.Controllers
     using Weltezo.Acw;
     using Weltezo.Acw.Titan;
     using Weltezo.General.Utilities;
-    using Weltezo.TableTop.Common;
     using Weltezo.Titan.Controllers.Info;
 
     /// <summary>

@@ -5,8 +5,6 @@
 using System;
 using System.Collections.Generic;
 
-using Weltezo.Titan.Interfaces;
-using Weltezo.Titan.Controllers.WorkingStorage;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 

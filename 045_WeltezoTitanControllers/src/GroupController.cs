@@ -19,7 +19,6 @@ using Weltezo.Titan.Controllers.Exceptions;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Property;
 using Weltezo.Titan.Controllers.Session;
 using System.ServiceModel;
 using Weltezo.Menus.Property;

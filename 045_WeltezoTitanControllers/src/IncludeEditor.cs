@@ -6,13 +6,11 @@ namespace Weltezo.Titan.Controllers
 
     using Weltezo.Acw.Titan;
     using Weltezo.Menus;
-    using Weltezo.Menus.General;
     using Weltezo.Titan.Controllers.Editor.Selection;
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.Handles.Custom;
     using Weltezo.Titan.Controllers.Info;
     using Weltezo.Titan.Controllers.Session;
-    using Weltezo.Titan.Models.Titan.Menus.Editors;
 
     /// <summary>
     /// Menu provider behind the "Include" commands. It copies a stored playback, cue, chase step or

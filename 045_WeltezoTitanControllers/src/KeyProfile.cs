@@ -8,10 +8,8 @@ using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Titan.Controllers.ExtensionMethods;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.KeyProfiles;
-using Weltezo.Titan.Journalling;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -1,6 +1,5 @@
 namespace Weltezo.Titan.Controllers 
 {    
-	using dmxMax;
 
     using Weltezo.Acw.Ai;
 	using Weltezo.General.ExceptionHandling;
@@ -9,18 +8,11 @@ namespace Weltezo.Titan.Controllers
     using System;
 	using System.Collections.Generic;
 
-	using Weltezo.Titan.Interactions;
 	using Weltezo.Acw;
 	using Weltezo.Acw.Titan;
-	using Weltezo.Titan.Controllers.Fixtures;
-	using Weltezo.Titan.Controllers.Fixtures.Attributes;
-	using Weltezo.Titan.Controllers.Fixtures.CoreObjects;
 	using Weltezo.Titan.Controllers.Info;
 	using Weltezo.Titan.Controllers.Handles;
 	using Weltezo.Titan.Controllers.Handles.Custom;
-	using Weltezo.Titan.Controllers.Handles.Enums;
-	using Weltezo.Titan.Controllers.Notifications;
-	using Weltezo.Titan.Controllers.Requests.Custom;
     using Weltezo.Titan.Controllers.Editor.Selection;
     
     using PowerCollections;

@@ -16,17 +16,13 @@ using Weltezo.General.Utilities;
 using Weltezo.Menus.Maths;
 using Weltezo.Personality;
 using Weltezo.Titan.Controllers.Handles;
-using Weltezo.Titan.Controllers.Handles.Ai;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Custom.PreProcessors;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Handles.Providers;
 using Weltezo.Titan.Controllers.Editor.HandleOptions;
 using PowerCollections;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
-using Weltezo.Menus.ActionScripting;
 
 namespace Weltezo.Titan.Controllers
 {

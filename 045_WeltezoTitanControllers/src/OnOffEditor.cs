@@ -6,14 +6,11 @@ namespace Weltezo.Titan.Controllers
 
     using Weltezo.Acw;
     using Weltezo.Acw.Titan;
-    using Weltezo.Acw.Titan.BasicMath;
     using Weltezo.Menus;
     using Weltezo.Titan.Controllers.Editor.Selection;
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.Handles.Custom;
-    using Weltezo.Titan.Controllers.History;
     using Weltezo.Titan.Controllers.Info;
-    using Weltezo.Titan.Controllers.Masks;
     
     /// <summary>
     /// Editor to manage the 'OnOff' editing features.

@@ -6,7 +6,6 @@ namespace Weltezo.Titan.Controllers
     using System.Globalization;
 
     using Weltezo.Menus;
-    using Weltezo.Titan.Controllers.Commands;
 
     /// <summary>A palette.</summary>
     public class Palette : ISaveable

@@ -23,12 +23,10 @@ using Weltezo.Menus.Converters;
 using Weltezo.Menus.Providers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Process;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.MenuConverters;
 using Weltezo.Titan.Controllers.Playbacks;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Session.Clients;
 using Weltezo.Titan.Controllers.Editor.Selection;
 
 using Wintellect.PowerCollections;

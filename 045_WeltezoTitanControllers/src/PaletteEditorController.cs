@@ -6,13 +6,10 @@ namespace Weltezo.Titan.Controllers
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.Handles.Custom;
     using Weltezo.Titan.Controllers.Editor.Selection;
-    using Weltezo.Acw.Titan.Structures.Common;
     using Weltezo.General.Utilities;
     using Weltezo.Acw.Titan;
     using Weltezo.Titan.Controllers.Session;
-    using Weltezo.Acw.Titan.Messages;
     using Weltezo.Acw.Titan.Entities;
-    using Weltezo.Acw.Titan.Structures.BaseEntities;
     using Weltezo.Titan;
     using System.Collections.Generic;
     using System.Linq;

@@ -10,7 +10,6 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Acw.Titan.Info;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
 using Action = System.Action;

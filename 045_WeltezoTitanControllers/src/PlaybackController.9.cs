@@ -16,10 +16,7 @@ using Weltezo.Personality;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Graphics.Nodes.Containers;
-using Weltezo.Titan.Element;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.ExceptionHandling;
 
 #endregion
 

@@ -4,30 +4,17 @@ using System.Collections.Generic;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.IntensityMasters.Events;
-using Weltezo.Acw.Titan.Messaging.Session;
 using Weltezo.General.ExceptionHandling;
-using Weltezo.General.Utilities.TraceLogging;
 using Weltezo.Menus;
 using System.Linq;
 using Weltezo.Acw.Titan.Clients;
-using Weltezo.Acw.Titan.ComponentManaging;
 using Weltezo.Acw.Titan.Playbacks.Events;
-using Weltezo.Titan.Controllers.Fixtures;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Playbacks;
-using Weltezo.Titan.Controllers.Playbacks.Conventional;
-using Weltezo.Titan.Controllers.Playbacks.Pixel;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Virtual;
-using Weltezo.Screens.Layout.Controls.Icons;
-using Weltezo.Acw.Titan.FixtureWorld;
-using Weltezo.Titan.Controllers.Playbacks.Pixel.Editor;
-using Weltezo.Screens.Common.PlaybackView;
 using Weltezo.Titan.Controllers.Editor.Selection;
-using Weltezo.Titan.Controllers.Playbacks.ChaseEditor;
 using Weltezo.Titan.Controllers.Editor;
-using Weltezo.Titan.Controllers.Playbacks.HandleControllers;
 
 namespace Weltezo.Titan.Controllers
 {

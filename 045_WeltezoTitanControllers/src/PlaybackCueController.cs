@@ -14,8 +14,6 @@ using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Utility;
-using Weltezo.Titan.Controllers.Container;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;

@@ -1,6 +1,5 @@
 namespace Weltezo.Titan.Controllers
 {
-    using Controllers.Cues;
     using System;
 
     /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
-using Weltezo.Menus.Action;
 using Weltezo.Menus.Property;
 using Weltezo.Titan.Controllers.Custom;
 using Weltezo.Titan.Controllers.Editor;
@@ -13,7 +12,6 @@ using Weltezo.Titan.Controllers.Editor.Selection;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Mask;
 
 namespace Weltezo.Titan.Controllers
 {

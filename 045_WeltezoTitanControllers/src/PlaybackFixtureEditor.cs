@@ -9,7 +9,6 @@ using Weltezo.Titan.Controllers.Editor;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Shapes;
-using Weltezo.Titan.Features.Console.Programmer.CueSelection;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -15,7 +15,6 @@ using Weltezo.Titan.Controllers.Editor.Selection;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Menus;
 
 namespace Weltezo.Titan.Controllers {
     using Weltezo.Acw.Events;

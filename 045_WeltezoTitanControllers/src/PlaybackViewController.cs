@@ -6,7 +6,6 @@ using Weltezo.Acw.Titan.DistributedProperties;
 using Weltezo.Acw.Titan.Entities;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Weltezo.Titan.Controllers.Constants;
 using Weltezo.Titan.Controllers.DistributedProperties;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;

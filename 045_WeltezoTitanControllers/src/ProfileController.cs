@@ -7,7 +7,6 @@ using Weltezo.Menus.Providers;
 using Weltezo.Personality;
 using Weltezo.Titan.Controllers.Entities;
 using Weltezo.Titan.Controllers.Handles;
-using Weltezo.Titan.Controllers.Handles.Collections;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using System;

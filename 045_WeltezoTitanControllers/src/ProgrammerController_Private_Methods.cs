@@ -4,8 +4,6 @@ using Weltezo.General.ExceptionHandling;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan.Playbacks.Events;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Acw.Acn;
-using Weltezo.Titan.Controllers.UserCustom;
 using Weltezo.Titan.Controllers.Info;
 
 

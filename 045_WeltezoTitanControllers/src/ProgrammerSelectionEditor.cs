@@ -5,15 +5,12 @@ using System.Linq;
 using Wintellect.PowerCollections;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.X11.Keycodes;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Handles.Keys;
 using Weltezo.Titan.Controllers.HandleSelection;
 using Weltezo.Acw;
 using System.Collections.Generic;
 using System;
 using System.Diagnostics;
-using Weltezo.Titan.Controllers.AcwEvents;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -8,22 +8,17 @@ using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Acw.Titan.Groups;
 using Weltezo.Acw.Titan.Handles;
-using Weltezo.Acw.Titan.Palettes;
 using Weltezo.Acw.Titan.Playbacks;
 using Weltezo.Acw.Titan.Show;
 using Weltezo.Acw.Titan.Users;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
-using Weltezo.Personality.DataStructures;
-using Weltezo.Titan.Controllers.Data;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Users;
-using Weltezo.Titan.Controllers.Users.Handles;
 using PowerCollections;
 
 namespace Weltezo.Titan.Controllers

@@ -1,7 +1,6 @@
 namespace Weltezo.Titan.Controllers
 {
     using Acw.Titan;
-    using Controllers.Cues;
     using Controllers.Handles;
     using Controllers.Handles.Custom;
     using Controllers.Info;

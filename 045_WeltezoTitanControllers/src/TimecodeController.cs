@@ -5,7 +5,6 @@ namespace Weltezo.Titan.Controllers
 	using Weltezo.Acw.Titan.Clients;
 	using Weltezo.General.ExceptionHandling;
 	using Weltezo.Menus;
-	using Weltezo.Menus.Annotations;
 	using Weltezo.Menus.Property;
 	using Weltezo.Menus.Providers;
 	using Weltezo.Titan.Controllers.Editor.Playbacks;

@@ -2,7 +2,6 @@ using System.Linq;
 using System.ServiceModel;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Timeline;
-using Weltezo.General.ThreadManager;
 using Weltezo.Menus;
 using Weltezo.Personality;
 using Weltezo.Screens.Layout;

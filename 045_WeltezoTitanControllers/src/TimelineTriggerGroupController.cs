@@ -13,8 +13,6 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Sorting;
-using Weltezo.Titan.Localisation;
 using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.General.Utilities;
 

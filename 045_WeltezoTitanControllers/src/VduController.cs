@@ -10,7 +10,6 @@ using Weltezo.Menus;
 using Weltezo.Acw;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Functions;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan;

@@ -1,9 +1,6 @@
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Logic;
 using Weltezo.Screens.Layout;
-using Weltezo.Screens.Layout.Titan.Dialogs;
 using Weltezo.Titan.Controllers.CommandParser.TimeValues;
-using Weltezo.Titan.Models;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

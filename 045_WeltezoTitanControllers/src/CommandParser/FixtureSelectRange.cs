@@ -1,5 +1,4 @@
 using Weltezo.Acw.Titan;
-using Weltezo.Titan.Controllers.CommandParser.Nodes;
 using System;
 
 namespace Weltezo.Titan.Controllers.CommandParser

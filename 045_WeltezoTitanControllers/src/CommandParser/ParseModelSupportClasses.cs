@@ -1,14 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Weltezo.Titan.ViewModelPlaybackData;
-using Weltezo.Titan.Controllers.Responses;
-using Weltezo.Titan.Stores;
-using Weltezo.Titan.Grid;
-using Weltezo.Titan.Fixtures;
-using Weltezo.Titan.Controllers.CommandParser.ViewModel;
-using Weltezo.Titan.Messages;
-using Weltezo.Titan.Triggers;
 namespace	Weltezo.Titan.Controllers.CommandParser
 {
 	/// <summary>

@@ -2,7 +2,6 @@ using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.WorkSpaces;
 
 namespace Weltezo.Titan.Controllers.Custom
 {

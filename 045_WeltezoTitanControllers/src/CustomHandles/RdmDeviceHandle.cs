@@ -2,7 +2,6 @@ using System.Xml;
 using Weltezo.Acw.Titan.RDM;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.WorkSpaces;
 using Weltezo.Titan.Controllers.Rdm;
 
 namespace Weltezo.Titan.Controllers.CustomHandles

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Weltezo.Titan.PixelMapper;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Core;
 using Weltezo.Titan.Controllers.Editor.Selection;
 
 namespace Weltezo.Titan.Controllers.Editor

@@ -7,7 +7,6 @@ using Weltezo.Menus;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Utilities;
 
 namespace Weltezo.Titan.Controllers.Editor
 {

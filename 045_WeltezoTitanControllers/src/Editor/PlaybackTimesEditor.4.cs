@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.BlackHash;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Service;
-using Weltezo.Titan.Controllers.Service.Hill;
 using Weltezo.Titan.Controllers.Editor.Playbacks;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan.Clients;
-using Weltezo.Titan.Common;
 
 
 namespace Weltezo.Titan.Controllers.Editor {

@@ -9,18 +9,9 @@ using Weltezo.General.Utilities;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
 using Weltezo.Personality;
-using Weltezo.Special_Functions;
-using Weltezo.Titan.Controllers.Chase;
-using Weltezo.Titan.Controllers.CueSelection;
-using Weltezo.Titan.Controllers.Editor.Properties;
-using Weltezo.Titan.Controllers.Editor.Pseudos;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Interface.Layout;
-using Weltezo.Titan.Controllers.Metronome;
 using Weltezo.Titan.Controllers.Programmer;
-using Weltezo.Titan.Controllers.Properties;
-using Weltezo.Titan.Controllers.Sequence;
 
 #endregion
 

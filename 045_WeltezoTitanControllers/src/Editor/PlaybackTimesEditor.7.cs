@@ -293,7 +293,6 @@ namespace Weltezo.Titan.Controllers.Editor
             }
         }
 
-        private delegate void ControlTimesHandler(ControlTimes time);
 
         private delegate void CuePropertyHandler(CueProperties property);
     }

@@ -6,25 +6,14 @@ using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
-using Weltezo.General.Utilities.Collections;   // for Extended Observable Collection..
 using Weltezo.Menus;
-using Weltezo.Menus.Items;
-using Weltezo.Menus.Util;
 using Weltezo.Personality;
 using Weltezo.Screens.Layout;
 using Weltezo.Titan.Controllers.Editor.Playbacks;
 using Weltezo.Titan.Controllers.Editor.Programmer;
-using Weltezo.Titan.Controllers.Function;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Log;
-using Weltezo.Titan.Controllers.Mixed;
-using Weltezo.Titan.Controllers.Parameter;
-using Weltezo.Titan.Controllers.Util;
-using Weltezo.Titan.GuiCommon.Controls;
-using Weltezo.Titan.Screens.Library;
 using Control = Weltezo.Titan.GuiCommon.Controls.ControlBase;
-using Weltezo.Titan.Controllers.Library;
 
 using LXProtocols.TCNet;
 

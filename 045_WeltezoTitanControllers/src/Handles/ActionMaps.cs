@@ -1,4 +1,3 @@
-using Weltezo.Acw.Titan.Acw;
 using Weltezo.Acw.Titan.Handles;
 using System;
 using System.Collections.Generic;

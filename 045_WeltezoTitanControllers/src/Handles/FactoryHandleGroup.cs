@@ -1,6 +1,4 @@
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.State;
-using Weltezo.Titan.Controllers.Views;
 
 namespace Weltezo.Titan.Controllers.Handles
 {

@@ -1,6 +1,5 @@
 using System;
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.Menus;
 
 namespace Weltezo.Titan.Controllers.Handles
 {

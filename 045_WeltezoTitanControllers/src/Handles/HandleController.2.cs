@@ -3,15 +3,10 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.Ipcgbes;
 using Weltezo.Acw;
 
-using Weltezo.Titan.Controllers.Handles.Editor;
-using ACNSYSTEM;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Network;
 
-using Weltezo.Acw.Titan.Clients.Commands.Available;
 
 namespace Weltezo.Titan.Controllers.Handles
 {

@@ -1,5 +1,4 @@
 using System;
-using Weltezo.Titan.Controllers.Handles.Contracts;
 using System.Collections.Generic;
 using System.Linq;
 using Weltezo.Menus.Providers;
@@ -9,7 +8,6 @@ using System.Collections.ObjectModel;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.General.ExceptionHandling;
 using System.Diagnostics;
-using Weltezo.Titan.ExpertPanel;
 using Weltezo.General.Utilities;
 using Wintellect.PowerCollections;
 

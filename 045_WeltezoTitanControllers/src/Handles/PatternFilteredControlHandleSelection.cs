@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Weltezo.Acw;
-using Weltezo.Titan.Controllers.Commands;
 using Weltezo.Titan.Controllers.Handles.Custom;
 
 namespace Weltezo.Titan.Controllers.Handles

@@ -5,7 +5,6 @@ using Weltezo.Acw.Titan;
 using PowerCollections;
 using System.Collections;
 using Weltezo.Acw;
-using Weltezo.Titan.Controllers.Commands;
 
 namespace Weltezo.Titan.Controllers.Handles
 {

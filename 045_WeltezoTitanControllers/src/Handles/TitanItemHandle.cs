@@ -2,7 +2,6 @@ using System.Xml;
 using Weltezo.Branolia;
 using Weltezo.Branolia.Titan;
 using Weltezo.Branolia.Titan.Handles;
-using Weltezo.Titan.Controllers.Commandlineparser.CmdItems;
 using Weltezo.Titan.Controllers.Info;
 
 namespace Weltezo.Titan.Controllers.Handles

@@ -1,4 +1,3 @@
-using Weltezo.Titan.Store;
 
 using LXProtocols.Acn.Rdm;
 

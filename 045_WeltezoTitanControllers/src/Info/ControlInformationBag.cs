@@ -1,4 +1,3 @@
-using Weltezo.Titan.Store;
 
 namespace Weltezo.Titan.Controllers.Info
 {

@@ -1,5 +1,4 @@
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Store.UserObjects.Groups;
 using Weltezo.General.Utilities;
 using System;
 

@@ -1,5 +1,4 @@
 using Weltezo.General.Utilities;
-using Weltezo.Titan.Store.UserObjects;
 
 namespace Weltezo.Titan.Controllers.Info
 {

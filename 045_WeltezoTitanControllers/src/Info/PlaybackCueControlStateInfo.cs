@@ -3,7 +3,6 @@ namespace Weltezo.Titan.Controllers.Info
     using System;
     using System.Collections.Generic;
     using Weltezo.Acw.Titan;
-    using Weltezo.Titan.Common;
 
     /// <summary>
     /// State for a playback cue control; it forwards cue updates from any attached value, delay or

@@ -3,7 +3,6 @@ using Weltezo.Menus;
 using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Controls;
 using Weltezo.Titan.Controllers.Handles.Custom;
 
 namespace Weltezo.Titan.Controllers.Playbacks

@@ -41,6 +41,10 @@ namespace Weltezo.Titan.Controllers.Session
 
         public override TCallbackEvents CallbackEvents => (TCallbackEvents)ClientObject;
 
+        public override void Disconnect()
+        {
+        }
+
         /// <summary>
         /// Does not call Disconnect. It disposes ClientObject only when that object implements
         /// IDisposable.

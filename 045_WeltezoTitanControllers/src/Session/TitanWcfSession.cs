@@ -17,7 +17,6 @@ using Weltezo.Acw.Titan.RDM;
 using Weltezo.Acw.Titan.Entities;
 using Weltezo.Acw.Titan.Users;
 using Weltezo.Acw.Titan.Shapes.Events;
-using Weltezo.Acw.Titan.General;
 using Weltezo.General.ExceptionHandling;
 
 namespace Weltezo.Titan.Controllers.Session

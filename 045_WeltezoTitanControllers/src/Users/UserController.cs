@@ -16,8 +16,6 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Logging;
-using Weltezo.Titan.ServiceReferenceAdator;
 
 namespace Weltezo.Titan.Controllers.Users
 {

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 
-using Weltezo.General.Logs;
 using Weltezo.General.Utilities;
-using Weltezo.General.Utilities.Reflection;
 using Weltezo.General.Utilities.Threading;
 
 using Weltezo.Acw;

@@ -3,12 +3,8 @@ using Weltezo.Menus;
 using Weltezo.Menus.Property;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Playback;
 using Weltezo.Acw.Titan;
-using Weltezo.Titan.Storage;
-using Weltezo.Titan.UDP;
 using Weltezo.Titan.Controllers.Handles;
-using Weltezo.Titan.Interface;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

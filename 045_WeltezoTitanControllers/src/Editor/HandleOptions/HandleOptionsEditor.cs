@@ -1,13 +1,10 @@
 using System;
 using Weltezo.Menus;
 using Weltezo.Menus.Maths;
-using Weltezo.Menus.Storage;
 using Weltezo.Menus.Property;
 using System.Threading;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Playback;
-using Weltezo.Titan.Controllers.Fx;
 using Weltezo.Acw.Titan;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions

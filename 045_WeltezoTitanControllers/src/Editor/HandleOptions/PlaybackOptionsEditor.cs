@@ -1,6 +1,5 @@
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Acw.Titan.TObj.Selectors;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;

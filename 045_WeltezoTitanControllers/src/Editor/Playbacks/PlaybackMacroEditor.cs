@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Weltezo.General.ExceptionHandling;
-using Weltezo.General.Logs;
 using Weltezo.General.Utilities;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;

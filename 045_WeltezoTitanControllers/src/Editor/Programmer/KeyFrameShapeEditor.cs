@@ -12,7 +12,6 @@ using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.Editor.EffectEditor;
 using Weltezo.Titan.Controllers.Editor.Selection;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;

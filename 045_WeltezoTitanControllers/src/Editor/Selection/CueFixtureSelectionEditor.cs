@@ -9,8 +9,6 @@ using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Wintellect.PowerCollections;
-using Weltezo.Titan.Interface.Platform.Interface.Custom;
-using Weltezo.Titan.Interface.Wysiwyg;
 
 namespace Weltezo.Titan.Controllers.Editor.Selection
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Weltezo.Acw;
-using Weltezo.Acw.Titan.Facilities.Selection;
 using Weltezo.General.IconLibrary;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;

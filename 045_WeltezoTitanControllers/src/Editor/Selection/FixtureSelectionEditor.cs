@@ -1,11 +1,8 @@
 using Weltezo.Acw;
 using Weltezo.Acw.Ai;
-using Weltezo.Acw.Aggregators;
-using Weltezo.Acw.NumericEntry;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
-using Weltezo.Personality.Pages;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 

@@ -4,7 +4,6 @@ using Weltezo.Acw.Titan.Handles;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw;
-using Weltezo.Titan.Controllers.Handles.Messages;
 namespace Weltezo.Titan.Controllers.Handles.Custom
 {
     /// <summary>

@@ -2,8 +2,6 @@ using System.Xml;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Menus.Property;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.LxSubsets;
-using Weltezo.Titan.GenericUX.ObvolinTaparooViewModels.Handle;
 
 namespace Weltezo.Titan.Controllers.Handles.Custom
 {

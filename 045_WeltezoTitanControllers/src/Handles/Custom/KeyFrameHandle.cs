@@ -4,8 +4,6 @@ using System.Xml;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Menus.Property;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Templates;
-using Weltezo.Titan.GenericUX.ObvolinTaparooViewModels.Handle;
 using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
 // ReSharper disable PossibleMultipleEnumeration

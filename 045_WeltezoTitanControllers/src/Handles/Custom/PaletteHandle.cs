@@ -3,8 +3,6 @@ using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Menus.Property;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Templates;
-using Weltezo.Titan.GenericUX.ObvolinTaparooViewModels.Handle;
 
 namespace Weltezo.Titan.Controllers.Handles.Custom
 {

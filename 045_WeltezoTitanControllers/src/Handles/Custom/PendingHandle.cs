@@ -3,7 +3,6 @@ using Weltezo.Acw;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Menus.Property;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.GenericUX.ObvolinTaparooViewModels.Handle;
 
 namespace Weltezo.Titan.Controllers.Handles.Custom
 {

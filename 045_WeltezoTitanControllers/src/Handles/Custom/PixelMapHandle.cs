@@ -1,8 +1,6 @@
 using Weltezo.Titan.Controllers.Playbacks;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Acw.Filing;
 using Weltezo.Acw.Titan.Show;
-using Weltezo.Titan.Controllers.Shows;
 
 namespace Weltezo.Titan.Controllers.Handles.Custom
 {

@@ -1,10 +1,7 @@
 using Weltezo.Acw;
-using Weltezo.Acw.Titan.Gel;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Menus.Property;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.LxSubsets;
-using Weltezo.Titan.GenericUX.ObvolinTaparooViewModels.Handle;
 
 namespace Weltezo.Titan.Controllers.Handles.Custom
 {

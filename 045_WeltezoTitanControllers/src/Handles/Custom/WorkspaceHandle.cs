@@ -1,6 +1,5 @@
 using System.Xml;
 using Weltezo.Acw.Titan.Handles;
-using Weltezo.Titan.Controllers.Handles.Core;
 using Weltezo.Titan.Controllers.Info;
 
 namespace Weltezo.Titan.Controllers.Handles.Custom {
