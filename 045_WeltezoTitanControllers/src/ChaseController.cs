@@ -4,6 +4,7 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 
 using Weltezo.Menus;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {
@@ -252,7 +253,7 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
-        public void SetDirection(Acw.Titan.AcwTransactionToken token, Acw.Titan.AcwChasePlayOrder direction)
+        public void SetDirection(Acw.AcwTransactionToken token, Acw.Titan.AcwChasePlayOrder direction)
         {
             int id;
             // Only the id is read under the lock; the core call below runs outside it.
@@ -461,7 +462,7 @@ namespace Weltezo.Titan.Controllers
             if (chaseHandle == null)
                 return;
 
-            Acw.Titan.AcwTransactionToken token = Session.CreatePropertyEditToken(chaseHandle.PlaybackId, "Xfade", "Set Chase XFade");
+            Acw.AcwTransactionToken token = Session.CreatePropertyEditToken(chaseHandle.PlaybackId, "Xfade", "Set Chase XFade");
             Acw.Titan.TitanProperty<Acw.Titan.PlaybackProperties> property = new Acw.Titan.TitanProperty<Acw.Titan.PlaybackProperties>(Acw.Titan.PlaybackProperties.Xfade, crossfade);
             
             // Writes to the handle's own playback, which need not be the connected chase. The

@@ -19,6 +19,7 @@ using Weltezo.Acw.Graphics;
 using System.ServiceModel;
 using Weltezo.Acw.Titan.DistributedProperties;
 using Weltezo.Titan.Controllers.DistributedProperties;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -425,4 +425,39 @@ namespace Weltezo.Titan.Controllers
         RepatchFixture = 0,
         SwapFixture = 1,
     }
+
+    public enum TimelineWheelViewPropertyTypes
+    {
+        None,
+        Integer,
+        Percentage,
+        AbsoluteTime,
+        SnappableTime,
+        CursorTime,
+        RelativeTime,
+        FadeTime
+    }
+
+    public enum TimelineWheelViews
+    {
+        None,
+        StartLengthEnd,
+        FadeInFadeOutLevel,
+        RepeatsOffset,
+        Position,
+        CursorPosition,
+        CurrentTime,
+        ScrollZoom,
+        Connected
+    }
+
+    public enum TimelineTrackViewMode
+    {
+        /// <summary>
+        /// Collapsed is value 0 and is the default track view mode.
+        /// </summary>
+        Collapsed,
+        Compact,
+        Full
+    }
 }

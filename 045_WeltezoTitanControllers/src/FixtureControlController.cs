@@ -8,6 +8,7 @@ using Weltezo.General.ExceptionHandling;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Handles.Custom;
+using Weltezo.Acw;
 
 
 namespace Weltezo.Titan.Controllers
@@ -222,19 +223,19 @@ namespace Weltezo.Titan.Controllers
             return string.Empty;
         }
 
-        public void Delete(Weltezo.Acw.Titan.AcwTransactionToken token, Handle handle)
+        public void Delete(Weltezo.Acw.AcwTransactionToken token, Handle handle)
         {
         }
 
-        public void Copy(Weltezo.Acw.Titan.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool copyLegend)
+        public void Copy(Weltezo.Acw.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool copyLegend)
         {
         }
 
-        public void Move(Weltezo.Acw.Titan.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool swapIfRequired)
+        public void Move(Weltezo.Acw.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool swapIfRequired)
         {
         }
 
-        public void Link(Weltezo.Acw.Titan.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex)
+        public void Link(Weltezo.Acw.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex)
         {
         }
 
@@ -243,7 +244,7 @@ namespace Weltezo.Titan.Controllers
             return false;
         }
 
-        public void SetNotes(Weltezo.Acw.Titan.AcwTransactionToken token, Handle handle, string newNotes)
+        public void SetNotes(Weltezo.Acw.AcwTransactionToken token, Handle handle, string newNotes)
         {
         }
 
@@ -252,7 +253,7 @@ namespace Weltezo.Titan.Controllers
             return string.Empty;
         }
 
-        public void SetLegend(Weltezo.Acw.Titan.AcwTransactionToken token, Handle handle, string newLegend)
+        public void SetLegend(Weltezo.Acw.AcwTransactionToken token, Handle handle, string newLegend)
         {
         }
 
@@ -261,7 +262,7 @@ namespace Weltezo.Titan.Controllers
             return string.Empty;
         }
 
-        public void SetIconId(Weltezo.Acw.Titan.AcwTransactionToken token, Handle handle, int iconId)
+        public void SetIconId(Weltezo.Acw.AcwTransactionToken token, Handle handle, int iconId)
         {
         }
 
@@ -270,7 +271,7 @@ namespace Weltezo.Titan.Controllers
             return 0;
         }
 
-        public void SetHalo(Weltezo.Acw.Titan.AcwTransactionToken token, Handle handle, AcwColour newHalo)
+        public void SetHalo(Weltezo.Acw.AcwTransactionToken token, Handle handle, AcwColour newHalo)
         {
         }
 
@@ -299,7 +300,7 @@ namespace Weltezo.Titan.Controllers
             get { return false; }
         }
 
-        public void SetUserNumber(Weltezo.Acw.Titan.AcwTransactionToken token, Handle handle, AcwUserNumber userNumber)
+        public void SetUserNumber(Weltezo.Acw.AcwTransactionToken token, Handle handle, AcwUserNumber userNumber)
         {
         }
 
@@ -396,7 +397,7 @@ namespace Weltezo.Titan.Controllers
         /// <summary>
         /// Fixture control handles cannot change type.
         /// </summary>
-        public Handle MutateHandle(Weltezo.Acw.Titan.AcwTransactionToken token, Handle sourceHandle, Type targetType)
+        public Handle MutateHandle(Weltezo.Acw.AcwTransactionToken token, Handle sourceHandle, Type targetType)
         {
             throw new NotSupportedException();
         }

@@ -89,7 +89,7 @@ namespace Weltezo.Titan.Controllers
         /// Works in two passes. The first checks every target and deals with occupied ones before
         /// anything is patched. The second patches the vacant targets in list order.
         /// </summary>
-        private void PatchFixtures(Acw.Titan.AcwTransactionToken token, List<HandleReference> handleList, string fixtureManufacturer, string fixtureName, string fixtureMode, int currentDmxSpacing)
+        private void PatchFixtures(Acw.AcwTransactionToken token, List<HandleReference> handleList, string fixtureManufacturer, string fixtureName, string fixtureMode, int currentDmxSpacing)
         {
             // Passed on as patchingSingleFixture, which decides how the next patch address is
             // advanced.
@@ -237,7 +237,7 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
-        private void ClearAddressRangeForPatch(Acw.Titan.AcwTransactionToken token, PatchOperation patchOperation)
+        private void ClearAddressRangeForPatch(Acw.AcwTransactionToken token, PatchOperation patchOperation)
         {
             var startDmxAssignment = new DmxAssignment(this.patchController.CurrentDmxAssignment.AbsoluteAddress());
             int channelCount = this.TitanFixtures.GetFixtureDmxChannelCount(patchOperation.FixtureManufacturer, patchOperation.FixtureName, patchOperation.FixtureMode);
@@ -251,7 +251,7 @@ namespace Weltezo.Titan.Controllers
         /// Returns the new fixture id for a vacant target and 0 for an occupied one taken by a
         /// dimmer attempt. Any other outcome throws.
         /// </summary>
-        private int PatchFixture(Acw.Titan.AcwTransactionToken token, HandleReference target, string fixtureManufacturer, string fixtureName, string fixtureMode, int requiredChannels, int dmxSpacing, int userSpecifiedDmxSpacing, bool patchingSingleFixture)
+        private int PatchFixture(Acw.AcwTransactionToken token, HandleReference target, string fixtureManufacturer, string fixtureName, string fixtureMode, int requiredChannels, int dmxSpacing, int userSpecifiedDmxSpacing, bool patchingSingleFixture)
         {
             if (handleController.Vacant(target))
             {

@@ -15,7 +15,6 @@ using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Exceptions;
-using AcwException = Weltezo.Personality.AcwException;
 
 namespace Weltezo.Titan.Controllers
 {

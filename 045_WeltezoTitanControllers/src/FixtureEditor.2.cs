@@ -13,7 +13,6 @@ using Weltezo.Titan.Controllers.Programmer;
 using Weltezo.Titan.Controllers.Undo;
 using Weltezo.Titan.Controllers.Visualiser;
 using Wintellect.PowerCollections;
-using IpcgbesMask = Weltezo.Titan.Controllers.Editor.Selection.Mask.IpcgbesMask;
 
 namespace Weltezo.Titan.Controllers
 {

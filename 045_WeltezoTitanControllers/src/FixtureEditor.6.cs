@@ -22,7 +22,6 @@ using System.Linq;
 using System.Windows.Automation;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using TiltLines = Weltezo.Screens.Rendering.FanCurveHelperSurface.TiltLines;
 
 namespace Weltezo.Titan.Controllers
 {

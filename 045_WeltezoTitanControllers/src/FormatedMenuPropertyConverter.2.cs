@@ -138,58 +138,6 @@ namespace Weltezo.Titan.Controllers
 	}
 
 	/// <summary>
-	/// Converts and formats the MenuProperty inside an MenuProperty, if the targetProperty.value is also a MenuProperty
-	/// If the value is not a menuproperty, the converted value is set to the value inside of the MenuProperty.
-	/// </summary>
-	public class UnwrapFormatedMenuPropertyConverter : FormatedMenuPropertyConverter
-	{
-		/// <summary>
-		/// Converts the Value by using FormatString either converting value and DefaultValue or converting the parameter value
-		/// </summary>
-		/// <param name="value"></param>
-		/// <param name="targetParameter"></param>
-		/// <param name="parameter"></param>
-		/// <returns></returns>
-		public override object Convert(object value, ConvertedActionParameter targetParameter, object parameter)
-		{
-			// Values that are not MenuProperty are returned unchanged.
-			MenuProperty property = value as MenuProperty;
-			if (property != null)
-			{
-				// The parameter "true" asks for the display text of the whole property instead of
-				// its converted value.
-				if (parameter is string && (string)parameter == "true")
-				{
-					return property.ToString();
-				}
-
-				return Convert(((ActionParameter)property).Value, property.FormatString, ((ActionParameter)property).DefaultValue);
-			}
-			return value;
-		}
-
-		/// <summary>
-		/// Converters the Value back by using FormatString either converting value and DefaultValue or converting the parameter value
-		/// </summary>
-		/// <param name="value"></param>
-		/// <param name="targetParameter"></param>
-		/// <param name="parameter"></param>
-		/// <returns></returns>
-		public override object ConvertBack(object value, ConvertedActionParameter targetParameter, object parameter)
-		{
-			// The converted value is written into the nested property as a user change. The
-			// wrapper itself is returned so the binding keeps the same object.
-			MenuProperty property = targetParameter.Parent.Value as MenuProperty;
-			if (property != null)
-			{
-				object converted = ConvertBack(value, property.FormatString, ((ActionParameter)property).DefaultValue);
-				((ActionParameter)property).SetValue(converted, MenuPropertyAuthorCredentials.User, false);
-			}
-			return targetParameter.Parent.Value;
-		}
-	}
-
-	/// <summary>
 	/// Converter between MenuProperty.Value and assigned TimecodeTime.FrameRate
 	/// Copies TimecodeTime.Time
 	/// </summary>

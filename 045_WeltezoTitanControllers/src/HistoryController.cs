@@ -10,6 +10,7 @@ using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Undo;
 using Weltezo.Menus.Providers;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -15,7 +15,7 @@ namespace Weltezo.Titan.Controllers
 	using Weltezo.Titan.Controllers.Handles.Custom;
     using Weltezo.Titan.Controllers.Editor.Selection;
     
-    using PowerCollections;
+    using Wintellect.PowerCollections;
 
 	/// <summary>
 	/// Lists the macros of the selected fixtures with share counts and fires one on the whole

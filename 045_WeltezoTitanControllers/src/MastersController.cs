@@ -20,7 +20,7 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Editor.HandleOptions;
-using PowerCollections;
+using Wintellect.PowerCollections;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 

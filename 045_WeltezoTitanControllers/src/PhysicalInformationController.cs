@@ -15,6 +15,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -14,6 +14,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
 using System.Text.RegularExpressions;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -29,7 +29,7 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         private Dictionary<PlaybackCueFixtureControlKey, CueControlHandle> handles = new Dictionary<PlaybackCueFixtureControlKey,CueControlHandle>();
         private ITitanSession session;
-        private TitanClientAdaptor<AT.ICueLibrary, AT.INullInterface> cueLibraryClient;
+        private TitanClientAdaptor<AT.ICueLibrary, Weltezo.Acw.INullInterface> cueLibraryClient;
 
         /// <summary>
         /// Creates the controller.
@@ -470,22 +470,22 @@ namespace Weltezo.Titan.Controllers
         /// Cue controls cannot be deleted, copied or otherwise edited through handles. These
         /// actions do nothing.
         /// </summary>
-        public void Delete(AT.AcwTransactionToken token, IEnumerable<Handle> handles)
+        public void Delete(Weltezo.Acw.AcwTransactionToken token, IEnumerable<Handle> handles)
         {
 
         }
 
-        public void Copy(AT.AcwTransactionToken token, IEnumerable<HandleAndDestinationIndex> srcHandles, string destGroup, int destPage, bool copyLegend)
+        public void Copy(Weltezo.Acw.AcwTransactionToken token, IEnumerable<HandleAndDestinationIndex> srcHandles, string destGroup, int destPage, bool copyLegend)
         {
 
         }
 
-        public void Move(AT.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool swapIfRequired)
+        public void Move(Weltezo.Acw.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool swapIfRequired)
         {
             //Do nothing
         }
 
-        public void Link(AT.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex)
+        public void Link(Weltezo.Acw.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex)
         {
             //Do nothing
         }
@@ -498,7 +498,7 @@ namespace Weltezo.Titan.Controllers
             return false;
         }
 
-        public void SetNotes(AT.AcwTransactionToken token, Handle handle, string newNotes)
+        public void SetNotes(Weltezo.Acw.AcwTransactionToken token, Handle handle, string newNotes)
         {
 
         }
@@ -508,7 +508,7 @@ namespace Weltezo.Titan.Controllers
             return String.Empty;
         }
 
-        public void SetLegend(AT.AcwTransactionToken token, Handle handle, string newLegend)
+        public void SetLegend(Weltezo.Acw.AcwTransactionToken token, Handle handle, string newLegend)
         {
 
         }
@@ -518,7 +518,7 @@ namespace Weltezo.Titan.Controllers
             return String.Empty;
         }
 
-        public void SetIconId(AT.AcwTransactionToken token, Handle handle, int iconId)
+        public void SetIconId(Weltezo.Acw.AcwTransactionToken token, Handle handle, int iconId)
         {
 
         }
@@ -528,7 +528,7 @@ namespace Weltezo.Titan.Controllers
             return 0;
         }
 
-        public void SetHalo(AT.AcwTransactionToken token, Handle handle, AcwColour newHalo)
+        public void SetHalo(Weltezo.Acw.AcwTransactionToken token, Handle handle, AcwColour newHalo)
         {
 
         }
@@ -561,12 +561,12 @@ namespace Weltezo.Titan.Controllers
             get { return false; }
         }
 
-        public void SetUserNumber(AT.AcwTransactionToken token, Handle handle, AT.AcwUserNumber userNumber)
+        public void SetUserNumber(Weltezo.Acw.AcwTransactionToken token, Handle handle, AT.AcwUserNumber userNumber)
         {
 
         }
 
-        public void SetUserNumbers(AT.AcwTransactionToken token, IEnumerable<Handle> handles, Dictionary<int, AT.AcwUserNumber> idToUserNumber)
+        public void SetUserNumbers(Weltezo.Acw.AcwTransactionToken token, IEnumerable<Handle> handles, Dictionary<int, AT.AcwUserNumber> idToUserNumber)
         {
 
         }
@@ -648,7 +648,7 @@ namespace Weltezo.Titan.Controllers
 
         }
 
-        public Handle MutateHandle(AT.AcwTransactionToken token, Handle sourceHandle, Type targetType)
+        public Handle MutateHandle(Weltezo.Acw.AcwTransactionToken token, Handle sourceHandle, Type targetType)
         {
             // Cue control handles never change type. This always throws.
             throw new NotSupportedException();

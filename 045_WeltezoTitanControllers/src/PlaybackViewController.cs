@@ -10,9 +10,8 @@ using Weltezo.Titan.Controllers.DistributedProperties;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
+using Weltezo.Acw;
 
-using EnumMethods = Weltezo.General.Utilities.EnumMethods;
-using LogMethods = Weltezo.Acw.Titan.LogMethods;
 using StringExtensions = Weltezo.General.Utilities.StringExtensions;
 
 namespace Weltezo.Titan.Controllers

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -3,6 +3,7 @@ using System;
 using Weltezo.Acw.Ai;
 
 using Weltezo.Acw.Titan;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -12,6 +12,7 @@ using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Titan.Controllers.Programmer;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -19,7 +19,7 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Users;
-using PowerCollections;
+using Wintellect.PowerCollections;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -17,6 +17,7 @@ namespace Weltezo.Titan.Controllers
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.ServiceModel;
+	using JetBrains.Annotations;
 
 	/// <summary>A controller representing the timecode settings</summary>
 	[MenuProvider("Timecode", DefaultHandle = "playbackHandle")]

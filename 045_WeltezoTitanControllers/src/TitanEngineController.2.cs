@@ -171,31 +171,7 @@ namespace Weltezo.Titan.Controllers
 
 
     // Timeline
-    public enum TimelineWheelViewPropertyTypes
-    {
-        None,
-        Integer,
-        Percentage,
-        AbsoluteTime,
-        SnappableTime,
-        CursorTime,
-        RelativeTime,
-        FadeTime
-    }
 
-
-    public enum TimelineWheelViews
-    {
-        None,
-        StartLengthEnd,
-        FadeInFadeOutLevel,
-        RepeatsOffset,
-        Position,
-        CursorPosition,
-        CurrentTime,
-        ScrollZoom,
-        Connected
-    }
 
 
     public enum TempoUnitsSettings
@@ -205,16 +181,6 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         BPM = 1,
         Seconds = 2
-    }
-
-    public enum TimelineTrackViewMode
-    {
-        /// <summary>
-        /// Collapsed is value 0 and is the default track view mode.
-        /// </summary>
-        Collapsed,
-        Compact,
-        Full
     }
 
     public enum TitanNetStatus

@@ -2,6 +2,7 @@ using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Custom
 {

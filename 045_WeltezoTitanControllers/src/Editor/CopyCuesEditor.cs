@@ -8,6 +8,7 @@ using Weltezo.General.ExceptionHandling;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Editor
 {

@@ -12,6 +12,7 @@ using Weltezo.Titan.Controllers.Editor;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Programmer;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Editor
 {

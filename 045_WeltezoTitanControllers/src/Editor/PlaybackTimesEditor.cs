@@ -13,7 +13,6 @@ using Weltezo.Titan.Controllers.Editor.Playbacks;
 using Weltezo.Titan.Controllers.Editor.Programmer;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Control = Weltezo.Titan.GuiCommon.Controls.ControlBase;
 
 using LXProtocols.TCNet;
 

@@ -8,6 +8,8 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using System.Diagnostics;
 using System.ServiceModel;
+using Weltezo.Acw;
+using Weltezo.Titan.Controllers.Handles;
 
 namespace Weltezo.Titan.Controllers.Entities
 {

@@ -8,6 +8,7 @@ using Weltezo.Menus.Converters;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Users;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Handles
 {

@@ -171,4 +171,14 @@ namespace Weltezo.Titan.Controllers.Handles
         {
         }
     }
+
+    /// <summary>
+    /// Int-keyed multi map: several handles may share one id.
+    /// </summary>
+    public class TitanToHandleMultiMap<T>:IdToHandleMultiMap<int,T> where T:Handle,ITitanItemHandle
+    {
+        public TitanToHandleMultiMap(HandleController controller):base(controller)
+        {
+        }
+    }
 }

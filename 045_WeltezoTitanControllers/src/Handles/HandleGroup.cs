@@ -13,7 +13,7 @@ using Wintellect.PowerCollections;
 
 namespace Weltezo.Titan.Controllers.Handles
 {
-    public class HandleGroup : IDisposable, Shows.Contracts.ISaveable
+    public class HandleGroup : IDisposable, ISaveable
     {
         #region Properties
         /// <summary>

@@ -16,7 +16,7 @@ namespace Weltezo.Titan.Controllers.Handles
     /// leave this selection untouched.
     /// </summary>
     public class HandleSelection<THandle> : ICollection<THandle>, System.Collections.ICollection
-        where THandle : Weltezo.Titan.Controllers.Handle
+        where THandle : Weltezo.Titan.Controllers.Handles.Handle
     {
         /// <summary>
         /// Null means stale. Holds whatever the filter chain returned and is reset in OnChanged.

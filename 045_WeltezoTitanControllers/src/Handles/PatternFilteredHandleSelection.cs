@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Weltezo.Acw.Titan;
-using PowerCollections;
+using Wintellect.PowerCollections;
 using System.Collections;
 using Weltezo.Acw;
 

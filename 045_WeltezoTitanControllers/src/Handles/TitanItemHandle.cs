@@ -1,7 +1,7 @@
 using System.Xml;
-using Weltezo.Branolia;
-using Weltezo.Branolia.Titan;
-using Weltezo.Branolia.Titan.Handles;
+using Weltezo.Acw;
+using Weltezo.Acw.Titan;
+using Weltezo.Acw.Titan.Handles;
 using Weltezo.Titan.Controllers.Info;
 
 namespace Weltezo.Titan.Controllers.Handles
@@ -46,7 +46,7 @@ namespace Weltezo.Titan.Controllers.Handles
             this.titanId=titanId;
         }
 
-        public TitanItemHandle(BranoliaHandleLocation location, (int x,int y) dimensions, int titanId) : base(location,dimensions)
+        public TitanItemHandle(AcwHandleLocation location, AcwHandleDimensions dimensions, int titanId) : base(location,dimensions)
         {
             this.titanId=titanId;
         }
@@ -56,12 +56,12 @@ namespace Weltezo.Titan.Controllers.Handles
             this.titanId=titanId;
         }
 
-        public TitanItemHandle(BranoliaHandle sourceHandle) : this(sourceHandle,null)
+        public TitanItemHandle(AcwHandle sourceHandle) : this(sourceHandle,null)
         {
 
         }
 
-        public TitanItemHandle(BranoliaHandle sourceHandle, HandleController controller) : base(sourceHandle, controller)
+        public TitanItemHandle(AcwHandle sourceHandle, HandleController controller) : base(sourceHandle, controller)
         {
             // The id always comes from the source handle.
             this.titanId = sourceHandle.TitanId;

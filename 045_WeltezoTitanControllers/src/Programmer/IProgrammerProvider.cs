@@ -2,6 +2,7 @@ using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Handles.Custom;
 
 using System;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Programmer
 {

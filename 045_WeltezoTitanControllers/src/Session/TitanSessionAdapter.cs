@@ -7,6 +7,7 @@ using System.Threading;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.General.ExceptionHandling;
+using Weltezo.Acw;
 using Timer = System.Timers.Timer;
 
 namespace Weltezo.Titan.Controllers.Session

@@ -3,7 +3,7 @@ namespace Weltezo.Titan.Controllers.Shapes
   using Weltezo.Acw.Titan;
   using Weltezo.Titan.Controllers.Info;
   using Weltezo.Titan.PixelMapper.Info.Shapes;
-  using PowerCollections;
+  using Wintellect.PowerCollections;
 
   /// <summary>
   /// Various extension methods around ShapeInfoStates.

@@ -6,6 +6,7 @@ using Weltezo.Acw.Titan.Entities;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
+using Weltezo.Titan.Controllers.Handles;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Info;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

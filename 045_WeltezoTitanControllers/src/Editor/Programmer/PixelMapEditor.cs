@@ -16,6 +16,7 @@ using Weltezo.Acw.Titan.PixelMapper;
 using Weltezo.Acw.Events;
 using Weltezo.General.ExceptionHandling;
 using Wintellect.PowerCollections;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Editor.Programmer
 {
