@@ -3,6 +3,7 @@ using Weltezo.Acw.Titan;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -29,6 +29,7 @@ using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Screens.Layout;
 using System.Diagnostics;
+using Weltezo.Acw.Events;
 
 namespace Weltezo.Titan.Controllers
 {

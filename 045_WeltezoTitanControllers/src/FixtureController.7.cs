@@ -3,7 +3,7 @@
 using Weltezo.Acw;
 using Weltezo.Acw.Graphics;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Events;
+using Weltezo.Acw.Events;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;

@@ -26,7 +26,7 @@ namespace Weltezo.Titan.Controllers
 
         private HandleController handleController;
 
-        private MaskController.Mask includeMask;
+        private IpcgbesMask includeMask;
 
         private FixtureEditor fixtureEditor;
 
@@ -62,7 +62,7 @@ namespace Weltezo.Titan.Controllers
 
             // A zero AcwAttributeMask means no groups have been chosen yet. EnterAdvancedMenu then
             // fills it from the cue, and simple include treats zero as all groups.
-            this.includeMask = maskEditor.RegisterMask(IncludeMaskId, MaskController.MaskSelectionModes.Binary);
+            this.includeMask = maskEditor.RegisterMask(IncludeMaskId, IpcgbesMask.MaskSelectionModes.Binary);
 
             // This selection is separate from the main Selection. Picking fixtures to include
             // therefore only changes the main selection when the include actually runs.

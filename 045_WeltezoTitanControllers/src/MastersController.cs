@@ -1394,7 +1394,7 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
-        private void ProcessABMaster(MastersStateInfo masterInfo, Weltezo.Titan.Controllers.Handles.Custom.MasterHandle masterHandle, Acw.AcwClientId clientId)
+        private void ProcessABMaster(MastersStateInfo masterInfo, Weltezo.Titan.Controllers.Handles.Custom.MasterHandle masterHandle, Acw.Titan.AcwClientId clientId)
         {
             // AB auto-commit fires only when all of these hold: this client moved the fader, the
             // level exactly equals Scale (the exact float comparison means full travel), and the

@@ -11,6 +11,7 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw;
+using Weltezo.Titan.Controllers.Entities;
 
 using StringExtensions = Weltezo.General.Utilities.StringExtensions;
 

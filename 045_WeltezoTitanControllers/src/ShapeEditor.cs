@@ -23,6 +23,7 @@ using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.Titan.PixelMapper.Info.Direction;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
 using Wintellect.PowerCollections;
+using Weltezo.Acw.Titan.Shapes;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -16,6 +16,7 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Visualiser;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -9,6 +9,7 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Editor.Playbacks;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan.Clients;
+using Weltezo.Acw;
 
 
 namespace Weltezo.Titan.Controllers.Editor {

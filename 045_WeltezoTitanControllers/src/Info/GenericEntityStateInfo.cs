@@ -10,13 +10,13 @@ namespace Weltezo.Titan.Controllers.Info
         /// <summary>
         /// The state information for the generic entity instance.
         /// </summary>
-        private Acw.Titan.IAcwGenericEntityInfo info;
+        private IAcwGenericEntityInfo info;
 
         /// <summary>
         /// Gets the state information for the generic entity instance associated with the state.
         /// </summary>
         /// <value>The instance state information.</value>
-        public virtual Acw.Titan.IAcwGenericEntityInfo Info
+        public virtual IAcwGenericEntityInfo Info
         {
             // This is virtual and untyped; derived states such as KeyProfileStateInfo add their
             // own typed view over the same value.

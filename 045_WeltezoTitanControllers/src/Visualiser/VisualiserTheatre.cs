@@ -1,6 +1,7 @@
 namespace Weltezo.Titan.Controllers.Visualiser
 {
   using System;
+  using System.Windows.Media.Media3D;
 
   /// <summary>
   /// Venue title, reference points and dimensions for the patch file.

@@ -8,6 +8,7 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using System.Collections.Generic;
 using System.Linq;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

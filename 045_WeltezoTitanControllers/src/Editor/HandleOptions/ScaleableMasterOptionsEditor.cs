@@ -3,6 +3,7 @@ using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
+using Weltezo.Acw.Titan;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

@@ -7,6 +7,7 @@ using Weltezo.Titan.Controllers.Editor.Selection;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Editor.Playbacks
 {

@@ -5,6 +5,7 @@ using Weltezo.General.Utilities;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Shapes;
 using System.Collections.Generic;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Handles.Custom
 {

@@ -1,0 +1,6 @@
+namespace Weltezo.Titan.Controllers
+{
+    public class UserMacroController
+    {
+    }
+}
