@@ -14,6 +14,7 @@ using System.Net.Sockets;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Titan.Controllers.Handles;
 using EventArgs = System.EventArgs;
+using Property = Weltezo.Menus.Property;
 using System.Reflection;
 
 namespace Weltezo.Titan.Controllers

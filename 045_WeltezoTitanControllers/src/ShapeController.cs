@@ -25,6 +25,7 @@ using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
+using Property = Weltezo.Menus.Property;
 
 
 namespace Weltezo.Titan.Controllers

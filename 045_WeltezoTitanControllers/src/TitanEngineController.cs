@@ -13,6 +13,7 @@ using Weltezo.General.Utilities;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Session;
+using Property = Weltezo.Menus.Property;
 
 #endregion
 

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using Weltezo.Menus;
 using Weltezo.Acw.Titan;
+using Property = Weltezo.Menus.Property;
 
 namespace Weltezo.Titan.Controllers
 {

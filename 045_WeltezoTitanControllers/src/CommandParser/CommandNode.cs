@@ -358,7 +358,7 @@ namespace Weltezo.Titan.Controllers.CommandParser
 		{
 			bool ignoreCommand = GetIgnoreFlagFromParamList(paramlist);
 			CommandTree commandTree = tree as CommandTree;
-			if (commandTree.EvalData.Controller.SelectionMode != CommandController.ChannelSelectionModes.Handle)
+			if (commandTree.EvalData.Controller.SelectionMode != CommandController.ChannelSelectionModes.HandleNumber)
 			{
 				return new ErrorReturnObject(new ObvolinCommandParseException("Current Selection command is invalid for the selection mode " + commandTree.EvalData.Controller.SelectionMode.ToString()));
 			}
@@ -463,7 +463,7 @@ namespace Weltezo.Titan.Controllers.CommandParser
 				string pattern = string.Join(" ", Nodes.Select(n => n.Token.Type.ToString()).ToArray());
 				FixtureSelectionCommand fixtureSelection = null;
 				var selectMode = commandTree.EvalData.Controller.SelectionMode;
-				if (selectMode == CommandController.ChannelSelectionModes.Handle)
+				if (selectMode == CommandController.ChannelSelectionModes.HandleNumber)
 				{
 					switch (pattern)
 					{
@@ -599,7 +599,7 @@ namespace Weltezo.Titan.Controllers.CommandParser
 					}
 				}
 				else if (selectMode == CommandController.ChannelSelectionModes.HandleNumber
-					|| selectMode == CommandController.ChannelSelectionModes.Dmx)
+					|| selectMode == CommandController.ChannelSelectionModes.DMX)
 				{
 					// HandleNumber and Dmx modes build one two-part range. A lone number goes
 					// through the single-part overload, which leaves the major part to
@@ -1455,7 +1455,7 @@ namespace Weltezo.Titan.Controllers.CommandParser
 			int playbackId = GetPlaybackIdFromParamList(paramlist);
 			// -1 stands when no Cue child is given and is passed as it is to GetCueIdFromNumber.
 			// The playback defaults to the source playback, and a Playback child overrides it.
-			// ONto, MERGE and AT carry no data here.
+			// AT carries no data here.
 			float cueNumber = -1;
 			foreach (ParseNode node in Nodes)
 			{
@@ -1486,8 +1486,6 @@ namespace Weltezo.Titan.Controllers.CommandParser
 							cueNumber = (float)nextRet.Value;
 						}
 						break;
-					case TokenType.ONto:
-					case TokenType.MERGE:
 					case TokenType.AT:
 						break;
 					default:

@@ -1,4 +1,5 @@
 using System.Linq;
+using Weltezo.Menus.ActionScriptParser;
 
 namespace Weltezo.Titan.Controllers.CommandParser
 {

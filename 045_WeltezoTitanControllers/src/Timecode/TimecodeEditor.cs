@@ -7,6 +7,7 @@ using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Editor.Playbacks;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
+using Property = Weltezo.Menus.Property;
 
 // ReSharper disable StringLiteralTypo
 

@@ -7,6 +7,7 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw;
+using Property = Weltezo.Menus.Property;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

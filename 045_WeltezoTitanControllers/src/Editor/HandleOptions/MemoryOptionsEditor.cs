@@ -6,6 +6,7 @@ using Weltezo.Acw.Titan;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw;
+using Property = Weltezo.Menus.Property;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

@@ -1,6 +1,7 @@
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Info;
+using Property = Weltezo.Menus.Property;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

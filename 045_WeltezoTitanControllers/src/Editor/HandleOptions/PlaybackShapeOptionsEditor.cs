@@ -5,6 +5,7 @@ using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
+using Property = Weltezo.Menus.Property;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {
