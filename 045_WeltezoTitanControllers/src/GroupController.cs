@@ -794,9 +794,9 @@ namespace Weltezo.Titan.Controllers
 				{
 					SelectedGroupHandle = targetHandle;
 
-					// Unless the setting is AutoMerge, recording onto an occupied group button
+					// Unless the setting is AlwaysMerge, recording onto an occupied group button
 					// throws, so that the menu can ask whether to merge or replace.
-					if (((MergeReplaceSettings)this.Provider.GetPropertyValue("UserSettings.PromptForReplace")) != MergeReplaceSettings.AutoMerge)
+					if (((MergeReplaceSettings)this.Provider.GetPropertyValue("UserSettings.PromptForReplace")) != MergeReplaceSettings.AlwaysMerge)
 						// User needs to provide input as to how record should handle overwrite
 						throw new ObvolinGroupHandleInUseException();
 

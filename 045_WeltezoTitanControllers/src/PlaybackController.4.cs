@@ -178,7 +178,7 @@ namespace Weltezo.Titan.Controllers
 
 				if (stateInfo != null && stateInfo.PlaybackInfo != null)
 				{
-					TitanToken session = this.Session.CreateToken();
+					AcwTransactionToken session = this.Session.CreateToken();
 
 					UpdatePlaybackProperty(
 						session, 
@@ -203,7 +203,7 @@ namespace Weltezo.Titan.Controllers
 
 				if (stateInfo != null && stateInfo.PlaybackInfo != null && stateInfo.PlaybackInfo.Blind == true)
 				{
-					TitanToken session = this.Session.CreateToken();
+					AcwTransactionToken session = this.Session.CreateToken();
 
 					UpdatePlaybackProperty(
 						session,

@@ -68,12 +68,12 @@ namespace Weltezo.Titan.Controllers
 		{
 			// Shifting fixture and control spreads the three IDs over the hash, e.g. cue 1,
 			// fixture 2, control 3 gives 1 ^ 2097152 ^ 12288 = 2109441.
-			ol = (cueId ^ (FixtureId << 20) ^ (ControlId << 12));
+			qr = (cueId ^ (FixtureId << 20) ^ (ControlId << 12));
 		}
 
 		public override int GetHashCode()
 		{
-			return ol;
+			return qr;
 		}
 	}
 }

@@ -7,6 +7,7 @@ namespace Weltezo.Titan.Controllers
     {
         Ok,
         NodeLost,
-        NodeClockSyncError
+        NodeClockSyncError,
+        NodeDiskFull
     }
 }

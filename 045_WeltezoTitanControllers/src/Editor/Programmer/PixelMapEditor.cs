@@ -301,7 +301,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
             History.CreateRestorePoint(AcwRestoreType.PixelMapper, transaction);
 
             int layerId = PixelMapper.AddEffectLayer(transaction, effectId);
-            PixelMapLayerHandle layerHandle = Controller.GetHandle(effectId, layerId);
+            PixelMapHandleBase layerHandle = Controller.GetHandle(effectId, layerId);
         }
 
         [MenuAction("ReorderEffectLayer", "Reorder Effect Layers", false)]

@@ -38,7 +38,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom {
 			string description = string.Empty;
 			if(Info != null)
 			{
-				var filterInfo = Info.Info as global::Weltezo.Titan.PlaybackViewFilter;
+				var filterInfo = Info.Info as global::Weltezo.Titan.Controllers.PlaybackViewFilter;
 				if(filterInfo != null)
 				{
 					description = filterInfo.Legend;

@@ -1,0 +1,13 @@
+namespace Weltezo.Titan.Controllers.Handles
+{
+    /// <summary>
+    /// Names of the handle groups the controllers look up by name.
+    /// </summary>
+    public static class HandleGroups
+    {
+        /// <summary>
+        /// The fixture buttons, where a handle's page and index give the fixture's handle number.
+        /// </summary>
+        public const string Presets = "Presets";
+    }
+}
