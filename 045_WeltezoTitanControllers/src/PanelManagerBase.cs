@@ -163,6 +163,14 @@ namespace Weltezo.Titan.Controllers
             UserMacros = new UserMacroController(MenuSystem, Handles, Icons, show);
             UserMacros.Session = Titan.Session;
         }
+        /// <summary>
+        /// The form the remote panel manager (017) overrides; it builds the profiles with the
+        /// current settings.
+        /// </summary>
+        protected virtual void CreateProfileController()
+        {
+            CreateProfileController(Settings);
+        }
         protected virtual void CreateProfileController(SettingsController settings)
         {
             // Handles must already exist, because the profiles are handed to it right after
@@ -2082,11 +2090,9 @@ namespace Weltezo.Titan.Controllers
             }
 
             Task[] ts = tasks.ToArray();
-            Task.WaitAll(ts, timeout);
-            // Reading Result blocks on any task still running, so this can return after the
-            // timeout. The value of WaitAll is not used. The result is true only if every
+            // False when a wait is still running at the timeout; otherwise true only if every
             // controller's wait returned true.
-            return !tasks.Any(x => !x.Result);
+            return Task.WaitAll(ts, timeout) && !tasks.Any(x => !x.Result);
         }
 
         #endregion Menus

@@ -1,6 +1,0 @@
-namespace Weltezo.Titan.Controllers
-{
-    public class PatchController
-    {
-    }
-}
