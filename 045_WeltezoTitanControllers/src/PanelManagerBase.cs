@@ -22,9 +22,6 @@ using Weltezo.Titan.Controllers.Editor.Selection;
 using Weltezo.Titan.Controllers.Media;
 using Weltezo.Titan.Controllers.Rdm;
 using Weltezo.Titan.Controllers.Users;
-using LXProtocols.TCNet;
-using LXProtocols.TCNet.TCNetManager;
-using LogEventArgs = Acn.Threading.LogEventArgs;
 
 namespace Weltezo.Titan.Controllers
 {

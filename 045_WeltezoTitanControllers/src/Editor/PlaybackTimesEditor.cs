@@ -14,7 +14,6 @@ using Weltezo.Titan.Controllers.Editor.Programmer;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 
-using LXProtocols.TCNet;
 
 namespace Weltezo.Titan.Controllers.Editor
 {
