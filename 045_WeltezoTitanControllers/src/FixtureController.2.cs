@@ -430,7 +430,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     if (existingHandle.Group == "Unassigned")
                     {
-                        this.handleController.Move(token, existingHandle, targetHandle.Group, targetHandle.Page, targetHandle.Index);
+                        this.handleController.Move(token, existingHandle, targetHandle.Group, targetHandle.Page, targetHandle.Index, false);
                     }
                     else
                     {

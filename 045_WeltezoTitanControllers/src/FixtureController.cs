@@ -754,7 +754,7 @@ namespace Weltezo.Titan.Controllers
         /// <summary>
         /// Gets all the fixture handles currently mapped from titan - including the global fixture
         /// </summary>
-        public IEnumerable<FixtureHandle> GetAllFixtureHandles(bool includeLayers)
+        public IEnumerable<FixtureHandle> GetAllFixtureHandles(bool includeLayers = false)
         {
             if (includeLayers)
             {
@@ -866,7 +866,7 @@ namespace Weltezo.Titan.Controllers
                     case FixtureExists.Patched:
                         // The OEM asked us for a fixture id that titan hasn't loaded AND which clearly has no handle so we need to assign one
                         // and it's an unassigned one - that naturally displays in the unassigned group at the moment...
-                        return ClaimHandle(fixtureId, new HandleReference("Unassigned", 0, 0));
+                        return ClaimHandle(fixtureId, new HandleReference("Unassigned", 0, 0), null);
 
 
                     // A hypothetical fixture gets a dummy handle rather than one in the Unassigned

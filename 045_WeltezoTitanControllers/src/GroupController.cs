@@ -369,7 +369,7 @@ namespace Weltezo.Titan.Controllers
 				}
 			}
 		}
-		public IEnumerable<GroupHandle> GetSelectedGroupHandles(bool userSelected, bool sorted)
+		public IEnumerable<GroupHandle> GetSelectedGroupHandles(bool userSelected, bool sorted = false)
 		{
 			var handles = new List<GroupHandle>();
 			foreach (var handle in TitanIdMap.AllHandles)

@@ -368,26 +368,6 @@ namespace Weltezo.Titan.Controllers
 
         #endregion
 
-        public GroupEditor(FixtureController fixtures, GroupController groups, HandleController handles, FixtureSelectionController selection)
-            : base(fixtures, selection.ContextProgrammerSelection)
-        {
-            groupController = groups;
-            Handles = handles;
-
-            // register interfaces and attributes
-            RegisterInterfaces();
-
-            // refresh properties
-            RefreshProperties();
-
-            GroupOrderSelection = new FixtureSelectionEditor("GroupOrderSelection", handles, fixtures);
-            selection.RegisterSelection("GroupOrderSelection", GroupOrderSelection);
-            
-            GroupOrderSelection.SelectionChanged += this.GroupEditSelection_SelectionChanged;
-
-            Selection.ContextFixtureChanged += this.ContextProgrammerSelection_ContextFixtureChanged;
-        }
-
         public override void RegisterInterfaces()
         {
             Provider.RegisterProvider(this);

@@ -69,7 +69,8 @@ namespace Weltezo.Titan.Controllers
             this.IncludeFixtureSelection = new FixtureSelectionEditor(
                 "Programmer.Include.Selection",
                 this.handleController,
-                fixtures);
+                fixtures,
+                null);
             selectionController.RegisterSelection("IncludeSelection", this.IncludeFixtureSelection);
 
             // The constructor ends with every menu property at its default: step 1, range 0..0,

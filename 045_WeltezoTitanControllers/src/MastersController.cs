@@ -2329,7 +2329,7 @@ namespace Weltezo.Titan.Controllers
                     // longer have handles are dropped.
                     this.MasterTypeToMasterIdMap.Clear();
 
-                    foreach (var handle in this.handleController.GetAllHandles(includeUnassignedHandles: true))
+                    foreach (var handle in this.handleController.GetAllHandles(includeUnassigned: true))
                     {
                         Weltezo.Titan.Controllers.Handles.Custom.MasterHandle masterHandle = handle as Weltezo.Titan.Controllers.Handles.Custom.MasterHandle;
                         if (masterHandle != null)

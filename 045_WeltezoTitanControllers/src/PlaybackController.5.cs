@@ -253,7 +253,7 @@ namespace Weltezo.Titan.Controllers {
 				playbackEditStepCount.Reset();
 				playbackEditPlaybackName.Reset();
 			} else {
-				PlaybackEditPlaybackName = GetDescription(PlaybackEditHandle);
+				PlaybackEditPlaybackName = GetDescription(PlaybackEditHandle, false);
 			}
 		}
 		

@@ -85,40 +85,6 @@ namespace Weltezo.Titan.Controllers
 
         private ShapeInfo ContextShapeInfo;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ShapeEditor"/> class.
-        /// </summary>
-        public ShapeEditor(FixtureController fixtures, FixtureSelectionController selection, HandleController handles, ProgrammerController programmers, ShapeController shapes, GroupController groups)
-            : base(fixtures, selection.ContextProgrammerSelection)
-        {
-            history = selection.History;
-            Programmers = programmers;
-            Shapes = shapes;
-            Groups = groups;
-            Handles = handles;
-            Programmers.ProgrammerChanged += OnProgrammerChanged;
-            Shapes.ShapeCreated += OnShapeCreated;
-            Shapes.ShapeDeleted += OnShapeDeleted;
-            Shapes.ShapeFixtureAdded += Shapes_ShapeFixtureAdded;
-            Shapes.ShapeFixtureRemoved += Shapes_ShapeFixtureRemoved;
-            Shapes.ShapePropertyChanged += OnShapePropertyChanged;
-            Shapes.ShapeFixtureUpdated += OnShapeFixtureUpdated;
-            Shapes.ShapeGroupPropertiesChanged += OnShapeGroupPropertiesChanged;
-            RegisterInterfaces();
-            Reset();
-
-            Selection.SelectionChanged += OnSelectionChanged;
-            FixtureOrderSelection = new FixtureSelectionEditor("ShapeFixtureOrder", handles, fixtures);
-            FixtureOrderSelection.SelectionChanged += OnFixtureOrderSelectionSelectionChanged;
-            selection.RegisterSelection("ShapeFixtureOrder", FixtureOrderSelection);
-
-            SelectedViewShapes = new List<ShapeStateInfo>();
-            SelectedViewShape = new ShapeStateInfo();
-
-            ShapeEditorGroupSelect = new ShapeEditorGroupSelection(handles, selection.ContextProgrammerSelection, fixtures, groups);
-            Provider.RegisterEvent("Shapes.GroupHandle");
-        }
-
         #region Properties       
         [MenuProperty("ShapeTypeFilter", false)]
         private readonly MenuProperty<AcwRecordMask> shapeTypeFilter = new MenuProperty<AcwRecordMask>((AcwRecordMask)511);

@@ -131,6 +131,40 @@ namespace Weltezo.Titan.Controllers
         }
         #endregion
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ShapeEditor"/> class.
+        /// </summary>
+        public ShapeEditor(FixtureController fixtures, FixtureSelectionController selection, HandleController handles, ProgrammerController programmers, ShapeController shapes, GroupController groups)
+            : base(fixtures, selection.ContextProgrammerSelection)
+        {
+            history = selection.History;
+            Programmers = programmers;
+            Shapes = shapes;
+            Groups = groups;
+            Handles = handles;
+            Programmers.ProgrammerChanged += OnProgrammerChanged;
+            Shapes.ShapeCreated += OnShapeCreated;
+            Shapes.ShapeDeleted += OnShapeDeleted;
+            Shapes.ShapeFixtureAdded += Shapes_ShapeFixtureAdded;
+            Shapes.ShapeFixtureRemoved += Shapes_ShapeFixtureRemoved;
+            Shapes.ShapePropertyChanged += OnShapePropertyChanged;
+            Shapes.ShapeFixtureUpdated += OnShapeFixtureUpdated;
+            Shapes.ShapeGroupPropertiesChanged += OnShapeGroupPropertiesChanged;
+            RegisterInterfaces();
+            Reset();
+
+            Selection.SelectionChanged += OnSelectionChanged;
+            FixtureOrderSelection = new FixtureSelectionEditor("ShapeFixtureOrder", handles, fixtures, history);
+            FixtureOrderSelection.SelectionChanged += OnFixtureOrderSelectionSelectionChanged;
+            selection.RegisterSelection("ShapeFixtureOrder", FixtureOrderSelection);
+
+            SelectedViewShapes = new List<ShapeStateInfo>();
+            SelectedViewShape = new ShapeStateInfo();
+
+            ShapeEditorGroupSelect = new ShapeEditorGroupSelection(handles, selection.ContextProgrammerSelection, fixtures, groups);
+            Provider.RegisterEvent("Shapes.GroupHandle");
+        }
+
         #region Controller base
         /// <summary>
         /// Registers the interfaces.
@@ -503,7 +537,7 @@ namespace Weltezo.Titan.Controllers
                 // primary user number.
                 if (playback != null && playback is CueListHandle)
                 {
-                    var playbackDescription = Fixtures.Playbacks.GetDescription(playback);
+                    var playbackDescription = Fixtures.Playbacks.GetDescription(playback, true);
                     item.Caption = new MenuCaption(
                         string.Format("{0}:\n{1}", playbackDescription, shape.ShapeInformation.GetLegendOrDefault("")));
 
@@ -692,7 +726,7 @@ namespace Weltezo.Titan.Controllers
 
                         if (playback != null)
                         {
-                            var playbackDescription = Fixtures.Playbacks.GetDescription(playback);
+                            var playbackDescription = Fixtures.Playbacks.GetDescription(playback, true);
                             item.Caption = new MenuCaption(
                                 string.Format("{0}:\n{1}", playbackDescription, shape.ShapeInformation.GetLegendOrDefault("")));
                             menuItems.Add(item);

@@ -76,69 +76,6 @@ namespace Weltezo.Titan.Controllers.Editor
 		AcwTimeSpanConverter flashOutTimeConverter = new AcwTimeSpanConverter(new KeyValuePair<AcwTimeUsage, string>(AcwTimeUsage.AsIn, "AsOut"), new KeyValuePair<AcwTimeUsage, string>(AcwTimeUsage.Unused, "*")) { DisplayMode = AcwTimeSpanConverter.DisplayFormat.Text, DefaultTime = AcwTimeSpan.AsIn, };
 		AcwTimeSpanConverter flashOutTimeInputConverter = new AcwTimeSpanConverter(new KeyValuePair<AcwTimeUsage, string>(AcwTimeUsage.AsIn, "AsOut"), new KeyValuePair<AcwTimeUsage, string>(AcwTimeUsage.Unused, "*")) { DisplayMode = AcwTimeSpanConverter.DisplayFormat.Input, DefaultTime = AcwTimeSpan.AsIn, };
 
-		/// <summary>
-		/// Provider must already be set by the base constructor, since it is read here for user
-		/// settings and cast by the effect provider properties.
-		/// </summary>
-		public PlaybackTimesEditor(FixtureController fixtures, PlaybackController playbacks, CueFixtureSelectionEditor selection, PlaybackCueSelectionEditor cueSelection, MaskController masks, HistoryController history) : base(fixtures, playbacks, selection)
-		{
-			Masks = masks;
-			CueSelection = cueSelection;
-            History = history;
-			
-			RegisterInterfaces();
-
-			// Subscribed for the lifetime of the editor; no matching unsubscribe appears in this
-			// class.
-			selection.ContextControlChanged += new EventHandler(selection_FirstSelectedChanged);
-
-			// Rate Converters
-			speedConverter.ShowUnits = true;
-			speedInputConverter.ShowUnits = false;
-			// Applied once now and again on every TempoUnits change; without the subscription
-			// below, speed text would keep the units read at construction.
-			SetConverterTempoUnits();
-			Provider.GetProperty("UserSettings.TempoUnits").ValueChanged += new EventHandler(UserSettingsTempoUnits_ValueChanged);
-
-			// Time Converters
-			SetConvertesrTimeCodeDisplayMode();
-			Provider.GetProperty("UserSettings.TimeCodeDisplayMode").ValueChanged += new EventHandler(UserSettingsTimeCodeDisplayMode_ValueChanged);     
-
- 			// Each comparer reads one cue field from every selected handle; a handle with no Info
- 			// contributes Global instead of a cue value, and Unused is what the property is set to
- 			// when the selected cues disagree, which the cue converters show as "*".
- 			actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayInTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.DelayInTime.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeInTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.FadeInTime.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayOutTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.DelayOutTime.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeOutTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.FadeOutTime.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            // Float fields cannot hold an AcwTimeSpan marker, so overlap uses sentinel numbers
-            // instead: -3 for a handle without Info and -7 for mixed values, matching the "Not
-            // Set" and "*" aliases of overlapTestConverter.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, float>(cueFixtureOverlap, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.FixtureOverlap.Value : -3f, -7f));
-			// As_PB is the mixed-value marker for link type, so a real As_PB link shared by all
-			// selected cues shows the same as a disagreement.
-			actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwLinkType>(cueLink, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.Link : AcwLinkType.Off, AcwLinkType.As_PB));
-            // Each ObservableLinkValue is built new here, so comparing them relies on the type's
-            // own equality rather than on reference identity.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, ObservableLinkValue>(cueLinkOffset, Info => ((PlaybackCueHandle)Info).Info != null ? new ObservableLinkValue(((PlaybackCueHandle)Info).Info.Cue.LinkOffset) : new ObservableLinkValue(), new ObservableLinkValue()));
-			actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkDelay, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkDelay : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkFade, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkFade : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            // Unknown marks mixed move-in-dark modes; Off is assumed for a handle without Info.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwMoveInDarkMode>(cueMoveInDark, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDark : AcwMoveInDarkMode.Off, AcwMoveInDarkMode.Unknown));
-			// Same -3 and -7 sentinels as overlap, so the trigger converters must keep treating
-			// these values as aliases and not scale them as percentages.
-			actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, float>(cueMoveInDarkTrigger, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkTrigger : -3f, -7f));
-            // Nullable bools use null as the mixed marker, which is why these properties are bool?
-            // and not bool.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, bool?>(cueMoveInDarkInhibit, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkInhibit : false, null));
-			actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTrackingType>(cueTracking, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.Tracking : AcwTrackingType.Block, AcwTrackingType.Default));
-			// Disabled follows the bool? pattern: false without Info, null when the selection
-			// disagrees.
-			actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, bool?>(disabled, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.Disabled : false, null));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueAutoloadDelay, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.AutoloadDelay.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueAutoloadFade, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.AutoloadFade.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueAutoloadFadeOut, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.AutoloadFadeOut.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-		}
 		#endregion
 
 		#region PlaybackSelectionEditor Properties

@@ -54,7 +54,7 @@ namespace Weltezo.Titan.Controllers.Entities
 
             // Runs after the cache is filled, so handles are synchronised against the loaded
             // entities.
-            SynchroniseHandlesWithTitan();
+            SynchroniseHandlesWithTitan(typeof(TIdHandleType));
         }
 
         /// <summary>

@@ -324,7 +324,7 @@ namespace Weltezo.Titan.Controllers.Info
         /// <param name="cueNumber">Cue number to find.</param>
         /// <param name="findNearest">Find a nearby number if exact not found.</param>
         /// <returns>The cue, NULL if nothing suitable.</returns>
-        public PlaybackCueInformation GetCueByNumber( float cueNumber, bool findNearest )
+        public PlaybackCueInformation GetCueByNumber( float cueNumber, bool findNearest = false )
         {
             PlaybackCueInformation cue;
 

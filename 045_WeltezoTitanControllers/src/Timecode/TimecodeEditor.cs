@@ -355,7 +355,7 @@ namespace Weltezo.Titan.Controllers.Timecode
                 // copied before it is sent.
                 if (time.Hours < 25)
                 {
-                    Controller.SetStartTime(SelectedTimecodeId, new TimecodeTime(time));
+                    Controller.SetStartTime(SelectedTimecodeId, new TimecodeTime(time), false, false);
                 }
             }
             catch (CommunicationException e)
