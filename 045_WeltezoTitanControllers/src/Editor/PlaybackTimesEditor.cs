@@ -401,20 +401,20 @@ namespace Weltezo.Titan.Controllers.Editor
         /// Selected Cue Property of the Context Cue
         /// </summary>
         [MenuProperty( "SelectedCueProperty", UseContext = false, MenuAPIVisibility = MenuAPIVisibility.None )]
-        protected readonly MenuProperty<CueProperties> contextCueProperty = new MenuProperty<CueProperties>( CueProperties.FADE_IN ); // default to show Cue FadeIn time first
+        protected readonly MenuProperty<CueProperties> contextCueProperty = new MenuProperty<CueProperties>( CueProperties.FadeIn ); // default to show Cue FadeIn time first
 
         /// <summary>
         /// Starts at FADE_IN, the same as SelectedCueProperty, so before any change the previous
         /// and the current selection are equal.
         /// </summary>
         [MenuProperty( "PreviousSelectedCueProperty", UseContext = false, MenuAPIVisibility = MenuAPIVisibility.None )]
-        protected readonly MenuProperty<CueProperties> previousSelectedCueProperty = new MenuProperty<CueProperties>( CueProperties.FADE_IN ); // default to not a GO state to start with
+        protected readonly MenuProperty<CueProperties> previousSelectedCueProperty = new MenuProperty<CueProperties>( CueProperties.FadeIn ); // default to not a GO state to start with
 
         /// <summary>
         /// Starts at NONE, so no playback property is selected until one is chosen.
         /// </summary>
         [MenuProperty("SelectedPlaybackProperty", UseContext = false, MenuAPIVisibility = MenuAPIVisibility.None)]
-        protected readonly MenuProperty<EditorPlaybackProperties> selectedPlaybackProperty = new MenuProperty<EditorPlaybackProperties>(EditorPlaybackProperties.NONE);
+        protected readonly MenuProperty<EditorPlaybackProperties> selectedPlaybackProperty = new MenuProperty<EditorPlaybackProperties>(EditorPlaybackProperties.None);
 
         private PlaybackCueStateInfo contextCueInfo;
 

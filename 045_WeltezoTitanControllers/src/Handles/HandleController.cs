@@ -5123,7 +5123,7 @@ namespace Weltezo.Titan.Controllers.Handles
 
                     if (bool.TryParse(singleHandleModeNode.Value, out active))
                     {
-                        this.HandlesHeldover = active ? HandleHoldStates.Always : HandleHoldStates.Normal;
+                        this.HandlesHeldover = active ? HandleHoldStates.AlwaysHold : HandleHoldStates.Normal;
                     }
                 }
             }
