@@ -12,7 +12,6 @@ using Weltezo.Acw.Ai;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
-using Weltezo.Acw.Titan.Expressions;
 using Weltezo.Acw.Titan.Fixtures.Events;
 using Weltezo.Acw.Titan.PixelMapper;
 using Weltezo.General.ExceptionHandling;
@@ -20,14 +19,11 @@ using Weltezo.General.Utilities;
 using Weltezo.General.Utilities.Threading;
 using Weltezo.Menus;
 using Weltezo.Screens.Layout;
-using Weltezo.Titan.Controllers.Extensions;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Layouts;
 using Weltezo.Titan.Controllers.Media;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Core.Controllers.Customisations;
 
 #endregion
 
@@ -758,7 +754,7 @@ namespace Weltezo.Titan.Controllers
         /// <summary>
         /// Gets all the fixture handles currently mapped from titan - including the global fixture
         /// </summary>
-        public IEnumerable<FixtureHandle> GetAllFixtureHandles(bool includeLayers)
+        public IEnumerable<FixtureHandle> GetAllFixtureHandles(bool includeLayers = false)
         {
             if (includeLayers)
             {
@@ -870,7 +866,7 @@ namespace Weltezo.Titan.Controllers
                     case FixtureExists.Patched:
                         // The OEM asked us for a fixture id that titan hasn't loaded AND which clearly has no handle so we need to assign one
                         // and it's an unassigned one - that naturally displays in the unassigned group at the moment...
-                        return ClaimHandle(fixtureId, new HandleReference("Unassigned", 0, 0));
+                        return ClaimHandle(fixtureId, new HandleReference("Unassigned", 0, 0), null);
 
 
                     // A hypothetical fixture gets a dummy handle rather than one in the Unassigned

@@ -11,22 +11,14 @@ using Weltezo.Acw.Titan.Clients;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;
-using Weltezo.Menus.ActionCommands;
-using Weltezo.Menus.Event;
 using Weltezo.Menus.Maths;
 using Weltezo.Personality;
 using Weltezo.Screens.Layout;
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.Cues;
-using Weltezo.Titan.Controllers.Database.Templates;
-using Weltezo.Titan.Controllers.Events;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Info.Repositories;
-using Weltezo.Titan.Controllers.Scripting;
 using Weltezo.Titan.Controllers.Undo;
-using Titan.Controllers.Properties;
 
 namespace Weltezo.Titan.Controllers
 {

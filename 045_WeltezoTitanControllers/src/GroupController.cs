@@ -19,7 +19,6 @@ using Weltezo.Titan.Controllers.Exceptions;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Property;
 using Weltezo.Titan.Controllers.Session;
 using System.ServiceModel;
 using Weltezo.Menus.Property;
@@ -370,7 +369,7 @@ namespace Weltezo.Titan.Controllers
 				}
 			}
 		}
-		public IEnumerable<GroupHandle> GetSelectedGroupHandles(bool userSelected, bool sorted)
+		public IEnumerable<GroupHandle> GetSelectedGroupHandles(bool userSelected, bool sorted = false)
 		{
 			var handles = new List<GroupHandle>();
 			foreach (var handle in TitanIdMap.AllHandles)
@@ -795,9 +794,9 @@ namespace Weltezo.Titan.Controllers
 				{
 					SelectedGroupHandle = targetHandle;
 
-					// Unless the setting is AutoMerge, recording onto an occupied group button
+					// Unless the setting is AlwaysMerge, recording onto an occupied group button
 					// throws, so that the menu can ask whether to merge or replace.
-					if (((MergeReplaceSettings)this.Provider.GetPropertyValue("UserSettings.PromptForReplace")) != MergeReplaceSettings.AutoMerge)
+					if (((MergeReplaceSettings)this.Provider.GetPropertyValue("UserSettings.PromptForReplace")) != MergeReplaceSettings.AlwaysMerge)
 						// User needs to provide input as to how record should handle overwrite
 						throw new ObvolinGroupHandleInUseException();
 

@@ -6,13 +6,11 @@ namespace Weltezo.Titan.Controllers
 
     using Weltezo.Acw.Titan;
     using Weltezo.Menus;
-    using Weltezo.Menus.General;
     using Weltezo.Titan.Controllers.Editor.Selection;
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.Handles.Custom;
     using Weltezo.Titan.Controllers.Info;
     using Weltezo.Titan.Controllers.Session;
-    using Weltezo.Titan.Models.Titan.Menus.Editors;
 
     /// <summary>
     /// Menu provider behind the "Include" commands. It copies a stored playback, cue, chase step or
@@ -28,7 +26,7 @@ namespace Weltezo.Titan.Controllers
 
         private HandleController handleController;
 
-        private MaskController.Mask includeMask;
+        private IpcgbesMask includeMask;
 
         private FixtureEditor fixtureEditor;
 
@@ -64,14 +62,15 @@ namespace Weltezo.Titan.Controllers
 
             // A zero AcwAttributeMask means no groups have been chosen yet. EnterAdvancedMenu then
             // fills it from the cue, and simple include treats zero as all groups.
-            this.includeMask = maskEditor.RegisterMask(IncludeMaskId, MaskController.MaskSelectionModes.Binary);
+            this.includeMask = maskEditor.RegisterMask(IncludeMaskId, IpcgbesMask.MaskSelectionModes.Binary);
 
             // This selection is separate from the main Selection. Picking fixtures to include
             // therefore only changes the main selection when the include actually runs.
             this.IncludeFixtureSelection = new FixtureSelectionEditor(
                 "Programmer.Include.Selection",
                 this.handleController,
-                fixtures);
+                fixtures,
+                null);
             selectionController.RegisterSelection("IncludeSelection", this.IncludeFixtureSelection);
 
             // The constructor ends with every menu property at its default: step 1, range 0..0,

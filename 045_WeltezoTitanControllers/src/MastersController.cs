@@ -16,17 +16,13 @@ using Weltezo.General.Utilities;
 using Weltezo.Menus.Maths;
 using Weltezo.Personality;
 using Weltezo.Titan.Controllers.Handles;
-using Weltezo.Titan.Controllers.Handles.Ai;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Custom.PreProcessors;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Handles.Providers;
 using Weltezo.Titan.Controllers.Editor.HandleOptions;
-using PowerCollections;
+using Wintellect.PowerCollections;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
-using Weltezo.Menus.ActionScripting;
 
 namespace Weltezo.Titan.Controllers
 {
@@ -1398,7 +1394,7 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
-        private void ProcessABMaster(MastersStateInfo masterInfo, Weltezo.Titan.Controllers.Handles.Custom.MasterHandle masterHandle, Acw.AcwClientId clientId)
+        private void ProcessABMaster(MastersStateInfo masterInfo, Weltezo.Titan.Controllers.Handles.Custom.MasterHandle masterHandle, Acw.Titan.AcwClientId clientId)
         {
             // AB auto-commit fires only when all of these hold: this client moved the fader, the
             // level exactly equals Scale (the exact float comparison means full travel), and the
@@ -2333,7 +2329,7 @@ namespace Weltezo.Titan.Controllers
                     // longer have handles are dropped.
                     this.MasterTypeToMasterIdMap.Clear();
 
-                    foreach (var handle in this.handleController.GetAllHandles(includeUnassignedHandles: true))
+                    foreach (var handle in this.handleController.GetAllHandles(includeUnassigned: true))
                     {
                         Weltezo.Titan.Controllers.Handles.Custom.MasterHandle masterHandle = handle as Weltezo.Titan.Controllers.Handles.Custom.MasterHandle;
                         if (masterHandle != null)

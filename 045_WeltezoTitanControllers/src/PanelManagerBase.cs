@@ -7,35 +7,21 @@ using System.Threading.Tasks;
 using System.Xml;
 using Acn;
 using Weltezo.Acw;
-using Weltezo.Acw.Screen.MainScreen;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
-using Weltezo.Acw.Titan.Profile;
-using Weltezo.Acw.Titan.Session;
 using Weltezo.Acw.Titan.Show;
-using Weltezo.Acw.Titan.WheelItem;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.IconLibrary;
 using Weltezo.Menus;
-using Weltezo.Menus.Provider;
 using Weltezo.Menus.Providers;
 using Weltezo.Personality;
 using Weltezo.Screens.Layout;
-using Weltezo.Titan.Controllers.Content;
 using Weltezo.Titan.Controllers.Editor;
 using Weltezo.Titan.Controllers.Editor.HandleOptions;
 using Weltezo.Titan.Controllers.Editor.Selection;
-using Weltezo.Titan.Controllers.Festivo;
 using Weltezo.Titan.Controllers.Media;
-using Weltezo.Titan.Controllers.MIDI;
 using Weltezo.Titan.Controllers.Rdm;
-using Weltezo.Titan.Controllers.Runner;
-using Weltezo.Titan.Controllers.Telemetry;
 using Weltezo.Titan.Controllers.Users;
-using Weltezo.Titan.Controllers.Widgets;
-using LXProtocols.TCNet;
-using LXProtocols.TCNet.TCNetManager;
-using LogEventArgs = Acn.Threading.LogEventArgs;
 
 namespace Weltezo.Titan.Controllers
 {
@@ -173,6 +159,14 @@ namespace Weltezo.Titan.Controllers
             // Needs the menu system, Handles, Icons and the show controller.
             UserMacros = new UserMacroController(MenuSystem, Handles, Icons, show);
             UserMacros.Session = Titan.Session;
+        }
+        /// <summary>
+        /// The form the remote panel manager (017) overrides; it builds the profiles with the
+        /// current settings.
+        /// </summary>
+        protected virtual void CreateProfileController()
+        {
+            CreateProfileController(Settings);
         }
         protected virtual void CreateProfileController(SettingsController settings)
         {
@@ -2093,11 +2087,9 @@ namespace Weltezo.Titan.Controllers
             }
 
             Task[] ts = tasks.ToArray();
-            Task.WaitAll(ts, timeout);
-            // Reading Result blocks on any task still running, so this can return after the
-            // timeout. The value of WaitAll is not used. The result is true only if every
+            // False when a wait is still running at the timeout; otherwise true only if every
             // controller's wait returned true.
-            return !tasks.Any(x => !x.Result);
+            return Task.WaitAll(ts, timeout) && !tasks.Any(x => !x.Result);
         }
 
         #endregion Menus

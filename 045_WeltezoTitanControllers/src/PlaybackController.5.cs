@@ -10,7 +10,6 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Acw.Titan.Info;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
 using Action = System.Action;
@@ -254,7 +253,7 @@ namespace Weltezo.Titan.Controllers {
 				playbackEditStepCount.Reset();
 				playbackEditPlaybackName.Reset();
 			} else {
-				PlaybackEditPlaybackName = GetDescription(PlaybackEditHandle);
+				PlaybackEditPlaybackName = GetDescription(PlaybackEditHandle, false);
 			}
 		}
 		

@@ -6,14 +6,13 @@ using Weltezo.Acw.Titan.DistributedProperties;
 using Weltezo.Acw.Titan.Entities;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Weltezo.Titan.Controllers.Constants;
 using Weltezo.Titan.Controllers.DistributedProperties;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
+using Weltezo.Acw;
+using Weltezo.Titan.Controllers.Entities;
 
-using EnumMethods = Weltezo.General.Utilities.EnumMethods;
-using LogMethods = Weltezo.Acw.Titan.LogMethods;
 using StringExtensions = Weltezo.General.Utilities.StringExtensions;
 
 namespace Weltezo.Titan.Controllers

@@ -8,13 +8,11 @@ using Weltezo.General.ExceptionHandling;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan.Playbacks.Events;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Acw.Acn;
-using Weltezo.Titan.Controllers.UserCustom;
-using Weltezo.Titan.Controllers.Playbacks.User;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Titan.Controllers.Programmer;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers
 {

@@ -8,30 +8,22 @@ using Weltezo.Acw.Titan.Shapes.Events;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;
-using Weltezo.Menus.ActionScript;
-using Weltezo.Menus.Controllers;
 using Weltezo.Menus.Debugger.CustomDebuggers;
-using Weltezo.Menus.DynamicTypeDescription;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Providers;
 using Weltezo.Titan.Controllers.CommandParser;
 using Weltezo.Titan.Controllers.Editor.Selection;
-using Weltezo.Titan.Controllers.Groups;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Menus.Sequences;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Shapes;
-using Weltezo.Titan.Controllers.Tables.ChannelData;
-using Weltezo.Titan.Controllers.Tables.RelatedData;
-using Weltezo.Titan.Controllers.Tables.State;
-using Weltezo.Titan.Controllers.Tempo;
 using Weltezo.Titan.Controllers.Undo;
 using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.Titan.PixelMapper.Info.Direction;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
 using Wintellect.PowerCollections;
+using Weltezo.Acw.Titan.Shapes;
 
 namespace Weltezo.Titan.Controllers
 {
@@ -138,6 +130,40 @@ namespace Weltezo.Titan.Controllers
 
         }
         #endregion
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ShapeEditor"/> class.
+        /// </summary>
+        public ShapeEditor(FixtureController fixtures, FixtureSelectionController selection, HandleController handles, ProgrammerController programmers, ShapeController shapes, GroupController groups)
+            : base(fixtures, selection.ContextProgrammerSelection)
+        {
+            history = selection.History;
+            Programmers = programmers;
+            Shapes = shapes;
+            Groups = groups;
+            Handles = handles;
+            Programmers.ProgrammerChanged += OnProgrammerChanged;
+            Shapes.ShapeCreated += OnShapeCreated;
+            Shapes.ShapeDeleted += OnShapeDeleted;
+            Shapes.ShapeFixtureAdded += Shapes_ShapeFixtureAdded;
+            Shapes.ShapeFixtureRemoved += Shapes_ShapeFixtureRemoved;
+            Shapes.ShapePropertyChanged += OnShapePropertyChanged;
+            Shapes.ShapeFixtureUpdated += OnShapeFixtureUpdated;
+            Shapes.ShapeGroupPropertiesChanged += OnShapeGroupPropertiesChanged;
+            RegisterInterfaces();
+            Reset();
+
+            Selection.SelectionChanged += OnSelectionChanged;
+            FixtureOrderSelection = new FixtureSelectionEditor("ShapeFixtureOrder", handles, fixtures, history);
+            FixtureOrderSelection.SelectionChanged += OnFixtureOrderSelectionSelectionChanged;
+            selection.RegisterSelection("ShapeFixtureOrder", FixtureOrderSelection);
+
+            SelectedViewShapes = new List<ShapeStateInfo>();
+            SelectedViewShape = new ShapeStateInfo();
+
+            ShapeEditorGroupSelect = new ShapeEditorGroupSelection(handles, selection.ContextProgrammerSelection, fixtures, groups);
+            Provider.RegisterEvent("Shapes.GroupHandle");
+        }
 
         #region Controller base
         /// <summary>
@@ -511,7 +537,7 @@ namespace Weltezo.Titan.Controllers
                 // primary user number.
                 if (playback != null && playback is CueListHandle)
                 {
-                    var playbackDescription = Fixtures.Playbacks.GetDescription(playback);
+                    var playbackDescription = Fixtures.Playbacks.GetDescription(playback, true);
                     item.Caption = new MenuCaption(
                         string.Format("{0}:\n{1}", playbackDescription, shape.ShapeInformation.GetLegendOrDefault("")));
 
@@ -700,7 +726,7 @@ namespace Weltezo.Titan.Controllers
 
                         if (playback != null)
                         {
-                            var playbackDescription = Fixtures.Playbacks.GetDescription(playback);
+                            var playbackDescription = Fixtures.Playbacks.GetDescription(playback, true);
                             item.Caption = new MenuCaption(
                                 string.Format("{0}:\n{1}", playbackDescription, shape.ShapeInformation.GetLegendOrDefault("")));
                             menuItems.Add(item);

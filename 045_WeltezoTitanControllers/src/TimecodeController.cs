@@ -5,7 +5,6 @@ namespace Weltezo.Titan.Controllers
 	using Weltezo.Acw.Titan.Clients;
 	using Weltezo.General.ExceptionHandling;
 	using Weltezo.Menus;
-	using Weltezo.Menus.Annotations;
 	using Weltezo.Menus.Property;
 	using Weltezo.Menus.Providers;
 	using Weltezo.Titan.Controllers.Editor.Playbacks;
@@ -18,6 +17,7 @@ namespace Weltezo.Titan.Controllers
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.ServiceModel;
+	using JetBrains.Annotations;
 
 	/// <summary>A controller representing the timecode settings</summary>
 	[MenuProvider("Timecode", DefaultHandle = "playbackHandle")]

@@ -3,15 +3,10 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.Ipcgbes;
 using Weltezo.Acw;
 
-using Weltezo.Titan.Controllers.Handles.Editor;
-using ACNSYSTEM;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.Network;
 
-using Weltezo.Acw.Titan.Clients.Commands.Available;
 
 namespace Weltezo.Titan.Controllers.Handles
 {
@@ -173,6 +168,16 @@ namespace Weltezo.Titan.Controllers.Handles
     {
         public TitanToHandleMap(HandleController controller)
             : base(controller)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Int-keyed multi map: several handles may share one id.
+    /// </summary>
+    public class TitanToHandleMultiMap<T>:IdToHandleMultiMap<int,T> where T:Handle,ITitanItemHandle
+    {
+        public TitanToHandleMultiMap(HandleController controller):base(controller)
         {
         }
     }

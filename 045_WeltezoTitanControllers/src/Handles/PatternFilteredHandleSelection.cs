@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Weltezo.Acw.Titan;
-using PowerCollections;
+using Wintellect.PowerCollections;
 using System.Collections;
 using Weltezo.Acw;
-using Weltezo.Titan.Controllers.Commands;
 
 namespace Weltezo.Titan.Controllers.Handles
 {

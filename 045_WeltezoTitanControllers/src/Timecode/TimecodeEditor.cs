@@ -7,6 +7,7 @@ using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Editor.Playbacks;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
+using Property = Weltezo.Menus.Property;
 
 // ReSharper disable StringLiteralTypo
 
@@ -354,7 +355,7 @@ namespace Weltezo.Titan.Controllers.Timecode
                 // copied before it is sent.
                 if (time.Hours < 25)
                 {
-                    Controller.SetStartTime(SelectedTimecodeId, new TimecodeTime(time));
+                    Controller.SetStartTime(SelectedTimecodeId, new TimecodeTime(time), false, false);
                 }
             }
             catch (CommunicationException e)

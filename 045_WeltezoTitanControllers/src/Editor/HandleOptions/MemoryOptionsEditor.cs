@@ -5,6 +5,8 @@ using System.Linq;
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Info;
+using Weltezo.Acw;
+using Property = Weltezo.Menus.Property;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

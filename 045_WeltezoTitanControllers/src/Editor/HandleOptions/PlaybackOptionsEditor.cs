@@ -1,6 +1,5 @@
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Acw.Titan.TObj.Selectors;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
@@ -9,6 +8,7 @@ using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using System.Collections.Generic;
 using System.Linq;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {

@@ -3,6 +3,8 @@ using Weltezo.Menus;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
+using Weltezo.Acw.Titan;
+using Property = Weltezo.Menus.Property;
 
 namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 {
