@@ -6,7 +6,7 @@ using Weltezo.General.Utilities;
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Capture.Component;
+using static Capture.Component;
 
 namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 {

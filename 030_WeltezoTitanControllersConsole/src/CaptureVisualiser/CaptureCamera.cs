@@ -2,7 +2,7 @@ using Weltezo.Acw;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Capture.Component;
+using static Capture.Component;
 using System;
 using System.Runtime.InteropServices;
 

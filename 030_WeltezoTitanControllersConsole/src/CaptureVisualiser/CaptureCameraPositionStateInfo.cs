@@ -9,7 +9,7 @@ using Weltezo.Menus;
 using Weltezo.Acw;
 using Weltezo.Shell.Resources.Media;
 using Weltezo.Titan.Controllers.Info;
-using Capture.Component;
+using static Capture.Component;
 
 using Weltezo.Titan.Controllers.Undo.Changes;
 

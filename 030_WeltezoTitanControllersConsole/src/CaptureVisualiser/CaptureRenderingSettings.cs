@@ -1,5 +1,5 @@
 using System;
-using Capture.Component;
+using static Capture.Component;
 
 namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 {

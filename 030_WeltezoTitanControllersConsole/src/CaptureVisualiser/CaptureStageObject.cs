@@ -14,7 +14,7 @@ using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.Menus;
 using Weltezo.Menus.Triggers;
 
-using Capture.Component;
+using static Capture.Component;
 using System.Linq;
 using Weltezo.Menus.Property;
 

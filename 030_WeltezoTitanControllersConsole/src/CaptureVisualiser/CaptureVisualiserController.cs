@@ -31,7 +31,7 @@ using Weltezo.Titan.Controllers.TextInput;
 using Weltezo.Menus.Property;
 using Wintellect.PowerCollections;
 using AcnDmx = Acn.Packets.Dmp.DmpSetProperty;
-using Capture.Component;
+using static Capture.Component;
 
 
 namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
