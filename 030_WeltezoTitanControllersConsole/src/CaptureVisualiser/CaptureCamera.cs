@@ -64,7 +64,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
         {
             get
             {
-                return CaptureDomain.ViewGetWindowHandle(CCHandle);
+                return new HandleRef(this, CaptureDomain.ViewGetWindowHandle(CCHandle));
             }
         }
 

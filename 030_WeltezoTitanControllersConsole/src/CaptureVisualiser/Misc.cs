@@ -32,6 +32,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
     public enum CaptureCameraPresetPosition
     {
         None,
+        Custom = None,
         FrontView,
         TopView,
         LeftSideView,

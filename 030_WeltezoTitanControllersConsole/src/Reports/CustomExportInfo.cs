@@ -507,6 +507,83 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 			irisInverted = iris;
 		}
 	}
+	/// <summary>
+	/// The pan and tilt offsets are kept as floats and shown with the current culture. The
+	/// Assign methods leave the value as it is when the text is not a number.
+	/// </summary>
+	public class OffsetedValues
+	{
+		float panOffset = 0;
+
+		float tiltOffset = 0;
+
+		public string PanOffsetDisplay()
+		{
+			return panOffset.ToString(CultureInfo.CurrentCulture);
+		}
+
+		public void PanOffsetAssign(string value)
+		{
+			float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out panOffset);
+		}
+
+		public string TiltOffsetDisplay()
+		{
+			return tiltOffset.ToString(CultureInfo.CurrentCulture);
+		}
+
+		public void TiltOffsetAssign(string value)
+		{
+			float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out tiltOffset);
+		}
+
+		public OffsetedValues(float pan, float tilt)
+		{
+			panOffset = pan;
+			tiltOffset = tilt;
+		}
+	}
+
+	/// <summary>
+	/// One cell of a fixture: its id and position.
+	/// </summary>
+	[Serializable]
+	public class CellInfo
+	{
+		[XmlIgnore]
+		public AcwFixtureLocation Info;
+
+		public CellInfo()
+		{
+			Info = new AcwFixtureLocation();
+		}
+
+		public CellInfo(AcwFixtureLocation location)
+		{
+			Info = location;
+		}
+
+		[XmlAttribute(AttributeName = "Id")]
+		public int CellId
+		{
+			get { return Info.Id; }
+			set { Info.Id = value; }
+		}
+
+		[XmlAttribute(AttributeName = "X")]
+		public float X
+		{
+			get { return Info.XPosition; }
+			set { Info.XPosition = value; }
+		}
+
+		[XmlAttribute(AttributeName = "Y")]
+		public float Y
+		{
+			get { return Info.YPosition; }
+			set { Info.YPosition = value; }
+		}
+	}
 	#endregion
 	//**********************************************************************************************************************
 
