@@ -137,7 +137,7 @@ namespace Weltezo.Titan.Controllers.Console
 
 		private void menuSystem_MenuChanged(object sender, EventArgs e)
 		{
-			Menu sourceMenu = Stack.CurrentMenu;
+			Menu sourceMenu = (Menu)Stack.CurrentMenu;
 			// Every menu reaching here must carry a FaderViewMenuExtension under this key;
 			// otherwise faderView is null.
 			FaderViewMenuExtension faderView = sourceMenu.Extensions[typeof(FaderController)] as FaderViewMenuExtension;

@@ -175,7 +175,7 @@ namespace Weltezo.Titan.Controllers.Console
         private Panels acwPanel;
         private Leds acwLeds;
         private Hub acwPanelHub;
-        private Screens acwScreenPanel;
+        private Weltezo.Acw.UsbExpert.Screens acwScreenPanel;
         private Weltezo.Acw.UsbExpert.Ups.Ups acwUpsPanel;
         private Weltezo.Acw.UsbExpert.Midi.Midi acwMidiPanel;
         private Timer dmxPortOpenTimer;
@@ -594,7 +594,7 @@ namespace Weltezo.Titan.Controllers.Console
                 }
             }
         }
-        private Screens AcwScreenPanel
+        private Weltezo.Acw.UsbExpert.Screens AcwScreenPanel
         {
             get { return acwScreenPanel; }
             set
@@ -736,7 +736,7 @@ namespace Weltezo.Titan.Controllers.Console
             AcwLeds.Connect();
             if (AcwScreenPanel == null)
             {
-                AcwScreenPanel = new Screens();
+                AcwScreenPanel = new Weltezo.Acw.UsbExpert.Screens();
             }
             AcwScreenPanel.Connect();
             if( AcwAudioPanel == null)
@@ -1836,7 +1836,7 @@ namespace Weltezo.Titan.Controllers.Console
                 var items = panelItemLibrary.LookupItems(itemClassCandidate, index);
                 if (items == null && panelItemLibrary.DoesClassExists(itemClassCandidate))
                 {
-                    items = panelItemLibrary.GetAllItemsInClass(itemClassCandidate);
+                    items = panelItemLibrary.GetAllItemsInClass(itemClassCandidate).ToList();
                 }
                 if (items != null)
                 {
@@ -2799,7 +2799,7 @@ namespace Weltezo.Titan.Controllers.Console
                     {
                         // The port is opened for twice the keep-alive interval (2 minutes against
                         // a 1 minute refresh), so one late refresh does not let it close.
-                        acwMidiPanel.OpenMidiPort(panel.PanelId, 0, PortDirections.Rx, TimeSpan.FromTicks(midiKeepAliveTimeout.Ticks << 1));
+                        acwMidiPanel.OpenMidiPort(panel.PanelId, 0, Weltezo.Acw.UsbExpert.PortDirections.Rx, TimeSpan.FromTicks(midiKeepAliveTimeout.Ticks << 1));
                     }
                 }
             }

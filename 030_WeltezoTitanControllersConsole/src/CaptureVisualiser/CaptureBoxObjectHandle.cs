@@ -17,7 +17,6 @@ using Weltezo.Titan.PixelMapper.Info;
 
 using Weltezo.Menus.Exceptions;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.Menu;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Triggers;
 

@@ -15,7 +15,6 @@ using Weltezo.Titan.Controllers.Handles.Iris;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Menus.Exceptions;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.Menu;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Triggers;
 

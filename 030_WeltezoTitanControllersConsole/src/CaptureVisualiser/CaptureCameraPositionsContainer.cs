@@ -13,7 +13,6 @@ using Weltezo.Menus;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Exceptions;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.Menu;
 using Weltezo.Menus.Triggers;
 
 using Weltezo.General.Utilities;
@@ -43,7 +42,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                     try
                     {
                         writer.WriteAttributeString("index", kvp.Key.ToString());
-                        kvp.Value.SaveXml(writer);
+                        kvp.Value.Save(writer);
                     }
                     finally
                     {
@@ -76,7 +75,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                     Enum.TryParse(p.Attributes.GetNamedItem("index").Value, out index);
 
                     CaptureCameraPosition cameraPosition = new CaptureCameraPosition();
-                    cameraPosition.LoadXml(p.SelectSingleNode("CaptureCameraPosition"), language);
+                    cameraPosition.Load(p.SelectSingleNode("CaptureCameraPosition").CreateNavigator(), language, null);
                     dict.Add(index, cameraPosition);
                 }
             }

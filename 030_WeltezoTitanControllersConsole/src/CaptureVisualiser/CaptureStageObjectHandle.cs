@@ -14,7 +14,6 @@ using Weltezo.Titan.Controllers.Handles.Iris;
 
 using Weltezo.Menus.Exceptions;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.Menu;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Triggers;
 

@@ -2229,7 +2229,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                     if(fixture != null && fixture.TitanFixtureId > 0)
                     {
                         FixtureStateInfo fixtureInfo = null;
-                        if(Fixtures.TryGetFixtureInfo(fixture.TitanFixtureId, ref fixtureInfo) == true)
+                        if(Fixtures.TryGetFixtureInfo(fixture.TitanFixtureId, out fixtureInfo) == true)
                         {
                             fixtureInfo.PhysicalInfo = null;
                         }
@@ -2278,7 +2278,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                                 cf.Selected = selectedFixtures.Contains(cf.TitanFixtureId);
 
                                 FixtureStateInfo fixtureInfo = null;
-                                if(Fixtures.TryGetFixtureInfo(cf.TitanFixtureId, ref fixtureInfo))
+                                if(Fixtures.TryGetFixtureInfo(cf.TitanFixtureId, out fixtureInfo))
                                 {
                                     if(fixtureInfo.PhysicalInfo != null)
                                     {

@@ -166,7 +166,7 @@ namespace Weltezo.Titan.Controllers.Console.MidiShowControl
                     break;
 
                 case MscCommand.GoOff:
-                    Resume(message);
+                    GoOff(message);
                     break;
             }
         }

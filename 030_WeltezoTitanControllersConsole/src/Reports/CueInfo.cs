@@ -229,7 +229,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
                     AcwTimeSpan temp = AcwTimeSpan.Zero;
                     // The parse result is not checked. temp starts at Zero, so text that leaves
                     // temp untouched stores a zero timing.
-                    AcwTimeSpan.TryParse(s, ref temp);
+                    AcwTimeSpan.TryParse(s, out temp);
 
                     Info.Delay.Value = temp;
                 }
@@ -256,7 +256,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
                 else
                 {
                     AcwTimeSpan temp = AcwTimeSpan.Zero;
-                    AcwTimeSpan.TryParse(s, ref temp);
+                    AcwTimeSpan.TryParse(s, out temp);
 
                     Info.DelayOut.Value = temp;
                 }
@@ -283,7 +283,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
                 else
                 {
                     AcwTimeSpan temp = AcwTimeSpan.Zero;
-                    AcwTimeSpan.TryParse(s, ref temp);
+                    AcwTimeSpan.TryParse(s, out temp);
 
                     Info.Fade.Value = temp;
                 }
@@ -310,7 +310,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
                 else
                 {
                     AcwTimeSpan temp = AcwTimeSpan.Zero;
-                    AcwTimeSpan.TryParse(s, ref temp);
+                    AcwTimeSpan.TryParse(s, out temp);
 
                     Info.FadeOut.Value = temp;
                 }
@@ -465,7 +465,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
                 else
                 {
                     AcwTimeSpan temp = AcwTimeSpan.Zero;
-                    AcwTimeSpan.TryParse(s, ref temp);
+                    AcwTimeSpan.TryParse(s, out temp);
 
                     Info.MoveInDarkDelay.Value = temp;
                 }
@@ -492,7 +492,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
                 else
                 {
                     AcwTimeSpan temp = AcwTimeSpan.Zero;
-                    AcwTimeSpan.TryParse(s, ref temp);
+                    AcwTimeSpan.TryParse(s, out temp);
 
                     Info.MoveInDarkFade.Value = temp;
                 }

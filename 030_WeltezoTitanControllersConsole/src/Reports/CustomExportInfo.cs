@@ -223,7 +223,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 			{
 				CellInfo[] newArray = new CellInfo[Info.Cells.Count];
 				int i = 0;
-				foreach (KeyValuePair<int, AcwFixtureLocation> entry in Info.Cells)
+				foreach (KeyValuePair<int, FixtureLocation> entry in Info.Cells)
 				{
 					newArray[i] = new CellInfo(entry.Value);
 					i++;
@@ -551,14 +551,14 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 	public class CellInfo
 	{
 		[XmlIgnore]
-		public AcwFixtureLocation Info;
+		public FixtureLocation Info;
 
 		public CellInfo()
 		{
-			Info = new AcwFixtureLocation();
+			Info = new FixtureLocation();
 		}
 
-		public CellInfo(AcwFixtureLocation location)
+		public CellInfo(FixtureLocation location)
 		{
 			Info = location;
 		}

@@ -34,7 +34,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
             // (IconId above zero).
             if (fixtureBeforeDistro.IconId > 0)
             {
-                if (typeOfExport == ExportType.HTML || typeOfExport == ExportType.HTMLandCSV)
+                if (typeOfExport == ExportType.HTML || typeOfExport == ExportType.PDF)
                 {
                     this.RiseExportIcon(new IconExportEvent(iconDestination, fixtureBeforeDistro.IconId));
                 }

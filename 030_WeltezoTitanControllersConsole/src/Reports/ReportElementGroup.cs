@@ -37,7 +37,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
             // Icons are exported only for HTML outputs, and only when the group has an icon.
             if (groupBeforeDistro.IconId > 0)
             {
-                if (typeOfExport == ExportType.HTML || typeOfExport == ExportType.HTMLandCSV)
+                if (typeOfExport == ExportType.HTML || typeOfExport == ExportType.PDF)
                 {
                     this.RiseExportIcon(new IconExportEvent(iconDestination, groupBeforeDistro.IconId));
                 }
