@@ -10,7 +10,6 @@ using System.Threading;
 using System.Timers;
 using System.Xml;
 using System.Xml.Serialization;
-using Weltezo.Acw.Panel;
 using Weltezo.Acw.UsbExpert;
 using Weltezo.Acw.UsbExpert.Contracts;
 using Weltezo.Acw.UsbExpert.Dmx;
@@ -22,19 +21,13 @@ using Weltezo.Menus;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Triggers;
 using Weltezo.Shell;
-using Weltezo.Titan.AcwConnectivity;
-using Weltezo.Titan.Controllers.Console.Conditions;
 using Weltezo.Titan.Controllers.Console.HardwareRenderers;
 using Weltezo.Titan.Controllers.Console.HardwareRenderers.Leds;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
 using Weltezo.Titan.Controllers.Console.Triggers;
 using Weltezo.Titan.Controllers.Console.Ups;
-using Weltezo.Titan.Utility;
-using Weltezo.Titan.Utility.Helpers;
-using Weltezo.Titan.Utility.License;
 using Weltezo.Acw.UsbExpert.Audio;
 using Timer = System.Threading.Timer;
-using Weltezo.Titan.Controllers.Console.Resources;
 
 namespace Weltezo.Titan.Controllers.Console
 {

@@ -1,5 +1,3 @@
-using Weltezo.Acw.Panel;
-using Weltezo.Acw.Panel.Helpers;
 using System;
 
 

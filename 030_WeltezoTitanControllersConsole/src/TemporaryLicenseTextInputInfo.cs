@@ -1,10 +1,7 @@
 using Weltezo.Menus;
-using Weltezo.Menus.Console;
-using Weltezo.Menus.Databinning;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.TextInput;
 using Weltezo.General.ExceptionHandling;
-using Weltezo.General.ResourceManager;
 using System.Management;
 namespace Weltezo.Titan.Controllers.Console
 {

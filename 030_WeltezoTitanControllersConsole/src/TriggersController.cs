@@ -7,6 +7,7 @@ using System.Reflection;
 using System.ServiceModel;
 using System.Xml;
 using Weltezo.Acw.Citp;
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.Titan.DistributedProperties;
@@ -23,7 +24,6 @@ using Weltezo.Titan.Controllers.Info;
 using Weltezo.General.ExceptionHandling;
 using System.Diagnostics;
 using Weltezo.Acw.UsbExpert;
-using Weltezo.Acw.Panel;
 
 namespace Weltezo.Titan.Controllers.Console
 {

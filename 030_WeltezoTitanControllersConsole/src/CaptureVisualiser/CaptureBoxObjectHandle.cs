@@ -1,21 +1,15 @@
 using System;
 
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Commands;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Acw.Titan.Fixtures;
-using Weltezo.Titan.ApplicationShell.Kernel;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console;
-using Weltezo.Titan.Controllers.Colours;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Groups;
-using Weltezo.Titan.Controllers.Handles.Iris;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.PixelMapper.Info;
 
-using Weltezo.Menus.Exceptions;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Triggers;

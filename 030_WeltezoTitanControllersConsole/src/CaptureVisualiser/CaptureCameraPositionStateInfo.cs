@@ -7,11 +7,9 @@ using System.ComponentModel.Design;
 using Weltezo.Menus.Property;
 using Weltezo.Menus;
 using Weltezo.Acw;
-using Weltezo.Shell.Resources.Media;
 using Weltezo.Titan.Controllers.Info;
 using static Capture.Component;
 
-using Weltezo.Titan.Controllers.Undo.Changes;
 
 namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 {

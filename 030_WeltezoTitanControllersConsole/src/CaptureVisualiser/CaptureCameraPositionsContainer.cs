@@ -4,14 +4,12 @@ using System.Xml;
 using System.Xml.XPath;
 
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.PixelMapper.Effects;
 using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Handles;
 
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Weltezo.Menus.Exceptions;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Triggers;
 

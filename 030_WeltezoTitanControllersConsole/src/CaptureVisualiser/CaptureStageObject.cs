@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Weltezo.Acw;
 
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Statemgt;
 
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.PixelMapper;

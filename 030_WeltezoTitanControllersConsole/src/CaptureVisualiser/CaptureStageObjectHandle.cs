@@ -1,7 +1,6 @@
 using System;
 
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Commands;
 using Weltezo.Acw.Titan.Fixtures;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Titan.Controllers;
@@ -9,10 +8,7 @@ using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Groups;
-using Weltezo.Titan.Controllers.Handles.Iris;
 
-using Weltezo.Menus.Exceptions;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Triggers;

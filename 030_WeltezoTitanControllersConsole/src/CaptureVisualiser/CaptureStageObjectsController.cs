@@ -1,7 +1,6 @@
 namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 {
 	using Weltezo.Acw;
-	using Weltezo.Acw.Panel;
 	using Weltezo.Acw.Titan;
 	using Weltezo.Acw.Titan.PhysicalInformation.Events;
 	using Weltezo.Menus;

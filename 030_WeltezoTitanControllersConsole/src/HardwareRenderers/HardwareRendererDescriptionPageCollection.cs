@@ -4,7 +4,6 @@ using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using System.Xml;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.Dml.v2;
 
 namespace Weltezo.Titan.Controllers.Console.HardwareRenderers
 {

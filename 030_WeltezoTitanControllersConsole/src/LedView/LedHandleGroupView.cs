@@ -1,6 +1,5 @@
 using System;
 using Weltezo.Acw;
-using Weltezo.Acw.Panel;
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
 using Weltezo.Acw.Titan.Handles;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Weltezo.Acw.Panel;
 using Weltezo.Acw.Titan;
 using Weltezo.Menus.Language;
 using Weltezo.Titan.Controllers.Console.HardwareRenderers;

@@ -6,22 +6,17 @@ using Weltezo.Acw.UsbExpert;
 using Weltezo.Menus;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Maths;
-using Weltezo.Menus.StateManagement;
 using Weltezo.Menus.Triggers;
 using Weltezo.Titan;
 using Weltezo.Titan.Controllers.Console.Triggers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.HandleObserver;
-using Weltezo.Titan.Controllers.Muxes;
 using Weltezo.Titan.Controllers.Console;
-using Weltezo.Titan.Controllers.Console.Action;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
 using Midi.MidiShowControl;
 using Midi.Encoder;
 using Midi;
-using Weltezo.Titan.Controllers.Effects;
-using Weltezo.Titan.Controllers.ScheduledTasks;
 using Weltezo.Acw.Titan;
 
 namespace Weltezo.Titan.Controllers.Console.MidiShowControl

@@ -1,4 +1,3 @@
-using Weltezo.Acw.Titan.Common;
 using Weltezo.Menus;
 using System;
 

@@ -1,5 +1,4 @@
 using System;
-using Weltezo.Acw.Titan.Common.Animation;
 
 namespace Weltezo.Titan.Controllers.Console.PanelHardware
 {

@@ -1,4 +1,3 @@
-using Weltezo.Acw.Titan.Common;
 using Weltezo.Menus;
 
 namespace Weltezo.Titan.Controllers.Console.PanelHardware

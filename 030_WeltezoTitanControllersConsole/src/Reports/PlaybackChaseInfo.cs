@@ -14,13 +14,10 @@ using Weltezo.Keyboard;
 
 using Weltezo.Acw;
 
-using Weltezo.Acw.Elements;
 
 using Weltezo.Menus.Keyboard;
 
-using Weltezo.Titan.Controllers.Console.ToolBox;
 
-using Weltezo.Acw.Panel.Presentation;
 
 using Weltezo.Menus;
 

@@ -8,7 +8,6 @@ using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
 using Weltezo.Acw.Titan.PixelMapper;
 using Weltezo.Acw.Titan.Shapes;
-using Weltezo.Titan.Controllers.Console.Screens;
 using Weltezo.Acw.Titan.Handles;
 
 namespace Weltezo.Titan.Controllers.Console.Reports

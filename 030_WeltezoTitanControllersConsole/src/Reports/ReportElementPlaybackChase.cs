@@ -1,4 +1,3 @@
-using Weltezo.Acw.Shared.Drawing.Icon;
 using Weltezo.Acw.Titan;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Weltezo.Acw.Shared.Drawing.Icon;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,4 @@
 using System;
-using Weltezo.Acw.Citp.DataCache;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Acw.Titan.PixelMapper;
 using Weltezo.Titan.Controllers.Session;

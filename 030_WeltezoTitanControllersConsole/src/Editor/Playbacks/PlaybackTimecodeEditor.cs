@@ -3,10 +3,10 @@ using Weltezo.Menus;
 using Weltezo.Menus.Property;
 using System;
 using Weltezo.Titan.Controllers.Editor;
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Acw.Titan.UpdateMessages;
 using Weltezo.Acw.UsbExpert.Midi;
 
 

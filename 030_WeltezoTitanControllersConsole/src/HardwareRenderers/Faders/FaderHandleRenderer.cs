@@ -9,7 +9,6 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.HandleObserver;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Utilities;
 
 namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
 {

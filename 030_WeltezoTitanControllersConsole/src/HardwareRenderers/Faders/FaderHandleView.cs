@@ -1,5 +1,4 @@
 using System;
-using Weltezo.Acw.Controllers.Sockets;
 using Weltezo.Titan.Controllers.Console.LedView;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.HandleObserver;

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Weltezo.Acw.ExceptionHandling;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Titan.Controllers.Console.LedView;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Titan.Controllers.Console.LedView;
-using Weltezo.Titan.Controllers.Console.States.Faders;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
 

@@ -1,5 +1,4 @@
 using System;
-using Weltezo.Titan.Devices.PanelDataConnector;
 using Weltezo.Titan.Controllers.Console.LedView;
 using System.Xml;
 

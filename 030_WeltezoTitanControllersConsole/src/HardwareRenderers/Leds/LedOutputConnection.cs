@@ -1,6 +1,5 @@
 using System;
 using Weltezo.Titan.Controllers.Console.LedView;
-using Weltezo.Titan.Devices.PanelDataConnector;
 
 namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Leds
 {

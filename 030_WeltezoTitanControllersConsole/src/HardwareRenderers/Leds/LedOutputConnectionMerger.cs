@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Weltezo.Titan.Controllers.Console.LedView;
-using Weltezo.Titan.Devices.PanelDataConnector;
 
 namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Leds
 {
