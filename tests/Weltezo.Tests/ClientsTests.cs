@@ -11,47 +11,70 @@ using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.Titan.Handles;
+using Weltezo.Acw.Titan.PioneerDJ.Events;
 using Weltezo.Acw.Titan.Timeline.Events;
+using LXProtocols.TCNet;
 using Xunit;
 
 namespace Weltezo.Tests
 {
     public class ClientsTests
     {
-        // the engine's side of ITimelineEvents: 002's events service with the timeline events registered,
-        // each batching its data and calling back through TimelineCallbackFilter
-        public class TimelineEventsService : AcwEventsService<TimelineEvents, IAcwEventFilter, INotifyTimelineEvents>, ITimelineEvents
+        // the engine's side of an event service: 002's events service with its events registered, each batching
+        // its data and calling back through the contract's callback filter
+        public class EventsService<TId, TNotify> : AcwEventsService<TId, IAcwEventFilter, TNotify>, IAcwEvents<TId, IAcwEventFilter>
+            where TId : IComparable where TNotify : IAcwEventNotify<TId>
         {
-            public TimelineEventsService()
+            protected void Register<T>(TId id, ICallbackFilter<TId> callbackFilter) where T : AcwEventData
             {
-                Register<TimelineChangedData>(TimelineEvents.TimelineChanged);
-                Register<TimelineTriggerGroupChangedData>(TimelineEvents.TimelineTrackTriggerGroupChanged);
-            }
-
-            void Register<T>(TimelineEvents id) where T : AcwEventData
-            {
-                var definition = new AcwEventDefinition<TimelineEvents>(id, id.ToString(), "");
+                var definition = new AcwEventDefinition<TId>(id, id.ToString(), "");
                 definition.PublishFilter = new EventDataQueuePublishFilter<T>();
-                definition.CallbackFilter = new TimelineCallbackFilter();
+                definition.CallbackFilter = callbackFilter;
                 RegisterEvent(definition);
             }
 
             // Mono's WCF does not carry the filter over the wire: the client sends none and gets every event
-            void IAcwEvents<TimelineEvents, IAcwEventFilter>.Subscribe(TimelineEvents id, IAcwEventFilter filter, string clientId, bool master)
-                => Subscribe(id, OperationContext.Current.GetCallbackChannel<INotifyTimelineEvents>(), filter ?? new AcwAllowAllEventFilter(), clientId, master);
+            void IAcwEvents<TId, IAcwEventFilter>.Subscribe(TId id, IAcwEventFilter filter, string clientId, bool master)
+                => Subscribe(id, OperationContext.Current.GetCallbackChannel<TNotify>(), filter ?? new AcwAllowAllEventFilter(), clientId, master);
+        }
+
+        public class TimelineEventsService : EventsService<TimelineEvents, INotifyTimelineEvents>, ITimelineEvents
+        {
+            public TimelineEventsService()
+            {
+                Register<TimelineChangedData>(TimelineEvents.TimelineChanged, new TimelineCallbackFilter());
+                Register<TimelineTriggerGroupChangedData>(TimelineEvents.TimelineTrackTriggerGroupChanged, new TimelineCallbackFilter());
+            }
+        }
+
+        public class PioneerDJEventsService : EventsService<PioneerDJEvents, INotifyPioneerDJEvents>, IPioneerDJEvents
+        {
+            public PioneerDJEventsService()
+            {
+                Register<PioneerDJPlayerData>(PioneerDJEvents.PlayerUpdate, new PioneerDJCallbackFilter());
+                Register<PioneerDJPlayHeadData>(PioneerDJEvents.PlayHead, new PioneerDJCallbackFilter());
+            }
+        }
+
+        // hosts TService's TContract over net.tcp on a free loopback port
+        static ServiceHost Host<TService, TContract>(string path, out EndpointAddress address)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var uri = new Uri("net.tcp://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + path);
+            listener.Stop();
+            var host = new ServiceHost(typeof(TService), uri);
+            host.AddServiceEndpoint(typeof(TContract), new NetTcpBinding(SecurityMode.None), "");
+            host.Open();
+            address = new EndpointAddress(uri);
+            return host;
         }
 
         [Fact]
         public void TimelineEventsReachTheClientsEventsOverTcpMergedByKey()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var address = new Uri("net.tcp://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/Titan/Timeline/Events");
-            listener.Stop();
-            var host = new ServiceHost(typeof(TimelineEventsService), address);
-            host.AddServiceEndpoint(typeof(ITimelineEvents), new NetTcpBinding(SecurityMode.None), "");
-            host.Open();
-            var client = new TimelineEventsClient(new NetTcpBinding(SecurityMode.None), new EndpointAddress(address));
+            var host = Host<TimelineEventsService, ITimelineEvents>("/Titan/Timeline/Events", out var address);
+            var client = new TimelineEventsClient(new NetTcpBinding(SecurityMode.None), address);
             var changed = new TaskCompletionSource<List<TimelineChangedData>>();
             var groups = new TaskCompletionSource<List<TimelineTriggerGroupChangedData>>();
             client.TimelineChanged += (s, e) => changed.TrySetResult(e.TimelineStates.ToList());
@@ -82,6 +105,42 @@ namespace Weltezo.Tests
             finally
             {
                 host.Abort(); // the client is not disposed: Mono's duplex close waits out its timeout
+            }
+        }
+
+        [Fact]
+        public void PioneerDJPlayerAndPlayHeadEventsReachTheirClientEventsOverTcp()
+        {
+            var host = Host<PioneerDJEventsService, IPioneerDJEvents>("/Titan/PioneerDJ/Events", out var address);
+            var client = new PioneerDJEventsClient(new NetTcpBinding(SecurityMode.None), address);
+            var players = new TaskCompletionSource<List<PioneerDJPlayerData>>();
+            var playHeads = new TaskCompletionSource<List<PioneerDJPlayHeadData>>();
+            client.PlayerDataChanged += (s, e) => players.TrySetResult(e.PlayerData.ToList());
+            client.PlayHeadChanged += (s, e) => playHeads.TrySetResult(e.PlayHeadData.ToList());
+            try
+            {
+                Assert.True(client.ConnectChannel());
+                client.Subscribe(PioneerDJEvents.PlayerUpdate, null, "client", false);
+                client.Subscribe(PioneerDJEvents.PlayHead, null, "client", false);
+
+                // deck 2's player data is keyed by the deck: the later track replaces the earlier
+                var engine = new PioneerDJEventsService();
+                engine.Publish(PioneerDJEvents.PlayerUpdate, new PioneerDJPlayerData(2) { TrackName = "Intro" });
+                var beats = new[] { new AcwBeatData(1, BeatTypes.DuBeat, TimeSpan.FromMilliseconds(480)) };
+                engine.Publish(PioneerDJEvents.PlayerUpdate, new PioneerDJPlayerData(2, "Second", "Artist", 124, TimeSpan.FromMinutes(5), null, null, true, DeckState.Unknown, beats, false));
+                engine.Publish(PioneerDJEvents.PlayHead, new PioneerDJPlayHeadData(2, TimeSpan.FromSeconds(3)));
+                engine.Pulse();
+
+                Assert.True(players.Task.Wait(10000));
+                var player = Assert.Single(players.Task.Result);
+                Assert.Equal("Second", player.TrackName);
+                Assert.Equal(BeatTypes.DuBeat, Assert.Single(player.BeatData).BeatType);
+                Assert.True(playHeads.Task.Wait(10000));
+                Assert.Equal(TimeSpan.FromSeconds(3), Assert.Single(playHeads.Task.Result).CurrentTime);
+            }
+            finally
+            {
+                host.Abort();
             }
         }
 
