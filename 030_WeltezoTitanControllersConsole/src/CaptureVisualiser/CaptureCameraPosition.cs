@@ -4,7 +4,6 @@ using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
 using Weltezo.General.Utilities;
 using Weltezo.Menus;
-using PowerCollections;
 
 namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 {

@@ -1,7 +1,6 @@
 using System;
 using Weltezo.Menus;
 using System.Collections.Generic;
-using PowerCollections;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Session;
 using System.Linq;
