@@ -1,4 +1,5 @@
-// Replacement for Mono.Zeroconf: registering one DNS-SD service, only the members the ACN gateway (050) calls.
+// Replacement for Mono.Zeroconf: registering one DNS-SD service, only the members the ACN gateway (050) calls
+// (ServiceBrowser.cs browses, for 030).
 // Register announces the service by multicast DNS (RFC 6762/6763: PTR, SRV and TXT records to 224.0.0.251:5353);
 // Dispose sends the same records with a time to live of 0 (goodbye). It does not answer queries.
 using System;
@@ -19,6 +20,32 @@ namespace Mono.Zeroconf
             items.Add(new KeyValuePair<string, string>(key, value));
         }
 
+        /// <summary>The item under key (the first one), or null.</summary>
+        public TxtRecordItem this[string key]
+        {
+            get
+            {
+                foreach (var item in items)
+                    if (string.Equals(item.Key, key, StringComparison.OrdinalIgnoreCase))
+                        return new TxtRecordItem(item.Key, item.Value);
+                return null;
+            }
+        }
+
+        /// <summary>Reads the key=value strings of a TXT record's data.</summary>
+        internal static TxtRecord Parse(byte[] data, int offset, int length)
+        {
+            var record = new TxtRecord();
+            for (int end = offset + length; offset < end && offset + 1 + data[offset] <= end; offset += 1 + data[offset])
+            {
+                var text = Encoding.UTF8.GetString(data, offset + 1, data[offset]);
+                int equals = text.IndexOf('=');
+                if (text.Length > 0)
+                    record.Add(equals < 0 ? text : text.Substring(0, equals), equals < 0 ? string.Empty : text.Substring(equals + 1));
+            }
+            return record;
+        }
+
         public byte[] ToArray()
         {
             var data = new MemoryStream();
@@ -30,6 +57,19 @@ namespace Mono.Zeroconf
             }
             return data.ToArray();
         }
+    }
+
+    public class TxtRecordItem
+    {
+        public TxtRecordItem(string key, string valueString)
+        {
+            Key = key;
+            ValueString = valueString;
+        }
+
+        public string Key { get; private set; }
+
+        public string ValueString { get; private set; }
     }
 
     public class RegisterService : IDisposable
@@ -87,7 +127,7 @@ namespace Mono.Zeroconf
             }
         }
 
-        static void WriteRecord(BinaryWriter message, string name, short type, int recordClass, int timeToLive, byte[] data)
+        internal static void WriteRecord(BinaryWriter message, string name, short type, int recordClass, int timeToLive, byte[] data)
         {
             message.Write(EncodeName(name));
             message.Write(IPAddress.HostToNetworkOrder(type));
@@ -98,7 +138,7 @@ namespace Mono.Zeroconf
         }
 
         /// <summary>The name as DNS labels, one per dot.</summary>
-        static byte[] EncodeName(string name)
+        internal static byte[] EncodeName(string name)
         {
             var data = new MemoryStream();
             foreach (var label in name.Split('.'))
