@@ -16,7 +16,7 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
 			OpenReceive = true;
 		}
 
-		internal class StreamingAcnSocket : Acn.Sockets.StreamingAcnSocket
+		internal class StreamingAcnSocket : global::Acn.Sockets.StreamingAcnSocket
 		{
 			/// <summary>
 			/// Each socket gets a new random GUID as its source ID.
@@ -32,7 +32,7 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
 			protected override byte[] GetBaseAddress() => new byte[] { 239, 184, 0, 0 };
 
 			protected override bool OverrideRootLayer => true;
-			protected override Acn.AcnRootLayer GetRootLayer() => new AcnRootLayer();
+			protected override global::Acn.AcnRootLayer GetRootLayer() => new AcnRootLayer();
 
 			protected override void RaiseNewPacket(IPEndPoint source, StreamingAcnDmxPacket newPacket)
 			{
@@ -43,7 +43,7 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
 			}
 		}
 
-		internal class AcnRootLayer : Acn.AcnRootLayer
+		internal class AcnRootLayer : global::Acn.AcnRootLayer
 		{
 			/// <summary>
 			/// Replaces the default root layer, because OverrideRootLayer is true, with this

@@ -8,10 +8,10 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
     using System.Net.Sockets;
     using System.Xml;
 
-    using Acn.Packets.Dmp;
-    using Acn.Packets.sAcn;
-    using Acn.Rdm;
-    using Acn.Sockets;
+    using global::Acn.Packets.Dmp;
+    using global::Acn.Packets.sAcn;
+    using global::Acn.Rdm;
+    using global::Acn.Sockets;
 
     using Weltezo.Acw;
     using Weltezo.General.ExceptionHandling;

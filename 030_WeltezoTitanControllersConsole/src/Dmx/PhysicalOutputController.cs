@@ -302,7 +302,7 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
                 ProcessEndpointList(e.Source, e.Packet, sock);
         }
 
-        private void DiscoverEndpoints(Acn.Sockets.RdmEndPoint endpoint, RdmNetSocket acnSocket)
+        private void DiscoverEndpoints(global::Acn.Sockets.RdmEndPoint endpoint, RdmNetSocket acnSocket)
         {
             EndpointList.Get endpointListGet = new EndpointList.Get();
 
@@ -346,7 +346,7 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
         /// The output must already be discovered: its info needs Socket and Endpoint set. The
         /// follow-up refresh reads back what the device actually applied.
         /// </summary>
-        private void SetEndpointMode(PhysicalOutputKey id, Acn.Rdm.Packets.Net.EndpointMode.EndpointModes mode)
+        private void SetEndpointMode(PhysicalOutputKey id, global::Acn.Rdm.Packets.Net.EndpointMode.EndpointModes mode)
         {
             EndpointMode.Set endpointModeSet = new EndpointMode.Set();
             endpointModeSet.EndpointID = (short)id.EndpointId;
@@ -511,7 +511,7 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
             foreach (PhysicalOutputKey output in outputs)
             {
                 SetEndpointUniverse(output, startLine);
-                SetEndpointMode(output, Acn.Rdm.Packets.Net.EndpointMode.EndpointModes.Output);
+                SetEndpointMode(output, global::Acn.Rdm.Packets.Net.EndpointMode.EndpointModes.Output);
 
                 startLine++;
             }
@@ -676,7 +676,7 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
     public class RdmNetEndpointInformation
     {
         public string Label { get; set; }
-        public Acn.Rdm.Packets.Net.EndpointMode.EndpointModes Direction { get; set; }
+        public global::Acn.Rdm.Packets.Net.EndpointMode.EndpointModes Direction { get; set; }
         public short AcnUniverse { get; set; }
         public int EndpointId { get; set; }
         public UId DeviceId { get; set; }
