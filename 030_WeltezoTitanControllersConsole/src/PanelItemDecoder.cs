@@ -2792,7 +2792,7 @@ namespace Weltezo.Titan.Controllers.Console
                     {
                         // The port is opened for twice the keep-alive interval (2 minutes against
                         // a 1 minute refresh), so one late refresh does not let it close.
-                        acwMidiPanel.OpenMidiPort(panel.PanelId, 0, Weltezo.Acw.UsbExpert.PortDirections.Rx, TimeSpan.FromTicks(midiKeepAliveTimeout.Ticks << 1));
+                        acwMidiPanel.OpenMidiPort(panel.PanelId, 0, Weltezo.Acw.UsbExpert.PortDirections.Input, TimeSpan.FromTicks(midiKeepAliveTimeout.Ticks << 1));
                     }
                 }
             }
