@@ -43,7 +43,14 @@ namespace Weltezo.Titan.Controllers.Console
         PatchChange = 12,
         ChannelPressure = 13,
         PitchBend = 14,
-        SystemMessage = 15
+        SystemMessage = 15,
+        NoteTouch = Aftertouch,
+        NoteAfterTouch = 16,
+        // System messages by their whole MIDI status byte, as MidiCommands.SystemExclusive (0xF0).
+        TimeCodeQuarterFrame = 0xF1,
+        Start = 0xFA,
+        Continue = 0xFB,
+        Stop = 0xFC
     }
 
     public enum PeripheralAttached

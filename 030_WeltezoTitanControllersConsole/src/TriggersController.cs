@@ -942,7 +942,7 @@ namespace Weltezo.Titan.Controllers.Console
             if (resolvedStimulus != null)
             {
                 this.Provider.SetProperty(channelProperty, (int)resolvedStimulus.Command.Channel);
-                var command = resolvedStimulus.Command.Command;
+                var command = (PanelMidiCommands)resolvedStimulus.Command.Command;
                 // Note on, note off and aftertouch are all shown to the user as the single Note
                 // command, so one trigger form covers them.
                 if (command == PanelMidiCommands.NoteOff || command == PanelMidiCommands.NoteOn || command == PanelMidiCommands.Aftertouch)

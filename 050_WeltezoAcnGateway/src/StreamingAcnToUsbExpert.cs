@@ -4,7 +4,6 @@ namespace Weltezo.Acn.Gateway
     using global::Acn.Packets.sAcn;
     using global::Acn.Rdm;
     using global::Acn.Rdm.Broker;
-    using global::Acn.Rdm.Packets.Net.EndpointDeviceListChange;
     using global::Acn.Sockets;
     using Weltezo.Acw.AcnGateway;
     using Weltezo.Acw.UsbExpert;
@@ -20,14 +19,6 @@ namespace Weltezo.Acn.Gateway
     using System.Net.Sockets;
     using global::Acn.Packets.Dmp;
     using System.ServiceModel;
-    using global::Acn.Rdm.Packets.Product.DeviceLabel;
-    using global::Acn.Rdm.Packets.Product.ManufacturerLabel;
-    using global::Acn.Rdm.Packets.Net.EndpointList;
-    using global::Acn.Rdm.Packets.Net.EndpointListChange;
-    using global::Acn.Rdm.Packets.Net.EndpointDevices;
-    using global::Acn.Rdm.Packets.Net.EndpointToUniverse;
-    using global::Acn.Rdm.Packets.Net.EndpointMode;
-    using global::Acn.Rdm.Packets.Net.EndpointLabel;
     using global::Acn.Rdm.Packets.Net;
 
     /// <summary>

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 
-namespace Acn
+namespace Acn.Sockets
 {
     public class NewPacketEventArgs<TPacket> : EventArgs
     {
@@ -19,47 +19,66 @@ namespace Acn
 
         public TPacket Packet { get; private set; }
     }
+}
 
+namespace Acn
+{
     /// <summary>
-    /// The ACN root layer (E1.17 and E1.31 section 5): preamble, packet identifier, vector and the sender's CID.
+    /// The ACN root layer (E1.17 and E1.31 section 5): preamble (its size, the post-amble size and the packet
+    /// identifier), then the root PDU with its vector (the protocol id) and the sender's CID.
     /// </summary>
     public class AcnRootLayer
     {
         public const int VectorE131Data = 4;
         public const int VectorRdmNet = 5;
 
-        static readonly byte[] packetIdentifier = { 0x41, 0x53, 0x43, 0x2d, 0x45, 0x31, 0x2e, 0x31, 0x37, 0x00, 0x00, 0x00 };
+        readonly byte[] packetIdentifier;
 
-        public int Vector { get; set; }
+        /// <summary>The E1.17 root layer, packet identifier "ASC-E1.17".</summary>
+        public AcnRootLayer() : this("ASC-E1.17") { }
+
+        /// <summary>A root layer under another packet identifier: ASCII, null padded to at least 12 bytes.</summary>
+        public AcnRootLayer(string packetId)
+        {
+            packetIdentifier = new byte[Math.Max(12, packetId.Length)];
+            System.Text.Encoding.ASCII.GetBytes(packetId, 0, packetId.Length, packetIdentifier, 0);
+        }
+
+        public int ProtocolId { get; set; }
 
         public Guid SenderId { get; set; }
 
         /// <summary>
-        /// Writes the layer; the length of the PDU is patched by <see cref="EndPdu"/> once the inner layers are written.
+        /// Writes the layer; the length of the PDU is patched by <see cref="AcnBinaryWriter.EndPdu"/> once the inner
+        /// layers are written.
         /// </summary>
         public void Write(AcnBinaryWriter writer)
         {
-            writer.WriteNetwork((short)0x0010);
+            writer.WriteNetwork((short)(4 + packetIdentifier.Length));
             writer.WriteNetwork((short)0);
             writer.Write(packetIdentifier);
             writer.WritePduStart();
-            writer.WriteNetwork(Vector);
+            writer.WriteNetwork(ProtocolId);
             writer.Write(ToNetworkBytes(SenderId));
         }
 
         /// <summary>
-        /// Reads the layer, or returns null where the preamble is not that of an ACN packet.
+        /// Reads the layer, or returns null where the preamble is not that of the expected layer (by default E1.17's).
         /// </summary>
-        public static AcnRootLayer Read(AcnBinaryReader reader)
+        public static AcnRootLayer Read(AcnBinaryReader reader, AcnRootLayer expected = null)
         {
-            if (reader.ReadNetworkInt16() != 0x0010 || reader.ReadNetworkInt16() != 0)
+            var identifier = (expected ?? new AcnRootLayer()).packetIdentifier;
+            if (reader.ReadNetworkInt16() != 4 + identifier.Length || reader.ReadNetworkInt16() != 0)
                 return null;
-            var identifier = reader.ReadBytes(packetIdentifier.Length);
-            for (int i = 0; i < packetIdentifier.Length; i++)
-                if (identifier[i] != packetIdentifier[i])
+            var read = reader.ReadBytes(identifier.Length);
+            for (int i = 0; i < identifier.Length; i++)
+                if (read[i] != identifier[i])
                     return null;
             reader.ReadPduLength();
-            return new AcnRootLayer { Vector = reader.ReadNetworkInt32(), SenderId = FromNetworkBytes(reader.ReadBytes(16)) };
+            var root = expected == null ? new AcnRootLayer() : (AcnRootLayer)expected.MemberwiseClone();
+            root.ProtocolId = reader.ReadNetworkInt32();
+            root.SenderId = FromNetworkBytes(reader.ReadBytes(16));
+            return root;
         }
 
         /// <summary>
@@ -179,6 +198,19 @@ namespace Acn.Rdm
             if (parts.Length != 2)
                 throw new FormatException(string.Format("'{0}' is not an RDM id of the form MMMM:DDDDDDDD.", value));
             return new UId(ushort.Parse(parts[0], NumberStyles.HexNumber), uint.Parse(parts[1], NumberStyles.HexNumber));
+        }
+
+        /// <summary>
+        /// An id as a URL or a DNS-SD TXT record carries it: an optional scheme and path ("rdm://", "rdmnet:") before
+        /// "MMMM:DDDDDDDD", or the twelve hex digits without the colon.
+        /// </summary>
+        public static UId ParseUrl(string url)
+        {
+            var id = url.Substring(url.LastIndexOf('/') + 1);
+            int colon = id.IndexOf(':');
+            if (colon >= 0 && id.Length - colon - 1 != 8)
+                id = id.Substring(colon + 1);       // a scheme before the id
+            return Parse(id.Contains(":") ? id : id.Insert(Math.Max(0, id.Length - 8), ":"));
         }
 
         /// <summary>Orders by manufacturer, then device.</summary>

@@ -171,24 +171,6 @@ namespace Acn.Rdm
         protected override void WriteData(RdmBinaryWriter data) { data.Write(Data); }
     }
 
-    /// <summary>An RDMnet address: the IP end point and the endpoint (port) of the gateway, here "Universe".</summary>
-    public class RdmEndPoint : IPEndPoint
-    {
-        public RdmEndPoint(IPEndPoint endPoint) : base(endPoint.Address, endPoint.Port)
-        {
-            var rdmEndPoint = endPoint as RdmEndPoint;
-            if (rdmEndPoint != null)
-                Universe = rdmEndPoint.Universe;
-        }
-
-        public RdmEndPoint(IPEndPoint endPoint, int universe) : base(endPoint.Address, endPoint.Port)
-        {
-            Universe = universe;
-        }
-
-        public int Universe { get; set; }
-    }
-
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public class RdmMessageAttribute : Attribute
     {
@@ -236,5 +218,32 @@ namespace Acn.Rdm.Broker
             }
             return reply;
         }
+    }
+}
+
+namespace Acn.Sockets
+{
+    /// <summary>An RDMnet address: the IP end point, the endpoint (port) of the gateway, here "Universe", and the device's RDM id.</summary>
+    public class RdmEndPoint : IPEndPoint
+    {
+        public RdmEndPoint(IPEndPoint endPoint) : base(endPoint.Address, endPoint.Port)
+        {
+            var rdmEndPoint = endPoint as RdmEndPoint;
+            if (rdmEndPoint != null)
+            {
+                Universe = rdmEndPoint.Universe;
+                Id = rdmEndPoint.Id;
+            }
+        }
+
+        public RdmEndPoint(IPEndPoint endPoint, int universe) : base(endPoint.Address, endPoint.Port)
+        {
+            Universe = universe;
+        }
+
+        public int Universe { get; set; }
+
+        /// <summary>The RDM id of the device at the address.</summary>
+        public Rdm.UId Id { get; set; } = Rdm.UId.Empty;
     }
 }

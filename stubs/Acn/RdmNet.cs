@@ -11,6 +11,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Acn.Rdm;
+using Acn.Sockets;
 
 namespace Acn.RdmNet.Sockets
 {
@@ -42,9 +43,15 @@ namespace Acn.RdmNet.Sockets
 
         public virtual void Open(IPAddress localAddress)
         {
-            udp = new UdpClient(new IPEndPoint(localAddress, RdmNetPort));
+            Open(new IPEndPoint(localAddress, RdmNetPort));
+        }
+
+        /// <summary>Binds the given local end point; a controller takes port 0 (any free port) for its requests.</summary>
+        public void Open(IPEndPoint localEndPoint)
+        {
+            udp = new UdpClient(localEndPoint);
             var bound = udp;
-            new Thread(() => Receive(bound)) { IsBackground = true, Name = "RDMnet " + localAddress }.Start();
+            new Thread(() => Receive(bound)) { IsBackground = true, Name = "RDMnet " + localEndPoint }.Start();
         }
 
         void Receive(UdpClient client)
@@ -86,7 +93,7 @@ namespace Acn.RdmNet.Sockets
             endpoint = 0;
             var reader = new RdmBinaryReader(new MemoryStream(datagram));
             var root = AcnRootLayer.Read(reader);
-            if (root == null || root.Vector != AcnRootLayer.VectorRdmNet)
+            if (root == null || root.ProtocolId != AcnRootLayer.VectorRdmNet)
                 return null;
             reader.ReadPduLength();
             if (reader.ReadNetworkInt32() != VectorRdmNetData)
@@ -107,7 +114,7 @@ namespace Acn.RdmNet.Sockets
         {
             var stream = new MemoryStream();
             var writer = new RdmBinaryWriter(stream);
-            new AcnRootLayer { Vector = AcnRootLayer.VectorRdmNet, SenderId = SenderId }.Write(writer);
+            new AcnRootLayer { ProtocolId = AcnRootLayer.VectorRdmNet, SenderId = SenderId }.Write(writer);
             writer.WritePduStart();
             writer.WriteNetwork(VectorRdmNetData);
             var name = new byte[64];

@@ -1,27 +1,44 @@
-// Replacement for the ACN protocol library: the RDM parameter messages the ACN gateway (050) answers or sends,
+// Replacement for the ACN protocol library: the RDM parameter messages the ACN gateway (050) answers or sends and
+// 030's RDMnet output discovery asks, each a class holding its requests and replies,
 // with their parameter data as E1.20 and E1.37-7 lay it out (endpoint ids and universes 16 bit, change numbers 32 bit).
 using System.Collections.Generic;
 using Acn.Rdm;
 
-namespace Acn.Rdm.Packets.Product.ManufacturerLabel
+namespace Acn.Rdm.Packets.Product
 {
-    public class GetReply : RdmPacket
+    public class ManufacturerLabel
     {
-        public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.ManufacturerLabel) { }
-        public string Label { get; set; } = string.Empty;
-        protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
-        protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+        public class Get : RdmPacket
+        {
+            public Get() : base(RdmCommands.GetCommand, RdmParameters.ManufacturerLabel) { }
+        }
+
+        public class GetReply : RdmPacket
+        {
+            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.ManufacturerLabel) { }
+            public string Label { get; set; } = string.Empty;
+            protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
+            protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+        }
     }
 }
 
-namespace Acn.Rdm.Packets.Product.DeviceLabel
+namespace Acn.Rdm.Packets.Product
 {
-    public class GetReply : RdmPacket
+    public class DeviceLabel
     {
-        public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.DeviceLabel) { }
-        public string Label { get; set; } = string.Empty;
-        protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
-        protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+        public class Get : RdmPacket
+        {
+            public Get() : base(RdmCommands.GetCommand, RdmParameters.DeviceLabel) { }
+        }
+
+        public class GetReply : RdmPacket
+        {
+            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.DeviceLabel) { }
+            public string Label { get; set; } = string.Empty;
+            protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
+            protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+        }
     }
 }
 
@@ -37,176 +54,210 @@ namespace Acn.Rdm.Packets.Net
     }
 }
 
-namespace Acn.Rdm.Packets.Net.EndpointList
+namespace Acn.Rdm.Packets.Net
 {
-    public class Reply : RdmPacket
+    public class EndpointList
     {
-        public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointList) { }
-        public List<short> EndpointIDs { get; set; } = new List<short>();
-        protected override void ReadData(RdmBinaryReader data)
+        public class Get : RdmPacket
         {
-            while (data.BaseStream.Position < data.BaseStream.Length)
-                EndpointIDs.Add(data.ReadNetworkInt16());
+            public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointList) { }
         }
-        protected override void WriteData(RdmBinaryWriter data) { EndpointIDs.ForEach(data.WriteNetwork); }
-    }
-}
 
-namespace Acn.Rdm.Packets.Net.EndpointListChange
-{
-    public class Reply : RdmPacket
-    {
-        public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointListChange) { }
-        public int ListChangeNumber { get; set; }
-        protected override void ReadData(RdmBinaryReader data) { ListChangeNumber = data.ReadNetworkInt32(); }
-        protected override void WriteData(RdmBinaryWriter data) { data.WriteNetwork(ListChangeNumber); }
-    }
-}
-
-namespace Acn.Rdm.Packets.Net.EndpointDevices
-{
-    public class Get : EndpointPacket
-    {
-        public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointDevices) { }
-    }
-
-    public class Reply : EndpointPacket
-    {
-        public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevices) { }
-        public List<UId> DeviceIds { get; set; } = new List<UId>();
-        protected override void ReadData(RdmBinaryReader data)
+        public class Reply : RdmPacket
         {
-            base.ReadData(data);
-            while (data.BaseStream.Position < data.BaseStream.Length)
-                DeviceIds.Add(data.ReadUId());
-        }
-        protected override void WriteData(RdmBinaryWriter data)
-        {
-            base.WriteData(data);
-            DeviceIds.ForEach(data.WriteNetwork);
+            public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointList) { }
+            public List<short> EndpointIDs { get; set; } = new List<short>();
+            protected override void ReadData(RdmBinaryReader data)
+            {
+                while (data.BaseStream.Position < data.BaseStream.Length)
+                    EndpointIDs.Add(data.ReadNetworkInt16());
+            }
+            protected override void WriteData(RdmBinaryWriter data) { EndpointIDs.ForEach(data.WriteNetwork); }
         }
     }
 }
 
-namespace Acn.Rdm.Packets.Net.EndpointDeviceListChange
+namespace Acn.Rdm.Packets.Net
 {
-    public class Get : EndpointPacket
+    public class EndpointListChange
     {
-        public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointDevicesListChange) { }
-    }
-
-    public class Reply : EndpointPacket
-    {
-        public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevicesListChange) { }
-        public int ListChangeNumber { get; set; }
-        protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); ListChangeNumber = data.ReadNetworkInt32(); }
-        protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteNetwork(ListChangeNumber); }
-    }
-}
-
-namespace Acn.Rdm.Packets.Net.EndpointToUniverse
-{
-    public enum EndpointTypes : byte
-    {
-        Virtual = 0,
-        Physical = 1,
-    }
-
-    public enum UniverseMode : byte
-    {
-        InputMode = 0,
-        OutputMode = 1,
-    }
-
-    public class Get : EndpointPacket
-    {
-        public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointToUniverse) { }
-    }
-
-    public class GetReply : EndpointPacket
-    {
-        public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointToUniverse) { }
-        public short UniverseNumber { get; set; }
-        public EndpointTypes EndpointType { get; set; }
-        public UniverseMode EndpointMode { get; set; }
-        protected override void ReadData(RdmBinaryReader data)
+        public class Reply : RdmPacket
         {
-            base.ReadData(data);
-            UniverseNumber = data.ReadNetworkInt16();
-            EndpointType = (EndpointTypes)data.ReadByte();
-            EndpointMode = (UniverseMode)data.ReadByte();
-        }
-        protected override void WriteData(RdmBinaryWriter data)
-        {
-            base.WriteData(data);
-            data.WriteNetwork(UniverseNumber);
-            data.Write((byte)EndpointType);
-            data.Write((byte)EndpointMode);
+            public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointListChange) { }
+            public int ListChangeNumber { get; set; }
+            protected override void ReadData(RdmBinaryReader data) { ListChangeNumber = data.ReadNetworkInt32(); }
+            protected override void WriteData(RdmBinaryWriter data) { data.WriteNetwork(ListChangeNumber); }
         }
     }
+}
 
-    public class Set : EndpointPacket
+namespace Acn.Rdm.Packets.Net
+{
+    public class EndpointDevices
     {
-        public Set() : base(RdmCommands.SetCommand, RdmParameters.EndpointToUniverse) { }
-        public short UniverseNumber { get; set; }
-        protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); UniverseNumber = data.ReadNetworkInt16(); }
-        protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteNetwork(UniverseNumber); }
-    }
+        public class Get : EndpointPacket
+        {
+            public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointDevices) { }
+        }
 
-    public class SetReply : RdmPacket
-    {
-        public SetReply() : base(RdmCommands.SetCommandResponse, RdmParameters.EndpointToUniverse) { }
+        public class Reply : EndpointPacket
+        {
+            public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevices) { }
+            public List<UId> DeviceIds { get; set; } = new List<UId>();
+            protected override void ReadData(RdmBinaryReader data)
+            {
+                base.ReadData(data);
+                while (data.BaseStream.Position < data.BaseStream.Length)
+                    DeviceIds.Add(data.ReadUId());
+            }
+            protected override void WriteData(RdmBinaryWriter data)
+            {
+                base.WriteData(data);
+                DeviceIds.ForEach(data.WriteNetwork);
+            }
+        }
     }
 }
 
-namespace Acn.Rdm.Packets.Net.EndpointMode
+namespace Acn.Rdm.Packets.Net
 {
-    public enum EndpointModes : byte
+    public class EndpointDeviceListChange
     {
-        Disabled = 0,
-        Input = 1,
-        Output = 2,
-    }
+        public class Get : EndpointPacket
+        {
+            public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointDevicesListChange) { }
+        }
 
-    public class Get : EndpointPacket
-    {
-        public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointMode) { }
-    }
-
-    public class GetReply : EndpointPacket
-    {
-        public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointMode) { }
-        public EndpointModes EndpointMode { get; set; }
-        protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); EndpointMode = (EndpointModes)data.ReadByte(); }
-        protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.Write((byte)EndpointMode); }
-    }
-
-    public class Set : EndpointPacket
-    {
-        public Set() : base(RdmCommands.SetCommand, RdmParameters.EndpointMode) { }
-        public EndpointModes EndpointMode { get; set; }
-        protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); EndpointMode = (EndpointModes)data.ReadByte(); }
-        protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.Write((byte)EndpointMode); }
-    }
-
-    public class SetReply : RdmPacket
-    {
-        public SetReply() : base(RdmCommands.SetCommandResponse, RdmParameters.EndpointMode) { }
+        public class Reply : EndpointPacket
+        {
+            public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevicesListChange) { }
+            public int ListChangeNumber { get; set; }
+            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); ListChangeNumber = data.ReadNetworkInt32(); }
+            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteNetwork(ListChangeNumber); }
+        }
     }
 }
 
-namespace Acn.Rdm.Packets.Net.EndpointLabel
+namespace Acn.Rdm.Packets.Net
 {
-    public class Get : EndpointPacket
+    public class EndpointToUniverse
     {
-        public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointLabel) { }
-    }
+        public enum EndpointTypes : byte
+        {
+            Virtual = 0,
+            Physical = 1,
+        }
 
-    public class GetReply : EndpointPacket
+        public enum UniverseMode : byte
+        {
+            InputMode = 0,
+            OutputMode = 1,
+        }
+
+        public class Get : EndpointPacket
+        {
+            public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointToUniverse) { }
+        }
+
+        public class GetReply : EndpointPacket
+        {
+            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointToUniverse) { }
+            public short UniverseNumber { get; set; }
+            public EndpointTypes EndpointType { get; set; }
+            public UniverseMode EndpointMode { get; set; }
+            protected override void ReadData(RdmBinaryReader data)
+            {
+                base.ReadData(data);
+                UniverseNumber = data.ReadNetworkInt16();
+                EndpointType = (EndpointTypes)data.ReadByte();
+                EndpointMode = (UniverseMode)data.ReadByte();
+            }
+            protected override void WriteData(RdmBinaryWriter data)
+            {
+                base.WriteData(data);
+                data.WriteNetwork(UniverseNumber);
+                data.Write((byte)EndpointType);
+                data.Write((byte)EndpointMode);
+            }
+        }
+
+        public class Set : EndpointPacket
+        {
+            public Set() : base(RdmCommands.SetCommand, RdmParameters.EndpointToUniverse) { }
+            public short UniverseNumber { get; set; }
+            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); UniverseNumber = data.ReadNetworkInt16(); }
+            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteNetwork(UniverseNumber); }
+        }
+
+        public class SetReply : RdmPacket
+        {
+            public SetReply() : base(RdmCommands.SetCommandResponse, RdmParameters.EndpointToUniverse) { }
+        }
+    }
+}
+
+namespace Acn.Rdm.Packets.Net
+{
+    public class EndpointMode
     {
-        public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointLabel) { }
-        public string Label { get; set; } = string.Empty;
-        protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); Label = data.ReadString(); }
-        protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteText(Label); }
+        public enum EndpointModes : byte
+        {
+            Disabled = 0,
+            Input = 1,
+            Output = 2,
+        }
+
+        public class Get : EndpointPacket
+        {
+            public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointMode) { }
+        }
+
+        public class GetReply : EndpointPacket
+        {
+            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointMode) { }
+            public EndpointModes EndpointMode { get; set; }
+            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); EndpointMode = (EndpointModes)data.ReadByte(); }
+            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.Write((byte)EndpointMode); }
+        }
+
+        public class Set : EndpointPacket
+        {
+            public Set() : base(RdmCommands.SetCommand, RdmParameters.EndpointMode) { }
+            public EndpointModes EndpointMode { get; set; }
+            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); EndpointMode = (EndpointModes)data.ReadByte(); }
+            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.Write((byte)EndpointMode); }
+        }
+
+        public class SetReply : RdmPacket
+        {
+            public SetReply() : base(RdmCommands.SetCommandResponse, RdmParameters.EndpointMode) { }
+        }
+    }
+}
+
+namespace Acn.Rdm.Packets.Net
+{
+    public class EndpointLabel
+    {
+        public class Get : EndpointPacket
+        {
+            public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointLabel) { }
+        }
+
+        public class GetReply : EndpointPacket
+        {
+            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointLabel) { }
+            public string Label { get; set; } = string.Empty;
+            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); Label = data.ReadString(); }
+            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteText(Label); }
+        }
+
+        public class Set : EndpointPacket
+        {
+            public Set() : base(RdmCommands.SetCommand, RdmParameters.EndpointLabel) { }
+            public string Label { get; set; } = string.Empty;
+            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); Label = data.ReadString(); }
+            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteText(Label); }
+        }
     }
 }

@@ -1,5 +1,5 @@
 // Replacement for the ACN protocol library: streaming ACN (ANSI E1.31) data packets and the socket that receives
-// them, only the members the ACN gateway (050) calls.
+// them, only the members the ACN gateway (050) and 030 call.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -11,6 +11,7 @@ using System.Text;
 using System.Threading;
 using Acn.Packets.Dmp;
 using Acn.Packets.sAcn;
+using Acn.Sockets;
 
 namespace Acn.Packets.Dmp
 {
@@ -51,7 +52,7 @@ namespace Acn.Packets.sAcn
 
     public class StreamingAcnDmxPacket
     {
-        public AcnRootLayer Root { get; set; } = new AcnRootLayer { Vector = AcnRootLayer.VectorE131Data };
+        public AcnRootLayer Root { get; set; } = new AcnRootLayer { ProtocolId = AcnRootLayer.VectorE131Data };
 
         public StreamingAcnFramingPdu Framing { get; set; } = new StreamingAcnFramingPdu();
 
@@ -86,15 +87,16 @@ namespace Acn.Packets.sAcn
         }
 
         /// <summary>
-        /// Parses an E1.31 data packet; returns null for anything else (other vectors, malformed DMP layer).
+        /// Parses an E1.31 data packet; returns null for anything else (other vectors, malformed DMP layer). A root
+        /// layer given replaces E1.31's: its packet identifier and protocol id are the ones expected.
         /// </summary>
-        public static StreamingAcnDmxPacket Read(byte[] buffer, int length)
+        public static StreamingAcnDmxPacket Read(byte[] buffer, int length, AcnRootLayer rootLayer = null)
         {
             try
             {
                 var reader = new AcnBinaryReader(new MemoryStream(buffer, 0, length));
-                var root = AcnRootLayer.Read(reader);
-                if (root == null || root.Vector != AcnRootLayer.VectorE131Data)
+                var root = AcnRootLayer.Read(reader, rootLayer);
+                if (root == null || root.ProtocolId != (rootLayer == null ? AcnRootLayer.VectorE131Data : rootLayer.ProtocolId))
                     return null;
                 reader.ReadPduLength();
                 if (reader.ReadNetworkInt32() != StreamingAcnFramingPdu.VectorDataPacket)
@@ -140,19 +142,39 @@ namespace Acn.Sockets
     /// <summary>
     /// Receives sACN on one local interface: joins the multicast group of each universe asked for
     /// (239.255.hi.lo, port 5568), and raises only the packets of those universes that are not out of sequence.
+    /// A derived socket may take another port, multicast base and root layer.
     /// </summary>
     public class StreamingAcnSocket : IDisposable
     {
-        public const int Port = 5568;
+        public const int DefaultPort = 5568;
 
         readonly List<int> dmxUniverses = new List<int>();
         readonly Dictionary<Tuple<Guid, int>, byte> lastSequence = new Dictionary<Tuple<Guid, int>, byte>();
         Socket socket;
+        AcnRootLayer rootLayer;
 
         /// <summary>
         /// The sender id and name would identify what the socket sends; here it only receives.
         /// </summary>
-        public StreamingAcnSocket(Guid senderId, string sourceName) { }
+        public StreamingAcnSocket(Guid senderId, string sourceName)
+        {
+            SenderId = senderId;
+            SourceName = sourceName;
+        }
+
+        public Guid SenderId { get; private set; }
+
+        public string SourceName { get; private set; }
+
+        public virtual int Port => DefaultPort;
+
+        /// <summary>The first two bytes of each universe's multicast group.</summary>
+        protected virtual byte[] GetBaseAddress() => new byte[] { 239, 255, 0, 0 };
+
+        /// <summary>Whether packets carry <see cref="GetRootLayer"/> in place of E1.31's root layer.</summary>
+        protected virtual bool OverrideRootLayer => false;
+
+        protected virtual AcnRootLayer GetRootLayer() => new AcnRootLayer { ProtocolId = AcnRootLayer.VectorE131Data };
 
         public IPAddress LocalAddress { get; private set; }
 
@@ -170,12 +192,19 @@ namespace Acn.Sockets
             return new IPAddress(new byte[] { 239, 255, (byte)(universe >> 8), (byte)universe });
         }
 
+        IPAddress GetGroupAddress(int universe)
+        {
+            var address = GetBaseAddress();
+            return new IPAddress(new byte[] { address[0], address[1], (byte)(universe >> 8), (byte)universe });
+        }
+
         /// <summary>
         /// Binds the sACN port (shared with other sockets) and takes multicast for this interface's address.
         /// </summary>
         public void Open(IPAddress localAddress)
         {
             LocalAddress = localAddress;
+            rootLayer = OverrideRootLayer ? GetRootLayer() : null;
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             socket.Bind(new IPEndPoint(IPAddress.Any, Port));
@@ -190,7 +219,7 @@ namespace Acn.Sockets
             {
                 if (dmxUniverses.Contains(universe))
                     throw new InvalidOperationException(string.Format("Universe {0} is already joined.", universe));
-                socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(GetUniverseAddress(universe), LocalAddress));
+                socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(GetGroupAddress(universe), LocalAddress));
                 dmxUniverses.Add(universe);
             }
         }
@@ -201,7 +230,7 @@ namespace Acn.Sockets
             {
                 if (!dmxUniverses.Remove(universe))
                     throw new InvalidOperationException(string.Format("Universe {0} is not joined.", universe));
-                socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, new MulticastOption(GetUniverseAddress(universe), LocalAddress));
+                socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, new MulticastOption(GetGroupAddress(universe), LocalAddress));
             }
         }
 
@@ -222,7 +251,7 @@ namespace Acn.Sockets
                 }
                 try
                 {
-                    var packet = StreamingAcnDmxPacket.Read(buffer, length);
+                    var packet = StreamingAcnDmxPacket.Read(buffer, length, rootLayer);
                     if (packet != null && IsWanted(packet))
                         RaiseNewPacket((IPEndPoint)remote, packet);
                 }

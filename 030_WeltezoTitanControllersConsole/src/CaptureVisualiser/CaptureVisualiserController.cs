@@ -30,7 +30,6 @@ using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.TextInput;
 using Weltezo.Menus.Property;
 using Wintellect.PowerCollections;
-using AcnDmx = Acn.Packets.Dmp.DmpSetProperty;
 using static Capture.Component;
 
 

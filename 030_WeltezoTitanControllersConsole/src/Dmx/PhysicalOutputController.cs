@@ -9,25 +9,17 @@ using Weltezo.Shell;
 using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Console.Info;
 using Mono.Zeroconf;
-using Acn.Rdm.Packets.Net.IP4;
 using System.Net.NetworkInformation;
 using System.Net;
 using Weltezo.General.Utilities;
 using Acn;
-using Acn.Rdm.Packets.Product.ManufacturerLabel;
-using Acn.Rdm.Packets.Product.DeviceLabel;
-using Acn.Rdm.Packets.Net.EndpointLabel;
-using Acn.Rdm.Packets.Net.EndpointMode;
-using Acn.Rdm.Packets.Net.EndpointToUniverse;
-using Acn.Rdm.Packets.Net.EndpointList;
+using Acn.Rdm.Packets.Product;
+using Acn.Rdm.Packets.Net;
 using Acn.Sockets;
 using Acn.RdmNet.Sockets;
 using Acn.Rdm;
 using Weltezo.General.ExceptionHandling;
-using Acn.LowLevel.Proxy;
-using Acn.LowLevel;
 using Weltezo.Acw.Titan.Clients;
-using Acn.Sockets.IPv4;
 using System.ServiceModel;
 
 

@@ -33,6 +33,8 @@ namespace Weltezo.Acw.UsbExpert
         AIControl = 1 << 17,
         SMPTE = 1 << 18,
         Touch = 1 << 19,
-        Sensor = 1<<20
+        Sensor = 1<<20,
+        /// <summary>A screen with a lamp: both bits.</summary>
+        ScreenLamp = Screen | Lamp
     }
 }

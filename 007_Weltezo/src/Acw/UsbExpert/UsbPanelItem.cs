@@ -130,6 +130,26 @@ namespace Weltezo.Acw.UsbExpert
 			MotorMove = 3,
 
 			/// <summary>
+			/// A key on the item (a wheel's push) has been pressed.
+			/// </summary>
+			KeyActionDown = 4,
+
+			/// <summary>
+			/// A key on the item has been released.
+			/// </summary>
+			KeyActionUp = 5,
+
+			/// <summary>
+			/// A reading taken while the item settles; it records the level and changes nothing.
+			/// </summary>
+			SlowReading = 6,
+
+			/// <summary>
+			/// The first reading of an item that has not been initialised.
+			/// </summary>
+			Unitialised = 7,
+
+			/// <summary>
 			/// A touch panel has been touched.
 			/// </summary>
 			TouchDown = 241,

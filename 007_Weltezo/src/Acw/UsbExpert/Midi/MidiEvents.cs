@@ -44,6 +44,25 @@ namespace Weltezo.Acw.UsbExpert.Midi
         /// A bulk data message e.g. timecode, sysex messages e.g. patch dumps, etc.
         /// </summary>
         SystemMessage = 0x0F,
+
+        /// <summary>
+        /// The MIDI names of the nibbles above: polyphonic key pressure is a note's touch, controller
+        /// messages are control changes, channel pressure is the channel's aftertouch.
+        /// </summary>
+        NoteTouch = Aftertouch,
+        ControlChange = Continuous,
+        AfterTouch = ChannelPressure,
+
+        /// <summary>
+        /// A pressure reading of a held note that is none of the MIDI nibbles; its level is the
+        /// second data byte, as for the other note commands.
+        /// </summary>
+        NoteAfterTouch = 0x10,
+
+        /// <summary>
+        /// A system exclusive message, whole status byte 0xF0; Data holds the bytes after it.
+        /// </summary>
+        SystemExclusive = 0xF0,
     }
 
     /// <summary>

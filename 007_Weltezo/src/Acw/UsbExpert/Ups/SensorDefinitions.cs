@@ -88,5 +88,10 @@ namespace Weltezo.Acw.UsbExpert.Ups
     Ok = 4,
     Low = 5,
     Critical = 6,
+    OnBattery = 7,
+    Warning = 8,
+    Degraded = 9,
+    Discharging = 10,
+    Unknown = 11,
   }
 }
