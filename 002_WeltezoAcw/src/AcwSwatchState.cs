@@ -21,6 +21,11 @@ namespace Weltezo.Acw
         Loading,
 
         [EnumMember]
-        Failed
+        Failed,
+
+        [EnumMember]
+        Inactive,
+
+        None = NoSwatch
     }
 }

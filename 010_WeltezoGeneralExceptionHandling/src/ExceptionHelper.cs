@@ -24,6 +24,16 @@ namespace Weltezo.General.ExceptionHandling
 			LogError(ex);
 		}
 
+		/// <summary>
+		/// Returns the value, or throws ArgumentNullException naming the parameter when it is null.
+		/// </summary>
+		public static T ThrowIfNull<T>(this T value, string parameterName) where T : class
+		{
+			if (value == null)
+				throw new ArgumentNullException(parameterName);
+			return value;
+		}
+
 		static readonly System.Collections.Generic.HashSet<string> loggedOnce = new System.Collections.Generic.HashSet<string>();
 
 		/// <summary>

@@ -27,6 +27,11 @@ namespace Weltezo.General.ExceptionHandling
 			manager.Initialise();
 		}
 
+		public static void LogException(Exception e)
+		{
+			LogException(e, TraceEventType.Error);
+		}
+
 		public static void LogException(Exception e, TraceEventType severityLevel)
 		{
 			if (manager == null)

@@ -37,6 +37,16 @@ namespace Weltezo.General.Utilities
             return byKey.TryGetValue(key, out value);
         }
 
+        public bool ContainsKey(TKey key)
+        {
+            return byKey.ContainsKey(key);
+        }
+
+        public bool TryGetByValue(TValue value, out TKey key)
+        {
+            return byValue.TryGetValue(value, out key);
+        }
+
         public bool ContainsValue(TValue value)
         {
             return byValue.ContainsKey(value);

@@ -5,8 +5,11 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Xml;
+using System.Xml.XPath;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Property;
+using Weltezo.Menus.Providers;
 
 namespace Weltezo.Menus
 {
@@ -203,6 +206,62 @@ namespace Weltezo.Menus
         public override string ToString()
         {
             return Value == null ? string.Empty : Value.ToString();
+        }
+
+        /// <summary>
+        /// Takes a value loaded from a show saved by an older version (<paramref name="fromVersion"/>).
+        /// Returns true when the value had to be upgraded, so that the upgraded value must be saved
+        /// again; this base takes the loaded value as it is and returns false.
+        /// </summary>
+        public virtual bool UpgradeValue(object loadedValue, Version fromVersion, MenuPropertyAuthorCredentials author)
+        {
+            SetValue(loadedValue, author);
+            return false;
+        }
+
+        /// <summary>
+        /// Writes the parameter as <c>&lt;parameter id="..." type="..." assembly="..."&gt;text&lt;/parameter&gt;</c>,
+        /// the form <see cref="ParseValue(XPathNavigator, ActionProvider)"/> reads.
+        /// </summary>
+        public void Save(XmlWriter writer)
+        {
+            writer.WriteStartElement("parameter");
+            writer.WriteAttributeString("id", Id);
+            if (Value != null)
+            {
+                var type = Value.GetType();
+                writer.WriteAttributeString("type", type.FullName);
+                writer.WriteAttributeString("assembly", type.Assembly.GetName().Name);
+                writer.WriteString(Convert.ToString(Value, CultureInfo.InvariantCulture));
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads a parameter written by <see cref="Save"/>. Without a type, the text is read as the
+        /// type of the value of the property of the same id that <paramref name="provider"/> holds, or
+        /// kept as text.
+        /// </summary>
+        public static ActionParameter ParseValue(XPathNavigator node, ActionProvider provider)
+        {
+            var id = node.GetAttribute("id", string.Empty);
+            var typeName = node.GetAttribute("type", string.Empty);
+            var assemblyName = node.GetAttribute("assembly", string.Empty);
+            if (string.IsNullOrEmpty(typeName) && provider != null && provider.TryGetProperty(id, out var property) && property?.Value != null)
+            {
+                typeName = property.Value.GetType().FullName;
+                assemblyName = property.Value.GetType().Assembly.GetName().Name;
+            }
+            if (string.IsNullOrEmpty(typeName))
+            {
+                return new ActionParameter(id, node.Value);
+            }
+            return ParseValue(id, node.IsEmptyElement ? null : node.Value, null, typeName, string.IsNullOrEmpty(assemblyName) ? null : assemblyName);
+        }
+
+        public static List<string> SplitStringList(string list)
+        {
+            return SplitStringList(list, true);
         }
 
         /// <summary>

@@ -135,13 +135,7 @@ namespace Weltezo.Menus
         {
             foreach (var parameter in Values.Where(p => p != null && p.Persist && p.Value != null))
             {
-                var type = parameter.Value.GetType();
-                writer.WriteStartElement("parameter");
-                writer.WriteAttributeString("id", parameter.Id);
-                writer.WriteAttributeString("type", type.FullName);
-                writer.WriteAttributeString("assembly", type.Assembly.GetName().Name);
-                writer.WriteString(Convert.ToString(parameter.Value, System.Globalization.CultureInfo.InvariantCulture));
-                writer.WriteEndElement();
+                parameter.Save(writer);
             }
         }
     }

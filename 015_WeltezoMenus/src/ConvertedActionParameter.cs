@@ -11,7 +11,7 @@ namespace Weltezo.Menus
     /// </summary>
     public class ConvertedActionParameter : ActionParameter, ITextInputControl
     {
-        public ConvertedActionParameter(ActionParameter parent, IMenuPropertyConverter converter, object parameter)
+        public ConvertedActionParameter(ActionParameter parent, IMenuPropertyConverter converter, object parameter = null)
         {
             if (parent == null)
             {

@@ -27,7 +27,8 @@ namespace Weltezo.Menus
                                 /// compare equal and converting 1 to a string gives only one of the
                                 /// names. Values 11 to 15 are each distinct.
                                 /// </summary>
-                                OnOff = 11, Previous = 12, Next = 13, Alert = 14, Collapsed = 15, RadioButton = 16, RadioList = 17 };
+                                OnOff = 11, Previous = 12, Next = 13, Alert = 14, Collapsed = 15, RadioButton = 16, RadioList = 17,
+                                Toggle = 18, Tight = 19, IconOnly = 20, PagedActionMenu = 21, Bullet = 22 };
 
     /// <summary>
     /// Indicates a flag being sent to or from Menu components in a IEnumerable(int> context.
@@ -49,6 +50,9 @@ namespace Weltezo.Menus
         /// The event was handled.
         /// </summary>
         Handled,
+
+        // The names the action handlers use: the first three end the event, the others let it go on.
+        Stop = Handled, Suppress = Handled, Continue = UnHandled, Default = UnHandled, Allow = UnHandled,
     }
 
     /// <summary>
@@ -885,6 +889,9 @@ namespace Weltezo.Menus
         /// A command from a screen control: the id names it (Activate, Close, Layout...), the group its target.
         /// </summary>
         Command = 22,
+
+        // The names the controllers inject input under.
+        Down = OnButtonDown, Up = OnButtonUp, Range = OnRangeSelect, ClickPreview = OnPreviewRangeSelect, Activated = OnSelect,
     }
 
     /// <summary>
@@ -1081,6 +1088,21 @@ namespace Weltezo.Menus
         /// lift to the top menu on the stack.
         /// </summary>
         top = 6,
+
+        /// <summary>
+        /// No move: the same as hold.
+        /// </summary>
+        None = hold,
+
+        /// <summary>
+        /// Go on forward into the item's menu.
+        /// </summary>
+        GoForward = 7,
+
+        /// <summary>
+        /// Clear the menu stack.
+        /// </summary>
+        Clear = 8,
     }
 
     /// <summary>
@@ -1269,6 +1291,21 @@ namespace Weltezo.Menus
         /// Visible only while connected to a console.
         /// </summary>
         ConnectedOnly = 4,
+
+        /// <summary>
+        /// Hidden: the same as Hidden.
+        /// </summary>
+        NotVisible = Hidden,
+
+        /// <summary>
+        /// Shown as when its value is the default (not every selected item has it).
+        /// </summary>
+        AsDefault = 5,
+
+        /// <summary>
+        /// Not usable, so left out of the lists built from the properties.
+        /// </summary>
+        Unusable = 6,
     }
 
     /// <summary>

@@ -9,6 +9,10 @@ namespace Weltezo.Menus
     public class MenuProperty<TValue> : MenuProperty
     {
         #region Constructors
+        public MenuProperty() : this(default(TValue))
+        {
+        }
+
         public MenuProperty(TValue value) : base(value)
         {
         }
@@ -17,7 +21,7 @@ namespace Weltezo.Menus
         /// The callback is assigned only after the base constructor has stored the value, so the
         /// initial value never goes through this callback.
         /// </summary>
-        public MenuProperty(TValue value, CoercionHandler<TValue> coerceHandler, EventHandler valueChangeHandler) : this(value)
+        public MenuProperty(TValue value, CoercionHandler<TValue> coerceHandler, EventHandler valueChangeHandler = null) : this(value)
         {
             CoerceCallback = coerceHandler;
             // A null handler is allowed and simply means no listener is attached.

@@ -252,8 +252,9 @@ namespace Weltezo.Menus
                             Type delegateType = attribute.DelegateType;
                             // With no explicit delegate type, one is built from the method
                             // signature, for example (int, string) returning bool gives Func<int,
-                            // string, bool>.
-                            if (attribute.DelegateType == null)
+                            // string, bool>. An action handler type names the action's parameter
+                            // values, not a delegate, so the signature gives the delegate there too.
+                            if (attribute.DelegateType == null || typeof(AcwActionHandler).IsAssignableFrom(attribute.DelegateType))
                             {
                                 if (methodInfo.ReturnType == typeof(void))
                                 {

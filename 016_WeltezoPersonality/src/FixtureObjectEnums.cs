@@ -50,7 +50,8 @@ namespace Weltezo.Personality
 		/// </summary>
 		Empty = 0,
 		FixErrors = 1,
-		Strict = 2
+		Strict = 2,
+		IgnoreXsdErrors = 4
 	}
 	
 	[TypeConverter(typeof(ResolutionToStringConverter))]

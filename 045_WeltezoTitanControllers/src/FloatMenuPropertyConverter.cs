@@ -33,7 +33,7 @@ namespace Weltezo.Titan.Controllers
                 throw new ArgumentNullException("targetParameter");
             }
 
-            var formatString = targetParameter.Parent.FormatString;
+            var formatString = ((MenuProperty)targetParameter.Parent).FormatString;
             var defaultValue = targetParameter.Parent.DefaultValue;
             float floatValue = (float)value;
 
@@ -68,7 +68,7 @@ namespace Weltezo.Titan.Controllers
                 }
             }
 
-            var formatString = targetParameter.Parent.FormatString;
+            var formatString = ((MenuProperty)targetParameter.Parent).FormatString;
             
             // The current value is read first so it can be returned when the input is over the
             // maximum.
@@ -81,7 +81,7 @@ namespace Weltezo.Titan.Controllers
                 floatValue = (float)(Math.Round(floatValue, FormatedMenuPropertyConverter.GetPrecision(formatString)) / 100.0);
             }
 
-            var maxValue = targetParameter.Parent.MaxValue;
+            var maxValue = ((MenuProperty<float>)targetParameter.Parent).MaxValue;
             // Only the upper bound is checked, after scaling, so MaxValue is in stored units;
             // input over it keeps the old value.
             return floatValue > maxValue ? oldValue : (object)floatValue;

@@ -14,7 +14,7 @@ namespace Weltezo.Titan.Controllers
 
         public override object Convert (object value, ConvertedActionParameter targetParameter, object parameter)
         {
-            var formatString = targetParameter.Parent.FormatString;
+            var formatString = ((MenuProperty)targetParameter.Parent).FormatString;
             var defaultValue = targetParameter.Parent.DefaultValue;
             return Convert(value, formatString, defaultValue);
         }
@@ -67,7 +67,7 @@ namespace Weltezo.Titan.Controllers
 
         public override object ConvertBack(object value, ConvertedActionParameter targetParameter, object parameter)
         {
-            var formatString = targetParameter.Parent.FormatString;
+            var formatString = ((MenuProperty)targetParameter.Parent).FormatString;
             var defaultValue = targetParameter.Parent.DefaultValue;
             return ConvertBack(value, formatString, defaultValue);
         }

@@ -53,7 +53,7 @@ namespace Weltezo.Titan.Controllers
             // The one-argument Timer constructor leaves the timer unarmed until Connect(true) sets
             // a due time.
             serverPollTimer = new Timer(ServerPoll);
-            DeviceManager = new Acn.Helpers.SlpDeviceManager();
+            DeviceManager = new global::Acn.Helpers.SlpDeviceManager();
             DeviceManager.Scope = slpScope;
             DeviceManager.ServiceType = serviceType;
             // Attributes must be fetched because the session Id and Name come from SLP attributes.
@@ -363,8 +363,8 @@ namespace Weltezo.Titan.Controllers
         const string serviceType = "service:titanserver.weltezo";
         const string slpScope = "DEFAULT";
 
-        Acn.Helpers.SlpDeviceManager deviceManager;
-        Acn.Helpers.SlpDeviceManager DeviceManager
+        global::Acn.Helpers.SlpDeviceManager deviceManager;
+        global::Acn.Helpers.SlpDeviceManager DeviceManager
         {
             get { return deviceManager; }
             set
@@ -386,14 +386,14 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
-        void deviceManager_UpdateComplete(object sender, Acn.Helpers.SlpUpdateEventArgs e)
+        void deviceManager_UpdateComplete(object sender, global::Acn.Helpers.SlpUpdateEventArgs e)
         {
             UniqueInvoke(1, new VoidHandler(UpdateSlpDevices));
         }
 
         void UpdateSlpDevices()
         {
-            List<Acn.Helpers.SlpDeviceInformation> devices = DeviceManager.GetDevices().ToList();
+            List<global::Acn.Helpers.SlpDeviceInformation> devices = DeviceManager.GetDevices().ToList();
             bool serverListUpdated = false;
 
             // Every known id starts out as dead. Each id the SLP result reports is removed from
@@ -401,7 +401,7 @@ namespace Weltezo.Titan.Controllers
             // the ping loop below.
             var deadSessions = new HashSet<string>(allSessions.Keys);// all sessions are dead until we hear otherwise!
 
-            foreach (Acn.Helpers.SlpDeviceInformation ad in devices)
+            foreach (global::Acn.Helpers.SlpDeviceInformation ad in devices)
             {
                 // Process device.
                 try
@@ -417,7 +417,7 @@ namespace Weltezo.Titan.Controllers
                     if (ad.Attributes != null && ad.Attributes.TryGetValue("Id", out id) && !string.IsNullOrWhiteSpace(id))
                     {
                         deadSessions.Remove(id);
-                        if (ad.State == Acn.Helpers.SlpDeviceState.Dead)
+                        if (ad.State == global::Acn.Helpers.SlpDeviceState.Dead)
                         {
                             // A dead device is removed only while some other session is active.
                             // RemoveSession throws for the active session, and with no active
@@ -1390,7 +1390,7 @@ namespace Weltezo.Titan.Controllers
                     // UriFormatException, which is logged below.
                     Uri endpoint = new Uri(ActiveSession.ServerInfo.EndPointAddress);
                     // The engine is queried on port 1234 of its endpoint host.
-                    var sntp = new Acn.Sntp.SntpClient(endpoint.DnsSafeHost) { Port = 1234 };
+                    var sntp = new global::Acn.Sntp.SntpClient(endpoint.DnsSafeHost) { Port = 1234 };
                     var timings = sntp.GetTime(3, false);
                     // Only the second timing is used. If fewer than two come back, the index
                     // throws and the error is logged with the clock offset unchanged.

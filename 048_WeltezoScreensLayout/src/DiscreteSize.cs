@@ -42,6 +42,8 @@ namespace Weltezo.Screens.Layout
         /// <summary>
         /// Global size if appropriate for a popup window
         /// </summary>
-        Global
+        Global,
+
+        Medium = Normal
     }
 }

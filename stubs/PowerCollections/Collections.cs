@@ -16,6 +16,16 @@ namespace Wintellect.PowerCollections
         public Set(IEnumerable<T> collection)
             : base(collection)
         { }
+
+        public void AddMany(IEnumerable<T> collection)
+        {
+            UnionWith(collection);
+        }
+
+        public void RemoveMany(IEnumerable<T> collection)
+        {
+            ExceptWith(collection);
+        }
     }
 
     /// <summary>

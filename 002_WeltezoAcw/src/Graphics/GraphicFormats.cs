@@ -10,6 +10,12 @@ namespace Weltezo.Acw.Graphics
         JpegImage,
         PngImage,
         RGB,
-        ScribbleIcon
+        ScribbleIcon,
+        Jpeg = JpegImage,
+        JPEG = JpegImage,
+        /// <summary>
+        /// Raw pixels, three bytes (red, green, blue) each.
+        /// </summary>
+        BitmapRgb24 = RGB
     }
 }

@@ -8,6 +8,10 @@ namespace Weltezo.Acw.Upload
         None,
         InProgress,
         Complete,
-        Error
+        Error,
+        WaitingToUpload,
+        Uploading = InProgress,
+        Success = Complete,
+        Failure = Error
     }
 }

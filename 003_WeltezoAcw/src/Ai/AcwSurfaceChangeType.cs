@@ -16,6 +16,8 @@ namespace Weltezo.Acw.Ai
 		[EnumMember]
 		PropertyChanged = 2,
 		[EnumMember]
-		Deleted = 3
+		Deleted = 3,
+		New = Created,
+		Changed = PropertyChanged
 	}
 }

@@ -23,18 +23,31 @@ namespace Weltezo.Menus
             Description = description;
         }
 
-        public MenuActionAttribute(string id, string description, bool global = false, MenuAPIVisibility visibility = default(MenuAPIVisibility))
+        public MenuActionAttribute(string id, string description = null, bool global = false, MenuAPIVisibility visibility = default(MenuAPIVisibility),
+            bool allowCaptions = false, bool repeat = false, bool canBeLastEvent = false)
             : this(id, description)
         {
             Global = global;
             Visibility = visibility;
+            AllowCaptions = allowCaptions;
+            Repeat = repeat;
+            CanBeLastEvent = canBeLastEvent;
         }
 
-        public MenuActionAttribute(string id, Type delegateType, string description = null, bool global = false, MenuAPIVisibility visibility = default(MenuAPIVisibility))
+        /// <summary>
+        /// <paramref name="converter"/> is the delegate type the action is called through.
+        /// </summary>
+        public MenuActionAttribute(string id, Type converter, string description = null, bool global = false, MenuAPIVisibility visibility = default(MenuAPIVisibility),
+            bool legacyOnAction = false)
             : this(id, description, global, visibility)
         {
-            DelegateType = delegateType;
+            DelegateType = converter;
+            LegacyOnAction = legacyOnAction;
         }
+
+        public MenuActionAttribute(string id, bool global, MenuAPIVisibility visibility = default(MenuAPIVisibility))
+            : this(id, null, global, visibility)
+        { }
 
         /// <summary>
         /// The form (id, true, description, global): the delegate type comes from the method signature.
@@ -75,5 +88,25 @@ namespace Weltezo.Menus
         public string ConfirmationText { get; set; }
 
         public bool AddOperationAuthorIdAsParam { get; set; }
+
+        /// <summary>
+        /// The action may also be run from a caption.
+        /// </summary>
+        public bool AllowCaptions { get; private set; }
+
+        /// <summary>
+        /// The action repeats while its key is held.
+        /// </summary>
+        public bool Repeat { get; private set; }
+
+        /// <summary>
+        /// The action is run by the old on-action event.
+        /// </summary>
+        public bool LegacyOnAction { get; private set; }
+
+        /// <summary>
+        /// The action may end an event's list of actions.
+        /// </summary>
+        public bool CanBeLastEvent { get; private set; }
     }
 }

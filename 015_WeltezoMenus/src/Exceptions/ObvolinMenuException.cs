@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Schema;
 using Weltezo.General.ExceptionHandling;
@@ -10,12 +11,19 @@ namespace Weltezo.Menus
     /// </summary>
     public class ObvolinMenuException : ObvolinException
     {
+        public ObvolinMenuException()
+        { }
+
         public ObvolinMenuException(string message)
             : base(message)
         { }
 
         public ObvolinMenuException(string message, Exception innerException)
             : base(message, innerException)
+        { }
+
+        protected ObvolinMenuException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
         { }
     }
 
@@ -24,12 +32,36 @@ namespace Weltezo.Menus
     /// </summary>
     public class ObvolinMenuErrorBaseException : ObvolinMenuException
     {
+        public ObvolinMenuErrorBaseException()
+        { }
+
         public ObvolinMenuErrorBaseException(string message)
             : base(message)
         { }
 
         public ObvolinMenuErrorBaseException(string message, Exception innerException)
             : base(message, innerException)
+        { }
+
+        protected ObvolinMenuErrorBaseException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        { }
+    }
+
+    /// <summary>
+    /// A menu error that the menu stack hands on with no message, for the handler to update its menu.
+    /// </summary>
+    public class ObvolinMenuErrorUpdateException : ObvolinMenuErrorBaseException
+    {
+    }
+
+    /// <summary>
+    /// A menu error that is reported to the user, whose handler takes the stack back up to its root menu.
+    /// </summary>
+    public class ObvolinMenuUpRootReportException : ObvolinMenuErrorReportException
+    {
+        public ObvolinMenuUpRootReportException(string message)
+            : base(message)
         { }
     }
 

@@ -149,6 +149,11 @@ namespace Weltezo.Menus.Providers
             return GetProperty(id).Value;
         }
 
+        public T GetPropertyValue<T>(string id)
+        {
+            return (T)GetPropertyValue(id);
+        }
+
         public object GetPropertyValue(MenuPropertyLink link)
         {
             return GetProperty(link).Value;
@@ -182,6 +187,29 @@ namespace Weltezo.Menus.Providers
         public void SetProperty(string id, object value, MenuPropertyAuthorCredentials author)
         {
             Executor.SetProperty(id, value, author);
+        }
+
+        public bool TrySetProperty(string id, object value, MenuPropertyAuthorCredentials author)
+        {
+            return Executor.TrySetProperty(id, value, author);
+        }
+
+        /// <summary>
+        /// Sets the property later, on the executor's work queue.
+        /// </summary>
+        public void BeginSetProperty(string id, object value)
+        {
+            BeginSetProperty(id, value, MenuPropertyAuthorCredentials.Empty);
+        }
+
+        public void BeginSetProperty(string id, object value, MenuPropertyAuthorCredentials author)
+        {
+            Executor.BeginSetProperty(id, value, author);
+        }
+
+        public List<string> RegisterConverters(object provider, string rootNamespace)
+        {
+            return Executor.RegisterConverters(provider, rootNamespace);
         }
 
         public IEnumerable<ActionScript> GetAllActions()

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace Weltezo.Menus.TextInput
 {
@@ -14,6 +15,7 @@ namespace Weltezo.Menus.TextInput
         private string text = string.Empty;
         private bool pendingReplace;
         private readonly bool revertToReplace;
+        private Timer replaceTimer;
 
         public BaseTextInputInformation(string mask, bool replaceExisting, bool revertToReplace)
         {
@@ -107,6 +109,62 @@ namespace Weltezo.Menus.TextInput
             OnUpdated();
         }
 
+        /// <summary>
+        /// Deletes the selection, or the character right of the cursor.
+        /// </summary>
+        public virtual void DeleteRight()
+        {
+            var current = pendingReplace ? string.Empty : Text;
+            pendingReplace = false;
+            if (SelectionLength > 0)
+            {
+                current = current.Remove(CursorPos, SelectionLength);
+            }
+            else if (CursorPos < current.Length)
+            {
+                current = current.Remove(CursorPos, 1);
+            }
+            Text = current;
+            SelectionLength = 0;
+            CursorPos = Math.Min(CursorPos, Text.Length);
+            OnUpdated();
+        }
+
+        /// <summary>
+        /// The text box got the focus: a box that reverts to replace starts in replace mode.
+        /// </summary>
+        public virtual void OnFocus()
+        {
+            if (revertToReplace)
+            {
+                PendingReplace = true;
+            }
+        }
+
+        /// <summary>
+        /// Milliseconds without typing after which a box that reverts to replace goes back to replace mode.
+        /// </summary>
+        protected virtual int ReplaceTimeout
+        {
+            get { return 2000; }
+        }
+
+        /// <summary>
+        /// Starts the wait for replace mode again, from now.
+        /// </summary>
+        protected void ResetReplaceTimer()
+        {
+            if (!revertToReplace)
+            {
+                return;
+            }
+            if (replaceTimer == null)
+            {
+                replaceTimer = new Timer(state => PendingReplace = true);
+            }
+            replaceTimer.Change(ReplaceTimeout, Timeout.Infinite);
+        }
+
         public virtual void Clear()
         {
             Text = string.Empty;
@@ -123,6 +181,9 @@ namespace Weltezo.Menus.TextInput
         { }
 
         public virtual void Dispose()
-        { }
+        {
+            replaceTimer?.Dispose();
+            replaceTimer = null;
+        }
     }
 }

@@ -8,6 +8,11 @@ namespace Weltezo.Screens.Layout.Stack
         User = 0,
         Factory = 1,
         Shutdown = 2,
-        Default = 3
+        Default = 3,
+        UserFactory = 4,
+        /// <summary>
+        /// Held on this console: the same as User.
+        /// </summary>
+        Local = User
     }
 }

@@ -12,6 +12,10 @@ namespace Weltezo.Acw.Ai.Events
         UploadUpdate,
         UploadComplete,
         UploadCancelled,
-        SurfaceChanged
+        SurfaceChanged,
+        MediaServerAdded,
+        MediaServerRemoved,
+        SingleServerMediaBankUpdate,
+        TitanSurface = SurfaceChanged
     }
 }

@@ -5,6 +5,14 @@ namespace Weltezo.General.Utilities
 {
     public static class NumericExtensions
     {
+        /// <summary>
+        /// True when the value is within ten times the float machine epsilon of zero.
+        /// </summary>
+        public static bool IsZero(this float value)
+        {
+            return Math.Abs(value) < 10 * 1.1920929E-07f;
+        }
+
         public static double DegreesToRadians(this double degrees)
         {
             return (Math.PI / 180d) * degrees;

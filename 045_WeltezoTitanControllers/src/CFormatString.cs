@@ -1,0 +1,80 @@
+using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
+
+namespace Weltezo.Titan.Controllers
+{
+    /// <summary>
+    /// C printf-style formatting for the display formats of fixture personalities ("%.1f%%", "%3d"...):
+    /// flags - + space 0, width, precision and the conversions d i u x X o f F e E g G s c and %%.
+    /// </summary>
+    public static class CFormatString
+    {
+        private static readonly Regex Specifier = new Regex(@"%([-+ 0#]*)(\d*)(?:\.(\d+))?([diuxXofFeEgGsc%])");
+
+        public static string SPrintfUltraLight(string format, params object[] args)
+        {
+            if (format == null)
+                return string.Empty;
+            int next = 0;
+            return Specifier.Replace(format, match =>
+            {
+                char conversion = match.Groups[4].Value[0];
+                if (conversion == '%')
+                    return "%";
+                if (args == null || next >= args.Length)
+                    return match.Value;
+                string flags = match.Groups[1].Value;
+                int width = match.Groups[2].Length > 0 ? int.Parse(match.Groups[2].Value) : 0;
+                int precision = match.Groups[3].Length > 0 ? int.Parse(match.Groups[3].Value) : -1;
+                object arg = args[next++];
+                string text;
+                switch (conversion)
+                {
+                    case 'd': case 'i': case 'u':
+                        text = Convert.ToInt64(Math.Truncate(Convert.ToDouble(arg, CultureInfo.InvariantCulture))).ToString(CultureInfo.InvariantCulture);
+                        break;
+                    case 'x': case 'X': case 'o':
+                        long integer = Convert.ToInt64(Math.Truncate(Convert.ToDouble(arg, CultureInfo.InvariantCulture)));
+                        text = conversion == 'o' ? Convert.ToString(integer, 8) : integer.ToString(conversion == 'x' ? "x" : "X", CultureInfo.InvariantCulture);
+                        break;
+                    case 'f': case 'F': case 'e': case 'E':
+                        double number = Convert.ToDouble(arg, CultureInfo.InvariantCulture);
+                        text = char.ToUpperInvariant(conversion) == 'F'
+                            ? number.ToString("F" + (precision < 0 ? 6 : precision), CultureInfo.InvariantCulture)
+                            : number.ToString("0." + new string('0', precision < 0 ? 6 : precision) + conversion + "+00", CultureInfo.InvariantCulture);
+                        break;
+                    case 'g': case 'G':
+                        text = Convert.ToDouble(arg, CultureInfo.InvariantCulture).ToString("G" + (precision < 0 ? 6 : Math.Max(precision, 1)), CultureInfo.InvariantCulture);
+                        break;
+                    case 'c':
+                        text = arg is char ? arg.ToString() : ((char)Convert.ToInt32(arg, CultureInfo.InvariantCulture)).ToString();
+                        break;
+                    default:
+                        text = Convert.ToString(arg, CultureInfo.InvariantCulture) ?? string.Empty;
+                        if (precision >= 0 && text.Length > precision)
+                            text = text.Substring(0, precision);
+                        break;
+                }
+                bool numeric = "diufFeEgG".IndexOf(conversion) >= 0;
+                if (numeric && !text.StartsWith("-"))
+                {
+                    if (flags.Contains("+"))
+                        text = "+" + text;
+                    else if (flags.Contains(" "))
+                        text = " " + text;
+                }
+                if (text.Length >= width)
+                    return text;
+                if (flags.Contains("-"))
+                    return text.PadRight(width);
+                if (flags.Contains("0") && conversion != 's' && conversion != 'c')
+                {
+                    int sign = text.Length > 0 && "+- ".IndexOf(text[0]) >= 0 ? 1 : 0;
+                    return text.Substring(0, sign) + text.Substring(sign).PadLeft(width - sign, '0');
+                }
+                return text.PadLeft(width);
+            });
+        }
+    }
+}
