@@ -166,5 +166,29 @@ namespace Weltezo.Tests
         {
             Assert.Throws<ObvolinActionScriptNotFoundException>(() => new ScriptExecutor().Run(new MenuEvent { Script = "Nobody.Home(1)" }));
         }
+
+        [Fact]
+        public void ASavedParameterReadsBackAsItsType()
+        {
+            var saved = new StringBuilder();
+            using (var writer = System.Xml.XmlWriter.Create(saved, new System.Xml.XmlWriterSettings { OmitXmlDeclaration = true }))
+                new ActionParameter("Level", 0.25f).Save(writer);
+            var node = new System.Xml.XPath.XPathDocument(new StringReader(saved.ToString())).CreateNavigator();
+            node.MoveToFirstChild();
+            var read = ActionParameter.ParseValue(node, null);
+            Assert.Equal("Level", read.Id);
+            Assert.Equal(0.25f, read.Value);
+        }
+
+        [Fact]
+        public void ASelectionSetsTheSharedValueOrTheMixedMarker()
+        {
+            var property = new MenuProperty<float>(0f);
+            var test = new ActionParameterTestMultipleValues<float[], float>(property, item => item[0], -7f);
+            test.TestValuesAndSet(new[] { new[] { 2f }, new[] { 2f } });
+            Assert.Equal(2f, property.Value);
+            test.TestValuesAndSet(new[] { new[] { 2f }, new[] { 3f } });
+            Assert.Equal(-7f, property.Value);
+        }
     }
 }
