@@ -1042,6 +1042,11 @@ namespace Weltezo.Menus
         /// Same as goto except the new menu does not clear the menu stack, used for 'side ways' moves within an existing menu.
         /// </summary>
         Swap,
+
+        /// <summary>
+        /// Puts the menu at the bottom of the stack, under the menus already on it.
+        /// </summary>
+        InsertFirst,
     }
 
     /// <summary>

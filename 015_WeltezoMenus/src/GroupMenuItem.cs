@@ -15,7 +15,14 @@ namespace Weltezo.Menus
 
         public GroupMenuItem(XmlNode node, MenuLanguage language, MenuLibrary library, PluginManager pluginManager)
             : base(node, null, language, library, pluginManager)
-        { }
+        {
+            IsDefaultFor = ActionParameter.SplitStringList(node.SelectSingleNode("@isDefaultFor")?.Value, true);
+        }
+
+        /// <summary>
+        /// The handle paths whose options this group shows by default (the comma separated <c>isDefaultFor</c>).
+        /// </summary>
+        public List<string> IsDefaultFor { get; private set; } = new List<string>();
 
         public List<MenuItem> ChildMenuItems { get; } = new List<MenuItem>();
 

@@ -946,6 +946,10 @@ namespace Weltezo.Menus
                 case MenuLinkBehaviour.PushRaiseOrReload:
                     targetStack.PushOrRaise(link.MenuId, link.OwnerId, true);
                     break;
+                case MenuLinkBehaviour.InsertFirst:
+                    targetStack.PushMenu(link.MenuId, link.OwnerId);
+                    targetStack.LowerToBottom(link.MenuId);
+                    break;
                 case MenuLinkBehaviour.Push:
                 // Unknown behaviours fall back to Push.
                 default:
