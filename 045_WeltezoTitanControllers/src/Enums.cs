@@ -35,6 +35,7 @@ namespace Weltezo.Titan.Controllers
         FX = 11,
         Orientation = 12,
         Rotate = 13,
+        Unclassified = All,
     }
 
     public enum AttributeElement
@@ -134,6 +135,7 @@ namespace Weltezo.Titan.Controllers
         Move = 1,
         Scale = 2,
         Rotate = 3,
+        EditPosition = Move,
     }
 
     public enum FixtureFunctionTypes
@@ -142,6 +144,7 @@ namespace Weltezo.Titan.Controllers
         Fixed = 1,
         Percentage = 2,
         Value = 3,
+        Range = Value,
     }
 
     public enum FixtureOverlay
@@ -274,6 +277,7 @@ namespace Weltezo.Titan.Controllers
         PlayFromCursor = 46,
         [Description("Reset")]
         Discard = 47,
+        DBO = 48,
     }
 
     public enum KeyType
@@ -381,6 +385,8 @@ namespace Weltezo.Titan.Controllers
         Blind = 4,
         Initialise = 5,
         KeyFrameSelect = 6,
+        HighlightState = Select,
+        EditState = Blind,
     }
 
     /// <summary>

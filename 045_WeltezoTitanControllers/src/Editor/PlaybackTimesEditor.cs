@@ -325,7 +325,7 @@ namespace Weltezo.Titan.Controllers.Editor
         /// Are we adjusting the Down fade time of a Fixture Control
         /// </summary>
         [MenuProperty("ActiveControlTime", UseContext = false, MenuAPIVisibility = MenuAPIVisibility.None)]
-        private readonly MenuProperty<ControlTimes> activeControlTime = new MenuProperty<ControlTimes>( ControlTimes.CONTROL );
+        private readonly MenuProperty<ControlTimes> activeControlTime = new MenuProperty<ControlTimes>( ControlTimes.Fade );
 
         [MenuProperty("EditControlName", UseContext = false, MenuAPIVisibility = MenuAPIVisibility.None)]
         private readonly MenuProperty<string> editControlName = new MenuProperty<string>();

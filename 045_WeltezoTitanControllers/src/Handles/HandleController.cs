@@ -2856,7 +2856,7 @@ namespace Weltezo.Titan.Controllers.Handles
         public void SetPropertyFromUserNumber(string propertyId, string userNumberValue)
         {
             AcwUserNumber userNumber = default(AcwUserNumber);
-            AcwUserNumber.TryParse(userNumberValue, ref userNumber, false);
+            AcwUserNumber.TryParse(userNumberValue, out userNumber, false);
             this.Provider.SetProperty(propertyId, userNumber);
         }
 
@@ -3660,6 +3660,7 @@ namespace Weltezo.Titan.Controllers.Handles
             move = 3,
             delete = 4,
             setLegend = 5,
+            paste = 6,
         }
 
         public class HandleOperation
@@ -4573,7 +4574,7 @@ namespace Weltezo.Titan.Controllers.Handles
         }
 
 
-        private void HandleNotifications_HandleReleased(object sender, HandleReleasedEventArgs e)
+        private void HandleNotifications_HandleReleased(object sender, Weltezo.Acw.Titan.Clients.HandleReleasedEventArgs e)
         {
             this.BeginInvoke(() =>
             {

@@ -9,5 +9,10 @@ namespace Weltezo.Titan.Controllers.Handles
         /// The fixture buttons, where a handle's page and index give the fixture's handle number.
         /// </summary>
         public const string Presets = "Presets";
+
+        /// <summary>
+        /// Where handles of objects that have no place on a page are kept.
+        /// </summary>
+        public const string Unassigned = "Unassigned";
     }
 }

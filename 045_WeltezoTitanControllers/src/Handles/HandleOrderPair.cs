@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Weltezo.Titan.Controllers.Handles
 {
@@ -215,4 +216,35 @@ namespace Weltezo.Titan.Controllers.Handles
 		
 		#endregion
 	}
+
+    public static class HandleOrderPairExtensions
+    {
+        /// <summary>
+        /// Determines the maximum OrderX and OrderY of all pairs in an enumerator
+        /// </summary>
+        /// <param name="source"></param>
+        /// <param name="maxX">The maximum OrderX</param>
+        /// <param name="maxY">The maximum OrderY</param>
+        public static void Max<THandle>(this IEnumerable<HandleOrderPair<THandle>> source, out float maxX, out float maxY) where THandle : Handle
+        {
+            // Starting at zero means negative orders are never reported and an empty source gives
+            // 0 for both.
+            maxX = 0;
+            maxY = 0;
+
+            // For every pair in the source, check if the order is greater than the current max.
+            foreach (HandleOrderPair<THandle> pair in source)
+            {
+                if (pair.OrderX > maxX)
+                {
+                    maxX = pair.OrderX;
+                }
+
+                if (pair.OrderY > maxY)
+                {
+                    maxY = pair.OrderY;
+                }
+            }
+        }
+    }
 }

@@ -252,6 +252,26 @@ namespace Weltezo.Titan.Controllers.SetLists
             return false;
         }
 
+        public void Copy(AcwTransactionToken token, IEnumerable<HandleAndDestinationIndex> srcHandles, string destGroup, int destPage, bool copyLegend)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Move(AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool swapIfRequired)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Link(AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Handle MutateHandle(AcwTransactionToken token, Handle sourceHandle, Type targetType)
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Update the notes assigned to given widget.
         /// </summary>
@@ -448,6 +468,16 @@ namespace Weltezo.Titan.Controllers.SetLists
             ref AcwUserNumber start, bool first)
         {
             return null;
+        }
+
+        public IEnumerable<Handle> GetAllHandles(Type handleType, bool includeUnassignedHandles)
+        {
+            return HandleMap.AllHandles.Where(h => includeUnassignedHandles || h.GroupName != "Unassigned").Cast<Handle>();
+        }
+
+        public Handle GetHandleFromUserNumber(AcwUserNumber userNumber)
+        {
+            throw new NotSupportedException();
         }
 
         public Handle GetHandleFromId(int trackId)

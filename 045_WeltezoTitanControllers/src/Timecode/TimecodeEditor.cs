@@ -35,7 +35,7 @@ namespace Weltezo.Titan.Controllers.Timecode
 
         [MenuProperty("SelectedTimecodeHandle")]
         private readonly MenuProperty<Handles.Handle> selectedTimecodeHandle =
-            new MenuProperty<Handles.Handle>(null, h => h as TimerHandle);
+            new MenuProperty<Handles.Handle>(null, h => h as TimerHandle, null);
 
         [MenuProperty("Source")]
         private readonly MenuProperty<AcwTimecodeSource> source = new MenuProperty<AcwTimecodeSource>(AcwTimecodeSource.Off);
@@ -66,6 +66,11 @@ namespace Weltezo.Titan.Controllers.Timecode
         /// registered as an info client of the selected handle.
         /// </summary>
         private HashSet<string> LiveTimeListeners = new HashSet<string>();
+
+        public override string XmlNodeName
+        {
+            get { return "timecodeEditor"; }
+        }
 
         #region Constructor
         public TimecodeEditor(TimecodeController controller, string menuNamespace)

@@ -497,6 +497,58 @@ namespace Weltezo.Titan.Controllers.Users
             return string.Empty;
         }
 
+        public void SetNotes(AcwTransactionToken token, Handle handle, string newNotes)
+        {
+        }
+
+        /// <summary>
+        /// Deletes the users behind the handles and releases the handles. The default operator
+        /// cannot be deleted.
+        /// </summary>
+        public void Delete(AcwTransactionToken token, IEnumerable<Handle> handles)
+        {
+            foreach (UserHandle userHandle in handles.OfType<UserHandle>())
+            {
+                if (userHandle.UserId == 0)
+                {
+                    Provider.BeginFireEvent("Users.DefaultUserEditError");
+                }
+                else
+                {
+                    Users.DeleteUser(token, userHandle.UserId);
+                    handleController.ReleaseHandle(token, userHandle);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Users are never placed in a handle group, so they cannot be copied, moved or linked.
+        /// </summary>
+        public bool IsAllowedGroup(Handle handle, string group)
+        {
+            return false;
+        }
+
+        public void Copy(AcwTransactionToken token, IEnumerable<HandleAndDestinationIndex> srcHandles, string destGroup, int destPage, bool copyLegend)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Move(AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool swapIfRequired)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Link(AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Handle MutateHandle(AcwTransactionToken token, Handle sourceHandle, Type targetType)
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Set the legend for a users settings descriptor
         /// </summary>
@@ -677,6 +729,29 @@ namespace Weltezo.Titan.Controllers.Users
         {
             // -1 signals that no free number is available.
             return new AcwUserNumber(-1);
+        }
+
+        public void SetUserNumber(AcwTransactionToken token, Handle handle, AcwUserNumber userNumber)
+        {
+        }
+
+        public void SetUserNumbers(AcwTransactionToken token, IEnumerable<Handle> handles, Dictionary<int, AcwUserNumber> idToUserNumber)
+        {
+        }
+
+        public Dictionary<int, AcwUserNumber> GetUserNumberMapping(IEnumerable<Handle> handles)
+        {
+            return null;
+        }
+
+        public Dictionary<int, AcwUserNumber> GetSequentialUserNumberMapping(IEnumerable<Handle> handles, IEnumerable<Handle> handlesToIgnore, ref AcwUserNumber start, bool first)
+        {
+            return null;
+        }
+
+        public Handle GetHandleFromUserNumber(AcwUserNumber userNumber)
+        {
+            throw new NotSupportedException();
         }
 
         #endregion

@@ -48,6 +48,11 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
         public int LayerId { get; protected set; }
 
         public int TitanId { get; protected set; }
+
+        public Handle AsHandle()
+        {
+            return this;
+        }
     }
 
     /// <summary>

@@ -19,6 +19,7 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
         BottomRightIn,
         BottomMiddleUpRadial,
         EndsInLinear,
-        Random
+        Random,
+        Undefined = None
     }
 }
