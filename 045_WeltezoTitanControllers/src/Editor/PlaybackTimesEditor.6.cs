@@ -227,24 +227,24 @@ namespace Weltezo.Titan.Controllers.Editor
             if (changedArgs != null && changedArgs.Author != MenuPropertyAuthorCredentials.Owner)
             {
                 AcwTransactionToken token = CreateToken("MoveInDarkDelay");
-                // There are three cases, all written under one token. FromProgrammer marks the
-                // source as Cue|Programmer quietly and leaves the stored delay alone. ShortTime
-                // sets the source to Programmer and writes no time. Any other value sets the
-                // source to Programmer and then stores its TimeValue.
+                // There are three cases, all written under one token. FromProgrammer adds
+                // Cue|Programmer to the source and leaves the stored delay alone. ShortTime
+                // removes Programmer from the source and writes no time. Any other value removes
+                // Programmer from the source and then stores its TimeValue.
                 if ((AcwTimeSpan)changedArgs.NewValue == AcwTimeUsage.FromProgrammer)
                 {
-                    // This runs quietly, unlike the other two cases.
-                    SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Cue | AcwControlSource.Programmer, _quiet: true);
+                    // This adds the flags; the other two cases remove Programmer.
+                    SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Cue | AcwControlSource.Programmer, bAdd: true);
                 }
                 else
                 {
                     if ((AcwTimeSpan)changedArgs.NewValue == AcwTimeUsage.ShortTime)
                     {
-                        SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Programmer, _quiet: false);
+                        SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Programmer, bAdd: false);
                     }
                     else
                     {
-                        SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Programmer, _quiet: false);
+                        SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Programmer, bAdd: false);
                         // The source is written before the time, in the same transaction.
                         SetCueProperty(token, "MoveInDarkDelay", ((AcwTimeSpan)changedArgs.NewValue).TimeValue);
                     }
@@ -270,22 +270,22 @@ namespace Weltezo.Titan.Controllers.Editor
             {
                 AcwTransactionToken token = CreateToken("MoveInDarkFade");
                 // This follows the same three cases as the move-in-dark delay handler:
-                // FromProgrammer keeps the stored fade and marks the source Cue|Programmer
-                // quietly; ShortTime only sets the source; anything else sets the source and
-                // stores the fade time.
+                // FromProgrammer keeps the stored fade and adds Cue|Programmer to the
+                // source; ShortTime only removes Programmer from the source; anything else
+                // removes it and stores the fade time.
                 if ((AcwTimeSpan)changedArgs.NewValue == AcwTimeUsage.FromProgrammer)
                 {
-                    SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Cue | AcwControlSource.Programmer, _quiet: true);
+                    SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Cue | AcwControlSource.Programmer, bAdd: true);
                 }
                 else
                 {
                     if ((AcwTimeSpan)changedArgs.NewValue == AcwTimeUsage.ShortTime)
                     {
-                        SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Programmer, _quiet: false);
+                        SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Programmer, bAdd: false);
                     }
                     else
                     {
-                        SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Programmer, _quiet: false);
+                        SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Programmer, bAdd: false);
                         SetCueProperty(token, "MoveInDarkFade", ((AcwTimeSpan)changedArgs.NewValue).TimeValue);
                     }
                 }

@@ -68,7 +68,7 @@ namespace Weltezo.Titan.Controllers.Handles {
     /// Coordinates are turned into an offset first, so subclasses only implement the offset
     /// overload.
     /// </summary>
-    public HandleFaderMode GetFaderMode (AcwHandleDimensions dimensions, (int x, int y) coordinate) =>
+    public HandleFaderMode GetFaderMode (AcwHandleDimensions dimensions, (int, int) coordinate) =>
       GetFaderMode(dimensions.GetCoordinateOffset(coordinate));
 
     public HandleFaderMode this[int offset] => GetFaderMode(offset);

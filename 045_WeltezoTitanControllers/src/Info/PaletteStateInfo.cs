@@ -26,7 +26,7 @@ namespace Weltezo.Titan.Controllers.Info
             get
             {
                 // An empty string when no cue is attached.
-                return (CueInfo != null) ? PlaybackTypes.ToString(CueInfo.Cue.AttributeGroups) : string.Empty;
+                return (CueInfo != null) ? AcwRecordMaskExtensions.ToString(CueInfo.Cue.AttributeGroups) : string.Empty;
             }
         }
         /// <summary>

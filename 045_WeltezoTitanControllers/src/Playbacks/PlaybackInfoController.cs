@@ -257,12 +257,12 @@ namespace Weltezo.Titan.Controllers.Playbacks
             
             PlaybackEventsClient = 
                 Session.GetClient<IPlaybackEvents,INotifyPlaybackEventsEvents>(
-                connectAction: c =>
+                subscribeEventsAction: c =>
                 {
                     c.EventFrequency = 3;
                     onSessionConnected(c);
                 },
-                disconnectAction: c =>
+                unsubscribeEventsAction: c =>
                 {
                     // On disconnect, every subscription held under this client id is removed from
                     // the server.

@@ -885,7 +885,7 @@ namespace Weltezo.Titan.Controllers.Shapes
             {
                 var selectedGroups = this.Groups.GetSelectedGroupHandles(true).Select(h => h.TitanId).ToList();
 
-                var keyFrameId = this.KeyFrames.RecordKeyFrame(token, Programmer.CurrentProgrammerIds, keyFrameShapeId, recordMode, AcwOverwriteMode.Merge, 0, selectedGroups);
+                var keyFrameId = this.KeyFrames.RecordKeyFrame(token, Programmer.CurrentProgrammerIds, keyFrameShapeId, (AcwRecordMode)recordMode, AcwOverwriteMode.Merge, 0, selectedGroups);
                 this.SetKeyFrameLegendFromProgrammer(token, keyFrameShapeId, keyFrameId);
             }
         }
@@ -907,7 +907,7 @@ namespace Weltezo.Titan.Controllers.Shapes
                 var id = this.GetKeyFrameIdFromIndex(keyFrameShapeId, currentStep);
                 var selectedGroups = this.Groups.GetSelectedGroupHandles(true).Select(h => h.TitanId).ToList();
 
-                this.KeyFrames.RecordKeyFrame(token, Programmer.CurrentProgrammerIds, keyFrameShapeId, recordMode, overwriteMode, id, selectedGroups);
+                this.KeyFrames.RecordKeyFrame(token, Programmer.CurrentProgrammerIds, keyFrameShapeId, (AcwRecordMode)recordMode, overwriteMode, id, selectedGroups);
                 this.SetKeyFrameLegendFromProgrammer(token, keyFrameShapeId, id);
             }
         }

@@ -213,7 +213,7 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
 				{
 					List<FixtureHandle> handles = new List<FixtureHandle>();
 				
-		            foreach (FixtureLocation loc in this.cueInfo.Cue.FixturesInThisCue)
+		            foreach (AcwFixtureLocation loc in this.cueInfo.Cue.FixturesInThisCue)
 		            {
 		                FixtureHandle handle = this.Fixtures.GetFixtureHandle(loc.Id);
 		                if (handle != null)
@@ -293,7 +293,7 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
                 // locally.
                 foreach (var handle in args.FullSelectionRemovedFixtures.Select(item => item.Handle))
                 {
-                    TitanCueLibrary.SetPlaybackCueFixtureOrder(token, EditingCueHandle.PlaybackId, CueSelection.CueSelection.ContextHandle.CueId, new FixtureLocation { Id = handle.FixtureId });
+                    TitanCueLibrary.SetPlaybackCueFixtureOrder(token, EditingCueHandle.PlaybackId, CueSelection.CueSelection.ContextHandle.CueId, new AcwFixtureLocation { Id = handle.FixtureId });
                     handle.Info.FixtureOrderNumber = -1;
                 }
 
@@ -301,7 +301,7 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
                 {
                     // Added fixtures take the current step as their position, both in the cue
                     // library and on the fixture info.
-                    TitanCueLibrary.SetPlaybackCueFixtureOrder(token, EditingCueHandle.PlaybackId, CueSelection.CueSelection.ContextHandle.CueId, new FixtureLocation { Id = fixture.FixtureId, XPosition = EditingStepNumber });
+                    TitanCueLibrary.SetPlaybackCueFixtureOrder(token, EditingCueHandle.PlaybackId, CueSelection.CueSelection.ContextHandle.CueId, new AcwFixtureLocation { Id = fixture.FixtureId, XPosition = EditingStepNumber });
                     fixture.Info.FixtureOrderNumber = EditingStepNumber;
                     
                     // Update our viewable info:

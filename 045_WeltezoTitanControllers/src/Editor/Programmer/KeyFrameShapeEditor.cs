@@ -672,7 +672,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
             ShapeInfo EditShapeInfos = null;
             if (EditShapeInfo != null)
             {
-                EditShapeInfos = EditShapeInfo.EffectEditorShapeInformation;
+                EditShapeInfos = EditShapeInfo.EffectEditorShapeInformation as ShapeInfo;
             }
             var keyFrameShapes = EditShapeInfos.Layers.SelectMany(shapes => shapes.FixtureIds);
             // True when the number to remove is at least the number of fixture ids across all

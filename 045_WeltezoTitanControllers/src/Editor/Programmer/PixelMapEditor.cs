@@ -325,7 +325,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
             // Writes the new id back into the caller's element object, which the overload below
             // returns.
             element.Id = elementId;
-            PixelMapElementHandle elementHandle = Controller.GetHandle(effectId, layerId, elementId);
+            var elementHandle = Controller.GetHandle(effectId, layerId, elementId);
         }
 
         [MenuAction("AddEffectElementTest", "Add Effect Element")]
@@ -357,7 +357,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
             History.CreateRestorePoint(AcwRestoreType.PixelMapper, transaction);
             int animationId = PixelMapper.AddAnimation(transaction, Programmers.CurrentProgrammerIds, effectId, layerId,
                 elementId, new EffectTypeIdentifier() { TypeId = animationTypeId });
-            PixelMapAnimationHandle elementHandle = Controller.GetHandle(effectId, layerId, elementId, animationId);
+            var elementHandle = Controller.GetHandle(effectId, layerId, elementId, animationId);
         }
 
         [MenuAction("DeleteEffectAnimation", "Delete Effect Animation", false)]

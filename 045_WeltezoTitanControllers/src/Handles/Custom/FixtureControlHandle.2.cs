@@ -47,6 +47,16 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
             Group = "Unassigned";
         }
 
+        public FixtureControlHandle(FixtureControlHandle handle) : base(handle)
+        {
+            this.fixtureId = handle.FixtureId;
+            this.controlId = handle.ControlId;
+        }
+
+        public FixtureControlHandle(Weltezo.Acw.Titan.Handles.AcwHandle handle, HandleController controller) : base(handle, controller)
+        {
+        }
+
         /// <summary>
         /// Gets the ID of the fixture this handle refers to.
         /// </summary>
