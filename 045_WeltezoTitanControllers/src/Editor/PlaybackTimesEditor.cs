@@ -111,14 +111,13 @@ namespace Weltezo.Titan.Controllers.Editor
 
 
         /// <summary>
-        /// Limited to 0 to 100. The input variant below differs only by its extra argument of 1, so
-        /// keep both ranges in step when changing one.
+        /// ClearValue -2 maps to "Global". The input converter has no -3 alias and no units.
         /// </summary>
         [MenuPropertyConverter("OverlapConverter")]
-        private readonly FloatMenuPropertyConverter overlapTestConverter = FloatMenuPropertyConverter.RangeFloatMenuPropertyConverter( 0.0f, 100.0f );
+        private readonly FloatMenuPropertyConverter overlapTestConverter = new FloatMenuPropertyConverter() { ClearValue = -2, Units = "%", Aliases = new Dictionary<object, string> { { -3f, "Not Set" }, { -2f, "Global" }, { -7f, "*" }, { -5f, "Off" } } };
 
         [MenuPropertyConverter("OverlapInputConverter")]
-        private readonly FloatMenuPropertyConverter overlapTestInputConverter = FloatMenuPropertyConverter.RangeFloatMenuPropertyConverter(0.0f, 100.0f, 1);
+        private readonly FloatMenuPropertyConverter overlapTestInputConverter = new FloatMenuPropertyConverter() { ClearValue = -2, Aliases = new Dictionary<object, string> { { -2f, "Global" }, { -7f, "*" }, { -5f, "Off" } } };
 
         /// <summary>
         /// This is a public constant, so other assemblies that read it compile the value into
@@ -127,54 +126,49 @@ namespace Weltezo.Titan.Controllers.Editor
         public const float MaxChaseSpeedValue = 3600f;
 
         [MenuPropertyConverter("SpeedConverter")]
-        private readonly SpeedConverter speedConverter = new SpeedConverter(SpeedConverter.RoundTypeEnum.SPEED);
+        private readonly SpeedConverter speedConverter = new SpeedConverter(MaxChaseSpeedValue) { ShowUnits = true };
 
         /// <summary>
-        /// Input differs from display only by VariableBaseEnum.HEX, and both round with
-        /// RoundTypeEnum.SPEED.
+        /// Input differs from display only by showing no units.
         /// </summary>
         [MenuPropertyConverter("SpeedInputConverter")]
-        private readonly SpeedConverter speedInputConverter = new SpeedConverter(SpeedConverter.RoundTypeEnum.SPEED, VariableBaseEnum.HEX);
+        private readonly SpeedConverter speedInputConverter = new SpeedConverter(MaxChaseSpeedValue) { ShowUnits = false };
 
         /// <summary>
-        /// Cross fade uses the same 0 to 100 range as overlap, and its input variant likewise adds
-        /// the argument of 1.
+        /// Only -2 has an alias; clearing sets 0.
         /// </summary>
         [MenuPropertyConverter("XFadeConverter")]
-        private readonly FloatMenuPropertyConverter xFadeConverter = FloatMenuPropertyConverter.RangeFloatMenuPropertyConverter(0.0f, 100.0f);
+        private readonly FloatMenuPropertyConverter xFadeConverter = new FloatMenuPropertyConverter() { ClearValue = 0, Units = "%", Aliases = new Dictionary<object, string> { { -2f, "Global" } } };
 
         [MenuPropertyConverter("XFadeInputConverter")]
-        private readonly FloatMenuPropertyConverter xFadeInputConverter = FloatMenuPropertyConverter.RangeFloatMenuPropertyConverter(0.0f, 100.0f, 1);
+        private readonly FloatMenuPropertyConverter xFadeInputConverter = new FloatMenuPropertyConverter() { ClearValue = 0 };
 
         [MenuPropertyConverter("CuePropertyToColumnConverter")]
-        private readonly CuePropertyToColumnConverter cuePropertyToColumnConverter = CuePropertyToColumnConverter.Instance;
+        private readonly CuePropertyToColumnConverter cuePropertyToColumnConverter = new CuePropertyToColumnConverter();
 
         /// <summary>
-        /// Display and input use two different shared instances, Instance and InputInstance, rather
-        /// than one shared display object plus a newly built input object as the time converters
-        /// do.
+        /// -1 ("Not Set") is the clear value, and -2 is "Global". Only the display shows units.
         /// </summary>
         [MenuPropertyConverter("LinkOffsetConverter")]
-        private readonly LinkValueConverter linkOffsetConverter = LinkValueConverter.Instance;
+        private readonly LinkValueConverter linkOffsetConverter = new LinkValueConverter() { UseUnits = true, ClearValue = -1f, Aliases = new Dictionary<object, string>() { { -1f, "Not Set" }, { -2f, "Global" } } };
 
         [MenuPropertyConverter("LinkOffsetInputConverter")]
-        private readonly LinkValueConverter linkOffsetInputConverter = LinkValueConverter.InputInstance;
+        private readonly LinkValueConverter linkOffsetInputConverter = new LinkValueConverter() { UseUnits = false, ClearValue = -1f, Aliases = new Dictionary<object, string>() { { -1f, "Not Set" }, { -2f, "Global" } } };
 
         [MenuPropertyConverter("SpeedMultiplierConverter")]
-        private readonly SpeedMultiplierConverter speedMultiplierConverter = new SpeedMultiplierConverter(SpeedMultiplierConverter.RoundTypeEnum.SPEED_MULITPLIER);
+        private readonly SpeedMultiplierConverter speedMultiplierConverter = new SpeedMultiplierConverter() { ShowPrefix = true };
 
         /// <summary>
-        /// As with chase speed, input differs from display only by VariableBaseEnum.HEX.
+        /// As with chase speed, input differs from display only by showing no prefix.
         /// </summary>
         [MenuPropertyConverter("SpeedMultiplierInputConverter")]
-        private readonly SpeedMultiplierConverter speedMultiplierInputConverter = new SpeedMultiplierConverter(SpeedMultiplierConverter.RoundTypeEnum.SPEED_MULITPLIER, VariableBaseEnum.HEX);
+        private readonly SpeedMultiplierConverter speedMultiplierInputConverter = new SpeedMultiplierConverter() { ShowPrefix = false };
 
         /// <summary>
-        /// This is the only range here that reaches 200 rather than 100, and it has no separate
-        /// input converter.
+        /// Clearing restores 1, the unmodified multiplier. It has no separate input converter.
         /// </summary>
         [MenuPropertyConverter("PlaybackEffectSpeedMultiplierConverter")]
-        private readonly FloatMenuPropertyConverter PlaybackEffectSpeedMultiplierConverter = FloatMenuPropertyConverter.RangeFloatMenuPropertyConverter(0.0f, 200.0f);
+        private readonly FloatMenuPropertyConverter PlaybackEffectSpeedMultiplierConverter = new FloatMenuPropertyConverter() { ClearValue = 1f, Units = "%" };
 
         #endregion
 

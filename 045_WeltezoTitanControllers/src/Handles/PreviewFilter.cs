@@ -27,8 +27,8 @@ namespace Weltezo.Titan.Controllers.Handles
             // Unique lists, so an item recorded twice is listed once.
             this.AddedItems = new UniqueList<HandleOrderPair<THandle>>();
             this.RemovedItems = new UniqueList<HandleOrderPair<THandle>>();
-            // Shows under the working selection id unless SelectionId is changed before Show.
-            this.SelectionId = Handle.WorkingSelectionId;
+            // Shows under the programmer selection id unless SelectionId is changed before Show.
+            this.SelectionId = Handle.ProgrammerSelection;
         }
         #endregion
 
