@@ -35,7 +35,7 @@ namespace Weltezo.Titan.Controllers
         FX = 11,
         Orientation = 12,
         Rotate = 13,
-        Unclassified = All,
+        Unclassified = 14,
     }
 
     public enum AttributeElement
@@ -135,7 +135,6 @@ namespace Weltezo.Titan.Controllers
         Move = 1,
         Scale = 2,
         Rotate = 3,
-        EditPosition = Move,
     }
 
     public enum FixtureFunctionTypes
@@ -144,7 +143,6 @@ namespace Weltezo.Titan.Controllers
         Fixed = 1,
         Percentage = 2,
         Value = 3,
-        Range = Value,
     }
 
     public enum FixtureOverlay
@@ -385,8 +383,6 @@ namespace Weltezo.Titan.Controllers
         Blind = 4,
         Initialise = 5,
         KeyFrameSelect = 6,
-        HighlightState = Select,
-        EditState = Blind,
     }
 
     /// <summary>

@@ -216,11 +216,11 @@ namespace Weltezo.Titan.Controllers
 
             // Initialise and the other change types skip this walk; only these three states
             // resynchronise every fixture handle.
-            if (changeType == ProgrammerChangeEventTypes.HighlightState
-            || changeType == ProgrammerChangeEventTypes.EditState
+            if (changeType == ProgrammerChangeEventTypes.Select
+            || changeType == ProgrammerChangeEventTypes.Blind
             || changeType == ProgrammerChangeEventTypes.KeyFrameSelect)
             {
-                // Resynchronise fixtures incase they were added while not active - _only_ if highlight, edit or keyframe selection state have changed.
+                // Resynchronise fixtures incase they were added while not active - _only_ if selection, blind or keyframe selection state have changed.
                 SynchroniseFixturesInProgrammer();
             }
 

@@ -403,7 +403,7 @@ namespace Weltezo.Titan.Controllers
             string attributeIdPathToFind = string.Empty;
             switch (EditPhysicalFixturesMode)
             {
-                case FixtureActions.EditPosition:
+                case FixtureActions.Move:
                 case FixtureActions.None:
                     // Orientation counts as already being in the position cycle. A first press
                     // from any other bank jumps to PositionX in Position without advancing.

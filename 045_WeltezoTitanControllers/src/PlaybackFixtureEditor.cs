@@ -92,7 +92,7 @@ namespace Weltezo.Titan.Controllers
 					}
 					else
 					{
-						ContextAttributeFunctionType = FixtureFunctionTypes.Range;
+						ContextAttributeFunctionType = FixtureFunctionTypes.Value;
 					}
 				}
 				else

@@ -152,7 +152,7 @@ namespace Weltezo.Titan.Controllers.Editor.Selection
             // Whether clearing also resets the direction depends on a user setting.
             if ( actionProvider.GetPropertyBoolean("UserSettings.Programmer.Editor.Fixtures.Clear.Direction") )
             {
-                SelectionDirection = Direction.Undefined;
+                SelectionDirection = Direction.None;
             }
         }
 
@@ -161,7 +161,7 @@ namespace Weltezo.Titan.Controllers.Editor.Selection
             Selection.Clear(clearAllProgrammers);
             if ( actionProvider.GetPropertyBoolean("UserSettings.Programmer.Editor.Fixtures.Clear.Direction") )
             {
-                SelectionDirection = Direction.Undefined;
+                SelectionDirection = Direction.None;
             }
         }
 
@@ -293,7 +293,7 @@ namespace Weltezo.Titan.Controllers.Editor.Selection
         /// Menu-bound value whose changes are handled in SelectionDirection_ValueChanged.
         /// </summary>
         [MenuProperty("Direction")]
-        private readonly MenuProperty<Direction> selectionDirection = new MenuProperty<Direction>(Direction.Undefined);
+        private readonly MenuProperty<Direction> selectionDirection = new MenuProperty<Direction>(Direction.None);
 
         private Direction SelectionDirection
         {

@@ -19,7 +19,6 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
         BottomRightIn,
         BottomMiddleUpRadial,
         EndsInLinear,
-        Random,
-        Undefined = None
+        Random
     }
 }
