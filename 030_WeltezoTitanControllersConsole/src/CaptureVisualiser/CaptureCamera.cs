@@ -2,7 +2,7 @@ using Weltezo.Acw;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Capture.Component;
+using static Capture.Component;
 using System;
 using System.Runtime.InteropServices;
 
@@ -64,7 +64,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
         {
             get
             {
-                return CaptureDomain.ViewGetWindowHandle(CCHandle);
+                return new HandleRef(this, CaptureDomain.ViewGetWindowHandle(CCHandle));
             }
         }
 
