@@ -29,16 +29,6 @@ namespace Weltezo.Titan.Controllers.Info {
 				return (CueInfo == null) ? null : CueInfo.Cue;
 			} // get
 		}
-
-
-		/// <summary>
-		/// The mode of the memory's cue; None when there is no cue.
-		/// </summary>
-		public AcwCueMode FaderMode {
-			get {
-				return (Cue == null) ? AcwCueMode.None : Cue.Mode;
-			} // get
-		}
 		#endregion Properties
 	}
 }
