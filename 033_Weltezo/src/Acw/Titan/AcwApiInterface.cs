@@ -29,7 +29,8 @@ namespace Weltezo.Acw.Titan
     public enum RestoreMode
     {
         ClearBeforeRestore,
-        OverwriteProgrammer
+        OverwriteProgrammer,
+        Full
     }
 
     public enum ProgrammerType
@@ -50,7 +51,12 @@ namespace Weltezo.Acw.Titan
     {
         Stopped,
         Running,
-        Paused
+        Paused,
+        Disabled,
+        Off = Stopped,
+        Inactive = Stopped,
+        NotPlaying = Stopped,
+        Active = Running
     }
 
     /// <summary>
@@ -58,7 +64,7 @@ namespace Weltezo.Acw.Titan
     /// </summary>
     public enum IntensityMasterProperties
     {
-        Scale = 1
+        Scale = 1, Value
     }
 
     public enum SetListUpdatePropertyType
@@ -71,7 +77,11 @@ namespace Weltezo.Acw.Titan
     {
         Created,
         Deleted,
-        Updated
+        Updated,
+        Moved,
+        Added = Created,
+        Removed = Deleted,
+        Changed = Updated
     }
 
 }

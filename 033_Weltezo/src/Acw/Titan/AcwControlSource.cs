@@ -10,6 +10,9 @@ namespace Weltezo.Acw.Titan
         SourceTemp,
         SourceForwardTrack,
         Programmer,
-        Cue
+        Cue,
+        PropertyOverride,
+        Recorded,
+        fixtureProgrammer
     }
 }

@@ -17,6 +17,7 @@ namespace Weltezo.Acw.Titan
         Beat,
         WaitForGo,
         AfterPrevious,
-        WithPrevious
+        WithPrevious,
+        As_PB
     }
 }

@@ -20,6 +20,21 @@ namespace Weltezo.Acw.Titan
         VideoMaster,
         LocalMaster,
         DecimalMaster,
-        Surface
+        Surface,
+        BoardMaster,
+        FirstIntensityMaster,
+        speedMaster,
+        rateTapOnlyMaster,
+        shutterMaster,
+        eightBitMaster,
+        sixteenBitMaster,
+        MasterSpeed = speedMaster,
+        Bpm = BPMMaster,
+        aBmaster = ABMaster,
+        grandMaster = GrandMaster,
+        playbackMaster = PlaybackMaster,
+        presetMaster = PresetMaster,
+        rateMaster = RateMaster,
+        sizeMaster = SizeMaster
     }
 }

@@ -10,6 +10,7 @@ namespace Weltezo.Acw.Titan
         CueNumber,
         OffsetSeconds,
         Enabled,
-        EasingOnly
+        EasingOnly,
+        Unknown
     }
 }

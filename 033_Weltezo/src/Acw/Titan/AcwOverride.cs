@@ -5,6 +5,6 @@ namespace Weltezo.Acw.Titan
     /// </summary>
     public enum AcwOverride
     {
-        Default
+        Default, Disabled, NotOverriding
     }
 }

@@ -9,6 +9,8 @@ namespace Weltezo.Acw.Titan
 		OverwriteModeMerge, 
 		OverwriteModeReplace, 
 		OverwriteModeMergeExisting,
-		OverwriteReplaceByFixture
+		OverwriteReplaceByFixture,
+		Merge = OverwriteModeMerge,
+		Replace = OverwriteModeReplace
 	}
 }

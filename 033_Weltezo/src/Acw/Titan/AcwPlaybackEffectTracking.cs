@@ -8,6 +8,7 @@ namespace Weltezo.Acw.Titan
 		/// </summary>
 		FollowPlaybackTracking = -1,
 		Off,
-		On
+		On,
+		None
 	}
 }

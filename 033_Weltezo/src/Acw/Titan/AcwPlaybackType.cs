@@ -13,6 +13,13 @@ namespace Weltezo.Acw.Titan
         Macro,
         Programmer,
         PlaybackTypeCue,
-        None
+        None,
+        Collection,
+        ColorChase,
+        EffectPalette,
+        PlayBack,
+        Sequence,
+        Timer,
+        Cuelist = CueList
     }
 }

@@ -31,7 +31,30 @@ namespace Weltezo.Acw.Titan
         /// </summary>
         Simple = AllAttributes,
         Split = Gobo,
-        Rotate = Gobo
+        Rotate = Gobo,
+        ChannelControl = 512,
+        Shape = 1024,
+        Shapes = Shape,
+        ShapeMask = Shape,
+        Level = Intensity,
+        Palette = Position,
+        XYPalette = Position,
+        Focus = Gobo,
+        Media = Gobo,
+        GroupGobo = Gobo,
+        GroupAttributes = Beam,
+        Setup = Special,
+        Custom = FX,
+        Control = AllAttributes,
+        TimeBit = Time,
+        ATTGROUPTIMES = Time,
+        Ipcgbes = Intensity | Position | Colour | Gobo | Beam | Effect | Special,
+        ATTGROUPSALL = All,
+        AllRecordables = All,
+        AllType = All,
+        Full = All,
+        FixtureSettingsAll = All,
+        AllButResultInsertValues = All
     }
 
     /// <summary>

@@ -10,6 +10,16 @@ namespace Weltezo.Acw.Titan
 		On,
 		Off,
 		HTP,
-		OnWithHome
+		OnWithHome,
+		Default,
+		Clear,
+		ClearSequence,
+		ClearSequenceFadeTime,
+		FadeTime,
+		FadeToHome,
+		FadeToNull,
+		ReleaseToHomeFadeTime,
+		ReleaseToHome = NoneWithHome,
+		Home = OnWithHome
 	}
 }

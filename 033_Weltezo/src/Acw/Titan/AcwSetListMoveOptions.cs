@@ -6,6 +6,8 @@ namespace Weltezo.Acw.Titan
 	public enum AcwSetListMoveOptions
 	{
 		InsertBefore,
-		InsertAfter
+		InsertAfter,
+		Overwrite,
+		Insert = InsertAfter
 	}
 }

@@ -7,6 +7,8 @@ namespace Weltezo.Acw.Titan
 	{
 		Global,
 		Off,
-		On
+		On,
+		Disabled = Off,
+		LTP = On
 	}
 }

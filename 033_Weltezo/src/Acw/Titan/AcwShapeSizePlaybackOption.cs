@@ -7,6 +7,8 @@ namespace Weltezo.Acw.Titan
 	{
 		NoneFader,
 		AllFader,
-		HTPFader
+		HTPFader,
+		SmallestAvailable,
+		Disabled = NoneFader
 	}
 }

@@ -7,6 +7,8 @@ namespace Weltezo.Acw.Titan
 		/// </summary>
 		All        = 0,
 		Editor     = 1,
-		Playbacks  = 2
+		Playbacks  = 2,
+		Programmer = Editor,
+		PlaybackShapes = Playbacks
 	}
 }

@@ -14,6 +14,8 @@ namespace Weltezo.Acw.Titan
         PhaseOffset = 8,
         Pattern = 16,
         BeatCount = 32,
-        Cycles = 64
+        Cycles = 64,
+        MasterSpeed = 128,
+        Shape = 256
     }
 }

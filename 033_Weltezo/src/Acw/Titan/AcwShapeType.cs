@@ -8,6 +8,12 @@ namespace Weltezo.Acw.Titan
     {
         Dynamic = 1,
         Ramp = 2,
-        All = Dynamic | Ramp
+        Flat = 4,
+        KeyFrameShape = 8,
+        KeyFrame = KeyFrameShape,
+        KeyFrames = KeyFrameShape,
+        MaskShape = 16,
+        SuperShape = 32,
+        All = Dynamic | Ramp | Flat | KeyFrameShape | MaskShape | SuperShape
     }
 }

@@ -33,6 +33,46 @@ namespace Weltezo.Acw.Titan
             }
         }
 
+        public static AcwTimeSpan Unused
+        {
+            get
+            {
+                return new AcwTimeSpan(AcwTimeUsage.NotUsed);
+            }
+        }
+
+        public static AcwTimeSpan Default
+        {
+            get
+            {
+                return new AcwTimeSpan(AcwTimeUsage.Default);
+            }
+        }
+
+        public static AcwTimeSpan UseDefault
+        {
+            get
+            {
+                return new AcwTimeSpan(AcwTimeUsage.UseDefault);
+            }
+        }
+
+        public static AcwTimeSpan UseOther
+        {
+            get
+            {
+                return new AcwTimeSpan(AcwTimeUsage.UseOther);
+            }
+        }
+
+        public static AcwTimeSpan Next
+        {
+            get
+            {
+                return new AcwTimeSpan(AcwTimeUsage.Next);
+            }
+        }
+
         public static AcwTimeSpan Global
         {
             get

@@ -18,7 +18,9 @@ namespace Weltezo.Acw.Titan
             Seconds,
             SecondsInput,
             HoursMinutesSeconds,
-            HoursMinutesSecondsInput
+            HoursMinutesSecondsInput,
+            FormattedWithHours = HoursMinutesSeconds,
+            InputFormatted = HoursMinutesSecondsInput
         }
 
         public DisplayFormat DisplayMode { get; set; }

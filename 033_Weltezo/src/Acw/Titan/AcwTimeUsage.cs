@@ -15,6 +15,30 @@ namespace Weltezo.Acw.Titan
         Individual,
         AsIn,
         TrackTime,
-        Time
+        Time,
+        // The callers' special times are negative, so AcwTimeSpan.FromSeconds reads them back.
+        Unknown = -1,
+        NotSet = -2,
+        Default = -3,
+        UseDefault = -4,
+        All = -5,
+        Programmer = -6,
+        FromProgrammer = -7,
+        WardrobeValue = -8,
+        ContextTimes = -9,
+        ContextTimesOff = -10,
+        UseContextTimes = -11,
+        FollowMaster = -12,
+        InheritFromSystemSettings = -13,
+        KeepGlobalSetting = -14,
+        SameAsUp = -15,
+        ShortTime = -16,
+        UseDivider = -17,
+        _2Seconds_Default = -18,
+        None = -19,
+        UseOther = -20,
+        Next = -21,
+        DD_Off = Off,
+        DD_On = On
     }
 }

@@ -10,6 +10,12 @@ namespace Weltezo.Acw.Titan
         Block,
         CueOnly,
         Solo,
-        SoloIndex
+        SoloIndex,
+        Default,
+        Fixture,
+        LiveOverride,
+        TrackingLocked,
+        TrackingOff,
+        TrackingOn
     }
 }

@@ -15,6 +15,13 @@ namespace Weltezo.Acw.Titan
         FunctionBreak,
 		FunctionBreakRGB,
 		RangeEditDest,      
-		FixedRangeEdit    
+		FixedRangeEdit,
+		AddControlMapping = ControlMake,
+		BreakControlMapping = ControlBreak,
+		AddFunctionMapping = FunctionMake,
+		AddFixedMapping = FunctionMakeFixedPoint,
+		BreakFunctionMapping = FunctionBreak,
+		SetNormalMappingRange = RangeEditDest,
+		SetSrcFixedMapping = FixedRangeEdit    
 	}
 }

@@ -56,6 +56,7 @@ namespace Weltezo.Acw.Titan
             Value = 0x01,
             Delay = 0x02,
             Fade = 0x04,
+            All = Value | Delay | Fade
         }
 
         #region IExtensibleDataObject Members

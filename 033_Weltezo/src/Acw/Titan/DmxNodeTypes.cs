@@ -8,6 +8,10 @@ namespace Weltezo.Acw.Titan
         None,
         ExpertDmx,
         ArtNet,
-        SacnOutput
+        SacnOutput,
+        DmxBnc,
+        LocalDmx,
+        ObvolinTvBreakout,
+        ExpertDmxPanel = ExpertDmx
     }
 }

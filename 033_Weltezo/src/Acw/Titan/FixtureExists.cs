@@ -5,6 +5,11 @@ namespace Weltezo.Acw.Titan
 		/// <summary>
 		/// False is 0 and True 1; Dummy is 2 and Global 3.
 		/// </summary>
-		False, True, Dummy, Global
+		False, True, Dummy, Global,
+		Unknown,
+		Patched,
+		NotPresent = False,
+		Present = True,
+		Hypothetical = Dummy
 	}
 }

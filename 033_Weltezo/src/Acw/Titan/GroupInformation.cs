@@ -41,6 +41,7 @@ namespace Weltezo.Acw.Titan
         /// Reference to the Icon path.
         /// </summary>
         static PlaybackGroupProperties icon = new PlaybackGroupProperties(Icon);
+        public const string IconId = Icon;
 
         /// <summary>
         /// Path value to modify the Halo value of a <see cref="PlaybackGroupInformation"></see>.

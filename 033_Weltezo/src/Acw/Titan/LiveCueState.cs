@@ -9,6 +9,13 @@ namespace Weltezo.Acw.Titan
         FadePaused,
         FadeStopped,
         Complete,
-        CompleteLinkPending
+        CompleteLinkPending,
+        CapturedState,
+        LeftCue,
+        LiveLinkLoading,
+        RightCueAtSpeed,
+        RightCueload,
+        Default = None,
+        ManualxFade = FadeManual
     }
 }

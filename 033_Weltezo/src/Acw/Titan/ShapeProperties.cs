@@ -41,6 +41,7 @@ namespace Weltezo.Acw.Titan
         private static ShapeProperties attributeGroup = new ShapeProperties( AttributeGroup );
         public const string Reversed = "IsReversed";
         private static ShapeProperties reversed = new ShapeProperties( Reversed );
+        public const string IsReversed = Reversed;
         public const string SizeOnFader = "SizeOnFader";
         private static ShapeProperties sizeOnFader = new ShapeProperties( SizeOnFader );
         public const string SpeedOnFader = "SpeedOnFader";
@@ -57,6 +58,7 @@ namespace Weltezo.Acw.Titan
         private static ShapeProperties speedSource = new ShapeProperties( SpeedSource );
         public const string Absolute = "IsAbsolute";
         private static ShapeProperties absolute = new ShapeProperties( Absolute );
+        public const string IsAbsolute = Absolute;
         public const string TaggedProperties = "TaggedProperties";
         private static ShapeProperties taggedProperties = new ShapeProperties( TaggedProperties );
         public const string SceneId = "SceneId";
@@ -65,12 +67,15 @@ namespace Weltezo.Acw.Titan
         private static ShapeProperties direction = new ShapeProperties( Direction );
         public const string BeatCount = "BeatsPerCycle";
         private static ShapeProperties beatCount = new ShapeProperties( BeatCount );
+        public const string BeatsPerCycle = BeatCount;
         public const string PhaseMaster = "PhaseMaster";
         private static ShapeProperties phaseMaster = new ShapeProperties( PhaseMaster );
         public const string Off = "IsOff";
         private static ShapeProperties off = new ShapeProperties( Off );
+        public const string IsOff = Off;
         public const string Speed = "MasterSpeed";
         private static ShapeProperties speed = new ShapeProperties( Speed );
+        public const string MasterSpeed = Speed;
         public const string Size = "Size";
         private static ShapeProperties size = new ShapeProperties( Size );
         public const string PhaseOffset = "PhaseOffset";

@@ -19,7 +19,13 @@ namespace Weltezo.Acw.Titan {
         Mode3 = 3,
         ModePalette = 1001,
         ModeCueList = 1002,
-        ModeChase = 1003
+        ModeChase = 1003,
+        Normal,
+        CrossFade,
+        Latched,
+        AUTO_DOWNSTREAM,
+        NORMAL_FADER = Normal,
+        CrossFaded = CrossFade
     }
     /// <summary>
     /// Various mehtods for gorup masters are supplided but disabled can also be selected
@@ -32,7 +38,12 @@ namespace Weltezo.Acw.Titan {
         ScaleMaster = 0,
         HTP = 1,
         Limit = 2,
-        TakeOver = 3
+        TakeOver = 3,
+        Absolute,
+        Monte,
+        Normal,
+        Htp = HTP,
+        None = Disabled
     }
     /// <summary>
     /// Default priorities available for use when running a leagcy based controller - these are reference only - not explicitly required
@@ -48,7 +59,10 @@ namespace Weltezo.Acw.Titan {
         HighPriority = 75,
         ProgrammerPriority = 100,
         HighlightPriority = 101,
-        MaximumPriority = 125
+        MaximumPriority = 125,
+        DontCare = NoPriority,
+        Normal = MediumPriority,
+        Emergency = MaximumPriority
     }
     /// <summary>
     /// Cue List mode for setting QP or Sub Master style faders - used by cue list controller
@@ -69,7 +83,11 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Does not go to zero automatically but must be pulled down manually
         /// </summary>
-        Manual
+        Manual,
+        Absolute,
+        FlipFlop,
+        Rubberband,
+        TrackPosition
     }
 
     /// <summary>
@@ -86,7 +104,10 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Int value = 4
         /// </summary>
-        Empty
+        Empty,
+        Unknown,
+        Forward = Forwards,
+        Backward = Backwards
     }
     /// <summary>
     /// Settings global manual or none for a chase
@@ -97,7 +118,9 @@ namespace Weltezo.Acw.Titan {
         /// </summary>
         NotUsed = 0,
         On = 1,
-        Off = 2
+        Off = 2,
+        All,
+        Cue
     }
     /// <summary>
     /// Settings how shapes will track between chase steps in a cue - only hard values and tracked are avilable as blocked
@@ -116,7 +139,8 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Int value = 2
         /// </summary>
-        Blocked
+        Blocked,
+        BlockOnPatch
     }
     /// <summary>
     /// Available sources for calculating timing modes when required to sync with the beat (music)
@@ -129,7 +153,10 @@ namespace Weltezo.Acw.Titan {
         ChaseSteps = -1,
         Keyframes = -2,
         ShapeSpread = -3,
-        Custom = -4
+        Custom = -4,
+        TempoValues = -5,
+        BeatCount = -6,
+        SetValues = Custom
     }
     public enum AcwAttributeControl {
         /// <summary>
@@ -170,7 +197,10 @@ namespace Weltezo.Acw.Titan {
         NormalMappingType,
         MultiSourceMappingType,
         SpecificRangeMappingType,
-        RGBColourMappingType
+        RGBColourMappingType,
+        MultiSourceRange,
+        NotSet = NoMappingType,
+        MultiSource = MultiSourceMappingType
     }
     // A semicolon after an enum body is allowed and has no effect.
     ;
@@ -192,7 +222,9 @@ namespace Weltezo.Acw.Titan {
     /// </summary>
     public enum AcwLocateMode {
         Normal,
-        InvertedColour
+        InvertedColour,
+        Black,
+        White
     }
     /// <summary>
     /// Percentage is 0 and so the default.
@@ -205,7 +237,9 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Offset is calculated based on a a fixed time in seconds
         /// </summary>
-        Seconds
+        Seconds,
+        Percent = Percentage,
+        Time = Seconds
     }
     /// <summary>
     /// Describes the direction of the fade - fading up or down or none being crossfaded
@@ -240,7 +274,8 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// The output ports only.
         /// </summary>
-        Outputs
+        Outputs,
+        Local
     }
     /// <summary>
     /// Commands that can be appled to the TitanOne display engine via the Api command buffer
@@ -312,7 +347,15 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// The last member, at 25.
         /// </summary>
-        SetManualCrossfadeLevel
+        SetManualCrossfadeLevel,
+        Fire,
+        GotoCue,
+        PlaybackStart,
+        KeypadPlaybackStart,
+        PlaybackAndForceStart,
+        PlaybackStop,
+        WaitForGo,
+        Release = ReleasePlayback
     }
     /// <summary>
     /// Categories used when writing to the event log
@@ -333,7 +376,8 @@ namespace Weltezo.Acw.Titan {
         Consoles = 9,
         Security = 10,
         Devices = 11,
-        CITP = 12
+        CITP = 12,
+        Unknown = 13
     }
     /// <summary>
     /// When loading a playback - certain fader types will automatically load them - this is used to find what actually happened
@@ -350,7 +394,9 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Int value = 2
         /// </summary>
-        AlreadyLoaded = 2
+        AlreadyLoaded = 2,
+        PlaybackNoLoaded = NotLoaded,
+        LoadCompletedNewPlay = Loaded
     }
 
     /// <summary>
@@ -367,7 +413,12 @@ namespace Weltezo.Acw.Titan {
         Slave = 4,
         SlaveAndBackup = 5,
         Dormant = 6,
-        Processor = 7
+        Processor = 7,
+        Client = 8,
+        Full = 9,
+        MasterBackups = 10,
+        Offline = 11,
+        SlaveBackups = SlaveAndBackup
     }
 
     public enum AcwFixtureOutputRegion {

@@ -6,7 +6,9 @@ namespace Weltezo.Acw.Titan.PixelMapper
     public enum PixelMapperEvents
     {
         Lifecycle,
-        StructureChanged
+        StructureChanged,
+        EffectChanged,
+        PixelMapperLiveStateChanged
     }
 
     public enum PixelMapperLifecycleEvents
@@ -18,7 +20,14 @@ namespace Weltezo.Acw.Titan.PixelMapper
         Fire,
         Stop,
         StructureChange,
-        ProgrammerChange
+        ProgrammerChange,
+        Activated,
+        PixelMapperLifecycleLiveEffect,
+        PixelMapperLifecycleNotLive,
+        PixelMapperLifecyclePostRender,
+        PixelMapperLifecyclePreLoadEffect,
+        PixelMapperLifecycleUpdateEffect,
+        PixelMapCreated = Create
     }
 
     /// <summary>

@@ -7,6 +7,7 @@ namespace Weltezo.Acw.Titan.PlaybackGroups
     {
         None,
         OnLoad,
-        OnFadeComplete
+        OnFadeComplete,
+        Level
     }
 }

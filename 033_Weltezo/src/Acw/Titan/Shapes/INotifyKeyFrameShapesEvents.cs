@@ -25,7 +25,8 @@ namespace Weltezo.Acw.Titan.Shapes
     public enum KeyFrameShapeEvents
     {
         [EnumMember]
-        ShapeChanged = 1
+        ShapeChanged = 1,
+        OnShapeChanged = ShapeChanged
     }
 
     public interface INotifyKeyFrameShapesEvents : IAcwEventNotify<KeyFrameShapeEvents>

@@ -105,5 +105,6 @@ namespace Weltezo.Acw.Titan.Show
         /// </summary>
         [Description("Loading timeline")]
         LoadingTimeline = 250,
+        LoadingNewShowFile = 260
     }
 }

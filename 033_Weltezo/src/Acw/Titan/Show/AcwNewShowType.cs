@@ -11,6 +11,15 @@ namespace Weltezo.Acw.Titan.Show
         LoadShowNewShow,
         WipeAllNewShow,
         CheckNewShow,
-        MergeNewShow
+        MergeNewShow,
+        ClearShow,
+        DefaultShow,
+        BlindDefaultShow,
+        New,
+        NewShow,
+        NewUsingStartupItems,
+        RestoreShutdown,
+        WaitForNewShow,
+        None = NoNewShowType
     }
 }

@@ -3,7 +3,7 @@ using System;
 namespace Weltezo.Acw.Titan.Show
 {
     /// <summary>
-    /// All is 31, every bit set, so a new part must also be added to All.
+    /// All has every bit set, so a new part must also be added to All.
     /// </summary>
     [Flags]
     public enum AcwShowParts
@@ -13,6 +13,7 @@ namespace Weltezo.Acw.Titan.Show
         Fixtures = 1 << 2,
         Playbacks = 1 << 3,
         SharedDfeData = 1 << 4,
-        All = DmxSettings | UserSettings | Fixtures | Playbacks | SharedDfeData
+        DatabaseOutput = 1 << 5,
+        All = DmxSettings | UserSettings | Fixtures | Playbacks | SharedDfeData | DatabaseOutput
     }
 }

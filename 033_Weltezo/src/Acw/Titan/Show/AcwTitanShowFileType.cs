@@ -16,6 +16,10 @@ namespace Weltezo.Acw.Titan.Show
 
         c2p = 4,
 
-        Both = Binary | XML
+        Both = Binary | XML,
+        NotShowFile = 8,
+        None = Unknown,
+        NotBinary = XML,
+        CanBeEitherBinaryOrNot = Both
     }
 }

@@ -14,6 +14,11 @@ namespace Weltezo.Acw.Titan.Show
         NewShow = 3,
         StartupShowFailed = 4,
         RequiredTitanNetNodesUnavailable = 5,
-        RequiredTitanNetNodesUnavailableForStartup = 6
+        RequiredTitanNetNodesUnavailableForStartup = 6,
+        LoadingNoControl,
+        LoadingTitanNetError,
+        WaitingOnOtherApp,
+        NotLoaded = NoShow,
+        Finished = Loaded
     }
 }

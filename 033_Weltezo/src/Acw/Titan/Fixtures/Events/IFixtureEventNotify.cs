@@ -17,7 +17,16 @@ namespace Weltezo.Acw.Titan.Fixtures.Events
         EditorStateChanged,
         FixtureChanged,
         GroupChanged,
-        SwatchChanged
+        SwatchChanged,
+        Deleted,
+        Edited,
+        FixtureNameChanged,
+        ProgrammerSelectStateChanged,
+        ProgrammerStateChanged,
+        ControlChanged = FixtureControlChanged,
+        ControlTimeChanged = FixtureControlTimesChanged,
+        ControlFunctionsChanged = FixtureControlFunctionsChanged,
+        Updated = FixtureChanged
     }
 
     //the server runs these notifications

@@ -8,7 +8,8 @@ namespace Weltezo.Acw.Titan.Fixtures.Events
         None = 0,
         Started = 1,
         Finished = 2,
-        Error = 3
+        Error = 3,
+        Executing = 4
     }
 
     /// <summary>
@@ -35,6 +36,9 @@ namespace Weltezo.Acw.Titan.Fixtures.Events
         [EnumMember]
         MacroStarted = 7,
         [EnumMember]
-        MacroFinished = 8
+        MacroFinished = 8,
+        Contamination = 9,
+        PropertyAssignment = 10,
+        AvailableControls = 11
     }
 }

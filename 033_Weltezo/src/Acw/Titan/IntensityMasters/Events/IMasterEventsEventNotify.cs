@@ -14,7 +14,11 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         Entered       = 0x00,
         Exited        = 0x01,
         Committed     = 0x02,
-        Discarded     = 0x04
+        Discarded     = 0x04,
+        Abchange = 0x08,
+        Activate = 0x10,
+        Storing_VALUE = 0x20,
+        ExitStoring = Exited
     };
 
     public enum MasterEvents
@@ -24,7 +28,11 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         SpeedMasterPropertyChanged,
         MasterReleased,
         MasterPropertyChanged,
-        MasterABModeChange
+        MasterABModeChange,
+        MasterLevel = MasterLevelChanged,
+        LevelChange = MasterLevelChanged,
+        MasterLegend = MasterLegendChanged,
+        SpeedMasterProperty = SpeedMasterPropertyChanged
     }
 
     public interface INotifyMasterEvents : Weltezo.Acw.Events.IAcwEventNotify<MasterEvents>

@@ -7,7 +7,10 @@ namespace Weltezo.Acw.Titan.PhysicalInformation.Events
     {
         Created,
         Deleted,
-        Updated
+        Updated,
+        PhysicalCreated = Created,
+        PhysicalDeleted = Deleted,
+        PhysicalUpdated = Updated
     }
 
     /// <summary>

@@ -18,6 +18,8 @@ namespace Weltezo.Acw.Titan.PlaybackGroups.Events
         Deleted,
 
         [EnumMember]
-        PropertyChanged
+        PropertyChanged,
+        ContentChanged,
+        UserNumberChanged
     }
 }

@@ -8,6 +8,7 @@ namespace Weltezo.Acw.Titan.PlaybackGroups.Events
     {
         None,
         PlaybackGroupChanged,
+        ContentsChanged
     }
 
     public interface INotifyPlaybackGroupEvents : IAcwEventNotify<PlaybackGroupEvents>

@@ -16,7 +16,14 @@ namespace Weltezo.Acw.Titan.Playbacks.Events
         PlaybackCueChanged = 6,
         PlaybackCuePropertyChanged = 7,
         PlaybackCueFixtureOrderChanged = 8,
-        MoveInDarkFired = 9
+        MoveInDarkFired = 9,
+        LivePlaybackLevelChange = 10,
+        LivePlaybackStateValueChange = 11,
+        ProgrammerTransactionCommit = 12,
+        RequestAddPlayback = 13,
+        RequestAddPlaybackCue = 14,
+        PlaybackLiveStateChanged = LiveStateChanged,
+        MoveInDarkFiredOnCuePercentageCompleted = MoveInDarkFired
     }
 
     /// <summary>

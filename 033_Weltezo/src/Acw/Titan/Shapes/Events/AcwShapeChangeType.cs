@@ -30,6 +30,10 @@ namespace Weltezo.Acw.Titan.Shapes.Events
         Fired = 7,
 
         [EnumMember]
-        Killed = 8
+        Killed = 8,
+        GroupPropertiesChanged = 9,
+        Modified = 10,
+        NewKeyFrame = 11,
+        Renamed = 12
     }
 }

@@ -21,6 +21,8 @@ namespace Weltezo.Acw.Titan.Shapes.Events
         Deleted = 4,
 
         [EnumMember]
-        OrderChanged = 5
+        OrderChanged = 5,
+        Removed = Deleted,
+        Updated = PropertyChanged
     }
 }

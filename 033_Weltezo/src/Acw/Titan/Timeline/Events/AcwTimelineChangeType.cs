@@ -30,6 +30,13 @@ namespace Weltezo.Acw.Titan.Timeline.Events
         PropertyChanged,
 
         [EnumMember]
-        Deleted
+        Deleted,
+        kAcwTimelineChange_Activate,
+        kAcwTimelineChange_Deactivate,
+        kAcwTimelineChange_MetaData,
+        kAcwTimelineChange_NewBranchList,
+        kAcwTimelineChange_NewBranchSelection,
+        kAcwTimelineChange_Add = Created,
+        kAcwTimelineChange_Delete = Deleted
     }
 }
