@@ -1,18 +1,19 @@
 namespace Weltezo.Acw.Titan
 {
     /// <summary>
-    /// Where a control's value or time comes from.
+    /// Where a control's value or time comes from, one bit each (callers test them with HasFlag).
     /// </summary>
+    [System.Flags]
     public enum AcwControlSource
     {
-        SourceEmptyValue,
-        SourceProgrammer,
-        SourceTemp,
-        SourceForwardTrack,
-        Programmer,
-        Cue,
-        PropertyOverride,
-        Recorded,
-        fixtureProgrammer
+        SourceEmptyValue = 0,
+        SourceProgrammer = 1,
+        SourceTemp = 2,
+        SourceForwardTrack = 4,
+        Cue = 8,
+        PropertyOverride = 16,
+        Recorded = 32,
+        Programmer = SourceProgrammer,
+        fixtureProgrammer = SourceProgrammer
     }
 }

@@ -25,6 +25,8 @@ namespace Weltezo.Acw.Titan
                     return 60;
                 case AcwFrameRate.Fps1000:
                     return 1000;
+                case AcwFrameRate.Fps240:
+                    return 240;
                 // Fps100 and any unlisted value give 100.
                 case AcwFrameRate.Fps100:
                 default:
@@ -53,6 +55,8 @@ namespace Weltezo.Acw.Titan
                     return AcwFrameRate.Fps60;
                 case 1000:
                     return AcwFrameRate.Fps1000;
+                case 240:
+                    return AcwFrameRate.Fps240;
                 case 100:
                     return AcwFrameRate.Fps100;
                 // Any unlisted count, including 0 and negatives, falls back to Fps100.

@@ -1,7 +1,7 @@
 namespace Weltezo.Acw.Titan
 { 
 	/// <summary>
-	/// Implicit values run 0 to 5; a default-initialised field is None.
+	/// Implicit values run up from 0; a default-initialised field is None.
 	/// </summary>
 	public enum AcwReleaseOverride
 	{

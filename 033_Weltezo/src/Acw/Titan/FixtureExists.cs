@@ -7,9 +7,9 @@ namespace Weltezo.Acw.Titan
 		/// </summary>
 		False, True, Dummy, Global,
 		Unknown,
-		Patched,
 		NotPresent = False,
 		Present = True,
+		Patched = True,
 		Hypothetical = Dummy
 	}
 }

@@ -345,7 +345,7 @@ namespace Weltezo.Acw.Titan {
         /// </summary>
         TimelineReset,
         /// <summary>
-        /// The last member, at 25.
+        /// At 25.
         /// </summary>
         SetManualCrossfadeLevel,
         Fire,

@@ -70,6 +70,9 @@ namespace Weltezo.Acw.Titan.Show
         [Description("Loading workspaces")]
         LoadingUserInterface = 140,
 
+        [Description("Loading show file")]
+        LoadingNewShowFile = 141,
+
         [Description("Refreshing USB Panels")]
         RefreshingUsbPanels = 150,
 
@@ -105,6 +108,5 @@ namespace Weltezo.Acw.Titan.Show
         /// </summary>
         [Description("Loading timeline")]
         LoadingTimeline = 250,
-        LoadingNewShowFile = 260
     }
 }

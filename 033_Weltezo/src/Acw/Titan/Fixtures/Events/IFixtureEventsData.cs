@@ -37,8 +37,11 @@ namespace Weltezo.Acw.Titan.Fixtures.Events
         MacroStarted = 7,
         [EnumMember]
         MacroFinished = 8,
+        [EnumMember]
         Contamination = 9,
+        [EnumMember]
         PropertyAssignment = 10,
+        [EnumMember]
         AvailableControls = 11
     }
 }

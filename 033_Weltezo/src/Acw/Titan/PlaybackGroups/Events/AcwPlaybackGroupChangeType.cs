@@ -19,7 +19,9 @@ namespace Weltezo.Acw.Titan.PlaybackGroups.Events
 
         [EnumMember]
         PropertyChanged,
+        [EnumMember]
         ContentChanged,
+        [EnumMember]
         UserNumberChanged
     }
 }

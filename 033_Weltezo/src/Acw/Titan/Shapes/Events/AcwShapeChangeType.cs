@@ -31,9 +31,13 @@ namespace Weltezo.Acw.Titan.Shapes.Events
 
         [EnumMember]
         Killed = 8,
+        [EnumMember]
         GroupPropertiesChanged = 9,
+        [EnumMember]
         Modified = 10,
+        [EnumMember]
         NewKeyFrame = 11,
+        [EnumMember]
         Renamed = 12
     }
 }

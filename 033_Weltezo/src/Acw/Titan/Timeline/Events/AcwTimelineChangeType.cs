@@ -31,10 +31,15 @@ namespace Weltezo.Acw.Titan.Timeline.Events
 
         [EnumMember]
         Deleted,
+        [EnumMember]
         kAcwTimelineChange_Activate,
+        [EnumMember]
         kAcwTimelineChange_Deactivate,
+        [EnumMember]
         kAcwTimelineChange_MetaData,
+        [EnumMember]
         kAcwTimelineChange_NewBranchList,
+        [EnumMember]
         kAcwTimelineChange_NewBranchSelection,
         kAcwTimelineChange_Add = Created,
         kAcwTimelineChange_Delete = Deleted
