@@ -10,7 +10,6 @@ using System.Threading;
 using System.Timers;
 using System.Xml;
 using System.Xml.Serialization;
-using Weltezo.Acw.Panel;
 using Weltezo.Acw.UsbExpert;
 using Weltezo.Acw.UsbExpert.Contracts;
 using Weltezo.Acw.UsbExpert.Dmx;
@@ -22,19 +21,13 @@ using Weltezo.Menus;
 using Weltezo.Menus.Property;
 using Weltezo.Menus.Triggers;
 using Weltezo.Shell;
-using Weltezo.Titan.AcwConnectivity;
-using Weltezo.Titan.Controllers.Console.Conditions;
 using Weltezo.Titan.Controllers.Console.HardwareRenderers;
 using Weltezo.Titan.Controllers.Console.HardwareRenderers.Leds;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
 using Weltezo.Titan.Controllers.Console.Triggers;
 using Weltezo.Titan.Controllers.Console.Ups;
-using Weltezo.Titan.Utility;
-using Weltezo.Titan.Utility.Helpers;
-using Weltezo.Titan.Utility.License;
 using Weltezo.Acw.UsbExpert.Audio;
 using Timer = System.Threading.Timer;
-using Weltezo.Titan.Controllers.Console.Resources;
 
 namespace Weltezo.Titan.Controllers.Console
 {
@@ -175,7 +168,7 @@ namespace Weltezo.Titan.Controllers.Console
         private Panels acwPanel;
         private Leds acwLeds;
         private Hub acwPanelHub;
-        private Screens acwScreenPanel;
+        private Weltezo.Acw.UsbExpert.Screens acwScreenPanel;
         private Weltezo.Acw.UsbExpert.Ups.Ups acwUpsPanel;
         private Weltezo.Acw.UsbExpert.Midi.Midi acwMidiPanel;
         private Timer dmxPortOpenTimer;
@@ -594,7 +587,7 @@ namespace Weltezo.Titan.Controllers.Console
                 }
             }
         }
-        private Screens AcwScreenPanel
+        private Weltezo.Acw.UsbExpert.Screens AcwScreenPanel
         {
             get { return acwScreenPanel; }
             set
@@ -736,7 +729,7 @@ namespace Weltezo.Titan.Controllers.Console
             AcwLeds.Connect();
             if (AcwScreenPanel == null)
             {
-                AcwScreenPanel = new Screens();
+                AcwScreenPanel = new Weltezo.Acw.UsbExpert.Screens();
             }
             AcwScreenPanel.Connect();
             if( AcwAudioPanel == null)
@@ -1836,7 +1829,7 @@ namespace Weltezo.Titan.Controllers.Console
                 var items = panelItemLibrary.LookupItems(itemClassCandidate, index);
                 if (items == null && panelItemLibrary.DoesClassExists(itemClassCandidate))
                 {
-                    items = panelItemLibrary.GetAllItemsInClass(itemClassCandidate);
+                    items = panelItemLibrary.GetAllItemsInClass(itemClassCandidate).ToList();
                 }
                 if (items != null)
                 {
@@ -2799,7 +2792,7 @@ namespace Weltezo.Titan.Controllers.Console
                     {
                         // The port is opened for twice the keep-alive interval (2 minutes against
                         // a 1 minute refresh), so one late refresh does not let it close.
-                        acwMidiPanel.OpenMidiPort(panel.PanelId, 0, PortDirections.Rx, TimeSpan.FromTicks(midiKeepAliveTimeout.Ticks << 1));
+                        acwMidiPanel.OpenMidiPort(panel.PanelId, 0, Weltezo.Acw.UsbExpert.PortDirections.Input, TimeSpan.FromTicks(midiKeepAliveTimeout.Ticks << 1));
                     }
                 }
             }

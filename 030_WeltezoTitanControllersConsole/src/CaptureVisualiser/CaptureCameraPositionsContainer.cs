@@ -4,16 +4,13 @@ using System.Xml;
 using System.Xml.XPath;
 
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.PixelMapper.Effects;
 using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Handles;
 
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Weltezo.Menus.Exceptions;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.Menu;
 using Weltezo.Menus.Triggers;
 
 using Weltezo.General.Utilities;
@@ -43,7 +40,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                     try
                     {
                         writer.WriteAttributeString("index", kvp.Key.ToString());
-                        kvp.Value.SaveXml(writer);
+                        kvp.Value.Save(writer);
                     }
                     finally
                     {
@@ -76,7 +73,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                     Enum.TryParse(p.Attributes.GetNamedItem("index").Value, out index);
 
                     CaptureCameraPosition cameraPosition = new CaptureCameraPosition();
-                    cameraPosition.LoadXml(p.SelectSingleNode("CaptureCameraPosition"), language);
+                    cameraPosition.Load(p.SelectSingleNode("CaptureCameraPosition").CreateNavigator(), language, null);
                     dict.Add(index, cameraPosition);
                 }
             }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Weltezo.Acw;
 
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Statemgt;
 
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.PixelMapper;
@@ -14,7 +13,7 @@ using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.Menus;
 using Weltezo.Menus.Triggers;
 
-using Capture.Component;
+using static Capture.Component;
 using System.Linq;
 using Weltezo.Menus.Property;
 
