@@ -5,6 +5,8 @@ namespace Weltezo.Acw.Titan
 	/// </summary>
 	public enum AcwOutputStream
 	{
-		Live, Blind, AB, StreamCount, NoStream, OutputStream, Assert, KeepAlive, Indicator, Both, Remote, All, KeyFrame, A = Live, B = AB, Main = Live, LiveProgrammer = Live, LiveFinal = Live, Output = Live, Titan = Live, ABChange = AB, ProgrammerB = AB
+		Live, Blind, AB, StreamCount, NoStream, OutputStream,
+		Assert, KeepAlive, Indicator, Both, Remote, All, KeyFrame,
+		A = Live, B = AB, Main = Live, LiveProgrammer = Live, LiveFinal = Live, Output = Live, Titan = Live, ABChange = AB, ProgrammerB = AB
 	}
 }

@@ -4,8 +4,8 @@ using System.Linq;
 namespace Weltezo.Acw.Titan
 {
     /// <summary>
-    /// Attribute groups to record, clear or time, one bit each (the IPCGBES banks, FX and Time);
-    /// (AcwRecordMask)511 is every group.
+    /// Attribute groups to record, clear or time, one bit each (the IPCGBES banks, FX and Time, then
+    /// channel controls and shapes); All, (AcwRecordMask)511, is every bank with Time.
     /// </summary>
     [System.Flags]
     public enum AcwRecordMask
