@@ -8,7 +8,8 @@ namespace Weltezo.Acw.Titan.Fixtures.Events
         None = 0,
         Started = 1,
         Finished = 2,
-        Error = 3
+        Error = 3,
+        Executing = 4
     }
 
     /// <summary>
@@ -35,6 +36,12 @@ namespace Weltezo.Acw.Titan.Fixtures.Events
         [EnumMember]
         MacroStarted = 7,
         [EnumMember]
-        MacroFinished = 8
+        MacroFinished = 8,
+        [EnumMember]
+        Contamination = 9,
+        [EnumMember]
+        PropertyAssignment = 10,
+        [EnumMember]
+        AvailableControls = 11
     }
 }
