@@ -732,6 +732,160 @@ namespace Weltezo.Titan.Controllers
             // The new playback's id is kept so later steps can find the quick build cue.
             quickBuildCueId = playbackId;
         }
+
+        /// <summary>
+        /// Records the programmer as a cue on the handle's slot: a free slot gets a new cue playback,
+        /// a slot that holds a playback has its cue replaced. Returns the playback id.
+        /// </summary>
+        public int StorePlaybackCue(AcwTransactionToken token, Handle handle, bool updateOnly)
+        {
+            PlaybackHandle existingHandle = handleController.GetHandle(handle.Group, handle.Index) as PlaybackHandle;
+            if(existingHandle != null)
+            {
+                UpdatePlaybackCue(token, existingHandle, true, updateOnly);
+                return existingHandle.PlaybackId;
+            }
+            int playbackId = StorePlayback(token, AcwPlaybackType.Cue);
+            ClaimHandle(token, new MemoryHandle(handleController.Group(handle.Group), handle.Index, playbackId));
+            return playbackId;
+        }
+
+        /// <summary>
+        /// Records the programmer as a new chase on the slot. Returns the playback id.
+        /// </summary>
+        public int StoreChase(AcwTransactionToken token, string group, int index)
+        {
+            int playbackId = StorePlayback(token, AcwPlaybackType.Chase);
+            ClaimHandle(token, new ChaseHandle(handleController.Group(group), index, playbackId));
+            return playbackId;
+        }
+
+        /// <summary>
+        /// Records the programmer as a new cue list on the slot. Returns the playback id.
+        /// </summary>
+        public int StoreCueList(AcwTransactionToken token, string group, int index)
+        {
+            int playbackId = StorePlayback(token, AcwPlaybackType.CueList);
+            ClaimHandle(token, new CueListHandle(handleController.Group(group), index, playbackId));
+            return playbackId;
+        }
+
+        /// <summary>
+        /// Stores a playback of the given type from the current programmer and names it with the pending legend.
+        /// </summary>
+        private int StorePlayback(AcwTransactionToken token, AcwPlaybackType playbackType)
+        {
+            int playbackId = TitanCueLibrary.StorePlayback(token, Programmers.CurrentProgrammerIds, playbackType, (AcwRecordMode)RecordMode,
+                GetIncludeAllMaskForRecordMode(), default(AcwRecordMask), default(AcwRecordMask), false, Session.ClientId);
+            if(!string.IsNullOrEmpty(PendingLegend))
+            {
+                TitanCueLibrary.RenamePlayback(token, playbackId, PendingLegend);
+                PendingLegend = string.Empty;
+            }
+            return playbackId;
+        }
+
+        /// <summary>
+        /// Merges the programmer into the handle's cue.
+        /// </summary>
+        public void MergePlaybackCue(Handle handle, bool updateOnly)
+        {
+            UpdatePlaybackCues(handle.ToEnumerable(), false, updateOnly);
+        }
+
+        /// <summary>
+        /// Updates the cue of each handle from the programmer: replace overwrites the cue, otherwise the programmer is merged in.
+        /// </summary>
+        public void UpdatePlaybackCues(IEnumerable<Handle> handles, bool replace, bool updateOnly)
+        {
+            if(handles == null)
+            {
+                return;
+            }
+            AcwTransactionToken token = Session.CreateScriptToken(null, false);
+            foreach(Handle handle in handles)
+            {
+                UpdatePlaybackCue(token, handle, replace, updateOnly);
+            }
+        }
+
+        private void UpdatePlaybackCue(AcwTransactionToken token, Handle handle, bool replace, bool updateOnly)
+        {
+            int playbackId;
+            int cueId;
+            if(handle is PlaybackCueHandle)
+            {
+                playbackId = ((PlaybackCueHandle)handle).PlaybackId;
+                cueId = ((PlaybackCueHandle)handle).CueId;
+            }
+            else if(handle is PlaybackHandle)
+            {
+                // A cue playback is updated through its (only) cue.
+                var info = GetPlaybackInfo((PlaybackHandle)handle);
+                if(info == null || info.Cues == null || info.Cues.Count == 0)
+                {
+                    return;
+                }
+                playbackId = ((PlaybackHandle)handle).PlaybackId;
+                cueId = info.Cues[0].Id;
+            }
+            else
+            {
+                return;
+            }
+            TitanCueLibrary.UpdatePlaybackCue(token, Programmers.CurrentProgrammerIds, playbackId, cueId, (AcwRecordMode)RecordMode, UpdateMode,
+                TrackingMode, GetIncludeAllMaskForRecordMode(), replace, updateOnly, Session.ClientId);
+        }
+
+        private void AppendOrInsertChaseStep(AcwTransactionToken token, ChaseHandle handle, float cueNumber)
+        {
+            InsertSteppedPlaybackStep(token, handle, cueNumber);
+        }
+
+        private void AppendOrInsertCueListStep(AcwTransactionToken token, CueListHandle handle, float cueNumber)
+        {
+            InsertSteppedPlaybackStep(token, handle, cueNumber);
+        }
+
+        /// <summary>
+        /// Records the programmer as a new step with the given number; the pending legend names the step.
+        /// </summary>
+        private void InsertSteppedPlaybackStep(AcwTransactionToken token, SteppedPlaybackHandle handle, float cueNumber)
+        {
+            int cueId = TitanCueLibrary.InsertPlaybackCue(token, Programmers.CurrentProgrammerIds, handle.PlaybackId, cueNumber, (AcwRecordMode)RecordMode,
+                GetIncludeAllMaskForRecordMode(), Session.ClientId);
+            if(!string.IsNullOrEmpty(PendingLegend))
+            {
+                UpdatePlaybackCueProperty(token, handle.PlaybackId, cueId, new TitanProperty<PlaybackCueProperties>(PlaybackCueProperties.Legend, PendingLegend));
+                PendingLegend = string.Empty;
+            }
+            RecordSteppedPlaybackUpdateMenuProperties(handle, cueId);
+        }
+
+        private void UpdateChaseStep(AcwTransactionToken token, ChaseHandle handle, float cueNumber, bool replace, bool updateOnly)
+        {
+            UpdateSteppedPlaybackStep(token, handle, cueNumber, replace, updateOnly);
+        }
+
+        private void UpdateCueListCue(AcwTransactionToken token, CueListHandle handle, float cueNumber, bool replace, bool updateOnly)
+        {
+            UpdateSteppedPlaybackStep(token, handle, cueNumber, replace, updateOnly);
+        }
+
+        /// <summary>
+        /// Overwrites (replace) or merges the programmer into the step with the given number.
+        /// </summary>
+        private void UpdateSteppedPlaybackStep(AcwTransactionToken token, SteppedPlaybackHandle handle, float cueNumber, bool replace, bool updateOnly)
+        {
+            PlaybackCueInformation cueInfo;
+            if(!TryGetSteppedPlaybackCue(handle, cueNumber, out cueInfo))
+            {
+                throw new ObvolinMenuErrorReportException($"Can't update step as Cue {cueNumber} does not exist.");
+            }
+            TitanCueLibrary.UpdatePlaybackCue(token, Programmers.CurrentProgrammerIds, handle.PlaybackId, cueInfo.Id, (AcwRecordMode)RecordMode, UpdateMode,
+                TrackingMode, GetIncludeAllMaskForRecordMode(), replace, updateOnly, Session.ClientId);
+            RecordSteppedPlaybackUpdateMenuProperties(handle, cueInfo.Id);
+        }
         #endregion Storing
         #endregion Menu Functions
     }

@@ -299,7 +299,7 @@ namespace Weltezo.Titan.Controllers
 			// ends at 4.
 			this.PatchTotal = this.infoMap.Count;
 			this.PatchCount = 1;
-			foreach (var device in this.infoMap.Values)
+			foreach (var device in this.infoMap.Values.OfType<RdmStateInfo>())
 			{
 				#region Patch not patched fixtures
 				if (!device.IsPatched && device.IncludeInPatch)

@@ -266,6 +266,11 @@ namespace Weltezo.Titan.Controllers.Info
         }
 
         public PlaybackCueInformation Cue { get; set; }
+
+        /// <summary>
+        /// The cue's control ids, cached by the playback cue controller; null until queried.
+        /// </summary>
+        public HashSet<int> ControlIds { get; set; }
         
         /// <summary>
         /// Raised when the Live Info has updated
