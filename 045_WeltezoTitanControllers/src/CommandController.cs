@@ -1249,9 +1249,8 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         internal IEnumerable<int> GetCueIdsFromRange(int playbackId, float minCueNumber, float  maxCueNumber)
         {
-            // Asking with createInEmptySlot set may create a playback in an empty slot just to
-            // read its cues.
-            var playbackHandle = this.Playbacks.GetPlaybackHandle(playbackId, createInEmptySlot: true);
+            // A playback without a handle is given an unassigned one just to read its cues.
+            var playbackHandle = this.Playbacks.GetPlaybackHandle(playbackId);
 
             if (playbackHandle != null && playbackHandle.Info != null)
             {
@@ -1281,7 +1280,7 @@ namespace Weltezo.Titan.Controllers
 
         internal IEnumerable<float> GetNotExistingCueNumbersFromRange(int playbackId, float minCueNumber, float maxCueNumber)
         {
-            var playbackHandle = this.Playbacks.GetPlaybackHandle(playbackId, createInEmptySlot: true);
+            var playbackHandle = this.Playbacks.GetPlaybackHandle(playbackId);
 
             if (playbackHandle != null && playbackHandle.Info != null)
             {
@@ -1339,7 +1338,7 @@ namespace Weltezo.Titan.Controllers
 
         internal int GetCueIdFromNumber(int playbackId, float cueNumber)
         {
-            var playbackHandle = this.Playbacks.GetPlaybackHandle(playbackId, createInEmptySlot: true);
+            var playbackHandle = this.Playbacks.GetPlaybackHandle(playbackId);
 
             if (playbackHandle != null && playbackHandle.Info != null)
             {
@@ -1412,7 +1411,7 @@ namespace Weltezo.Titan.Controllers
 
         internal void SetPlaybackEditHandles(int playbackId, IEnumerable<int> cueIds)
         {
-            if (playbackId != 0 && this.Playbacks.GetPlaybackHandle(playbackId, createInEmptySlot: true) != null)
+            if (playbackId != 0 && this.Playbacks.GetPlaybackHandle(playbackId) != null)
             {
                 if (cueIds != null && cueIds.Any())
                 {
@@ -1503,7 +1502,7 @@ namespace Weltezo.Titan.Controllers
 
         internal void SetSourceCueHandles(int playbackId, IEnumerable<int> cueIds, bool preview)
         {
-            if (playbackId != 0 && this.Playbacks.GetPlaybackHandle(playbackId, createInEmptySlot: true) != null)
+            if (playbackId != 0 && this.Playbacks.GetPlaybackHandle(playbackId) != null)
             {
                 // With no cue ids, a single PlaybackCueHandle with cue id 0 is used as the source.
                 IEnumerable<Handle> enumerableHandles = new PlaybackCueHandle(playbackId, 0).ToEnumerable().Cast<Handle>();

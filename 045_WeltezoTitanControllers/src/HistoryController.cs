@@ -333,7 +333,7 @@ namespace Weltezo.Titan.Controllers
 
                 // Panel actions run in the reverse of the order they were added, each passed to
                 // BeginInvoke.
-                foreach (var action in restorePoint.CustomPanelActions.Reverse())
+                foreach (var action in restorePoint.CustomPanelActions.AsEnumerable().Reverse())
                 {
                     BeginInvoke(action);
                 }
@@ -389,7 +389,7 @@ namespace Weltezo.Titan.Controllers
                                     hdlr.Key.Redo(hdlr.Value);
                                 }
 
-                                foreach (var action in redoItem.CustomPanelActions.Reverse())
+                                foreach (var action in redoItem.CustomPanelActions.AsEnumerable().Reverse())
                                 {
                                     BeginInvoke(action);
                                 }

@@ -658,7 +658,7 @@ namespace Weltezo.Titan.Controllers
         /// <summary>
         /// Discards the AB mode, resetting the ABProgrammer to empty.
         /// </summary>
-        private void DiscardABMode()
+        public void DiscardABMode()
         {
             // The server discards first. Returning to the normal programmer then merges both
             // programmers' selections.

@@ -201,7 +201,7 @@ namespace Weltezo.Titan.Controllers
             currentBeatCountSourceProperty.SetValue(AcwBeatCountSource.BeatCount, MenuPropertyAuthorCredentials.Owner);
             currentWheelPage.SetValue(ShapeParameters.Speed, MenuPropertyAuthorCredentials.Owner);
             isEmpty.SetValue(true, MenuPropertyAuthorCredentials.Owner);
-            currentShapeDirection.SetValue(Direction.Direction.None, MenuPropertyAuthorCredentials.Owner);
+            currentShapeDirection.SetValue(PixelMapper.Info.Direction.Direction.None, MenuPropertyAuthorCredentials.Owner);
         }
 
         #endregion
@@ -1689,7 +1689,7 @@ namespace Weltezo.Titan.Controllers
             try
             {
                 CurrentShapeDirection = shapeInfo.GetPropertyOrDefault(
-                    (shapeInfo_) => GetCurrentDirection(shapeInfo_.Direction), Direction.Direction.None);
+                    (shapeInfo_) => GetCurrentDirection(shapeInfo_.Direction), PixelMapper.Info.Direction.Direction.None);
             }
             catch (System.ServiceModel.FaultException<TitanShapeNotFoundException> ex)
             {
@@ -1711,7 +1711,7 @@ namespace Weltezo.Titan.Controllers
         {
             var shapeInfos = EditShapes;
             // Enum.Parse throws on a direction name that is not a Direction member.
-            var dir = DirectionMaskFactory.Create((Direction.Direction)Enum.Parse(typeof(Direction.Direction), newDirection));
+            var dir = DirectionMaskFactory.Create((PixelMapper.Info.Direction.Direction)Enum.Parse(typeof(PixelMapper.Info.Direction.Direction), newDirection));
             if (dir != null)
             {
                 foreach (var shape in shapeInfos)
@@ -3924,30 +3924,30 @@ namespace Weltezo.Titan.Controllers
         /// Gets or sets the current direction.
         /// </summary>
         [MenuProperty("CurrentShapeDirection", false)]
-        protected readonly MenuProperty<Direction.Direction> currentShapeDirection;
+        protected readonly MenuProperty<PixelMapper.Info.Direction.Direction> currentShapeDirection;
         
         /// <summary>
         /// Gets or sets the current direction.
         /// </summary>
         /// <value>The current direction.</value>
-        private Direction.Direction CurrentShapeDirection
+        private PixelMapper.Info.Direction.Direction CurrentShapeDirection
         {
             get { return currentShapeDirection.Value; }
             set { currentShapeDirection.Value = value; }
         }
 
-        private Direction.Direction GetCurrentDirection(DirectionInfo directionInfo)
+        private PixelMapper.Info.Direction.Direction GetCurrentDirection(DirectionInfo directionInfo)
         {
-            Direction.Direction direction = Direction.Direction.None;
+            PixelMapper.Info.Direction.Direction direction = PixelMapper.Info.Direction.Direction.None;
 
             // Type ids and coordinates with no match leave the result None.
             switch (directionInfo.TypeId)
             {
                 case "ForwardsDirection":
-                    direction = Direction.Direction.Forward;
+                    direction = PixelMapper.Info.Direction.Direction.Forward;
                     break;
                 case "BackwardsDirection":
-                    direction = Direction.Direction.Backward;
+                    direction = PixelMapper.Info.Direction.Direction.Backward;
                     break;
                 case "LinearDirection":
                 {
@@ -3956,26 +3956,26 @@ namespace Weltezo.Titan.Controllers
                     {
                         if (linearDir.X == 0.5 && linearDir.Y == 0.5)
                         {
-                            direction = Direction.Direction.OutDown;
+                            direction = PixelMapper.Info.Direction.Direction.OutDown;
                         }
                         else if (linearDir.X == 0.5 && linearDir.Y == 1)
                         {
-                            direction = Direction.Direction.Up;
+                            direction = PixelMapper.Info.Direction.Direction.Up;
                         }
                         else if (linearDir.X == 0.5 && linearDir.Y == 0)
                         {
-                            direction = Direction.Direction.Down;
+                            direction = PixelMapper.Info.Direction.Direction.Down;
                         }
                     }
                     else if (linearDir.Angle == 135)
                     {
                         if (linearDir.X == 0 && linearDir.Y == 1)
                         {
-                            direction = Direction.Direction.LeftDown;
+                            direction = PixelMapper.Info.Direction.Direction.LeftDown;
                         }
                         else if (linearDir.X == 1 && linearDir.Y == 0)
                         {
-                            direction = Direction.Direction.RightUp;
+                            direction = PixelMapper.Info.Direction.Direction.RightUp;
                         }
 
                     }
@@ -3983,24 +3983,24 @@ namespace Weltezo.Titan.Controllers
                     {
                         if (linearDir.X == 1 && linearDir.Y == 1)
                         {
-                            direction = Direction.Direction.RightDown;
+                            direction = PixelMapper.Info.Direction.Direction.RightDown;
                         }
                         else if (linearDir.X == 0 && linearDir.Y == 0)
                         {
-                            direction = Direction.Direction.LeftUp;
+                            direction = PixelMapper.Info.Direction.Direction.LeftUp;
                         }
                     }
                     else if (linearDir.Angle == 0)
                     {
-                        direction = Direction.Direction.Right;
+                        direction = PixelMapper.Info.Direction.Direction.Right;
                     }
                     break;
                 }
                 case "EndsInLinearDirection":
-                    direction = Direction.Direction.Fan;
+                    direction = PixelMapper.Info.Direction.Direction.Fan;
                     break;
                 case "RandomDirection":
-                    direction = Direction.Direction.Random;
+                    direction = PixelMapper.Info.Direction.Direction.Random;
                     break;
                 case "RadialDirection":
                     var radialDir = (RadialDirectionInfo)directionInfo;
@@ -4008,13 +4008,13 @@ namespace Weltezo.Titan.Controllers
                     // Circle, Phase
                     if (radialDir.X == 0.5 && radialDir.Y == 0.5)
                     {
-                        direction = Direction.Direction.CircleOut;
+                        direction = PixelMapper.Info.Direction.Direction.CircleOut;
                     }
 
                     // Linear, Right, Up, Edge Set
                     if (radialDir.X == 0.5 && radialDir.Y == 1)
                     {
-                        direction = Direction.Direction.LinearOut;
+                        direction = PixelMapper.Info.Direction.Direction.LinearOut;
                     }
                     break;
             }
