@@ -101,7 +101,7 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         private void contextCue_SelfUpdated(object sender, EventArgs e)
         {
-            Clear();
+            Clear(false);
             SetRestrictedSelection(ContextCueInfo.Cue.FixturesInThisCue.Select(loc => loc.Id).ToList());
         }
         private PlaybackCueFixtureStateInfo GetCueFixtureHandle(int id)
@@ -419,7 +419,7 @@ namespace Weltezo.Titan.Controllers
             if(this.SelectedGroup != 0)
             {
                 //we had a group selected for the previous fixture
-                Clear();
+                Clear(false);
                 SetRestrictedSelection(this.contextCueInfo.Cue.FixturesInThisCue.Select(loc => loc.Id).ToList());
                 this.SetSelectedGroup(SelectedGroup);
             }
@@ -429,7 +429,7 @@ namespace Weltezo.Titan.Controllers
                 // to the explicit-list branch.
                 if(this.SelectedControl > 0)
                 {
-                    Clear();
+                    Clear(false);
                     SetRestrictedSelection(this.contextCueInfo.Cue.FixturesInThisCue.Select(loc => loc.Id).ToList());
                     this.SetSelectedControl(this.SelectedControl);
                 }

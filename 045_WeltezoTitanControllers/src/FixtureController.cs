@@ -642,7 +642,7 @@ namespace Weltezo.Titan.Controllers
                         // item stale and signals initialisation, even when the update throws.
                         try
                         {
-                            _ = UpdateInfoItem((int)fixtureInfo.Id, fixtureInfo, false); /* skipping onadd AV-36110 */
+                            UpdateInfoItem((int)fixtureInfo.Id, fixtureInfo, false); /* skipping onadd AV-36110 */
                         }
                         finally
                         {

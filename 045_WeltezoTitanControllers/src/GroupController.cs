@@ -1333,7 +1333,7 @@ namespace Weltezo.Titan.Controllers
 		[MenuAction("SetSource")]
 		public void SetSource(string group, int playbackId)
 		{
-			SelectedGroupHandle = handleController.Group(group)[playbackId] as GroupHandle;
+			SelectedGroupHandle = handleController.GetHandle(group, playbackId) as GroupHandle;
 			// A source that is not a group handle leaves SelectedGroupHandle null.
 			if (SelectedGroupHandle == null)
 			{

@@ -381,6 +381,11 @@ namespace Weltezo.Titan.Controllers
 		/// </summary>
         public event EventHandler<Handles.EventArgs<AcwOutputStream>> ABOutputStreamChanged;
         /// <summary>
+        /// Occurs when the visible output stream (OutputStream) changes: blind was switched, or the AB stream changed while
+        /// blind is off.
+        /// </summary>
+        public event EventHandler<AcwOutputStream> OutputStreamChanged;
+        /// <summary>
         /// Raises the AB output stream changed event.
         /// </summary>
         private void RaiseABOutputStreamChanged()
@@ -389,6 +394,10 @@ namespace Weltezo.Titan.Controllers
             if (e != null)
             {
                 e(this, new Handles.EventArgs<AcwOutputStream>(ABOutputStream));
+            }
+            if(!BlindActive)
+            {
+                OutputStreamChanged?.Invoke(this, ABOutputStream);
             }
             // AB mode is derived from OutputStream, not from the field, so it reads false while
             // blind is active even if the AB stream is ABChange.
@@ -959,6 +968,7 @@ namespace Weltezo.Titan.Controllers
                     SetCurrentProgrammer(ProgrammerChangeEventTypes.Blind, NormalProgrammerIds, CopySelectionType.RestorePreviousSelection);
                 }
             }
+            OutputStreamChanged?.Invoke(this, OutputStream);
 		}
 		#endregion
 

@@ -65,9 +65,9 @@ namespace Weltezo.Titan.Controllers
 
                 if (fixtures != null)
                 {
-                    fixtures.FixtureDeleted += new EventHandler<FixtureHandleEventArgs>(fixtures_FixtureDeleted);
+                    fixtures.FixtureDeleted += new EventHandler<FixtureHandlesDeletedEventArgs>(fixtures_FixtureDeleted);
                     fixtures.FixturesPatched += new EventHandler<Handles.EventArgs<AcwClientId>>(fixtures_FixturesPatched);
-                    fixtures.FixtureRepatched += new EventHandler<FixtureHandleEventArgs>(fixtures_FixtureRepatched);
+                    fixtures.FixtureRepatched += new EventHandler<FixtureRepatchedEventArgs>(fixtures_FixtureRepatched);
                     fixtures.FixtureExchanged += new EventHandler<Handles.EventArgs<IEnumerable<int>>>(fixtures_FixtureExchanged);
                 }
             }
@@ -89,17 +89,20 @@ namespace Weltezo.Titan.Controllers
             workQueue.UniqueInvoke(1, new VoidHandler(UpdatePatch));
         }
 
-        private void fixtures_FixtureDeleted(object sender, FixtureHandleEventArgs e)
+        private void fixtures_FixtureDeleted(object sender, FixtureHandlesDeletedEventArgs e)
         {
             // Deletion goes straight to the running visualiser on the caller's thread rather than
             // through the queue and the patch file.
             if (visualiserControl != null && AutoUpdate)
             {
-                visualiserControl.DeleteFixture(e.FixtureHandle.FixtureId);
+                foreach (FixtureHandle handle in e.Handles)
+                {
+                    visualiserControl.DeleteFixture(handle.FixtureId);
+                }
             }
         }
 
-        private void fixtures_FixtureRepatched(object sender, FixtureHandleEventArgs e)
+        private void fixtures_FixtureRepatched(object sender, FixtureRepatchedEventArgs e)
         {
             workQueue.UniqueInvoke(1, new VoidHandler(UpdatePatch));
         }

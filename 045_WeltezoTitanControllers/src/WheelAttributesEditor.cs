@@ -127,7 +127,7 @@ namespace Weltezo.Titan.Controllers
                     // Registers the new attribute in the editor's group/wheel table and under its
                     // AttributeId, replacing any entries already at those keys.
                     Editor.ContextAttributeGroups[thisAttribute.Group][thisAttribute.ControlInfo.ControlInfo.Wheel] = thisAttribute;
-                    Editor.ContextAttributes[thisAttribute.AttributeId] = thisAttribute;
+                    Editor.ContextAttributes[((IAttribute)thisAttribute).AttributeId] = thisAttribute;
 
                     // The wheel holds the newly built instance, not the placeholder that was
                     // passed in.

@@ -29,6 +29,16 @@ namespace Weltezo.Titan.Controllers.Info {
 				return (CueInfo == null) ? null : CueInfo.Cue;
 			} // get
 		}
+
+
+		/// <summary>
+		/// The fader mode of the memory, which is its cue's mode; None while the cue is unknown.
+		/// </summary>
+		public AcwCueMode FaderMode {
+			get {
+				return (Cue == null) ? AcwCueMode.None : Cue.Mode;
+			} // get
+		}
 		#endregion Properties
 	}
 }
