@@ -122,7 +122,7 @@ namespace Weltezo.Titan.Controllers
                     if (fixtInfo.HasPendingDimmer)
                     {
                         // A dimmer uses one channel, so the range is a single address.
-                        var conflictingFixtures = this.TitanFixtures.DmxRangeUsage(address, address);
+                        var conflictingFixtures = this.TitanFixtures.DmxRangeUsage(address, address, false);
 
                         this.ProcessAddressRangeInUse(token, address, conflictingFixtures);
 
@@ -170,7 +170,7 @@ namespace Weltezo.Titan.Controllers
                 // The target fixture must itself be a dimmer model for the channel to be appended.
                 if (AcwFixtureModelInformation.IsDimmerFixture(fixtureModel.Manufacturer, fixtureModel.Model))
                 {
-                    var conflictingFixtures = this.TitanFixtures.DmxRangeUsage(address, address);
+                    var conflictingFixtures = this.TitanFixtures.DmxRangeUsage(address, address, false);
 
                     this.ProcessAddressRangeInUse(token, address, conflictingFixtures);
 
@@ -519,7 +519,7 @@ namespace Weltezo.Titan.Controllers
                     var lastAddress = new DmxAssignment(address.Universe, address.Address + (activeFixture.DmxChannelCount - 1));
                     // An address clash does not fail the patch. The fixture is parked, the clash
                     // is logged as information, and ConflictingAddress is set in the status.
-                    if (this.TitanFixtures.DmxRangeUsage(address, lastAddress).Count > 0)
+                    if (this.TitanFixtures.DmxRangeUsage(address, lastAddress, false).Count > 0)
                     {
                         ExceptionManager.LogException(new ObvolinException(string.Format("Parked active fixture '{0} {1}' ({2}) to avoid address conflict on address {3}",
                             activeFixture.Manufacturer, activeFixture.Name, activeFixture.Legend, address.ToString())), System.Diagnostics.TraceEventType.Information);

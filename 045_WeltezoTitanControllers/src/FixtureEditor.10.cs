@@ -128,7 +128,7 @@ namespace Weltezo.Titan.Controllers
         public override void Reset()
         {
             // After a reset, Intensity is the selected bank and no further attributes are flagged.
-            SelectAttributeBank(AttributeBankNames.Intensity);
+            SelectAttributeBank(AttributeBankNames.Intensity, null, false);
             this.RefreshProperties();
             this.MoreAttributesExist = false;
 

@@ -189,6 +189,32 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
+        /// <summary>
+        /// Maps a destination function from several source functions: the given one and the linked
+        /// ones (source control to function). Existing mappings from the source function are broken
+        /// in the same edit batch.
+        /// </summary>
+        public void SetMultiSourceFunctionMapped(int sourceControlId, int sourceFuncId, int destControlId, int destFuncId, Dictionary<int, int> linkedSources, int bestMatchControl)
+        {
+            List<AcwUserMappingBase> edits = new List<AcwUserMappingBase>();
+            BreakExistingFunctionMappings(sourceControlId, sourceFuncId, edits);
+            edits.Add(new AcwUserMappingMultiSourceFunctionEdit(AcwUserMappingEditType.FunctionMakeMultiSource, sourceControlId, destControlId, sourceFuncId, destFuncId, linkedSources));
+            Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Add Function Mapping"),
+                Exchange.NameInformation, edits, false);
+        }
+
+        public void SetFunctionUnmapped(int srcControl, int destControl, int srcFunction, int destFunction)
+        {
+            Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Break Function Mapping"), Exchange.NameInformation,
+                new List<AcwUserMappingBase>() { new AcwUserMappingFunctionEdit(AcwUserMappingEditType.FunctionBreak, srcControl, destControl, srcFunction, destFunction) }, false);
+        }
+
+        public void SetMultiSourceFunctionUnmapped(int srcControl, int destControl, int srcFunction, int destFunction, Dictionary<int, int> linkedFunctions)
+        {
+            Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Break Function Mapping"), Exchange.NameInformation,
+                new List<AcwUserMappingBase>() { new AcwUserMappingMultiSourceFunctionEdit(AcwUserMappingEditType.FunctionBreak, srcControl, destControl, srcFunction, destFunction, linkedFunctions) }, false);
+        }
+
         public void SetControlsUnmapped(IEnumerable<Tuple<int, int>> controls)
         {
             Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Break Control Mapping"), Exchange.NameInformation,

@@ -147,7 +147,7 @@ namespace Weltezo.Titan.Controllers
 				controlHandles.Add(Playbacks.CueController.CueFixtureController.CueControlController.GetHandle(CueFixtureSelection.ContextCue.CueId, selectedControl.FixtureId, selectedControl.ControlId));
 			}
 
-			Playbacks.SetCueControlValue(Session.CreateToken(), controlHandles, functionId);
+			Playbacks.SetCueControlValue(Session.CreateToken(), controlHandles, functionId, null);
 
 			CueFixtureSelection.StartNewSelection = true;
 

@@ -36,7 +36,7 @@ namespace Weltezo.Titan.Controllers
 
         public IEnumerable<PlaybackViewFilterHandle> GetAllFilters()
         {
-            return GetAllHandles(typeof(PlaybackViewFilterHandle)).Cast<PlaybackViewFilterHandle>();
+            return GetAllHandles(typeof(PlaybackViewFilterHandle), true).Cast<PlaybackViewFilterHandle>();
         }
 
         public IEnumerable<PlaybackViewFilterHandle> GetAllFiltersOrdered()

@@ -692,7 +692,7 @@ namespace Weltezo.Titan.Controllers
 				// Selecting the first existing set list updates ContextSetList through the
 				// selection's ContextHandleChanged. A new list is created only when there is none,
 				// since SelectSetList ignores null.
-				SelectSetList(setListInfoController.GetAllHandles(typeof(SetListHandle)).FirstOrDefault());
+				SelectSetList(setListInfoController.GetAllHandles(typeof(SetListHandle), true).FirstOrDefault());
 				if (ContextSetList == null)
 				{
 					NewSetList(string.Empty);
@@ -1535,7 +1535,7 @@ namespace Weltezo.Titan.Controllers
 
 		public IEnumerable<SetListHandle> GetAllSetLists()
 		{
-			return setListInfoController.GetAllHandles(typeof(SetListHandle)).Cast<SetListHandle>();
+			return setListInfoController.GetAllHandles(typeof(SetListHandle), true).Cast<SetListHandle>();
 		}
 
 
@@ -1589,7 +1589,7 @@ namespace Weltezo.Titan.Controllers
 			{
 				if (ActiveSetList == null)
 				{
-					SetListHandle firstHandle = setListInfoController.GetAllHandles(typeof(SetListHandle)).FirstOrDefault() as SetListHandle;
+					SetListHandle firstHandle = setListInfoController.GetAllHandles(typeof(SetListHandle), true).FirstOrDefault() as SetListHandle;
 					if (firstHandle != null)
 					{
 						// Only the first set list in the handle order is used. If it has no
