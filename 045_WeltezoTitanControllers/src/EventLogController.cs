@@ -241,7 +241,7 @@ namespace Weltezo.Titan.Controllers
         {
             // The session's client id is read at connect time, and the same id is used when
             // unregistering.
-            this.EventLogClient = this.Session.GetClient((IEventLog c) => c.RegisterForNotifications(this.Session.ClientId), // Register for notifications
+            this.EventLogClient = this.Session.GetClient<IEventLog, IEventLogNotificationsEvents>((IEventLog c) => c.RegisterForNotifications(this.Session.ClientId), // Register for notifications
                                                            (IEventLog c) => c.UnRegisterForNotifications(this.Session.ClientId)); // Unregister
         }
 

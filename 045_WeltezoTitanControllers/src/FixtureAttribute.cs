@@ -667,7 +667,9 @@ namespace Weltezo.Titan.Controllers
 				bool contextProgLevel;
 				bool abProgLevel;
 				bool blindProgLevel;
-				ProgrammerController.GetInProgrammerFlags(info.Levels, info.Group, false, out contextProgLevel, out abProgLevel, out blindProgLevel);
+				ProgrammerController.GetInProgrammerFlags(info.Levels, info.Group, false, out contextProgLevel, out abProgLevel);
+				// In blind the context programmer is the blind one.
+				blindProgLevel = contextProgLevel && ProgrammerController.BlindActive;
 				this.LevelInContextProgrammer = contextProgLevel;
 				this.LevelInABProgrammer = abProgLevel;
 				this.LevelInBlindProgrammer = blindProgLevel;
