@@ -7,6 +7,17 @@ namespace Weltezo.Menus
     /// </summary>
     public class DistributedProperty<TValue> : MenuProperty<TValue>
     {
+        public DistributedProperty()
+            : this(default(TValue))
+        {
+        }
+
+        /// <summary>
+        /// Turns a value stored by an older version (the value and the version it was stored with)
+        /// into a value of this property's form.
+        /// </summary>
+        public Func<object, Version, object> CoerseOldCallback { get; set; }
+
         /// <summary>
         /// Initializes a instance of <see cref="DistributedProperty&lt;TValue&gt;"/>
         /// </summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Weltezo.Acw.Titan
@@ -19,6 +20,13 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public ActiveFixtureDeviceType DeviceType { get; set; }
+
+        [DataMember]
+        public bool SupportsUserNumbers { get; set; }
+
+        /// <summary>The fixtures the device shares.</summary>
+        [DataMember]
+        public List<ActiveFixtureInformation> Fixtures { get; set; } = new List<ActiveFixtureInformation>();
 
         public ExtensionDataObject ExtensionData { get; set; }
     }

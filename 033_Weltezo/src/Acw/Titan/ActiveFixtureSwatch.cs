@@ -17,6 +17,12 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public byte[] Data { get; set; }
 
+        [DataMember]
+        public int Width { get; set; }
+
+        [DataMember]
+        public int Height { get; set; }
+
         public ExtensionDataObject ExtensionData { get; set; }
     }
 }

@@ -13,5 +13,11 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public int Value { get; set; }
+
+        [DataMember]
+        public int SwatchId { get; set; }
+
+        [DataMember]
+        public AcwSwatchState SwatchState { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Weltezo.Acw.Titan
@@ -16,6 +18,26 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public string Model { get; set; }
+
+        /// <summary>The model's id (the same as Id).</summary>
+        public int ModelId { get => Id; set => Id = value; }
+
+        /// <summary>The model's name (the same as Model).</summary>
+        public string Name { get => Model; set => Model = value; }
+
+        /// <summary>The model's modes, keyed by mode id.</summary>
+        [DataMember]
+        public Dictionary<int, AcwFixtureModelModeInformation> TypeModesInformation { get; set; } = new Dictionary<int, AcwFixtureModelModeInformation>();
+
+        /// <summary>
+        /// True for the plain dimmer personality (maker "Generic", model "Dimmer"), whose channels
+        /// can be patched onto an existing dimmer fixture.
+        /// </summary>
+        public static bool IsDimmerFixture(string manufacturer, string name)
+        {
+            return string.Equals(manufacturer, "Generic", StringComparison.OrdinalIgnoreCase)
+                && string.Equals(name, "Dimmer", StringComparison.OrdinalIgnoreCase);
+        }
 
         public ExtensionDataObject ExtensionData { get; set; }
     }

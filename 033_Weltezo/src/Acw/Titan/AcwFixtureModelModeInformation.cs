@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Weltezo.Acw.Titan
@@ -37,6 +38,23 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public bool HasTilt { get; set; }
+
+        /// <summary>A dimmer channel waits to be patched onto the fixture.</summary>
+        [DataMember]
+        public bool HasPendingDimmer { get; set; }
+
+        /// <summary>The fixture's name in the visualiser's library.</summary>
+        [DataMember]
+        public string VisualiserReference { get; set; }
+
+        [DataMember]
+        public List<MacroInformation> Macros { get; set; }
+
+        /// <summary>"Manufacturer Model Mode", the text a fixture's type is shown by.</summary>
+        public static string GetFixtureModelModeString(AcwFixtureModelModeInformation info)
+        {
+            return string.Format("{0} {1} {2}", info.Manufacturer, info.Model, info.Mode);
+        }
 
         public ExtensionDataObject ExtensionData { get; set; }
     }

@@ -398,6 +398,20 @@ namespace Weltezo.Acw.Titan
 
          throw new InvalidCastException(string.Format("Can't cast {0} to an AcwSpeedSource", master));
       }
+
+      /// <summary>
+      /// Size masters map zero-based to one-based, so SizeMaster index 0 becomes Size1; any other
+      /// master is the playback's own (Local) size.
+      /// </summary>
+      public static explicit operator AcwSizeSource(AcwMaster master)
+      {
+         if(master.Type == AcwMasterType.SizeMaster && master.Index >= 0 && master.Index < 4)
+         {
+            return (AcwSizeSource)(master.Index + 1);
+         }
+
+         return AcwSizeSource.Local;
+      }
    }
 
    public static class AcwMasterExtensions

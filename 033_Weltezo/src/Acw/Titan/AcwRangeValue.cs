@@ -14,6 +14,26 @@ namespace Weltezo.Acw.Titan
             EndValue = 100f;
         }
 
+        /// <summary>
+        /// A display value within startValue to endValue; inverted runs the range from endValue
+        /// down to startValue.
+        /// </summary>
+        public AcwRangeValue(float displayValue, float startValue, float endValue, bool inverted)
+        {
+            StartValue = inverted ? endValue : startValue;
+            EndValue = inverted ? startValue : endValue;
+            ScaledValue = EndValue == StartValue ? 0f : (displayValue - StartValue) / (EndValue - StartValue);
+            HasDisplayValue = true;
+        }
+
+        /// <summary>True when the level was given as a display value within a range.</summary>
+        [DataMember]
+        public bool HasDisplayValue { get; set; }
+
+        /// <summary>True when the level was given as a scaled value (0 to 1).</summary>
+        [DataMember]
+        public bool HasScaledValue { get; set; }
+
         [DataMember]
         public float ScaledValue { get; set; }
 
@@ -35,7 +55,7 @@ namespace Weltezo.Acw.Titan
 
         public static AcwRangeValue FromScaledValue(float scaledValue)
         {
-            return new AcwRangeValue { ScaledValue = scaledValue };
+            return new AcwRangeValue { ScaledValue = scaledValue, HasScaledValue = true };
         }
 
         /// <summary>
@@ -45,6 +65,7 @@ namespace Weltezo.Acw.Titan
         {
             var value = new AcwRangeValue();
             value.ScaledValue = (displayValue - value.StartValue) / (value.EndValue - value.StartValue);
+            value.HasDisplayValue = true;
             return value;
         }
 

@@ -33,6 +33,9 @@ namespace Weltezo.Acw.Titan
             set;
         }
 
+        /// <summary>A shared converter with the default display and aliases.</summary>
+        public static readonly AcwTimeSpanConverter Instance = new AcwTimeSpanConverter();
+
         public AcwTimeSpanConverter()
         {
             this.DisplayMode = DisplayFormat.HoursMinutesSecondsInput;
@@ -253,6 +256,8 @@ namespace Weltezo.Acw.Titan
     /// </summary>
     public class AcwTimeSpanEqualityConverter : MenuPropertyConverter
     {
+        public static readonly AcwTimeSpanEqualityConverter Instance = new AcwTimeSpanEqualityConverter();
+
         public override object Convert(object value, ConvertedActionParameter targetParameter, object parameter)
         {
             if (value == null && parameter == null)

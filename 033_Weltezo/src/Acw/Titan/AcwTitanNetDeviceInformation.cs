@@ -74,6 +74,16 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public List<AcwAdaptorSettings> Adaptors { get; set; }
 
+        [DataMember]
+        public string Notes { get; set; }
+
+        [DataMember]
+        public AcwClientId ClientId { get; set; }
+
+        /// <summary>The id of the device this one is connected to; null when it is not.</summary>
+        [DataMember]
+        public string ConnectedTo { get; set; }
+
         public ExtensionDataObject ExtensionData { get; set; }
     }
 }

@@ -21,6 +21,12 @@ namespace Weltezo.Acw.Titan
         public bool IsMatchingSoftwareVersion { get; set; }
 
         [DataMember]
+        public AcwSecurityMode SecurityMode { get; set; }
+
+        [DataMember]
+        public bool DmxEnabled { get; set; }
+
+        [DataMember]
         public System.Collections.Generic.List<AcwTitanNetDeviceInformation> Clients { get; set; }
     }
 }

@@ -27,6 +27,15 @@ namespace Weltezo.Acw.Titan
             RangeValue = rangeValue;
         }
 
+        /// <summary>
+        /// A level given as a display value within the function's range (minValue to maxValue,
+        /// the other way round when inverted).
+        /// </summary>
+        public ControlValue(int functionId, float displayValue, float minValue, float maxValue, bool inverted)
+            : this(functionId, new AcwRangeValue(displayValue, minValue, maxValue, inverted))
+        {
+        }
+
         [DataMember]
         public int FunctionId { get; set; }
 
@@ -41,5 +50,43 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public int DmxValue { get; set; }
+
+        /// <summary>The id of the programmer the value is in (its playback id).</summary>
+        [DataMember]
+        public int ProgrammerId { get; set; }
+
+        /// <summary>The palette the value refers to, if any.</summary>
+        [DataMember]
+        public AcwPaletteIdPair PaletteIds { get; set; }
+
+        public bool IsInProgrammer()
+        {
+            return (Source & ControlValueSource.Programmer) != 0;
+        }
+
+        public bool IsOff()
+        {
+            return (Source & ControlValueSource.Off) != 0;
+        }
+
+        public bool IsOn()
+        {
+            return (Source & ControlValueSource.On) != 0;
+        }
+
+        public bool IsXFade()
+        {
+            return (Source & ControlValueSource.XFade) != 0;
+        }
+
+        public bool IsEffectBlocked()
+        {
+            return (Source & ControlValueSource.EffectBlocked) != 0;
+        }
+
+        public bool IsEffectUnblocked()
+        {
+            return (Source & ControlValueSource.EffectUnblocked) != 0;
+        }
     }
 }

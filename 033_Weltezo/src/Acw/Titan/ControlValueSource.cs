@@ -1,10 +1,20 @@
+using System;
+
 namespace Weltezo.Acw.Titan
 {
     /// <summary>
-    /// Where a control level comes from; None marks a level slot that holds no value.
+    /// Where a control level comes from and the state it is in; None marks a level slot that holds
+    /// no value.
     /// </summary>
+    [Flags]
     public enum ControlValueSource
     {
-        None
+        None = 0,
+        Programmer = 1,
+        Off = 2,
+        On = 4,
+        XFade = 8,
+        EffectBlocked = 16,
+        EffectUnblocked = 32
     }
 }

@@ -33,6 +33,9 @@ namespace Weltezo.Acw.Titan
 
         private int shapeId = 0;
 
+        [DataMemberAttribute()]
+        public AcwShapeType ShapeType { get; set; }
+
         /// <summary>
         /// Key: ShapeType, Value: List of Control IDs of that Shape Type.
         /// </summary>

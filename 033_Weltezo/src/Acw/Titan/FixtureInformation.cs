@@ -39,6 +39,12 @@ namespace Weltezo.Acw.Titan
 		private bool isInContextProgrammer;
 
 		/// <summary>
+		/// The surface layer the fixture is placed on.
+		/// </summary>
+		[DataMember]
+		public Weltezo.Acw.Ai.SurfaceLayerKey SurfaceLayerKey { get; set; }
+
+		/// <summary>
 		/// Returns the fixtures current intensity.
 		/// </summary>
 		[DataMember]

@@ -26,5 +26,8 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public int FixtureId { get; set; }
+
+        [DataMember]
+        public AcwPlaybackType CueType { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace Weltezo.Acw.Titan
@@ -34,6 +35,106 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public int Curve { get; set; }
+
+        [DataMember]
+        public int PlaybackId { get; set; }
+
+        [DataMember]
+        public AcwPlaybackType CueType { get; set; }
+
+        [DataMember]
+        public int IconId { get; set; }
+
+        [DataMember]
+        public AcwRecordMask AttributeGroups { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<AcwTimeSpan> Delay { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<AcwTimeSpan> Fade { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<AcwTimeSpan> DelayOut { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<AcwTimeSpan> FadeOut { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<float> FixtureOverlap { get; set; }
+
+        [DataMember]
+        public AcwLinkType Link { get; set; }
+
+        [DataMember]
+        public LinkValue LinkOffset { get; set; }
+
+        [DataMember]
+        public AcwMoveInDarkMode MoveInDark { get; set; }
+
+        [DataMember]
+        public float MoveInDarkTrigger { get; set; }
+
+        [DataMember]
+        public bool MoveInDarkInhibit { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<AcwTimeSpan> MoveInDarkDelay { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<AcwTimeSpan> MoveInDarkFade { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<AcwTimeSpan> AutoloadDelay { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<AcwTimeSpan> AutoloadFade { get; set; }
+
+        [DataMember]
+        public AcwSourcedValue<AcwTimeSpan> AutoloadFadeOut { get; set; }
+
+        [DataMember]
+        public double SpeedMultiplier { get; set; }
+
+        [DataMember]
+        public AcwTrackingType Tracking { get; set; }
+
+        [DataMember]
+        public bool Disabled { get; set; }
+
+        /// <summary>Autoloads fired by this cue, keyed by the target playback id.</summary>
+        [DataMember]
+        public Dictionary<int, AutoloadInformation> Autoloads { get; set; } = new Dictionary<int, AutoloadInformation>();
+
+        [DataMember]
+        public List<int> MacroLinks { get; set; } = new List<int>();
+
+        [DataMember]
+        public List<int> CueEffects { get; set; } = new List<int>();
+
+        [DataMember]
+        public List<CueShapeInformation> CueShapes { get; set; } = new List<CueShapeInformation>();
+
+        public string GetDescription()
+        {
+            return Name ?? string.Empty;
+        }
+
+        /// <summary>True when the cue carries a time of its own (a value, not a marker).</summary>
+        public bool HasCueTimes()
+        {
+            return new[] { Delay, Fade, DelayOut, FadeOut }.Any(t => t != null && t.Value.TimeType == AcwTimeUsage.Value);
+        }
+
+        public IEnumerable<int> GetShapeIds(AcwShapeType shapeType)
+        {
+            return CueShapes.Where(s => s.ShapeType == shapeType).Select(s => s.ShapeId);
+        }
+
+        public IEnumerable<int> GetShapeIdsExcept(AcwShapeType shapeType)
+        {
+            return CueShapes.Where(s => s.ShapeType != shapeType).Select(s => s.ShapeId);
+        }
 
         public ExtensionDataObject ExtensionData { get; set; }
     }

@@ -20,6 +20,18 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public float CueNumber { get; set; }
 
+        [DataMember]
+        public string CueName { get; set; }
+
+        [DataMember]
+        public int IconId { get; set; }
+
+        [DataMember]
+        public bool Blind { get; set; }
+
+        [DataMember]
+        public bool ABLoaded { get; set; }
+
         public ExtensionDataObject ExtensionData { get; set; }
     }
 }

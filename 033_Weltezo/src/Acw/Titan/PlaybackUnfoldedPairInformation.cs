@@ -10,5 +10,8 @@ namespace Weltezo.Acw.Titan
     {
         [DataMember]
         public PlaybackUnfoldedInformation Playback { get; set; }
+
+        [DataMember]
+        public PlaybackCueInformation Cue { get; set; }
     }
 }

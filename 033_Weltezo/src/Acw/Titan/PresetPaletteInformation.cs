@@ -12,6 +12,10 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public int PaletteId { get; set; }
 
+        /// <summary>The preset group the palette belongs to.</summary>
+        [DataMember]
+        public string Group { get; set; }
+
         [DataMember]
         public int Page { get; set; }
 

@@ -7,6 +7,8 @@ namespace Weltezo.Acw.Titan
 {
     public class SecondsToAcwTimeSpanConverter : TypeConverter, IMenuPropertyConverter
     {
+        public static readonly SecondsToAcwTimeSpanConverter Instance = new SecondsToAcwTimeSpanConverter();
+
         public string Id
         {
             get { return this.id; }

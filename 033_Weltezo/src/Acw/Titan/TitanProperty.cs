@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Runtime.Serialization;
 
 namespace Weltezo.Acw.Titan
@@ -24,6 +26,16 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public object Value { get; set; }
+
+        /// <summary>The property's name as shown to the user.</summary>
+        [DataMember]
+        public string Name { get; set; }
+
+        /// <summary>The value as a TValue, converted when it was sent as another type.</summary>
+        public TValue ExplicitValue<TValue>()
+        {
+            return Value is TValue value ? value : (TValue)Convert.ChangeType(Value, typeof(TValue), CultureInfo.InvariantCulture);
+        }
 
         public ExtensionDataObject ExtensionData { get; set; }
     }

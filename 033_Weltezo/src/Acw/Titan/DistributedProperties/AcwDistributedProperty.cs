@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using Weltezo.Acw.Graphics;
 
 namespace Weltezo.Acw.Titan.DistributedProperties
 {
@@ -23,5 +24,12 @@ namespace Weltezo.Acw.Titan.DistributedProperties
 
         [DataMember]
         public string PropertyValue { get; set; }
+
+        /// <summary>The name of the property (its Id).</summary>
+        public string PropertyName { get => Id; set => Id = value; }
+
+        /// <summary>The graphic a graphic-valued property refers to.</summary>
+        [DataMember]
+        public AcwGraphicId GraphicReference { get; set; }
     }
 }
