@@ -15,6 +15,7 @@ namespace Weltezo.Acw.Titan
         On = 4,
         XFade = 8,
         EffectBlocked = 16,
-        EffectUnblocked = 32
+        EffectUnblocked = 32,
+        Override = 64
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
     /// <summary>
     /// Raised with only the id of the affected fixture.

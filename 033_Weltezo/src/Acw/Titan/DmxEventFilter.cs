@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 
-using Weltezo.Branolia.Events;
+using Weltezo.Acw.Events;
 
-namespace Weltezo.Branolia.Titan
+namespace Weltezo.Acw.Titan
 {
   [DataContract]
-  public class DmxEventFilter : IBranoliaEventFilter, IExtensibleDataObject
+  public class DmxEventFilter : IAcwEventFilter, IExtensibleDataObject
   {
     public DmxEventFilter()
     {
@@ -40,7 +40,7 @@ namespace Weltezo.Branolia.Titan
     /// Only data whose Key is a subscribed line passes, and with no subscriptions nothing passes. A
     /// Key that is not a boxed int throws InvalidCastException.
     /// </summary>
-    public bool AllowData(BranoliaEventData eventData)
+    public bool AllowData(AcwEventData eventData)
     {
       return SubscribedLines.Contains((int)eventData.Key);
     }
