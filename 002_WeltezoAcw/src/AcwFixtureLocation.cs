@@ -112,6 +112,19 @@ namespace Weltezo.Acw
 		}
 
 		/// <summary>
+		/// The cells the fixture covers: its own one-unit cell and those of its sub locations.
+		/// </summary>
+		public System.Drawing.Rectangle GetBounds()
+		{
+			var bounds = new System.Drawing.Rectangle((int)XPosition, (int)YPosition, 1, 1);
+			foreach (AcwFixtureLocation location in GetAbsoluteSubLocations())
+			{
+				bounds = System.Drawing.Rectangle.Union(bounds, new System.Drawing.Rectangle((int)location.XPosition, (int)location.YPosition, 1, 1));
+			}
+			return bounds;
+		}
+
+		/// <summary>
 		/// Get linear sublocations
 		/// All sublocations sorted based on x,y positions and laid out on a straight line
 		/// </summary>

@@ -68,6 +68,7 @@ namespace Weltezo.Acw.Titan
         public static readonly AcwBeatCount Keyframes = new AcwBeatCount(AcwBeatCountSource.Keyframes);
         public static readonly AcwBeatCount ShapeSpread = new AcwBeatCount(AcwBeatCountSource.ShapeSpread);
         public static readonly AcwBeatCount OneToOne = new AcwBeatCount(1);
+        public static readonly AcwBeatCount Beat16 = new AcwBeatCount(16);
 
         [DataMember]
         readonly double count;

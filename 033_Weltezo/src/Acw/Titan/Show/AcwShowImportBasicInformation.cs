@@ -17,11 +17,20 @@ namespace Weltezo.Acw.Titan.Show
         public AcwShowImportBasicInformation(AcwShowImportBasicInformation source)
         {
             ShowId = source.ShowId;
+            ShowName = source.ShowName;
+            ShowPath = source.ShowPath;
             if (source.FixtureMappings != null) { FixtureMappings = new Dictionary<int, List<int>>(source.FixtureMappings); }
         }
 
         [DataMember]
         public AcwShowId ShowId { get; set; }
+
+        [DataMember]
+        public string ShowName { get; set; }
+
+        /// <summary>The path of the show file the information was read from.</summary>
+        [DataMember]
+        public string ShowPath { get; set; }
 
         [DataMember]
         public Dictionary<int, List<int>> FixtureMappings { get; set; }
