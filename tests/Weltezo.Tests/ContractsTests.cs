@@ -10,10 +10,12 @@ using Weltezo.Acw;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Handles;
+using Weltezo.Acw.Titan.Show;
 using Weltezo.Acw.Titan.IntensityMasters.Events;
 using Weltezo.Acw.Titan.Timeline;
 using Weltezo.Menus.Language;
 using Weltezo.Titan.PixelMapper.Info;
+using Weltezo.Titan.PixelMapper.Info.Direction;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
 using Xunit;
 
@@ -221,6 +223,46 @@ namespace Weltezo.Tests
             loaded.TaggedProperties = AcwShapeTaggedProperty.Size;
             loaded.TaggedProperties = AcwShapeTaggedProperty.Phase;
             Assert.Equal(1, changes);
+        }
+        [Fact]
+        public void ShowFilesAreFoundByNameWithTheirTagsAndTheNextQuickSaveNumber()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(dir, "Gala"));
+            try
+            {
+                foreach (var name in new[] { "Gala.shw", "Gala [QuickSave] [4].d4z", "Gala [Rehearsal].d4b", "notes.txt" })
+                    File.WriteAllText(Path.Combine(dir, "Gala", name), "");
+                File.SetLastWriteTime(Path.Combine(dir, "Gala", "Gala [Rehearsal].d4b"), DateTime.Now.AddDays(1));
+
+                var shows = new Dictionary<string, AcwShowInformation>();
+                AcwShowInformation.DiscoverShows(dir, SearchOption.AllDirectories, "LocalDevice", shows);
+
+                var gala = Assert.Single(shows.Values);
+                Assert.Equal(3, gala.Versions.Count);
+                Assert.Equal(new AcwPathDeviceKey(Path.Combine(dir, "Gala"), "LocalDevice"), gala.ShowDirectory);
+                Assert.Equal("Rehearsal", gala.LatestVersion.Tag);
+                Assert.Equal(AcwTitanShowFileType.Binary, gala.LatestVersion.FileType);
+                Assert.Equal(5, AcwShowInformation.FindNextFreeId(gala.ShowDirectory));
+                Assert.False(AcwShowVersionInformation.TryParse(new AcwPathDeviceKey(Path.Combine(dir, "Gala", "notes.txt"), "LocalDevice"), out _));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void DirectionsOrderFixturesAwayFromTheirLineOrCentre()
+        {
+            var up = new LinearDirectionInfo { Angle = 90, X = 0.5f, Y = 1 };
+            var right = new LinearDirectionInfo { Angle = 0 };
+            var circle = new RadialDirectionInfo();
+            var fixture = new AcwFixtureLocation(1, 3, 1);
+
+            Assert.Equal(3f, up.GetConvertedFixtureLocation(fixture, 4, 4));
+            Assert.Equal(3f, right.GetConvertedFixtureLocation(fixture, 4, 4));
+            Assert.Equal((float)Math.Round(Math.Sqrt(2), 4), circle.GetConvertedFixtureLocation(fixture, 4, 4));
         }
     }
 }

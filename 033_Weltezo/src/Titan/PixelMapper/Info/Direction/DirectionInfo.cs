@@ -1,4 +1,5 @@
 using System.IO;
+using Weltezo.Acw;
 
 namespace Weltezo.Titan.PixelMapper.Info.Direction
 {
@@ -12,6 +13,12 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
         /// The name of the direction as shown to the user.
         /// </summary>
         public abstract string DisplayName { get; }
+
+        /// <summary>
+        /// The place of a fixture along the direction, in the units of the fixture grid, for a
+        /// grid whose largest positions are maxX and maxY; fixtures are ordered by it.
+        /// </summary>
+        public abstract float GetConvertedFixtureLocation(AcwFixtureLocation location, float maxX, float maxY);
 
         public void Write(BinaryWriter writer)
         {

@@ -1,0 +1,50 @@
+using System;
+using Weltezo.Acw;
+using Weltezo.Menus;
+
+namespace Weltezo.Titan.PixelMapper.Info.Direction
+{
+    /// <summary>
+    /// A direction out from a point: a shape runs away from the centre (X, Y, as fractions of the
+    /// grid) in every direction.
+    /// </summary>
+    public class RadialDirectionInfo : DirectionInfo
+    {
+        public const string ItemTypeId = "RadialDirection";
+
+        [MenuProperty("X")]
+        protected readonly MenuProperty<float> x = new MenuProperty<float>(0.5f) { Persist = true };
+
+        [MenuProperty("Y")]
+        protected readonly MenuProperty<float> y = new MenuProperty<float>(0.5f) { Persist = true };
+
+        public override string TypeId
+        {
+            get { return ItemTypeId; }
+        }
+
+        public override string DisplayName
+        {
+            get { return "Radial"; }
+        }
+
+        public float X
+        {
+            get => x.Value;
+            set => x.Value = value;
+        }
+
+        public float Y
+        {
+            get => y.Value;
+            set => y.Value = value;
+        }
+
+        public override float GetConvertedFixtureLocation(AcwFixtureLocation location, float maxX, float maxY)
+        {
+            double dx = location.XPosition - X * maxX;
+            double dy = location.YPosition - Y * maxY;
+            return (float)Math.Round(Math.Sqrt(dx * dx + dy * dy), 4);
+        }
+    }
+}
