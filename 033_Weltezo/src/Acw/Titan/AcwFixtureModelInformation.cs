@@ -29,6 +29,20 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public Dictionary<int, AcwFixtureModelModeInformation> TypeModesInformation { get; set; } = new Dictionary<int, AcwFixtureModelModeInformation>();
 
+        /// <summary>The channel count of each of the model's modes, by mode name.</summary>
+        public Dictionary<string, int> FixtureModesToChannelCount
+        {
+            get
+            {
+                var counts = new Dictionary<string, int>();
+                foreach (var mode in TypeModesInformation.Values)
+                {
+                    counts[mode.Mode] = mode.ChannelCount;
+                }
+                return counts;
+            }
+        }
+
         /// <summary>
         /// True for the plain dimmer personality (maker "Generic", model "Dimmer"), whose channels
         /// can be patched onto an existing dimmer fixture.

@@ -46,6 +46,7 @@ namespace Weltezo.Acw.Titan
         public float DisplayValue
         {
             get { return StartValue + ScaledValue * (EndValue - StartValue); }
+            set { ScaledValue = EndValue == StartValue ? 0f : (value - StartValue) / (EndValue - StartValue); }
         }
 
         public static AcwRangeValue Zero

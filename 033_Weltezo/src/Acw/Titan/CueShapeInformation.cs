@@ -36,6 +36,9 @@ namespace Weltezo.Acw.Titan
         [DataMemberAttribute()]
         public AcwShapeType ShapeType { get; set; }
 
+        [DataMemberAttribute()]
+        public AcwCueShapeTracking TrackingType { get; set; }
+
         /// <summary>
         /// Key: ShapeType, Value: List of Control IDs of that Shape Type.
         /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using Weltezo.Acw.Titan.Entities;
 
 namespace Weltezo.Acw.Titan
 {
@@ -10,11 +11,8 @@ namespace Weltezo.Acw.Titan
     /// curve.
     /// </summary>
     [DataContract]
-    public class PlaybackCueInformation : IExtensibleDataObject
+    public class PlaybackCueInformation : AcwTitanEntityInformation
     {
-        [DataMember]
-        public int Id { get; set; }
-
         [DataMember]
         public float CueNumber { get; set; }
 
@@ -41,9 +39,6 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public AcwPlaybackType CueType { get; set; }
-
-        [DataMember]
-        public int IconId { get; set; }
 
         [DataMember]
         public AcwRecordMask AttributeGroups { get; set; }
@@ -135,7 +130,5 @@ namespace Weltezo.Acw.Titan
         {
             return CueShapes.Where(s => s.ShapeType != shapeType).Select(s => s.ShapeId);
         }
-
-        public ExtensionDataObject ExtensionData { get; set; }
     }
 }
