@@ -38,11 +38,6 @@ namespace Weltezo.Acw.Titan
         public const string Icon = "IconId";
 
         /// <summary>
-        /// The same key under its own name.
-        /// </summary>
-        public const string IconId = Icon;
-
-        /// <summary>
         /// Reference to the Icon path.
         /// </summary>
         static PlaybackGroupProperties icon = new PlaybackGroupProperties(Icon);

@@ -71,14 +71,6 @@ namespace Weltezo.Acw.Titan
         private static ShapeProperties off = new ShapeProperties( Off );
         public const string Speed = "MasterSpeed";
         private static ShapeProperties speed = new ShapeProperties( Speed );
-        /// <summary>
-        /// The keys under their own names, as the controllers write them.
-        /// </summary>
-        public const string IsReversed = Reversed;
-        public const string IsAbsolute = Absolute;
-        public const string BeatsPerCycle = BeatCount;
-        public const string IsOff = Off;
-        public const string MasterSpeed = Speed;
         public const string Size = "Size";
         private static ShapeProperties size = new ShapeProperties( Size );
         public const string PhaseOffset = "PhaseOffset";
