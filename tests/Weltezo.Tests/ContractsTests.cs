@@ -255,14 +255,15 @@ namespace Weltezo.Tests
         [Fact]
         public void DirectionsOrderFixturesAwayFromTheirLineOrCentre()
         {
-            var up = new LinearDirectionInfo { Angle = 90, X = 0.5f, Y = 1 };
-            var right = new LinearDirectionInfo { Angle = 0 };
-            var circle = new RadialDirectionInfo();
+            var up = DirectionMaskFactory.Create(Direction.BottomUp);
+            var right = DirectionMaskFactory.Create(Direction.LeftToRight);
+            var circle = DirectionMaskFactory.Create(Direction.RadialMiddle);
             var fixture = new AcwFixtureLocation(1, 3, 1);
 
             Assert.Equal(3f, up.GetConvertedFixtureLocation(fixture, 4, 4));
             Assert.Equal(3f, right.GetConvertedFixtureLocation(fixture, 4, 4));
             Assert.Equal((float)Math.Round(Math.Sqrt(2), 4), circle.GetConvertedFixtureLocation(fixture, 4, 4));
+            Assert.Null(DirectionMaskFactory.Create(Direction.Random));
         }
     }
 }
