@@ -35,6 +35,7 @@ namespace Weltezo.Titan.Controllers
         FX = 11,
         Orientation = 12,
         Rotate = 13,
+        Unclassified = 14,
     }
 
     public enum AttributeElement
@@ -274,6 +275,7 @@ namespace Weltezo.Titan.Controllers
         PlayFromCursor = 46,
         [Description("Reset")]
         Discard = 47,
+        DBO = 48,
     }
 
     public enum KeyType
