@@ -57,7 +57,7 @@ namespace Weltezo.Acw.Titan
         /// Caller aliases are added on top of the defaults and replace any default for the same
         /// state. No default can be removed.
         /// </summary>
-        public AcwTimeSpanConverter(KeyValuePair<AcwTimeUsage, string>[] aliases)
+        public AcwTimeSpanConverter(params KeyValuePair<AcwTimeUsage, string>[] aliases)
             : this()
         {
             if (aliases != null)
