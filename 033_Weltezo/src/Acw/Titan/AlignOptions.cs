@@ -23,6 +23,6 @@ namespace Weltezo.Acw.Titan
         public bool CopyPaletteReferences { get; set; }
 
         [DataMember]
-        public List<int> ControlIds { get; set; }
+        public IEnumerable<int> ControlIds { get; set; }
     }
 }
