@@ -30,6 +30,18 @@ namespace Weltezo.Acw.Titan.Timeline.Events
         PropertyChanged,
 
         [EnumMember]
-        Deleted
+        Deleted,
+        [EnumMember]
+        kAcwTimelineChange_Activate,
+        [EnumMember]
+        kAcwTimelineChange_Deactivate,
+        [EnumMember]
+        kAcwTimelineChange_MetaData,
+        [EnumMember]
+        kAcwTimelineChange_NewBranchList,
+        [EnumMember]
+        kAcwTimelineChange_NewBranchSelection,
+        kAcwTimelineChange_Add = Created,
+        kAcwTimelineChange_Delete = Deleted
     }
 }
