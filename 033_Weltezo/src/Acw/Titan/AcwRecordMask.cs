@@ -76,13 +76,23 @@ namespace Weltezo.Acw.Titan
         /// </summary>
         public static string ToString(AcwRecordMask mask)
         {
-            var letters = new Dictionary<AcwRecordMask, string>
-            {
-                { AcwRecordMask.Intensity, "I" }, { AcwRecordMask.Position, "P" }, { AcwRecordMask.Colour, "C" },
-                { AcwRecordMask.Gobo, "G" }, { AcwRecordMask.Beam, "B" }, { AcwRecordMask.Effect, "E" },
-                { AcwRecordMask.Special, "S" }, { AcwRecordMask.FX, "F" }, { AcwRecordMask.Time, "T" }
-            };
-            return string.Concat(AllMaskEntries.Where(m => (mask & m) == m).Select(m => letters[m]));
+            return string.Concat(AllMaskEntries.Where(m => (mask & m) == m).Select(m => Letters[m]));
         }
+
+        /// <summary>
+        /// One place per group in bank order: the initial where the group is set, the blank where
+        /// it is not. Intensity|Colour with "-" gives "I-C------".
+        /// </summary>
+        public static string ToStringWithBlanks(this AcwRecordMask mask, string blank)
+        {
+            return string.Concat(AllMaskEntries.Select(m => (mask & m) == m ? Letters[m] : blank));
+        }
+
+        static readonly Dictionary<AcwRecordMask, string> Letters = new Dictionary<AcwRecordMask, string>
+        {
+            { AcwRecordMask.Intensity, "I" }, { AcwRecordMask.Position, "P" }, { AcwRecordMask.Colour, "C" },
+            { AcwRecordMask.Gobo, "G" }, { AcwRecordMask.Beam, "B" }, { AcwRecordMask.Effect, "E" },
+            { AcwRecordMask.Special, "S" }, { AcwRecordMask.FX, "F" }, { AcwRecordMask.Time, "T" }
+        };
     }
 }
