@@ -16,7 +16,7 @@ namespace Weltezo.Acw.Titan
         public string DefaultShowDirectory { get; set; }
 
         [DataMember]
-        public string BackupTarget { get; set; }
+        public AcwTitanNetDeviceInformation BackupTarget { get; set; }
 
         public bool IsMatchingSoftwareVersion { get; set; }
 

@@ -12,7 +12,7 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         [DataMember()]
         public ABMasterChange ChangeType { get; set; }
 
-        public ABMasterChangedData(int id, ABMasterChange changeType, float level, string legend, AcwClientId clientId) : base(id, level, legend, clientId.ToString())
+        public ABMasterChangedData(int id, ABMasterChange changeType, float level, string legend, AcwClientId clientId) : base(id, level, legend, clientId)
         {
             this.ChangeType = changeType;
         }

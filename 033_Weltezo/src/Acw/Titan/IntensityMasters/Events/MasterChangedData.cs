@@ -15,7 +15,7 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
 		/// <summary>
 		/// The base constructor stores id as Key and level as Value; Level reads Value back.
 		/// </summary>
-		public MasterChangedData(int id, float level, string legend, string clientId)
+		public MasterChangedData(int id, float level, string legend, AcwClientId clientId)
 			: base(id, level)
 		{
             Id = id;
@@ -36,7 +36,7 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         public String Legend { get; set; }
 
         [DataMember]
-        public String ClientId { get; set; }
+        public AcwClientId ClientId { get; set; }
 
         /// <summary>
         /// EnterABMode and ABCommitted describe A/B preview mode and default to false.
