@@ -35,6 +35,9 @@ namespace Weltezo.Acw.Titan
             set;
         }
 
+        /// <summary>A shared converter with the default display and aliases.</summary>
+        public static readonly AcwTimeSpanConverter Instance = new AcwTimeSpanConverter();
+
         public AcwTimeSpanConverter()
         {
             this.DisplayMode = DisplayFormat.HoursMinutesSecondsInput;
@@ -56,7 +59,7 @@ namespace Weltezo.Acw.Titan
         /// Caller aliases are added on top of the defaults and replace any default for the same
         /// state. No default can be removed.
         /// </summary>
-        public AcwTimeSpanConverter(KeyValuePair<AcwTimeUsage, string>[] aliases)
+        public AcwTimeSpanConverter(params KeyValuePair<AcwTimeUsage, string>[] aliases)
             : this()
         {
             if (aliases != null)
@@ -255,6 +258,8 @@ namespace Weltezo.Acw.Titan
     /// </summary>
     public class AcwTimeSpanEqualityConverter : MenuPropertyConverter
     {
+        public static readonly AcwTimeSpanEqualityConverter Instance = new AcwTimeSpanEqualityConverter();
+
         public override object Convert(object value, ConvertedActionParameter targetParameter, object parameter)
         {
             if (value == null && parameter == null)

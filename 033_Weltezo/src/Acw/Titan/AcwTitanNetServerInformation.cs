@@ -16,9 +16,15 @@ namespace Weltezo.Acw.Titan
         public string DefaultShowDirectory { get; set; }
 
         [DataMember]
-        public string BackupTarget { get; set; }
+        public AcwTitanNetDeviceInformation BackupTarget { get; set; }
 
         public bool IsMatchingSoftwareVersion { get; set; }
+
+        [DataMember]
+        public AcwSecurityMode SecurityMode { get; set; }
+
+        [DataMember]
+        public bool DmxEnabled { get; set; }
 
         [DataMember]
         public System.Collections.Generic.List<AcwTitanNetDeviceInformation> Clients { get; set; }
