@@ -4,6 +4,7 @@ using Weltezo.Menus;
 using Weltezo.Menus.TextInput;
 using Weltezo.Titan.Controllers.TextInput;
 using System.Xml.Schema;
+using Language = Weltezo.Menus.Language;
 
 namespace Weltezo.Remote
 {
@@ -71,6 +72,11 @@ namespace Weltezo.Remote
         }
 
         public IMenuExtension LoadMenuXml(Menu menu, XmlNode node, Language.MenuLanguage language)
+        {
+            return null;
+        }
+
+        public IMenuExtension LoadActionXml(ActionEventsBase action, XmlNode node, Language.MenuLanguage language)
         {
             return null;
         }

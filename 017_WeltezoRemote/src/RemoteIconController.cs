@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Weltezo.Acw;
+using Weltezo.Acw.Graphics;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
 using Weltezo.General.ExceptionHandling;
@@ -39,7 +41,7 @@ namespace Weltezo.Remote
 
         public override int StoreColourIcon(List<System.Drawing.Color> colourList)
         {
-            int iconId = TitanIcons.GenerateColourIcon(this.Session.CreateToken(null), colourList);
+            int iconId = TitanIcons.GenerateColourIcon(this.Session.CreateToken(null), colourList.Select(c => new AcwColour(c.ToArgb())));
             return iconId;
         }
 
@@ -68,7 +70,7 @@ namespace Weltezo.Remote
                     // TitanId is set before rendering, so IconId reflects the new id even if
                     // rendering then fails.
                     remoteInfo.TitanId = id;
-                    AcwGraphic gd = TitanIcons.GetRenderedIcon(id, DeviceRenderWidth, DeviceRenderHeight, AcwGraphicStretchMode.KeepAspectRatio);
+                    AcwGraphic gd = TitanIcons.GetRenderedIcon(id, DeviceRenderWidth, DeviceRenderHeight, AcwGraphicStretchMode.Uniform);
                     remoteInfo.GraphicData = gd;
                     GenerateDrawable(remoteInfo);
 

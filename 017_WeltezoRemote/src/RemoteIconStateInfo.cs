@@ -1,4 +1,5 @@
 using Weltezo.Acw;
+using Weltezo.Acw.Graphics;
 using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Info;
 

@@ -16,7 +16,7 @@ using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Session;
 using Net = System.Net;
-using Weltezo.TitanEmulatorCommon;
+using StringHandler = Weltezo.Menus.StringHandler;
 
 namespace Weltezo.Remote
 {
@@ -26,6 +26,7 @@ namespace Weltezo.Remote
 
         private TitanEmulatorSession emulatorSession;
         private List<HandleGroupDescription> handleGroups;
+        private ProfileController remoteProfiles;
 
         public RemotePanelManager()
             : base()
@@ -39,7 +40,8 @@ namespace Weltezo.Remote
 
         protected override void CreateProfileController()
         {
-            this.Profiles = new ProfileController();
+            // The remote's own key-action profiles; the console's Profiles stay null here.
+            this.remoteProfiles = new ProfileController();
         }
 
         protected abstract void StartScreenManager();
@@ -160,7 +162,7 @@ namespace Weltezo.Remote
 
             Editor = new EditorController(Fixtures, Groups, Handles, Settings, Masks, Selection, History, Playbacks.Programmers, PixelMapper, Shapes, Playbacks, KeyFrameShapes,
                 new[] { typeof(FixtureEditor) },
-                DistributedProperties);
+                DistributedProperties, Fixtures.Patch, PhysicalInformation, Timelines, Timecode, TitanSurfaces);
 
             Playbacks.Start(Editor, PixelMapper);
             // Playbacks.Start must run before its palettes are configured.
@@ -173,9 +175,9 @@ namespace Weltezo.Remote
             Editor.SelectionManager.ContextProgrammerSelection.PatternFilteredSelection.History = null;
 
             // Start wheel wind controller
-            WheelController = new WheelController(Playbacks.ConnectedPlaybackController, DistributedProperties);
+            WheelController = new WheelController(Playbacks.ConnectedPlaybackController, ConnectedHandleController, DistributedProperties);
 
-            Commands = new CommandController(Fixtures, Editor, Groups, Handles, Playbacks);
+            Commands = new CommandController(Fixtures, Editor, Groups, Handles, Playbacks, ConnectedHandleController);
 
             Handles.Initialise(handleGroups);
         }
@@ -189,7 +191,7 @@ namespace Weltezo.Remote
         {
             // Programmers exist only once Playbacks is built, so they are handed to Fixtures,
             // History and Handles here rather than earlier.
-            Playbacks = new PlaybackController(Handles, Fixtures, Groups, UserMacros, Settings, History, Icons, Profiles, DistributedProperties);
+            Playbacks = new PlaybackController(Handles, Fixtures, Groups, UserMacros, Settings, History, Icons, Profiles, DistributedProperties, Show, ConnectedHandleController);
             Fixtures.Playbacks = Playbacks;
             Fixtures.Programmers = Playbacks.Programmers;
             History.Programmers = Playbacks.Programmers;
@@ -218,7 +220,7 @@ namespace Weltezo.Remote
                 Legend = this.GetDeviceLegend(),
                 ComputerName = this.GetDeviceLegend(),
                 HardwareIdentifier = this.GetHardwareDescription(),
-                SoftwareVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version,
+                SoftwareVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(),
                 EndPointAddress = string.Empty,
                 ServerMode = AcwDeviceMode.PanelOnly
             };

@@ -155,14 +155,14 @@ namespace Weltezo.Remote
             get
             {
                 // This follows IsHubConnected, not IsConnected. So TestConnection alone already
-                // reports ShowLoaded, even before FullConnect has loaded the show.
+                // reports the running (offline) engine, even before FullConnect has loaded the show.
                 if (IsHubConnected)
                 {
-                    return TitanEngineController.StartupStates.ShowLoaded;
+                    return TitanEngineController.StartupStates.OfflineMode;
                 }
                 else
                 {
-                    return TitanEngineController.StartupStates.NotInitialized;
+                    return TitanEngineController.StartupStates.Waiting;
                 }
             }
         }
@@ -298,15 +298,21 @@ namespace Weltezo.Remote
         /// <summary>
         /// Each call gets a new TransactionId, unlike CreateToken.
         /// </summary>
-        public AcwTransactionToken CreateScriptToken(string description = null)
+        public AcwTransactionToken CreateScriptToken(string description = null, bool system = false)
         {
             return new AcwTransactionToken()
             {
                 ClientId = ClientId,
                 UserId = CurrentUserId,
                 Description = description,
-                TransactionId = Guid.NewGuid()
+                TransactionId = Guid.NewGuid(),
+                System = system
             };
+        }
+
+        public AcwTransactionToken CreateProgrammerToken(string description = null)
+        {
+            return AcwTransactionToken.Null;
         }
 
         /// <summary>

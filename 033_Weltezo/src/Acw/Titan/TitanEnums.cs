@@ -418,7 +418,9 @@ namespace Weltezo.Acw.Titan {
         Full = 9,
         MasterBackups = 10,
         Offline = 11,
-        SlaveBackups = SlaveAndBackup
+        SlaveBackups = SlaveAndBackup,
+        // a panel with no engine of its own (a remote's device information)
+        PanelOnly = 12
     }
 
     public enum AcwFixtureOutputRegion {
