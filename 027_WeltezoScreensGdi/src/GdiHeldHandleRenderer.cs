@@ -5,10 +5,7 @@ using System.Drawing;
 using Weltezo.Screens.Framework;
 using System.Windows.Forms;
 using Handle = Weltezo.Titan.Controllers.Handles.Handle;
-using HandleObserver = Weltezo.Titan.Controllers.HandleObserver.HandleObserver;
-using HoldOverHandleObserver = Weltezo.Titan.Controllers.HandleObserver.HeldHandleObserver;
 using IHandleRenderer = Weltezo.Titan.Controllers.HandleObserver.IHandleRenderer;
-using IStateInfoProvider = Weltezo.Titan.Controllers.IStateInfoProvider;
 
 
 namespace Weltezo.Screens.Gdi

@@ -9,7 +9,7 @@ using Weltezo.Menus;
 using Weltezo.Screens.Framework;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Gdi;
-using Weltezo.Menus.CommandItems;
+using MenuItem = Weltezo.Menus.MenuItem;
 using CustomControl.OrientAbleTextControls;
 using System.ComponentModel;
 
@@ -252,7 +252,7 @@ namespace Weltezo.Screens.Gdi
             }
             else
             {
-                prompt.TextAlign = menuPrompt.Caption.TextAlignment;
+                prompt.TextAlign = (ContentAlignment)menuPrompt.Caption.TextAlignment;
             }
 
             bool liveSearchEnabled = ShowMenuSearch && this.MenuStack != null && this.MenuStack.CurrentMenu.LiveSearchEnabled;
@@ -276,7 +276,7 @@ namespace Weltezo.Screens.Gdi
 
             this.prompt.DisplayStyle = menuPrompt.DisplayStyle;  
             this.prompt.Icon = menuPrompt.Caption.Icon.Key;
-            this.prompt.IconAlignment = menuPrompt.Caption.Icon.Alignment;
+            this.prompt.IconAlignment = (HorizontalAlignment)menuPrompt.Caption.Icon.Alignment;
 
         }
         

@@ -11,6 +11,7 @@ using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Gdi;
 using CustomControl.OrientAbleTextControls;
 using MenuItem = Weltezo.Menus.MenuItem;
+using SizeType = System.Windows.Forms.SizeType;
 
 namespace Weltezo.Screens.Gdi
 {
@@ -681,7 +682,7 @@ namespace Weltezo.Screens.Gdi
             label.Text = newItem.ToString();
             this.AddMenuItemRePaintWatcher(boxNumber, newItem, label);
             label.Icon = newItem.Icon.Key;
-            label.IconAlignment = newItem.Icon.Alignment;
+            label.IconAlignment = (HorizontalAlignment)newItem.Icon.Alignment;
             label.Highlight = newItem.Highlight;
             if (newItem.Caption.TextInputEnabled)
             {

@@ -10,8 +10,6 @@ namespace Weltezo.Screens.Gdi.Hud
     using Weltezo.Titan.Controllers.Handles.Custom;
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.HandleObserver;
-    using Weltezo.Titan.Controllers.Geometry;
-    using Weltezo.Titan.Controllers.Geometry.Plotting;
     using System.Drawing;
     using Weltezo.Titan.Controllers.Info;
     using Weltezo.Screens.Layout;

@@ -1,4 +1,3 @@
-using Weltezo.Titan.Controllers.Handles.Empty;
 
 namespace Weltezo.Screens.Gdi.Hud
 {

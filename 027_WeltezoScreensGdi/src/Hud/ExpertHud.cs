@@ -36,12 +36,12 @@ namespace Weltezo.Screens.Gdi.Hud
         Point startLocation;
 
         HandleController handleController;
-        Screen screen;
+        System.Windows.Forms.Screen screen;
 
         public ExpertHud()
         {
             InitializeComponent();
-            this.screen = Screen.FromControl(this);
+            this.screen = System.Windows.Forms.Screen.FromControl(this);
             this.Shown += new EventHandler(ExpertHud_Shown);
         }
 
@@ -54,7 +54,7 @@ namespace Weltezo.Screens.Gdi.Hud
 			InitializeComponent();
             HandleController = controller;
 			Load(node);
-            this.screen = Screen.FromControl(this);
+            this.screen = System.Windows.Forms.Screen.FromControl(this);
             this.Shown += new EventHandler(ExpertHud_Shown);
         }
 
@@ -168,7 +168,7 @@ namespace Weltezo.Screens.Gdi.Hud
             }
              this.ResumeLayout();
             // Recalculate this.screen as the hud can move
-            this.screen = Screen.FromControl(this);
+            this.screen = System.Windows.Forms.Screen.FromControl(this);
         }
 
         /// <summary>
@@ -302,9 +302,9 @@ namespace Weltezo.Screens.Gdi.Hud
             }
 
             // Figure out which monitor this was on last time
-            Screen usePrimary = null;
-            Screen requestScreen = null;
-            foreach (Screen s in Screen.AllScreens)
+            System.Windows.Forms.Screen usePrimary = null;
+            System.Windows.Forms.Screen requestScreen = null;
+            foreach (System.Windows.Forms.Screen s in System.Windows.Forms.Screen.AllScreens)
             {
                 if (s.Primary) usePrimary = s;
                 

@@ -9,7 +9,7 @@ using System.Drawing;
 using Weltezo.Screens.Gdi.Properties;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan;
-using Weltezo.Titan.Controllers.ShapeEditor;
+using static Weltezo.Titan.Controllers.ShapeEditor;
 
 namespace Weltezo.Screens.Gdi.Hud
 {

@@ -1,15 +1,9 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-using Weltezo.Titan.Cues;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Devices;
-using Weltezo.Titan.Palettes;
 using Weltezo.Titan.Groups;
-using Weltezo.Titan.Players;
-using Weltezo.Titan.Effects;
-using Weltezo.Titan.Images;
-using Weltezo.Titan.Chases;
 
 using Weltezo.Titan;
 using Weltezo.Screens.Framework;

@@ -4,11 +4,8 @@ using System.Drawing;
 
 using Weltezo.Titan.Controllers;
 using Weltezo.Menus;
-using Weltezo.Screens.Initialisation;
 using Weltezo.Screens.Framework;
 
-using Weltezo.Titan.Chases.Controls;
-using Weltezo.Titan.Chases;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Gdi;
 

@@ -8,7 +8,7 @@ using Weltezo.Screens.Framework;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Gdi;
 
-using Weltezo.Titan.Controllers.GroupEditor;
+using static Weltezo.Titan.Controllers.GroupEditor;
 
 
 namespace Weltezo.Screens.Gdi.Screen

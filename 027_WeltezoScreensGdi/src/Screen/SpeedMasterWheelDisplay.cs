@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Weltezo.Menus.Keyboard;
 using Weltezo.Menus;
 using Weltezo.Screens.Layout;
-using Weltezo.Screens.Layout.LayoutControlParameters;
 using Weltezo.Screens.Layout.Gdi;
 using Weltezo.Titan.Controllers;
 

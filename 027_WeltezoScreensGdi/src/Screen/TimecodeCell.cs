@@ -53,7 +53,7 @@ namespace Weltezo.Screens.Gdi.Screen
         public override void Add(object increment)
         {
             if (!(increment is TimecodeTime))
-                new System.ArgumentException("The value to increment must be of type TimecodeTime.");
+                throw new System.ArgumentException("The value to increment must be of type TimecodeTime.");
 
             // A Value that is not a TimecodeTime is left unchanged. Otherwise the increment is
             // applied through TimecodeTime.Add.
@@ -66,7 +66,7 @@ namespace Weltezo.Screens.Gdi.Screen
         public override void Subtract(object decrement)
         {
             if (!(decrement is TimecodeTime))
-                new System.ArgumentException("The value to decrement must be of type TimecodeTime.");
+                throw new System.ArgumentException("The value to decrement must be of type TimecodeTime.");
             // A Value that is not a TimecodeTime is left unchanged. Otherwise the decrement is
             // applied through TimecodeTime.Subtract.
             TimecodeTime myValue = Value as TimecodeTime;

@@ -105,6 +105,9 @@ namespace Weltezo.Screens.Gdi.Screen.WingHandleView
    base.DetachHandleEvents(handle);
   }
 
+  // Space between a slot's outline and its text, on each side
+  internal const int textXSpacing = 1;
+
   private WingHandleView control;
 
   private RectangleF clientRectangle;
