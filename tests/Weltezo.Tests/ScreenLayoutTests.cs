@@ -14,6 +14,7 @@ using PanelScreens = Weltezo.Acw.UsbExpert.Screens;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;
+using Weltezo.Screens.Framework;
 using Weltezo.Screens.Layout.Gdi;
 using Weltezo.Screens.Layout.Stack;
 using Xunit;
@@ -152,6 +153,96 @@ namespace Weltezo.Tests
             };
             Assert.Contains("has no id", Assert.ThrowsAny<Exception>(() => parse("<screenLayout><rows/></screenLayout>")).Message);
             Assert.Contains("is table not a row set", Assert.ThrowsAny<Exception>(() => parse("<screenLayout id='L'><table/></screenLayout>")).Message);
+        }
+        static ExtendedDataGridView Grid(params string[] rows)
+        {
+            var grid = new ExtendedDataGridView { Size = new Size(300, 400), AllowUserToAddRows = false };
+            grid.Columns.Add(new HungryTextBoxColumn { Name = "A" });
+            grid.Columns.Add(new HungryTextBoxColumn { Name = "B" });
+            grid.Columns.Add(new HungryTextBoxColumn { Name = "C" });
+            foreach (var row in rows)
+                grid.Rows.Add(row + "a", row + "b", row + "c");
+            new WinForms.Form().Controls.Add(grid);
+            grid.CreateControl();
+            return grid;
+        }
+
+        [Fact]
+        public void GridSelectionMovesOverShownRowsAndColumnsOnly()
+        {
+            var grid = Grid("0", "1", "2", "3");
+            grid.Columns["B"].Visible = false;
+            grid.Rows[1].Visible = false;
+            grid.SelectFirstVisibleCell(grid.Rows[0]);
+            Assert.Equal("0a", grid.SelectedCell().Value);
+            grid.MoveSelectionColumnRight();
+            Assert.Equal("0c", grid.SelectedCell().Value);
+            grid.MoveSelectionRowDown();
+            Assert.Equal("2c", grid.SelectedCell().Value);
+            // past the last column, on to the next row's first shown cell
+            grid.MoveSelectionNext();
+            Assert.Equal("3a", grid.SelectedCell().Value);
+            grid.MoveSelectionRowDown();
+            Assert.Equal("3a", grid.SelectedCell().Value);
+            // a filter hides the selected row: the selection goes to the nearest shown row
+            grid.Rows[3].Visible = false;
+            grid.EnsureSelectionIsVisible();
+            Assert.Equal("2a", grid.SelectedCell().Value);
+        }
+
+        [Fact]
+        public void TextTypedOnTheConsoleIsCommittedToTheEditedCell()
+        {
+            var grid = Grid("0");
+            grid.CurrentCell = grid.Rows[0].Cells[0];
+            var box = new HungryTextBoxEditingControl { EditingControlDataGridView = grid };
+            box.EditingControlFormattedValue = "0a";
+            // the first key replaces the text, as the console's text input does, and dirties the cell
+            box.TextInputInfo.InsertText("Q7");
+            Assert.Equal("Q7", box.Text);
+            Assert.Equal(2, box.SelectionStart);
+            Assert.True(box.EditingControlValueChanged);
+            Assert.Equal("Q7", box.GetEditingControlFormattedValue(WinForms.DataGridViewDataErrorContexts.Commit));
+        }
+
+        [Fact]
+        public void NumericCellStepsItsValueAndEntryLabelSwapsInTheTextBox()
+        {
+            var cell = new NumericCell();
+            cell.Add(2.5);
+            Assert.Equal(2.5m, cell.Value);
+            cell.Subtract("4");
+            Assert.Equal(-1.5m, cell.Value);
+            Assert.Throws<FormatException>(() => cell.Add("x"));
+
+            var label = new EntryLabel { Text = "Record" };
+            Assert.True(label.Label.Visible);
+            Assert.False(label.TextBox.Visible);
+            label.TextBox.TextInputInfo = new Weltezo.Menus.TextInput.BaseTextInputInformation(null, true, false) { Text = "Cue 1" };
+            Assert.False(label.Label.Visible);
+            Assert.Equal("Cue 1", label.TextBox.Text);
+            label.TextBox.TextInputInfo = null;
+            Assert.True(label.Label.Visible);
+        }
+
+        [Fact]
+        public void FastDrawBitmapKeepsThePixelsAtTheSurfaceResolution()
+        {
+            using (var source = new Bitmap(3, 2))
+            using (var surface = new Bitmap(10, 10))
+            {
+                surface.SetResolution(120, 120);
+                source.SetPixel(2, 1, Color.FromArgb(255, 200, 10, 30));
+                using (var g = Graphics.FromImage(surface))
+                {
+                    var fast = (Bitmap)new FastDrawBitmap(source, g).Image;
+                    Assert.Equal(System.Drawing.Imaging.PixelFormat.Format32bppPArgb, fast.PixelFormat);
+                    Assert.Equal(new Size(3, 2), fast.Size);
+                    Assert.Equal(120f, fast.HorizontalResolution);
+                    Assert.Equal(Color.FromArgb(255, 200, 10, 30).ToArgb(), fast.GetPixel(2, 1).ToArgb());
+                    Assert.Equal(0, fast.GetPixel(0, 0).A);
+                }
+            }
         }
     }
 }

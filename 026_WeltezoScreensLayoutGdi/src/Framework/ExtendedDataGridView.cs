@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Weltezo.Screens.Framework
@@ -27,7 +29,7 @@ namespace Weltezo.Screens.Framework
         /// </summary>
         public void SelectFirstVisibleCell(DataGridViewRow row)
         {
-            DataGridViewColumn column = Columns.GetFirstColumn(DataGridViewElementStates.Visible);
+            DataGridViewColumn column = ShownColumns().FirstOrDefault();
             if (row != null && row.Visible && column != null)
             {
                 SelectCell(row.Cells[column.Index]);
@@ -126,6 +128,14 @@ namespace Weltezo.Screens.Framework
             }
         }
 
+        /// <summary>
+        /// The shown columns in the order they are shown
+        /// </summary>
+        private IEnumerable<DataGridViewColumn> ShownColumns()
+        {
+            return Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex);
+        }
+
         private DataGridViewRow FirstVisibleRow()
         {
             int row = Rows.GetFirstRow(DataGridViewElementStates.Visible);
@@ -157,9 +167,10 @@ namespace Weltezo.Screens.Framework
                 SelectFirstVisibleCell(FirstVisibleRow());
                 return false;
             }
+            int displayIndex = Columns[cell.ColumnIndex].DisplayIndex;
             DataGridViewColumn column = right
-                ? Columns.GetNextColumn(Columns[cell.ColumnIndex], DataGridViewElementStates.Visible, DataGridViewElementStates.None)
-                : Columns.GetPreviousColumn(Columns[cell.ColumnIndex], DataGridViewElementStates.Visible, DataGridViewElementStates.None);
+                ? ShownColumns().FirstOrDefault(c => c.DisplayIndex > displayIndex)
+                : ShownColumns().LastOrDefault(c => c.DisplayIndex < displayIndex);
             if (column == null)
             {
                 return false;

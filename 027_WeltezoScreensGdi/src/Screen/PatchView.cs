@@ -135,7 +135,7 @@ namespace Weltezo.Screens.Gdi.Screen
         public void RegisterInterfaces()
         {
             Provider.RegisterActions(this);
-            Provider.RegisterProperties(this);
+            Provider.RegisterProperties(this, null);
         }
 
         protected void RefreshProperties()
@@ -820,7 +820,7 @@ namespace Weltezo.Screens.Gdi.Screen
                     if (Handles.Vacant(newGroup, newPage, newIndex))
                     {
                         if (srcHandle != null)
-                            Handles.Move(token, srcHandle, newGroup, newPage, newIndex);
+                            Handles.Move(token, srcHandle, newGroup, newPage, newIndex, false);
                         else
                             throw new ObvolinExpertPanelException("Error reading src fixture handle");
                         ErrorText = EmptyErrorText;
@@ -1096,7 +1096,7 @@ namespace Weltezo.Screens.Gdi.Screen
 
         private void SetColumnVisibility(string columnNameList)
         {
-            List<string> allNames = ActionParameter.SplitStringList(columnNameList);
+            List<string> allNames = ActionParameter.SplitStringList(columnNameList, true);
             foreach (DataGridViewColumn column in dataGrid.Columns)
             {
                 // Names must match exactly. Columns not listed are hidden.
