@@ -4,8 +4,8 @@ using System.Linq;
 namespace Weltezo.Acw.Titan
 {
     /// <summary>
-    /// Attribute groups to record, clear or time, one bit each (the IPCGBES banks, FX and Time);
-    /// (AcwRecordMask)511 is every group.
+    /// Attribute groups to record, clear or time, one bit each (the IPCGBES banks, FX and Time, then
+    /// channel controls and shapes); All, (AcwRecordMask)511, is every bank with Time.
     /// </summary>
     [System.Flags]
     public enum AcwRecordMask
@@ -31,7 +31,30 @@ namespace Weltezo.Acw.Titan
         /// </summary>
         Simple = AllAttributes,
         Split = Gobo,
-        Rotate = Gobo
+        Rotate = Gobo,
+        ChannelControl = 512,
+        Shape = 1024,
+        Shapes = Shape,
+        ShapeMask = Shape,
+        Level = Intensity,
+        Palette = Position,
+        XYPalette = Position,
+        Focus = Gobo,
+        Media = Gobo,
+        GroupGobo = Gobo,
+        GroupAttributes = Beam,
+        Setup = Special,
+        Custom = FX,
+        Control = AllAttributes,
+        TimeBit = Time,
+        ATTGROUPTIMES = Time,
+        Ipcgbes = Intensity | Position | Colour | Gobo | Beam | Effect | Special,
+        ATTGROUPSALL = All,
+        AllRecordables = All,
+        AllType = All,
+        Full = All,
+        FixtureSettingsAll = All,
+        AllButResultInsertValues = All
     }
 
     /// <summary>
@@ -53,13 +76,23 @@ namespace Weltezo.Acw.Titan
         /// </summary>
         public static string ToString(AcwRecordMask mask)
         {
-            var letters = new Dictionary<AcwRecordMask, string>
-            {
-                { AcwRecordMask.Intensity, "I" }, { AcwRecordMask.Position, "P" }, { AcwRecordMask.Colour, "C" },
-                { AcwRecordMask.Gobo, "G" }, { AcwRecordMask.Beam, "B" }, { AcwRecordMask.Effect, "E" },
-                { AcwRecordMask.Special, "S" }, { AcwRecordMask.FX, "F" }, { AcwRecordMask.Time, "T" }
-            };
-            return string.Concat(AllMaskEntries.Where(m => (mask & m) == m).Select(m => letters[m]));
+            return string.Concat(AllMaskEntries.Where(m => (mask & m) == m).Select(m => Letters[m]));
         }
+
+        /// <summary>
+        /// One place per group in bank order: the initial where the group is set, the blank where
+        /// it is not. Intensity|Colour with "-" gives "I-C------".
+        /// </summary>
+        public static string ToStringWithBlanks(this AcwRecordMask mask, string blank)
+        {
+            return string.Concat(AllMaskEntries.Select(m => (mask & m) == m ? Letters[m] : blank));
+        }
+
+        static readonly Dictionary<AcwRecordMask, string> Letters = new Dictionary<AcwRecordMask, string>
+        {
+            { AcwRecordMask.Intensity, "I" }, { AcwRecordMask.Position, "P" }, { AcwRecordMask.Colour, "C" },
+            { AcwRecordMask.Gobo, "G" }, { AcwRecordMask.Beam, "B" }, { AcwRecordMask.Effect, "E" },
+            { AcwRecordMask.Special, "S" }, { AcwRecordMask.FX, "F" }, { AcwRecordMask.Time, "T" }
+        };
     }
 }

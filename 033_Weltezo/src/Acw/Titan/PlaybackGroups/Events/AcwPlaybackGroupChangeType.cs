@@ -18,6 +18,10 @@ namespace Weltezo.Acw.Titan.PlaybackGroups.Events
         Deleted,
 
         [EnumMember]
-        PropertyChanged
+        PropertyChanged,
+        [EnumMember]
+        ContentChanged,
+        [EnumMember]
+        UserNumberChanged
     }
 }
