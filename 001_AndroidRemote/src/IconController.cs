@@ -9,6 +9,7 @@ namespace AndroidRemote
 	using Weltezo.Menus.Providers;
     using Weltezo.General.ExceptionHandling;
     using Weltezo.Acw.Titan;
+    using Weltezo.Acw.Graphics;
 
 	[MenuProvider("Icons")]
 	public class AndroidIconController : RemoteIconController

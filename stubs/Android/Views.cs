@@ -17,6 +17,23 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags { NoGravity = 0, CenterVertical = 16 }
 
+    public interface IWindowManager : IJavaObject
+    {
+        Display DefaultDisplay { get; }
+    }
+
+    class WindowManager : Java.Lang.Object, IWindowManager
+    {
+        public Display DefaultDisplay { get; } = new Display();
+    }
+
+    /// <summary>The stand-in's screen: a phone's 480 by 800 pixels unless the host sets another size.</summary>
+    public class Display : Java.Lang.Object
+    {
+        public int Width { get; set; } = 480;
+        public int Height { get; set; } = 800;
+    }
+
     public class View : Java.Lang.Object
     {
         public View(Context context) { Context = context; }

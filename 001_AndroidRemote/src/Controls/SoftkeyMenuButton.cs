@@ -9,8 +9,6 @@ using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using AndroidRemote.Adapters.RecordTargets;
-using AndroidRemote.Utility;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;

@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using AndroidRemote.Adapters.RecordTargets;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
@@ -25,7 +24,6 @@ using Weltezo.Titan.Controllers.Utility;
 using Weltezo.Titan.Library;
 using Weltezo.Titan.Library.Base;
 using Weltezo.Titan.Macros;
-using AndroidRemote.Utility;
 using Weltezo.Titan.Model;
 
 namespace AndroidRemote.Controls

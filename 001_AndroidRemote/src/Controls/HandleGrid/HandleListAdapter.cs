@@ -10,14 +10,12 @@ using Android.Widget;
 using Android.Graphics;
 using Android.Util;
 
-using Weltezo.Remote.Screens;
 using Weltezo.Titan.Models.Stores;
 using Weltezo.Titan.Models;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
 
-using AndroidRemote.ListSupport;
 
 namespace AndroidRemote.Controls.HandleGrid
 {

@@ -28,11 +28,8 @@ using Weltezo.Titan.Controllers.State;
 using Weltezo.Titan.Library;
 using Weltezo.Titan.Library.Base;
 using Java.Math;
-using AndroidRemote.Adapters.RecordTargets;
-using AndroidRemote.Adapters.MacroTargets;
 using Weltezo.Titan.Controllers.Utility;
 using Weltezo.Titan.Macros;
-using AndroidRemote.Utility;
 
 namespace AndroidRemote.Controls.ServerBrowser
 {
