@@ -63,6 +63,11 @@ namespace AndroidRemote
             }
         }
 
+        /// <summary>
+        /// The console's default; the tablet has no UPS of its own.
+        /// </summary>
+        public int UpsPowerLossWarningDebouncePeriod { get; set; } = 4000;
+
         void OnConsoleSettingChanged()
         {
         }

@@ -34,6 +34,8 @@ namespace Android.Views
         public int Height { get; set; } = 800;
     }
 
+    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+
     public class View : Java.Lang.Object
     {
         public View(Context context) { Context = context; }
@@ -54,6 +56,25 @@ namespace Android.Views
         public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
         public bool LongClickable { get; set; }
+        public int Id { get; set; } = -1;
+        public ViewStates Visibility { get; set; }
+
+        /// <summary>This view, or the first view under it with the id (depth first); null if none.</summary>
+        public View FindViewById(int id)
+        {
+            if (Id == id)
+                return this;
+            var group = this as ViewGroup;
+            for (int i = 0; group != null && i < group.ChildCount; i++)
+            {
+                var found = group.GetChildAt(i).FindViewById(id);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        public T FindViewById<T>(int id) where T : View { return FindViewById(id) as T; }
 
         /// <summary>Queues the action on the UI thread (the main looper).</summary>
         public bool Post(Action action)

@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Util;
 using Android.Widget;
-using Weltezo.AndroidLib.Controls;
 using Weltezo.Titan.Controllers.Info;
 
 namespace AndroidRemote.Controls.HandleGrid

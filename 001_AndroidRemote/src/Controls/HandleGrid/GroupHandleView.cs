@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
-using Weltezo.AndroidLib.Controls;
 
 namespace AndroidRemote.Controls.HandleGrid
 {		

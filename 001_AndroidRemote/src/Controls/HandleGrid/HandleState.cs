@@ -6,11 +6,9 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-using Weltezo.Titan.Mob.Views;
 using Weltezo.Titan.Controllers;
 using Weltezo.AndroidLib;
 using Weltezo.General.ExceptionHandling;
-using Weltezo.Titan.Controllers.LayoutDefs;
 
 namespace AndroidRemote.Controls.HandleGrid
 {

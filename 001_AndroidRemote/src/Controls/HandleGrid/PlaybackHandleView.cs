@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Util;
 using Android.Widget;
-using Weltezo.AndroidLib.Controls;
 
 namespace AndroidRemote.Controls.HandleGrid
 {

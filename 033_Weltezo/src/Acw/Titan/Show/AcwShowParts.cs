@@ -14,6 +14,10 @@ namespace Weltezo.Acw.Titan.Show
         Playbacks = 1 << 3,
         SharedDfeData = 1 << 4,
         DatabaseOutput = 1 << 5,
+        // the new-show options a remote keeps (001's settings)
+        SmartFixtureHandling = 1 << 6,
+        UserInterface = 1 << 7,
+        Director = 1 << 8,
         All = DmxSettings | UserSettings | Fixtures | Playbacks | SharedDfeData | DatabaseOutput
     }
 }
