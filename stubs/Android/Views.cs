@@ -36,6 +36,9 @@ namespace Android.Views
 
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
+    [Flags]
+    public enum WindowFeatures { None = 0, NoTitle = 1 }
+
     public class View : Java.Lang.Object
     {
         public View(Context context) { Context = context; }
@@ -85,6 +88,7 @@ namespace Android.Views
 
         public void SetBackgroundResource(int id) { Background = Resources.GetDrawable(id); }
         public void SetBackgroundDrawable(Drawable drawable) { Background = drawable; }
+        public void SetBackgroundColor(Color color) { Background = new ColorDrawable(color); }
 
         public void SetPadding(int left, int top, int right, int bottom)
         {
@@ -187,6 +191,48 @@ namespace Android.Widget
     {
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public FrameLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+    }
+
+    public enum LayoutRules { AlignParentBottom, AlignParentRight }
+
+    public class RelativeLayout : ViewGroup
+    {
+        public RelativeLayout(Context context) : base(context) { }
+        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public RelativeLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+
+        public new class LayoutParams : ViewGroup.LayoutParams
+        {
+            readonly List<LayoutRules> rules = new List<LayoutRules>();
+
+            public LayoutParams(int width, int height) : base(width, height) { }
+
+            public int LeftMargin { get; set; }
+            public int TopMargin { get; set; }
+            public int RightMargin { get; set; }
+            public int BottomMargin { get; set; }
+            public IList<LayoutRules> Rules { get { return rules.AsReadOnly(); } }
+
+            public void AddRule(LayoutRules rule)
+            {
+                if (!rules.Contains(rule))
+                    rules.Add(rule);
+            }
+        }
+    }
+
+    public class ImageView : View
+    {
+        public enum ScaleType { FitCenter, FitEnd }
+
+        public ImageView(Context context) : base(context) { }
+
+        public Drawable Drawable { get; private set; }
+        public ScaleType ImageScaleType { get; private set; } = ScaleType.FitCenter;
+
+        public void SetImageResource(int id) { Drawable = Resources.GetDrawable(id); }
+        public void SetImageDrawable(Drawable drawable) { Drawable = drawable; }
+        public void SetScaleType(ScaleType scaleType) { ImageScaleType = scaleType; }
     }
 
     public class LinearLayout : ViewGroup
