@@ -10,12 +10,8 @@ using Android.OS;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 
-using Weltezo.Titan.Controllers.BaseClasses;
 using Weltezo.AndroidLib;
-using Weltezo.Titan.Controllers.Helper;
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.MobileLive;
-using Weltezo.General.Utils;
 using Weltezo.General.ExceptionHandling;
 
 using Java.Lang;

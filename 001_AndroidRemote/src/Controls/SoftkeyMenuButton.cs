@@ -12,28 +12,11 @@ using Android.Widget;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
-using Weltezo.Menus.RecordTargets;
-using Weltezo.Menus.SelectorCompletion;
 using Weltezo.Menus.TextInput;
 using Weltezo.Screens.Droid.Layout;
 using Weltezo.Titan;
-using Weltezo.Titan.Client;
-using Weltezo.Titan.Client.Managers;
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.DataItems.ListCommands;
-using Weltezo.Titan.Controllers.GetCommands.Selectors;
-using Weltezo.Titan.Controllers.Managers;
-using Weltezo.Titan.Controllers.Managers.Commands;
-using Weltezo.Titan.Controllers.Services;
-using Weltezo.Titan.Controllers.State;
 using Weltezo.Titan.Controllers.TextInput;
-using Weltezo.Titan.Controllers.Timing.Cues;
-using Weltezo.Titan.Controllers.Touchscreen.Plugins.TimingPopup.Models;
-using Weltezo.Titan.Controllers.Utility;
-using Weltezo.Titan.Library;
-using Weltezo.Titan.Library.Base;
-using Weltezo.Titan.Macros;
-using Weltezo.Titan.Model;
 using Bitmap = Android.Graphics.Bitmap;
 
 namespace AndroidRemote.Controls

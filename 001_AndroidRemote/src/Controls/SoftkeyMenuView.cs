@@ -12,19 +12,7 @@ using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Droid.Layout;
 using Weltezo.Titan;
-using Weltezo.Titan.Client;
-using Weltezo.Titan.Client.Managers;
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.DataItems.ListCommands;
-using Weltezo.Titan.Controllers.Managers;
-using Weltezo.Titan.Controllers.Managers.Commands;
-using Weltezo.Titan.Controllers.Timing.Cues;
-using Weltezo.Titan.Controllers.Touchscreen.Plugins.TimingPopup.Models;
-using Weltezo.Titan.Controllers.Utility;
-using Weltezo.Titan.Library;
-using Weltezo.Titan.Library.Base;
-using Weltezo.Titan.Macros;
-using Weltezo.Titan.Model;
 
 namespace AndroidRemote.Controls
 {

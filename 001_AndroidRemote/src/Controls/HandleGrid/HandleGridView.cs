@@ -12,7 +12,6 @@ namespace AndroidRemote.Controls.HandleGrid {
 	using Android.Database;
 	using Weltezo.General.ExceptionHandling;
 	using System.Diagnostics;
-	using Weltezo.Screens.Droid.Helpers;
 	using Weltezo.AndroidLib;
 	using Weltezo.Menus.Providers;
 	using Weltezo.Menus;

@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics;
 
-using Weltezo.Titan.Models.Stores;
 
 using Weltezo.Titan.Controllers.Handles;
 

@@ -10,8 +10,6 @@ using Android.Widget;
 using Android.Graphics;
 using Android.Util;
 
-using Weltezo.Titan.Models.Stores;
-using Weltezo.Titan.Models;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;

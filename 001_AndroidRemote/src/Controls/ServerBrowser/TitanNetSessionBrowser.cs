@@ -18,18 +18,9 @@ using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Droid.Layout;
 using Weltezo.Titan;
-using Weltezo.Titan.Client;
-using Weltezo.Titan.Client.Managers;
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.DataItems.ListCommands;
-using Weltezo.Titan.Controllers.Managers;
 using Weltezo.Titan.Controllers.Session;
-using Weltezo.Titan.Controllers.State;
-using Weltezo.Titan.Library;
-using Weltezo.Titan.Library.Base;
 using Java.Math;
-using Weltezo.Titan.Controllers.Utility;
-using Weltezo.Titan.Macros;
 
 namespace AndroidRemote.Controls.ServerBrowser
 {
