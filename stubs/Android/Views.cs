@@ -15,7 +15,7 @@ using Android.Util;
 namespace Android.Views
 {
     [Flags]
-    public enum GravityFlags { NoGravity = 0, CenterVertical = 16 }
+    public enum GravityFlags { NoGravity = 0, CenterHorizontal = 1, CenterVertical = 16, Center = CenterHorizontal | CenterVertical }
 
     public interface IWindowManager : IJavaObject
     {
@@ -59,6 +59,7 @@ namespace Android.Views
         public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
         public bool LongClickable { get; set; }
+        public bool Clickable { get; set; }
         public int Id { get; set; } = -1;
         public ViewStates Visibility { get; set; }
 
@@ -151,6 +152,8 @@ namespace Android.Views
             child.Parent = this;
         }
 
+        public void RemoveViewAt(int index) { RemoveView(GetChildAt(index)); }
+
         public void RemoveView(View child)
         {
             if (children.Remove(child))
@@ -221,6 +224,16 @@ namespace Android.Widget
         }
     }
 
+    public class ProgressBar : View
+    {
+        public ProgressBar(Context context) : base(context) { }
+
+        public bool Indeterminate { get; set; }
+        /// <summary>Held in the bar's range, 0 to 100, as the device does.</summary>
+        public int Progress { get { return progress; } set { progress = Math.Max(0, Math.Min(100, value)); } }
+        int progress;
+    }
+
     public class ImageView : View
     {
         public enum ScaleType { FitCenter, FitEnd }
@@ -240,6 +253,9 @@ namespace Android.Widget
         public LinearLayout(Context context) : base(context) { }
 
         public Orientation Orientation { get; set; }
+        public GravityFlags Gravity { get; private set; }
+
+        public void SetGravity(GravityFlags gravity) { Gravity = gravity; }
 
         public new class LayoutParams : ViewGroup.LayoutParams
         {
