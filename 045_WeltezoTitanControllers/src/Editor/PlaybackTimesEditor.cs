@@ -290,14 +290,14 @@ namespace Weltezo.Titan.Controllers.Editor
             actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, float>(cueFixtureOverlap, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.FixtureOverlap.Value : -3f, -7f));
             // As_PB is the mixed-value marker for link type, so a real As_PB link shared by all
             // selected cues shows the same as a disagreement.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwLinkType>(cueLink, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.Link : AcwLinkType.Off, AcwLinkType.As_PB));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwLinkType>(cueLink, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.Link : AcwLinkType.None, AcwLinkType.As_PB));
             // Each ObservableLinkValue is built new here, so comparing them relies on the type's
             // own equality rather than on reference identity.
             actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, ObservableLinkValue>(cueLinkOffset, Info => ((PlaybackCueHandle)Info).Info != null ? new ObservableLinkValue(((PlaybackCueHandle)Info).Info.Cue.LinkOffset) : new ObservableLinkValue(), new ObservableLinkValue()));
             actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkDelay, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkDelay : AcwTimeSpan.Global, AcwTimeSpan.Unused));
             actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkFade, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkFade : AcwTimeSpan.Global, AcwTimeSpan.Unused));
             // Unknown marks mixed move-in-dark modes; Off is assumed for a handle without Info.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwMoveInDarkMode>(cueMoveInDark, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDark : AcwMoveInDarkMode.Off, AcwMoveInDarkMode.Unknown));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwMoveInDarkMode>(cueMoveInDark, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDark : AcwMoveInDarkMode.Disabled, AcwMoveInDarkMode.Unknown));
             // Same -3 and -7 sentinels as overlap, so the trigger converters must keep treating
             // these values as aliases and not scale them as percentages.
             actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, float>(cueMoveInDarkTrigger, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkTrigger : -3f, -7f));

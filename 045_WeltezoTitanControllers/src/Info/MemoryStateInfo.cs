@@ -29,6 +29,17 @@ namespace Weltezo.Titan.Controllers.Info {
 				return (CueInfo == null) ? null : CueInfo.Cue;
 			} // get
 		}
+
+
+		/// <summary>
+		/// The fader mode of the memory: the mode of its cue in <see cref="Cue"/>.
+		/// </summary>
+		public AcwCueMode FaderMode {
+			get {
+				PlaybackCueInformation cue = Cue;
+				return (cue == null) ? AcwCueMode.None : cue.Mode;
+			} // get
+		}
 		#endregion Properties
 	}
 }
