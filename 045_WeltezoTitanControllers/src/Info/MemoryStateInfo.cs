@@ -32,12 +32,11 @@ namespace Weltezo.Titan.Controllers.Info {
 
 
 		/// <summary>
-		/// The fader mode of the memory: the mode of its cue in <see cref="Cue"/>.
+		/// The fader mode of the memory, which is its cue's mode; None while the cue is unknown.
 		/// </summary>
 		public AcwCueMode FaderMode {
 			get {
-				PlaybackCueInformation cue = Cue;
-				return (cue == null) ? AcwCueMode.None : cue.Mode;
+				return (Cue == null) ? AcwCueMode.None : Cue.Mode;
 			} // get
 		}
 		#endregion Properties
