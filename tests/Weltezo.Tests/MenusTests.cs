@@ -190,5 +190,22 @@ namespace Weltezo.Tests
             test.TestValuesAndSet(new[] { new[] { 2f }, new[] { 3f } });
             Assert.Equal(-7f, property.Value);
         }
+
+        [Fact]
+        public void CursorMovesLeaveReplaceModeAtTheSelectionsEnds()
+        {
+            var input = new Weltezo.Menus.TextInput.BaseTextInputInformation("[0-9]", true, false);
+            input.ReplaceText("12a34");
+            Assert.Equal("1234", input.Text);
+            input.PendingReplace = true;
+            input.MoveCursorRight();
+            Assert.Equal(4, input.CursorPos);
+            input.MoveCursorLeft();
+            input.InsertText("5");
+            Assert.Equal("12354", input.Text);
+            input.MoveCursorToStart();
+            input.MoveCursorLeft();
+            Assert.Equal(0, input.CursorPos);
+        }
     }
 }

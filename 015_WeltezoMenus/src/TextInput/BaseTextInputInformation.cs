@@ -131,6 +131,49 @@ namespace Weltezo.Menus.TextInput
         }
 
         /// <summary>
+        /// Replaces the whole text with <paramref name="replaceText"/>, as typing in replace mode does.
+        /// </summary>
+        public virtual void ReplaceText(string replaceText)
+        {
+            pendingReplace = true;
+            InsertText(replaceText);
+        }
+
+        /// <summary>
+        /// Moves the cursor one character left, or to the start of the selection, and leaves replace mode.
+        /// </summary>
+        public virtual void MoveCursorLeft()
+        {
+            SetCursor(SelectionLength > 0 ? CursorPos : CursorPos - 1);
+        }
+
+        /// <summary>
+        /// Moves the cursor one character right, or to the end of the selection, and leaves replace mode.
+        /// </summary>
+        public virtual void MoveCursorRight()
+        {
+            SetCursor(SelectionLength > 0 ? CursorPos + SelectionLength : CursorPos + 1);
+        }
+
+        public virtual void MoveCursorToStart()
+        {
+            SetCursor(0);
+        }
+
+        public virtual void MoveCursorToEnd()
+        {
+            SetCursor(Text.Length);
+        }
+
+        private void SetCursor(int position)
+        {
+            pendingReplace = false;
+            CursorPos = Math.Max(0, Math.Min(position, Text.Length));
+            SelectionLength = 0;
+            OnUpdated();
+        }
+
+        /// <summary>
         /// The text box got the focus: a box that reverts to replace starts in replace mode.
         /// </summary>
         public virtual void OnFocus()

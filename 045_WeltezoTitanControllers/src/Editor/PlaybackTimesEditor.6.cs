@@ -562,8 +562,8 @@ namespace Weltezo.Titan.Controllers.Editor
       // method returns early, and the summary refresh at the end is skipped as well.
       if (EditingGroups)
       {
-        AcwControlGroups editTimesAttributeGroup = EditTimesAttributeGroup;
-        if (editTimesAttributeGroup == AcwControlGroups.None)
+        AcwRecordMask editTimesAttributeGroup = EditTimesAttributeGroup;
+        if (editTimesAttributeGroup == AcwRecordMask.None)
           return;
                 List<AttributeTimes> attributeGroupTimesAllFixtures = CueLibrary.GetCueAttributeGroupTimesAllFixtures(cueId, editTimesAttributeGroup);
         if (attributeGroupTimesAllFixtures != null)

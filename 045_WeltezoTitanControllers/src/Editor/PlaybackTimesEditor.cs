@@ -280,10 +280,10 @@ namespace Weltezo.Titan.Controllers.Editor
             // Each comparer reads one cue field from every selected handle; a handle with no Info
             // contributes Global instead of a cue value, and Unused is what the property is set to
             // when the selected cues disagree, which the cue converters show as "*".
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayInTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.DelayInTime.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeInTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.FadeInTime.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayOutTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.DelayOutTime.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeOutTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.FadeOutTime.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayInTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.Delay.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeInTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.Fade.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayOutTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.DelayOut.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeOutTime, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.FadeOut.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
             // Float fields cannot hold an AcwTimeSpan marker, so overlap uses sentinel numbers
             // instead: -3 for a handle without Info and -7 for mixed values, matching the "Not
             // Set" and "*" aliases of overlapTestConverter.
@@ -294,9 +294,9 @@ namespace Weltezo.Titan.Controllers.Editor
             // Each ObservableLinkValue is built new here, so comparing them relies on the type's
             // own equality rather than on reference identity.
             actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, ObservableLinkValue>(cueLinkOffset, Info => ((PlaybackCueHandle)Info).Info != null ? new ObservableLinkValue(((PlaybackCueHandle)Info).Info.Cue.LinkOffset) : new ObservableLinkValue(), new ObservableLinkValue()));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkDelay, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkDelay : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkFade, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkFade : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            // Unknown marks mixed move-in-dark modes; Off is assumed for a handle without Info.
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkDelay, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkDelay.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkFade, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDarkFade.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            // Unknown marks mixed move-in-dark modes; Disabled is assumed for a handle without Info.
             actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwMoveInDarkMode>(cueMoveInDark, Info => ((PlaybackCueHandle)Info).Info != null ? ((PlaybackCueHandle)Info).Info.Cue.MoveInDark : AcwMoveInDarkMode.Disabled, AcwMoveInDarkMode.Unknown));
             // Same -3 and -7 sentinels as overlap, so the trigger converters must keep treating
             // these values as aliases and not scale them as percentages.

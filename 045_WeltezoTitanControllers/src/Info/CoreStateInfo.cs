@@ -128,6 +128,20 @@ namespace Weltezo.Titan.Controllers.Info
         public TimeSpan FadeOutTime { get; set; }
 
         /// <summary>
+        /// The group starts at its start trigger (the first trigger when it has none) and ends
+        /// fade-out time after its end trigger, where the editor puts it; with no end trigger it
+        /// has no length.
+        /// </summary>
+        private void UpdateTimes()
+        {
+            var startTrigger = GetStartTrigger() ?? triggers[0];
+            var endTrigger = GetEndTrigger();
+
+            Time = startTrigger.Time;
+            EndTime = endTrigger != null ? endTrigger.Time + FadeOutTime : Time;
+        }
+
+        /// <summary>
         /// This scans from either end and skips the first skipCount matches. With commands [Start,
         /// Stop, Start], firstToLast true and skipCount 1, it returns the trigger at index 2. It
         /// returns null when fewer than skipCount + 1 triggers match.

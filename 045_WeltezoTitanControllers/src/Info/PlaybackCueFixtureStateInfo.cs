@@ -88,7 +88,7 @@ namespace Weltezo.Titan.Controllers.Info
                     // Checks run in order so a later match wins: a Tracking value of
                     // TrackingLocked, TrackingOff or TrackingOn replaces LiveOverride, and
                     // LiveOverride applies only when Tracking is none of these.
-                    if (controlPair.PlaybackCueControlInfo.LiveLevel != null && (controlPair.PlaybackCueControlInfo.LiveLevel.Source & LiveLevelSource.Override) == LiveLevelSource.Override)
+                    if (controlPair.PlaybackCueControlInfo.LiveLevel != null && (controlPair.PlaybackCueControlInfo.LiveLevel.Source & ControlValueSource.Override) == ControlValueSource.Override)
                     {
                         controlTracking = AcwTrackingType.LiveOverride;
                     }
@@ -137,7 +137,7 @@ namespace Weltezo.Titan.Controllers.Info
                 {
                     var newTracking = AcwTrackingType.NotSet;
 
-                    if (controlInfo.PlaybackCueControlInfo.LiveLevel != null && (controlInfo.PlaybackCueControlInfo.LiveLevel.Source & LiveLevelSource.Override) == LiveLevelSource.Override)
+                    if (controlInfo.PlaybackCueControlInfo.LiveLevel != null && (controlInfo.PlaybackCueControlInfo.LiveLevel.Source & ControlValueSource.Override) == ControlValueSource.Override)
                     {
                         newTracking = AcwTrackingType.LiveOverride;
                     }                

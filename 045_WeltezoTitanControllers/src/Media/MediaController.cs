@@ -168,9 +168,9 @@ namespace Weltezo.Titan.Controllers.Media
                 c =>
                 {
                     c.EventFrequency = 4;
-                    c.Subscribe(MediaEvents.MediaServerAdded, new AcwAllowAllEventFilter(), Session.ClientId.ClientId);
-                    c.Subscribe(MediaEvents.MediaServerRemoved, new AcwAllowAllEventFilter(), Session.ClientId.ClientId);
-                    c.Subscribe(MediaEvents.SingleServerMediaBankUpdate, new AcwAllowAllEventFilter(), Session.ClientId.ClientId);
+                    c.Subscribe(MediaEvents.MediaServerAdded, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                    c.Subscribe(MediaEvents.MediaServerRemoved, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                    c.Subscribe(MediaEvents.SingleServerMediaBankUpdate, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
                 },
                 c => { c.UnSubscribeAll(Session.ClientId.ClientId); });
         }

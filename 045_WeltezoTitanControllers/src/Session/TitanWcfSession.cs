@@ -424,7 +424,7 @@ namespace Weltezo.Titan.Controllers.Session
                     }
 
                     // The server's security mode is used directly as the startup state.
-                    return ServerInfo.SecurityMode;
+                    return (TitanEngineController.StartupStates)ServerInfo.SecurityMode;
                 }
                 // Waiting covers both no hub connection and no server info yet.
                 return TitanEngineController.StartupStates.Waiting;

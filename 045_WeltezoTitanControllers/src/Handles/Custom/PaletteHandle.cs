@@ -70,15 +70,15 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
             var paletteInfo = Info.PaletteInfo;
 
-            if (paletteInfo.AttributeGroups.HasFlag(AcwAttributeGroups.Position))
+            if (paletteInfo.AttributeGroups.HasFlag(AcwRecordMask.Position))
             {
                 return "Positions";
             }
-            else if (paletteInfo.AttributeGroups.HasFlag(AcwAttributeGroups.Colour))
+            else if (paletteInfo.AttributeGroups.HasFlag(AcwRecordMask.Colour))
             {
                 return "Colours";
             }
-            else if (paletteInfo.AttributeGroups.HasFlag(AcwAttributeGroups.Effect))
+            else if (paletteInfo.AttributeGroups.HasFlag(AcwRecordMask.Effect))
             {
                 return "Effects";
             }
