@@ -102,7 +102,7 @@ namespace Weltezo.Acw.Titan
         public Dictionary<int, AutoloadInformation> Autoloads { get; set; } = new Dictionary<int, AutoloadInformation>();
 
         [DataMember]
-        public List<int> MacroLinks { get; set; } = new List<int>();
+        public List<string> MacroLinks { get; set; } = new List<string>();
 
         [DataMember]
         public List<int> CueEffects { get; set; } = new List<int>();
