@@ -94,7 +94,7 @@ namespace Weltezo.Titan.Controllers.TextInput
             if (args != null && args.Author.AuthorType != MenuPropertyAuthorTypes.User)
             {
                 // If time is null then just equal 0.
-                if (args.NewValue is AcwTimeSpan && ((AcwTimeSpan)args.NewValue).TimeType == AcwTimeUsage.Uninitialised)
+                if (args.NewValue is AcwTimeSpan && ((AcwTimeSpan)args.NewValue).TimeType == AcwTimeUsage.Default)
                 {
                     Text = "0";
                 }
