@@ -2,11 +2,9 @@ using Weltezo.Screens.Touch.Controls.PixelEffectEditor;
 
 namespace Weltezo.Screens.Touch.Controls
 {
-    using Weltezo.Titan.Controllers.Info.Captures;
     using Weltezo.Titan.Controllers.Info;
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.Console.CaptureVisualiser;
-    using Weltezo.Titan.PixelMapper.Effects;
     using Weltezo.Titan.PixelMapper.Info;
 
     public class CaptureBoxObjectViewModel : CaptureStageObjectViewModel

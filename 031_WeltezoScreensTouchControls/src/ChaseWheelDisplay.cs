@@ -1,4 +1,3 @@
-using Weltezo.General.WpfControlLibrary.Controls_.CustomControls;
 
 namespace Weltezo.Screens.Touch.Controls
 {

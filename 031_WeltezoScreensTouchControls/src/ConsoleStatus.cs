@@ -1,7 +1,6 @@
 #region Using Directives
 
 using Weltezo.Menus;
-using Weltezo.Menus.Controllers;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Titan.Controllers.Console.Ups;

@@ -4,7 +4,6 @@ using Weltezo.General.WpfControlLibrary;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Messages;
 using Weltezo.Shell;
 using Weltezo.Acw.Titan;
 

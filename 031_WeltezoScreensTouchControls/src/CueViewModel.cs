@@ -10,6 +10,7 @@ using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator;
+using Weltezo.Screens.Touch.ViewModels.Cue;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Touch.Controls.Session;
-using Weltezo.Screens.Touch.DeserialiseClasses;
-using Weltezo.Screens.Touch.ImageSources;
 
 namespace Weltezo.Screens.Touch.Controls
 {

@@ -2,7 +2,6 @@ using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Screens.Touch.ViewModels;
-using Weltezo.Titan.Controllers.Impl;
 
 namespace Weltezo.Screens.Touch.Controls
 {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using Weltezo.Acw.Titan;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Screens.Touch.Controls.Dmx;
-using Weltezo.Titan.Controllers.Impl;
 
 namespace Weltezo.Screens.Touch.Controls
 {

@@ -4,7 +4,6 @@ using Weltezo.Menus.Maths;
 using System.Windows;
 using Weltezo.Screens.Layout;
 using Weltezo.Menus.Triggers;
-using Weltezo.Menus.EventProcessing;
 using System.Windows.Input;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Menus.Property;

@@ -17,7 +17,6 @@ using Weltezo.Titan.Controllers.Editor;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.General.Utilities.Collections.Generic;
 using Weltezo.General.WpfControlLibrary;
 
 namespace Weltezo.Screens.Touch.Controls

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;
-using Weltezo.Screens.Layout.Labels.RichLabel;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;

@@ -1,5 +1,4 @@
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.Results;
 using Weltezo.General.WpfControlLibrary;
 
 

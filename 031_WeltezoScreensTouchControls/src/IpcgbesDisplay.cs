@@ -1,6 +1,5 @@
 using Weltezo.Acw.Titan;
 using Weltezo.General.WpfControlLibrary;
-using Weltezo.General.WpfControlLibrary.UserControls;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;
@@ -20,7 +19,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Windows.Media.Effects;
-using Weltezo.General.WpfControlLibrary.Controls_.CustomControls;
 
 namespace Weltezo.Screens.Touch.Controls
 {

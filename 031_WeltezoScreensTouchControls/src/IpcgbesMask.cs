@@ -1,5 +1,4 @@
 using Weltezo.Acw.Titan;
-using Weltezo.General.WpfControlLibrary.Controls_.CustomControls;
 using System;
 using System.Windows;
 using System.Windows.Controls;

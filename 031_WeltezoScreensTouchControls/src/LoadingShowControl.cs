@@ -8,7 +8,6 @@ using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Interfaces;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;

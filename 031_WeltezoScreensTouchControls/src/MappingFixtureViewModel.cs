@@ -1,11 +1,9 @@
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Acw.Titan.MissingFixtureMapping;
 using Weltezo.Acw.Titan.Show;
 using Weltezo.Menus.Triggers;
 using Weltezo.Acw.Titan.Fixtures;
 using Weltezo.Acw;
-using Weltezo.Titan.Controllers.Console.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 
 namespace Weltezo.Screens.Touch.Controls

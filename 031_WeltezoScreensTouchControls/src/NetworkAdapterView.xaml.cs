@@ -10,7 +10,6 @@ using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
-using Weltezo.Threading;
 using Weltezo.Titan.Controllers;
 using System.Windows.Threading;
 

@@ -2,20 +2,16 @@ using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
-using Weltezo.General.WpfControlLibrary.Validation;
 using Weltezo.Menus;
 using Weltezo.Screens.Gdi;
-using Weltezo.Screens.Gdi.Controls;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Screens.Touch.Controls.PatchDisplay;
-using Weltezo.Screens.Touch.Drawing;
 using Weltezo.Screens.Touch.ViewModels;
 using Weltezo.Titan;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.CustomHandles;
 using Weltezo.Titan.Controllers.Handles;
-using Weltezo.Titan.Controllers.Setting;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -25,10 +21,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using Weltezo.Titan.Controllers.Fixture;
 using Weltezo.Titan.Controllers.Console;
 using Weltezo.General.WpfControlLibrary;
-using Weltezo.General.WpfControlLibrary.Utilities;
 
 namespace Weltezo.Screens.Touch.Controls
 {

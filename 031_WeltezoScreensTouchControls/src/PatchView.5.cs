@@ -18,14 +18,8 @@ using Weltezo.Menus;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Screens.Touch.Controls.PatchDisplay;
-using Weltezo.Screens.Touch.Controls.Primitives;
-using Weltezo.Titan.Button;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
-using Weltezo.Titan.Engine;
-using Weltezo.Titan.Engine.Multitouch;
-using Weltezo.Titan.Settings;
-using Weltezo.Titan.Utilities;
 
 namespace Weltezo.Screens.Touch.Controls
 {

@@ -22,8 +22,6 @@ using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Screens.Touch.Controls.ExchangeDisplay;
 using Weltezo.Screens.Touch.Controls.PatchDisplay;
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.xmlconfig.viewmodels;
-using Weltezo.Titan.Controllers.Console.Global;
 using Point = System.Windows.Point;
 
 namespace Weltezo.Screens.Touch.Controls

@@ -10,7 +10,6 @@ namespace Weltezo.Screens.Touch.Controls
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.General.ExceptionHandling;
     using Weltezo.General.Utilities;
-    using Weltezo.Core;
     using Weltezo.Personality;
     using System;
     using System.Collections.Generic;
@@ -22,7 +21,6 @@ namespace Weltezo.Screens.Touch.Controls
     using System.Windows.Controls;
     using System.Windows.Data;
     using Acn = Weltezo.Personality.AcnFiles.FileDataModels;
-    using Weltezo.Titan.Utilities;
 
     [LayoutControl(ControlId)]
     [MenuProvider("PatchViewControl")]
@@ -225,17 +223,13 @@ namespace Weltezo.Screens.Touch.Controls
         /// <summary>
         /// Determines if the control is in edit mode.
         /// </summary>
-        private static readonly DependencyPropertyKey IsEditingPropertyKey =
-            DependencyProperty.RegisterReadOnly("IsEditing",
-                                        typeof(bool),
-                                        typeof(PatchView),
-                                        new FrameworkPropertyMetadata(false));
+        private static readonly DependencyPropertyKey IsEditingPropertyKey;
 
         /// <summary>
         /// This is the public read-only face of the key. Only the private setter below can write
         /// the value, through the key.
         /// </summary>
-        public static readonly DependencyProperty IsEditingProperty = IsEditingPropertyKey.DependencyProperty;
+        public static readonly DependencyProperty IsEditingProperty;
 
         public bool IsEditing
         {
@@ -310,11 +304,7 @@ namespace Weltezo.Screens.Touch.Controls
             }
         }
 
-        public static readonly DependencyProperty SelectedBehaviourFilterIdProperty =
-            DependencyProperty.Register("SelectedBehaviourFilterId",
-                                        typeof(SelectedBehaviourFilter),
-                                        typeof(PatchView),
-                                        new FrameworkPropertyMetadata(OnSelectedBehaviourFilterIdChanged));
+        public static readonly DependencyProperty SelectedBehaviourFilterIdProperty;
 
         public SelectedBehaviourFilter SelectedBehaviourFilter
         {
@@ -368,12 +358,9 @@ namespace Weltezo.Screens.Touch.Controls
 
         #region PatchTabs
 
-        public static readonly DependencyProperty FixtureBehaviourFilterButtonsProperty =
-            DependencyProperty.Register("FixtureBehaviourFilterButtons",
-                                        typeof(ObservableCollection<FilterButtonViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty FixtureBehaviourFilterButtonsProperty;
 
-        public static RoutedUICommand SetSelectedBehaviourFilter = new RoutedUICommand("Set selected behaviour filter", "SetSelectedBehaviourFilter", typeof(PatchView));
+        public static RoutedUICommand SetSelectedBehaviourFilter;
 
         public ObservableCollection<FilterButtonViewModel> FixtureBehaviourFilterButtons
         {
@@ -554,11 +541,7 @@ namespace Weltezo.Screens.Touch.Controls
         private DataGridCell editingCell = null;
         private TextBox editingTextBox = null;
 
-        public static readonly DependencyProperty SelectedDmxLineProperty =
-            DependencyProperty.Register("SelectedDmxLine",
-                                        typeof(object),
-                                        typeof(PatchView),
-                                        new FrameworkPropertyMetadata(OnSelectedDmxLineChanged));
+        public static readonly DependencyProperty SelectedDmxLineProperty;
 
         private bool lineUpdatedFromMenu;
 
@@ -578,126 +561,63 @@ namespace Weltezo.Screens.Touch.Controls
         /// </summary>
         private bool showParked;
 
-        public static readonly DependencyProperty FixtureTypesProperty =
-            DependencyProperty.Register("FixtureTypes",
-                                        typeof(ObservableCollection<FixtureTypeViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty FixtureTypesProperty;
 
-        public static readonly DependencyProperty SelectedFixtureTypeIdProperty =
-            DependencyProperty.Register("SelectedFixtureTypeId",
-                                        typeof(int),
-                                        typeof(PatchView),
-                                        new FrameworkPropertyMetadata(OnSelectedFixtureTypeIdChanged));
+        public static readonly DependencyProperty SelectedFixtureTypeIdProperty;
 
-        public static readonly DependencyProperty PatchedFixturesProperty =
-            DependencyProperty.Register("PatchedFixtures",
-                                        typeof(ObservableCollection<FixturePatchViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty PatchedFixturesProperty;
 
-        public static readonly DependencyProperty FilteredFixturesProperty =
-            DependencyProperty.Register("FilteredFixtures",
-                                        typeof(ListCollectionView),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty FilteredFixturesProperty;
 
-        public static readonly DependencyProperty AvailableDmxLinesProperty =
-            DependencyProperty.Register("AvailableDmxLines",
-                                        typeof(ObservableCollection<IDmxLineViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty AvailableDmxLinesProperty;
 
         #endregion
 
         #region Selected Column
 
-        public static readonly DependencyProperty DisplayColumnProperty =
-            DependencyProperty.Register("DisplayColumn",
-                                        typeof(Columns),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty DisplayColumnProperty;
 
-        public static readonly DependencyProperty SelectedColumnProperty =
-            DependencyProperty.Register("SelectedColumn",
-                                        typeof(int),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty SelectedColumnProperty;
         #endregion
 
-        public static readonly DependencyProperty EditErrorProperty =
-            DependencyProperty.Register("EditError",
-                                        typeof(string),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty EditErrorProperty;
 
-        public static readonly DependencyProperty ViewModeProperty =
-            DependencyProperty.Register("ViewMode",
-                                        typeof(ViewMode),
-                                        typeof(PatchView),
-                                        new FrameworkPropertyMetadata(OnViewModeChanged));
+        public static readonly DependencyProperty ViewModeProperty;
 
-        public static RoutedUICommand SelectTab = new RoutedUICommand("Select Tab", "SelectTab", typeof(PatchView));
+        public static RoutedUICommand SelectTab;
 
-        public static readonly DependencyProperty ContextDmxRangeProperty =
-            DependencyProperty.Register("ContextDmxRange",
-                                        typeof(DmxRange),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty ContextDmxRangeProperty;
 
-        public static readonly DependencyProperty CurrentDmxLineUseageProperty =
-            DependencyProperty.Register("CurrentDmxLineUseage",
-                                        typeof(IEnumerable<DmxRange>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty CurrentDmxLineUseageProperty;
 
-        public static readonly DependencyProperty FilterTextProperty =
-            DependencyProperty.Register("FilterText",
-                                        typeof(string),
-                                        typeof(PatchView),
-                                        new FrameworkPropertyMetadata(OnFilterTextChanged));
+        public static readonly DependencyProperty FilterTextProperty;
 
-        public static readonly DependencyProperty IsFilterEditingProperty =
-            DependencyProperty.Register("IsFilterEditing",
-                                        typeof(bool),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty IsFilterEditingProperty;
 
-        public static readonly DependencyProperty PersonalitiesLoadedProperty =
-            DependencyProperty.Register("PersonalitiesLoaded",
-                                        typeof(bool),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty PersonalitiesLoadedProperty;
 
         /// <summary>
         /// Indicates that the rdm devices have been loaded so we can start to enable edit timers
         /// </summary>
-        public static readonly DependencyProperty RdmLoadedProperty =
-            DependencyProperty.Register("RdmLoaded",
-                                        typeof(bool),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty RdmLoadedProperty;
         /// <summary>
         /// array of make/model types of top level personalties types for fast lookup
         /// </summary>
-        public static readonly DependencyProperty FixturePersonalityTypesProperty =
-            DependencyProperty.Register("FixturePersonalityTypes",
-                                        typeof(ObservableCollection<KeyValuePair<string, List<acPersonalityType>>>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty FixturePersonalityTypesProperty;
 
         /// <summary>
         /// true if we have to select the same fixture type, else the user will have to select from the drop downs
         /// </summary>
-        public static readonly DependencyProperty FixedMakeProperty =
-            DependencyProperty.Register("FixedMake",
-                                        typeof(bool),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty FixedMakeProperty;
 
         /// <summary>
         /// true if we have to select the same fixture type, else the user will have to select from the drop downs
         /// </summary>
-        public static readonly DependencyProperty FixedModelProperty =
-            DependencyProperty.Register("FixedModel",
-                                        typeof(bool),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty FixedModelProperty;
 
-        public static readonly DependencyProperty RdmFixturesProperty =
-            DependencyProperty.Register("RdmFixtures",
-                                                typeof(ObservableCollection<FixturePatchViewModel>),
-                                                typeof(PatchView));
+        public static readonly DependencyProperty RdmFixturesProperty;
 
-        public static readonly DependencyProperty FilteredRdmFixturesProperty =
-            DependencyProperty.Register("FilteredRdmFixtures",
-                                                typeof(ListCollectionView),
-                                                typeof(PatchView));
+        public static readonly DependencyProperty FilteredRdmFixturesProperty;
 
         /// <summary>
         /// keep tracck of the edit column
@@ -709,28 +629,17 @@ namespace Weltezo.Screens.Touch.Controls
         /// <summary>
         /// Determines if the control is in edit mode.
         /// </summary>
-        public static readonly DependencyProperty InEditModeProperty =
-            DependencyProperty.Register("InEditMode",
-                                        typeof(bool),
-                                        typeof(PatchView),
-                                        new FrameworkPropertyMetadata(false, OnInEditModeChanged));
+        public static readonly DependencyProperty InEditModeProperty;
 
         /// <summary>
         /// Determines if edit changes have been made.
         /// </summary>
-        public static readonly DependencyProperty UnsavedChangesProperty =
-            DependencyProperty.Register("UnsavedChanges",
-                                        typeof(bool),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty UnsavedChangesProperty;
 
         /// <summary>
         /// Determines if the control is in range edit mode.
         /// </summary>
-        public static readonly DependencyProperty InRangeEditModeProperty =
-            DependencyProperty.Register("InRangeEditMode",
-                                        typeof(bool),
-                                        typeof(PatchView),
-                                        new FrameworkPropertyMetadata(false, OnInRangeEditModeChanged));
+        public static readonly DependencyProperty InRangeEditModeProperty;
 
         #endregion
 
@@ -739,18 +648,12 @@ namespace Weltezo.Screens.Touch.Controls
         /// <summary>
         /// determines if the control is in exchange mode making exchanges
         /// </summary>
-        public static readonly DependencyProperty ExchangeSortModeProperty =
-            DependencyProperty.Register("ExchangeSortMode",
-                                        typeof(ExchangeSort),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty ExchangeSortModeProperty;
 
         /// <summary>
         /// the set of dotted lines connecting items in the list box
         /// </summary>
-        public static readonly DependencyProperty ConnectionLinesProperty =
-            DependencyProperty.Register("ConnectionLines",
-                                        typeof(List<ExchangeLineViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty ConnectionLinesProperty;
         #endregion
 
         #region new exchange properties
@@ -763,59 +666,38 @@ namespace Weltezo.Screens.Touch.Controls
         /// <summary>
         /// from here we exchange our fixtures (give me)
         /// </summary>
-        public static readonly DependencyProperty SourceFixtureNameProperty =
-            DependencyProperty.Register("SourceFixtureName",
-                                        typeof(string),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty SourceFixtureNameProperty;
 
         /// <summary>
         /// to here we exchange our fixtures (give to)
         /// </summary>
-        public static readonly DependencyProperty DestinationFixtureNameProperty =
-            DependencyProperty.Register("DestinationFixtureName",
-                                        typeof(string),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty DestinationFixtureNameProperty;
 
         /// <summary>
         /// provides an lists of collected fixtures that can act as both a source or destination of fixtures to be exchanges
         /// </summary>
-        public static readonly DependencyProperty SourceFixturesProperty =
-            DependencyProperty.Register("SourceFixtures",
-                                        typeof(ObservableCollection<FixturePatchViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty SourceFixturesProperty;
 
         /// <summary>
         /// fixture function parameters for a selected fixture in the source box, or we might want to select the destination function from these lists
         /// </summary>
-        public static readonly DependencyProperty SourceFunctionsProperty =
-            DependencyProperty.Register("SourceFunctions",
-                                        typeof(ObservableCollection<FixtureFunctionViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty SourceFunctionsProperty;
 
         /// <summary>
         /// a pointer to the destination function name
         /// </summary>
-        public static readonly DependencyProperty DestinationFunctionsProperty =
-            DependencyProperty.Register("DestinationFunctions",
-                                        typeof(ObservableCollection<FixtureFunctionViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty DestinationFunctionsProperty;
 
 
         /// <summary>
         /// fixture function parameters for a selected fixture in the source box
         /// </summary>
-        public static readonly DependencyProperty SourceControlsProperty =
-            DependencyProperty.Register("SourceControls",
-                                        typeof(IEnumerable<FunctionControlsRowViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty SourceControlsProperty;
 
         /// <summary>
         /// a pointer to the destination function name
         /// </summary>
-        public static readonly DependencyProperty DestinationControlsProperty =
-            DependencyProperty.Register("DestinationControls",
-                                        typeof(IEnumerable<FunctionControlsRowViewModel>),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty DestinationControlsProperty;
 
         private QuickerDataGrid sourceControlsGrid;
 
@@ -838,19 +720,16 @@ namespace Weltezo.Screens.Touch.Controls
 
         #region command bindings
 
-        public static RoutedUICommand CancelEdit = new RoutedUICommand("Cancel Edit", "CancelEdit", typeof(PatchView));
-        public static RoutedUICommand ApplyEdit = new RoutedUICommand("Apply Edit", "ApplyEdit", typeof(PatchView));
-        public static RoutedUICommand EditRanges = new RoutedUICommand("Edit Ranges", "EditRanges", typeof(PatchView));
-        public static RoutedUICommand ResetToDefault = new RoutedUICommand("Reset to Default", "ResetToDefaultn", typeof(PatchView));
+        public static RoutedUICommand CancelEdit;
+        public static RoutedUICommand ApplyEdit;
+        public static RoutedUICommand EditRanges;
+        public static RoutedUICommand ResetToDefault;
 
         #endregion
 
         #region fixture values branching
 
-        public static readonly DependencyProperty SelectedCurvesColumnProperty =
-            DependencyProperty.Register("SelectedCurvesColumn",
-                                        typeof(int),
-                                        typeof(PatchView));
+        public static readonly DependencyProperty SelectedCurvesColumnProperty;
 
         private ContentPresenter curvesPresenter;
         #endregion

@@ -19,8 +19,6 @@ using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
-using Weltezo.Screens.Touch.Controls.DataGridHelpers;
-using Weltezo.Screens.Touch.Controls.Helpers;
 using Weltezo.Screens.Touch.Controls.PatchDisplay;
 using Weltezo.Screens.Touch.ViewModels;
 using Weltezo.Titan.Controllers;

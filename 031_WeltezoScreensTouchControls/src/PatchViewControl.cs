@@ -18,13 +18,9 @@ using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Screens.Touch.Controls.PatchDisplay;
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.Core;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.Outputs;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.RdmDevices;
-using Weltezo.Titan.Interface;
 
 
 

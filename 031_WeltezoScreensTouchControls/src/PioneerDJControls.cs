@@ -4,6 +4,7 @@ using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
+using Weltezo.Screens.Touch.ViewModels;
 using Weltezo.Titan.Controllers.Console.PioneerDJ;
 using Weltezo.Titan.Controllers.Info;
 using System;

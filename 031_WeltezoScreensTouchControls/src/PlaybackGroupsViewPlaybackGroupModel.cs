@@ -6,15 +6,12 @@ using Weltezo.Acw.Ai;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Palettes;
 using Weltezo.Screens.Touch.ViewModels;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
 using Weltezo.Acw;
 using Weltezo.General.WpfControlLibrary;
-using Weltezo.Titan.Controllers.MonitoringAndSynthesis;
-using Weltezo.Titan.Controllers.Results;
 
 
 namespace Weltezo.Screens.Touch.Controls

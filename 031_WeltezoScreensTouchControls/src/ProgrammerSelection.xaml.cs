@@ -21,7 +21,6 @@ using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.MessageBus.Messages;
 
 namespace Weltezo.Screens.Touch.Controls
 {

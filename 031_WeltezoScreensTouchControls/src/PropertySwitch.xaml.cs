@@ -8,8 +8,6 @@ using Weltezo.General.WpfControlLibrary;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Weltezo.Titan.Controllers.Results;
-using Weltezo.Titan.Controllers.MonitoringAndSynthesis;
 
 using Weltezo.Acw.Titan;
 using Weltezo.Acw;

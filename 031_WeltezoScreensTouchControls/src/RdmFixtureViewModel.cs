@@ -1,7 +1,6 @@
 using Weltezo.Acw;
 using Weltezo.Acw.Titan.RDM;
 using Weltezo.Screens.Touch.ViewModels;
-using Weltezo.Titan.Controllers.PikeTcNet.Rdm;
 using Weltezo.Titan.Controllers.Rdm;
 
 namespace Weltezo.Screens.Touch.Controls

@@ -19,7 +19,6 @@ using Weltezo.Screens.Touch.Controls.PatchDisplay;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan.Show;
 using Weltezo.Acw.Titan.Users;
-using Weltezo.Titan.Controllers.Handles.Custom.Info;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Acw.Titan;
 using System.Diagnostics;
@@ -31,7 +30,6 @@ using Weltezo.Acw;
 using System.Windows.Threading;
 using Weltezo.Screens.Layout.Gdi;
 using System.Threading;
-using Weltezo.Screens.Touch.Controls.ShowsTabControl;
 using Weltezo.General.IconLibrary;
 
 namespace Weltezo.Screens.Touch.Controls

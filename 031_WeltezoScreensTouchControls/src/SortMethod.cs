@@ -1,5 +1,4 @@
 using Weltezo.Screens.Touch.ViewModels;
-using Weltezo.Titan.Controllers.Console.Cues;
 using System;
 using System.Collections;
 using System.ComponentModel;

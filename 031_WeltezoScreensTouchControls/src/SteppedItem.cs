@@ -1,5 +1,4 @@
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Interfaces;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Titan.Controllers.Info;
 using System;

@@ -1,12 +1,9 @@
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Interfaces;
-using Weltezo.Acw.Titan.NonPersistent;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Screens.Layout.Wpf;
-using Weltezo.Screens.Layout.Wpf.Interfaces;
 using Weltezo.Screens.Touch.ViewModels;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Info;

@@ -2,7 +2,6 @@ using Weltezo.Acw;
 using Weltezo.Acw.Ai;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
-using Weltezo.Common;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Screens.Touch.ViewModels;
@@ -12,16 +11,8 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Media;
-using Weltezo.Titan.Controllers.Palettes;
-using Weltezo.Titan.Controllers.Rules.Presenters;
-using Weltezo.Titan.Controllers.Slave;
 using DxMediaServices;
 using System.Windows.Threading;
-using Weltezo.Acw.Titan.Surfaces;
-using Weltezo.Screens.Touch.MediaServices;
-using Weltezo.Titan.Controllers.ClientServer;
-using Weltezo.Titan.Controllers.Results;
-using Weltezo.Titan.Controllers.MonitoringAndSynthesis;
 
 
 namespace Weltezo.Screens.Touch.Controls

@@ -4,23 +4,15 @@ using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Media;
-using Weltezo.Titan.Controllers.Palettes;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Slave;
 using Weltezo.Screens.Layout;
 using Weltezo.General.WpfControlLibrary;
-using Weltezo.Titan.Controllers.Rules.Presenters;
-using Weltezo.Common;
 using System.Windows.Threading;
 using Weltezo.Acw.Titan.Entities;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Ai;
-using Weltezo.Titan.Controllers.Slave.FrameRouting;
-using Weltezo.Titan.Controllers.Results;
-using Weltezo.Titan.Controllers.MonitoringAndSynthesis;
-using Weltezo.Titan.MediaServerBroker.Controllers;
 
 namespace Weltezo.Screens.Touch.Controls
 {

@@ -6,8 +6,6 @@ using Weltezo.Menus;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.Impl;
-using Weltezo.Titan.Controllers.Wpf;
 
 namespace Weltezo.Screens.Touch.Controls
 {

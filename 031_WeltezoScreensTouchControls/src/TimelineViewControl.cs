@@ -19,7 +19,6 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Handles.HandleController;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Controls;
 
 namespace Weltezo.Screens.Touch.Controls
 {

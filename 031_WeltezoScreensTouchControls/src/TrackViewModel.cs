@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.Console.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 

@@ -4,7 +4,6 @@ using Weltezo.Screens.Layout;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.UserInterface;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

@@ -2,7 +2,6 @@ namespace Weltezo.Screens.Touch.Controls.ChannelGrid
 {
     using Weltezo.Titan.Controllers;
     using Weltezo.Titan.Controllers.Handles.Custom;
-    using Weltezo.Titan.Controllers.Handles.Keys;
     using Weltezo.Titan.Controllers.Info;
     using Weltezo.Acw.Titan;
 

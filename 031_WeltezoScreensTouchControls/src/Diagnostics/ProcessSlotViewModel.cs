@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Weltezo.Acw.Collections;
 using Weltezo.Acw.Titan;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Titan.Controllers.Console;

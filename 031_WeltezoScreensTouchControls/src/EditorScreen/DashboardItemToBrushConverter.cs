@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 using Weltezo.Screens.Touch.ViewModels;
-using Weltezo.Screens.Touch.ViewModels.HandleViewModel;
+using static Weltezo.Screens.Touch.ViewModels.HandleViewModel;
 
 namespace Weltezo.Screens.Touch.Controls.EditorScreen
 {

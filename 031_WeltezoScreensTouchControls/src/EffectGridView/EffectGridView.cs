@@ -2,7 +2,6 @@ using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Menus.Keyboard;
 using Weltezo.Menus.Providers;
-using Weltezo.Personality.SettingsServerInterface;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Screens.Touch.Controls.PixelEffectEditor;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Weltezo.Screens.Gdi;
 using Weltezo.Menus;
-using Weltezo.Titan.Controllers.Jobs;
 using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Screens.Layout.Wpf;

@@ -1,11 +1,8 @@
 using Weltezo.Acw.Titan;
-using Weltezo.Screens.Touch.Commands;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Store;
-using Weltezo.Titan.Controllers.Store.Shapes;
 using System;
 using System.Windows.Input;
 

@@ -1,6 +1,5 @@
 namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
 {
-    using Weltezo.Screens.Touch.Controls.IntensityNumberDisplay;
     using Weltezo.Screens.Touch.Controls.PatchDisplay;
     using Weltezo.Screens.Touch.ViewModels;
     using Weltezo.Acw.Titan;
@@ -9,7 +8,6 @@ namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
     using Weltezo.Titan.Controllers;
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.Handles.Custom;
-    using Weltezo.Titan.Controllers.Handles.Keys;
     using Weltezo.Titan.Controllers.Info;
     using Weltezo.Titan.PixelMapper.Info.Shapes;
 

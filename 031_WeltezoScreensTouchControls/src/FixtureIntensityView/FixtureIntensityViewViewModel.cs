@@ -8,8 +8,6 @@ namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
     using Weltezo.Titan.Controllers;
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.Handles.Custom;
-    using Weltezo.Titan.Controllers.Handles.Keys;
-    using Weltezo.Titan.Controllers.Info.ExtensionMethods;
     using Weltezo.Titan.PixelMapper.Info.Shapes;
 
     using System;

@@ -7,7 +7,6 @@ using Weltezo.Menus.Providers;
 using Weltezo.Personality;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
-using Weltezo.Screens.Touch.Controls.PageContent;
 using Weltezo.Screens.Touch.ViewModels;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console.PanelHardware;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Weltezo.Acw.Collections;
 using System.Windows;
 using System.Windows.Media;
 

@@ -1,4 +1,3 @@
-using Weltezo.Acw.Collections;
 using System.Windows;
 using System.Windows.Media;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Linq;
-using Weltezo.Acw.Collections;
 using Weltezo.Acw.Titan;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;

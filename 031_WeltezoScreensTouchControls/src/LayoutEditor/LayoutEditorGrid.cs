@@ -1,8 +1,6 @@
 using Weltezo.Acw;
 using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
-using Weltezo.Screens.Touch.Converters;
-using Weltezo.Shell.Classes;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;

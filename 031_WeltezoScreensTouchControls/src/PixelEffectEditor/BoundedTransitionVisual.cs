@@ -6,11 +6,7 @@ using System.Windows.Interop;
 
 using Weltezo.General.WpfControlLibrary;
 using System.Windows.Controls;
-using Weltezo.Titan.PixelMapper.Facade;
-using Weltezo.Titan.PixelMapper.Interfaces;
-using Weltezo.Titan.PixelMapper.Commands;
 using Weltezo.Titan.PixelMapper.Engine;
-using Weltezo.Titan.PixelMapper.Resources;
 using Weltezo.Titan.PixelMapper.Info;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
 

@@ -1,5 +1,4 @@
 using Weltezo.General.ExceptionHandling;
-using Weltezo.General.IconLibrary.Enums;
 using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;

@@ -8,9 +8,6 @@ using Weltezo.Acw.Titan;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Weltezo.Titan.PixelMapper.Commands;
-using Weltezo.Titan.PixelMapper.Facade;
-using Weltezo.Titan.PixelMapper.Interfaces;
 
 namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 {

@@ -5,11 +5,7 @@ using System.Windows;
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
-using Weltezo.Titan.PixelMapper.Commands;
-using Weltezo.Titan.PixelMapper.Extensions;
-using Weltezo.Titan.PixelMapper.Facade;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
-using Weltezo.Titan.PixelMapper.Interfaces;
 
 namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 {

@@ -8,7 +8,6 @@ using System;
 using System.Linq;
 using Weltezo.Screens.Touch.Controls.LayoutEditor;
 using System.Windows.Input;
-using Weltezo.Titan.Controllers.Core;
 using Weltezo.Titan.PixelMapper;
 
 namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor

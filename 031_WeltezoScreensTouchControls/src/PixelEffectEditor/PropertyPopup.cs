@@ -8,12 +8,8 @@ using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Menus.Property;
 
-using Weltezo.Titan.PixelMapper.Interfaces;
 using System.Collections;
-using Weltezo.Titan.PixelMapper.Commands;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
-using Weltezo.Titan.PixelMapper.Facade;
-using Weltezo.Titan.PixelMapper.Extensions;
 using Weltezo.Acw.Titan;
 
 

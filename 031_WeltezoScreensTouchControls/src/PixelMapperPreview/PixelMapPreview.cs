@@ -12,15 +12,12 @@ using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Touch.Controls.LayoutEditor;
-using Weltezo.Screens.Touch.Framework;
-using Weltezo.Screens.Touch.Model;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Editor.Programmer;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Programmer;
-using Weltezo.Titan.Controllers.Programmer.Userstyles;
 
 namespace Weltezo.Screens.Touch.Controls.PixelMapperPreview
 {

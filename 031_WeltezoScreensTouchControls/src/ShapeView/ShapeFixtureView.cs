@@ -12,12 +12,10 @@ using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout.Wpf;
-using Weltezo.Shell.Layout;
 using Weltezo.Screens.Layout;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.PhotoGallery;
 using Weltezo.Titan.PixelMapper.Info.Shapes;
 
 namespace Weltezo.Screens.Touch.Controls.ShapeView {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Configuration.ObjectFactory.UserInterface.BasicItems.Shapes;
 using Weltezo.Menus;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;

@@ -7,8 +7,6 @@ using Weltezo.Screens.Layout;
 using Weltezo.Titan.Controllers.Console;
 using Microsoft.Practices.Prism.Commands;
 using System.Windows.Input;
-using Weltezo.Titan.Controllers.Explorer;
-using Weltezo.Titan.Controllers.Console.Groups;
 using Weltezo.Titan.Controllers.Programmer;
 using Weltezo.Titan.Controllers.Handles;
 

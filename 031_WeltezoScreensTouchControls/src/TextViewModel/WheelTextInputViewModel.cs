@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Weltezo.Screens.Layout;
-using Weltezo.Screens.Touch.Layout.Prism.Commands;
 using Weltezo.Titan.Controllers.Console;
-using Weltezo.Titan.Controllers.Explorer;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Microsoft.Practices.Prism.Commands;

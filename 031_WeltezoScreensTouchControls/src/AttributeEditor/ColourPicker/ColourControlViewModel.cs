@@ -12,7 +12,6 @@ using Weltezo.General.Utilities.Colour;
 using Weltezo.General.Utilities.Colour.Filters;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
-using Weltezo.Titan.Common;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl;

@@ -1,5 +1,4 @@
 using Weltezo.Acw.Titan;
-using Weltezo.Titan.Common;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Info;
 

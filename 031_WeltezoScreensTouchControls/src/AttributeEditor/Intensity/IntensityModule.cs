@@ -1,6 +1,5 @@
 using Weltezo.Screens.Touch.Controls.AttributeEditor;
 using Weltezo.Screens.Touch.Controls.AttributeEditor.Intensity;
-using Weltezo.Screens.Touch.Controls.AttributeEditor.PositionControl;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Info;
 using System;

@@ -3,7 +3,6 @@ using System.Windows;
 using Weltezo.Titan.Controllers;
 using Weltezo.Acw.Titan;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Data;
 using Weltezo.General.WpfControlLibrary;
 
 namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl

@@ -6,14 +6,8 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Acn.Sacn;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Screens.Touch.Controls.AttributeEditor.CieControl;
-using Weltezo.Screens.Touch.Controls.AttributeEditor.GradientControl;
 using Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl;
 using Weltezo.Screens.Touch.Controls.AttributeEditor.MediaServer.ImageControl;
-using Weltezo.Screens.Touch.Controls.AttributeEditor.PositionControl;
-using Weltezo.Screens.Touch.Controls.AttributeEditor.PresetControl;
-using Weltezo.Screens.Touch.Controls.AttributeEditor.ProgrammerControl;
-using Weltezo.Screens.Touch.Controls.AttributeEditor.EffectControl;
 using Weltezo.Menus;
 using Point = System.Windows.Point;
 

@@ -2,7 +2,6 @@ namespace Weltezo.Screens.Touch.ViewModels
 {
     using System;
     using Weltezo.Acw.Titan;
-    using Weltezo.Acw.Titan.Utilities;
     using Weltezo.Screens.Touch.Controls;
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.Info;

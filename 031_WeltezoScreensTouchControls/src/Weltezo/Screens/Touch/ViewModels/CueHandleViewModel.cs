@@ -1,10 +1,7 @@
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
-using Weltezo.Menus.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.PixelMapper.DevicePalette;
-using Weltezo.Titan.Utilities.Pagination;
 using System;
 using System.Diagnostics.CodeAnalysis;
 namespace Weltezo.Screens.Touch.ViewModels

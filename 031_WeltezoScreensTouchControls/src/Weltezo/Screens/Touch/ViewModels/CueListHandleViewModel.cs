@@ -1,10 +1,7 @@
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Utilities;
 using Weltezo.Menus;
-using Weltezo.Menus.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.PixelMapper.DevicePalette;
 using System.Collections.Generic;
 using System.Linq;
 

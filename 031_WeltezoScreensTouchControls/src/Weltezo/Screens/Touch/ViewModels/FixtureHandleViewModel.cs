@@ -4,7 +4,6 @@ using Weltezo.Screens.Touch.Controls;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Preview;
 using System.Runtime.CompilerServices;
 
 namespace Weltezo.Screens.Touch.ViewModels

@@ -2,7 +2,6 @@ using Weltezo.Acw;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Screens.Touch.Controls;
-using Weltezo.Screens.Touch.HandleViewModels;
 using Weltezo.Shell;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;

@@ -1,8 +1,6 @@
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
-using Weltezo.Menus.Controllers;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Utilities.Pagination;
 using System;
 using System.Collections.Generic;
 using System.Linq;

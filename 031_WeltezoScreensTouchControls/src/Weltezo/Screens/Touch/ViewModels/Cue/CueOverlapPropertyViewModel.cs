@@ -1,5 +1,5 @@
 using Weltezo.Acw.Titan;
-using Weltezo.Screens.Touch.ViewModels.Base;
+using Weltezo.Screens.Touch.Controls;
 
 namespace Weltezo.Screens.Touch.ViewModels.Cue
 {
