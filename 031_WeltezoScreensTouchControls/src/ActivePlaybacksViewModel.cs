@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Threading;
 using System.Collections.ObjectModel;
 using Weltezo.General.WpfControlLibrary;
+using Weltezo.Menus;
 using Weltezo.Titan.Controllers;
 using Weltezo.Screens.Touch.ViewModels;
 using Weltezo.Titan.Controllers.Handles.Custom;

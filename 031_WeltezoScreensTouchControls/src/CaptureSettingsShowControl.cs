@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using Weltezo.Acw.Titan.Show;
+using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;
 

@@ -4,6 +4,7 @@ using Weltezo.Screens.Touch.Controls.PixelEffectEditor;
 
 namespace Weltezo.Screens.Touch.Controls
 {
+    using Weltezo.Menus;
     using Weltezo.Titan.Controllers.Info;
     using Weltezo.Titan.Controllers.Handles;
     using Weltezo.Titan.Controllers.Console.CaptureVisualiser;

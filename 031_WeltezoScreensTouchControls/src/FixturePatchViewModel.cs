@@ -3,6 +3,7 @@ namespace Weltezo.Screens.Touch.Controls {
   using System.Linq;
   using Weltezo.Screens.Touch.ViewModels;
   using Weltezo.Titan.Controllers.Info;
+  using Weltezo.Titan.Controllers.Handles;
   using Weltezo.Acw;
 
   public class FixturePatchViewModel : FixtureGenericPatchViewModel {
