@@ -1,0 +1,9 @@
+namespace Weltezo.Screens.Touch.ViewModels
+{
+    /// <summary>
+    /// The view model of a user's handle (the user lists of the settings and show library screens); the skin's templates pick it by type.
+    /// </summary>
+    public class UserHandleViewModel : HandleViewModel
+    {
+    }
+}
