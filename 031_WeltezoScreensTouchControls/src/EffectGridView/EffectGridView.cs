@@ -1,5 +1,6 @@
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
+using Property = Weltezo.Menus.Property;
 using Weltezo.Menus.Keyboard;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;

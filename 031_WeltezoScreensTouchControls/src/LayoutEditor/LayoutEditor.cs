@@ -14,6 +14,7 @@ using System.Windows.Threading;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
+using Property = Weltezo.Menus.Property;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;

@@ -17,7 +17,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.UniversalControl
     /// Editor for one attribute. It mirrors the programmer, off, on and frozen state and keeps one
     /// function view model per filtered function.
     /// </summary>
-    public class UniversalAttributeControlViewModel : AttributeEditor.AttributeControlViewModel
+    public class UniversalAttributeControlViewModel : AttributeControlViewModel
     {
         private FixtureControlStateInfo info;
         private IAttribute attribute;

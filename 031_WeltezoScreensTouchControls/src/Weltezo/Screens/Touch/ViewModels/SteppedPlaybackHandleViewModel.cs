@@ -1,5 +1,6 @@
 using Weltezo.Acw.Titan;
 using Weltezo.Menus;
+using Language = Weltezo.Menus.Language;
 using Weltezo.Titan.Controllers.Info;
 using System;
 using System.Collections.Generic;
