@@ -17,7 +17,6 @@ using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Screens.Touch.Controls.FixtureIntensityView;
-using GenericExceptionHandling;
 using Weltezo.Acw.Titan;
 
 namespace Weltezo.Screens.Touch.Controls

@@ -11,7 +11,6 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Media;
-using DxMediaServices;
 using System.Windows.Threading;
 
 

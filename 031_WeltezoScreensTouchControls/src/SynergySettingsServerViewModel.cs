@@ -10,7 +10,6 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Media;
-using DxMediaServices;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

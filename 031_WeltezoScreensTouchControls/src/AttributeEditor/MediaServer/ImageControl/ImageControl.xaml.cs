@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using Acn.Sacn;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl;
 using Weltezo.Screens.Touch.Controls.AttributeEditor.MediaServer.ImageControl;
