@@ -91,7 +91,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             {
                 // Cells are placed at their unrotated Location; the group's Rotation turns the
                 // whole fixture.
-                TranslateTransform tt = new TranslateTransform { X = cell.Location.XPosition * NativeCellEdgeLength, Y = cell.Location.YPosition * NativeCellEdgeLength };
+                TranslateTransform tt = new TranslateTransform { X = cell.Location.XPosition * LayoutBase.NativeCellEdgeLength, Y = cell.Location.YPosition * LayoutBase.NativeCellEdgeLength };
                 tt.Freeze();
                 dc.PushTransform(tt);
 
