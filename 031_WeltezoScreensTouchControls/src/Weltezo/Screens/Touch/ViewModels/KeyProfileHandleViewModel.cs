@@ -1,3 +1,5 @@
+using Weltezo.Titan.Controllers.Handles.Custom;
+
 namespace Weltezo.Screens.Touch.ViewModels
 {
     /// <summary>
@@ -5,5 +7,6 @@ namespace Weltezo.Screens.Touch.ViewModels
     /// </summary>
     public class KeyProfileHandleViewModel : HandleViewModel
     {
+        public KeyProfileHandle ProfileHandle => Handle as KeyProfileHandle;
     }
 }

@@ -1,3 +1,5 @@
+using Weltezo.Titan.Controllers.Info;
+
 namespace Weltezo.Screens.Touch.ViewModels
 {
     /// <summary>
@@ -5,5 +7,6 @@ namespace Weltezo.Screens.Touch.ViewModels
     /// </summary>
     public class UserHandleViewModel : HandleViewModel
     {
+        public UserStateInfo UserInfo => Info as UserStateInfo;
     }
 }
