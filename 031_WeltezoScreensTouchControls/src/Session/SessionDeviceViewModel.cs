@@ -11,7 +11,7 @@ namespace Weltezo.Screens.Touch.Controls.Session
     /// <summary>
     /// View model to describe a Titan Net Server 
     /// </summary>
-    public class SessionDeviceViewModel : Titan.Controllers.ViewModels.TitanNetDeviceViewModel, IConnectableViewModel
+    public class SessionDeviceViewModel : TitanNetDeviceViewModel, IConnectableViewModel
     {
         /// <summary>
         /// Captures the creating thread's dispatcher, so this must be built on the UI thread;
