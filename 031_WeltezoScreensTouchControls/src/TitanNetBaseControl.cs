@@ -6,7 +6,6 @@ using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Screens.Touch.Controls.Dmx;
-using Weltezo.Screens.Touch.Controls.Session;
 using Weltezo.Titan.Controllers;
 using System;
 using System.Collections.Generic;
