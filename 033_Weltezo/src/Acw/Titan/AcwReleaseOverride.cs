@@ -1,7 +1,7 @@
 namespace Weltezo.Acw.Titan
 { 
 	/// <summary>
-	/// Implicit values run 0 to 5; a default-initialised field is None.
+	/// Implicit values run up from 0; a default-initialised field is None.
 	/// </summary>
 	public enum AcwReleaseOverride
 	{
@@ -10,6 +10,16 @@ namespace Weltezo.Acw.Titan
 		On,
 		Off,
 		HTP,
-		OnWithHome
+		OnWithHome,
+		Default,
+		Clear,
+		ClearSequence,
+		ClearSequenceFadeTime,
+		FadeTime,
+		FadeToHome,
+		FadeToNull,
+		ReleaseToHomeFadeTime,
+		ReleaseToHome = NoneWithHome,
+		Home = OnWithHome
 	}
 }

@@ -30,6 +30,14 @@ namespace Weltezo.Acw.Titan.Shapes.Events
         Fired = 7,
 
         [EnumMember]
-        Killed = 8
+        Killed = 8,
+        [EnumMember]
+        GroupPropertiesChanged = 9,
+        [EnumMember]
+        Modified = 10,
+        [EnumMember]
+        NewKeyFrame = 11,
+        [EnumMember]
+        Renamed = 12
     }
 }
