@@ -5,7 +5,6 @@ using System.Windows.Data;
 using System.Windows.Ink;
 using System.Windows.Input;
 using Weltezo.Titan;
-using pbXML = Weltezo.Titan.XML;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Info;
 

@@ -183,7 +183,7 @@ namespace Weltezo.Screens.Touch.Controls
       if (AddSelect == false
         || nextSelectionIsSolo)
       {
-        if ((Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control)
+        if ((System.Windows.Input.Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control)
         {
           foreach (var oldSelectedItem in selectedItems)
           {

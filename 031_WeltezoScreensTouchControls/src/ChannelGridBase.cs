@@ -19,7 +19,6 @@ using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Editor;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using CommonControlInfo = Weltezo.Titan.Controllers.Info.ControlInfo;
 
 namespace Weltezo.Screens.Touch.Controls
 {

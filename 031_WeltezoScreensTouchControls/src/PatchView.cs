@@ -20,7 +20,6 @@ namespace Weltezo.Screens.Touch.Controls
     using System.Windows.Input;
     using System.Windows.Controls;
     using System.Windows.Data;
-    using Acn = Weltezo.Personality.AcnFiles.FileDataModels;
 
     [LayoutControl(ControlId)]
     [MenuProvider("PatchViewControl")]

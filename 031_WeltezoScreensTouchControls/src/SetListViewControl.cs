@@ -854,7 +854,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
           // Focus is deferred at Input priority so it runs after the current property change has
           // finished.
-          Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => Keyboard.Focus(NoteEditor)));
+          Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => System.Windows.Input.Keyboard.Focus(NoteEditor)));
         }
         else
         {

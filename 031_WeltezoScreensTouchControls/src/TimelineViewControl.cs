@@ -875,7 +875,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 						// Snapping is skipped only when Shift alone is held or the Obvolin key is
 						// down. Shift combined with other modifiers still snaps.
-						if(Keyboard.Modifiers != ModifierKeys.Shift && !this.IsObvolinKeyDown)
+						if(System.Windows.Input.Keyboard.Modifiers != ModifierKeys.Shift && !this.IsObvolinKeyDown)
 						{
 							//	Adjust to snap:
 							double compareDist = EarliestStartPoint + xDif;
@@ -996,7 +996,7 @@ namespace Weltezo.Screens.Touch.Controls
 							Point realPosition = this.TimelineScroller.PointFromScreen(PointToScreen(this.MouseDownPoint));
 							double valueAtMouseUp = this.TimelineScroller.HorizontalOffset + realPosition.X;
 							
-							if(Keyboard.Modifiers != ModifierKeys.Shift && !this.IsObvolinKeyDown)
+							if(System.Windows.Input.Keyboard.Modifiers != ModifierKeys.Shift && !this.IsObvolinKeyDown)
 							{
 								//	Adjust to snap:
 								double newCompareDist = 0;
@@ -1102,7 +1102,7 @@ namespace Weltezo.Screens.Touch.Controls
 		{
 			if (!this.IsMouseCaptured)
 			{
-				var modifiers = Keyboard.Modifiers;
+				var modifiers = System.Windows.Input.Keyboard.Modifiers;
 				// Control alone or the Obvolin key zooms, Shift alone scrolls vertically, and anything
 				// else scrolls horizontally by the wheel delta in pixels.
 				if (modifiers == ModifierKeys.Control || this.IsObvolinKeyDown)

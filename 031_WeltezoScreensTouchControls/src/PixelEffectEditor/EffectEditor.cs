@@ -884,7 +884,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
             // case.
             if (!this.AddSelect || this.nextSelectionIsSolo)
             {
-                if ((Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control)
+                if ((System.Windows.Input.Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control)
                 {
                     foreach (var item in this.selectedItems)
                     {
