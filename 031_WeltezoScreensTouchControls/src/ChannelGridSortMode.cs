@@ -4,6 +4,7 @@ namespace Weltezo.Screens.Touch.Controls
     {
         UserNumber = 0,
         LastSelected = 1,
-        DmxAddress = 2
+        DmxAddress = 2,
+        Default = UserNumber
     }
 }

@@ -153,7 +153,9 @@ namespace Weltezo.Screens.Touch.Controls
             Handles,
             UsageBar,
             Cursor,
-            ColumnChange
+            ColumnChange,
+            Recall,
+            FixtureChange
         }
 
         private delegate void Action<in T1, in T2, in T3, in T4, in T5>(T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5);

@@ -3,6 +3,8 @@ namespace Weltezo.Screens.Touch.Controls
     public enum TitanNetSettingsViewMode
     {
         Node = 0,
-        DmxOverview = 1
+        DmxOverview = 1,
+        Overview = DmxOverview,
+        WirelessNetworkConnections = 2
     }
 }
