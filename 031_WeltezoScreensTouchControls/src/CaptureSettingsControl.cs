@@ -13,7 +13,7 @@ using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console.CaptureVisualiser;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.ShowController;
+using static Weltezo.Titan.Controllers.ShowController;
 using Weltezo.Titan.Controllers.Console;
 
 namespace Weltezo.Screens.Touch.Controls

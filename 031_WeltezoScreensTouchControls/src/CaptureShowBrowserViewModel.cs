@@ -2,7 +2,7 @@ namespace Weltezo.Screens.Touch.Controls
 {
     using System.Collections.Generic;
     using Weltezo.Acw.Titan.Show;
-    using Weltezo.Titan.Controllers.ShowController;
+    using static Weltezo.Titan.Controllers.ShowController;
 
     public class CaptureShowBrowserViewModel : ShowFileBrowserViewModelBase
     {

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
-using Weltezo.Titan.Controllers.GroupEditor;
+using static Weltezo.Titan.Controllers.GroupEditor;
 using Weltezo.Menus;
 using System;
 

@@ -167,7 +167,7 @@ namespace Weltezo.Screens.Touch.Controls
 			DestinationFunctions = new ObservableCollection<ExchangeDestinationFunctionViewModel>();
 			SourceControls = new ObservableCollection<ExchangeControlViewModel>();
 			DestinationControls = new ObservableCollection<ExchangeControlViewModel>();
-			AddHandler(ZoomBar.ZoomBarButton.ClickEvent, new RoutedEventHandler(OnDmxBarButtonPress));
+			AddHandler(Weltezo.General.WpfControlLibrary.ZoomBar.ZoomBarButton.ClickEvent, new RoutedEventHandler(OnDmxBarButtonPress));
 			AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(OnDataGridSelectionChanged));
 			AddHandler(UIElement.MouseLeftButtonUpEvent, new RoutedEventHandler(OnDataGridMouseLeftButtonUp));
 			AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(OnButtonClick));

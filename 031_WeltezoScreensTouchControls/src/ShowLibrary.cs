@@ -534,7 +534,7 @@ namespace Weltezo.Screens.Touch.Controls
 
             // Both handlers receive every selection change under this control, so each checks the
             // source type. The mouse-up handler acts on the whole control, not only on grids.
-            EventManager.RegisterClassHandler(typeof(ShowLibrary), Selector.SelectionChangedEvent, new SelectionChangedEventHandler(OnListBoxSelectionChanged));
+            EventManager.RegisterClassHandler(typeof(ShowLibrary), Selector.SelectionChangedEvent, new System.Windows.Controls.SelectionChangedEventHandler(OnListBoxSelectionChanged));
             EventManager.RegisterClassHandler(typeof(ShowLibrary), Selector.SelectionChangedEvent, new RoutedEventHandler(OnDataGridSelectionChanged));
             EventManager.RegisterClassHandler(typeof(ShowLibrary), UIElement.PreviewMouseLeftButtonUpEvent, new RoutedEventHandler(OnDataGridPreviewMouseUp));
         }

@@ -17,7 +17,7 @@ using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Editor;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
-using Weltezo.Titan.Controllers.Handles.HandleController;
+using static Weltezo.Titan.Controllers.Handles.HandleController;
 using Weltezo.Titan.Controllers.Info;
 
 namespace Weltezo.Screens.Touch.Controls
