@@ -75,7 +75,7 @@ namespace Weltezo.Screens.Touch.ViewModels
         protected class TimecodeDashboardItem : DashboardItem
         {
             public TimecodeDashboardItem(AcwTimecodeClock timecodeId, bool enabled)
-                : base(enabled ? ItemType.Enabled : ItemType.Disabled, "TC", GetTimecodeIndex(timecodeId).ToString())
+                : base(enabled ? ItemType.TimecodeDescriptorEnabled : ItemType.TimecodeDescriptorDisabled, "TC", GetTimecodeIndex(timecodeId).ToString())
             {
             }
 
