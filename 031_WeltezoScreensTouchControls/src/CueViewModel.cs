@@ -9,6 +9,7 @@ using Weltezo.Acw.Titan;
 using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
+using StringHandler = Weltezo.Menus.StringHandler;
 using Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator;
 using Weltezo.Screens.Touch.ViewModels.Cue;
 using Weltezo.Titan.Controllers;

@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Weltezo.Menus;
+using MenuItem = Weltezo.Menus.MenuItem;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Screens.Layout;
 

@@ -25,6 +25,7 @@ namespace Weltezo.Screens.Touch.Controls
     using Weltezo.Menus;
     using Weltezo.Menus.Providers;
     using Weltezo.Menus.Triggers;
+    using Trigger = Weltezo.Menus.Triggers.Trigger;
     using Weltezo.Screens.Layout;
     using Weltezo.Screens.Layout.Wpf;
     using Weltezo.Screens.Touch.Controls.TriggersView;
