@@ -8,16 +8,13 @@ using System.Windows.Data;
 using System.Windows.Threading;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
-using Weltezo.Acw.Titan.Configuration;
 using Weltezo.Acw.Titan.RDM;
-using Weltezo.Acw.Titan.User;
 using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus.Providers;
 using Weltezo.Personality;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
-using Weltezo.Screens.Touch.Workspaces;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
@@ -156,7 +153,9 @@ namespace Weltezo.Screens.Touch.Controls
             Handles,
             UsageBar,
             Cursor,
-            ColumnChange
+            ColumnChange,
+            Recall,
+            FixtureChange
         }
 
         private delegate void Action<in T1, in T2, in T3, in T4, in T5>(T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5);
