@@ -11,13 +11,12 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
-using Weltezo.Acw.Titan.Bespoke;
+using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Show;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
 using Weltezo.Menus.Debugger;
-using Weltezo.Menus.Editor;
 using Weltezo.Menus.Keyboard;
 using Weltezo.Menus.Language;
 using Weltezo.Menus.Maths;
@@ -25,7 +24,6 @@ using Weltezo.Menus.Triggers;
 using Weltezo.Screens.Gdi;
 using Weltezo.Screens.Gdi.Screen;
 using Weltezo.Screens.Layout;
-using Weltezo.Screens.Layout.Gdi;
 using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Screens.Layout.WpfUsb;
 using Weltezo.Screens.Touch.Controls;
@@ -53,7 +51,6 @@ using Weltezo.Titan.Controllers.Console.PioneerDJ;
 using Weltezo.Titan.Controllers.Media;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.Titan.Controllers.Users;
-using Screen = Weltezo.Screens.Layout.Screen;
 using PatchView = Weltezo.Screens.Touch.Controls.PatchView;
 using Weltezo.Titan.Controllers.Console.CaptureVisualiser;
 
@@ -68,7 +65,7 @@ namespace Weltezo.Console
     {
         protected WpfScreenManager wpfScreens;
 
-        protected GdiScreenManager gdiScreens;
+        protected Weltezo.Screens.Layout.Gdi.GdiScreenManager gdiScreens;
 
         protected WpfUsbScreenManager wpfUsbScreens;
 
@@ -939,7 +936,7 @@ namespace Weltezo.Console
             // The control name is the item name plus index, so item "Item" with index 3 becomes
             // "Item.3". Value is passed unscaled. rawValue and the level delta are multiplied by
             // LevelScaleFactor.
-            MenuSystem.InjectInput(MenuEventTypes.DataChanged, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("rawValue", e.RawValue*e.LevelScaleFactor), new ActionParameter("level", LevelAdjust.Delta(e.Value*e.LevelScaleFactor)), new ActionParameter("timeDelta", e.TimeDelta));
+            MenuSystem.InjectInput(MenuEventTypes.DataChanged, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("rawValue", e.RawValue*e.LevelScaleFactor), new ActionParameter("level", LevelAdjust.Delta(e.Value*e.LevelScaleFactor, true)), new ActionParameter("timeDelta", e.TimeDelta));
         }
 
         private void PanelItemDecoder_WheelStepped(object sender, PanelItemEventArgs e)
@@ -1174,6 +1171,11 @@ namespace Weltezo.Console
             CaptureVisualiser = null;
             PioneerDJController = null;
             CitpController = null;
+        }
+
+        protected override void titan_Connected(object sender, Weltezo.Titan.Controllers.Handles.EventArgs<TitanEngineController.StartupStates> e)
+        {
+            ConnectToTitan(e.Data);
         }
 
         protected override void OnPreviewLoad()
@@ -1422,6 +1424,28 @@ namespace Weltezo.Console
                 }
                 else
                     wpfScreens.RemoveScreen(group, index);
+            }
+            else if (gdiScreen != null && gdiScreen.IsType("usbScreen"))
+            {
+                // A usbScreen item is a WPF screen drawn offscreen and sent to the panel's own
+                // screen, so it goes to the WPF USB manager, which takes the controls that the WPF
+                // screens know.
+                if (wpfUsbScreens == null)
+                {
+                    wpfUsbScreens = new WpfUsbScreenManager();
+                    foreach (var factory in WpfScreenManager.ControlFactory.Where(f => !WpfUsbScreenManager.ControlFactory.ContainsKey(f.Key)))
+                        wpfUsbScreens.AddControl(factory.Key, factory.Value);
+                    wpfUsbScreens.MenuSystem = MenuSystem;
+                    wpfUsbScreens.ShowAll();
+                }
+
+                if (enable)
+                {
+                    if (!wpfUsbScreens.ScreenExists(group, index))
+                        wpfUsbScreens.AddScreen(gdiScreen.PanelId, gdiScreen.PanelItemId, gdiScreen.Group, gdiScreen.Index, gdiScreen.Caption, gdiScreen.DpiScaleFactor).Show();
+                }
+                else
+                    wpfUsbScreens.RemoveScreen(group, index);
             }
             else if (gdiScreen != null)
             {

@@ -1,7 +1,6 @@
 #region Using Directives
 
 using Weltezo.Titan.Controllers;
-using Weltezo.Titan.Controllers.Service;
 using Weltezo.Titan.Controllers.Session;
 
 using System;
@@ -44,7 +43,12 @@ namespace Weltezo.Console
       binding.MaxReceivedMessageSize = 2147483647;
       binding.ReaderQuotas = Quota;
 
-      CurrentBinding = binding;
+      // The address comes from the settings (net.pipe by default). Where the host has no
+      // named-pipe transport the settings name a net.tcp address, which gets a NetTcpBinding of
+      // the same limits.
+      endpointUrl = Properties.Settings.Default.TitanSessionUrl;
+
+      CurrentBinding = ForAddress(binding);
       
       // Second binding for large transfers. Streamed mode sends the body without buffering all of
       // it, and sends time out after one minute instead of sixty.
@@ -58,12 +62,27 @@ namespace Weltezo.Console
       streamedBinding.ReaderQuotas = Quota;
       streamedBinding.TransferMode = TransferMode.Streamed;
 
-      CurrentStreamedBinding = streamedBinding;
+      CurrentStreamedBinding = ForAddress(streamedBinding);
       
       // The bindings and URL are all assigned before InitialiseClients runs.
-      endpointUrl = localUrlStub;
 
       InitialiseClients(); 
+    }
+
+    private Binding ForAddress(NetNamedPipeBinding pipe)
+    {
+      if (!endpointUrl.StartsWith(Uri.UriSchemeNetTcp + ":", StringComparison.OrdinalIgnoreCase))
+        return pipe;
+
+      return new NetTcpBinding(SecurityMode.None, false)
+      {
+        SendTimeout = pipe.SendTimeout,
+        ReceiveTimeout = pipe.ReceiveTimeout,
+        MaxBufferPoolSize = pipe.MaxBufferPoolSize,
+        MaxReceivedMessageSize = pipe.MaxReceivedMessageSize,
+        ReaderQuotas = pipe.ReaderQuotas,
+        TransferMode = pipe.TransferMode
+      };
     }
 
     /// <summary>

@@ -4,8 +4,6 @@ using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console.PanelHardware; 
 using Weltezo.Screens.Touch; 
 using Weltezo.Menus; 
-using Weltezo.Menus.Structures; 
-using Weltezo.Screens.Layout.Wpf.Container; 
 namespace Weltezo.Arena
 {
      /// <summary>

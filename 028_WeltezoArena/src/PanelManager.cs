@@ -7,13 +7,11 @@ using Weltezo.Console;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
-using Weltezo.Titan.Controllers.Console.ScreenHandles;
 using Weltezo.Menus;
 using Weltezo.Menus.Keyboard;
 using Weltezo.Menus.Help;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Gdi;
-using Weltezo.Screens.Layout.Wpf;
 using Weltezo.Screens.Touch.Helper;
 using Weltezo.Screens.Gdi;
 using System.Windows.Media.Imaging;
@@ -154,7 +152,7 @@ namespace Weltezo.Arena
                 skinManager.LoadSkin();
 
                 // Do WPF
-                wpfScreens = new WpfScreenManager();
+                wpfScreens = new Weltezo.Screens.Layout.Wpf.WpfScreenManager();
                 // Converts the Drawing icon resource into a WPF image source.
                 MemoryStream ms = new MemoryStream();
                 Weltezo.Arena.Properties.Resources.ArenaIcon.Save(ms);
