@@ -328,6 +328,14 @@ namespace Weltezo.Menus
             Actions.Remove(id);
         }
 
+        /// <summary>
+        /// Registers known actions whose attributes give their full ids (no root namespace).
+        /// </summary>
+        public List<string> RegisterKnownActions(Type actionProvider)
+        {
+            return RegisterKnownActions(actionProvider, null);
+        }
+
         public List<string> RegisterKnownActions(Type actionProvider, string rootNamespace)
         {
             return RegisterActions(actionProvider, null, rootNamespace);
