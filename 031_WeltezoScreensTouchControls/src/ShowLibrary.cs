@@ -19,7 +19,6 @@ using Weltezo.Screens.Touch.Controls.PatchDisplay;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Acw.Titan.Show;
 using Weltezo.Acw.Titan.Users;
-using Weltezo.Titan.Controllers.Handles.Custom.Info;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Acw.Titan;
 using System.Diagnostics;
@@ -31,7 +30,6 @@ using Weltezo.Acw;
 using System.Windows.Threading;
 using Weltezo.Screens.Layout.Gdi;
 using System.Threading;
-using Weltezo.Screens.Touch.Controls.ShowsTabControl;
 using Weltezo.General.IconLibrary;
 
 namespace Weltezo.Screens.Touch.Controls
@@ -536,7 +534,7 @@ namespace Weltezo.Screens.Touch.Controls
 
             // Both handlers receive every selection change under this control, so each checks the
             // source type. The mouse-up handler acts on the whole control, not only on grids.
-            EventManager.RegisterClassHandler(typeof(ShowLibrary), Selector.SelectionChangedEvent, new SelectionChangedEventHandler(OnListBoxSelectionChanged));
+            EventManager.RegisterClassHandler(typeof(ShowLibrary), Selector.SelectionChangedEvent, new System.Windows.Controls.SelectionChangedEventHandler(OnListBoxSelectionChanged));
             EventManager.RegisterClassHandler(typeof(ShowLibrary), Selector.SelectionChangedEvent, new RoutedEventHandler(OnDataGridSelectionChanged));
             EventManager.RegisterClassHandler(typeof(ShowLibrary), UIElement.PreviewMouseLeftButtonUpEvent, new RoutedEventHandler(OnDataGridPreviewMouseUp));
         }

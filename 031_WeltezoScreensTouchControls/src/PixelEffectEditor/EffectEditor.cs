@@ -1,5 +1,4 @@
 using Weltezo.General.ExceptionHandling;
-using Weltezo.General.IconLibrary.Enums;
 using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
@@ -885,7 +884,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
             // case.
             if (!this.AddSelect || this.nextSelectionIsSolo)
             {
-                if ((Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control)
+                if ((System.Windows.Input.Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control)
                 {
                     foreach (var item in this.selectedItems)
                     {
