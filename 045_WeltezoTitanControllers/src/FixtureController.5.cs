@@ -484,9 +484,9 @@ namespace Weltezo.Titan.Controllers
                 {
                     try
                     {
-                        FixtureNotifications.Subscribe(FixtureEvents.Updated, controlsChangedFilter, Session.ClientId.ClientId);
-                        FixtureNotifications.Subscribe(FixtureEvents.Edited, controlsChangedFilter, Session.ClientId.ClientId);
-                        FixtureNotifications.Subscribe(FixtureEvents.Deleted, controlsChangedFilter, Session.ClientId.ClientId);
+                        FixtureNotifications.Subscribe(FixtureEvents.Updated, controlsChangedFilter, Session.ClientId.ClientId, false);
+                        FixtureNotifications.Subscribe(FixtureEvents.Edited, controlsChangedFilter, Session.ClientId.ClientId, false);
+                        FixtureNotifications.Subscribe(FixtureEvents.Deleted, controlsChangedFilter, Session.ClientId.ClientId, false);
 
                     }
                     catch (Exception)

@@ -233,7 +233,7 @@ namespace Weltezo.Titan.Controllers
             {
                 FixtureNotifications.Subscribe(
                     FixtureEvents.ProgrammerStateChanged | FixtureEvents.ProgrammerSelectStateChanged,
-                    editorStateChangedFilter, Session.ClientId.ClientId);
+                    editorStateChangedFilter, Session.ClientId.ClientId, false);
             }
         }
 

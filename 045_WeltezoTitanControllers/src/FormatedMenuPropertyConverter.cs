@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using Weltezo.Menus;
+using Weltezo.Menus.Property;
 
 namespace Weltezo.Titan.Controllers
 {

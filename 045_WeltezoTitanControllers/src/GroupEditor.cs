@@ -113,7 +113,7 @@ namespace Weltezo.Titan.Controllers
 		}
 
 		[MenuProperty("SelectedGroup", false, MenuAPIVisibility.None)]
-		private readonly MenuProperty<GroupHandle> selectedGroup = new MenuProperty<GroupHandle>("SelectedGroup");
+		private readonly MenuProperty<GroupHandle> selectedGroup = new MenuProperty<GroupHandle>(null);
 		public virtual GroupHandle SelectedGroup
 		{
 			get { return selectedGroup.Value; }
@@ -265,7 +265,7 @@ namespace Weltezo.Titan.Controllers
 		#region Scale
 
 		[MenuProperty("Scale", false, MenuAPIVisibility.None)]
-		private readonly MenuProperty<float> editScale = new MenuProperty<float>("Scale");
+		private readonly MenuProperty<float> editScale = new MenuProperty<float>(1.0f);
 		public float EditScale
 		{
 			get { return editScale.Value; }
@@ -365,7 +365,7 @@ namespace Weltezo.Titan.Controllers
 		}
 
 		[MenuProperty("Layout.SelectedParameter", false, MenuAPIVisibility.None)]
-		private readonly MenuProperty<LayoutParameters> selectedLayoutParameter = new MenuProperty<LayoutParameters>("Layout.SelectedParameter");
+		private readonly MenuProperty<LayoutParameters> selectedLayoutParameter = new MenuProperty<LayoutParameters>(LayoutParameters.PositionX);
 
 		public LayoutParameters SelectedLayoutParameter
 		{
@@ -400,7 +400,7 @@ namespace Weltezo.Titan.Controllers
 		}
 
 		[MenuProperty("Layout.PositionX", false, MenuAPIVisibility.None)]
-		private readonly MenuProperty<float> layoutPositionX = new MenuProperty<float>("Layout.PositionX");
+		private readonly MenuProperty<float> layoutPositionX = new MenuProperty<float>(0.0f);
 		public float PositionX
 		{
 			get { return layoutPositionX.Value; }
@@ -408,7 +408,7 @@ namespace Weltezo.Titan.Controllers
 		}
 
 		[MenuProperty("Layout.PositionY", false, MenuAPIVisibility.None)]
-		private readonly MenuProperty<float> layoutPositionY = new MenuProperty<float>("Layout.PositionY");
+		private readonly MenuProperty<float> layoutPositionY = new MenuProperty<float>(0.0f);
 		public float PositionY
 		{
 			get { return layoutPositionY.Value; }
@@ -416,7 +416,7 @@ namespace Weltezo.Titan.Controllers
 		}
 
 		[MenuProperty("Layout.Angle", false, MenuAPIVisibility.None)]
-		private readonly MenuProperty<float> layoutAngle = new MenuProperty<float>("Layout.Angle");
+		private readonly MenuProperty<float> layoutAngle = new MenuProperty<float>(0.0f);
 		public float Angle
 		{
 			get { return layoutAngle.Value; }
@@ -424,7 +424,7 @@ namespace Weltezo.Titan.Controllers
 		}
 
 		[MenuProperty("Layout.Rotation", false, MenuAPIVisibility.None)]
-		private readonly MenuProperty<float> layoutRotation = new MenuProperty<float>("Layout.Rotation");
+		private readonly MenuProperty<float> layoutRotation = new MenuProperty<float>(0.0f);
 		public float Rotation
 		{
 			get { return layoutRotation.Value; }
@@ -432,7 +432,7 @@ namespace Weltezo.Titan.Controllers
 		}
 
 		[MenuProperty("Layout.CellScale", false, MenuAPIVisibility.None)]
-		private readonly MenuProperty<float> cellScaleProperty = new MenuProperty<float>("Layout.CellScale");
+		private readonly MenuProperty<float> cellScaleProperty = new MenuProperty<float>(1.0f);
 		public float CellScale
 		{
 			get { return cellScaleProperty.Value; }

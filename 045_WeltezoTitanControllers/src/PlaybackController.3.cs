@@ -536,7 +536,7 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
-	    [MenuAction("KillAllPlaybacks", typeof(VoidHandler), true)]
+	    [MenuAction("KillAllPlaybacks", typeof(VoidHandler), null, true)]
         public void KillAllPlaybacks()
         {
             // Each kill can raise its own deactivation event.

@@ -83,8 +83,8 @@ namespace Weltezo.Titan.Controllers
 			PlaybackEventsClient = Session.GetClient<IPlaybackEvents, INotifyPlaybackEventsEvents>(
 				(c) =>
 				{
-					c.Subscribe(PlaybackEvents.RequestAddPlayback, new AcwAllowAllEventFilter(), Session.ClientId.ClientId);
-					c.Subscribe(PlaybackEvents.RequestAddPlaybackCue, new AcwAllowAllEventFilter(), Session.ClientId.ClientId);
+					c.Subscribe(PlaybackEvents.RequestAddPlayback, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+					c.Subscribe(PlaybackEvents.RequestAddPlaybackCue, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
 				},
 				(c) =>
 				{

@@ -984,7 +984,7 @@ namespace Weltezo.Titan.Controllers
 					{
 						Vdu.DeleteWorkspace(trackInfo.TrackInfo.WorkspaceId);
 					}
-					workspaceId = Vdu.CreateWorkspace();
+					workspaceId = Vdu.CreateWorkspace(AcwUserNumber.Empty, string.Empty, 0, false, true);
 				}
 				if (recordPage)
 					pageNumber = pageId;
@@ -1028,7 +1028,7 @@ namespace Weltezo.Titan.Controllers
 
 			if (SelectedWorkspace == null)
 			{
-				workspaceId = Vdu.CreateWorkspace();
+				workspaceId = Vdu.CreateWorkspace(AcwUserNumber.Empty, string.Empty, 0, false, true);
 			}
 			else if (SelectedWorkspace.Group == "FactoryContent")
 			{

@@ -1011,8 +1011,8 @@ namespace Weltezo.Titan.Controllers
             this.ShapeLibraryEventsClient = this.Session.GetClient<Weltezo.Acw.Titan.Shapes.Events.IShapeEvents, Weltezo.Acw.Titan.Clients.INotifyShapeEventsEvents>(c =>
             {
                 c.EventFrequency = this.EventFrequency;
-                c.Subscribe(ShapeEvents.ShapeChanged, shapeChangedFilter, this.Session.ClientId.ClientId);
-                c.Subscribe(ShapeEvents.ShapeFixtureChanged, shapeFixtureChangedFilter, this.Session.ClientId.ClientId);
+                c.Subscribe(ShapeEvents.ShapeChanged, shapeChangedFilter, this.Session.ClientId.ClientId, false);
+                c.Subscribe(ShapeEvents.ShapeFixtureChanged, shapeFixtureChangedFilter, this.Session.ClientId.ClientId, false);
             },
             c =>
             {

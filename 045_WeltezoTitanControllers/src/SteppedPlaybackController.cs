@@ -676,7 +676,7 @@ namespace Weltezo.Titan.Controllers
             return false;
         }
 
-        [MenuAction("NextStep", typeof(ItemHandleHandler), true)]
+        [MenuAction("NextStep", typeof(ItemHandleHandler), null, true)]
         public void NextStep(Handle handle)
         {
             SteppedPlaybackHandle playbackHandle = handle as SteppedPlaybackHandle;

@@ -13,7 +13,7 @@ namespace Weltezo.Titan.Controllers
         /// <summary>
         /// Gets a value indicating whether telemetry opt out flag is set.
         /// </summary>
-        [MenuProperty("OptOut", false, MenuAPIVisibility.AfterCue0)]
+        [MenuProperty("OptOut", false, MenuAPIVisibility.AfterCue)]
         private readonly MenuProperty<Boolean> telemetryOptOutProp = new MenuProperty<Boolean>(false);       
 
         public TelemetryController() : base()

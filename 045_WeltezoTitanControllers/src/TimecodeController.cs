@@ -840,7 +840,7 @@ namespace Weltezo.Titan.Controllers
 					// Timer-changed events are subscribed with an allow-all filter under the
 					// session's client id. The disconnect delegate removes every subscription for
 					// that same id.
-					c.Subscribe(Weltezo.Acw.Titan.Timecode.Events.TimecodeEvents.TimecodeTimerChanged, new Weltezo.Acw.Events.AcwAllowAllEventFilter(), this.Session.ClientId.ClientId);
+					c.Subscribe(Weltezo.Acw.Titan.Timecode.Events.TimecodeEvents.TimecodeTimerChanged, new Weltezo.Acw.Events.AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
 				},
 				delegate (Weltezo.Acw.Titan.Timecode.Events.ITimecodeEvents c)
 				{
