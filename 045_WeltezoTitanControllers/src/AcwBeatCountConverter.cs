@@ -40,7 +40,7 @@ namespace Weltezo.Titan.Controllers
             AcwBeatCount beatCount = new AcwBeatCount();
 
             if (value is string) {
-                AcwBeatCount.TryParse((string)value, ref beatCount);
+                AcwBeatCount.TryParse((string)value, out beatCount);
                 return beatCount.Count;
             } else {
                 // Non-string input must already be a boxed double or the cast throws.

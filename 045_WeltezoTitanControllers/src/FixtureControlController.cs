@@ -223,12 +223,17 @@ namespace Weltezo.Titan.Controllers
             return string.Empty;
         }
 
-        public void Delete(Weltezo.Acw.AcwTransactionToken token, Handle handle)
+        public void Delete(Weltezo.Acw.AcwTransactionToken token, IEnumerable<Handle> handles)
         {
         }
 
-        public void Copy(Weltezo.Acw.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool copyLegend)
+        public void Copy(Weltezo.Acw.AcwTransactionToken token, IEnumerable<HandleAndDestinationIndex> srcHandles, string destGroup, int destPage, bool copyLegend)
         {
+        }
+
+        public IEnumerable<Handle> QuickAssignHandlesFromTitanIds(List<int> titanIds, bool unassigned)
+        {
+            return Enumerable.Empty<Handle>();
         }
 
         public void Move(Weltezo.Acw.AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool swapIfRequired)

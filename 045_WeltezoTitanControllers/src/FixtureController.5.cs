@@ -416,6 +416,11 @@ namespace Weltezo.Titan.Controllers
             return assignedHandles;
         }
 
+        public Handle MutateHandle(AcwTransactionToken token, Handle sourceHandle, Type targetType)
+        {
+            throw new NotSupportedException();
+        }
+
         protected override bool PollRequired
         {
             get { return false; }

@@ -280,7 +280,7 @@ namespace Weltezo.Titan.Controllers
                     // Only a FaultException from the service is caught. It raises
                     // ApplyMappingsFailed with a null list and leaves ApplyMappingStatus
                     // unchanged. Any other exception escapes before the cache is refreshed.
-                    contextExchange.Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Session.CreateToken(), contextExchange.NameInformation);
+                    contextExchange.Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Session.CreateToken(), contextExchange.NameInformation, null, true);
                     ApplyMappingStatus = ApplyStatusType.Success;
 
                     if (ApplyResetCancelSucceeded != null)

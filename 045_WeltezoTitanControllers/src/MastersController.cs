@@ -292,7 +292,7 @@ namespace Weltezo.Titan.Controllers
             AcwMaster contextMaster = default(AcwMaster);
             // If parsing fails, contextMaster keeps its default value, and that value is what gets
             // looked up and described.
-            AcwMaster.TryParse(context, ref contextMaster);
+            AcwMaster.TryParse(context, out contextMaster);
 
             int masterId;
             if (this.MasterTypeToMasterIdMap.TryGetValue(contextMaster, out masterId)) // if we already know the MasterType to MasterId mapping (i.e. if a handle exists)
@@ -329,7 +329,7 @@ namespace Weltezo.Titan.Controllers
             if (this.handleController.Vacant(handle))
             {
                 // attempts to parse the string as an AcwMaster
-                if (AcwMaster.TryParse(masterType, ref type))
+                if (AcwMaster.TryParse(masterType, out type))
                 {
                     Weltezo.Titan.Controllers.Handles.Custom.MasterHandle masterHandle = GetMasterHandle(type);
 
@@ -544,7 +544,7 @@ namespace Weltezo.Titan.Controllers
             this.IsDeskBlackedOut = deskBlackOutState;
             // IsDeskBlackedOut is set first because RefreshGrandMasterOutput reads it to force the
             // output to 0.
-            this.TitanMasters.FlashMaster(this.GetMasterHandle(AcwMaster.GrandMaster).TitanId, IsSwop: false, FlashOn: deskBlackOutState, clientId: this.Session.ClientId);
+            this.TitanMasters.FlashMaster(this.GetMasterHandle(AcwMaster.GrandMaster).TitanId, flashIn: false, active: deskBlackOutState, clientId: this.Session.ClientId);
             this.RefreshGrandMasterOutput();
         }
 
@@ -825,7 +825,7 @@ namespace Weltezo.Titan.Controllers
             Weltezo.Titan.Controllers.Handles.Custom.MasterHandle titanMasterHandle = handle as Weltezo.Titan.Controllers.Handles.Custom.MasterHandle;
             if (titanMasterHandle != null)
             {
-                this.TitanMasters.FlashMaster(titanMasterHandle.TitanId, IsSwop: true, FlashOn: true, clientId: this.Session.ClientId);
+                this.TitanMasters.FlashMaster(titanMasterHandle.TitanId, flashIn: true, active: true, clientId: this.Session.ClientId);
             }
         }
 
@@ -837,8 +837,8 @@ namespace Weltezo.Titan.Controllers
             {
                 // Both the swop and the non-swop flash states are cleared, so flashes started by
                 // Flash and by DeadBlackOut both end here.
-                this.TitanMasters.FlashMaster(titanMasterHandle.TitanId, IsSwop: true, FlashOn: false, clientId: this.Session.ClientId);
-                this.TitanMasters.FlashMaster(titanMasterHandle.TitanId, IsSwop: false, FlashOn: false, this.Session.ClientId);
+                this.TitanMasters.FlashMaster(titanMasterHandle.TitanId, flashIn: true, active: false, clientId: this.Session.ClientId);
+                this.TitanMasters.FlashMaster(titanMasterHandle.TitanId, flashIn: false, active: false, this.Session.ClientId);
             }
         }
 
@@ -849,7 +849,7 @@ namespace Weltezo.Titan.Controllers
             if (titanMasterHandle != null)
             {
 
-                this.TitanMasters.FlashMaster(titanMasterHandle.TitanId, IsSwop: false, FlashOn: true, this.Session.ClientId);
+                this.TitanMasters.FlashMaster(titanMasterHandle.TitanId, flashIn: false, active: true, this.Session.ClientId);
             }
         }
 

@@ -1624,9 +1624,9 @@ namespace Weltezo.Titan.Controllers
 
             try
             {
-                // applyAfterUpdate is true only on this replace path. The merge and update paths
-                // leave the programmer untouched.
-                TitanPalettes.UpdatePalette(Session.CreateToken(), Programmers.CurrentProgrammerIds, paletteId, storePaletteMask.GetIncludeMask(), GetIncludeAllMaskForRecordMode(RecordMode), GetAliasMaskForRecordMode(RecordMode), applyAfterUpdate: true, paletteMode: GetPaletteModeForUpdate(), autoUpdatePalettePlaybacks: settingsController.AutoUpdatePalettePlaybacks);
+                // overwrite is true only on this replace path. The merge and update paths
+                // update the palette per fixture.
+                TitanPalettes.UpdatePalette(Session.CreateToken(), Programmers.CurrentProgrammerIds, paletteId, storePaletteMask.GetIncludeMask(), GetIncludeAllMaskForRecordMode(RecordMode), GetAliasMaskForRecordMode(RecordMode), overwrite: true, paletteMode: GetPaletteModeForUpdate(), autoUpdatePalettePlaybacks: settingsController.AutoUpdatePalettePlaybacks);
 
                 PostUpdatePalette(paletteId); 
             }
@@ -1724,7 +1724,7 @@ namespace Weltezo.Titan.Controllers
 
                 try
                 {
-                    TitanPalettes.UpdatePalette(Session.CreateToken(), Programmers.CurrentProgrammerIds, paletteHandle.PaletteId, paletteHandle.Info.PaletteInfo.AttributeGroups, GetIncludeAllMaskForRecordMode(RecordMode), GetAliasMaskForRecordMode(RecordMode), applyAfterUpdate: false, paletteMode: GetPaletteModeForUpdate(), autoUpdatePalettePlaybacks: settingsController.AutoUpdatePalettePlaybacks);
+                    TitanPalettes.UpdatePalette(Session.CreateToken(), Programmers.CurrentProgrammerIds, paletteHandle.PaletteId, paletteHandle.Info.PaletteInfo.AttributeGroups, GetIncludeAllMaskForRecordMode(RecordMode), GetAliasMaskForRecordMode(RecordMode), overwrite: false, paletteMode: GetPaletteModeForUpdate(), autoUpdatePalettePlaybacks: settingsController.AutoUpdatePalettePlaybacks);
                     // The quick merge ends the user's mode choice, so the next store guesses
                     // again.
                     UserChangedStoreShared = false;
@@ -1872,7 +1872,7 @@ namespace Weltezo.Titan.Controllers
         {
             try
             {
-                TitanPalettes.UpdatePalette(Session.CreateToken(), Programmers.CurrentProgrammerIds, paletteId, storePaletteMask.GetIncludeMask(), GetIncludeAllMaskForRecordMode(RecordMode), GetAliasMaskForRecordMode(RecordMode), applyAfterUpdate: false, paletteMode: GetPaletteModeForUpdate(), autoUpdatePalettePlaybacks: settingsController.AutoUpdatePalettePlaybacks);
+                TitanPalettes.UpdatePalette(Session.CreateToken(), Programmers.CurrentProgrammerIds, paletteId, storePaletteMask.GetIncludeMask(), GetIncludeAllMaskForRecordMode(RecordMode), GetAliasMaskForRecordMode(RecordMode), overwrite: false, paletteMode: GetPaletteModeForUpdate(), autoUpdatePalettePlaybacks: settingsController.AutoUpdatePalettePlaybacks);
 
                 PostUpdatePalette(paletteId); 
             }
@@ -1891,7 +1891,7 @@ namespace Weltezo.Titan.Controllers
         {
             try
             {
-                TitanPalettes.UpdatePalette(Session.CreateToken(), Programmers.CurrentProgrammerIds, paletteId, AcwRecordMask.AllAttributes, AcwRecordMask.None, AcwRecordMask.None, applyAfterUpdate: false, paletteMode: GetPaletteModeForUpdate(), autoUpdatePalettePlaybacks: settingsController.AutoUpdatePalettePlaybacks);
+                TitanPalettes.UpdatePalette(Session.CreateToken(), Programmers.CurrentProgrammerIds, paletteId, AcwRecordMask.AllAttributes, AcwRecordMask.None, AcwRecordMask.None, overwrite: false, paletteMode: GetPaletteModeForUpdate(), autoUpdatePalettePlaybacks: settingsController.AutoUpdatePalettePlaybacks);
                 PostUpdatePalette(paletteId);
             }
             catch (FaultException<TitanException> ex)

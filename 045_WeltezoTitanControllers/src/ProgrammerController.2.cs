@@ -671,7 +671,7 @@ namespace Weltezo.Titan.Controllers
         {
             // The server discards first. Returning to the normal programmer then merges both
             // programmers' selections.
-            TitanProgrammers.DiscardABMode(ABProgrammerIds, NormalProgrammerIds, Session.ClientId);
+            TitanProgrammers.DiscardABMode(ABProgrammerIds, NormalProgrammerIds, true, Session.ClientId);
             ExitABState(CopySelectionType.MergeBothSelections);
 		}
 

@@ -990,7 +990,7 @@ namespace Weltezo.Titan.Controllers
 					pageNumber = pageId;
 
 				if (SetList != null)
-					SetList.RecordSnapshot(token, handle.TitanId, workspaceId, pageNumber);
+					SetList.RecordSnapshot(token, handle.TitanId, workspaceId, pageNumber, null);
 			}
 		}
 

@@ -952,6 +952,78 @@ namespace Weltezo.Titan.Controllers
 	    }
         #endregion
 
+		#region Not implemented handle actions
+
+		public void Delete(AcwTransactionToken token, IEnumerable<Handle> handles)
+		{
+			throw new NotImplementedException();		
+		}
+
+		public void SetNotes(AcwTransactionToken token, Handle handle, string newNotes)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void SetLegend(AcwTransactionToken token, Handle handle, string newLegend)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void SetIconId(AcwTransactionToken token, Handle handle, int iconId)
+		{
+			throw new NotImplementedException();
+		}
+
+		public AcwUserNumber GetNextFreeUserNumber(Handle handle, AcwUserNumber start)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void SetUserNumber(AcwTransactionToken token, Handle handle, AcwUserNumber userNumber)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void SetUserNumbers(AcwTransactionToken token, IEnumerable<Handle> handles,
+			Dictionary<int, AcwUserNumber> idToUserNumber)
+		{
+			throw new NotImplementedException();
+		}
+
+		public Dictionary<int, AcwUserNumber> GetUserNumberMapping(IEnumerable<Handle> handles)
+		{
+			throw new NotImplementedException();
+		}
+
+		public Dictionary<int, AcwUserNumber> GetSequentialUserNumberMapping(IEnumerable<Handle> handles,
+		                                                                     IEnumerable<Handle> handlesToIgnore,
+		                                                                     ref AcwUserNumber start, bool first)
+		{
+			throw new NotImplementedException();
+		}
+
+		public IEnumerable<Handle> GetAllHandles(Type handleType, bool includeUnassignedHandles)
+		{
+			throw new NotImplementedException();
+		}
+
+		public Handle GetHandleFromUserNumber(AcwUserNumber userNumber)
+		{
+			throw new NotImplementedException();
+		}
+
+		public Handle GetHandleFromId(int id)
+		{
+			throw new NotImplementedException();
+		}
+
+		public Handle MutateHandle(AcwTransactionToken token, Handle sourceHandle, Type targetType)
+		{
+			throw new NotImplementedException();
+		}
+
+		#endregion
+
 		#region ITitanController Members
 
         public override void RegisterInterfaces()

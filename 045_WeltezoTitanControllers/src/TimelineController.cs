@@ -31,7 +31,7 @@ namespace Weltezo.Titan.Controllers
     /// TimelineHandle.
     /// </summary>
     [MenuProvider("Timelines")]
-    public class TimelineController : InfoController<int>, ITitanController
+    public class TimelineController : InfoController<int>, ITitanController, IHandleFunctionProvider
     {
         public const string TimelineHandleGroupName = "Timeline";
 
@@ -768,9 +768,18 @@ namespace Weltezo.Titan.Controllers
             return 0;
         }
 
+        public void SetHalo(AcwTransactionToken token, Handle handle, AcwColour newHalo)
+        {
+        }
+
         public AcwColour GetHaloColour(Handle handle, HandleHaloView haloView)
         {
             return AcwColour.Empty;
+        }
+
+        public Handle MutateHandle(AcwTransactionToken token, Handle sourceHandle, Type targetType)
+        {
+            throw new NotSupportedException();
         }
 
         public AcwUserNumber GetUserNumber(Handle handle)

@@ -1513,5 +1513,10 @@ namespace Weltezo.Titan.Controllers
         }
 
         #endregion
+
+        public Handle MutateHandle(AcwTransactionToken token, Handle sourceHandle, Type targetType)
+        {
+            throw new NotSupportedException();
+        }
     }
 }
