@@ -178,7 +178,7 @@ namespace Weltezo.Titan.Controllers
                     {
                         var fInfo = this.GetFixtureInfo(fixtureHandle.FixtureId).FixtureInfo;
                         
-                        this.TitanFixtures.AddControlDmxChannel(token, fInfo.Id, FixtureChannelFunction.Dimmer, address);
+                        this.TitanFixtures.AddControlDmxChannel(token, fInfo.Id, 16, address);
 
                         patchController.RefreshNextPatchAddress(fixtureManufacturer, fixtureName, fixtureModel.Model);
                     }

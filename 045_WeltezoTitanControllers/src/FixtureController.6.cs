@@ -35,7 +35,7 @@ namespace Weltezo.Titan.Controllers
 			{
 				if (TitanFixtures != null)
 				{
-				newFixtureInfos = TitanFixtures.GetFixtures(ids);
+				newFixtureInfos = TitanFixtures.GetFixtures(ids).ToList();
 
 				foreach (FixtureInformation fixtureInfo in newFixtureInfos)
 				{

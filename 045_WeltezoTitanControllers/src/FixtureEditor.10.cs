@@ -155,7 +155,7 @@ namespace Weltezo.Titan.Controllers
 
             // Clears every record type and any flash state before the editor-in-use state is
             // recomputed for the loaded show.
-            Clear(AcwRecordMask.All, false);
+            Clear(AcwRecordMask.All, false, false, false, 0f);
             ClearFlash();
             this.UpdateEditorInUse();
             this.Provider.FirePropertyChangedEvents("Programmer.Editor.Fixtures.SelectedAttributeBank");

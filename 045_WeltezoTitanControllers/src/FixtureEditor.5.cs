@@ -842,7 +842,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction]
         public void SetSelectedAttributeGroupOnly(String bankName)
         {
-            SetSelectedAttributeGroupOnly(bankName.AcwAttributeMaskFromWheelDisplayGroup());
+            SetSelectedAttributeGroupOnly(AttributeGroup.AcwAttributeMaskFromAttributeGroup(AttributeGroup.WheelDisplayGroupToGroup(bankName)));
         }
 
         public void SetSelectedAttributeGroupOnly(AcwRecordMask group)

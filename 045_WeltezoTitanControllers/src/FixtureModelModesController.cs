@@ -40,16 +40,16 @@ namespace Weltezo.Titan.Controllers
         /// Re-resolves the mode info for a fixture whose data was invalidated, and adds the model
         /// mode if it is unknown. Connection and disposal errors are logged, not thrown.
         /// </summary>
-        private void FixtureController_FixtureContaminated(object sender, FixtureContaminatedEventArgs args)
+        private void FixtureController_FixtureContaminated(object sender, Handles.EventArgs<int> args)
         {
             FixtureStateInfo fixtureInfo;
             // The fixture lookup uses Fixtures, so a null controller would throw here before the
             // TitanFixtures check is reached.
-            if (TitanFixtures != null && Fixtures.TryGetFixtureInfo(args.FixtureId, out fixtureInfo))
+            if (TitanFixtures != null && Fixtures.TryGetFixtureInfo(args.Data, out fixtureInfo))
             {
                 try
                 {
-                    var newTypeModeInfo = TitanFixtures.GetFixtureModelModeInfoForFixtureId(args.FixtureId);
+                    var newTypeModeInfo = TitanFixtures.GetFixtureModelModeInfoForFixtureId(args.Data);
                     if (!InfoItemExists(newTypeModeInfo.Id))
                     {
                         AddModelInformation(newTypeModeInfo);

@@ -643,7 +643,7 @@ namespace Weltezo.Titan.Controllers
             // selection.
             this.FullSelection.Remove(this.superFixturesSelection);
 
-            this.FullSelection.Toggle(this.Fixtures.GetFixtureHandles(this.Fixtures.GetFixtureSubfixtures(cachedFilteredSuperFixtures, new HashSet<int>(cellUserNumbers))));
+            this.FullSelection.Toggle(this.Fixtures.GetFixtureHandles(this.Fixtures.GetFixtureSubfixtures(cachedFilteredSuperFixtures, new HashSet<int>(cellUserNumbers), false)));
             this.superFixturesSelection.Add(cachedSuperFixtures, false);
         }
 
@@ -663,7 +663,7 @@ namespace Weltezo.Titan.Controllers
 
             this.FullSelection.Remove(this.superFixturesSelection);
 
-            this.FullSelection.Toggle(this.Fixtures.GetFixtureHandles(this.Fixtures.GetFixtureSubfixtures(cachedSuperFixtures, cellRange)));
+            this.FullSelection.Toggle(this.Fixtures.GetFixtureHandles(this.Fixtures.GetFixtureSubfixtures(cachedSuperFixtures, cellRange, false)));
             this.superFixturesSelection.Add(cachedSuperFixtures, false);
         }
 
@@ -686,7 +686,7 @@ namespace Weltezo.Titan.Controllers
 
             var newSelection = new List<HandleOrderPair<FixtureHandle>>();
 
-            foreach (IGrouping<int, FixtureHandle> cellGrouping in this.Fixtures.GetFixtureHandles(this.Fixtures.GetFixtureSubfixtures(cachedFilteredSuperFixtures, FixtureRange<int>.All(), retainNoCellMasters)).GroupBy(item => item.Info.SuperId))
+            foreach (IGrouping<int, FixtureHandle> cellGrouping in this.Fixtures.GetFixtureHandles(this.Fixtures.GetFixtureSubfixtures(cachedFilteredSuperFixtures, FixtureRange.All<int>(), retainNoCellMasters)).GroupBy(item => item.Info.SuperId))
             {
                 var superFixture = cachedFilteredSuperFixtures.Where(item => item.FixtureId == cellGrouping.Key).First();
                 foreach (var handle in cellGrouping)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Weltezo.Titan.Controllers
 {
@@ -166,6 +167,19 @@ namespace Weltezo.Titan.Controllers
         public IEnumerable<T> GetFilteredEnumerable<T>(IEnumerable<T> source)
         {
             return new FilterItterator<T> { Source = source, Pattern = this };
+        }
+
+        /// <summary>
+        /// Each source item is checked against the pattern slot at its position; positions run in
+        /// step with source. With no positions the items take slots 0, 1, 2...
+        /// </summary>
+        public IEnumerable<T> GetFilteredEnumerable<T>(IEnumerable<T> source, IEnumerable<int> positions)
+        {
+            if (positions == null)
+            {
+                return GetFilteredEnumerable(source);
+            }
+            return source.Zip(positions, (item, position) => new { item, position }).Where(p => this[p.position]).Select(p => p.item);
         }
 
         public class Enumerator

@@ -1345,7 +1345,7 @@ namespace Weltezo.Titan.Controllers
 
         internal void SetTimelineTrackTriggerActionPropertyValues(int timelineId, IEnumerable<AcwTimelineTrackTriggerPair> triggers, TimelineActionProperties propertyId, object value)
         {
-            AcwTransactionToken token = Session.CreatePropertyEditToken(triggers.Select(t => t.TriggerId).FirstOrDefault(), propertyId);
+            AcwTransactionToken token = Session.CreatePropertyEditToken(triggers.Select(t => t.TriggerId).FirstOrDefault(), propertyId.ToString());
             TitanTimeline.SetTimelineTrackTriggerActionPropertyValues(token, timelineId, triggers, new TitanProperty<TimelineActionProperties>(propertyId, value));
         }
 
