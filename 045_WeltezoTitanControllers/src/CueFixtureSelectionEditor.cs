@@ -461,6 +461,17 @@ namespace Weltezo.Titan.Controllers
 
 		#region ISelectionFilter<FixtureHandle> Members
 
+        public event EventHandler Invalidated;
+
+        public IEnumerable<HandleOrderPair<FixtureHandle>> Filter(IEnumerable<HandleOrderPair<FixtureHandle>> selection)
+        {
+            return selection;
+        }
+
+        public void FilterIndex(HandleOrderPair<FixtureHandle> item, float maxX, float maxY, ref int index)
+        {
+        }
+
         public void Filter(HandleOrderPair<FixtureHandle> item, ref bool selected, out bool skip)
 		{
 			skip = false;
@@ -493,7 +504,7 @@ namespace Weltezo.Titan.Controllers
 			return true;
 		}
 
-        public bool CanRandomize(HandleOrderPair<FixtureHandle> item, FixtureLocation itemLocation)
+        public bool CanRandomize(HandleOrderPair<FixtureHandle> item, AcwFixtureLocation itemLocation)
 		{
 			// Randomized ordering is never allowed in this editor.
 			return false;

@@ -496,7 +496,7 @@ namespace Weltezo.Titan.Controllers
         {
             if (Store != null)
             {
-                AcwGenericEntity[] infos = Store.GetItemsInformation(WorkspaceEntityId);
+                List<AcwGenericEntity> infos = Store.GetItemsInformation(WorkspaceEntityId);
                 foreach (AcwGenericEntity info in infos)
                 {
                     LoadOrUpdateWorkspace(info);
