@@ -1034,7 +1034,7 @@ namespace Weltezo.Titan.Controllers
 			{
 				// The current filter is sent on subscription, so lines registered before the
 				// connection start receiving updates straight away.
-				c.Subscribe(DmxEvents.LineChanged, DmxLineEventFilter, Session.ClientId.ClientId);
+				c.Subscribe(DmxEvents.LineChanged, DmxLineEventFilter, Session.ClientId.ClientId, false);
 				// Sets the event frequency on the events client to 5.
 				c.EventFrequency = 5;
 			}, (c) => { c.UnSubscribeAll(Session.ClientId.ClientId); });
@@ -1414,7 +1414,7 @@ namespace Weltezo.Titan.Controllers
 			lock (DmxLineEventFilter)
 			{
 				DmxLineEventFilter.Subscribe(id);
-				TitanDmxEvents.Subscribe(DmxEvents.LineChanged, DmxLineEventFilter, Session.ClientId.ClientId);
+				TitanDmxEvents.Subscribe(DmxEvents.LineChanged, DmxLineEventFilter, Session.ClientId.ClientId, false);
 			}
 		}
 
@@ -1423,7 +1423,7 @@ namespace Weltezo.Titan.Controllers
 			lock (DmxLineEventFilter)
 			{
 				DmxLineEventFilter.UnSubscribe(id);
-				TitanDmxEvents.Subscribe(DmxEvents.LineChanged, DmxLineEventFilter, Session.ClientId.ClientId);
+				TitanDmxEvents.Subscribe(DmxEvents.LineChanged, DmxLineEventFilter, Session.ClientId.ClientId, false);
 			}
 		}
 

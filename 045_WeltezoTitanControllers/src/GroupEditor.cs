@@ -1258,7 +1258,7 @@ namespace Weltezo.Titan.Controllers
         #region Group Fade Values
 
         [MenuProperty("GroupFadeInTime", false, MenuAPIVisibility.None)]
-        protected readonly MenuProperty<AcwTimeSpan> groupFadeInTime = new MenuProperty<AcwTimeSpan>("GroupFadeInTime");
+        protected readonly MenuProperty<AcwTimeSpan> groupFadeInTime = new MenuProperty<AcwTimeSpan>(AcwTimeSpan.Zero);
         public AcwTimeSpan GroupFadeInTime
         {
             get { return groupFadeInTime.Value; }
@@ -1280,7 +1280,7 @@ namespace Weltezo.Titan.Controllers
         }
 
         [MenuProperty("GroupFadeOutTime", false, MenuAPIVisibility.None)]
-        protected readonly MenuProperty<AcwTimeSpan> groupFadeOutTime = new MenuProperty<AcwTimeSpan>("GroupFadeOutTime");
+        protected readonly MenuProperty<AcwTimeSpan> groupFadeOutTime = new MenuProperty<AcwTimeSpan>(AcwTimeSpan.Zero);
         public AcwTimeSpan GroupFadeOutTime
         {
             get { return groupFadeOutTime.Value; }

@@ -84,7 +84,7 @@ namespace Weltezo.Titan.Controllers {
             this.UpdatePlaybackGroupsContainingPlayback(e.Handle as PlaybackHandle);
         }
 
-        private void Handles_HandleReleased(object sender, HandleReleasedEventArgs e) {
+        private void Handles_HandleReleased(object sender, Handles.HandleReleasedEventArgs e) {
             this.UpdatePlaybackGroupsContainingPlayback(e.Handle as PlaybackHandle);
         }
 

@@ -332,7 +332,7 @@ namespace Weltezo.Titan.Controllers
 
         private void ProcessShapePropertyChanged(ShapeChangedData data)
         {
-            switch (data.PropertyId)
+            switch ((string)data.PropertyId)
             {
                 // These properties are not patched locally. The whole item is refetched from the
                 // server instead, and the method returns here, so the local OnUpdated below is not
@@ -367,7 +367,7 @@ namespace Weltezo.Titan.Controllers
                 return;
             }
 
-            switch (data.PropertyId)
+            switch ((string)data.PropertyId)
             {
                 case "Size":
                     shapeInformation.Size = data.Size;
