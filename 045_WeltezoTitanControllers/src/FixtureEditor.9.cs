@@ -125,7 +125,7 @@ namespace Weltezo.Titan.Controllers
             {
                 //This ironically assumes that all HasDisplayValue have a Start And End Value
                 float val = control.SelectedFunction.Range.StartValue + (control.SelectedFunction.Range.EndValue - control.SelectedFunction.Range.StartValue) * value;
-                val = (float)Math.Round(val, control.SelectedFunction.Precision);
+                val = (float)Math.Round(val, (int)control.SelectedFunction.Precision);
                 attribute.RangeValue = AcwRangeValue.FromDisplayValue(val);
             }
             else

@@ -34,8 +34,6 @@ namespace Weltezo.Titan.Controllers
 
         private readonly MenuManager menus;
         private readonly HandleController handleController;
-        private readonly IconController icons;
-        private readonly ShowController show;
         private readonly TitanToHandleMap<MacroHandle> handleMap;
         private readonly Dictionary<int, UserMacro> userMacros = new Dictionary<int, UserMacro>();
         private ITitanSession session;
@@ -46,8 +44,6 @@ namespace Weltezo.Titan.Controllers
         {
             this.menus = menus;
             this.handleController = handles;
-            this.icons = icons;
-            this.show = show;
             handleMap = new TitanToHandleMap<MacroHandle>(handles);
             handles.RegisterHandleActionsController(typeof(MacroHandle), this);
             handles.RegisterHandleActionsController(typeof(MacroLibraryHandle), this);
@@ -192,8 +188,13 @@ namespace Weltezo.Titan.Controllers
             }
             if (menus.Macros != null && menus.Macros.Macros.ContainsKey(macroId))
             {
-                return handleController.GetAllHandles(typeof(MacroLibraryHandle), true).OfType<MacroLibraryHandle>().FirstOrDefault(h => h.MacroId == macroId)
-                    ?? new MacroLibraryHandle("Unassigned", 0, 0, macroId);
+                var handle = handleController.GetAllHandles(true).OfType<MacroLibraryHandle>().FirstOrDefault(h => h.MacroId == macroId);
+                if (handle == null)
+                {
+                    handle = new MacroLibraryHandle("Unassigned", 0, 0, macroId);
+                    handleController.ClaimUnassignedHandle(handle);
+                }
+                return handle;
             }
             return null;
         }
@@ -212,11 +213,11 @@ namespace Weltezo.Titan.Controllers
                 {
                     throw new ObvolinMenuErrorReportException(string.Format("The macro {0} could not be found.", macroHandle.TitanId));
                 }
-                userMacro.Item.BeginRun(MacroSection.Sequence, new ActionParameter("this", handle));
+                userMacro.Item.BeginRun(MacroSection.Sequence);
             }
             else if (handle is MacroLibraryHandle)
             {
-                menus.Macros.BeginRunMacro(((MacroLibraryHandle)handle).MacroId, MacroSection.Sequence, new ActionParameter("this", handle));
+                menus.Macros.BeginRunMacro(((MacroLibraryHandle)handle).MacroId);
             }
         }
 
