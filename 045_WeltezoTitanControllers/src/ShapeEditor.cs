@@ -519,7 +519,7 @@ namespace Weltezo.Titan.Controllers
             var list = new List<MenuItem>();
 
             var infos = ShapeLibrary.GetRunningShapes(AcwShapeSource.PlaybackShapes, AcwOutputStream.Output)
-                .Where((info) => info.ShapeInformation.GetFixtureIds().Any()).ToList();
+                .Where((info) => info.GetFixtureIds().Any()).ToList();
             
             // The empty flag counts every running playback shape with fixtures, before the filter
             // to cue lists below.
@@ -675,7 +675,7 @@ namespace Weltezo.Titan.Controllers
             {
                 var token = CreateTokenForShape(shape);
                 // Each shape's break uses the token that matches its source.
-                ShapeLibrary.BreakShapeGroupReference(token, shape.Id);
+                ShapeLibrary.BreakShapeGroupReference(token, shape.Id, (shape as ShapeInfoWithFixtures)?.GroupIds ?? new List<int>());
             }
         }
 
@@ -697,7 +697,7 @@ namespace Weltezo.Titan.Controllers
         public bool ConnectShapesRunning()
         {
             // Counts only running shapes that have fixtures.
-            return ShapeLibrary.GetRunningShapes(AcwShapeSource.All, Programmers.OutputStream).Where((info) => info.ShapeInformation.GetFixtureIds().Any()).Any();
+            return ShapeLibrary.GetRunningShapes(AcwShapeSource.All, Programmers.OutputStream).Where((info) => info.GetFixtureIds().Any()).Any();
         }
 
         public List<MenuItem> ProgrammerShapes(bool highlightEdit, bool highlightAllOverride, bool highlightAbsolute, AcwShapeSource source)
@@ -705,7 +705,7 @@ namespace Weltezo.Titan.Controllers
             programmerShapeItems.Clear();
 
             var menuItems = new List<MenuItem>();
-            var infos = ShapeLibrary.GetRunningShapes(source, Programmers.OutputStream).Where((info) => info.ShapeInformation.GetFixtureIds().Any());
+            var infos = ShapeLibrary.GetRunningShapes(source, Programmers.OutputStream).Where((info) => info.GetFixtureIds().Any());
             foreach (var shape in infos.ToList())
             {
                 // In absolute mode only generated shapes are listed.
@@ -1498,7 +1498,7 @@ namespace Weltezo.Titan.Controllers
                                 // Set Shape Fixture Info
                                 fixtureInfo.ShapeParameterDisplay = CurrentWheelPage;
                                 // Set Shape Property Information
-                                currentPropertiesInProgrammer.SetValue((int)ShouldTaggedPropertiesBeOverriden(concreteShape.TaggedProperties, shapeInfo.ShapeInformation.PlaybackType), MenuPropertyAuthorCredentials.Owner);
+                                currentPropertiesInProgrammer.SetValue((int)ShouldTaggedPropertiesBeOverriden(concreteShape.TaggedProperties, concreteShape.PlaybackType), MenuPropertyAuthorCredentials.Owner);
                             }
                         }
                     }
@@ -1856,7 +1856,7 @@ namespace Weltezo.Titan.Controllers
             currentOffProperties.SetValue(0, MenuPropertyAuthorCredentials.Owner);
             currentPropertiesInProgrammer.SetValue(0, MenuPropertyAuthorCredentials.Owner);
 
-            var info = ShapeLibrary.GetRunningShapes(AcwShapeSource.Programmer, Programmers.OutputStream).Where((singleInfo) => singleInfo.ShapeInformation.GetFixtureIds().Any()).LastOrDefault();
+            var info = ShapeLibrary.GetRunningShapes(AcwShapeSource.Programmer, Programmers.OutputStream).Where((singleInfo) => singleInfo.GetFixtureIds().Any()).LastOrDefault();
             if (info != null)
             {
                 SoloEditShape(info);
