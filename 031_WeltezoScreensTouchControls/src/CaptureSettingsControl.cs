@@ -3,10 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Weltezo.Acw.Titan.Show;
-using Weltezo.General.ExceptionHandling.ExtensionMethods;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
-using Weltezo.Menus.Models;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;
 using Weltezo.Screens.Layout.Wpf;
@@ -15,7 +13,7 @@ using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console.CaptureVisualiser;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.ShowController;
+using static Weltezo.Titan.Controllers.ShowController;
 using Weltezo.Titan.Controllers.Console;
 
 namespace Weltezo.Screens.Touch.Controls

@@ -11,10 +11,6 @@ using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
 using Weltezo.Titan.Controllers.Media;
-using Weltezo.Titan.Controllers.Palettes;
-using Weltezo.Titan.Controllers.Rules.Presenters;
-using Weltezo.Titan.Controllers.Slave;
-using DxMediaServices;
 using System;
 using System.Windows.Threading;
 
