@@ -416,6 +416,11 @@ namespace Weltezo.Titan.Controllers
             return assignedHandles;
         }
 
+        public Handle MutateHandle(AcwTransactionToken token, Handle sourceHandle, Type targetType)
+        {
+            throw new NotSupportedException();
+        }
+
         protected override bool PollRequired
         {
             get { return false; }
@@ -484,9 +489,9 @@ namespace Weltezo.Titan.Controllers
                 {
                     try
                     {
-                        FixtureNotifications.Subscribe(FixtureEvents.Updated, controlsChangedFilter, Session.ClientId.ClientId);
-                        FixtureNotifications.Subscribe(FixtureEvents.Edited, controlsChangedFilter, Session.ClientId.ClientId);
-                        FixtureNotifications.Subscribe(FixtureEvents.Deleted, controlsChangedFilter, Session.ClientId.ClientId);
+                        FixtureNotifications.Subscribe(FixtureEvents.Updated, controlsChangedFilter, Session.ClientId.ClientId, false);
+                        FixtureNotifications.Subscribe(FixtureEvents.Edited, controlsChangedFilter, Session.ClientId.ClientId, false);
+                        FixtureNotifications.Subscribe(FixtureEvents.Deleted, controlsChangedFilter, Session.ClientId.ClientId, false);
 
                     }
                     catch (Exception)

@@ -332,7 +332,7 @@ namespace Weltezo.Titan.Controllers
 
         private void ProcessShapePropertyChanged(ShapeChangedData data)
         {
-            switch (data.PropertyId)
+            switch ((string)data.PropertyId)
             {
                 // These properties are not patched locally. The whole item is refetched from the
                 // server instead, and the method returns here, so the local OnUpdated below is not
@@ -367,7 +367,7 @@ namespace Weltezo.Titan.Controllers
                 return;
             }
 
-            switch (data.PropertyId)
+            switch ((string)data.PropertyId)
             {
                 case "Size":
                     shapeInformation.Size = data.Size;
@@ -1011,8 +1011,8 @@ namespace Weltezo.Titan.Controllers
             this.ShapeLibraryEventsClient = this.Session.GetClient<Weltezo.Acw.Titan.Shapes.Events.IShapeEvents, Weltezo.Acw.Titan.Clients.INotifyShapeEventsEvents>(c =>
             {
                 c.EventFrequency = this.EventFrequency;
-                c.Subscribe(ShapeEvents.ShapeChanged, shapeChangedFilter, this.Session.ClientId.ClientId);
-                c.Subscribe(ShapeEvents.ShapeFixtureChanged, shapeFixtureChangedFilter, this.Session.ClientId.ClientId);
+                c.Subscribe(ShapeEvents.ShapeChanged, shapeChangedFilter, this.Session.ClientId.ClientId, false);
+                c.Subscribe(ShapeEvents.ShapeFixtureChanged, shapeFixtureChangedFilter, this.Session.ClientId.ClientId, false);
             },
             c =>
             {

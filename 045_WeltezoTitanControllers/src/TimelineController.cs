@@ -31,7 +31,7 @@ namespace Weltezo.Titan.Controllers
     /// TimelineHandle.
     /// </summary>
     [MenuProvider("Timelines")]
-    public class TimelineController : InfoController<int>, ITitanController
+    public class TimelineController : InfoController<int>, ITitanController, IHandleFunctionProvider
     {
         public const string TimelineHandleGroupName = "Timeline";
 
@@ -255,10 +255,10 @@ namespace Weltezo.Titan.Controllers
             TitanTimelineEventsClient = session.GetClient<ITimelineEvents, INotifyTimelineEventsEvents>(timelineEvents =>
             {
                 timelineEvents.EventFrequency = 3;
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId);
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId);
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_TRIGGER_GROUP_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId);
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_TRIGGER_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId);
+                timelineEvents.Subscribe(TimelineEvents.TIMELINE_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_TRIGGER_GROUP_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_TRIGGER_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
             },
             timelineEvents => timelineEvents.UnSubscribeAll(Session.ClientId.ClientId));
 
@@ -768,9 +768,18 @@ namespace Weltezo.Titan.Controllers
             return 0;
         }
 
+        public void SetHalo(AcwTransactionToken token, Handle handle, AcwColour newHalo)
+        {
+        }
+
         public AcwColour GetHaloColour(Handle handle, HandleHaloView haloView)
         {
             return AcwColour.Empty;
+        }
+
+        public Handle MutateHandle(AcwTransactionToken token, Handle sourceHandle, Type targetType)
+        {
+            throw new NotSupportedException();
         }
 
         public AcwUserNumber GetUserNumber(Handle handle)
@@ -1336,7 +1345,7 @@ namespace Weltezo.Titan.Controllers
 
         internal void SetTimelineTrackTriggerActionPropertyValues(int timelineId, IEnumerable<AcwTimelineTrackTriggerPair> triggers, TimelineActionProperties propertyId, object value)
         {
-            AcwTransactionToken token = Session.CreatePropertyEditToken(triggers.Select(t => t.TriggerId).FirstOrDefault(), propertyId);
+            AcwTransactionToken token = Session.CreatePropertyEditToken(triggers.Select(t => t.TriggerId).FirstOrDefault(), propertyId.ToString());
             TitanTimeline.SetTimelineTrackTriggerActionPropertyValues(token, timelineId, triggers, new TitanProperty<TimelineActionProperties>(propertyId, value));
         }
 
