@@ -119,11 +119,11 @@ namespace Weltezo.Titan.Controllers
 
 					// Position is tested before colour, so a palette with both flags goes to
 					// Positions. Palettes with neither go to Beams.
-					if ( ( paletteHandle.Info.PaletteInfo.AttributeGroups & AttributeGroups.AttributeGroupPosition ) > 0 && this.Handles.Groups.ContainsKey( "Positions" ) )
+					if ( ( paletteHandle.Info.PaletteInfo.AttributeGroups & AcwRecordMask.Position ) > 0 && this.Handles.Groups.ContainsKey( "Positions" ) )
 					{
 						handleRef = GetGroupPosition( groupPosition, "Positions" );
 					}
-					else if ( ( paletteHandle.Info.PaletteInfo.AttributeGroups & AttributeGroups.AttributeGroupColour ) > 0 && this.Handles.Groups.ContainsKey( "Colours" ) )
+					else if ( ( paletteHandle.Info.PaletteInfo.AttributeGroups & AcwRecordMask.Colour ) > 0 && this.Handles.Groups.ContainsKey( "Colours" ) )
 					{
 						handleRef = GetGroupPosition( groupPosition, "Colours" );
 					}

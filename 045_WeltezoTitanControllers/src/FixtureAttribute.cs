@@ -654,8 +654,8 @@ namespace Weltezo.Titan.Controllers
 			// Get the flags
 			LevelOff = info.ProgrammerLevel.IsOff();
 			LevelOn = info.ProgrammerLevel.IsOn();
-			FadeInProgrammer = ((info.Times.FadeSource & AcwFixtureControlTimePart.UserProgrammerLevel) == AcwFixtureControlTimePart.UserProgrammerLevel);
-			DelayInProgrammer = ((info.Times.DelaySource & AcwFixtureControlTimePart.UserProgrammerLevel) == AcwFixtureControlTimePart.UserProgrammerLevel);
+			FadeInProgrammer = ((info.Times.FadeSource & AcwControlSource.SourceProgrammer) == AcwControlSource.SourceProgrammer);
+			DelayInProgrammer = ((info.Times.DelaySource & AcwControlSource.SourceProgrammer) == AcwControlSource.SourceProgrammer);
 			// Times are copied only when the programmer supplies them. Otherwise the previous Fade
 			// and Delay stay.
 			if(FadeInProgrammer)

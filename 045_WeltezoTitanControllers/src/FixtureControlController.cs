@@ -351,7 +351,7 @@ namespace Weltezo.Titan.Controllers
 
         /// <summary>
         /// Applies a pushed control-data event in place; a null info is ignored. Only the first
-        /// MaxLevels entries of Levels are copied.
+        /// Levels.Length entries of Levels are copied.
         /// </summary>
         internal void UpdateFixtureControlData(Weltezo.Titan.Controllers.Info.FixtureControlStateInfo infoControl, Acw.Titan.Fixtures.Events.FixtureControlData control)
         {
@@ -360,7 +360,7 @@ namespace Weltezo.Titan.Controllers
                 infoControl.FixtureId = control.FixtureId;
                 infoControl.ControlId = control.ControlId;
 
-                for (int i = 0; i < (int)ControlIndex.MaxLevels; ++i)
+                for (int i = 0; i < infoControl.ControlInfo.Levels.Length; ++i)
                 {
                     infoControl.ControlInfo.Levels[i] = control.Levels[i];
                 }
@@ -393,7 +393,7 @@ namespace Weltezo.Titan.Controllers
                 infoControl.ControlInfo.Times.DelaySource = control.Times.DelaySource;
                 infoControl.ControlInfo.Times.Delay = control.Times.Delay;
 
-                infoControl.ControlInfo.Levels[(int)ControlIndex.Palette].ProgrammerId = control.PlaybackId;
+                infoControl.ControlInfo.Levels[0].ProgrammerId = control.PlaybackId;
 
                 infoControl.OnUpdated();
             }

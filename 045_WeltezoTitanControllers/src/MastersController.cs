@@ -789,7 +789,7 @@ namespace Weltezo.Titan.Controllers
                         currentSpeedMultiplier /= 2;
 
 
-                    var delta = LevelAdjust.Absolute((float)currentSpeedMultiplier, sendImmediately: false);
+                    var delta = LevelAdjust.Absolute((float)currentSpeedMultiplier);
                     this.TitanMasters.SetSpeedMultiplier(titanMasterHandle.MasterId, delta, this.Session.ClientId);
                 }
             }
@@ -803,7 +803,7 @@ namespace Weltezo.Titan.Controllers
             {
                 if (titanMasterHandle.Master.Type == AcwMasterType.speedMaster)
                 {
-                    var delta = LevelAdjust.Absolute(0f, sendImmediately: false);
+                    var delta = LevelAdjust.Absolute(0f);
                     this.TitanMasters.SetSpeedMultiplier(titanMasterHandle.MasterId, delta, this.Session.ClientId);
                 }
             }

@@ -118,7 +118,7 @@ namespace Weltezo.Titan.Controllers
 			{
 				var liveLevel = controlInfo.ControlInfo.LiveLevel;
 
-				if ((liveLevel.Source & FixtureSetValueState.Off) == FixtureSetValueState.Off)
+				if ((liveLevel.Source & ControlValueSource.Off) == ControlValueSource.Off)
 				{
 					ContextAttributeValueOff = true;
 				}

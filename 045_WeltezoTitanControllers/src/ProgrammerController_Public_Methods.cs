@@ -118,7 +118,7 @@ namespace Weltezo.Titan.Controllers
 				// A change with no items is ignored.
 				if (change != null && change.Items != null)
 				{
-					foreach (var info in change.Items.Values)
+					foreach (var info in change.Items)
 					{
                         if(info.PlaybackType == AcwPlaybackType.Programmer)
 						{
@@ -148,13 +148,13 @@ namespace Weltezo.Titan.Controllers
 				var change = e.PlaybackInfo;
 				if (change != null && change.Items != null)
 				{
-					foreach(var info in change.Items.Values)
+					foreach(var info in change.Items)
 					{
                         if(info.PlaybackId == this.PresetsProgrammerIds.PlaybackId)
 						{
 							// Changes sent by this client are skipped, so only other clients'
 							// edits to the preset cue trigger a refresh.
-							if(info.ClientId != Session.ClientId.ClientId)
+							if(info.ClientId != Session.ClientId)
 							{
                                 UniqueInvoke(info.CueId, () =>
                                                              {
@@ -212,7 +212,7 @@ namespace Weltezo.Titan.Controllers
                         // are skipped by the clearing loop too.
                         done.Add(id);
                         control.Info.OnUpdated();
-                        control.Info.OnFaderUpdated(false);
+                        control.Info.OnFaderUpdated(AcwClientId.Empty);
                     }
 				}
 
@@ -226,7 +226,7 @@ namespace Weltezo.Titan.Controllers
 					{
                         control.Info.FixtureInfo.PresetLevel = 0;
                         control.Info.OnUpdated();
-                        control.Info.OnFaderUpdated(false);
+                        control.Info.OnFaderUpdated(AcwClientId.Empty);
                     }
 				}
                 

@@ -367,7 +367,7 @@ namespace Weltezo.Titan.Controllers
 
             // Cells are ordered with the YX comparer, so handles follow the cell layout rather
             // than the dictionary order.
-            foreach (AcwFixtureLocation cell in fixture.Info.FixtureInfo.Cells.Values.OrderBy(cell => cell, AcwFixtureLocation.YXComparer.Instance))
+            foreach (FixtureLocation cell in fixture.Info.FixtureInfo.Cells.Values.OrderBy(cell => cell, FixtureLocation.YXComparer.Instance))
             {
                 fixtureUnfoldItem.UnfoldedFixtureIds.Add(cell.Id);
             }
@@ -404,7 +404,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     // Every handle in the list is cast to FixtureHandle, so a non-fixture handle
                     // after the first one throws here.
-                    foreach (AcwFixtureLocation cell in ((FixtureHandle)handle).Info.FixtureInfo.Cells.Values.OrderBy(cell => cell, AcwFixtureLocation.YXComparer.Instance))
+                    foreach (FixtureLocation cell in ((FixtureHandle)handle).Info.FixtureInfo.Cells.Values.OrderBy(cell => cell, FixtureLocation.YXComparer.Instance))
                     {
                         fixtureUnfoldItem.UnfoldedFixtureIds.Add(cell.Id);
                     }

@@ -55,13 +55,13 @@ namespace Weltezo.Titan.Controllers.Editor
 
 
         /// <summary>
-        /// Every input converter here is its own instance built with VariableBaseOverrideEnum.HEX,
+        /// Every input converter here is its own instance in the default input display mode,
         /// while each display converter shares the Instance singleton. Entry can therefore be set
         /// up apart from display, but any change to the singleton alters all the display converters
         /// at once.
         /// </summary>
         [MenuPropertyConverter("TimeInputConverter")]
-        private readonly AcwTimeSpanConverter timeInputConverter = new AcwTimeSpanConverter(VariableBaseOverrideEnum.HEX);
+        private readonly AcwTimeSpanConverter timeInputConverter = new AcwTimeSpanConverter();
 
 
         [MenuPropertyConverter("CueTimeConverter")]
@@ -69,7 +69,7 @@ namespace Weltezo.Titan.Controllers.Editor
 
 
         [MenuPropertyConverter("CueTimeInputConverter")]
-        private readonly AcwTimeSpanConverter cueTimeInputConverter = new AcwTimeSpanConverter(VariableBaseOverrideEnum.HEX);
+        private readonly AcwTimeSpanConverter cueTimeInputConverter = new AcwTimeSpanConverter();
 
 
         [MenuPropertyConverter("PlaybackGroupReleaseTimeConverter")]
@@ -77,7 +77,7 @@ namespace Weltezo.Titan.Controllers.Editor
 
 
         [MenuPropertyConverter("PlaybackGroupReleaseTimeInputConverter")]
-        private readonly AcwTimeSpanConverter playbackGroupReleaseTimeInputConverter = new AcwTimeSpanConverter(VariableBaseOverrideEnum.HEX);
+        private readonly AcwTimeSpanConverter playbackGroupReleaseTimeInputConverter = new AcwTimeSpanConverter();
 
 
         [MenuPropertyConverter("AutoloadTimeConverter")]
@@ -85,14 +85,14 @@ namespace Weltezo.Titan.Controllers.Editor
 
 
         [MenuPropertyConverter("AutoloadTimeInputConverter")]
-        private readonly AcwTimeSpanConverter autoloadTimeInputConverter = new AcwTimeSpanConverter(VariableBaseOverrideEnum.HEX);
+        private readonly AcwTimeSpanConverter autoloadTimeInputConverter = new AcwTimeSpanConverter();
 
         [MenuPropertyConverter("CueInTimeConverter")]
         private readonly AcwTimeSpanConverter cueInTimeConverter = AcwTimeSpanConverter.Instance;
 
 
         [MenuPropertyConverter("CueInTimeInputConverter")]
-        private readonly AcwTimeSpanConverter cueInTimeInputConverter = new AcwTimeSpanConverter(VariableBaseOverrideEnum.HEX);
+        private readonly AcwTimeSpanConverter cueInTimeInputConverter = new AcwTimeSpanConverter();
 
 
         [MenuPropertyConverter("CueOutTimeConverter")]
@@ -100,14 +100,14 @@ namespace Weltezo.Titan.Controllers.Editor
 
 
         [MenuPropertyConverter("CueOutTimeInputConverter")]
-        private readonly AcwTimeSpanConverter cueOutTimeInputConverter = new AcwTimeSpanConverter(VariableBaseOverrideEnum.HEX);
+        private readonly AcwTimeSpanConverter cueOutTimeInputConverter = new AcwTimeSpanConverter();
 
         [MenuPropertyConverter("FlashOutTimeConverter")]
         private readonly AcwTimeSpanConverter flashOutTimeConverter = AcwTimeSpanConverter.Instance;
 
 
         [MenuPropertyConverter("FlashOutTimeInputConverter")]
-        private readonly AcwTimeSpanConverter flashOutTimeInputConverter = new AcwTimeSpanConverter(VariableBaseOverrideEnum.HEX);
+        private readonly AcwTimeSpanConverter flashOutTimeInputConverter = new AcwTimeSpanConverter();
 
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace Weltezo.Titan.Controllers.Editor
         #endregion
 
         /// <summary>
-        /// This is the only converter exposed outside the class. It returns the HEX input instance,
+        /// This is the only converter exposed outside the class. It returns the input instance,
         /// not the cue time display converter.
         /// </summary>
         public AcwTimeSpanConverter CueTimeInputConverter

@@ -220,7 +220,7 @@ namespace Weltezo.Titan.Controllers.Info
             get { return controlMap.Values.Cast<IControlStateInfo>(); }
         }
 
-        public FixtureLocation Order { get; set; }
+        public Weltezo.Acw.AcwFixtureLocation Order { get; set; }
 
         /// <summary>
         /// Gets/Sets the tracking type for the fixture overall

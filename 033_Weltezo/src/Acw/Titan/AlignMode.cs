@@ -6,6 +6,8 @@ namespace Weltezo.Acw.Titan
 	public enum AlignMode
 	{
 		Repeat,
-		Interpolate
+		Interpolate,
+		// One reference repeated over every fixture: a plain copy.
+		Align = Repeat
 	}
 }

@@ -22,6 +22,6 @@ namespace Weltezo.Acw.Titan
         public LevelAdjust Level { get; set; }
 
         [DataMember]
-        public AcwProgrammerIdPair Programmer { get; set; }
+        public bool Programmer { get; set; }
     }
 }

@@ -15,10 +15,10 @@ namespace Weltezo.Acw.Titan
         public int Height { get; set; }
 
         [DataMember]
-        public int FramesPerSecond { get; set; }
+        public float FramesPerSecond { get; set; }
 
         [DataMember]
-        public string Format { get; set; }
+        public Weltezo.Acw.Graphics.GraphicFormats Format { get; set; }
 
         public ExtensionDataObject ExtensionData { get; set; }
     }

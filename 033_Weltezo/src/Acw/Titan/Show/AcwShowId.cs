@@ -5,10 +5,10 @@ namespace Weltezo.Acw.Titan.Show
 {
     /// <summary>
     /// Names a show the console has open, such as the current show ("Current") or a show being
-    /// imported from. Two ids are equal when their names are.
+    /// imported from. Two ids are equal when their names are; null stands for no show.
     /// </summary>
     [DataContract]
-    public struct AcwShowId : IEquatable<AcwShowId>
+    public class AcwShowId : IEquatable<AcwShowId>
     {
         public static readonly AcwShowId Empty = new AcwShowId(string.Empty);
 
@@ -22,12 +22,12 @@ namespace Weltezo.Acw.Titan.Show
 
         public bool Equals(AcwShowId other)
         {
-            return string.Equals(Id ?? string.Empty, other.Id ?? string.Empty);
+            return !ReferenceEquals(other, null) && string.Equals(Id ?? string.Empty, other.Id ?? string.Empty);
         }
 
         public override bool Equals(object obj)
         {
-            return obj is AcwShowId && Equals((AcwShowId)obj);
+            return Equals(obj as AcwShowId);
         }
 
         public override int GetHashCode()
@@ -37,12 +37,12 @@ namespace Weltezo.Acw.Titan.Show
 
         public static bool operator ==(AcwShowId a, AcwShowId b)
         {
-            return a.Equals(b);
+            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
         }
 
         public static bool operator !=(AcwShowId a, AcwShowId b)
         {
-            return !a.Equals(b);
+            return !(a == b);
         }
 
         public override string ToString()

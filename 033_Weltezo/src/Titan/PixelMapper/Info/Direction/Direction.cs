@@ -19,6 +19,20 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
         BottomRightIn,
         BottomMiddleUpRadial,
         EndsInLinear,
-        Random
+        Random,
+        // The shape editor's names for the shape directions it reads back.
+        Forward,
+        Backward,
+        Up,
+        Down,
+        Right,
+        OutDown,
+        LeftDown,
+        RightUp,
+        RightDown,
+        LeftUp,
+        CircleOut,
+        LinearOut,
+        Fan = EndsInLinear
     }
 }

@@ -39,9 +39,6 @@ namespace Weltezo.Titan.PixelMapper.Info.Shapes
         [MenuProperty("IsReversed")]
         protected readonly MenuProperty<bool> isReversed = new MenuProperty<bool>(false) { Persist = true };
 
-        [MenuProperty("IsAbsolute")]
-        protected readonly MenuProperty<bool> isAbsolute = new MenuProperty<bool>(false) { Persist = true };
-
         [MenuProperty("BeatsPerCycle")]
         protected readonly MenuProperty<AcwBeatCount> beatsPerCycle = new MenuProperty<AcwBeatCount>(AcwBeatCount.OneToOne) { Persist = true };
 
@@ -50,9 +47,6 @@ namespace Weltezo.Titan.PixelMapper.Info.Shapes
 
         [MenuProperty("PhaseMaster")]
         protected readonly MenuProperty<int> phaseMaster = new MenuProperty<int>(-1) { Persist = true };
-
-        [MenuProperty("PlaybackType")]
-        protected readonly MenuProperty<AcwPlaybackType> playbackType = new MenuProperty<AcwPlaybackType>(default(AcwPlaybackType)) { Persist = true };
 
         [MenuProperty("TaggedProperties")]
         protected readonly MenuProperty<AcwShapeTaggedProperty> taggedProperties = new MenuProperty<AcwShapeTaggedProperty>(AcwShapeTaggedProperty.None) { Persist = true };
@@ -152,12 +146,6 @@ namespace Weltezo.Titan.PixelMapper.Info.Shapes
             set => isReversed.Value = value;
         }
 
-        public bool IsAbsolute
-        {
-            get => isAbsolute.Value;
-            set => isAbsolute.Value = value;
-        }
-
         public AcwBeatCount BeatsPerCycle
         {
             get => beatsPerCycle.Value;
@@ -174,12 +162,6 @@ namespace Weltezo.Titan.PixelMapper.Info.Shapes
         {
             get => phaseMaster.Value;
             set => phaseMaster.Value = value;
-        }
-
-        public AcwPlaybackType PlaybackType
-        {
-            get => playbackType.Value;
-            set => playbackType.Value = value;
         }
 
         /// <summary>
