@@ -104,11 +104,11 @@ namespace Weltezo.Titan.Controllers.CommandParser
         /// (all types when none are given), the lower type on equal length. Whitespace before it
         /// is stepped over and kept in Skipped. Where nothing matches, the token has no type and
         /// holds the next character, so the parser can report it. The token found is kept until
-        /// the next Scan.
+        /// the next Scan, for look-aheads that expect its type.
         /// </summary>
         public Token LookAhead(params TokenType[] expectedTokens)
         {
-            if (lookAheadToken != null)
+            if (lookAheadToken != null && (expectedTokens.Length == 0 || System.Array.IndexOf(expectedTokens, lookAheadToken.Type) >= 0))
             {
                 return lookAheadToken;
             }
