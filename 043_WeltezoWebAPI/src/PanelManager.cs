@@ -61,6 +61,15 @@ namespace Weltezo.WebAPI
         }
 
         /// <summary>
+        /// The first API request starts the panel, on the thread the host hands in, so a service
+        /// that only opened the Web API builds its controllers when a client first calls.
+        /// </summary>
+        private void OnApiConnected(object sender, EventArgs e)
+        {
+            this.UIThreadInvokeDelegate(new Func<bool>(this.Start));
+        }
+
+        /// <summary>
         /// Starts this instance.
         /// </summary>
         public override bool Start()

@@ -5,7 +5,6 @@ using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Titan.Services;
 using Weltezo.WebAPI.Models;
 using Weltezo.WebAPI.Preprocessor;
 using System;
@@ -20,7 +19,6 @@ using System.IO;
 using System.Net;
 using static Weltezo.Titan.Controllers.TitanEngineController;
 using System.Threading;
-using Weltezo.Titan.Controllers.Handles.HandleAddresses;
 using Weltezo.Acw.Graphics;
 using System.Xml.Linq;
 

@@ -40,18 +40,19 @@ namespace Weltezo.WebAPI.Preprocessor
             }
             else if (destType == typeof(LevelAdjust) && parameterName.Contains("leveldelta"))
             {
-                return Executor.TryGetParameterConverter("leveldelta", out converter);
+                Executor.TryGetParameterConverter("leveldelta", out converter);
+                return converter.ConvertBack(value, null, callback);
             }
             else if (parameterName.Contains('_') && Executor.TryGetParameterConverter(parameterName.Split('_').Last(), out converter))
             {
                 value = converter.ConvertBack(value, null, callback);
             }
 
-            if (Executor.TryGetConverter(destType, ref converter))
+            if (Executor.TryGetConverter(destType, out converter))
             {
                 return converter.ConvertBack(value, null, callback);
             }
-            else if (Executor.TryGetParameterConverter(destType, ref converter))
+            else if (Executor.TryGetParameterConverter(destType, out converter))
             {
                 return converter.ConvertBack(value, null, callback);
             }

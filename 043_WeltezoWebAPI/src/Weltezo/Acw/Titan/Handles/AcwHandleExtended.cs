@@ -1,4 +1,8 @@
 using Weltezo.Acw.Titan;
+using Weltezo.Titan.Controllers.Handles;
+using Weltezo.Titan.Controllers.Handles.Custom;
+using Weltezo.Titan.Controllers.Info;
+using Weltezo.WebAPI;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
@@ -42,6 +46,43 @@ namespace Weltezo.Acw.Titan.Handles
         /// </summary>
         public AcwHandleExtended(AcwHandleLocation location, AcwHandleDimensions dimensions, string type, int id, IDictionary<string, string> properties) : base(location, dimensions, type, id, properties)
         {
+        }
+
+        /// <summary>
+        /// The Web API's view of a console handle: its Titan handle data, legend, notes, halo and
+        /// state, a link to its graphic and to its fixture or playback, and with verbose the
+        /// playback information.
+        /// </summary>
+        public static AcwHandleExtended FromAcwHandle(Handle handle, bool verbose = false)
+        {
+            var titanId = (handle as ITitanItemHandle)?.TitanId ?? 0;
+            var webLink = new WebLinkHelper();
+            var extended = new AcwHandleExtended(new AcwHandleLocation(handle.Group, handle.Page, handle.Index), handle.Dimensions, handle.VirtualXmlNodeName, titanId, handle.GetAllProperties())
+            {
+                UserNumber = handle.UserNumber,
+                Legend = handle.Legend,
+                Notes = handle.Notes,
+                Icon = webLink.CreateLinkFromTitanId("graphic", handle.IconId),
+                Halo = handle.GetHaloColour(HandleHaloView.Auto)?.ToString(),
+                Active = handle.Active,
+                Selected = handle.Selected,
+            };
+
+            if (handle is PlaybackHandle)
+            {
+                extended.Links.Add(webLink.CreateLinkFromTitanId("playback", titanId));
+            }
+            else if (handle is FixtureHandle)
+            {
+                extended.Links.Add(webLink.CreateLinkFromTitanId("fixture", titanId));
+            }
+
+            if (verbose && handle.Info is PlaybackStateInfo playback)
+            {
+                extended.Information = new List<object> { playback.PlaybackInfo, playback.LivePlaybackInfo };
+            }
+
+            return extended;
         }
 
         //
