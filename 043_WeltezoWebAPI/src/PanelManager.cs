@@ -61,12 +61,16 @@ namespace Weltezo.WebAPI
         }
 
         /// <summary>
-        /// The first API request starts the panel, on the thread the host hands in, so a service
-        /// that only opened the Web API builds its controllers when a client first calls.
+        /// The first API request queues the panel's start on the host's thread, so a service that
+        /// only opened the Web API builds its controllers when a client first calls. Requests that
+        /// come while it starts find the start queued and do not queue another.
         /// </summary>
         private void OnApiConnected(object sender, EventArgs e)
         {
-            this.UIThreadInvokeDelegate(new Func<bool>(this.Start));
+            if (this.connectToTitanTask == null)
+            {
+                this.connectToTitanTask = (InvokeQueueItem<int>)this.UIThreadInvokeDelegate(new Func<bool>(this.Start));
+            }
         }
 
         /// <summary>
