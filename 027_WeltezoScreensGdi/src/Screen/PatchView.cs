@@ -10,7 +10,6 @@ using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Info;
-using Weltezo.Titan.Controllers.Constants;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
@@ -136,7 +135,7 @@ namespace Weltezo.Screens.Gdi.Screen
         public void RegisterInterfaces()
         {
             Provider.RegisterActions(this);
-            Provider.RegisterProperties(this);
+            Provider.RegisterProperties(this, null);
         }
 
         protected void RefreshProperties()
@@ -821,7 +820,7 @@ namespace Weltezo.Screens.Gdi.Screen
                     if (Handles.Vacant(newGroup, newPage, newIndex))
                     {
                         if (srcHandle != null)
-                            Handles.Move(token, srcHandle, newGroup, newPage, newIndex);
+                            Handles.Move(token, srcHandle, newGroup, newPage, newIndex, false);
                         else
                             throw new ObvolinExpertPanelException("Error reading src fixture handle");
                         ErrorText = EmptyErrorText;
@@ -1097,7 +1096,7 @@ namespace Weltezo.Screens.Gdi.Screen
 
         private void SetColumnVisibility(string columnNameList)
         {
-            List<string> allNames = ActionParameter.SplitStringList(columnNameList);
+            List<string> allNames = ActionParameter.SplitStringList(columnNameList, true);
             foreach (DataGridViewColumn column in dataGrid.Columns)
             {
                 // Names must match exactly. Columns not listed are hidden.
