@@ -13,12 +13,9 @@ using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.General.WpfControlLibrary;
 using Weltezo.Menus;
-using Weltezo.Menus.Actions;
 using Weltezo.Menus.Providers;
 using Weltezo.Screens.Layout;
-using Weltezo.Screens.Layout.Lexicon;
 using Weltezo.Screens.Layout.Wpf;
-using Weltezo.Screens.Touch.Containers;
 using Weltezo.Screens.Touch.ViewModels;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Handles;
@@ -857,7 +854,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
           // Focus is deferred at Input priority so it runs after the current property change has
           // finished.
-          Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => Keyboard.Focus(NoteEditor)));
+          Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => System.Windows.Input.Keyboard.Focus(NoteEditor)));
         }
         else
         {
