@@ -61,6 +61,19 @@ namespace Weltezo.WebAPI
         }
 
         /// <summary>
+        /// The first API request queues the panel's start on the host's thread, so a service that
+        /// only opened the Web API builds its controllers when a client first calls. Requests that
+        /// come while it starts find the start queued and do not queue another.
+        /// </summary>
+        private void OnApiConnected(object sender, EventArgs e)
+        {
+            if (this.connectToTitanTask == null)
+            {
+                this.connectToTitanTask = (InvokeQueueItem<int>)this.UIThreadInvokeDelegate(new Func<bool>(this.Start));
+            }
+        }
+
+        /// <summary>
         /// Starts this instance.
         /// </summary>
         public override bool Start()
