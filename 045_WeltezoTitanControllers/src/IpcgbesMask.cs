@@ -489,7 +489,7 @@ namespace Weltezo.Titan.Controllers
       {
         // The prefix "a" marks IncludeAll, and a missing key outside TriState. For example, Time
         // in IncludeAll is written as "aTime", and an excluded entry as "-".
-        if ((maskSelectionMode != MaskSelectionModes.TriState && !maskStates.ContainsKey(attribute)) || maskStates[attribute] == MaskStates.IncludeAll)
+        if (!maskStates.ContainsKey(attribute) ? maskSelectionMode != MaskSelectionModes.TriState : maskStates[attribute] == MaskStates.IncludeAll)
         {
           // a*
           allAttributesText += "a" + attribute.ToString() + " ";

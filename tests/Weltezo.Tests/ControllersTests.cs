@@ -1,3 +1,12 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Weltezo.Acw.Titan;
+using Weltezo.Menus;
+using Weltezo.Menus.Property;
+using Weltezo.Menus.Providers;
+using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.CommandParser;
 using Xunit;
 
@@ -18,6 +27,37 @@ namespace Weltezo.Tests
             Assert.Empty(tree.Errors);
             Assert.Equal("1 THRU 5 @ 50", tree.PrintCommand());
             Assert.NotEmpty(parser.Parse("1 THRU @").Errors);
+        }
+
+        [Fact]
+        public void AMaskSurvivesSaveAndLoad()
+        {
+            ProviderBase.Executor = new ScriptExecutor();
+            var mask = new IpcgbesMask("t1", IpcgbesMask.MaskSelectionModes.Binary);
+            mask.SetAttributeMask(AcwRecordMask.Colour | AcwRecordMask.Time, MenuPropertyAuthorCredentials.User);
+
+            var text = new StringWriter();
+            using (var writer = XmlWriter.Create(text))
+            {
+                mask.Save(writer);
+            }
+
+            var doc = new XmlDocument();
+            doc.LoadXml(text.ToString());
+            var loaded = new IpcgbesMask("t2", IpcgbesMask.MaskSelectionModes.Binary);
+            loaded.Load(doc.DocumentElement);
+            Assert.Equal(AcwRecordMask.Colour | AcwRecordMask.Time, loaded.MaskValue);
+            Assert.Equal(mask.MaskText, loaded.MaskText);
+        }
+
+        [Fact]
+        public void TriStateMaskTextTakesAMissingEntryAsIncluded()
+        {
+            var triState = new Dictionary<AcwRecordMask, MaskStates> { { AcwRecordMask.Colour, MaskStates.Exclude } };
+            var binary = AcwRecordMaskExtensions.AllMaskEntries.ToDictionary(m => m, m => m == AcwRecordMask.Colour ? MaskStates.Exclude : MaskStates.Include);
+            Assert.Equal(
+                IpcgbesMask.FormatAttributeMaskToText(IpcgbesMask.MaskSelectionModes.Binary, binary, false),
+                IpcgbesMask.FormatAttributeMaskToText(IpcgbesMask.MaskSelectionModes.TriState, triState, false));
         }
     }
 }
