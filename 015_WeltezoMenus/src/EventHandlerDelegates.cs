@@ -28,7 +28,7 @@ namespace Weltezo.Menus
                                 /// names. Values 11 to 15 are each distinct.
                                 /// </summary>
                                 OnOff = 11, Previous = 12, Next = 13, Alert = 14, Collapsed = 15, RadioButton = 16, RadioList = 17,
-                                Toggle = 18, Tight = 19, IconOnly = 20, PagedActionMenu = 21, Bullet = 22 };
+                                Toggle = 18, Tight = 19, IconOnly = 20, PagedActionMenu = 21, Bullet = 22, Gray = 23 };
 
     /// <summary>
     /// Indicates a flag being sent to or from Menu components in a IEnumerable(int> context.

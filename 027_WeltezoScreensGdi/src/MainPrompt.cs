@@ -42,7 +42,7 @@ namespace Weltezo.Screens.Gdi
             this.menuChangedHandler = new EventHandler<MenuChangedEventArgs>(this.menu_MenuChanged);
 
             prompt.Invalidated += new InvalidateEventHandler(prompt_Invalidated);
-            prompt.DisplayStyle = DisplayStyles.Normal;
+            prompt.DisplayStyle = DisplayStyles.Button;
         }
         
         void prompt_Invalidated(object sender, InvalidateEventArgs e)
@@ -261,7 +261,7 @@ namespace Weltezo.Screens.Gdi
             if (liveSearchEnabled)
             {
                 this.prompt.TextBox.TextInputInfo = menuPrompt.Caption.TextInputInfo;
-                this.prompt.DisplayStyle = Menus.DisplayStyles.LiveSearch;
+                this.prompt.DisplayStyle = Menus.DisplayStyles.Search;
                 return;
             }
 

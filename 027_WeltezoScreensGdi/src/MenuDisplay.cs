@@ -544,12 +544,12 @@ namespace Weltezo.Screens.Gdi
                 if (i == this.PreviousButtonIndex)
                 {
                     // Previous Page.
-                    this.SetMenuItemText(i, "Previous", DisplayStyles.PreviousPage, "LeftArrowIcon", HorizontalAlignment.Left);
+                    this.SetMenuItemText(i, "Previous", DisplayStyles.Previous, "LeftArrowIcon", HorizontalAlignment.Left);
                 }
                 else if (i == this.NextButtonIndex)
                 {
                     // Next Page.
-                    this.SetMenuItemText(i, "Next", DisplayStyles.NextPage, "RightArrowIcon", HorizontalAlignment.Right);
+                    this.SetMenuItemText(i, "Next", DisplayStyles.Next, "RightArrowIcon", HorizontalAlignment.Right);
                 }
                 else if (i < this.Stride)
                 {
@@ -648,14 +648,14 @@ namespace Weltezo.Screens.Gdi
 
         private void SetMenuItemText(int boxNumber, String newText)
         {
-            this.SetMenuItemText(boxNumber, newText, DisplayStyles.Embossed);
+            this.SetMenuItemText(boxNumber, newText, DisplayStyles.Button);
         }
 
         private void SetMenuItemTextEmpty(int boxNumber)
         {
             // Empty boxes are drawn sunken and lose their highlight, so a previous item's
             // highlight does not carry over.
-            this.SetMenuItemText(boxNumber, String.Empty, DisplayStyles.Sunken);
+            this.SetMenuItemText(boxNumber, String.Empty, DisplayStyles.Vacant);
             this.menuItemBoxes[boxNumber].Highlight = false;
         }
 

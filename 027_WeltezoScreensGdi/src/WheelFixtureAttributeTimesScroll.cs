@@ -24,8 +24,8 @@ namespace Weltezo.Screens.Gdi
         /// Field initialisers bypass the property setters, so the display strings stay null until a
         /// fixture attribute is assigned. Draw only reads them when one is assigned.
         /// </summary>
-        private AcwTimeSpan attributeDelay = AcwTimeUsage.Empty;
-        private AcwTimeSpan attributeFade = AcwTimeUsage.Empty;
+        private AcwTimeSpan attributeDelay = AcwTimeUsage.NotSet;
+        private AcwTimeSpan attributeFade = AcwTimeUsage.NotSet;
 
 		private Weltezo.Titan.Controllers.EditorController editor;
 		private int attribtueIndex;
@@ -148,7 +148,7 @@ namespace Weltezo.Screens.Gdi
                         // display as "Global" and neither counts as in the programmer.
                         if (fixtureAttribute.Fade == null)
                         {
-                            this.AttributeFade = AcwTimeUsage.Empty;
+                            this.AttributeFade = AcwTimeUsage.NotSet;
                             this.AttributeFadeInProgrammer = false;
                             this.IsAttributeFadeOff = false;
                         }
@@ -157,7 +157,7 @@ namespace Weltezo.Screens.Gdi
                             this.AttributeFade = fixtureAttribute.Fade.Time;
                             // "In programmer" means any time type other than Empty; it decides
                             // which boxes Draw fills in black.
-                            this.AttributeFadeInProgrammer = (fixtureAttribute.Fade.Time.TimeType != AcwTimeUsage.Empty);
+                            this.AttributeFadeInProgrammer = (fixtureAttribute.Fade.Time.TimeType != AcwTimeUsage.NotSet);
                             this.IsAttributeFadeOff = (fixtureAttribute.Fade.Time.TimeType == AcwTimeUsage.Off);
                         }
 
@@ -170,7 +170,7 @@ namespace Weltezo.Screens.Gdi
                         else
                         {
                             this.AttributeDelay = fixtureAttribute.Delay.Time;
-                            this.AttributeDelayInProgrammer = (fixtureAttribute.Delay.Time.TimeType != AcwTimeUsage.Empty);
+                            this.AttributeDelayInProgrammer = (fixtureAttribute.Delay.Time.TimeType != AcwTimeUsage.NotSet);
                             this.IsAttributeDelayOff = (fixtureAttribute.Delay.Time.TimeType == AcwTimeUsage.Off);
                         }
                         
@@ -194,8 +194,8 @@ namespace Weltezo.Screens.Gdi
         /// </summary>
         private void ResetWheel()
         {
-            AttributeFade = AcwTimeUsage.Empty;
-            AttributeDelay = AcwTimeUsage.Empty;
+            AttributeFade = AcwTimeUsage.NotSet;
+            AttributeDelay = AcwTimeUsage.NotSet;
             
             AttributeFadeInProgrammer = false;
             AttributeDelayInProgrammer= false;
@@ -279,7 +279,7 @@ namespace Weltezo.Screens.Gdi
                 case AcwTimeUsage.GlobalDown:
                 case AcwTimeUsage.Disabled:
                 case AcwTimeUsage.GlobalUp:
-                case AcwTimeUsage.Empty:
+                case AcwTimeUsage.NotSet:
                     timeDisplay = "Global";
                     break;
             }
@@ -315,7 +315,7 @@ namespace Weltezo.Screens.Gdi
         {
             if (attributeTime != null)
             {
-                this.AttributeFadeInProgrammer = (attributeTime.Value.TimeType != AcwTimeUsage.Empty);
+                this.AttributeFadeInProgrammer = (attributeTime.Value.TimeType != AcwTimeUsage.NotSet);
                 this.IsAttributeFadeOff = (attributeTime.Value.TimeType == AcwTimeUsage.Off);
 
                 if (this.IsAttributeFadeOff)
@@ -337,7 +337,7 @@ namespace Weltezo.Screens.Gdi
         {
             if (attributeTime != null)
             {
-                this.AttributeDelayInProgrammer = (attributeTime.Value.TimeType != AcwTimeUsage.Empty);
+                this.AttributeDelayInProgrammer = (attributeTime.Value.TimeType != AcwTimeUsage.NotSet);
                 this.IsAttributeDelayOff = (attributeTime.Value.TimeType == AcwTimeUsage.Off);
 
                 if (this.IsAttributeDelayOff)

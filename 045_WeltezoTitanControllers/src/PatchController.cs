@@ -246,6 +246,36 @@ namespace Weltezo.Titan.Controllers
             this.TitanFixtures.SetFixtureUserNumber(token, fixtureId, userNumber);
         }
 
+        public void ParkFixture(int fixtureId)
+        {
+            this.TitanFixtures.ParkFixtures(this.Session.CreateToken(), new List<int> { fixtureId });
+        }
+
+        /// <summary>
+        /// Moves the fixture to the address. With forcePark the fixtures on its new channels are
+        /// parked first; otherwise a conflict is left to the engine.
+        /// </summary>
+        public void RepatchFixture(AcwTransactionToken token, int fixtureId, DmxAssignment address, bool forcePark)
+        {
+            if (forcePark)
+                this.ClearAddressRange(token, address, this.fixtures.GetFixtureInfo(fixtureId).FixtureModelModeInfo.Info.ChannelCount);
+            this.TitanFixtures.SetFixtureDmxAddress(token, fixtureId, address);
+        }
+
+        // An external dimmer is the fixture's control DMX channel 16, as FixtureController adds it.
+        public void RemoveFixtureDimmer(int fixtureId, DmxAssignment dimmerAddress)
+        {
+            this.TitanFixtures.RemoveControlDmxChannel(this.Session.CreateToken(), fixtureId, 16, dimmerAddress);
+        }
+
+        public void RepatchFixtureDimmer(AcwTransactionToken token, int fixtureId, DmxAssignment dimmerAddress, DmxAssignment address, bool forcePark)
+        {
+            if (forcePark)
+                this.ClearAddressRange(token, address, 1);
+            this.TitanFixtures.RemoveControlDmxChannel(token, fixtureId, 16, dimmerAddress);
+            this.TitanFixtures.AddControlDmxChannel(token, fixtureId, 16, address);
+        }
+
         #region Finding fixtures
 
         /// <summary>

@@ -3329,7 +3329,8 @@ namespace Weltezo.Titan.Controllers
             /// <summary>
             /// Cycles
             /// </summary>
-            Cycles
+            Cycles,
+            Scroll
         }
 
         /// <summary>

@@ -102,7 +102,7 @@ namespace Weltezo.Screens.Gdi.Hud
                     {
                         State = PlaybackStates.RunningBackward;
                     }
-                    else if (info.ChaseInfo.PlayOrder == Weltezo.Acw.Titan.AcwChasePlayOrder.BackwardsForwards)
+                    else if (info.ChaseInfo.PlayOrder == Weltezo.Acw.Titan.AcwChasePlayOrder.Bounce)
                     {
                         State = PlaybackStates.RunningBounce;
                     }

@@ -158,11 +158,11 @@ namespace Weltezo.Screens.Gdi.Hud
                     // or anything else in the foreground colour.
                     switch (info.Times.Delay.Time.TimeType)
                     {
-                        case Acw.Titan.AcwTimeUsage.GlobalTime:
+                        case Acw.Titan.AcwTimeUsage.Global:
                         case Acw.Titan.AcwTimeUsage.TimeBasedOnGlobalTime:
                             delayTimeBrush.Color = timeGlobalColour;
                             break;
-                        case Acw.Titan.AcwTimeUsage.IndividualTime:
+                        case Acw.Titan.AcwTimeUsage.Individual:
                             delayTimeBrush.Color = timeIndividualColour;
                             break;
                         default:
@@ -173,11 +173,11 @@ namespace Weltezo.Screens.Gdi.Hud
                     this.FadeTime = "F = " + info.Times.Fade.ToString(true);
                     switch (info.Times.Fade.Time.TimeType)
                     {
-                        case Acw.Titan.AcwTimeUsage.GlobalTime:
+                        case Acw.Titan.AcwTimeUsage.Global:
                         case Acw.Titan.AcwTimeUsage.TimeBasedOnGlobalTime:
                             fadeTimeBrush.Color = timeGlobalColour;
                             break;
-                        case Acw.Titan.AcwTimeUsage.IndividualTime:
+                        case Acw.Titan.AcwTimeUsage.Individual:
                             fadeTimeBrush.Color = timeIndividualColour;
                             break;
                         default:
@@ -199,7 +199,7 @@ namespace Weltezo.Screens.Gdi.Hud
                 {
                     switch (info.ShapeParameterDisplay)
                     {
-                        case ShapeParameters.Pulse:
+                        case ShapeParameters.Speed:
                             // Log10 below 1 means a speed under 10, which gets one decimal. For
                             // example, 2.5 shows "Sp=2.5s" and 12 shows "Sp=12s". A speed of 0
                             // gives negative infinity and also takes the one-decimal form.
@@ -315,7 +315,7 @@ namespace Weltezo.Screens.Gdi.Hud
         protected ProgrammerController programmers { get; set; }
 
         /// <summary>
-        /// Priority order: highlight first. Preview Off uses the selected colour and preview Live
+        /// Priority order: highlight first. Preview Selected uses the selected colour and DeSelected
         /// uses the normal colour. With no preview, the order is selected, active, in-programmer,
         /// then normal. With no handle bound the colour is black.
         /// </summary>
@@ -330,11 +330,11 @@ namespace Weltezo.Screens.Gdi.Hud
                     {
                         return this.highlightBackgroundColour;
                     }
-                    else if (BoundHandle.PreviewSelected == PreviewState.Off)
+                    else if (BoundHandle.PreviewSelected == PreviewState.Selected)
                     {
                         return this.selectedBackgroundColour;
                     }
-                    else if (BoundHandle.PreviewSelected == PreviewState.Live)
+                    else if (BoundHandle.PreviewSelected == PreviewState.DeSelected)
                     {
                         return this.normalBackgroundColor;
                     }

@@ -141,7 +141,7 @@ namespace Weltezo.Screens.Gdi.Hud
                     else if (handle.PreviewSelected == PreviewState.Selected)
                         return selectedBackgroundColour;
                     else
-                    if (handle.PreviewSelected == PreviewState.Deselected)
+                    if (handle.PreviewSelected == PreviewState.DeSelected)
                         return normalBackgroundColor;
                     else if (handle.Selected)
                         return selectedBackgroundColour;

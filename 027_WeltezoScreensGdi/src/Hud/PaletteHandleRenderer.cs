@@ -231,17 +231,17 @@ namespace Weltezo.Screens.Gdi.Hud
 	        // Letters are appended in the order G, S, N, one for each flag that is set.
 	        string currentMode = string.Empty;
 
-					if ((paletteStateInfo.PaletteInfo.PaletteMode & PaletteModes.IsGlobal) == PaletteModes.IsGlobal)
+					if ((paletteStateInfo.PaletteInfo.PaletteMode & AcwPaletteMode.Global) == AcwPaletteMode.Global)
 					{
 						currentMode += "G";
 						sharedBrush.Color = paletteGlobalColour;
 					}
-					if ((paletteStateInfo.PaletteInfo.PaletteMode & PaletteModes.IsShared) == PaletteModes.IsShared)
+					if ((paletteStateInfo.PaletteInfo.PaletteMode & AcwPaletteMode.Shared) == AcwPaletteMode.Shared)
 	        {
 						currentMode += "S";
 						sharedBrush.Color = paletteSharedColour;
 					}
-					if ((paletteStateInfo.PaletteInfo.PaletteMode & PaletteModes.IsNormal) == PaletteModes.IsNormal)
+					if ((paletteStateInfo.PaletteInfo.PaletteMode & AcwPaletteMode.Normal) == AcwPaletteMode.Normal)
 					{
 						currentMode += "N";
 						sharedBrush.Color = paletteNormalColour;

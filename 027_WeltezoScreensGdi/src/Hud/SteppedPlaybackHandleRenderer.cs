@@ -358,15 +358,15 @@ namespace Weltezo.Screens.Gdi.Hud
         CueProgress = steppedPlaybackStateInfo.LivePlaybackInfo.CueProgress;
 
         // Only Stop, Pause and Forward are mapped. Any other live state leaves State as it was.
-        if (steppedPlaybackStateInfo.LivePlaybackInfo.State == LivePlaybackStates.Stop)
+        if (steppedPlaybackStateInfo.LivePlaybackInfo.State == LivePlaybackStates.Stopped)
         {
           State = PlaybackStates.Stopped;
         }
-        else if (steppedPlaybackStateInfo.LivePlaybackInfo.State == LivePlaybackStates.Pause)
+        else if (steppedPlaybackStateInfo.LivePlaybackInfo.State == LivePlaybackStates.Paused)
         {
           State = PlaybackStates.Paused;
         }
-        else if (steppedPlaybackStateInfo.LivePlaybackInfo.State == LivePlaybackStates.Forward)
+        else if (steppedPlaybackStateInfo.LivePlaybackInfo.State == LivePlaybackStates.Running)
         {
           State = PlaybackStates.RunningForward;
         }

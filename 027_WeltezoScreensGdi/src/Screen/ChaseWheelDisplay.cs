@@ -56,7 +56,7 @@ namespace Weltezo.Screens.Gdi.Screen
         {
             get
             {
-                if (Chases.SpeedUnits == TempoUnitsSettings.TimeInBeatsPerMinute)
+                if (Chases.SpeedUnits == TempoUnitsSettings.BPM)
                 {
                     // BPM rounds to a whole number, while seconds show two decimals, e.g. 1.5
                     // shows as 1.50 s.

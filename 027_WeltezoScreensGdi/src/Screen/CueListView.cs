@@ -457,7 +457,7 @@ namespace Weltezo.Screens.Gdi.Screen
         private AcwFrameRate TimecodeFrameRate
         {
             // Without a linked timer, timecode cells are shown at 30 fps.
-            get { return TimecodeSourceInfo?.Info?.FrameRate ?? AcwFrameRate.AcwFrameRate_30_Fps; }
+            get { return TimecodeSourceInfo?.Info?.FrameRate ?? AcwFrameRate.Fps30; }
 
         }
 
@@ -656,7 +656,7 @@ namespace Weltezo.Screens.Gdi.Screen
                 return string.Empty;
             }
             // Any time usage other than normal is shown as following the global time.
-            if (time.Value.TimeType == AcwTimeUsage.AcwTimeUsage_Normal)
+            if (time.Value.TimeType == AcwTimeUsage.Value)
             {
                 return time.Value.ToString(true, string.Empty);
             }
@@ -670,7 +670,7 @@ namespace Weltezo.Screens.Gdi.Screen
                 return string.Empty;
             }
             // For out-times, a non-normal usage is shown as following the in-time.
-            if (time.Value.TimeType == AcwTimeUsage.AcwTimeUsage_Normal)
+            if (time.Value.TimeType == AcwTimeUsage.Value)
             {
                 return time.Value.ToString(true, string.Empty);
             }
@@ -767,7 +767,7 @@ namespace Weltezo.Screens.Gdi.Screen
                 case -1:
                     return "=Not Set";
                 default:
-                    if (linkOffset.ValueType == AcwLinkOffsetType.AcwLinkOffsetType_Percent)
+                    if (linkOffset.ValueType == AcwLinkOffsetType.Percentage)
                     {
                         return string.Format("{0:0.0}%", linkOffset.Offset);
                     }

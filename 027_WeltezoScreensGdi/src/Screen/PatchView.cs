@@ -141,7 +141,7 @@ namespace Weltezo.Screens.Gdi.Screen
         protected void RefreshProperties()
         {
             this.FilterText = EmptyErrorText;
-            this.EditingMode = PatchViewController.EditMode.Filter;
+            this.EditingMode = PatchViewController.EditMode.Search;
             this.ErrorText = EmptyErrorText;
             foreach (DataGridViewColumn col in dataGrid.Columns)
             {
@@ -277,7 +277,7 @@ namespace Weltezo.Screens.Gdi.Screen
                     FixtureInformation fixture = info.FixtureInfo;
                     // In UseSuperOnly mode, sub-fixtures with an Unassigned handle get no row of
                     // their own.
-                    if ((PatchViewController.SubFixtureMode)Provider.GetPropertyValue("PatchView.Controller.FixtureCells") == PatchViewController.SubFixtureMode.UseSuperOnly && fixHandle.Group == "Unassigned")
+                    if ((PatchViewController.SubFixtureMode)Provider.GetPropertyValue("PatchView.Controller.FixtureCells") == PatchViewController.SubFixtureMode.SuperFixtures && fixHandle.Group == "Unassigned")
                     {
                         continue;
                     }
@@ -606,7 +606,7 @@ namespace Weltezo.Screens.Gdi.Screen
         {
             if (this.InvokeRequired) { BeginInvoke(new VoidHandler(EnterSearchMode)); return; }
             CancelEdit();
-            EditingMode = PatchViewController.EditMode.Filter;
+            EditingMode = PatchViewController.EditMode.Search;
         }
 
         [MenuAction("PatchView.EnterEditMode", typeof(VoidHandler))]
@@ -656,7 +656,7 @@ namespace Weltezo.Screens.Gdi.Screen
 
         private void dataGrid_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
         {
-            EditingMode = PatchViewController.EditMode.Editing;
+            EditingMode = PatchViewController.EditMode.Edit;
         }
 
         private void dataGrid_CellEndEdit(object sender, DataGridViewCellEventArgs e)

@@ -311,7 +311,7 @@ namespace Weltezo.Screens.Gdi.Screen
                     case ShapeEditor.ShapeParameters.Speed:
                         switch( TempoUnits )
                         {
-                            case TempoUnitsSettings.BeatsPerMinute:
+                            case TempoUnitsSettings.BPM:
                                 text = String.Format("{0:0.0} BPM", ShapeBpmSpeed);
                                 break;
 

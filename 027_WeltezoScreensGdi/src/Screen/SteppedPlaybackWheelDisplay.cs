@@ -81,7 +81,7 @@ namespace Weltezo.Screens.Gdi.Screen
                 if (Controller != null)
                     switch (Controller.ConnectedPlaybackState)
                     {
-                        case LivePlaybackStates.Empty:
+                        case LivePlaybackStates.Stopped:
                            return "Stopped";
 
                         case LivePlaybackStates.Paused:
@@ -89,7 +89,7 @@ namespace Weltezo.Screens.Gdi.Screen
                            // Other states show nothing.
                            return String.Format("Paused {0:0}%", Controller.CueProgress * 100f);
 
-                        case LivePlaybackStates.Fading:
+                        case LivePlaybackStates.Running:
                             return String.Format("Fade {0:0}%", Controller.CueProgress * 100f);
                     }
 
@@ -102,7 +102,7 @@ namespace Weltezo.Screens.Gdi.Screen
             get
             {
                 // Stopped reads as 0 so the progress bar draws empty.
-                if (Controller == null || Controller.ConnectedPlaybackState == LivePlaybackStates.Empty)
+                if (Controller == null || Controller.ConnectedPlaybackState == LivePlaybackStates.Stopped)
                     return 0;
                
                 return Controller.CueProgress;
@@ -128,7 +128,7 @@ namespace Weltezo.Screens.Gdi.Screen
                     string name = String.IsNullOrEmpty(cue.Name) ? String.Format("Cue {0}", cue.CueNumber) : cue.Name;
 
                     // The fade time is only appended for a static fade.
-                    if (cue.Fade.Value.TimeType != AcwTimeUsage.Static)
+                    if (cue.Fade.Value.TimeType != AcwTimeUsage.Value)
                         return String.Format("{0} {1}", cue.CueNumber, name);
 
                     return String.Format("{0} {1} {2:0}s", cue.CueNumber, name, cue.Fade.Value);

@@ -38,7 +38,7 @@ namespace Weltezo.Screens.Gdi.Screen.WingHandleView
 
 				if (mHandle != null)
 				{
-					BPMMaster = mHandle.Master.Type == AcwMasterType.ACW_MASTER_TYPE_BPM;
+					BPMMaster = mHandle.Master.Type == AcwMasterType.BPMMaster;
 				}
 			}
 		}

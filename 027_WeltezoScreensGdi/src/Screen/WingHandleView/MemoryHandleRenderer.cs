@@ -39,7 +39,7 @@ namespace Weltezo.Screens.Gdi.Screen.WingHandleView
 			if (Info == null || Info.Cue == null)
 			{
 				// With no info or no cue, every group is drawn as a grey "-".
-				mask = AcwRecordMask.ACW_RECORDMASK_NONE;
+				mask = AcwRecordMask.None;
 			}
 			else
 			{
@@ -93,7 +93,7 @@ namespace Weltezo.Screens.Gdi.Screen.WingHandleView
 					// line, second cell.
 					AcwRecordMask currentMask = mask & (AcwRecordMask)(1 << i);
 
-					if (currentMask != AcwRecordMask.ACW_RECORDMASK_NONE)
+					if (currentMask != AcwRecordMask.None)
 					{
 						graphics.DrawString(
 							currentMask.ToString().Replace("FX", "X"), monoFont, textBrush,

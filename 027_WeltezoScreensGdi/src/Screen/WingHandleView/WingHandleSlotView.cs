@@ -7,7 +7,7 @@ using Weltezo.Titan.Controllers.Info;
 
 namespace Weltezo.Screens.Gdi.Screen.WingHandleView
 {
- public class WingHandleSlotView : HandleView, IDisposable
+ public class WingHandleSlotView : Weltezo.Titan.Controllers.HandleObserver.HandleView, IDisposable
  {
   public WingHandleSlotView(WingHandleView control, HandleGroup group, int page, int index)
   {

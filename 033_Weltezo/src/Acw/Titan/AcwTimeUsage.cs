@@ -16,6 +16,12 @@ namespace Weltezo.Acw.Titan
         AsIn,
         TrackTime,
         Time,
+        FadeRate,
+        DelayRate,
+        TimeCode,
+        GlobalUp,
+        GlobalDown,
+        TimeBasedOnGlobalTime,
         // The callers' special times are negative, so AcwTimeSpan.FromSeconds reads them back.
         Unknown = -1,
         NotSet = -2,

@@ -32,6 +32,9 @@ namespace Weltezo.Acw.Titan
         public TimeSpan TimecodeTime { get; set; }
 
         [DataMember]
+        public bool TimecodeDisabled { get; set; }
+
+        [DataMember]
         public int Curve { get; set; }
 
         [DataMember]

@@ -82,6 +82,9 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public int TimecodeId { get; set; }
+
+        [DataMember]
+        public bool Linked { get; set; }
     }
 
     /// <summary>

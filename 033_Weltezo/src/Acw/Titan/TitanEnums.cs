@@ -156,6 +156,7 @@ namespace Weltezo.Acw.Titan {
         Custom = -4,
         TempoValues = -5,
         BeatCount = -6,
+        Seconds = -7,
         SetValues = Custom
     }
     public enum AcwAttributeControl {
