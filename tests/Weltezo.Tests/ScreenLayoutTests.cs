@@ -46,6 +46,10 @@ namespace Weltezo.Tests
             "<column width='auto'><screenRegion><control type='Unknown'/></screenRegion></column>" +
             "</columns></row></rows></screenLayout></screens></mainMenu>";
 
+        // One manager a process (its "Blank" factory is registered once), left open: Mono's
+        // duplex close waits for its timeout.
+        static readonly GdiScreenManager Screens = new GdiScreenManager();
+
         [Fact]
         public void GdiScreenManagerBuildsTheLayoutIntoWinFormsControlsAndDrawsItOnThePanel()
         {
@@ -60,9 +64,7 @@ namespace Weltezo.Tests
                 new ScreenProperties { PanelId = item.PanelId, Index = 1, Width = 50, Height = 20 },
             });
 
-            // One manager a process (its "Blank" factory is registered once), left open: Mono's
-            // duplex close waits for its timeout.
-            var screens = new GdiScreenManager();
+            var screens = Screens;
             var menus = new MenuManager();
             screens.MenuSystem = menus;
             Load(menus, Layout);
@@ -105,6 +107,36 @@ namespace Weltezo.Tests
             Assert.Equal(new Size(120, 64), view.Size);
             using (var bitmap = AcwBitmap.LocalBitmap(image.Image))
                 Assert.Equal(new Size(120, 64), bitmap.Size);
+        }
+
+        [Fact]
+        public void ConsoleGdiPromptIsBuiltFromItsLayoutAndFollowsTheMenuStack()
+        {
+            // as the console's panel manager registers it
+            Screens.AddControl<Weltezo.Screens.Gdi.MainPrompt>(new ScreenControlFactory<Weltezo.Screens.Gdi.MainPrompt>());
+            var menus = new MenuManager();
+            Screens.MenuSystem = menus;
+            Load(menus, "<mainMenu id='Top' stack='Primary'><prompts><prompt id='Main' caption='Select fixtures'/></prompts>" +
+                "<screens><screenLayout id='Lcd' screenGroup='Lcd' screenIndex='0'><rows>" +
+                "<row><screenRegion><control type='Prompt'/></screenRegion></row></rows></screenLayout></screens></mainMenu>");
+            try
+            {
+                var view = (ScreenView)Screens.AddScreen(10, 0, "Lcd", 0, "Lcd");
+                var rows = Assert.IsType<ScreenPanel>(Assert.Single(view.Controls.OfType<WinForms.Control>()));
+                var prompt = Assert.IsType<Weltezo.Screens.Gdi.MainPrompt>(rows.GetControlAtPosition(0, 0));
+                prompt.PromptId = "Main";
+                menus.Stacks["Primary"].PushMenu("Top");
+                prompt.MenuStack = menus.Stacks["Primary"];
+                // the prompt takes the menu's prompt on the thread it was made on
+                var entry = prompt.Controls.OfType<EntryLabel>().Single();
+                for (int i = 0; i < 100 && entry.Text != "Select fixtures"; i++)
+                {
+                    WinForms.Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                Assert.Equal("Select fixtures", entry.Text);
+            }
+            finally { Screens.RemoveScreen("Lcd", 0); }
         }
 
         [Fact]
