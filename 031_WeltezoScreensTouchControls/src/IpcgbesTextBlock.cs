@@ -76,7 +76,7 @@ namespace Weltezo.Screens.Touch.Controls
 			maskElements[AcwRecordMask.Gobo] = new Run("G ");
 			maskElements[AcwRecordMask.Beam] = new Run("B ");
 			maskElements[AcwRecordMask.Effect] = new Run("E ");
-			maskElements[AcwRecordMask.Shutter] = new Run("S ");
+			maskElements[AcwRecordMask.Special] = new Run("S ");
 			maskElements[AcwRecordMask.FX] = new Run("FX");
 
 			foreach (var r in maskElements.Values)
@@ -107,8 +107,8 @@ namespace Weltezo.Screens.Touch.Controls
 				(this.IpcgbesMask & AcwRecordMask.Beam) > AcwRecordMask.None ? this.Foreground : this.Lowlight;
 			maskElements[AcwRecordMask.Effect].Foreground =
 				(this.IpcgbesMask & AcwRecordMask.Effect) > AcwRecordMask.None ? this.Foreground : this.Lowlight;
-			maskElements[AcwRecordMask.Shutter].Foreground =
-				(this.IpcgbesMask & AcwRecordMask.Shutter) > AcwRecordMask.None ? this.Foreground : this.Lowlight;
+			maskElements[AcwRecordMask.Special].Foreground =
+				(this.IpcgbesMask & AcwRecordMask.Special) > AcwRecordMask.None ? this.Foreground : this.Lowlight;
 			maskElements[AcwRecordMask.FX].Foreground =
 				(this.IpcgbesMask & AcwRecordMask.FX) > AcwRecordMask.None ? this.Foreground : this.Lowlight;
 		}

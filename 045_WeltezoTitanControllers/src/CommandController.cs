@@ -1212,7 +1212,7 @@ namespace Weltezo.Titan.Controllers
             {
                 this.Playbacks.SetProgrammerAttributeTimes(times, this.PlaybackEditor.TimesEditor.CueTimeInputConverter);
             }
-            else if (times.AttributeGroup != AcwRecordMask.Undefined)
+            else if (times.AttributeGroup != AcwRecordMask.None)
             {
                 this.Playbacks.SetProgrammerAttributeGroupTimes(times, this.PlaybackEditor.TimesEditor.CueTimeInputConverter);
             }

@@ -129,7 +129,7 @@ namespace Weltezo.Titan.Controllers
 						}
 						else if(fixtureInfo.Stale)
 						{
-							List<FixtureControlInformation> fixtureControlInfos = TitanFixtures.GetFixtureControls(id, AcwRecordMask.AllButResultInsertValues);
+							List<FixtureControlInformation> fixtureControlInfos = TitanFixtures.GetFixtureControls(id, AcwRecordMask.All);
 							foreach (FixtureControlInformation fixtureControlInfo in fixtureControlInfos)
 							{
 								FixtureControlStateInfo fixtureControlStateInfo;
@@ -301,7 +301,7 @@ namespace Weltezo.Titan.Controllers
 					{
 						FixtureStateInfo fixtureStateInfo = stateInfo as FixtureStateInfo;
 
-						List<FixtureControlInformation> fixtureControlInfos = TitanFixtures.GetFixtureControls(id, AcwRecordMask.AllButResultInsertValues);
+						List<FixtureControlInformation> fixtureControlInfos = TitanFixtures.GetFixtureControls(id, AcwRecordMask.All);
 
 						Dictionary<int, FixtureControlStateInfo> controlMap = new Dictionary<int, FixtureControlStateInfo>();
 
@@ -548,7 +548,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     //this control times value is now in programmer so the attribute group needs to also be marked as being in the programmer
                     fixtureInfo.AttributeGroupInProgrammer |= infoControl.ControlInfo.Group;
-                    fixtureInfo.AttributeGroupInProgrammer |= AcwRecordMask.TimeBit;
+                    fixtureInfo.AttributeGroupInProgrammer |= AcwRecordMask.Time;
                 }
                 else
                 {
@@ -570,7 +570,7 @@ namespace Weltezo.Titan.Controllers
 
                     if (!controlsInGroup.Any(controlInGroup => controlInGroup.ControlInfo.Times.InProgrammer))
                     {
-                        fixtureInfo.AttributeGroupInProgrammer &= ~AcwRecordMask.TimeBit;
+                        fixtureInfo.AttributeGroupInProgrammer &= ~AcwRecordMask.Time;
                     }
                 }
             }

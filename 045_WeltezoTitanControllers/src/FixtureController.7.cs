@@ -223,7 +223,7 @@ namespace Weltezo.Titan.Controllers
         /// <param name="fixtureIds">The fixture ids.</param>
         public void ResetFixtures(List<int> fixtureIds)
         {
-            TitanFixtures.ResetFixturesBehaviour(fixtureIds, true, AcwRecordMask.FixtureSettingsAll);
+            TitanFixtures.ResetFixturesBehaviour(fixtureIds, true, AcwRecordMask.All);
         }
 
         #endregion Fixture Commands

@@ -82,7 +82,7 @@ namespace Weltezo.Titan.Controllers
             if (TitanProgrammers != null)
             {
                 var options = Programmers.CreateClearOptionsForCurrentProgrammer();
-                options.Mask = AcwRecordMask.Effects;
+                options.Mask = AcwRecordMask.Effect;
                 options.EffectMask = mask;
                 if (selected)
                 {

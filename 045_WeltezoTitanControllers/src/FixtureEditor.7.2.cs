@@ -34,7 +34,7 @@ namespace Weltezo.Titan.Controllers
             AcwRecordMask maskAttributes = this.maskEditor.GetAcwAttributeMask(LocateMaskId);
             if (allAttributes)
             {
-                maskAttributes = AcwRecordMask.Control;
+                maskAttributes = AcwRecordMask.AllAttributes;
             }
 
             // A restore point is taken before every locate so it can be undone. Starting a new
@@ -103,7 +103,7 @@ namespace Weltezo.Titan.Controllers
         {
             // Only a tracking palette mode counts as not shared. Every other guessed mode sets the
             // shared property to true.
-            AcwPaletteMode paletteMode = this.TitanProgrammers.GuessRecordPaletteMode(AcwRecordMask.Control, AcwRecordMask.None, AcwRecordMask.None, this.Programmers.CurrentProgrammerIds);
+            AcwPaletteMode paletteMode = this.TitanProgrammers.GuessRecordPaletteMode(AcwRecordMask.AllAttributes, AcwRecordMask.None, AcwRecordMask.None, this.Programmers.CurrentProgrammerIds);
             this.Provider.SetProperty(isSharedPropertyId, paletteMode != AcwPaletteMode.Tracking);
         }
 
@@ -114,7 +114,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("RecordLocateState", "Record Locate")]
         public void RecordLocateState(bool shared)
         {
-            this.TitanProgrammers.RecordLocate(this.Session.CreateToken(), AcwRecordMask.Control, 0, shared, this.Programmers.CurrentProgrammerIds, this.Session.ClientId);
+            this.TitanProgrammers.RecordLocate(this.Session.CreateToken(), AcwRecordMask.AllAttributes, 0, shared, this.Programmers.CurrentProgrammerIds, this.Session.ClientId);
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("RecordReleaseState", "Record Release")]
         public void RecordReleaseState(bool shared)
         {
-            this.TitanProgrammers.RecordRelease(this.Session.CreateToken(), AcwRecordMask.Control, 0, shared, this.Programmers.CurrentProgrammerIds, this.Session.ClientId);
+            this.TitanProgrammers.RecordRelease(this.Session.CreateToken(), AcwRecordMask.AllAttributes, 0, shared, this.Programmers.CurrentProgrammerIds, this.Session.ClientId);
         }
 
 

@@ -522,7 +522,7 @@ namespace Weltezo.Titan.Controllers
                 var mask = this.includeMask.AcwAttributeMask;
                 if(mask == (AcwRecordMask)0)
                 {
-                    mask = AcwRecordMask.ATTGROUPSALL;
+                    mask = AcwRecordMask.All;
                 }
 
                 List<int> fixturesInCue;
@@ -532,7 +532,7 @@ namespace Weltezo.Titan.Controllers
                 // what is being included.
                 this.IncludeFixtureSelection.SetRestrictedSelection(fixturesInCue);
                 this.IncludeFixtureSelection.AddSelectFixturesWithTitanIds(fixturesInCue);
-                bool cueTimes = (mask & AcwRecordMask.ATTGROUPTIMES) == AcwRecordMask.ATTGROUPTIMES;
+                bool cueTimes = (mask & AcwRecordMask.Time) == AcwRecordMask.Time;
                 
                 this.IncludePlaybackCue(this.SelectedPlayback.PlaybackId, cueId, fixturesInCue, mask, cueTimes);
             }
@@ -547,7 +547,7 @@ namespace Weltezo.Titan.Controllers
             var handle = this.Playbacks.CueController.GetHandle(playbackId, cueId);
             if (handle != null && handle.Info != null && handle.Info.Cue!=null)
             {
-                this.IncludePlaybackCue(playbackId, cueId, handle.Info.Cue.FixturesInThisCue.Select(location => location.Id).ToList(), AcwRecordMask.ATTGROUPSALL, true);
+                this.IncludePlaybackCue(playbackId, cueId, handle.Info.Cue.FixturesInThisCue.Select(location => location.Id).ToList(), AcwRecordMask.All, true);
             }
         }
 

@@ -1679,7 +1679,7 @@ namespace Weltezo.Titan.Controllers
 					mask = AcwRecordMask.Colour;
 					break;
 				case "Effects":
-					mask = AcwRecordMask.Effects;
+					mask = AcwRecordMask.Effect;
 					break;
 				case "Media":
 					mask = AcwRecordMask.Gobo;

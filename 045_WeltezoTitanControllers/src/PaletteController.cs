@@ -1992,16 +1992,16 @@ namespace Weltezo.Titan.Controllers
                     mask = AcwRecordMask.Position;
                     break;
                 case "Beams":
-                    mask = AcwRecordMask.GroupAttributes;
+                    mask = AcwRecordMask.Beam;
                     break;
                 case "Colours":
                     mask = AcwRecordMask.Colour;
                     break;
                 case "Effects":
-                    mask = AcwRecordMask.Effects;
+                    mask = AcwRecordMask.Effect;
                     break;
                 case "Media":
-                    mask = AcwRecordMask.GroupGobo;
+                    mask = AcwRecordMask.Gobo;
                     break;
             }
 
@@ -2056,7 +2056,7 @@ namespace Weltezo.Titan.Controllers
                 }
 
                 //In a group palette an individual attributes change doesn't get named unless its zoom
-                if (!found && ((mask & AcwRecordMask.GroupGobo) != 0) && paletteMode == AcwPaletteMode.Shared && function.Name == "Zoom")
+                if (!found && ((mask & AcwRecordMask.Gobo) != 0) && paletteMode == AcwPaletteMode.Shared && function.Name == "Zoom")
                 {
                     legend = function.GetScaledCaption(true);
                     found = true;

@@ -2754,7 +2754,7 @@ namespace Weltezo.Titan.Controllers
                             if (fInfo != null)
                             {
                                 fInfo.ShapeParameterDisplay = this.CurrentWheelParameter;
-                                fInfo.AttributeGroupInProgrammer &= ~AcwRecordMask.Shapes;
+                                fInfo.AttributeGroupInProgrammer &= ~AcwRecordMask.Shape;
                             }
                         }
                     }
@@ -3247,11 +3247,11 @@ namespace Weltezo.Titan.Controllers
                     if (info != null)
                     {
                         info.ShapeParameterDisplay = this.CurrentWheelParameter;
-                        info.AttributeGroupInProgrammer |= AcwRecordMask.Shapes;
+                        info.AttributeGroupInProgrammer |= AcwRecordMask.Shape;
                     }
                 }
 
-                this.Programmers.AddGroupToContextMask(AcwRecordMask.Shapes);
+                this.Programmers.AddGroupToContextMask(AcwRecordMask.Shape);
             }
         }
 

@@ -248,7 +248,7 @@ namespace Weltezo.Titan.Controllers
             // attribute group.
             if (bank == AttributeBankNames.Intensity || bank == AttributeBankNames.FX)
             {
-                ShapeTypeFilter = AcwRecordMask.AllType;
+                ShapeTypeFilter = AcwRecordMask.All;
             }
             else
             {
@@ -4044,11 +4044,11 @@ namespace Weltezo.Titan.Controllers
                         fixtureInfo.ShapeParameterDisplay = CurrentWheelPage;
                         // Marks each shape fixture as having shape data in the programmer, and the
                         // programmer context mask follows below.
-                        fixtureInfo.AttributeGroupInProgrammer |= AcwRecordMask.ShapeMask;
+                        fixtureInfo.AttributeGroupInProgrammer |= AcwRecordMask.Shape;
                     }
                 }
 
-                Programmers.AddGroupToContextMask(AcwRecordMask.ShapeMask);
+                Programmers.AddGroupToContextMask(AcwRecordMask.Shape);
             }
         }
 

@@ -375,7 +375,7 @@ namespace Weltezo.Titan.Controllers
                 var attributeMode = (AcwRecordMask)Provider.GetPropertyValue("Programmer.Editor.Fixtures.SelectedAttributeGroup");
                 // Shapes win when the Shapes group is selected or the wing is in use, but only if
                 // the shape editor holds something.
-                if ((attributeMode.HasFlag(AcwRecordMask.Shapes)
+                if ((attributeMode.HasFlag(AcwRecordMask.Shape)
                     || WingWheelsEnabled)
                     && !(Provider.GetPropertyBoolean("Editor.Shapes.IsEmpty")))
                 {

@@ -51,6 +51,15 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void AMaskSetFromItsTextHoldsTheNamedGroups()
+        {
+            ProviderBase.Executor = new ScriptExecutor();
+            var mask = new IpcgbesMask("t3", IpcgbesMask.MaskSelectionModes.Binary);
+            mask.SetAttributeMask("Colour Time");
+            Assert.Equal(AcwRecordMask.Colour | AcwRecordMask.Time, mask.MaskValue);
+        }
+
+        [Fact]
         public void TriStateMaskTextTakesAMissingEntryAsIncluded()
         {
             var triState = new Dictionary<AcwRecordMask, MaskStates> { { AcwRecordMask.Colour, MaskStates.Exclude } };

@@ -151,7 +151,7 @@ namespace Weltezo.TitanEmulator.Fixtures
             if (strGroup.IndexOf("B") >= 0)
                 mask |= (int)AcwRecordMask.Beam;
             if (strGroup.IndexOf("E") >= 0)
-                mask |= (int)AcwRecordMask.Effects;
+                mask |= (int)AcwRecordMask.Effect;
             if (strGroup.IndexOf("S") >= 0)
                 mask |= (int)AcwRecordMask.Special;
             return (AcwRecordMask)mask;

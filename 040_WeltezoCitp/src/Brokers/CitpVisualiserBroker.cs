@@ -147,7 +147,7 @@ namespace Weltezo.Citp.Brokers
             handleType = string.Empty;
             recordType = AcwPlaybackType.None;
             group = string.Empty;
-            mask = AcwRecordMask.Simple;
+            mask = AcwRecordMask.AllAttributes;
             force = AcwRecordMask.None;
             alias = AcwRecordMask.None;
             recordMode = AcwRecordMode.RecordCueModeFixture;
@@ -188,7 +188,7 @@ namespace Weltezo.Citp.Brokers
                 else if (value.Contains("Gobo"))
                 {
                     group = "Beams";
-                    mask = AcwRecordMask.Beam | AcwRecordMask.Split | AcwRecordMask.Rotate;
+                    mask = AcwRecordMask.Beam | AcwRecordMask.Gobo | AcwRecordMask.Gobo;
                     force = AcwRecordMask.None;
                 }
                 else if (value.Contains("Colour"))
@@ -202,7 +202,7 @@ namespace Weltezo.Citp.Brokers
                     // A plain "Cue" choice lands here, as does a palette whose text names no
                     // position, gobo or colour.
                     group = recordType == AcwPlaybackType.Cue ? "PlaybackWindow" : "Positions";
-                    mask = AcwRecordMask.Simple;
+                    mask = AcwRecordMask.AllAttributes;
                 }
             }
 

@@ -2387,9 +2387,9 @@ namespace Weltezo.Titan.Controllers.CommandParser
                     case TokenType.E:
                         return new ErrorReturnObject(AcwRecordMask.Effect);
                     case TokenType.S:
-                        return new ErrorReturnObject(AcwRecordMask.Shutter);
+                        return new ErrorReturnObject(AcwRecordMask.Special);
                     case TokenType.FX:
-                        return new ErrorReturnObject(AcwRecordMask.Fx);
+                        return new ErrorReturnObject(AcwRecordMask.FX);
                     default:
                         return new ErrorReturnObject(new ObvolinCommandParseException("Unknown attribute group type passed to EvalIpcgbes."));
                 }

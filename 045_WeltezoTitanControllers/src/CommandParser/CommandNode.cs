@@ -2088,7 +2088,7 @@ namespace Weltezo.Titan.Controllers.CommandParser
 					case TokenType.E:
 						return new ErrorReturnObject(AcwRecordMask.Effect);
 					case TokenType.S:
-						return new ErrorReturnObject(AcwRecordMask.Shutter);
+						return new ErrorReturnObject(AcwRecordMask.Special);
 					case TokenType.FX:
 						return new ErrorReturnObject(AcwRecordMask.FX);
 					default:

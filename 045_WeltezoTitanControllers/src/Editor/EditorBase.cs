@@ -126,7 +126,7 @@ namespace Weltezo.Titan.Controllers.Editor
         {
             // Clears all recordables, without presets, in the current programmer only, with no
             // fade.
-            this.Clear(AcwRecordMask.AllRecordables, false, false, 0.0f);
+            this.Clear(AcwRecordMask.All, false, false, 0.0f);
         }
 
         [MenuAction("Clear", "Clear Programmer", true, MenuAPIVisibility.External)]

@@ -96,7 +96,7 @@ namespace Weltezo.Titan.Controllers.Info
             controlsPerAttributeGroup = new Dictionary<AcwRecordMask, List<FixtureControlStateInfo>>();
             // Only these seven groups get an entry. A lookup with any other mask throws
             // KeyNotFoundException.
-            foreach (AcwRecordMask mask in new[] { AcwRecordMask.Colour, AcwRecordMask.Beam, AcwRecordMask.Focus, AcwRecordMask.Position, AcwRecordMask.Intensity, AcwRecordMask.Setup, AcwRecordMask.Effect })
+            foreach (AcwRecordMask mask in new[] { AcwRecordMask.Colour, AcwRecordMask.Beam, AcwRecordMask.Gobo, AcwRecordMask.Position, AcwRecordMask.Intensity, AcwRecordMask.Special, AcwRecordMask.Effect })
             {
                 List<FixtureControlStateInfo> list = new List<FixtureControlStateInfo>();
                 controlsPerAttributeGroup.Add(mask, list);

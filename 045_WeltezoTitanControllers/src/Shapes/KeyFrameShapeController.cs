@@ -866,7 +866,7 @@ namespace Weltezo.Titan.Controllers.Shapes
                 int iconId = 0;
                 // The legend is applied only when an automatic palette legend is available. A null
                 // legend is stored as empty.
-                if (this.Playbacks.Palettes.GetAutoPaletteLegend(AcwRecordMask.Full, AcwPaletteMode.PreferEffects, true, ref legend, ref iconId))
+                if (this.Playbacks.Palettes.GetAutoPaletteLegend(AcwRecordMask.All, AcwPaletteMode.PreferEffects, true, ref legend, ref iconId))
                 {
                     var path = KeyFrameInfo.CreatePath(keyFrameShapeId, keyFrameId);
                     Dictionary<string, object> properties = new Dictionary<string, object>();

@@ -11,50 +11,20 @@ namespace Weltezo.Acw.Titan
     public enum AcwRecordMask
     {
         None = 0,
-        Undefined = None,
         Intensity = 1,
-        Shutter = Intensity,
         Position = 2,
         Colour = 4,
         Gobo = 8,
         Beam = 16,
         Effect = 32,
-        Effects = Effect,
         Special = 64,
         FX = 128,
         Time = 256,
         AllAttributes = Intensity | Position | Colour | Gobo | Beam | Effect | Special | FX,
         All = AllAttributes | Time,
-        /// <summary>
-        /// The CITP recorder's names: a plain record takes every attribute, gobo split and
-        /// rotation are gobo attributes.
-        /// </summary>
-        Simple = AllAttributes,
-        Split = Gobo,
-        Rotate = Gobo,
         ChannelControl = 512,
         Shape = 1024,
-        Shapes = Shape,
-        ShapeMask = Shape,
-        Level = Intensity,
-        Palette = Position,
-        XYPalette = Position,
-        Focus = Gobo,
-        Media = Gobo,
-        GroupGobo = Gobo,
-        GroupAttributes = Beam,
-        Setup = Special,
-        Custom = FX,
-        Control = AllAttributes,
-        TimeBit = Time,
-        ATTGROUPTIMES = Time,
-        Ipcgbes = Intensity | Position | Colour | Gobo | Beam | Effect | Special,
-        ATTGROUPSALL = All,
-        AllRecordables = All,
-        AllType = All,
-        Full = All,
-        FixtureSettingsAll = All,
-        AllButResultInsertValues = All
+        Ipcgbes = Intensity | Position | Colour | Gobo | Beam | Effect | Special
     }
 
     /// <summary>

@@ -163,7 +163,7 @@ namespace Weltezo.Acw.Titan
 
         public bool IsGroup()
         {
-            return this.group != AcwRecordMask.Undefined;
+            return this.group != AcwRecordMask.None;
         }
 
         public bool IsAllFixtures()
