@@ -11,6 +11,13 @@ namespace Weltezo.General.ExceptionHandling
 	{
 		private static AbstractExceptionManager manager;
 
+		static ExceptionManager()
+		{
+			// Registered once, so a program that initialises again does not record each unhandled
+			// exception twice; it goes to the manager of the moment.
+			AppDomain.CurrentDomain.UnhandledException += (sender, e) => LogException(e.ExceptionObject as Exception, TraceEventType.Critical);
+		}
+
 		public static AbstractExceptionManager Manager
 		{
 			get { return manager; }

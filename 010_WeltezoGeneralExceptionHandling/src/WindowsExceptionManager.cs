@@ -9,7 +9,7 @@ namespace Weltezo.General.ExceptionHandling
 {
 	/// <summary>
 	/// The desktop exception manager: writes each exception to the log and records the unhandled
-	/// exceptions of the application domain and of each registered dispatcher.
+	/// exceptions of each registered dispatcher.
 	/// </summary>
 	public class WindowsExceptionManager : AbstractExceptionManager
 	{
@@ -23,7 +23,6 @@ namespace Weltezo.General.ExceptionHandling
 		public override void Initialise()
 		{
 			LoggingManager.Initialise();
-			AppDomain.CurrentDomain.UnhandledException += (sender, e) => RecordException(e.ExceptionObject as Exception, TraceEventType.Critical);
 		}
 
 		public void Register(Dispatcher dispatcher)
