@@ -5,12 +5,13 @@ namespace Weltezo.WebAPI
 {
     public class WebLinkHelper
     {
-        private readonly Uri baseUrl;
+        private readonly string baseUrl;
 
         public WebLinkHelper()
         {
-            // Null outside a WCF request, such as on a background thread.
-            baseUrl = WebOperationContext.Current?.IncomingRequest?.UriTemplateMatch.BaseUri;
+            // Null outside a WCF request, such as on a background thread. Mono gives the base
+            // address with a trailing slash; the links add their own.
+            baseUrl = WebOperationContext.Current?.IncomingRequest?.UriTemplateMatch.BaseUri?.ToString().TrimEnd('/');
         }
 
         public Uri CreateLink(string path)
