@@ -358,7 +358,7 @@ namespace Weltezo.Titan.Controllers.CommandParser
 		{
 			bool ignoreCommand = GetIgnoreFlagFromParamList(paramlist);
 			CommandTree commandTree = tree as CommandTree;
-			if (commandTree.EvalData.Controller.SelectionMode != CommandController.ChannelSelectionModes.HandleNumber)
+			if (commandTree.EvalData.Controller.SelectionMode != CommandController.ChannelSelectionModes.UserNumber)
 			{
 				return new ErrorReturnObject(new ObvolinCommandParseException("Current Selection command is invalid for the selection mode " + commandTree.EvalData.Controller.SelectionMode.ToString()));
 			}
@@ -463,7 +463,7 @@ namespace Weltezo.Titan.Controllers.CommandParser
 				string pattern = string.Join(" ", Nodes.Select(n => n.Token.Type.ToString()).ToArray());
 				FixtureSelectionCommand fixtureSelection = null;
 				var selectMode = commandTree.EvalData.Controller.SelectionMode;
-				if (selectMode == CommandController.ChannelSelectionModes.HandleNumber)
+				if (selectMode == CommandController.ChannelSelectionModes.UserNumber)
 				{
 					switch (pattern)
 					{
