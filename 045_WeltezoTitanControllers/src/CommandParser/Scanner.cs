@@ -42,12 +42,12 @@ namespace Weltezo.Titan.Controllers.CommandParser
                 Add(type, "@" + type.ToString().Substring(2) + @"\b");
             }
 
-            Add(TokenType.I, @"(I|Intensity|Shutter)\b");
+            Add(TokenType.I, @"(I|Intensity)\b");
             Add(TokenType.P, @"(P|Position)\b");
             Add(TokenType.C, @"(C|Colour)\b");
             Add(TokenType.G, @"(G|Gobo)\b");
             Add(TokenType.B, @"(B|Beam)\b");
-            Add(TokenType.E, @"(E|Effects?)\b");
+            Add(TokenType.E, @"(E|Effect)\b");
             Add(TokenType.S, @"(S|Special)\b");
             Add(TokenType.THROUGH, @"(THROUGH|THRO|THRU)\b");
             foreach (TokenType type in new[]
