@@ -889,9 +889,6 @@ namespace Weltezo.Menus
         /// A command from a screen control: the id names it (Activate, Close, Layout...), the group its target.
         /// </summary>
         Command = 22,
-
-        // The names the controllers inject input under.
-        Down = OnButtonDown, Up = OnButtonUp, Range = OnRangeSelect, ClickPreview = OnPreviewRangeSelect, Activated = OnSelect,
     }
 
     /// <summary>

@@ -260,14 +260,14 @@ namespace Weltezo.Titan.Controllers.Editor
                                 menuItemDescription);
                 item.Tag = controlInfo;
                 MenuEvent eventAction = new MenuEvent();
-                eventAction.EventTrigger = MenuEventTypes.Activated;
+                eventAction.EventTrigger = MenuEventTypes.OnSelect;
                 // Both scripts run on activation. The first leaves command mode, and the second
                 // shows the item's name and times as the caption.
                 eventAction.Script = "ActionScript.SetProperty.Boolean(\"Programmer.Times.CommandMode\", false)";
                 item.AddEvent(eventAction);
 
                 MenuEvent eventAction2 = new MenuEvent();
-                eventAction2.EventTrigger = MenuEventTypes.Activated;
+                eventAction2.EventTrigger = MenuEventTypes.OnSelect;
                 eventAction2.Script = "Playbacks.Editor.Times.UpdateCaptionTextString(\"" + menuItemDescription + "\")";
                 item.AddEvent(eventAction2);
 

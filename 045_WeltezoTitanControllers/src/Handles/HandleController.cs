@@ -923,14 +923,14 @@ namespace Weltezo.Titan.Controllers.Handles
 
                 if (indexList.Count == 1)
                 {
-                    menuManager.InjectInput(MenuEventTypes.Down, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
+                    menuManager.InjectInput(MenuEventTypes.OnButtonDown, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
                       new ActionParameter("handle", handle),
                       new ActionParameter("keyClass", keyClass),
                       new ActionParameter("shadowedHandle", shadowedHandle),
                       new ActionParameter("type", keyName),
                       new ActionParameter("indexList", indexList),
                       new ActionParameter("handles", selectedHandles));
-                    menuManager.InjectInput(MenuEventTypes.Up, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
+                    menuManager.InjectInput(MenuEventTypes.OnButtonUp, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
                       new ActionParameter("handle", handle),
                       new ActionParameter("keyClass", keyClass),
                       new ActionParameter("shadowedHandle", shadowedHandle),
@@ -940,7 +940,7 @@ namespace Weltezo.Titan.Controllers.Handles
                 }
                 else
                 {
-                    menuManager.InjectInput(MenuEventTypes.Range, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
+                    menuManager.InjectInput(MenuEventTypes.OnRangeSelect, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
                       new ActionParameter("handles", selectedHandles),
                       new ActionParameter("keyClass", keyClass),
                       new ActionParameter("shadowedHandle", shadowedHandle),
@@ -958,7 +958,7 @@ namespace Weltezo.Titan.Controllers.Handles
             {
                 List<int> indexList = selectedHandles.Select(item => item.Index).ToList();
       
-                menuManager.InjectInput(MenuEventTypes.ClickPreview, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
+                menuManager.InjectInput(MenuEventTypes.OnPreviewRangeSelect, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
                    new ActionParameter("handles", selectedHandles),
                    new ActionParameter("keyClass", keyClass),
                    new ActionParameter("shadowedHandle", null),
@@ -981,7 +981,7 @@ namespace Weltezo.Titan.Controllers.Handles
             }
             
             List<int> indexList = handles.Select(item => item.Index).ToList();               
-            menuManager.InjectInput(MenuEventTypes.Range, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
+            menuManager.InjectInput(MenuEventTypes.OnRangeSelect, handle.HandlePath, handle.Group, handle.Index, keyClass, this.rangeSelectCallback,
               new ActionParameter("handles", selectedHandles),
               new ActionParameter("keyClass", keyClass),
               new ActionParameter("shadowedHandle", null),

@@ -294,8 +294,8 @@ namespace AndroidRemote.Controls.HandleGrid {
                     }
                     // A tap is sent as a Down followed by an Up, so the console sees one complete
                     // press on this handle.
-                    MenuManager.BeginInjectInput(MenuEventTypes.Down, SelectionId, group, index[0]);
-                    MenuManager.BeginInjectInput(MenuEventTypes.Up, SelectionId, group, index[0]);
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, SelectionId, group, index[0]);
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, group, index[0]);
                 }
 			} catch (Exception ex) {
 				ExceptionManager.LogException(ex, TraceEventType.Critical);
