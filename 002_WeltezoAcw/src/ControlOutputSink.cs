@@ -18,16 +18,6 @@ namespace Weltezo.Acw
         Universe1,
         Internal = 11,
         OutputOffline_Monitor = 12,
-        MSEx = 13,
-        DMX512 = Dmx,
-        /// <summary>
-        /// Patched to a DMX output of the hardware.
-        /// </summary>
-        Hardware = Dmx,
-        WinchAMP = Winamp,
-        /// <summary>
-        /// No other sink: the control goes out as plain DMX.
-        /// </summary>
-        Off = Dmx
+        MSEx = 13
     }
 }

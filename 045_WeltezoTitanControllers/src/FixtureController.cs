@@ -770,7 +770,7 @@ namespace Weltezo.Titan.Controllers
                         FixtureStateInfo fixtureInfo = handle.Info;
                         return fixtureInfo != null && fixtureInfo.FixtureInfo != null &&
                                 fixtureInfo.FixtureInfo.DmxAddress != null &&
-                                fixtureInfo.FixtureInfo.DmxAddress.Output == ControlOutputSink.DMX512;
+                                fixtureInfo.FixtureInfo.DmxAddress.Output == ControlOutputSink.Dmx;
                     });
         }
 

@@ -430,7 +430,7 @@ namespace Weltezo.Titan.Controllers
             // Same pattern as AssignEffectLayerMaster, with no legend set.
             if (this.handleController.Vacant(handle))
             {
-                var assignment = new DmxAssignment(0, ControlOutputSink.WinchAMP);
+                var assignment = new DmxAssignment(0, ControlOutputSink.Winamp);
 
                 AcwTransactionToken transaction = this.Session.CreateScriptToken(null);
 

@@ -1767,7 +1767,7 @@ namespace Weltezo.Citp.Brokers
                 {
                     // Only fixtures with SuperId 0 and output Off are listed. An empty packet is
                     // not sent.
-                    if (fixture.SuperId == 0 && fixture.DmxAddress.Output == ControlOutputSink.Off)
+                    if (fixture.SuperId == 0 && fixture.DmxAddress.Output == ControlOutputSink.Dmx)
                     {
                         AcwFixtureModelModeInformation modelMode = Acw.Fixtures.GetFixtureModelModeInfo(fixture.FixtureModelModeId.ModelModeId);
 
@@ -1853,7 +1853,7 @@ namespace Weltezo.Citp.Brokers
                 foreach (var fixture in fixtures)
                 {
                     // Only the output state filters here; SuperId is not checked.
-                    if (fixture.DmxAddress.Output == ControlOutputSink.Off)
+                    if (fixture.DmxAddress.Output == ControlOutputSink.Dmx)
                     {
                         var fixChange = new CaExFixtureModify.FixtureChange
                         {

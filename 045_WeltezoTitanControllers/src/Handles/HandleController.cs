@@ -1297,7 +1297,7 @@ namespace Weltezo.Titan.Controllers.Handles
                 {
                     var fh = (Weltezo.Titan.Controllers.Handles.Custom.FixtureHandle)handle;
 
-                    if (fh.Info.FixtureInfo.DmxAddress.Output != ControlOutputSink.Hardware
+                    if (fh.Info.FixtureInfo.DmxAddress.Output != ControlOutputSink.Dmx
                         && fh.Info.SurfaceLayerKey.IsEmpty)
                     {
                         ErrorMessage = "Please enter patch to delete fixtures.";
@@ -1499,7 +1499,7 @@ namespace Weltezo.Titan.Controllers.Handles
                 // fixture fails the patch test.
                 if (!this.AllowDeleteFixtures)
                 {
-                    if (SourceHandles.OfType<FixtureHandle>().Any(f => f.Info.FixtureInfo.DmxAddress.Output != ControlOutputSink.Hardware && f.Info.SurfaceLayerKey.IsEmpty))
+                    if (SourceHandles.OfType<FixtureHandle>().Any(f => f.Info.FixtureInfo.DmxAddress.Output != ControlOutputSink.Dmx && f.Info.SurfaceLayerKey.IsEmpty))
                     {
                         ErrorMessage = "Please enter patch to delete fixtures.";
                         CheckForInvalidHandles(typeof(FixtureHandle), SourceHandles);
