@@ -531,7 +531,7 @@ namespace Weltezo.Titan.Controllers
             StateInfo info = null;
             if (TryGetInfoItem(fixtureId, out info) && info is FixtureStateInfo)
             {
-                if (TitanFixtures.DoesFixtureExist(fixtureId) == FixtureExists.NotPresent)
+                if (TitanFixtures.DoesFixtureExist(fixtureId) == FixtureExists.False)
                 {
                     lock (TitanIdToHandleMap)
                     {
@@ -552,7 +552,7 @@ namespace Weltezo.Titan.Controllers
                     }
                 }
             }
-            else if (TitanFixtures.DoesFixtureExist(fixtureId) == FixtureExists.Present)
+            else if (TitanFixtures.DoesFixtureExist(fixtureId) == FixtureExists.True)
             {
                 var stateInfo = GetInfoItem(fixtureId, GetInfoOptions.IgnoreForceAsyncUpdate) as FixtureStateInfo;
                 if (stateInfo != null && stateInfo.FixtureInfo != null)

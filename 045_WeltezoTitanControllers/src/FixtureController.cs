@@ -863,7 +863,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     // A patched fixture that has no handle yet is claimed at page 0, index 0 of
                     // the "Unassigned" group.
-                    case FixtureExists.Patched:
+                    case FixtureExists.True:
                         // The OEM asked us for a fixture id that titan hasn't loaded AND which clearly has no handle so we need to assign one
                         // and it's an unassigned one - that naturally displays in the unassigned group at the moment...
                         return ClaimHandle(fixtureId, new HandleReference("Unassigned", 0, 0), null);
@@ -871,7 +871,7 @@ namespace Weltezo.Titan.Controllers
 
                     // A hypothetical fixture gets a dummy handle rather than one in the Unassigned
                     // group.
-                    case FixtureExists.Hypothetical:
+                    case FixtureExists.Dummy:
                         return AssignDummyFixtureHandle(fixtureId);
 
                     case FixtureExists.Global:

@@ -6,10 +6,6 @@ namespace Weltezo.Acw.Titan
 		/// False is 0 and True 1; Dummy is 2 and Global 3.
 		/// </summary>
 		False, True, Dummy, Global,
-		Unknown,
-		NotPresent = False,
-		Present = True,
-		Patched = True,
-		Hypothetical = Dummy
+		Unknown
 	}
 }
