@@ -239,7 +239,7 @@ namespace Weltezo.Titan.Controllers
 
             options.Mask = AcwRecordMask.Position; // positions only
             options.ControlIds = controlIds;
-            options.Mode = AlignMode.Align;
+            options.Mode = AlignMode.Repeat;
             options.AddAllToProgrammer = false;
             options.CopyPaletteReferences = true; // copy palette refs only
 

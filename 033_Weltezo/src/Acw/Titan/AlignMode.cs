@@ -6,8 +6,6 @@ namespace Weltezo.Acw.Titan
 	public enum AlignMode
 	{
 		Repeat,
-		Interpolate,
-		// One reference repeated over every fixture: a plain copy.
-		Align = Repeat
+		Interpolate
 	}
 }
