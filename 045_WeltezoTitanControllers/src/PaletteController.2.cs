@@ -306,7 +306,7 @@ namespace Weltezo.Titan.Controllers
 					// the normal programmer.
 					if (handle != null && handle.Selected == false)
 					{
-						handle.ABStateChange = this.Programmers.ABOutputStream == AcwOutputStream.B;
+						handle.ABStateChange = this.Programmers.ABOutputStream == AcwOutputStream.AB;
 					}
 				}
 				// Clears the flags of palettes that were flagged before but are now in neither

@@ -421,7 +421,7 @@ namespace Weltezo.Titan.Controllers
                 // On ProgrammerB a playback that is already AB-loaded is not loaded again. It is
                 // only held, and the result is forced to PlaybackNoLoaded, so Playing ends up
                 // false at the end of this method.
-                if (acwOutputStream == AcwOutputStream.ProgrammerB && hasBeenLoaded)
+                if (acwOutputStream == AcwOutputStream.AB && hasBeenLoaded)
                 {
                     loadResult = AcwLoadPlaybackResults.PlaybackNoLoaded;
                     this.handleController.HoldHandle(playbackHandle);
@@ -431,11 +431,11 @@ namespace Weltezo.Titan.Controllers
                     loadResult = TitanCueLibrary.LoadPlayback(playbackHandle.PlaybackId, loadType, acwOutputStream, this.Session.ClientId);
                     if (loadResult == AcwLoadPlaybackResults.LoadCompletedNewPlay)
                     {
-                        if (acwOutputStream == AcwOutputStream.ProgrammerB) streamStateChanged = true;
+                        if (acwOutputStream == AcwOutputStream.AB) streamStateChanged = true;
                         this.handleController.HoldHandle(playbackHandle);
                         // Activation events fire only for live-track loads. A new play on
                         // ProgrammerB only marks the stream state change.
-                        if (acwOutputStream != AcwOutputStream.ProgrammerB) // Only live track
+                        if (acwOutputStream != AcwOutputStream.AB) // Only live track
                         {
                             OnPlaybackActivated(playbackHandle, true);
                         }
@@ -446,7 +446,7 @@ namespace Weltezo.Titan.Controllers
 
                 if (streamStateChanged)
                 {
-                    playbackHandle.StreamStateChange = AcwOutputStream.ProgrammerB;
+                    playbackHandle.StreamStateChange = AcwOutputStream.AB;
                 }
             }
         }
@@ -519,18 +519,18 @@ namespace Weltezo.Titan.Controllers
                 TitanCueLibrary.KillPlayback(playbackHandle.PlaybackId, this.MasterReleaseTime.TotalSeconds, globalReleaseMask.AcwAttributeMask, this.ReleaseToHome, this.Programmers.ABOutputStream, Session.ClientId);
                 // Active is read after the library kill. A playback that is still active, or any
                 // kill on ProgrammerB, raises no deactivation event and keeps IsMatched.
-                if (!playbackHandle.Active && Programmers.ABOutputStream != AcwOutputStream.ProgrammerB)
+                if (!playbackHandle.Active && Programmers.ABOutputStream != AcwOutputStream.AB)
                 {
                     playbackHandle.IsMatched = false;
                     OnPlaybackDeactivated(playbackHandle, true, true);
                 }
                 else
                 {
-                    if (Programmers.ABOutputStream == AcwOutputStream.ProgrammerB)
+                    if (Programmers.ABOutputStream == AcwOutputStream.AB)
                     {
                         // On ProgrammerB the change is only recorded as a stream state change. No
                         // listeners are told.
-                        playbackHandle.StreamStateChange = AcwOutputStream.ProgrammerB;
+                        playbackHandle.StreamStateChange = AcwOutputStream.AB;
                     }
                 }
             }
@@ -598,16 +598,16 @@ namespace Weltezo.Titan.Controllers
                         playbackHandle.Playing = false;
 
                         ClearLatchPlayback(handle);
-                        if (!playbackHandle.Active && Programmers.ABOutputStream != AcwOutputStream.ProgrammerB)
+                        if (!playbackHandle.Active && Programmers.ABOutputStream != AcwOutputStream.AB)
                         {
                             playbackHandle.IsMatched = false;
                             OnPlaybackDeactivated(playbackHandle, true, true);
                         }
                         else
                         {
-                            if (Programmers.ABOutputStream == AcwOutputStream.ProgrammerB)
+                            if (Programmers.ABOutputStream == AcwOutputStream.AB)
                             {
-                                playbackHandle.StreamStateChange = AcwOutputStream.ProgrammerB;
+                                playbackHandle.StreamStateChange = AcwOutputStream.AB;
                             }
                         }
                     }

@@ -185,7 +185,7 @@ namespace Weltezo.Titan.Controllers
 						stateInfo.PlaybackInfo.Id,
 						new TitanProperty<PlaybackProperties>(
 							PlaybackProperties.OutputStreamExternal,
-							stateInfo.PlaybackInfo.Blind ? AcwOutputStream.Titan : AcwOutputStream.Blind
+							stateInfo.PlaybackInfo.Blind ? AcwOutputStream.Live : AcwOutputStream.Blind
 						)
 					);
 				}

@@ -232,7 +232,7 @@ namespace Weltezo.Titan.Controllers
                 programmerStreams[BlindProgrammerIds] = AcwOutputStream.Blind;
                 programmerStreams[PresetsProgrammerIds] = AcwOutputStream.Blind;
                 programmerStreams[KeyFrameProgrammerIds] = AcwOutputStream.KeyFrame;
-                programmerStreams[ABProgrammerIds] = AcwOutputStream.ABChange;
+                programmerStreams[ABProgrammerIds] = AcwOutputStream.AB;
 
                 // Assigned last, because the change handler reads the stream map filled above.
                 CurrentProgrammerIds = NormalProgrammerIds;
@@ -401,7 +401,7 @@ namespace Weltezo.Titan.Controllers
             }
             // AB mode is derived from OutputStream, not from the field, so it reads false while
             // blind is active even if the AB stream is ABChange.
-            IsInABMode = OutputStream == AcwOutputStream.ABChange;
+            IsInABMode = OutputStream == AcwOutputStream.AB;
             // The AB mask is cleared on every raise, which includes each commit.
             ABProgrammerMask = 0;
         }
@@ -423,11 +423,11 @@ namespace Weltezo.Titan.Controllers
 
             switch (OutputStream)
             {
-                case AcwOutputStream.Main:
+                case AcwOutputStream.Live:
                     {
                         // Levels are indexed by the integer value of the stream, so the array must
                         // reach every stream index read in this switch.
-                        var normalValue = levels[(int)AcwOutputStream.LiveProgrammer];
+                        var normalValue = levels[(int)AcwOutputStream.Live];
                         inLiveProgrammer = normalValue != null &&
                                            normalValue.ProgrammerId == NormalProgrammerIds.PlaybackId &&
                                            normalValue.IsInProgrammer();
@@ -445,16 +445,16 @@ namespace Weltezo.Titan.Controllers
                         inAbProgrammer = false;
                     }
                     break;
-                case AcwOutputStream.ABChange:
+                case AcwOutputStream.AB:
                     {
-                        var normalValue = levels[(int)AcwOutputStream.LiveProgrammer];
+                        var normalValue = levels[(int)AcwOutputStream.Live];
 
                         if (normalValue != null)
                         {
                             inLiveProgrammer = normalValue.ProgrammerId == NormalProgrammerIds.PlaybackId &&
                                                normalValue.IsInProgrammer();
 
-                            var abValue = levels[(int)AcwOutputStream.ABChange];
+                            var abValue = levels[(int)AcwOutputStream.AB];
 
                             if (abValue != null)
                             {
@@ -541,7 +541,7 @@ namespace Weltezo.Titan.Controllers
             {
                 // The local stream and programmer switch before the server call, so a fault can be
                 // rolled back with ExitABState.
-                ABOutputStream = AcwOutputStream.ABChange;
+                ABOutputStream = AcwOutputStream.AB;
                 SetCurrentProgrammer(ABProgrammerIds, CopySelectionType.CopyExistingSelection);
                 TitanProgrammers.EnterABMode(NormalProgrammerIds, ABProgrammerIds, Session.ClientId);
                 var e = ABModeStateChange;
@@ -619,7 +619,7 @@ namespace Weltezo.Titan.Controllers
         {
             // Setting Main makes OutputStream stop reporting ABChange, which drops IsInABMode to
             // false.
-            ABOutputStream = AcwOutputStream.Main;
+            ABOutputStream = AcwOutputStream.Live;
             SetCurrentProgrammer(NormalProgrammerIds, selectionRestoreType);
             var e = ABModeStateChange;
             if (e != null)
@@ -712,7 +712,7 @@ namespace Weltezo.Titan.Controllers
         public void AddGroupToContextMask(AcwRecordMask groupBit)
         {
             // Compares OutputStream, so while blind is active the bit goes to ProgrammerMask.
-            if (OutputStream == AcwOutputStream.ABChange)
+            if (OutputStream == AcwOutputStream.AB)
             {
                 ABProgrammerMask |= groupBit;
             }
@@ -990,7 +990,7 @@ namespace Weltezo.Titan.Controllers
             base.Reset();
             // Written to the field directly, so no stream event is raised and IsInABMode is not
             // recalculated here.
-            abOutputStream = AcwOutputStream.Main;
+            abOutputStream = AcwOutputStream.Live;
             CurrentProgrammerCueHandle = null;
             LiveProgrammerCueHande = null;
             NormalProgrammerIds = AcwProgrammerIdPair.Empty;

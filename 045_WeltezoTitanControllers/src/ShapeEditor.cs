@@ -518,7 +518,7 @@ namespace Weltezo.Titan.Controllers
         {
             var list = new List<MenuItem>();
 
-            var infos = ShapeLibrary.GetRunningShapes(AcwShapeSource.PlaybackShapes, AcwOutputStream.Output)
+            var infos = ShapeLibrary.GetRunningShapes(AcwShapeSource.PlaybackShapes, AcwOutputStream.Live)
                 .Where((info) => info.GetFixtureIds().Any()).ToList();
             
             // The empty flag counts every running playback shape with fixtures, before the filter

@@ -416,7 +416,7 @@ namespace Weltezo.Titan.Controllers.Info
             // change of Blind needs another call.
             if( ( PlaybackInfo != null ) && ( PlaybackInfo.Blind ) )
             {
-                ContextStream = AcwOutputStream.LiveFinal;
+                ContextStream = AcwOutputStream.Live;
             }
             else
             {

@@ -579,7 +579,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
                 // Only stream A drives the Playing flag. Every handle not yet playing is switched
                 // on, and a single activation is reported.
                 if ((newLiveInfo.State != LivePlaybackStates.Inactive) &&
-                    (stream == AcwOutputStream.A)) {
+                    (stream == AcwOutputStream.Live)) {
                     // It was previously inactive
                     PlaybackHandle firstInactiveHandle = null;
                     foreach (PlaybackHandle handle in handles) {
@@ -608,10 +608,10 @@ namespace Weltezo.Titan.Controllers.Playbacks
 
             // In AB mode, a stream B update whose live cue, level or crossfade level differs from
             // stream A marks every handle with a B stream state change.
-            if (stream == AcwOutputStream.B && playbackController.Programmers.IsInABMode) {
+            if (stream == AcwOutputStream.AB && playbackController.Programmers.IsInABMode) {
                 // Stream B's slot was just set to newLiveInfo above, so it is not null here.
-                LivePlaybackInformation streamBInfo = info.LivePlaybackInfos[(int)AcwOutputStream.B];
-                LivePlaybackInformation streamAInfo = info.LivePlaybackInfos[(int)AcwOutputStream.A];
+                LivePlaybackInformation streamBInfo = info.LivePlaybackInfos[(int)AcwOutputStream.AB];
+                LivePlaybackInformation streamAInfo = info.LivePlaybackInfos[(int)AcwOutputStream.Live];
 
                 if (streamAInfo != null) {
                     if ((streamBInfo.LiveCue != streamAInfo.LiveCue) || (streamBInfo.Level != streamAInfo.Level) || (streamBInfo.ManualCrossfadeLevel != streamAInfo.ManualCrossfadeLevel)) {
@@ -625,7 +625,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
 
                     // Only stream A state changes switch Playing. Stream B only contributes
                     // through otherStreamChanged.
-                    if (stateChange && stream == AcwOutputStream.A) {
+                    if (stateChange && stream == AcwOutputStream.Live) {
                         if (newLiveInfo.State != LivePlaybackStates.Inactive) {
                             if (!controllerPlaybackHandle.Playing)
                             {
@@ -636,7 +636,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
                             }
 
                             // It was already active, but if the other stream is active then we should deactivate that one on screen...
-                            if (info.LivePlaybackInfos[(int)AcwOutputStream.B] != null) {
+                            if (info.LivePlaybackInfos[(int)AcwOutputStream.AB] != null) {
                                 raisePlaybackActivatedEvent = true;
                                 controllerPlaybackHandle.Playing = true;
                                 continue;
@@ -653,7 +653,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
                         }
 
                         // It was already inactive, but if the other stream is active then we should activate this one on screen...
-                        if (info.LivePlaybackInfos[(int)AcwOutputStream.B] != null) {
+                        if (info.LivePlaybackInfos[(int)AcwOutputStream.AB] != null) {
                             raisePlaybackDeactivatedEvent = true;
                             controllerPlaybackHandle.Playing = false;
                             continue;
@@ -665,7 +665,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
 
             if (otherStreamChanged) {
                 foreach (PlaybackHandle handle in handles) {
-                    handle.StreamStateChange = AcwOutputStream.B;
+                    handle.StreamStateChange = AcwOutputStream.AB;
                 }
             }
 

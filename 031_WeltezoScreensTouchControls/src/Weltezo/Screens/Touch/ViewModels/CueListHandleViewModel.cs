@@ -89,7 +89,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                     // is loaded.
                     StreamValueMultiplexer<float> value = new StreamValueMultiplexer<float>(Info?.LivePlaybackInfo?.ManualCrossfadeLevel ?? 0f);
                     if (ABLoaded)
-                        value[AcwOutputStream.B] = Info?.GetLivePlaybackInfo(AcwOutputStream.B)?.ManualCrossfadeLevel ?? 0f;
+                        value[AcwOutputStream.AB] = Info?.GetLivePlaybackInfo(AcwOutputStream.AB)?.ManualCrossfadeLevel ?? 0f;
                     return value;
             }
             return base.GetFaderLevel(mode);
