@@ -25,6 +25,8 @@ namespace Weltezo.Acw
 
         [EnumMember]
         Inactive,
+        Image,
+        Normal,
 
         None = NoSwatch
     }

@@ -19,6 +19,7 @@ namespace Weltezo.Acw
         Internal = 11,
         OutputOffline_Monitor = 12,
         MSEx = 13,
+        Dimmer = 14,
         DMX512 = Dmx,
         /// <summary>
         /// Patched to a DMX output of the hardware.

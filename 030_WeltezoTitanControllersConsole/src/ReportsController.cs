@@ -900,7 +900,7 @@ namespace Weltezo.Titan.Controllers.Console
             if (e.IconId > 0)
             {
                 // Rendered at 60 by 45 pixels, fitted into that box.
-                var iconRenderResult = Clients.TitanIcons.GetRenderedIcon(e.IconId, 60, 45, AcwGraphicStretchMode.Fit);
+                var iconRenderResult = Clients.TitanIcons.GetRenderedIcon(e.IconId, 60, 45, AcwGraphicStretchMode.Uniform);
                 Bitmap bitmap = new Bitmap(new MemoryStream(iconRenderResult.Data));
                 // Files are named by icon id, so an icon shared by several elements is written
                 // again onto the same file for each use.

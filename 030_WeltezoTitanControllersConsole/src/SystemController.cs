@@ -215,7 +215,7 @@ namespace Weltezo.Titan.Controllers.Console
                         this.Mode = DeskMode.PanelError;
                     }
                 }
-                else if (this.showController.LoadState == LoadStates.LoadingShow)
+                else if (this.showController.LoadState == LoadStates.Loading)
                 {
                     this.Mode = DeskMode.Loading;
                 }

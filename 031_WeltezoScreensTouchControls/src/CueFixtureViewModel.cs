@@ -188,8 +188,8 @@ namespace Weltezo.Screens.Touch.Controls {
 			Acw.Titan.AcwTrackingType fixtureTracking = CueTracking;
 			switch (fixtureTracking) {
 				case Acw.Titan.AcwTrackingType.Track:
-				case Acw.Titan.AcwTrackingType.None:
-					if (FixtureTracking != (Acw.Titan.AcwTrackingType)255 && FixtureTracking != Acw.Titan.AcwTrackingType.None) {
+				case Acw.Titan.AcwTrackingType.NotSet:
+					if (FixtureTracking != (Acw.Titan.AcwTrackingType)255 && FixtureTracking != Acw.Titan.AcwTrackingType.NotSet) {
 						fixtureTracking = FixtureTracking;
 						different = true;
 					} else {

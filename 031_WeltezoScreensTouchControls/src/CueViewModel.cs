@@ -156,7 +156,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 if(ParentPlayback != null)
                 {
-                    IsInABMode = ParentPlayback.StreamStateChange == AcwOutputStream.ATwoBTwo;
+                    IsInABMode = ParentPlayback.StreamStateChange == AcwOutputStream.AB;
                     if (!IsInABMode)
                         IsABLiveCue = false;
                     else
@@ -864,13 +864,13 @@ namespace Weltezo.Screens.Touch.Controls
                 case AcwTrackingType.CueOnly:
                     Tracking = "Cue Only";
                     break;
-                case AcwTrackingType.SoloExcludingShapes:
+                case AcwTrackingType.SoloIndex:
                     Tracking = "Solo Excluding Shapes";
                     break;
                 case AcwTrackingType.Solo:
                     Tracking = "Solo";
                     break;
-                case AcwTrackingType.BlockShapes:
+                case AcwTrackingType.BlockShape:
                     Tracking = "Block Shapes";
                     break;
                 case AcwTrackingType.NotSet:
@@ -1182,10 +1182,10 @@ namespace Weltezo.Screens.Touch.Controls
            
             switch (stateInfo.PlaybackInfo.Type)
             {
-                case AcwPlaybackType.CueStack:
+                case AcwPlaybackType.Chase:
                     progressCalculator = new ChaseProgressCalculator();
                     break;
-                case AcwPlaybackType.List:
+                case AcwPlaybackType.CueList:
                     progressCalculator = new CueListProgressCalculator();
                     break;
                 default:

@@ -410,7 +410,7 @@ namespace Weltezo.Screens.Touch.Controls
                         }
                         break;
 
-                    case DmxNodeTypes.StreamingAcn:
+                    case DmxNodeTypes.SacnOutput:
                         {
                             this.DmxModuleSettingsMenuViewModel.Stack.PushOrReloadMenu("Weltezo.DmxSettings.EditNode.StreamingACN.Window");
                             //Select the name text in the edit box and move focus to the edit box. 
@@ -457,7 +457,7 @@ namespace Weltezo.Screens.Touch.Controls
                         }
                         break;
 
-                    case DmxNodeTypes.StreamingAcn:
+                    case DmxNodeTypes.SacnOutput:
                         {
                             this.DmxModuleSettingsMenuViewModel.Stack.PushOrReloadMenu("Weltezo.DmxSettings.EditModule.StreamingAcn.Window");
                             //Select the name text in the edit box and move focus to the edit box. 

@@ -36,7 +36,7 @@ namespace Weltezo.Screens.Touch.Controls
       FixtureTypeFiltersVisibilityProperty = DependencyProperty.Register("FixtureTypeFiltersVisibility", typeof(bool), typeof(DmxView), new UIPropertyMetadata(false));
       SelectedFixtureTypeIdProperty = DependencyProperty.Register("SelectedFixtureTypeId", typeof(int), typeof(DmxView), new UIPropertyMetadata(0, OnSelectedFixtureTypeIdChanged));
       AttributeFiltersVisibilityProperty = DependencyProperty.Register("AttributeFiltersVisibility", typeof(bool), typeof(DmxView), new UIPropertyMetadata(false));
-      SelectedAttributeProperty = DependencyProperty.Register("SelectedAttributeFilter", typeof(AcwRecordMask), typeof(DmxView), new UIPropertyMetadata(AcwRecordMask.AcwRecordAll, OnSelectedAttributeFilterChanged));
+      SelectedAttributeProperty = DependencyProperty.Register("SelectedAttributeFilter", typeof(AcwRecordMask), typeof(DmxView), new UIPropertyMetadata(AcwRecordMask.All, OnSelectedAttributeFilterChanged));
 
 
       DmxChannelsOnCurrentLineProperty = DependencyProperty.Register("DmxChannelsOnCurrentLine", typeof(ObservableCollection<DmxChannelViewModel>), typeof(DmxView), new UIPropertyMetadata(null));
@@ -269,7 +269,7 @@ namespace Weltezo.Screens.Touch.Controls
             // Hiding the attribute filter resets it to all groups, for the same reason.
             if( !AttributeFiltersVisibility )
             {
-              SelectedAttributeFilter = AcwRecordMask.AcwRecordAll;
+              SelectedAttributeFilter = AcwRecordMask.All;
             }
           }
 

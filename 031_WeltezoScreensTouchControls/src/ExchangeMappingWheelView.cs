@@ -215,7 +215,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
           // Only Specific and Relative mapping types show a range. Every other type blanks wheel
           // 0.
-          if (contextFunction.MappingType == AcwExchangeMappingType.Specific || contextFunction.MappingType == AcwExchangeMappingType.Relative)
+          if (contextFunction.MappingType == AcwExchangeMappingType.SpecificRangeMappingType || contextFunction.MappingType == AcwExchangeMappingType.Relative)
           {
             AcwSpecificRangeFunctionMapping mapping = contextFunction as AcwSpecificRangeFunctionMapping;
             if (mapping.DestName == string.Empty)

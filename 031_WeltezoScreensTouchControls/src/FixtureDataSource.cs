@@ -850,7 +850,7 @@ namespace Weltezo.Screens.Touch.Controls
                             // A tracked level scaled to exactly 0 is hidden even when it belongs
                             // to a live playback.
                             if (dimmerInfo.ControlInfo.ProgrammerLevel.RangeValue.ScaledValue == 0f // ignore tracked levels that are effectively at 0
-                                && dimmerInfo.ControlInfo.Tracking == AcwTrackingType.Tracked)
+                                && dimmerInfo.ControlInfo.Tracking == AcwTrackingType.Track)
                             {
                                 return false;
                             }

@@ -93,14 +93,14 @@ namespace Weltezo.Screens.Touch.Controls
             // Every entry starts out in no programmer and not selected; Add throws if a group key
             // appears twice.
             AttributeGroupList = new Dictionary<AcwRecordMask, IpcgbesMask>();
-            AttributeGroupList.Add(AcwRecordMask.AttributeFocus, new IpcgbesMask(AcwRecordMask.AttributeFocus, false, false));
-            AttributeGroupList.Add(AcwRecordMask.AttributeColour, new IpcgbesMask(AcwRecordMask.AttributeColour, false, false));
-            AttributeGroupList.Add(AcwRecordMask.AttributeBeam, new IpcgbesMask(AcwRecordMask.AttributeBeam, false, false));
-            AttributeGroupList.Add(AcwRecordMask.AttributeGobo, new IpcgbesMask(AcwRecordMask.AttributeGobo, false, false));
+            AttributeGroupList.Add(AcwRecordMask.Position, new IpcgbesMask(AcwRecordMask.Position, false, false));
+            AttributeGroupList.Add(AcwRecordMask.Colour, new IpcgbesMask(AcwRecordMask.Colour, false, false));
+            AttributeGroupList.Add(AcwRecordMask.Beam, new IpcgbesMask(AcwRecordMask.Beam, false, false));
+            AttributeGroupList.Add(AcwRecordMask.Gobo, new IpcgbesMask(AcwRecordMask.Gobo, false, false));
             AttributeGroupList.Add(AcwRecordMask.AttributeImage, new IpcgbesMask(AcwRecordMask.AttributeImage, false, false));
             AttributeGroupList.Add(AcwRecordMask.AttributeVideo, new IpcgbesMask(AcwRecordMask.AttributeVideo, false, false));
             AttributeGroupList.Add(AcwRecordMask.AttributeShapers, new IpcgbesMask(AcwRecordMask.AttributeShapers, false, false));
-            AttributeGroupList.Add(AcwRecordMask.AttributeMaintenance, new IpcgbesMask(AcwRecordMask.AttributeMaintenance, false, false));
+            AttributeGroupList.Add(AcwRecordMask.Special, new IpcgbesMask(AcwRecordMask.Special, false, false));
             BankNames = new List<String>(Enum.GetNames(typeof(AttributeBankNames)));
         }
 
@@ -332,7 +332,7 @@ namespace Weltezo.Screens.Touch.Controls
                 var liveMask = (this.Owner as IpcgbesDisplay).liveMask;
                 var abMask = (this.Owner as IpcgbesDisplay).abMask;
                 var blindMask = (this.Owner as IpcgbesDisplay).blindMask;
-                Int32 currentGroup = (Int32)(this.Owner as IpcgbesDisplay).CurrentSelectedGroup.FirstBankFromGroup() + 1;
+                Int32 currentGroup = (Int32)AttributeGroup.FirstBankFromGroup((this.Owner as IpcgbesDisplay).CurrentSelectedGroup) + 1;
 
                 // The status reads LiveMask[..];ABMask[..];BlindMask[..];CurrentSelectedGroup[n],
                 // where n is the first bank of the current group plus one.

@@ -107,7 +107,7 @@ namespace Weltezo.Screens.Touch.Controls
             var data = e.Data;
             // A StartingLoading message carries the show file version in Value, which the cast
             // truncates to int. It rebuilds the sections instead of moving the bar.
-            if (data.InfoType == AcwLoadShowProgressType.StartingLoading)
+            if (data.InfoType == AcwLoadShowProgressType.NotifyVersion)
             {
                 var showFileVersion = (int)data.Value;
 
@@ -235,7 +235,7 @@ namespace Weltezo.Screens.Touch.Controls
                         matchingSection.SectionStatus = info.Status;
 
                         // Set section to 100%
-                        if (info.Status == LoadShowProgressTypeState.CompleteLoading)
+                        if (info.Status == LoadShowProgressTypeState.Finished)
                         {
                             matchingSection.PercentageComplete = 1;
                         }
@@ -279,7 +279,7 @@ namespace Weltezo.Screens.Touch.Controls
                     loadState = value;
 
                     // Only NewShowReady changes ShowType; other states leave it as it is.
-                    if (LoadStates.NewShowReady == loadState)
+                    if (LoadStates.NewShow == loadState)
                     {
                         ShowType = LoadSaveType.NewShow;
                     }

@@ -6,7 +6,7 @@ namespace Weltezo.Screens.Touch.Controls {
 
   public class LoadingShowItemViewModel : ViewModelBase {
     private float percentageComplete;
-    private LoadShowProgressTypeState sectionStatus = LoadShowProgressTypeState.Pending;
+    private LoadShowProgressTypeState sectionStatus = LoadShowProgressTypeState.NotStarted;
 
 
     public LoadingShowItemViewModel(AcwLoadShowProgressType type) {
@@ -35,8 +35,8 @@ namespace Weltezo.Screens.Touch.Controls {
           percentageComplete = 1.0f;
           // Reaching 1 marks the section Succeeded, unless it has already ended as Complete or
           // Warning. Those two states are kept.
-          if (SectionStatus != LoadShowProgressTypeState.Complete && SectionStatus != LoadShowProgressTypeState.Warning) {
-            SectionStatus = LoadShowProgressTypeState.Succeeded;
+          if (SectionStatus != LoadShowProgressTypeState.Finished && SectionStatus != LoadShowProgressTypeState.FinishedWithWarning) {
+            SectionStatus = LoadShowProgressTypeState.Finished;
           }
         }
         else {
@@ -69,7 +69,7 @@ namespace Weltezo.Screens.Touch.Controls {
     /// </summary>
     public void Reset() {
       PercentageComplete = 0.0f;
-      SectionStatus = LoadShowProgressTypeState.Pending;
+      SectionStatus = LoadShowProgressTypeState.NotStarted;
     }
   }
 }

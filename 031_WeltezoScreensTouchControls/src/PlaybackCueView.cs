@@ -475,7 +475,7 @@ namespace Weltezo.Screens.Touch.Controls
                 CueFixtureController = Playbacks.CueController.CueFixtureController,
                 IconController = IconController,
                 ShapeController = Shapes,
-                CueTracking = SelectedCue != null ? SelectedCue.Info.Cue.Tracking : AcwTrackingType.On
+                CueTracking = SelectedCue != null ? SelectedCue.Info.Cue.Tracking : AcwTrackingType.TrackingOn
             };
             model.TimeCodeDisplayMode = TimeCodeDisplayMode;
             // Any change to a row's controls triggers a full refill; the handler is removed in

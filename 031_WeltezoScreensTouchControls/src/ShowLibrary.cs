@@ -1190,7 +1190,7 @@ namespace Weltezo.Screens.Touch.Controls
                     {
                         Int32 totalFixtures = 0;
                         AcwPaletteMode mode = AcwPaletteMode.UnSpecified;
-                        AcwRecordMask attributeMask = AcwRecordMask.UnAssigned;
+                        AcwRecordMask attributeMask = AcwRecordMask.None;
                         importController.GetShowPaletteFixtureInfo(showId, ((PaletteHandle)handle).TitanId, out totalFixtures, out mode, out attributeMask);
                         ((ImportPaletteHandleViewModel)model).TotalFixtures = totalFixtures;
                         ((ImportPaletteHandleViewModel)model).Mode = mode;

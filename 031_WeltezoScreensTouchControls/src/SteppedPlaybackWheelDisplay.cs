@@ -467,7 +467,7 @@ namespace Weltezo.Screens.Touch.Controls
 					{
 						case LivePlaybackStates.Stopped:
 							return "Stopped";
-						case LivePlaybackStates.Playing:
+						case LivePlaybackStates.Running:
 							playbackState = this.Controller.ConnectedPlaybackLiveCueState == LiveCueState.MixOut
 															? "Manual"
 															: "Paused";
@@ -494,7 +494,7 @@ namespace Weltezo.Screens.Touch.Controls
 					{
 						case LivePlaybackStates.Stopped:
 							return "Stopped";
-						case LivePlaybackStates.Playing:
+						case LivePlaybackStates.Running:
 						case LivePlaybackStates.Fading:
 							if (TimeCodeDisplayMode)
 							{

@@ -510,7 +510,7 @@ namespace Weltezo.Screens.Touch.Controls
             if (unmatchedSurfaces != null)
             {
                 UnmatchedSurfaces.SyncModels(
-                    unmatchedSurfaces.Where(s => s.SurfaceType == TitanSurfaceType.None),
+                    unmatchedSurfaces.Where(s => s.SurfaceType == TitanSurfaceType.Undefined),
                     (info, model) =>
                     {
                         model.Info = info;

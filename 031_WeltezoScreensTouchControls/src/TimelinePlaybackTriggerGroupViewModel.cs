@@ -438,7 +438,7 @@ namespace Weltezo.Screens.Touch.Controls
       bool changeFlag = false;
 
       var subTriggers = this.TriggerGroupInfo != null && this.TriggerGroupInfo.Triggers != null
-        ? this.TriggerGroupInfo.Triggers.Where( t => t.Action.Command == AcwEngineQueueCommands.SetLevel && t.Time != this.TriggerGroupInfo.Time ).Select( t => t.Time.TotalMinutes * TimelineViewModel.MinuteToPixelScale )
+        ? this.TriggerGroupInfo.Triggers.Where( t => t.Action.Command == AcwEngineQueueCommands.SetPlaybackLevel && t.Time != this.TriggerGroupInfo.Time ).Select( t => t.Time.TotalMinutes * TimelineViewModel.MinuteToPixelScale )
         : Enumerable.Empty<double>();
 
 

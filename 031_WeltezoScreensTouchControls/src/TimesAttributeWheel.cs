@@ -74,7 +74,7 @@ namespace Weltezo.Screens.Touch.Controls
                 case AcwTimeUsage.NotDefined:
                 case AcwTimeUsage.Fixture:
                 case AcwTimeUsage.FixtureFixed:
-                case AcwTimeUsage.Timecode:
+                case AcwTimeUsage.TimeCode:
                     displayValue = attributeTime.ToString(!TimeCodeDisplayMode, "s");
                     break;
                 case AcwTimeUsage.Full:

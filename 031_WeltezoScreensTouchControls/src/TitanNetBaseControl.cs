@@ -514,7 +514,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                     // We can fill out aggregation layer (a.k.a projected) node
                     // info with this call, but no line assignment information
-                    var availableNodes = DmxController.Dmx.GetDmxNodes(node.DeviceId, AcwDmxNodeFilter.Unconnected);
+                    var availableNodes = DmxController.Dmx.GetDmxNodes(node.DeviceId, AcwDmxNodeFilter.Available);
                     if (availableNodes != null)
                     {
                         allNodes.AddRange(availableNodes);

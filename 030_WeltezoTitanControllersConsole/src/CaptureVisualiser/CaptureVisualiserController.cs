@@ -479,7 +479,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
             // another client reloads the view.
             if(args.StreamingData.ClientId != this.Session.ClientId)
             {
-                if(args.StreamingData.FileAction == AcwStreamingAction.New && args.StreamingData.FileType == AcwStreamingFileType.CaptureShow)
+                if(args.StreamingData.FileAction == AcwStreamingAction.New && args.StreamingData.FileType == AcwStreamingFileType.Capture)
                 {
                     BeginInvoke(new VoidHandler(
                         delegate()

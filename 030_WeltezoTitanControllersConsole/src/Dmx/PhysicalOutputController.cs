@@ -623,7 +623,7 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
             //Check if it's in use now
             var otherPhysicalOutput = DmxController.Dmx.GetDmxNodes("LocalDevice", AcwDmxNodeFilter.ProcessingNodes)
                                        .FirstOrDefault(n => n.IsConnected()
-                                       && n.Type == DmxNodeTypes.AcnOutput
+                                       && n.Type == DmxNodeTypes.SacnOutput
                                        && (int)n.Properties.First(p => p.PropertyId == DmxNodeProperties.RdmEndpoint).Value == startLine);
 
             // No connected local ACN output: create one on the line. One already on line startLine
@@ -632,14 +632,14 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
             if (otherPhysicalOutput == null)
             {
                 if (!test)
-                    DmxController.Dmx.CreateNode("LocalDevice", DmxNodeTypes.AcnOutput, (startLine - 1), 1, startLine);
+                    DmxController.Dmx.CreateNode("LocalDevice", DmxNodeTypes.SacnOutput, (startLine - 1), 1, startLine);
             }
             else if (otherPhysicalOutput.DmxLine != startLine - 1)
             {
                 if (force)
                 {
                     DmxController.Dmx.DisconnectNode(otherPhysicalOutput.DfeNodeId, otherPhysicalOutput.ModuleId, otherPhysicalOutput.Id);
-                    DmxController.Dmx.CreateNode("LocalDevice", DmxNodeTypes.AcnOutput, (startLine - 1), 1, startLine);
+                    DmxController.Dmx.CreateNode("LocalDevice", DmxNodeTypes.SacnOutput, (startLine - 1), 1, startLine);
                 }
                 else
                 {

@@ -204,7 +204,7 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                                                 // pulses, except a speed master.
                                                 if(masterInfo.Level <= 0.0f || masterInfo.SpeedMultiplier <= 0.0f)
                                                 {
-                                                    if(masterInfo.Type != AcwMasterType.SpeedMaster)
+                                                    if(masterInfo.Type != AcwMasterType.speedMaster)
                                                     {
                                                         flashStates = LedState.FlashStates.Pulsing;
                                                     }

@@ -170,9 +170,9 @@ namespace Weltezo.Titan.Controllers.Console.PioneerDJ
                    {
 
                        c.EventFrequency = 1;
-                       c.Subscribe(PioneerDJEvents.PlayerSpecificData, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
-                       c.Subscribe(PioneerDJEvents.PlayerStatus, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
-                       c.Subscribe(PioneerDJEvents.SystemStatus, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);                       
+                       c.Subscribe(PioneerDJEvents.PlayerUpdate, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
+                       c.Subscribe(PioneerDJEvents.PlayHead, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
+                       c.Subscribe(PioneerDJEvents.Status, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);                       
                    }),
                    new Action<IPioneerDJEvents>(c =>
                    {

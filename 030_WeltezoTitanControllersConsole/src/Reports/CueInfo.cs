@@ -210,7 +210,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
             {
                 // In Chase mode the raw value is formatted even when it is Disabled. Other modes
                 // show "-" for it.
-                if (Info.Mode != AcwCueMode.Chase && Info.Delay.Value == AcwTimeSpan.Disabled)
+                if (Info.Mode != AcwCueMode.ModeChase && Info.Delay.Value == AcwTimeSpan.Disabled)
                     return EmptyProperty;
                 else
                     return Info.Delay.Value.ToString(TimeCodeDisplayMode, TimeCodeDisplayMode ? string.Empty : "s");
@@ -241,7 +241,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
         {
             get
             {
-                if (Info.Mode != AcwCueMode.Chase && Info.DelayOut.Value == AcwTimeSpan.Disabled)
+                if (Info.Mode != AcwCueMode.ModeChase && Info.DelayOut.Value == AcwTimeSpan.Disabled)
                     return EmptyProperty;
                 else
                     return Info.DelayOut.Value.ToString(TimeCodeDisplayMode, TimeCodeDisplayMode ? string.Empty : "s");
@@ -268,7 +268,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
         {
             get
             {
-                if (Info.Mode != AcwCueMode.Chase && Info.Fade.Value == AcwTimeSpan.Disabled)
+                if (Info.Mode != AcwCueMode.ModeChase && Info.Fade.Value == AcwTimeSpan.Disabled)
                     return EmptyProperty;
                 else
                     return Info.Fade.Value.ToString(TimeCodeDisplayMode, TimeCodeDisplayMode ? string.Empty : "s");
@@ -295,7 +295,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
         {
             get
             {
-                if (Info.Mode != AcwCueMode.Chase && Info.FadeOut.Value == AcwTimeSpan.Disabled)
+                if (Info.Mode != AcwCueMode.ModeChase && Info.FadeOut.Value == AcwTimeSpan.Disabled)
                     return EmptyProperty;
                 else
                     return Info.FadeOut.Value.ToString(TimeCodeDisplayMode, TimeCodeDisplayMode ? string.Empty : "s");
@@ -527,7 +527,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
             }
             set
             {
-                if (Info.Mode == AcwCueMode.Chase)
+                if (Info.Mode == AcwCueMode.ModeChase)
                     Info.MoveInDarkInhibit = false;
 
                 Info.MoveInDarkInhibit = value == "Yes";
@@ -774,7 +774,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
             }
             set
             {
-                if (Info.Mode == AcwCueMode.Chase)
+                if (Info.Mode == AcwCueMode.ModeChase)
                     CurveName = "Linear";
 
                 CurveName = value;

@@ -769,7 +769,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 			this.location = location.Group + ", " + (location.Page + 1).ToString() + "." + (location.Index + 1).ToString().PadLeft(3, '0');
 			// The cue is always described with the 30 frames per second rate, and its id is passed
 			// in alongside the cue itself.
-			CueInformation = new CueInfo(playCueInfo, AcwFrameRate.Framesperseconds30, listOfFixtures, effects, shapes, curve, playCueInfo.Id, timeCodeDisplayMode);
+			CueInformation = new CueInfo(playCueInfo, AcwFrameRate.Fps30, listOfFixtures, effects, shapes, curve, playCueInfo.Id, timeCodeDisplayMode);
 		}
 	}
 	#endregion

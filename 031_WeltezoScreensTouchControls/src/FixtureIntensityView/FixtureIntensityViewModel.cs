@@ -568,11 +568,11 @@ namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
         {
             switch (trackingMode)
             {
-                case AcwTrackingType.Blocked:
+                case AcwTrackingType.Block:
                 case AcwTrackingType.Blind:
                 case AcwTrackingType.Hazy:
                     return FixtureIntensityActivityType.Block;
-                case AcwTrackingType.Tracking:
+                case AcwTrackingType.Track:
                     if (level > 0)
                     {
                         return FixtureIntensityActivityType.Tracked;

@@ -48,7 +48,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
         /// The column's value decides what a tapped cell does: Upper and Lower open limit editing,
         /// while Inverted and Frozen toggle at once.
         /// </summary>
-        public static readonly DependencyProperty ControlPropertyProperty = DependencyProperty.RegisterAttached("ControlProperty", typeof(FixtureControlProperties), typeof(FixtureView), new UIPropertyMetadata(FixtureControlProperties.Offset));
+        public static readonly DependencyProperty ControlPropertyProperty = DependencyProperty.RegisterAttached("ControlProperty", typeof(FixtureControlProperties), typeof(FixtureView), new UIPropertyMetadata(FixtureControlProperties.DmxOffset));
 
         private FixtureHandle selectedFixture = null;
 
@@ -349,7 +349,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
                             {
                                 // Dimmer rows are only added when the fixture output is DMX, so
                                 // other sinks list no channels.
-                                if (fixture.DmxAddress.Output == ControlOutputSink.dmx)
+                                if (fixture.DmxAddress.Output == ControlOutputSink.Dmx)
                                 {
                                     FixtureControlViewModel newControl = new FixtureControlViewModel();
                                     newControl.IsDimmer = true;
@@ -360,7 +360,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
                                 }
                             }
                         }
-                        else if (fixture.DmxAddress.Output == ControlOutputSink.dmx)
+                        else if (fixture.DmxAddress.Output == ControlOutputSink.Dmx)
                         {
                             FixtureControlViewModel newControl = new FixtureControlViewModel();
                             newControl.DmxAddress = fixture.DmxAddress;
@@ -596,7 +596,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
                 if (control != null)
                 {
                     FixtureControlProperties mode = GetControlProperty(column);
-                    if (mode == FixtureControlProperties.Upper || mode == FixtureControlProperties.Lower)
+                    if (mode == FixtureControlProperties.UpperLimit || mode == FixtureControlProperties.LowerLimit)
                     {
                         // The limit context is stored before either event fires; LimitType is set
                         // before LimitValue because it picks the upper or lower value. These
@@ -604,7 +604,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
                         this.LimitFixtureId = control.SubFixtureId;
                         this.LimitControlName = control.ControlInfo.ControlInfo.Name;
                         this.LimitControlId = control.ControlInfo.ControlInfo.Id;
-                        this.LimitType = mode == FixtureControlProperties.Upper;
+                        this.LimitType = mode == FixtureControlProperties.UpperLimit;
                         this.LimitValue = LimitType ? control.UpperLimit : control.LowerLimit;
                         // A control whose live level has a null range cannot take a limit, so
                         // InvalidControl fires instead of EditLimit.
@@ -650,12 +650,12 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
                     parameters.Add(new ActionParameter("value", !viewModel.Frozen));
                     this.ContextExecutor.FireEvent("FixtureView.FreezeFixtureControl", parameters.ToArray());
                     break;
-                case FixtureControlProperties.Lower:
-                case FixtureControlProperties.Upper:
+                case FixtureControlProperties.LowerLimit:
+                case FixtureControlProperties.UpperLimit:
                     // Limits send the stored LimitValue and not a value from the view model;
                     // upperLimit tells the two kinds apart.
                     parameters.Add(new ActionParameter("value", this.LimitValue));
-                    parameters.Add(new ActionParameter("upperLimit", property == FixtureControlProperties.Upper));
+                    parameters.Add(new ActionParameter("upperLimit", property == FixtureControlProperties.UpperLimit));
                     this.ContextExecutor.FireEvent("FixtureView.SetFixtureControlLimit", parameters.ToArray());
                     break;
             }
@@ -740,7 +740,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
             FixtureControlViewModel fixtureControlViewModel = ControlViewModelList.Where(c => c.ControlInfo.ControlInfo.Name == LimitControlName).FirstOrDefault();
             if (fixtureControlViewModel != null)
             {
-                SetFixtureControlPropertyValue(this.LimitFixtureId, this.LimitControlId, this.LimitType ? FixtureControlProperties.Upper : FixtureControlProperties.Lower, fixtureControlViewModel);
+                SetFixtureControlPropertyValue(this.LimitFixtureId, this.LimitControlId, this.LimitType ? FixtureControlProperties.UpperLimit : FixtureControlProperties.LowerLimit, fixtureControlViewModel);
             }
         }
 

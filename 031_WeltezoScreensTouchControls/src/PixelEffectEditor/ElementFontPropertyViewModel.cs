@@ -104,24 +104,24 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 		/// </summary>
 		private void SetStylePropertyFromWpf()
 		{
-			var newStyle = PixelMapperFontStyle.kNormal;
+			var newStyle = PixelMapperFontStyle.Regular;
 
 			if (WpfFontStyle == FontStyles.Normal)
-				newStyle |= PixelMapperFontStyle.kNormal;
+				newStyle |= PixelMapperFontStyle.Regular;
 
 			if (WpfFontWeight == FontWeights.Bold)
-				newStyle |= PixelMapperFontStyle.kBold;
+				newStyle |= PixelMapperFontStyle.Bold;
 
 			if (WpfFontStyle == FontStyles.Italic)
-				newStyle |= PixelMapperFontStyle.kItalic;
+				newStyle |= PixelMapperFontStyle.Italic;
 
 			if (WpfTextDecorations != null)
 			{
 				if (WpfTextDecorations.Any(s => s.Location == TextDecorationLocation.Strikethrough))
-					newStyle |= PixelMapperFontStyle.kStrikethru;
+					newStyle |= PixelMapperFontStyle.Strikeout;
 
 				if (WpfTextDecorations.Any(d => d.Location == TextDecorationLocation.Underline))
-					newStyle |= PixelMapperFontStyle.kUnderline;
+					newStyle |= PixelMapperFontStyle.Underline;
 			}
 
 			Style = newStyle;
@@ -134,16 +134,16 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 		/// </summary>
 		private void SetWpfPropertiesFromStyle()
 		{
-			if ((Style & PixelMapperFontStyle.kNormal) == PixelMapperFontStyle.kNormal)
+			if ((Style & PixelMapperFontStyle.Regular) == PixelMapperFontStyle.Regular)
 				wpfFontStyle = System.Windows.FontStyles.Normal;
 
-			if ((Style & PixelMapperFontStyle.kBold) == PixelMapperFontStyle.kBold)
+			if ((Style & PixelMapperFontStyle.Bold) == PixelMapperFontStyle.Bold)
 				wpfFontWeight = System.Windows.FontWeights.Bold;
 
-			if ((Style & PixelMapperFontStyle.kItalic) == PixelMapperFontStyle.kItalic)
+			if ((Style & PixelMapperFontStyle.Italic) == PixelMapperFontStyle.Italic)
 				wpfFontStyle = System.Windows.FontStyles.Italic;
 
-			if ((Style & PixelMapperFontStyle.kStrikethru) == PixelMapperFontStyle.kStrikethru)
+			if ((Style & PixelMapperFontStyle.Strikeout) == PixelMapperFontStyle.Strikeout)
 			{
 				if(wpfTextDecorations != null)
 					wpfTextDecorations.Add(TextDecorations.Strikethrough);
@@ -155,7 +155,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 				}
 			}
 
-			if ((Style & PixelMapperFontStyle.kUnderline) == PixelMapperFontStyle.kUnderline)
+			if ((Style & PixelMapperFontStyle.Underline) == PixelMapperFontStyle.Underline)
 			{
 				if (wpfTextDecorations != null)
 					wpfTextDecorations.Add(TextDecorations.Underline);

@@ -135,7 +135,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
                 value += " [Off]";
             
             if (ShapeInfo.ShapeInfo.ShapeInformation is ShapeInfo info
-                && info.PlaybackType == AcwPlaybackType.NoPlayback
+                && info.PlaybackType == AcwPlaybackType.None
                 && !info.TaggedProperties.HasFlag(AcwTaggedProperty.ShapeLocked))
             {
                 value = "-"; // several timefade shapes are named as blocks. This is confusing when blocks have no time nor dim, hence the "-"

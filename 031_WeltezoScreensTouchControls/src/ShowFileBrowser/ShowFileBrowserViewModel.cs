@@ -192,7 +192,7 @@ namespace Weltezo.Screens.Touch.Controls.ShowFileBrowser
 		{
 			// Only Titan, Xml and AutoSave files are listed.
 			return version.FileType == AcwTitanShowFileType.Titan ||
-					version.FileType == AcwTitanShowFileType.Xml ||
+					version.FileType == AcwTitanShowFileType.XML ||
 					version.FileType == AcwTitanShowFileType.AutoSave;
 		}
 

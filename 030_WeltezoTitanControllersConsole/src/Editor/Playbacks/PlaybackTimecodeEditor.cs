@@ -39,7 +39,7 @@ namespace Weltezo.Titan.Controllers.Console.Editor.Playbacks
 		private readonly MenuProperty<bool> cueTimecodeDisabled = new MenuProperty<bool>(true);
 
 		[MenuProperty("TimecodeFrameRate", MenuAPIVisibility.None)]
-		private readonly MenuProperty<AcwFrameRate> timecodeFrameRateProperty = new MenuProperty<AcwFrameRate>(AcwFrameRate.DefaultValue);
+		private readonly MenuProperty<AcwFrameRate> timecodeFrameRateProperty = new MenuProperty<AcwFrameRate>(AcwFrameRate.Fps24);
 
 		[MenuProperty("TimecodeOffset", MenuAPIVisibility.None)]
 		private readonly MenuProperty<ObservableTimecodeTime> timecodeOffset = new MenuProperty<ObservableTimecodeTime>( new ObservableTimecodeTime(TimecodeTime.Zero) );
@@ -198,11 +198,11 @@ namespace Weltezo.Titan.Controllers.Console.Editor.Playbacks
 						timecodeSourceInfo.Updated += TimecodeSourceInfo_Updated;
 						// Falls back to the default rate when the source has no Info or no frame
 						// rate.
-						TimecodeFrameRate = timecodeSourceInfo?.Info?.FrameRate ?? AcwFrameRate.DefaultValue;
+						TimecodeFrameRate = timecodeSourceInfo?.Info?.FrameRate ?? AcwFrameRate.Fps24;
 					}	
 					else
 					{
-						TimecodeFrameRate = AcwFrameRate.DefaultValue;
+						TimecodeFrameRate = AcwFrameRate.Fps24;
 					}
 
 				}
@@ -211,7 +211,7 @@ namespace Weltezo.Titan.Controllers.Console.Editor.Playbacks
 		
 		private void TimecodeSourceInfo_Updated(object sender, EventArgs e)
 		{
-			TimecodeFrameRate = timecodeSourceInfo?.Info?.FrameRate ?? AcwFrameRate.DefaultValue;
+			TimecodeFrameRate = timecodeSourceInfo?.Info?.FrameRate ?? AcwFrameRate.Fps24;
 		}
 		
 		
@@ -273,7 +273,7 @@ namespace Weltezo.Titan.Controllers.Console.Editor.Playbacks
                 if ( handle.Info.Cue.TimecodeDisabled || TimecodeFrameRate == offset.FrameRate ) {
 					MidiTime temporaryMidiTime = new MidiTime();
 					temporaryMidiTime.FrameRate = AcwFrameRateConverter.GetFrameRateValue(offset.FrameRate);
-					temporaryMidiTime.DropFrame = (offset.FrameRate == AcwFrameRate.Format2997DropFrame);
+					temporaryMidiTime.DropFrame = (offset.FrameRate == AcwFrameRate.Fps29DF);
 					temporaryMidiTime.Frames = time.TotalFrames;
 					time = new TimecodeTime(
 									temporaryMidiTime.Hours,

@@ -53,6 +53,8 @@ namespace Weltezo.Acw.Titan
         Running,
         Paused,
         Disabled,
+        Fading,
+        ManualCrossfade,
         Off = Stopped,
         Inactive = Stopped,
         NotPlaying = Stopped,

@@ -13,6 +13,9 @@ namespace Weltezo.Acw.Titan
         Cue = 8,
         PropertyOverride = 16,
         Recorded = 32,
+        OverrideZero = 64,
+        Global = 128,
+        Timecode_FadeNegative = 256,
         Programmer = SourceProgrammer,
         fixtureProgrammer = SourceProgrammer
     }

@@ -14,6 +14,7 @@ namespace Weltezo.Acw.Titan
         Fps100,
         Fps1000,
         Fps240,
+        FrameRate60DropFrame,
         Fr25 = Fps25,
         PAL = Fps25,
         TwentyFive = Fps25,

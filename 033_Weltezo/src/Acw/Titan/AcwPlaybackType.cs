@@ -20,6 +20,9 @@ namespace Weltezo.Acw.Titan
         PlayBack,
         Sequence,
         Timer,
+        Ordinary,
+        PixelMap,
+        Unknown,
         Cuelist = CueList
     }
 }

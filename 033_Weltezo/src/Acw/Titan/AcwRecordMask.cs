@@ -24,6 +24,9 @@ namespace Weltezo.Acw.Titan
         All = AllAttributes | Time,
         ChannelControl = 512,
         Shape = 1024,
+        AttributeImage = 2048,
+        AttributeVideo = 4096,
+        AttributeShapers = 8192,
         Ipcgbes = Intensity | Position | Colour | Gobo | Beam | Effect | Special
     }
 

@@ -14,6 +14,12 @@ namespace Weltezo.Acw.Titan
         KeyFrames = KeyFrameShape,
         MaskShape = 16,
         SuperShape = 32,
+        Legacy = 64,
+        Pixel = 128,
+        Pan = 256,
+        Skip = 512,
+        Fountain = 1024,
+        Standard = 2048,
         All = Dynamic | Ramp | Flat | KeyFrameShape | MaskShape | SuperShape
     }
 }

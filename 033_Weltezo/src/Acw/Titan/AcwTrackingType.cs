@@ -16,6 +16,11 @@ namespace Weltezo.Acw.Titan
         LiveOverride,
         TrackingLocked,
         TrackingOff,
-        TrackingOn
+        TrackingOn,
+        Stop,
+        Track,
+        BlockShape,
+        Blind,
+        Hazy
     }
 }

@@ -16,6 +16,7 @@ namespace Weltezo.Acw.Titan
 		FunctionBreakRGB,
 		RangeEditDest,      
 		FixedRangeEdit,
+		EditControl,
 		AddControlMapping = ControlMake,
 		BreakControlMapping = ControlBreak,
 		AddFunctionMapping = FunctionMake,

@@ -12,6 +12,14 @@ namespace Weltezo.Acw.Titan
         DmxBnc,
         LocalDmx,
         ObvolinTvBreakout,
+        RdmNetEndpoint,
+        MaStream,
+        TitanNet,
+        TitanWing,
+        LiveDmx,
+        PhyiscalOut,
+        LIVE_DMX_LEVELS = 256,
+        LIVE_DMX_OVERRIDES = 512,
         ExpertDmxPanel = ExpertDmx
     }
 }

@@ -15,6 +15,11 @@ namespace Weltezo.Acw.Titan
         LiveLinkLoading,
         RightCueAtSpeed,
         RightCueload,
+        Empty,
+        Entering,
+        Mid,
+        Exiting,
+        MixOut,
         Default = None,
         ManualxFade = FadeManual
     }

@@ -24,6 +24,12 @@ namespace Weltezo.Acw.Titan {
         CrossFade,
         Latched,
         AUTO_DOWNSTREAM,
+        Cue,
+        CueHTP_Inhibitive,
+        CueLTP_Tracking,
+        CueLTP_TrackingInhibitive,
+        Tracking,
+        Relative,
         NORMAL_FADER = Normal,
         CrossFaded = CrossFade
     }
@@ -42,6 +48,7 @@ namespace Weltezo.Acw.Titan {
         Absolute,
         Monte,
         Normal,
+        Handle,
         Htp = HTP,
         None = Disabled
     }
@@ -60,6 +67,7 @@ namespace Weltezo.Acw.Titan {
         ProgrammerPriority = 100,
         HighlightPriority = 101,
         MaximumPriority = 125,
+        VeryHigh = 90,
         DontCare = NoPriority,
         Normal = MediumPriority,
         Emergency = MaximumPriority
@@ -87,7 +95,8 @@ namespace Weltezo.Acw.Titan {
         Absolute,
         FlipFlop,
         Rubberband,
-        TrackPosition
+        TrackPosition,
+        BeingLiveFader
     }
 
     /// <summary>
@@ -106,6 +115,8 @@ namespace Weltezo.Acw.Titan {
         /// </summary>
         Empty,
         Unknown,
+        BounceForwards,
+        Loop,
         Forward = Forwards,
         Backward = Backwards
     }
@@ -200,6 +211,7 @@ namespace Weltezo.Acw.Titan {
         SpecificRangeMappingType,
         RGBColourMappingType,
         MultiSourceRange,
+        Relative,
         NotSet = NoMappingType,
         MultiSource = MultiSourceMappingType
     }
@@ -276,7 +288,10 @@ namespace Weltezo.Acw.Titan {
         /// The output ports only.
         /// </summary>
         Outputs,
-        Local
+        Local,
+        DfeNodes,
+        ProcessingNodes,
+        DmxNode
     }
     /// <summary>
     /// Commands that can be appled to the TitanOne display engine via the Api command buffer
@@ -356,6 +371,8 @@ namespace Weltezo.Acw.Titan {
         PlaybackAndForceStart,
         PlaybackStop,
         WaitForGo,
+        FinishPlayback,
+        FireCues,
         Release = ReleasePlayback
     }
     /// <summary>

@@ -35,6 +35,8 @@ namespace Weltezo.Acw.Titan.DistributedProperties
         /// threads will be put on a queue to be processed when access is available.
         /// </summary>
         ExclusiveReadWrite,
+        EnterHighConcurrency,
+        WriteShare,
         ReadOnlySharing = SharedRead,
         Exclusive = ExclusiveReadWrite,
         Write = ExclusiveReadWrite

@@ -76,6 +76,9 @@ namespace Weltezo.Acw.Titan.Show
         [Description("Refreshing USB Panels")]
         RefreshingUsbPanels = 150,
 
+        [Description("Clearing console panel items")]
+        ClearingConsolePanelItems = 151,
+
         [Description("Loading import data")]
         LoadingImport = 160,
 
@@ -102,6 +105,9 @@ namespace Weltezo.Acw.Titan.Show
 
         [Description("Loading show settings")]
         LoadingShowSettings = 240,
+
+        [Description("Starting static parameters")]
+        CompleteStartingStaticParameters = 241,
 
         /// <summary>
         /// At 250, LoadingTimeline is the highest load step.

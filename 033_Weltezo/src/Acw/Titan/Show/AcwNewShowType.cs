@@ -20,6 +20,7 @@ namespace Weltezo.Acw.Titan.Show
         NewUsingStartupItems,
         RestoreShutdown,
         WaitForNewShow,
+        Permanent,
         None = NoNewShowType
     }
 }

@@ -18,6 +18,9 @@ namespace Weltezo.Acw.Titan.Show
 
         Both = Binary | XML,
         NotShowFile = 8,
+        Titan = 16,
+        Object3DShow = 32,
+        AutoSave = 64,
         None = Unknown,
         NotBinary = XML,
         CanBeEitherBinaryOrNot = Both

@@ -18,6 +18,9 @@ namespace Weltezo.Acw.Titan.Show
         LoadingNoControl,
         LoadingTitanNetError,
         WaitingOnOtherApp,
+        SavingShow,
+        SavingShowToDevice,
+        LoadFailed,
         NotLoaded = NoShow,
         Finished = Loaded
     }

@@ -11,6 +11,8 @@ namespace Weltezo.Acw.Titan.Streaming
         [EnumMember]
         None = 0,
         [EnumMember]
-        FileReceived = 1
+        FileReceived = 1,
+        [EnumMember]
+        New = 2
     }
 }

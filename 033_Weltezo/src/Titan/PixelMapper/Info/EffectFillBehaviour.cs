@@ -8,6 +8,7 @@ namespace Weltezo.Titan.PixelMapper.Info
         Disabled,
         Freeze,
         StopGenerator,
-        Kill
+        Kill,
+        StopIfFilled
     }
 }

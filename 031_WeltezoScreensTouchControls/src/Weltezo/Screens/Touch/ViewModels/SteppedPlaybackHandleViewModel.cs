@@ -46,11 +46,11 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 switch ((AcwDefaultPlaybackPriorities)priorityValue)
                 {
-                    case AcwDefaultPlaybackPriorities.Low:
+                    case AcwDefaultPlaybackPriorities.LowPriority:
                         return "Low";
-                    case AcwDefaultPlaybackPriorities.High:
+                    case AcwDefaultPlaybackPriorities.HighPriority:
                         return "HI";
-                    case AcwDefaultPlaybackPriorities.Timecode:
+                    case AcwDefaultPlaybackPriorities.ProgrammerPriority:
                         return "PROG";
                     case AcwDefaultPlaybackPriorities.VeryHigh:
                         return "V HI";
@@ -64,7 +64,7 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 // Low is the only priority shown as an alert; every other level is shown as a
                 // warning.
-                if (priorityValue == (int)AcwDefaultPlaybackPriorities.Low)
+                if (priorityValue == (int)AcwDefaultPlaybackPriorities.LowPriority)
                     return DashboardItem.ItemType.ModeAlert;
                 return DashboardItem.ItemType.ModeWarning;
             }
@@ -181,7 +181,7 @@ namespace Weltezo.Screens.Touch.ViewModels
 
                 if (this.CurrentCueViewModel != null)
                 {
-                    this.CurrentCueViewModel.UnderManualCrossfadeControl = handleInformation.MultipleCuesLiveCueState == Acw.Titan.LiveCueState.ManualCrossFader;
+                    this.CurrentCueViewModel.UnderManualCrossfadeControl = handleInformation.MultipleCuesLiveCueState == Acw.Titan.LiveCueState.FadeManual;
                 }
                 // Progress arrives as a fraction and is truncated to a percentage, so 0.425
                 // becomes 42.
@@ -210,7 +210,7 @@ namespace Weltezo.Screens.Touch.ViewModels
         protected override List<DashboardItem> GetDashboardItems()
         {
             List<DashboardItem> list = base.GetDashboardItems();
-            if (this.Info.LivePlaybackInfo.MultipleCuesLiveCueState == Acw.Titan.LiveCueState.ManualCrossFader)
+            if (this.Info.LivePlaybackInfo.MultipleCuesLiveCueState == Acw.Titan.LiveCueState.FadeManual)
             {
                 list.Add(DashboardInManual);
             }
