@@ -242,12 +242,12 @@ namespace Weltezo.Screens.Touch.Controls
                     EndTime = (ObservableTimecodeTime)e.NewValue;
                     break;
                 case "FadeInTime":
-                    if (isRemote && FadeInTime.TimeType != AcwTimeSpan.TimeTypes.NotUsed)
+                    if (isRemote && FadeInTime.TimeType != AcwTimeUsage.NotUsed)
                         break;
                     FadeInTime = (AcwTimeSpan)e.NewValue;
                     break;
                 case "FadeOutTime":
-                    if (isRemote && FadeOutTime.TimeType != AcwTimeSpan.TimeTypes.NotUsed)
+                    if (isRemote && FadeOutTime.TimeType != AcwTimeUsage.NotUsed)
                         break;
                     FadeOutTime = (AcwTimeSpan)e.NewValue;
                     break;
@@ -263,7 +263,7 @@ namespace Weltezo.Screens.Touch.Controls
                     RepeatsModel.Value = e.NewValue.ToString();
                     break;
                 case "RepeatOffset":
-                    if (isRemote && RepeatOffset.TimeType != AcwTimeSpan.TimeTypes.NotUsed)
+                    if (isRemote && RepeatOffset.TimeType != AcwTimeUsage.NotUsed)
                         break;
                     RepeatOffset = (AcwTimeSpan)e.NewValue;
                     break;
@@ -279,7 +279,7 @@ namespace Weltezo.Screens.Touch.Controls
                     ScrollHModel.Value = e.NewValue.ToString();
                     break;
                 case "ViewWidth":
-                    if (isRemote && Zoom.TimeType != AcwTimeSpan.TimeTypes.NotUsed)
+                    if (isRemote && Zoom.TimeType != AcwTimeUsage.NotUsed)
                         break;
                     Zoom = (AcwTimeSpan)e.NewValue;
                     break;

@@ -51,7 +51,7 @@ namespace Weltezo.Screens.Touch.Controls.EventViewer
 				this.Detail = Info.LogEntry.Detail;
                 // Rows are sorted by key so their order stays the same across refreshes. Data must
                 // not be null here.
-                DataItems.SyncModels(Info.LogEntry.Data.OrderBy(k => k.Key), (info, model) => {
+                DataItems.SyncModels(Info.LogEntry.SensitiveDetails.OrderBy(k => k.Key), (info, model) => {
                     model.Title = info.Key;
                     model.Value = info.Value;
                 });

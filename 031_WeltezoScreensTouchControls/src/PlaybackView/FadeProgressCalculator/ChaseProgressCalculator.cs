@@ -95,7 +95,7 @@ namespace Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator
         public override double CalulateFadeOutProgress(TimeSpan fadePosition, CueAcwTimePropertyViewModel fadeOut, CueAcwTimePropertyViewModel fadeIn, CueAcwTimePropertyViewModel delayOut, CueAcwTimePropertyViewModel delayIn)
         {
             // A fade-out marked Fadein mirrors the fade-in progress.
-            if (fadeOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.Fadein)
+            if (fadeOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.AsIn)
             {
                 double fadeInResult = CalulateFadeInProgress(fadePosition, fadeIn, delayIn);
                 if (!Double.IsNaN(fadeInResult)) return fadeInResult;

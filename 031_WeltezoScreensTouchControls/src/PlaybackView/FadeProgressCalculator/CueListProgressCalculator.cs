@@ -37,7 +37,7 @@ namespace Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator
             {
                 result = (fadePosition.TotalSeconds / delayOut.TimeValue.TotalSeconds);
             }
-            else if (delayOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.Fadein)
+            else if (delayOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.AsIn)
             {
                 if (delayIn.TimeValue.TotalSeconds > 0)
                 {
@@ -69,7 +69,7 @@ namespace Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator
                 var val = (fadePosition.TotalSeconds - GetCurrentDelayTime(delayOut, delayIn).TimeValue.TotalSeconds) / fadeOut.TimeValue.TotalSeconds;
                 if (!Double.IsNaN(val)) result = val;
             }
-            else if (fadeOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.Fadein)
+            else if (fadeOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.AsIn)
             {
                 if (fadeIn.TimeValue.TotalSeconds > 0)
                 {
@@ -80,7 +80,7 @@ namespace Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator
                     {
                         val = (fadePosition.TotalSeconds - delayOut.TimeValue.TotalSeconds) / fadeIn.TimeValue.TotalSeconds;
                     }
-                    else if (delayOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.Fadein)
+                    else if (delayOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.AsIn)
                     {
                         val = (fadePosition.TotalSeconds - delayIn.TimeValue.TotalSeconds) / fadeIn.TimeValue.TotalSeconds;
                     }
@@ -96,7 +96,7 @@ namespace Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator
         /// </summary>
         protected CueAcwTimePropertyViewModel GetCurrentDelayTime(CueAcwTimePropertyViewModel delayOut, CueAcwTimePropertyViewModel delayIn)
         {
-            if (delayOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.Fadein) return delayIn;
+            if (delayOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.AsIn) return delayIn;
             return delayOut;
         }
     }

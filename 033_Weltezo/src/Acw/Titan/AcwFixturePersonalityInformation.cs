@@ -24,6 +24,13 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public DateTime LastPatchDate { get; set; }
 
+        [DataMember]
+        public int ChannelCount { get; set; }
+
+        /// <summary>Whether the personality is left out of the patch lists.</summary>
+        [DataMember]
+        public bool Hidden { get; set; }
+
         public ExtensionDataObject ExtensionData { get; set; }
     }
 }

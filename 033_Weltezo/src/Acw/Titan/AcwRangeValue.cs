@@ -49,6 +49,12 @@ namespace Weltezo.Acw.Titan
             set { ScaledValue = EndValue == StartValue ? 0f : (value - StartValue) / (EndValue - StartValue); }
         }
 
+        /// <summary>True when the range has no width (StartValue equals EndValue).</summary>
+        public bool IsNullRange
+        {
+            get { return StartValue == EndValue; }
+        }
+
         public static AcwRangeValue Zero
         {
             get { return new AcwRangeValue(); }

@@ -36,5 +36,17 @@ namespace Weltezo.Acw.Titan
         /// </summary>
         [DataMember]
         public long SequenceId { get; set; }
+
+        /// <summary>The user who made the step.</summary>
+        [DataMember]
+        public int UserId { get; set; }
+
+        /// <summary>The client the step was made from.</summary>
+        [DataMember]
+        public AcwClientId ClientId { get; set; }
+
+        /// <summary>Whether the step's transaction blocks undo for every user.</summary>
+        [DataMember]
+        public bool BlockTransaction { get; set; }
     }
 }

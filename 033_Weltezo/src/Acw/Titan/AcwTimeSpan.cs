@@ -121,6 +121,24 @@ namespace Weltezo.Acw.Titan
             }
         }
 
+        /// <summary>The time comes from the chase's speed.</summary>
+        public static AcwTimeSpan Chase
+        {
+            get
+            {
+                return new AcwTimeSpan(AcwTimeUsage.Chase);
+            }
+        }
+
+        /// <summary>The time follows the cue's fade.</summary>
+        public static AcwTimeSpan UseCueFade
+        {
+            get
+            {
+                return new AcwTimeSpan(AcwTimeUsage.UseCueFade);
+            }
+        }
+
         public static AcwTimeSpan Undefined
         {
             get

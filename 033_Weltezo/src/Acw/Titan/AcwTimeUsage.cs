@@ -34,6 +34,8 @@ namespace Weltezo.Acw.Titan
         Full,
         Song,
         FadeIn,
+        Chase,
+        UseCueFade,
         // The callers' special times are negative, so AcwTimeSpan.FromSeconds reads them back.
         Unknown = -1,
         NotSet = -2,

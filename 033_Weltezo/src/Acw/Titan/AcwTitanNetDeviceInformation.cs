@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace Weltezo.Acw.Titan
@@ -12,6 +14,13 @@ namespace Weltezo.Acw.Titan
     [KnownType(typeof(AcwDfeNodeInformation))]
     public class AcwTitanNetDeviceInformation : IExtensibleDataObject
     {
+        /// <summary>Whether the device answered the last ping.</summary>
+        public enum NodePingStatus
+        {
+            NotResponding,
+            Responding
+        }
+
         public AcwTitanNetDeviceInformation()
         {
         }
@@ -36,6 +45,16 @@ namespace Weltezo.Acw.Titan
             OwnerName = source.OwnerName;
             OwnerError = source.OwnerError;
             Adaptors = source.Adaptors;
+            IsNetworkVisible = source.IsNetworkVisible;
+            IsContactable = source.IsContactable;
+            IsContactableThisSession = source.IsContactableThisSession;
+            IsHealthy = source.IsHealthy;
+            IsMatchingSoftwareVersion = source.IsMatchingSoftwareVersion;
+            LastContactTime = source.LastContactTime;
+            LastSyncClockTime = source.LastSyncClockTime;
+            PingStatus = source.PingStatus;
+            PingRoundTripTime = source.PingRoundTripTime;
+            LogEntries = source.LogEntries;
         }
 
         [DataMember]
@@ -83,6 +102,58 @@ namespace Weltezo.Acw.Titan
         /// <summary>The id of the device this one is connected to; null when it is not.</summary>
         [DataMember]
         public string ConnectedTo { get; set; }
+
+        /// <summary>Whether the device is seen on the network.</summary>
+        [DataMember]
+        public bool IsNetworkVisible { get; set; }
+
+        /// <summary>Whether the device can be reached now.</summary>
+        [DataMember]
+        public bool IsContactable { get; set; }
+
+        /// <summary>Whether the device has been reached since this session started.</summary>
+        [DataMember]
+        public bool IsContactableThisSession { get; set; }
+
+        [DataMember]
+        public bool IsHealthy { get; set; }
+
+        /// <summary>
+        /// Whether the device runs a software version this console works with; set by the client
+        /// after comparing versions, not sent.
+        /// </summary>
+        public bool IsMatchingSoftwareVersion { get; set; }
+
+        [DataMember]
+        public DateTime LastContactTime { get; set; }
+
+        [DataMember]
+        public DateTime LastSyncClockTime { get; set; }
+
+        [DataMember]
+        public NodePingStatus PingStatus { get; set; }
+
+        [DataMember]
+        public TimeSpan PingRoundTripTime { get; set; }
+
+        /// <summary>The ids of the event log entries the device has raised.</summary>
+        [DataMember]
+        public List<Guid> LogEntries { get; set; }
+
+        /// <summary>
+        /// The kinds the hardware identifier names, which lists them split by ';' (for example
+        /// "Media Engine;Titan Processing Node").
+        /// </summary>
+        public IEnumerable<string> GetHardwareIdentifiers()
+        {
+            return (HardwareIdentifier ?? string.Empty).Split(';').Select(s => s.Trim()).Where(s => s.Length > 0);
+        }
+
+        /// <summary>The name of the console type, or its number when the type has no name.</summary>
+        public string GetConsoleTypeString()
+        {
+            return ((AcwDeskType)ConsoleType).ToString();
+        }
 
         public ExtensionDataObject ExtensionData { get; set; }
     }

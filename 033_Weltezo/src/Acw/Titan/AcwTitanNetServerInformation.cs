@@ -18,13 +18,15 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public AcwTitanNetDeviceInformation BackupTarget { get; set; }
 
-        public bool IsMatchingSoftwareVersion { get; set; }
-
         [DataMember]
         public AcwSecurityMode SecurityMode { get; set; }
 
         [DataMember]
         public bool DmxEnabled { get; set; }
+
+        /// <summary>When the server's licence runs out (UTC).</summary>
+        [DataMember]
+        public System.DateTime LicenseExpiryDate { get; set; }
 
         [DataMember]
         public System.Collections.Generic.List<AcwTitanNetDeviceInformation> Clients { get; set; }

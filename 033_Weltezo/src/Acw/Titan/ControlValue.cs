@@ -59,6 +59,10 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public AcwPaletteIdPair PaletteIds { get; set; }
 
+        /// <summary>The level the pixel mapper lays over the control (0 to 1).</summary>
+        [DataMember]
+        public float PixelMapAlpha { get; set; }
+
         public bool IsInProgrammer()
         {
             return (Source & ControlValueSource.Programmer) != 0;

@@ -174,5 +174,17 @@ namespace Weltezo.Acw.Titan
             get;
             set;
         }
+
+        /// <summary>
+        /// Extra dimmer channels patched to the fixture beside its own address.
+        /// </summary>
+        [DataMember]
+        public List<DmxAssignment> AdditionalDimmers { get; set; }
+
+        /// <summary>
+        /// The master that sets the fixture's speed (a surface layer's speed source).
+        /// </summary>
+        [DataMember]
+        public AcwMaster SpeedSource { get; set; }
 	} // public class FixtureInformation : AcwTitanEntityInformation
 } // namespace Weltezo.Acw.Titan

@@ -22,6 +22,7 @@ namespace Weltezo.Acw.Titan
             : base(source)
         {
             FixtureId = source.FixtureId;
+            XFade = source.XFade;
         }
 
         [DataMember]
@@ -29,5 +30,9 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public AcwPlaybackType CueType { get; set; }
+
+        /// <summary>Whether the control crossfades into the cue rather than snapping.</summary>
+        [DataMember]
+        public bool XFade { get; set; }
     }
 }

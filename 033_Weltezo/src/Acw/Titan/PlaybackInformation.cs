@@ -85,6 +85,23 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public bool Linked { get; set; }
+
+        [DataMember]
+        public bool ForwardTracking { get; set; }
+
+        /// <summary>The ids of the playbacks fired with this one.</summary>
+        [DataMember]
+        public List<int> LinkedPlaybacks { get; set; } = new List<int>();
+
+        /// <summary>The ids of the exclusive playback groups this playback belongs to.</summary>
+        [DataMember]
+        public List<int> ExclusivePlaybackGroups { get; set; } = new List<int>();
+
+        [DataMember]
+        public AcwOutputStream Stream { get; set; }
+
+        [DataMember]
+        public AcwFrameRate TimecodeFrameRate { get; set; }
     }
 
     /// <summary>
@@ -109,9 +126,6 @@ namespace Weltezo.Acw.Titan
     [DataContract]
     public class PlaybackCueListInformation : PlaybackMultipleCuesInformation
     {
-        [DataMember]
-        public bool ForwardTracking { get; set; }
-
         [DataMember]
         public AcwPlaybackEffectTracking EffectTracking { get; set; }
 
@@ -156,5 +170,8 @@ namespace Weltezo.Acw.Titan
 
         [DataMember]
         public float SpeedMultiplier { get; set; }
+
+        [DataMember]
+        public LinkValue LinkOffset { get; set; } = new LinkValue();
     }
 }

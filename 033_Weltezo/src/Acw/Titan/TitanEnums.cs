@@ -220,14 +220,15 @@ namespace Weltezo.Acw.Titan {
     public enum AcwMatchingType {
         /// <summary>
         /// Unmapped is -1, so NoMatchingType is 0 and the rest count up to
-        /// PreferPreviousColourModel at 4.
+        /// Fixed at 5.
         /// </summary>
         Unmapped = -1,
         NoMatchingType,
         CombineSources,
         FindBestMatch,
         ColourModel,
-        PreferPreviousColourModel
+        PreferPreviousColourModel,
+        Fixed
     }
     ;
     /// <summary>
