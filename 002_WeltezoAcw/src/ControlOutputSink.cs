@@ -18,6 +18,7 @@ namespace Weltezo.Acw
         Universe1,
         Internal = 11,
         OutputOffline_Monitor = 12,
-        MSEx = 13
+        MSEx = 13,
+        Dimmer = 14
     }
 }

@@ -7,5 +7,6 @@ namespace Weltezo.Acw.Titan
 	{
 		Live, Blind, AB, StreamCount, NoStream, OutputStream,
 		Assert, KeepAlive, Indicator, Both, Remote, All, KeyFrame,
+		Tracked, LiveTracked, LowPri, HighPri
 	}
 }
