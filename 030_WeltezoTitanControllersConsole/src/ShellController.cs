@@ -85,32 +85,28 @@ namespace Weltezo.Titan.Controllers.Console
             // survives a change.
             switch (state)
             {
-                case TitanEngineController.StartupStates.ConnectionLost:
+                case TitanEngineController.StartupStates.RemoteEngineUnavailable:
                     SessionStatus = "Connection Lost";
                     NetworkIcon = NetworkIcons.None;
                     break;
-                case TitanEngineController.StartupStates.BackupInProgress:
+                case TitanEngineController.StartupStates.BackupMode:
                     // String.Format renders a null legend as empty, giving "Backing Up " with
                     // nothing after it.
                     SessionStatus = String.Format("Backing Up {0}", backupTargetLegend);
                     NetworkIcon = NetworkIcons.Updating;
                     break;
-                case TitanEngineController.StartupStates.ButtonOSMode:
                 case TitanEngineController.StartupStates.Loading:
-                case TitanEngineController.StartupStates.Full:
-                case TitanEngineController.StartupStates.Mini:
                     SessionStatus = String.Empty;
                     NetworkIcon = NetworkIcons.None;
                     break;
-                case TitanEngineController.StartupStates.SafeModePanel:
+                case TitanEngineController.StartupStates.DebugMode:
                     SessionStatus = "DMX spoiler active";
                     NetworkIcon = NetworkIcons.None;
                     break;
-                case TitanEngineController.StartupStates.NetworkAuthentication:
-                case TitanEngineController.StartupStates.NetworkCertificateExchanged:
-                case TitanEngineController.StartupStates.NetworkClientRequest:
-                case TitanEngineController.StartupStates.NetworkEstablished:
-                case TitanEngineController.StartupStates.NetworkTransition:
+                case TitanEngineController.StartupStates.OfflineMode:
+                case TitanEngineController.StartupStates.DongleActive:
+                case TitanEngineController.StartupStates.DongleTitanOneActive:
+                case TitanEngineController.StartupStates.DongleTitanTwoActive:
                     // Only the exact "LocalDevice" id counts as this console hosting the session.
                     // Any other value, including null, shows it as following the remote device.
                     if (sessionId != "LocalDevice")

@@ -197,16 +197,16 @@ namespace Weltezo.Titan.Controllers.Console
                 {
                     this.Mode = DeskMode.Initialising;
                 }
-                else if (this.Session.State == TitanEngineController.StartupStates.Starting
-                    || this.Session.State == TitanEngineController.StartupStates.Stopped
-                    || this.Session.State == TitanEngineController.StartupStates.StartFailed
-                    || this.Session.State == TitanEngineController.StartupStates.StopFailed)
+                else if (this.Session.State == TitanEngineController.StartupStates.Startup
+                    || this.Session.State == TitanEngineController.StartupStates.Waiting
+                    || this.Session.State == TitanEngineController.StartupStates.RemoteEngineUnavailable
+                    || this.Session.State == TitanEngineController.StartupStates.ChangingSession)
                 {
-                    this.Mode = DeskMode.StartingEngine;
+                    this.Mode = DeskMode.Startup;
                 }
                 else if (this.ShowLicenseAgreement)
                 {
-                    this.Mode = DeskMode.ReadingLicense;
+                    this.Mode = DeskMode.LicenseAgreement;
                 }
                 else if (this.Session != null && !this.Session.IsConnected)
                 {
@@ -236,13 +236,13 @@ namespace Weltezo.Titan.Controllers.Console
                 }
                 else if (this.Locked)
                 {
-                    this.Mode = DeskMode.Lock;
+                    this.Mode = DeskMode.Locked;
                 }
                 else if (this.KeyswitchEnabled)
                 {
                     if (this.panel.GetLastState("SystemKeyswitch", 0) == 1)
                     {
-                        this.Mode = DeskMode.Setup;
+                        this.Mode = DeskMode.System;
                     }
                     else if (this.panel.GetLastState("ProgramKeyswitch", 0) == 1)
                     {
@@ -250,7 +250,7 @@ namespace Weltezo.Titan.Controllers.Console
                     }
                     else
                     {
-                        this.Mode = DeskMode.Standby;
+                        this.Mode = DeskMode.Run;
                     }
                 }
                 else
@@ -268,7 +268,7 @@ namespace Weltezo.Titan.Controllers.Console
         [MenuAction("ToggleMode", typeof(VoidHandler))]
         public void ToggleMode()
         {
-            this.Mode = this.Mode == DeskMode.Standby ? DeskMode.Program : DeskMode.Standby;
+            this.Mode = this.Mode == DeskMode.Run ? DeskMode.Program : DeskMode.Run;
         }
 
         [MenuAction("IsProgramMode", typeof(TestHandler))]
@@ -285,11 +285,11 @@ namespace Weltezo.Titan.Controllers.Console
             {
                 var mode = this.Mode.Value;
 
-                if ((mode == DeskMode.ReadingLicense
+                if ((mode == DeskMode.LicenseAgreement
                      || mode == DeskMode.Boot
                      || mode == DeskMode.Loading
                      || mode == DeskMode.Saving
-                     || mode == DeskMode.StartingEngine
+                     || mode == DeskMode.Startup
                      || mode == DeskMode.PanelError
                      || mode == DeskMode.Initialising) && SharedWindowStack.SharedStack != null)
                 {
@@ -311,7 +311,7 @@ namespace Weltezo.Titan.Controllers.Console
 
             var mode = this.Mode.Value;
 
-            if (mode == DeskMode.Standby)
+            if (mode == DeskMode.Run)
             {
                 this.profileController.CurrentProfileId = this.profileController.RunModeProfileId;
             }
@@ -321,7 +321,7 @@ namespace Weltezo.Titan.Controllers.Console
             }
             else
             {
-                this.profileController.CurrentProfileId = this.profileController.GetDeskModeProfile(DeskMode.Setup);
+                this.profileController.CurrentProfileId = this.profileController.GetDeskModeProfile(DeskMode.System);
             }
         }
 

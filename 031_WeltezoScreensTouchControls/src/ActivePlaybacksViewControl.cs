@@ -89,7 +89,7 @@ namespace Weltezo.Screens.Touch.Controls
 		/// Custom means no local override, and UpdateButtonSize then falls back to
 		/// GlobalButtonSize.
 		/// </summary>
-		private HandleButtonSize localButtonSize = HandleButtonSize.Custom;
+		private HandleButtonSize localButtonSize = HandleButtonSize.Global;
 		public HandleButtonSize LocalButtonSize
 		{
 			get { return localButtonSize; }
@@ -259,7 +259,7 @@ namespace Weltezo.Screens.Touch.Controls
 		{
 			// Example: Local Custom with Global Large gives Large, while Local Small gives Small
 			// whatever the global size is.
-			ButtonScale = (LocalButtonSize == HandleButtonSize.Custom) ? GlobalButtonSize : LocalButtonSize;
+			ButtonScale = (LocalButtonSize == HandleButtonSize.Global) ? GlobalButtonSize : LocalButtonSize;
 		}
 	}
 }

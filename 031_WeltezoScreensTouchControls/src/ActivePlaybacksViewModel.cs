@@ -186,7 +186,7 @@ namespace Weltezo.Screens.Touch.Controls
                     // AddItem.
                     foreach (ActivePlaybackOrFixtureHandleViewModel vmPlayback in ActivePlaybacks)
                     {
-                        vmPlayback.ShowHalo = (displayHalo ? HandleHaloView.Normal : HandleHaloView.Hidden);
+                        vmPlayback.ShowHalo = (displayHalo ? HandleHaloView.Custom : HandleHaloView.None);
                     }
                 }
             }
@@ -257,7 +257,7 @@ namespace Weltezo.Screens.Touch.Controls
 
             if (!playbackFound)
             {
-                ActivePlaybacks.Add(new ActivePlaybackOrFixtureHandleViewModel(handle,this.Handles,this.Icons) {ShowHalo = (this.DisplayHalo?HandleHaloView.Normal:HandleHaloView.Hidden) });
+                ActivePlaybacks.Add(new ActivePlaybackOrFixtureHandleViewModel(handle,this.Handles,this.Icons) {ShowHalo = (this.DisplayHalo?HandleHaloView.Custom:HandleHaloView.None) });
                 OnPropertyChanged("ActivePlaybacks");
             }
         }

@@ -232,7 +232,7 @@ namespace Weltezo.Screens.Touch.Controls
                                                                         {
                                                                             model.IconController = CameraPositionsController.Icons;
                                                                             model.Handle = handle;
-                                                                            model.ShowHalo = DisplayHalo ? HandleHaloView.OnOff : HandleHaloView.Off;
+                                                                            model.ShowHalo = DisplayHalo ? HandleHaloView.Custom : HandleHaloView.None;
                                                                         });
             }
 

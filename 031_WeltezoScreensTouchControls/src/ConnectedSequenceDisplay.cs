@@ -103,7 +103,7 @@ namespace Weltezo.Screens.Touch.Controls
             // Handle must be set before HandleModel is assigned, because the HandleModel setter
             // derives IsConnected from value.Handle.
             newModel.Handle = handle;
-            newModel.ShowHalo = HandleHaloView.Sequence | HandleHaloView.DisplayIfViewNotActive;
+            newModel.ShowHalo = HandleHaloView.Custom;
 
             HandleModel = newModel;
         }

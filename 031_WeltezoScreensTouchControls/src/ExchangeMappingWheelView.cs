@@ -242,29 +242,29 @@ namespace Weltezo.Screens.Touch.Controls
 
     private void exchangeMappingWheel_IncreaseClick(AttributeWheelBase sender)
     {
-      this.UpdateExchangeMappingWheelValue(sender, 0, 0, ExchangeMappingWheelUpdateType.AddOne);
+      this.UpdateExchangeMappingWheelValue(sender, 0, 0, ExchangeMappingWheelUpdateType.NudgeUp);
     }
 
     private void exchangeMappingWheel_DecreaseClick(AttributeWheelBase sender)
     {
-      this.UpdateExchangeMappingWheelValue(sender, 0, 0, ExchangeMappingWheelUpdateType.DecOne);
+      this.UpdateExchangeMappingWheelValue(sender, 0, 0, ExchangeMappingWheelUpdateType.NudgeDown);
     }
 
     private void exchangeMappingWheel_AtClick(AttributeWheelBase sender)
     {
-      this.UpdateExchangeMappingWheelValue(sender, 0, 0, ExchangeMappingWheelUpdateType.SetPress);
+      this.UpdateExchangeMappingWheelValue(sender, 0, 0, ExchangeMappingWheelUpdateType.SetValue);
     }
 
     private void exchangeMappingWheel_WheelIncrement(AttributeWheelBase sender, float value, double timeStamp)
     {
       // A drag always sends a fixed step of 10 with its timestamp. Clicks send 0 and 0, and the
       // update type tells the controller what to do.
-      this.UpdateExchangeMappingWheelValue(sender, 10, timeStamp, ExchangeMappingWheelUpdateType.ByDrag);
+      this.UpdateExchangeMappingWheelValue(sender, 10, timeStamp, ExchangeMappingWheelUpdateType.WheelMove);
     }
 
     private void exchangeMappingWheel_DecreaseWheel(AttributeWheelBase sender, double timeStamp)
     {
-      this.UpdateExchangeMappingWheelValue(sender, -10, timeStamp, ExchangeMappingWheelUpdateType.ByDrag);
+      this.UpdateExchangeMappingWheelValue(sender, -10, timeStamp, ExchangeMappingWheelUpdateType.WheelMove);
     }
 
     private void UpdateExchangeMappingWheelValue(AttributeWheelBase sender, float value, double timeStamp, ExchangeMappingWheelUpdateType updateType)

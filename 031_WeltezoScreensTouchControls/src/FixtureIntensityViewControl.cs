@@ -254,7 +254,7 @@ namespace Weltezo.Screens.Touch.Controls
             }
 			if (Properties.TryGetValue("ShowHalo", out property))
 			{
-                ViewModel.ShowHalo = property.Value is HandleHaloView haloView ? haloView : HandleHaloView.Dome;
+                ViewModel.ShowHalo = property.Value is HandleHaloView haloView ? haloView : HandleHaloView.Custom;
             }
 
 			if (Properties.TryGetValue("ShowTrackedLevels", out property))

@@ -138,7 +138,7 @@ namespace Weltezo.Screens.Touch.Controls {
                 Id = fr.Id;
                 Name = Handle.GetDescription(true);
                 UserNumber = FormatNumber(fr.UserNumber);
-                Halo = handle.GetHaloColour(HandleHaloView.Album).ToWpfColour();
+                Halo = handle.GetHaloColour(HandleHaloView.Auto).ToWpfColour();
                 // Programmer group text is shown only for fixtures that are selected or in the
                 // context programmer; otherwise it is blanked.
                 if (!Handle.Selected && !fr.IsInContextProgrammer) {

@@ -264,7 +264,7 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         public static readonly DependencyProperty ButtonScaleProperty = DependencyProperty.Register("ButtonScale",
-               typeof(HandleButtonSize), typeof(HandlePane), new PropertyMetadata(HandleButtonSize.Medium));
+               typeof(HandleButtonSize), typeof(HandlePane), new PropertyMetadata(HandleButtonSize.Normal));
 
         public HandleButtonSize ButtonScale
         {
@@ -275,7 +275,7 @@ namespace Weltezo.Screens.Touch.Controls
             }
         }
 
-        private HandleButtonSize localButtonSize = HandleButtonSize.Default;
+        private HandleButtonSize localButtonSize = HandleButtonSize.Global;
         public HandleButtonSize LocalButtonSize
         {
             get { return localButtonSize; }
@@ -289,7 +289,7 @@ namespace Weltezo.Screens.Touch.Controls
             }
         }
 
-        private HandleButtonSize globalButtonSize = HandleButtonSize.Medium;
+        private HandleButtonSize globalButtonSize = HandleButtonSize.Normal;
         public HandleButtonSize GlobalButtonSize
         {
             get { return globalButtonSize; }
@@ -309,7 +309,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// </summary>
         protected void UpdateButtonSize()
         {
-            ButtonScale = LocalButtonSize != HandleButtonSize.Default ? LocalButtonSize : GlobalButtonSize;
+            ButtonScale = LocalButtonSize != HandleButtonSize.Global ? LocalButtonSize : GlobalButtonSize;
         }
 
         public static readonly DependencyProperty FixedItemCountProperty = DependencyProperty.Register("FixedItemCount",
@@ -417,7 +417,7 @@ namespace Weltezo.Screens.Touch.Controls
             set { displayHalo = value; }
         }
 
-        private HandleHaloView showHalo = HandleHaloView.Value;
+        private HandleHaloView showHalo = HandleHaloView.Custom;
         public HandleHaloView ShowHalo
         {
             get { return showHalo; }

@@ -697,7 +697,7 @@ namespace Weltezo.Screens.Touch.Controls
                     model.IconController = Icons;
                     model.Handle = handle;
                     model.Selected = (handle.FilterId == SelectedFilterId);
-                    model.ShowHalo = (DisplayHalo) ? HandleHaloView.Home : HandleHaloView.None;
+                    model.ShowHalo = (DisplayHalo) ? HandleHaloView.Custom : HandleHaloView.None;
                 });
             }
             else

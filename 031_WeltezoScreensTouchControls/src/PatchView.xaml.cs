@@ -442,7 +442,7 @@ public partial class PatchView : SkinableScreenControl, IPatchViewFilter
     {
         viewModel.Controller = base.Handles;
         viewModel.IconController = Icons;
-        viewModel.ShowHalo = HandleHaloView.SelectionExternal | HandleHaloView.SelectionInternal;
+        viewModel.ShowHalo = HandleHaloView.Custom;
         viewModel.Handle = hap.Handle;
         viewModel.ShowingParkedAddress = ShowParkedAddress;
         // View models are reused by SyncModels, so the address must be cleared for non-extra rows,

@@ -76,8 +76,8 @@ namespace Weltezo.Screens.Touch.Controls
         /// <summary>
         /// Both scales start at Extended, which matches ButtonSize's default.
         /// </summary>
-        private HandleButtonSize globalHandleScale = HandleButtonSize.Extended;
-        private HandleButtonSize localHandleScale = HandleButtonSize.Extended;
+        private HandleButtonSize globalHandleScale = HandleButtonSize.Large;
+        private HandleButtonSize localHandleScale = HandleButtonSize.Large;
 
         private PlaybackGroupsViewMode userViewMode = PlaybackGroupsViewMode.All;
 
@@ -86,7 +86,7 @@ namespace Weltezo.Screens.Touch.Controls
             // Register the default style for this control
             DefaultStyleKeyProperty.OverrideMetadata(typeof(PlaybackGroupsView), new FrameworkPropertyMetadata(typeof(PlaybackGroupsView)));
 
-            ButtonSizeProperty = DependencyProperty.Register("ButtonSize", typeof(HandleButtonSize), typeof(PlaybackGroupsView), new PropertyMetadata(HandleButtonSize.Extended));
+            ButtonSizeProperty = DependencyProperty.Register("ButtonSize", typeof(HandleButtonSize), typeof(PlaybackGroupsView), new PropertyMetadata(HandleButtonSize.Large));
 
             PlaybackGroupModelsProperty = DependencyProperty.Register("PlaybackGroupModels", typeof(ObservableCollection<PlaybackGroupsViewPlaybackGroupModel>), typeof(PlaybackGroupsView), new PropertyMetadata(new ObservableCollection<PlaybackGroupsViewPlaybackGroupModel>()));
             SelectedPlaybackGroupModelProperty = DependencyProperty.Register("SelectedPlaybackGroupModel", typeof(PlaybackGroupsViewPlaybackGroupModel), typeof(PlaybackGroupsView), new PropertyMetadata(null));
@@ -477,7 +477,7 @@ namespace Weltezo.Screens.Touch.Controls
                     globalHandleScale = value;
                     // A local scale overrides the global one unless it is Unset. For example,
                     // local Unset with global Extended gives Extended.
-                    ButtonSize = (LocalHandleScale == HandleButtonSize.Unset ? globalHandleScale : LocalHandleScale);
+                    ButtonSize = (LocalHandleScale == HandleButtonSize.Global ? globalHandleScale : LocalHandleScale);
                 }
             }
         }
@@ -494,7 +494,7 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     localHandleScale = value;
                     // Same rule as the global setter, re-evaluated when the local scale changes.
-                    ButtonSize = (LocalHandleScale == HandleButtonSize.Unset ? GlobalHandleScale : localHandleScale);
+                    ButtonSize = (LocalHandleScale == HandleButtonSize.Global ? GlobalHandleScale : localHandleScale);
                 }
             }
         }

@@ -119,7 +119,7 @@ namespace Weltezo.Screens.Touch.Controls
           rowSelectionMode = value;
           if (rowSelectionMode)
           {
-            RaiseCuePropertySelectedEvent(CueProperties.Invalid);
+            RaiseCuePropertySelectedEvent(CueProperties.Other);
           }
         }
       }
@@ -514,14 +514,14 @@ namespace Weltezo.Screens.Touch.Controls
       = DependencyProperty.Register("HighlightedCueProperty",
                                     typeof(CueProperties),
                                     typeof(PlaybackViewControl),
-                                    new UIPropertyMetadata(CueProperties.Invalid, null, CoerceHighlightedCueProperty));
+                                    new UIPropertyMetadata(CueProperties.Other, null, CoerceHighlightedCueProperty));
 
     /// <summary>
     /// None is stored as Invalid, so HighlightedCueProperty never reads back as None.
     /// </summary>
     public static object CoerceHighlightedCueProperty(DependencyObject dp, object value)
     {
-      return value is CueProperties && (CueProperties) value == CueProperties.None ? CueProperties.Invalid : value;
+      return value is CueProperties && (CueProperties) value == CueProperties.None ? CueProperties.Other : value;
     }
 
     private double scrollOffset;
@@ -621,7 +621,7 @@ namespace Weltezo.Screens.Touch.Controls
       {
         if (RowSelectionMode)
         {
-          RaiseCuePropertySelectedEvent(CueProperties.Invalid);
+          RaiseCuePropertySelectedEvent(CueProperties.Other);
         }
         else
         {
@@ -665,7 +665,7 @@ namespace Weltezo.Screens.Touch.Controls
       switch (HighlightedCueProperty)
       {
         case CueProperties.None:
-        case CueProperties.Invalid:
+        case CueProperties.Other:
           break;
 
         case CueProperties.Link:
@@ -676,15 +676,10 @@ namespace Weltezo.Screens.Touch.Controls
           ContextExecutor.FireEvent(ProviderName + ".LegendPropertySelected");
           break;
 
-        case CueProperties.Times:
-        case CueProperties.FadeInTime:
-        case CueProperties.DelayTime:
-        case CueProperties.InFollowTime:
-        case CueProperties.FadeOutTime:
-        case CueProperties.OutDelayTime:
-        case CueProperties.OutFollowTime:
-        case CueProperties.Next:
-        case CueProperties.ReleaseNext:
+        case CueProperties.FadeIn:
+        case CueProperties.DelayIn:
+        case CueProperties.FadeOut:
+        case CueProperties.DelayOut:
         default:
           ContextExecutor.FireEvent(ProviderName + ".TimesPropertySelected");
           break;
@@ -693,8 +688,7 @@ namespace Weltezo.Screens.Touch.Controls
           ContextExecutor.FireEvent(ProviderName + ".LinkOffsetPropertySelected");
           break;
 
-        case CueProperties.Options:
-        case CueProperties.FadeCurve:
+        case CueProperties.Mode:
           ContextExecutor.FireEvent(ProviderName + ".OptionsPropertySelected");
           break;
 
@@ -702,7 +696,7 @@ namespace Weltezo.Screens.Touch.Controls
           ContextExecutor.FireEvent(ProviderName + ".CurvePropertySelected");
           break;
 
-        case CueProperties.Load:
+        case CueProperties.Autoload:
           ContextExecutor.FireEvent(ProviderName + ".AutoloadPropertySelected");
           break;
 
@@ -718,7 +712,7 @@ namespace Weltezo.Screens.Touch.Controls
           ContextExecutor.FireEvent(ProviderName + ".NotesPropertySelected");
           break;
 
-        case CueProperties.PositionTrackingMode:
+        case CueProperties.Tracking:
           ContextExecutor.FireEvent(ProviderName + ".TrackingModePropertySelected");
           break;
 
@@ -731,11 +725,11 @@ namespace Weltezo.Screens.Touch.Controls
           break;
 
         case CueProperties.AutoloadDelay:
-        case CueProperties.AutoloadDuration:
-        case CueProperties.AutoloadRecovery:
+        case CueProperties.AutoloadFade:
+        case CueProperties.AutoloadFadeOut:
           ContextExecutor.FireEvent(ProviderName + ".OpenAutoLoadTimes.Click");
           break;
-        case CueProperties.Enabled:
+        case CueProperties.Disabled:
           ContextExecutor.FireEvent(ProviderName + ".DisabledPropertySelected");
           break;
 
@@ -798,7 +792,7 @@ namespace Weltezo.Screens.Touch.Controls
         if (clickedColumnHeader != null && SelectedPlayback != null)
         {
           var displayCueProperty = GetDisplayCueProperty(clickedColumnHeader.Column);
-          if (displayCueProperty != CueProperties.Invalid && displayCueProperty != CueProperties.None)
+          if (displayCueProperty != CueProperties.Other && displayCueProperty != CueProperties.None)
           {
             // Clicking the header of the property that is already highlighted toggles it off and
             // deselects all cues. Any other property selects every cue, but only when no context
@@ -856,7 +850,7 @@ namespace Weltezo.Screens.Touch.Controls
     private void RaiseDeSelectAllEvent()
     {
       ContextExecutor.FireEvent(ProviderName + ".DeSelectAll");
-      HighlightedCueProperty = CueProperties.Invalid;
+      HighlightedCueProperty = CueProperties.Other;
     }
 
     protected void TopLeftCornerCommand_Executed(object sender, ExecutedRoutedEventArgs e)

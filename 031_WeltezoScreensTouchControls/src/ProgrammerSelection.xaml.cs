@@ -38,9 +38,9 @@ namespace Weltezo.Screens.Touch.Controls
         /// Default here means "no local override": UpdateButtonSize then falls back to the global
         /// size.
         /// </summary>
-        private HandleButtonSize localButtonSize = HandleButtonSize.Default;
+        private HandleButtonSize localButtonSize = HandleButtonSize.Global;
 
-        private HandleButtonSize globalButtonSize = HandleButtonSize.ExtraSmall;
+        private HandleButtonSize globalButtonSize = HandleButtonSize.Tiny;
 
         /// <summary>
         /// Effective size the template binds to. It is written by UpdateButtonSize from the local
@@ -50,7 +50,7 @@ namespace Weltezo.Screens.Touch.Controls
                 DependencyProperty.Register("ButtonScale",
                 typeof(HandleButtonSize),
                 typeof(ReferencingPlaybacksViewControl),
-                new PropertyMetadata(HandleButtonSize.ExtraSmall));
+                new PropertyMetadata(HandleButtonSize.Tiny));
 
         #endregion // Fields
 
@@ -302,7 +302,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
             // Example: local Default with global Small gives Small. Local Large gives Large
             // whatever the global size is.
-            this.ButtonScale = this.LocalButtonSize == HandleButtonSize.Default ?
+            this.ButtonScale = this.LocalButtonSize == HandleButtonSize.Global ?
                 this.GlobalButtonSize :
                 this.LocalButtonSize;
         }

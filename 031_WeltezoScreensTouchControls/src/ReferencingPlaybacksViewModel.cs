@@ -169,7 +169,7 @@ namespace Weltezo.Screens.Touch.Controls
                     // through SyncHandles.
                     foreach (HandleViewModel hvm in this.ReferencingPlaybacks)
                     {
-                        hvm.ShowHalo = this.displayHalo ? HandleHaloView.Enabled : HandleHaloView.Disabled;
+                        hvm.ShowHalo = this.displayHalo ? HandleHaloView.Custom : HandleHaloView.None;
                     }
                 }
             }

@@ -657,7 +657,7 @@ namespace Weltezo.Screens.Touch.Controls
         SetLists.SyncModels(Controller.GetAllSetLists().Concat(Weltezo.General.Utilities.IEnumerableExtensions.ToEnumerable(dropSetList)), (handle, model) =>
           {
             model.Handle = handle;
-            model.ShowHalo = DisplayHalo ? HandleHaloView.ShowHaloAlways : HandleHaloView.HideHaloAlways;
+            model.ShowHalo = DisplayHalo ? HandleHaloView.Custom : HandleHaloView.None;
           }
           );
 
@@ -671,7 +671,7 @@ namespace Weltezo.Screens.Touch.Controls
           {
             model.TrackNumber = (trackNumber++).ToString();
             model.Handle = handle;
-            model.ShowHalo = DisplayHalo? HandleHaloView.ShowHaloAlways : HandleHaloView.HideHaloAlways;
+            model.ShowHalo = DisplayHalo? HandleHaloView.Custom : HandleHaloView.None;
           }
           );
         // The drop placeholder is always appended to TrackList, so a count of one or less means no

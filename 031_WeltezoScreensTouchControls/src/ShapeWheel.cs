@@ -51,13 +51,13 @@ namespace Weltezo.Screens.Touch.Controls
             // The lookup holds the instances that exist at construction. Assigning a new model
             // through the Speed, Size or other setters later is not seen by the lookup. Add throws
             // if a key is registered twice.
-            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.PHASE, Phase);
-            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.PHASE_OFFSET, Offset);
-            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.SIZE, Size);
-            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.SPEED, Speed);
-            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.SPREAD, FixtureSpread);
-            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.BEAT_COUNT, BeatCount);
-            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.CYCLES, Cycles);
+            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.Phase, Phase);
+            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.PhaseOffset, Offset);
+            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.Size, Size);
+            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.Speed, Speed);
+            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.Spread, FixtureSpread);
+            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.BeatCount, BeatCount);
+            parameterEnumDisplayPropertyLookUp.Add(ShapeParameters.Cycles, Cycles);
 
             this.CommandBindings.Add(new CommandBinding(AtClick, AtClickExecuted));
 
@@ -274,25 +274,25 @@ namespace Weltezo.Screens.Touch.Controls
         {
             switch (parameter)
             {
-                case ShapeParameters.PHASE:
+                case ShapeParameters.Phase:
                     return AcwShapeTaggedProperty.Phase;
 
-                case ShapeParameters.PHASE_OFFSET:
+                case ShapeParameters.PhaseOffset:
                     return AcwShapeTaggedProperty.PhaseOffset;
 
-                case ShapeParameters.SIZE:
+                case ShapeParameters.Size:
                     return AcwShapeTaggedProperty.Size;
 
-                case ShapeParameters.SPEED:
+                case ShapeParameters.Speed:
                     return AcwShapeTaggedProperty.Speed;
 
-                case ShapeParameters.SPREAD:
+                case ShapeParameters.Spread:
                     return AcwShapeTaggedProperty.Phase;
 
-                case ShapeParameters.BEAT_COUNT:
+                case ShapeParameters.BeatCount:
                     return AcwShapeTaggedProperty.BeatCount;
 
-                case ShapeParameters.CYCLES:
+                case ShapeParameters.Cycles:
                     return AcwShapeTaggedProperty.Cycles;
             }
             // Parameters without a tagged counterpart map to None.

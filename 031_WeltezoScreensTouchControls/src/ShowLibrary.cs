@@ -1185,7 +1185,7 @@ namespace Weltezo.Screens.Touch.Controls
                     model.Controller = handleController;
                     model.SelectionId = selectionId;
                     model.Handle = handle;
-                    model.ShowHalo = displayHalo ? HandleHaloView.UserNumber : HandleHaloView.None;
+                    model.ShowHalo = displayHalo ? HandleHaloView.Custom : HandleHaloView.None;
                     if (model is ImportPaletteHandleViewModel)
                     {
                         Int32 totalFixtures = 0;
@@ -2223,7 +2223,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 model.IconController = IconController;
                 model.Handle = handle;
-                model.ShowHalo = DisplayHalo ? HandleHaloView.UserNumber : HandleHaloView.None;
+                model.ShowHalo = DisplayHalo ? HandleHaloView.Custom : HandleHaloView.None;
                 model.SelectionId = "FixtureMappingSelection";
                 handle.RaiseImportMappingChanged();
             });
@@ -2486,7 +2486,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 model.Controller = HandleController;
                 model.IconController = IconController;
-                model.ShowHalo = DisplayHalo ? HandleHaloView.UserNumber : HandleHaloView.None;
+                model.ShowHalo = DisplayHalo ? HandleHaloView.Custom : HandleHaloView.None;
                 model.Highlighted = (SelectedShow.ShowId == ImportController.SelectedItemShowId) && (handle.UserId == ImportController.SelectedItemId);
                 model.Handle = handle;
             });
@@ -2677,7 +2677,7 @@ namespace Weltezo.Screens.Touch.Controls
                 model.Controller = handleController;
                 model.IconController = IconController;
                 model.Handle = handle;
-                model.ShowHalo = DisplayHalo ? HandleHaloView.UserNumber : HandleHaloView.None;
+                model.ShowHalo = DisplayHalo ? HandleHaloView.Custom : HandleHaloView.None;
                 model.Highlighted = (SelectedShow.ShowId == ImportController.SelectedItemShowId) && (handle.TitanId == ImportController.SelectedItemId);
             });
 

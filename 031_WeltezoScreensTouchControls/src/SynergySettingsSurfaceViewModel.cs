@@ -125,7 +125,7 @@ namespace Weltezo.Screens.Touch.Controls
             if (SurfaceInfo != null)
             {
                 Id = SurfaceInfo.TitanId;
-                Colour = SurfaceHandle.GetHaloColour(HandleHaloView.Primary).ToWpfColour();
+                Colour = SurfaceHandle.GetHaloColour(HandleHaloView.Auto).ToWpfColour();
                 Name = SurfaceHandle.Description;
                 ItemType = SurfaceInfo.ItemType;
 

@@ -128,7 +128,7 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         // If in two track view, only the first block is used so sync this directly
-        if( trackInfo.ViewMode == TimelineTrackViewMode.TwoTracks && this.Playbacks.Any() )
+        if( trackInfo.ViewMode == TimelineTrackViewMode.Full && this.Playbacks.Any() )
         {
           var firstPb = this.Playbacks.First();
 

@@ -359,7 +359,7 @@ namespace Weltezo.Screens.Touch.Controls
 			{
 				switch (this.ViewMode)
 				{
-					case TimelineTrackViewMode.Draft:
+					case TimelineTrackViewMode.Full:
 						// Draft mode gives each referenced playback handle its own row.
 						this.Rows.SyncModels(this.TrackInfo.TriggerGroups
 							.Where(g => g.Info.TriggerGroupType == TimelineTriggerTypes.Playback)
@@ -410,7 +410,7 @@ namespace Weltezo.Screens.Touch.Controls
 								model.SyncPlaybacks(this.TrackInfo, kvp.Value, ref this.TriggerViewModelLookup);
 							});
 						break;
-					case TimelineTrackViewMode.Normal:
+					case TimelineTrackViewMode.Collapsed:
 						// The constant key puts every playback on a single row.
 						this.Rows.SyncModels(this.TrackInfo.TriggerGroups
 							.Where(g => g.Info.TriggerGroupType == TimelineTriggerTypes.Playback)
@@ -428,7 +428,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 				// Padding guarantees at least one row, so LastOrDefault below is never null. The
 				// sync callbacks clear LastRow on every row first, so only the final row keeps it.
-				int minRows = this.ViewMode == TimelineTrackViewMode.Draft ? 3 : 1;
+				int minRows = this.ViewMode == TimelineTrackViewMode.Full ? 3 : 1;
 				while (this.Rows.Count < minRows)
 				{
 					this.Rows.Add(new TimelineTrackRowViewModel());

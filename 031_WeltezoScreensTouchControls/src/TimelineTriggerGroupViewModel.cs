@@ -17,7 +17,7 @@ namespace Weltezo.Screens.Touch.Controls
     {
         protected readonly Dispatcher Dispatcher;
 
-        protected TimelineTrackViewMode viewMode = TimelineTrackViewMode.RepeatingTrigger;
+        protected TimelineTrackViewMode viewMode = TimelineTrackViewMode.Collapsed;
 
         public int TrackId;
 

@@ -617,7 +617,7 @@ namespace Weltezo.Screens.Touch.Controls
 								// Selection bounds are gathered only for a selected trigger that
 								// is not locked. A playback trigger contributes its end position;
 								// other triggers contribute only their start.
-								if(this.MouseDownTarget.ViewMode != TimelineTrackViewMode.LOCKED && this.MouseDownTarget.IsSelected)
+								if(this.MouseDownTarget.ViewMode != TimelineTrackViewMode.Collapsed && this.MouseDownTarget.IsSelected)
 								{
 
 									List<TimelineTriggerGroupViewModel> selectedTriggers = this.ViewModel.GetSelectedTriggerModels();
@@ -1152,7 +1152,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 		private void SelectTriggerFromMouseUp(TimelineTriggerGroupViewModel model)
 		{
-			if (model != null && model.ViewMode != TimelineTrackViewMode.LOCKED && !this.ViewModel.TrackModelLookup[model.TrackId].Locked)
+			if (model != null && model.ViewMode != TimelineTrackViewMode.Collapsed && !this.ViewModel.TrackModelLookup[model.TrackId].Locked)
 			{
 				// A DOWN then UP input pair acts as one press of TimelineSelect on the trigger's
 				// handle. Triggers that are locked, or on a locked track, are ignored.
@@ -1260,21 +1260,21 @@ namespace Weltezo.Screens.Touch.Controls
 		private void TrackViewModeCommandExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
 			TimelineTrackViewModel trackModel = (TimelineTrackViewModel)e.Parameter;
-			// Each tap cycles AVAILABLE → MINIMAL → LOCKED → AVAILABLE. Both the track info and
+			// Each tap cycles Full → Compact → Collapsed → Full. Both the track info and
 			// the view model are set, then the triggers are resynchronised to the new mode.
 			switch (trackModel.ViewMode)
 			{
-				case TimelineTrackViewMode.LOCKED:
-					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.AVAILABLE;
-					trackModel.ViewMode = TimelineTrackViewMode.AVAILABLE;
+				case TimelineTrackViewMode.Collapsed:
+					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.Full;
+					trackModel.ViewMode = TimelineTrackViewMode.Full;
 					break;
-				case TimelineTrackViewMode.MINIMAL:
-					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.LOCKED;
-					trackModel.ViewMode = TimelineTrackViewMode.LOCKED;
+				case TimelineTrackViewMode.Compact:
+					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.Collapsed;
+					trackModel.ViewMode = TimelineTrackViewMode.Collapsed;
 					break;
-				case TimelineTrackViewMode.AVAILABLE:
-					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.MINIMAL;
-					trackModel.ViewMode = TimelineTrackViewMode.MINIMAL;
+				case TimelineTrackViewMode.Full:
+					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.Compact;
+					trackModel.ViewMode = TimelineTrackViewMode.Compact;
 					break;
 			}
 

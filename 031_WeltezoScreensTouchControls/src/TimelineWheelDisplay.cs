@@ -34,7 +34,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// <summary>
         /// The control starts on the invalid view, whose rows are all blank.
         /// </summary>
-        private TimelineWheelViews wheelView = TimelineWheelViews.InvalidWheelView;
+        private TimelineWheelViews wheelView = TimelineWheelViews.None;
         public static DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(TimelineWheelDisplay));
         public static DependencyProperty DescriptionProperty = DependencyProperty.Register("Description", typeof(string), typeof(TimelineWheelDisplay));
         public static DependencyProperty WideProperty = DependencyProperty.Register("Wide", typeof(bool), typeof(TimelineWheelDisplay));
@@ -74,7 +74,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// The caption is chosen here, so it follows the wheel view that is current when the
         /// position changes.
         /// </summary>
-        private TimecodeTime position = null; private TimecodeTime Position { get => position; set { if (position != value) { position = value; PositionModel.Value = position.ToString(); PositionModel.Caption = (WheelView == TimelineWheelViews.SingleNudgeWheelView ? "Position" : "Start Time"); UpdateDuration(); } } }
+        private TimecodeTime position = null; private TimecodeTime Position { get => position; set { if (position != value) { position = value; PositionModel.Value = position.ToString(); PositionModel.Caption = (WheelView == TimelineWheelViews.Position ? "Position" : "Start Time"); UpdateDuration(); } } }
         private TimelineWheelParameterViewModel positionModel = new TimelineWheelParameterViewModel("Position"); public TimelineWheelParameterViewModel PositionModel { get => positionModel; set => positionModel = value; }
         private TimelineWheelParameterViewModel repeatsModel = new TimelineWheelParameterViewModel("Repeats"); public TimelineWheelParameterViewModel RepeatsModel { get => repeatsModel; set => repeatsModel = value; }
         private AcwTimeSpan repeatOffset = AcwTimeSpan.NotUsed; private AcwTimeSpan RepeatOffset { get => repeatOffset; set { if (repeatOffset != value) { repeatOffset = value; RepeatOffsetModel.Value = repeatOffset.ToString(!TimeCodeDisplayMode, "s"); } } }
@@ -103,15 +103,15 @@ namespace Weltezo.Screens.Touch.Controls
             // Model instances are shared between views. PositionModel appears in two views and
             // EmptyModel fills every unused slot, so updating a model updates every row that shows
             // it.
-            wheelModelLookup.Add(TimelineWheelViews.PositionWheelView, new TimelineWheelParameterViewModel[] { PositionModel, DurationModel, EndTimeModel });
-            wheelModelLookup.Add(TimelineWheelViews.InOutWheelView, new TimelineWheelParameterViewModel[] { FadeInModel, FadeOutModel, LevelModel });
-            wheelModelLookup.Add(TimelineWheelViews.RepeatWheelView, new TimelineWheelParameterViewModel[] { RepeatsModel, RepeatOffsetModel, EmptyModel });
-            wheelModelLookup.Add(TimelineWheelViews.SingleNudgeWheelView, new TimelineWheelParameterViewModel[] { PositionModel, EmptyModel, EmptyModel });
-            wheelModelLookup.Add(TimelineWheelViews.ScrollViewWheelView, new TimelineWheelParameterViewModel[] { ScrollHModel, ScrollVModel, ZoomModel });
-            wheelModelLookup.Add(TimelineWheelViews.CursorWheelView, new TimelineWheelParameterViewModel[] { CursorPositionModel, EmptyModel, EmptyModel });
-            wheelModelLookup.Add(TimelineWheelViews.GoWheelView, new TimelineWheelParameterViewModel[] { CurrentTimeModel, EmptyModel, EmptyModel });
+            wheelModelLookup.Add(TimelineWheelViews.StartLengthEnd, new TimelineWheelParameterViewModel[] { PositionModel, DurationModel, EndTimeModel });
+            wheelModelLookup.Add(TimelineWheelViews.FadeInFadeOutLevel, new TimelineWheelParameterViewModel[] { FadeInModel, FadeOutModel, LevelModel });
+            wheelModelLookup.Add(TimelineWheelViews.RepeatsOffset, new TimelineWheelParameterViewModel[] { RepeatsModel, RepeatOffsetModel, EmptyModel });
+            wheelModelLookup.Add(TimelineWheelViews.Position, new TimelineWheelParameterViewModel[] { PositionModel, EmptyModel, EmptyModel });
+            wheelModelLookup.Add(TimelineWheelViews.ScrollZoom, new TimelineWheelParameterViewModel[] { ScrollHModel, ScrollVModel, ZoomModel });
+            wheelModelLookup.Add(TimelineWheelViews.CursorPosition, new TimelineWheelParameterViewModel[] { CursorPositionModel, EmptyModel, EmptyModel });
+            wheelModelLookup.Add(TimelineWheelViews.CurrentTime, new TimelineWheelParameterViewModel[] { CurrentTimeModel, EmptyModel, EmptyModel });
             // This entry provides the blank row used above and below single-row views.
-            wheelModelLookup.Add(TimelineWheelViews.InvalidWheelView, new TimelineWheelParameterViewModel[] { EmptyModel, EmptyModel, EmptyModel });
+            wheelModelLookup.Add(TimelineWheelViews.None, new TimelineWheelParameterViewModel[] { EmptyModel, EmptyModel, EmptyModel });
 
             CommandBindings.Add(new CommandBinding(NudgeUp, NudgeUpExecuted));
             CommandBindings.Add(new CommandBinding(NudgeDown, NudgeDownExecuted));
@@ -426,7 +426,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 // The connected view names only the connected timeline. Its description is added
                 // when the panel is wide.
-                if (WheelView == TimelineWheelViews.ConnectedTimelineWheelView)
+                if (WheelView == TimelineWheelViews.Connected)
                 {
                     string title = $"Connected Timeline";
                     if (Wide)
@@ -447,7 +447,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 // In the connected view, only the connected timeline is described, whatever the
                 // editor has selected.
-                if (WheelView == TimelineWheelViews.ConnectedTimelineWheelView)
+                if (WheelView == TimelineWheelViews.Connected)
                 {
                     if (ConnectedTimeline == null)
                         return "No timeline connected";
@@ -507,48 +507,48 @@ namespace Weltezo.Screens.Touch.Controls
         {
             switch (view)
             {
-                case TimelineWheelViews.PositionWheelView:
-                    TopWheelRow = wheelModelLookup[TimelineWheelViews.InOutWheelView];
-                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.PositionWheelView];
-                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.RepeatWheelView];
+                case TimelineWheelViews.StartLengthEnd:
+                    TopWheelRow = wheelModelLookup[TimelineWheelViews.FadeInFadeOutLevel];
+                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.StartLengthEnd];
+                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.RepeatsOffset];
                     break;
-                case TimelineWheelViews.InOutWheelView:
-                    TopWheelRow = wheelModelLookup[TimelineWheelViews.RepeatWheelView];
-                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.InOutWheelView];
-                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.PositionWheelView];
+                case TimelineWheelViews.FadeInFadeOutLevel:
+                    TopWheelRow = wheelModelLookup[TimelineWheelViews.RepeatsOffset];
+                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.FadeInFadeOutLevel];
+                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.StartLengthEnd];
                     break;
-                case TimelineWheelViews.RepeatWheelView:
-                    TopWheelRow = wheelModelLookup[TimelineWheelViews.PositionWheelView];
-                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.RepeatWheelView];
-                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.InOutWheelView];
+                case TimelineWheelViews.RepeatsOffset:
+                    TopWheelRow = wheelModelLookup[TimelineWheelViews.StartLengthEnd];
+                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.RepeatsOffset];
+                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.FadeInFadeOutLevel];
                     break;
-                case TimelineWheelViews.SingleNudgeWheelView:
-                    TopWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
-                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.SingleNudgeWheelView];
-                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
+                case TimelineWheelViews.Position:
+                    TopWheelRow = wheelModelLookup[TimelineWheelViews.None];
+                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.Position];
+                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.None];
                     break;
                 // Scoll and Zoom View
-                case TimelineWheelViews.ScrollViewWheelView:
-                    TopWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
-                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.ScrollViewWheelView];
-                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
+                case TimelineWheelViews.ScrollZoom:
+                    TopWheelRow = wheelModelLookup[TimelineWheelViews.None];
+                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.ScrollZoom];
+                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.None];
                     break;
                 // Cursor view
-                case TimelineWheelViews.CursorWheelView:
-                    TopWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
-                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.CursorWheelView];
-                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
+                case TimelineWheelViews.CursorPosition:
+                    TopWheelRow = wheelModelLookup[TimelineWheelViews.None];
+                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.CursorPosition];
+                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.None];
                     break;
                 // Timer view
-                case TimelineWheelViews.GoWheelView:
-                    TopWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
-                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.GoWheelView];
-                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
+                case TimelineWheelViews.CurrentTime:
+                    TopWheelRow = wheelModelLookup[TimelineWheelViews.None];
+                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.CurrentTime];
+                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.None];
                     break;
-                case TimelineWheelViews.InvalidWheelView:
-                    TopWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
-                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
-                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.InvalidWheelView];
+                case TimelineWheelViews.None:
+                    TopWheelRow = wheelModelLookup[TimelineWheelViews.None];
+                    MiddleWheelRow = wheelModelLookup[TimelineWheelViews.None];
+                    BottomWheelRow = wheelModelLookup[TimelineWheelViews.None];
                     break;
             }
         }

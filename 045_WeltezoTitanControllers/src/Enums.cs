@@ -103,6 +103,11 @@ namespace Weltezo.Titan.Controllers
         Licensing = 9,
         LicenseAgreement = 10,
         Startup = 11,
+        Extended = 12,
+        Initialising = 13,
+        PanelError = 14,
+        Saving = 15,
+        Boot = 16,
     }
 
     public enum ExchangeMappingWheelUpdateType

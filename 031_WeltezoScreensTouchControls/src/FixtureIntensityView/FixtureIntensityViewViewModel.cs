@@ -364,7 +364,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
             }
         }
 
-        private HandleHaloView showHalo = HandleHaloView.RichColour;
+        private HandleHaloView showHalo = HandleHaloView.Custom;
         public HandleHaloView ShowHalo
         {
             get

@@ -290,7 +290,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
                 FixtureViewModelReference.Controller = this.Handles;
                 FixtureViewModelReference.IconController = this.Icons;
                 FixtureViewModelReference.Handle = fixtureHandle;
-                FixtureViewModelReference.ShowHalo = HandleHaloView.Encoder;
+                FixtureViewModelReference.ShowHalo = HandleHaloView.Custom;
                 this.FixtureInfo = this.selectedFixture.Info;
             }
             else

@@ -276,7 +276,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
                             // doubleTap true and {5}; selected {5,7}, tap 5 gives {5}.
                             if (dataGridRow.GetIndex() == selectionRowStartIndex) {
                                 this.ContextShapeFixture = this.ShapeFixtureViewModelList[dataGridRow.GetIndex()];
-                                this.ContextShapeProperty = ShapeEditor.ShapeParameters.Unknown;
+                                this.ContextShapeProperty = ShapeEditor.ShapeParameters.None;
 
                                 if (!this.SelectedFixtures.Contains(this.ContextShapeFixture.ShapeFixtureInfo.FixtureId)) {
                                     this.RaiseDeSelectAllEvent();
@@ -307,7 +307,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
                                 var DeselectShapeFixtureIds = new List<int>();
                                 for (int rowindex = selectionRowStartIndex; rowindex <= rowEnd; rowindex++) {
                                     this.ContextShapeFixture = this.ShapeFixtureViewModelList[rowindex];
-                                    this.ContextShapeProperty = ShapeEditor.ShapeParameters.Unknown;
+                                    this.ContextShapeProperty = ShapeEditor.ShapeParameters.None;
                                     if (!this.SelectedFixtures.Contains(this.ContextShapeFixture.ShapeFixtureInfo.FixtureId)) {
                                         this.SelectedFixtures.Add(this.ContextShapeFixture.ShapeFixtureInfo.FixtureId);
                                     } else {
@@ -417,7 +417,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
         [MenuAction("SetShapeFixturesGlobal", "Set Shape Parameters To Global", false, MenuAPIVisibility.All)]
         public void SetShapeFixtureGlobal() {
             // Uses the shape id of the context fixture for all selected fixtures. After a header
-            // tap the property is ShapeParameters.Unknown.
+            // tap the property is ShapeParameters.None.
             if (this.ContextShapeFixture != null && this.ContextShapeFixture.ShapeFixtureInfo != null) {
                 this.Editor.ResetShapeFixturesValue(this.Editor.Session.CreateToken(), this.ContextShapeFixture.ShapeFixtureInfo.ShapeId, this.ContextShapeProperty, this.SelectedFixtures);
             }
@@ -461,7 +461,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
         public void ClearContext() {
             if (this.ContextShapeFixture != null) {
                 this.ContextShapeFixture = null;
-                this.ContextShapeProperty = ShapeEditor.ShapeParameters.Unknown;
+                this.ContextShapeProperty = ShapeEditor.ShapeParameters.None;
                 this.SelectedFixtures.Clear();
                 base.Dispatcher.BeginInvoke((VoidHandler)(() => { this.Grid.SelectedCells.Clear(); }));
             }
@@ -502,7 +502,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
                     case ShapeEditor.ShapeParameters.Tempo:
                         value = ContextShapeFixture.Tempo;
                         break;
-                    case ShapeEditor.ShapeParameters.FixturePhase:
+                    case ShapeEditor.ShapeParameters.Phase:
                         value = ContextShapeFixture.FixturePhase;
                         break;
                     case ShapeEditor.ShapeParameters.Spread:
@@ -530,7 +530,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
                             case ShapeEditor.ShapeParameters.Tempo:
                                 value = (float)info.Speed;
                                 break;
-                            case ShapeEditor.ShapeParameters.FixturePhase:
+                            case ShapeEditor.ShapeParameters.Phase:
                                 value = (float)info.Phase;
                                 break;
                             case ShapeEditor.ShapeParameters.Spread:
@@ -558,7 +558,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
                                 generalValue = ShapeViewModel.getGeneralShapePropertyValue(ShapeInfo, AcwShapeFixtureProperty.Tempo);
                                 value = generalValue == null ? 0 : (float)generalValue;
                                 break;
-                            case ShapeEditor.ShapeParameters.FixturePhase:
+                            case ShapeEditor.ShapeParameters.Phase:
                                 generalValue = ShapeViewModel.getGeneralShapePropertyValue(ShapeInfo, AcwShapeFixtureProperty.Phase);
                                 value = generalValue == null ? 0 : (float)generalValue;
                                 break;

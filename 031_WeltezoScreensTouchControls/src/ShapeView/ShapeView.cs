@@ -284,7 +284,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
                 float value = (float)propertyValue.Value;
 
                 // SIZE is shown as a percentage, so it is divided back, e.g. 50 is sent as 0.5.
-                if (this.ContextShapeProperty == ShapeEditor.ShapeParameters.SIZE)
+                if (this.ContextShapeProperty == ShapeEditor.ShapeParameters.Size)
                 {
                     value = value / 100;
                 }
@@ -447,7 +447,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
             {
                 this.ContextShape = null;
                 // NONE makes ContextShapePropertyValue return null, so no stale value is loaded.
-                this.ContextShapeProperty = ShapeEditor.ShapeParameters.NONE;   
+                this.ContextShapeProperty = ShapeEditor.ShapeParameters.None;   
                 this.Dispatcher.BeginInvoke(new VoidHandler(() => this.Grid.SelectedCells.Clear()));
             }
         }
@@ -477,21 +477,21 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
             {
                 switch (this.ContextShapeProperty)
                 {
-                    case ShapeEditor.ShapeParameters.SIZE:
+                    case ShapeEditor.ShapeParameters.Size:
                         return this.ContextShape.Size;
-                    case ShapeEditor.ShapeParameters.SPEED:
+                    case ShapeEditor.ShapeParameters.Speed:
                         return this.ContextShape.Speed;
-                    case ShapeEditor.ShapeParameters.TEMPO:
+                    case ShapeEditor.ShapeParameters.Tempo:
                         return this.ContextShape.Tempo;
-                    case ShapeEditor.ShapeParameters.FIXTUREPHASE:
+                    case ShapeEditor.ShapeParameters.Phase:
                         return this.ContextShape.FixturePhase;
-                    case ShapeEditor.ShapeParameters.SPREAD:
+                    case ShapeEditor.ShapeParameters.Spread:
                         return this.ContextShape.Spread;
-                    case ShapeEditor.ShapeParameters.PHASEOFFSET:
+                    case ShapeEditor.ShapeParameters.PhaseOffset:
                         return this.ContextShape.PhaseOffset;
-                    case ShapeEditor.ShapeParameters.BEATCOUNT:
+                    case ShapeEditor.ShapeParameters.BeatCount:
                         return this.ContextShape.BeatCount.Count;
-                    case ShapeEditor.ShapeParameters.CYCLES:
+                    case ShapeEditor.ShapeParameters.Cycles:
                         // Cycles is converted through its text, which is parsed with the current
                         // culture.
                         return float.Parse(this.ContextShape.Cycles.ToString());

@@ -22,7 +22,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
         {
             switch (mode)
             {
-                case HandleFaderMode.ChaseXFadeMode:
+                case HandleFaderMode.Crossfade:
                     return Info.ChaseInfo.XFade;
                 default:
                     return base.CalculateFaderLevel(mode);

@@ -34,7 +34,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
         {
             switch (mode)
             {
-                case HandleFaderMode.CueListManualCrossfadeMode:
+                case HandleFaderMode.ManualCrossfade:
                     return CalculateManualCrossfadeFaderLevel();
                 default:
                     return base.CalculateFaderLevel(mode);

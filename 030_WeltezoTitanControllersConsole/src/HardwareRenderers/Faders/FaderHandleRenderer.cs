@@ -152,7 +152,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
 			{
 				// With no handle, every offset maps to Zero, so the fader falls to
 				// FaderDefaultLevel.
-				this.faderModeMap = new FirstAndRestModeMap(HandleFaderMode.Zero, HandleFaderMode.Zero);
+				this.faderModeMap = new FirstAndRestModeMap(HandleFaderMode.Nothing, HandleFaderMode.Nothing);
 			}
 
 			this.UpdateStateInfo();
@@ -285,7 +285,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
 
 		protected virtual float? CalculateFaderLevel(HandleFaderMode mode)
 		{
-			if (mode == HandleFaderMode.Zero)
+			if (mode == HandleFaderMode.Nothing)
 				return FaderDefaultLevel;
 
 			return null;

@@ -19,7 +19,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
         {
             switch (mode)
             {
-                case HandleFaderMode.PlaybackMode:
+                case HandleFaderMode.Level:
                     // With a handle-type group master, the level is divided by the master scale,
                     // so level 0.3 with scale 0.6 shows 0.5. Other master types leave the level
                     // unchanged.

@@ -18,7 +18,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
         {
             switch (mode)
             {
-                case HandleFaderMode.PlaybackMode:
+                case HandleFaderMode.Level:
                     // Inverted masters show the complement, so a level of 0.2 puts the fader at
                     // 0.8. Other modes go to the base renderer.
                     return BoundHandleT.MasterLevelInverted ? 1f - Info.FaderLevel : Info.FaderLevel;

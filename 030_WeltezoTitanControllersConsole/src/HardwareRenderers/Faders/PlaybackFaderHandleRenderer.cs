@@ -43,7 +43,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
         {
             switch (mode)
             {
-                case HandleFaderMode.PlaybackMode:
+                case HandleFaderMode.Level:
                     // Inactive handles return 0 before any level lookup, so overrides of
                     // CalculateLevelModeValue never see them.
                     if (BoundHandleT.Active == false)
@@ -52,7 +52,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
                     }
 
                     return CalculateLevelModeValue();
-                case HandleFaderMode.PlaybackSpeedRateMode:
+                case HandleFaderMode.EffectSpeed:
                     var speedMultiplier = base.Info.PlaybackInfo?.PlaybackEffectSpeedMultiplier;
                     if (!speedMultiplier.HasValue)
                     {

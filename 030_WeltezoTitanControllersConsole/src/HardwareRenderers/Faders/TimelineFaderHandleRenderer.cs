@@ -22,7 +22,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Faders
         {
             switch (mode)
             {
-                case HandleFaderMode.PlaybackMode:
+                case HandleFaderMode.Level:
                     return Info.FaderLevel;
                 default:
                     return base.CalculateFaderLevel(mode);

@@ -23,7 +23,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.HandleProjections
         {
             switch (data)
             {
-                case HandleFaderMode.ChaseXFadeMode:
+                case HandleFaderMode.Crossfade:
                     return information.XFade;
                 default:
                     // Chase handles are passed where a PlaybackHandle is expected, so every mode
@@ -36,7 +36,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.HandleProjections
         {
             switch (data)
             {
-                case HandleFaderMode.CueListManualCrossfadeMode:
+                case HandleFaderMode.ManualCrossfade:
                     return CalculateManualCrossfadeFaderLevel(handle, information);
                 default:
                     return RunPlaybackHandle(handle, information, data);
@@ -53,7 +53,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.HandleProjections
         {
             switch (data)
             {
-                case HandleFaderMode.PlaybackMode:
+                case HandleFaderMode.Level:
                     return information.FixtureInfo?.PresetLevel;
                 default:
                     throw new NotImplementedException($"The fader mode {data} has not been implemented for handle type {handle.GetType().Name}");
@@ -64,7 +64,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.HandleProjections
         {
             switch (data)
             {
-                case HandleFaderMode.PlaybackMode:
+                case HandleFaderMode.Level:
                     // With a handle-type group master, the level is divided by the master scale,
                     // so level 0.4 with scale 0.8 gives 0.5. Any other master type divides by 1.
                     return information.Level / (information.GroupInfo.MasterInfo.Type == AcwGroupMasterType.Handle ? information.GroupInfo.MasterInfo.Scale : 1f);
@@ -77,7 +77,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.HandleProjections
         {
             switch (data)
             {
-                case HandleFaderMode.PlaybackMode:
+                case HandleFaderMode.Level:
                     // Inverted masters report the complement, so a level of 0.25 puts the fader at
                     // 0.75.
                     return handle.MasterLevelInverted ? 1f - information.FaderLevel : information.FaderLevel;
@@ -92,7 +92,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.HandleProjections
         {
             switch (data)
             {
-                case HandleFaderMode.PlaybackMode:
+                case HandleFaderMode.Level:
                     // An inactive playback always sits at 0, whatever its live level.
                     if (!handle.Active)
                     {
@@ -100,7 +100,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.HandleProjections
                     }
 
                     return information.LivePlaybackInfo?.Level;
-                case HandleFaderMode.PlaybackSpeedRateMode:
+                case HandleFaderMode.EffectSpeed:
                     if (information?.PlaybackInfo == null)
                     {
                         return null;
@@ -118,7 +118,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.HandleProjections
         {
             switch (data)
             {
-                case HandleFaderMode.PlaybackMode:
+                case HandleFaderMode.Level:
                     return information.FaderLevel;
                 default:
                     throw new NotImplementedException($"The fader mode {data} has not been implemented for handle type {handle.GetType().Name}");

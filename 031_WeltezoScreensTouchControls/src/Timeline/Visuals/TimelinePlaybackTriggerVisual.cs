@@ -111,7 +111,7 @@ namespace Weltezo.Screens.Touch.Controls.Timeline.Visuals
             }
 
 
-            if (PlaybackModel.ViewMode != TimelineTrackViewMode.TimeMode)
+            if (PlaybackModel.ViewMode != TimelineTrackViewMode.Collapsed)
             {
                 if (PlaybackModel.IconId > 0 && PlaybackModel.IconSource != null)
                 {
@@ -159,7 +159,7 @@ namespace Weltezo.Screens.Touch.Controls.Timeline.Visuals
 
                     #region Time
 
-                    case TimelineWheelViews.TimeTransitions:
+                    case TimelineWheelViews.StartLengthEnd:
                         var startpoint = new Point(start, RenderBounds.Height);
                         var endpoint = new Point(end, RenderBounds.Height);
 
@@ -170,7 +170,7 @@ namespace Weltezo.Screens.Touch.Controls.Timeline.Visuals
                     #endregion Time
 
                     #region Delay And Fade
-                    case TimelineWheelViews.DelayFade:
+                    case TimelineWheelViews.FadeInFadeOutLevel:
                         var delayPoint = new Point(delayIn, RenderBounds.Height);
                         // Level is a y coordinate measured down from the top, while the bottom of
                         // the shape is at RenderBounds.Height.
@@ -188,7 +188,7 @@ namespace Weltezo.Screens.Touch.Controls.Timeline.Visuals
 
                     #region Delay And Fade Times
 
-                    case TimelineWheelViews.DelayFadeTimes:
+                    case TimelineWheelViews.RepeatsOffset:
                         var startPos = new Point(start, RenderBounds.Height);
                         var delayPos = new Point(delayIn, RenderBounds.Height);
                         var fadeInPos = new Point(fadeIn, level);

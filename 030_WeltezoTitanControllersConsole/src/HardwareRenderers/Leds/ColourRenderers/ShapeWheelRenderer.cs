@@ -22,7 +22,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Leds.ColourRendere
                 l.SetState(LedState.FlashStates.Static);
             }
 
-            if(CurrentlySelectedParameter == ShapeEditor.ShapeParameters.FirstGroup)
+            if(CurrentlySelectedParameter == ShapeEditor.ShapeParameters.Speed)
             {
                 // Requires outputs with hardware item indices 0, 1 and 2, because First throws if
                 // any is missing. Colour bytes are in alpha, red, green, blue order.
@@ -30,7 +30,7 @@ namespace Weltezo.Titan.Controllers.Console.HardwareRenderers.Leds.ColourRendere
                 ledOutputs.First(l => l.HardwareItemIndex == 1).SetStaticLevel(new PanelLedColour(255, 255, 0, 0));
                 ledOutputs.First(l => l.HardwareItemIndex == 2).SetStaticLevel(new PanelLedColour(255, 255, 165, 0));
             }
-            else if ( CurrentlySelectedParameter == ShapeEditor.ShapeParameters.Rotation )
+            else if ( CurrentlySelectedParameter == ShapeEditor.ShapeParameters.Phase )
             {
                 ledOutputs.First(l => l.HardwareItemIndex == 0).SetStaticLevel(new PanelLedColour(255, 255, 165, 0));
                 ledOutputs.First(l => l.HardwareItemIndex == 1).SetStaticLevel(new PanelLedColour(255, 255, 165, 0));

@@ -84,7 +84,7 @@ namespace Weltezo.Screens.Touch.ViewModels
 
         protected override StreamValueMultiplexer<float> GetFaderLevel(HandleFaderMode mode)
         {
-            if (mode == HandleFaderMode.CrossFade)
+            if (mode == HandleFaderMode.Crossfade)
             {
                 // The crossfade fader has a single value, not one per stream.
                 return new StreamValueMultiplexer<float>(this.CrossFade);

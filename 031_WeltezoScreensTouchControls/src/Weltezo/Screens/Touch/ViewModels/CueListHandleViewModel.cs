@@ -80,11 +80,11 @@ namespace Weltezo.Screens.Touch.ViewModels
         {
             switch (mode)
             {
-                case HandleFaderMode.Speed:
+                case HandleFaderMode.EffectSpeed:
                     // Speed mode shows the effect speed multiplier, or 0 when the live info is not
                     // cue list live info.
                     return new StreamValueMultiplexer<float>((Info?.LivePlaybackInfo as LiveCueListInformation)?.EffectSpeedMultiplier ?? 0f);
-                case HandleFaderMode.Fader:
+                case HandleFaderMode.ManualCrossfade:
                     // Stream A comes from the default live info; stream B is filled only while A/B
                     // is loaded.
                     StreamValueMultiplexer<float> value = new StreamValueMultiplexer<float>(Info?.LivePlaybackInfo?.ManualCrossfadeLevel ?? 0f);

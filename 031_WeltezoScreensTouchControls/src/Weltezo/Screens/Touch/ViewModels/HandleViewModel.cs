@@ -36,7 +36,7 @@ namespace Weltezo.Screens.Touch.ViewModels
         public bool LoadDashboard = false;
 
         HandleController controller = null;
-        HandleHaloView showHalo = HandleHaloView.CurrentShow;
+        HandleHaloView showHalo = HandleHaloView.Custom;
         HandleState selectionState = HandleState.Normal;
         bool previewMarqueeTouched = false;
         bool selected = false;
@@ -208,15 +208,15 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 switch (mode)
                 {
-                    case HandleFaderMode.CrossFade:
+                    case HandleFaderMode.Crossfade:
                         return "XFade";
-                    case HandleFaderMode.Manual:
+                    case HandleFaderMode.ManualCrossfade:
                         return "Manual";
-                    case HandleFaderMode.Rate:
+                    case HandleFaderMode.EffectSpeed:
                         return "FX Rate";
                     case HandleFaderMode.Level:
                         return "Level";
-                    case HandleFaderMode.Disabled:
+                    case HandleFaderMode.Nothing:
                         return "";
 
                 }
