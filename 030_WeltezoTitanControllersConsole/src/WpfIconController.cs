@@ -238,7 +238,7 @@ namespace Weltezo.Titan.Controllers.Console
 
             try
             {
-                return (GetIconInfo(titanId, GetInfoOptions.Lazy) as WpfIconStateInfo).IconData.ImageSourceHighResolution;
+                return (GetIconInfo(titanId, GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate) as WpfIconStateInfo).IconData.ImageSourceHighResolution;
             }
             catch (Exception x)
             {

@@ -112,7 +112,7 @@ namespace Weltezo.Screens.Touch.Controls
 		private bool timeCodeDisplayMode;
 		private bool delayTimeActive;
 
-		private NumberStyleOptions numberStyle = NumberStyleOptions.Percent;
+		private NumberStyleOptions numberStyle = NumberStyleOptions.Dynamic;
 		private ColumnsSize columnSizeMode = ColumnsSize.Normal;
 		private string wheelPageStride;
 		private string wheelAllocation;
@@ -218,7 +218,7 @@ namespace Weltezo.Screens.Touch.Controls
 						}
 
 						if (Properties.ContainsKey("ActiveTime"))
-							DelayTimeActive = (ControlTimes)Properties["ActiveTime"].Value == ControlTimes.ActiveTime;
+							DelayTimeActive = (ControlTimes)Properties["ActiveTime"].Value == ControlTimes.Delay;
 
 						if (Properties.ContainsKey("CurrentAttributeGroup"))
 							SelectedAttributeGroup = (AcwRecordMask)Properties["CurrentAttributeGroup"].Value;

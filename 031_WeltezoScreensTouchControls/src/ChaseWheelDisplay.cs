@@ -14,7 +14,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         string speed = string.Empty;
 
-        Weltezo.Titan.Controllers.TempoUnitsSettings speedUnits = Weltezo.Titan.Controllers.TempoUnitsSettings.SpeedInBpm;
+        Weltezo.Titan.Controllers.TempoUnitsSettings speedUnits = Weltezo.Titan.Controllers.TempoUnitsSettings.BPM;
 
         static ChaseWheelDisplay()
         {
@@ -114,13 +114,13 @@ namespace Weltezo.Screens.Touch.Controls
                     var seperator = Wide ? ": " : "\n";
                     switch (ChaseController.SpeedUnits)
                     {
-                        case Weltezo.Titan.Controllers.TempoUnitsSettings.SpeedInBpm:
+                        case Weltezo.Titan.Controllers.TempoUnitsSettings.BPM:
                             // BPM and seconds read different controller values; each goes to the
                             // formatter together with the unit it is in.
                             Speed = "Speed" + seperator + Weltezo.Titan.Controllers.Info.ChaseStateInfo.FormatChaseSpeed(ChaseController.ConnectedChaseBpmSpeed, ChaseController.SpeedUnits, true);
                             break;
 
-                        case Weltezo.Titan.Controllers.TempoUnitsSettings.SpeedInSeconds:
+                        case Weltezo.Titan.Controllers.TempoUnitsSettings.Seconds:
                             Speed = "Speed" + seperator + Weltezo.Titan.Controllers.Info.ChaseStateInfo.FormatChaseSpeed(ChaseController.ConnectedChaseSpeedSeconds, ChaseController.SpeedUnits, true);
                             break;
 

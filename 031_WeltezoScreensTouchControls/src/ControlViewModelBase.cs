@@ -47,7 +47,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         private bool viewPaletteOption;
         private ControlDisplayStyles displayStyle = ControlDisplayStyles.Levels;
-        private NumberStyleOptions numberStyle = NumberStyleOptions.ObvolinLevel;
+        private NumberStyleOptions numberStyle = NumberStyleOptions.Dynamic;
         private bool timeCodeDisplayMode = false;
 
         private ShapeController shapeController;

@@ -453,11 +453,11 @@ namespace Weltezo.Screens.Touch.Controls
             }
             else
             {
-                // && binds tighter than ||. The row counts as selected when preview is Off, or in
-                // HighlightAndFilter when the handle is selected; any other preview state gives
+                // && binds tighter than ||. The row counts as selected when preview is Selected, or in
+                // Inactive when the handle is selected; any other preview state gives
                 // false.
-                Selected = CueHandle.PreviewSelected == PreviewState.Off ||
-                           CueHandle.PreviewSelected == PreviewState.HighlightAndFilter && CueHandle.Selected;
+                Selected = CueHandle.PreviewSelected == PreviewState.Selected ||
+                           CueHandle.PreviewSelected == PreviewState.Inactive && CueHandle.Selected;
 
                 Highlighted = CueHandle.Highlighted;
             }

@@ -312,7 +312,7 @@ namespace Weltezo.Screens.Touch.Controls {
             get { return attributeGroupInPorgammer; }
             set { 
                 attributeGroupInPorgammer = value; 
-                Ipcgbes = IpcgbesMask.FormatAttributeMaskToText(attributeGroupInPorgammer);
+                Ipcgbes = Titan.Controllers.IpcgbesMask.FormatAttributeMaskToText(attributeGroupInPorgammer);
             }
         }
 

@@ -110,9 +110,9 @@ namespace Weltezo.Screens.Touch.Controls
 
                     if (Properties.ContainsKey("ActiveTime"))
                     {
-                        // DelayTimeActive is true only for ControlTimes.Active; any other time
+                        // DelayTimeActive is true only for ControlTimes.Delay; any other time
                         // clears it.
-                        this.DelayTimeActive = (ControlTimes)(Properties["ActiveTime"].Value) == ControlTimes.Active;
+                        this.DelayTimeActive = (ControlTimes)(Properties["ActiveTime"].Value) == ControlTimes.Delay;
                     }
 
                     if (Properties.ContainsKey("CurrentViewPalettes"))

@@ -348,7 +348,7 @@ namespace Weltezo.Screens.Touch.Controls
             return value > 0 ? value : 1;
         }
 
-        private CommandController.ChannelSelectionModes displayNumberType = CommandController.ChannelSelectionModes.Channel;
+        private CommandController.ChannelSelectionModes displayNumberType = CommandController.ChannelSelectionModes.UserNumber;
 
         public CommandController.ChannelSelectionModes DisplayNumberType
         {

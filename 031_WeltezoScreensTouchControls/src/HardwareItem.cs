@@ -273,7 +273,7 @@ namespace Weltezo.Screens.Touch.Controls
                     switch (this.Key)
                     {
                         case "PlaybackSelect":
-                            this.Caption = General.Utilities.StringEnum.GetDescription(keyProfile.GetKeyAction(this.Handle.HandleName, Titan.Controllers.KeyType.Button));
+                            this.Caption = General.Utilities.StringEnum.GetDescription(keyProfile.GetKeyAction(this.Handle.HandleName, Titan.Controllers.KeyType.Swop));
                             break;
                         case "PlaybackFlash":
                             this.Caption = General.Utilities.StringEnum.GetDescription(keyProfile.GetKeyAction(this.Handle.HandleName, Titan.Controllers.KeyType.Flash));

@@ -176,13 +176,13 @@ namespace Weltezo.Screens.Touch.Controls
 
 			switch (this.SelectedParameter)
 			{
-				case LayoutParameters.Position:
+				case LayoutParameters.PositionX:
 					wheels.Add(this.PositionX);
 					wheels.Add(this.PositionY);
 					if (IsRotating) { wheels.Add(this.Rotation); }
 					else { wheels.Add(this.Angle); }
 					break;
-				case LayoutParameters.Scale:
+				case LayoutParameters.CellScale:
 					wheels.Add(this.CellScale);
 					break;
 			}

@@ -372,7 +372,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                     // Returning to Normal clears the sources through the field, not the property,
                     // so UpdateDropHandleView runs once below rather than twice.
-                    if (operationMode == HandleController.HandleOperations.Normal)
+                    if (operationMode == HandleController.HandleOperations.none)
                         sourceHandles = null;
 
                     UpdateDropHandleView();
@@ -684,8 +684,8 @@ namespace Weltezo.Screens.Touch.Controls
             // if we're in a valid Drag mode.
             bool show = (PendingDrop || (SourceHandles != null &&
                          SourceHandles.Any(h => h is PlaybackHandle) &&
-                        (OperationMode == HandleController.HandleOperations.Drag ||
-                         OperationMode == HandleController.HandleOperations.Copy))
+                        (OperationMode == HandleController.HandleOperations.move ||
+                         OperationMode == HandleController.HandleOperations.copy))
                         );
 
             // Show/Hide the Drop Visual across all groups.

@@ -652,8 +652,8 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 case PageDisplayMode.Page:
                     model.TrackHandle = null;
-                    model.PageNumber = DisplayGroup.GetPageName(index, HandleGroup.PageNameFormat.Number);
-                    model.PageName = DisplayGroup.GetPageName(index, HandleGroup.PageNameFormat.ExportName);
+                    model.PageNumber = DisplayGroup.GetPageName(index, HandleGroup.PageNameFormat.IndexLabelOnly);
+                    model.PageName = DisplayGroup.GetPageName(index, HandleGroup.PageNameFormat.LegendOnly);
                     break;
 
                 case PageDisplayMode.Unfold:

@@ -1040,7 +1040,7 @@ namespace Weltezo.Screens.Touch.Controls
         if ((BuildMode) && (handleList.Count() > 0))
         {
           this.ContextExecutor.FireEvent("SetListViewControl.BuildCopyMoveTracks",
-            new ActionParameter("handleOperation", HandleController.HandleOperations.CopyMove),
+            new ActionParameter("handleOperation", HandleController.HandleOperations.copy),
             new ActionParameter("setListHandle", BuildTargetList),
             new ActionParameter("insertAfter", true),
             new ActionParameter("copyLegend", true)

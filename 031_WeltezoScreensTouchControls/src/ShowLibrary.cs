@@ -143,7 +143,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 if (!Properties.ContainsKey("DisplayMode"))
                 {
-                    return HandleAssignmentStates.Both;
+                    return HandleAssignmentStates.All;
                 }
                 return (HandleAssignmentStates)Properties["DisplayMode"].Value;
             }
@@ -1464,7 +1464,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
             switch (DisplayMode)
             {
-                case HandleAssignmentStates.Both:
+                case HandleAssignmentStates.All:
                     return true;
 
                 case HandleAssignmentStates.Unassigned:

@@ -940,45 +940,45 @@ namespace Weltezo.Screens.Touch.Controls
             if (SelectedSurfaceItem.ItemType == TitanSurfaceItemType.Layer)
             {
                 AcwMaster master;
-                // GObo1 to GObo8 map to gobo group indices 0 to 7, and Colour1 to Colour4 map to
-                // colour group indices 0 to 3. For example, GObo3 becomes gobo group 2. Any other
+                // BPM1 to BPM8 map to master indices 0 to 7, and Rate1 to Rate4 map to
+                // indices 0 to 3. For example, BPM3 becomes index 2. Any other
                 // value sends AcwMaster.None.
                 switch (speedSource)
                 {
-                    case TitanSurfaceLayerSpeedSource.GObo1:
+                    case TitanSurfaceLayerSpeedSource.BPM1:
                         master = new AcwMaster(AcwMasterType.GoboGroup, 0);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo2:
+                    case TitanSurfaceLayerSpeedSource.BPM2:
                         master = new AcwMaster(AcwMasterType.GoboGroup, 1);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo3:
+                    case TitanSurfaceLayerSpeedSource.BPM3:
                         master = new AcwMaster(AcwMasterType.GoboGroup, 2);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo4:
+                    case TitanSurfaceLayerSpeedSource.BPM4:
                         master = new AcwMaster(AcwMasterType.GoboGroup, 3);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo5:
+                    case TitanSurfaceLayerSpeedSource.BPM5:
                         master = new AcwMaster(AcwMasterType.GoboGroup, 4);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo6:
+                    case TitanSurfaceLayerSpeedSource.BPM6:
                         master = new AcwMaster(AcwMasterType.GoboGroup, 5);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo7:
+                    case TitanSurfaceLayerSpeedSource.BPM7:
                         master = new AcwMaster(AcwMasterType.GoboGroup, 6);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo8:
+                    case TitanSurfaceLayerSpeedSource.BPM8:
                         master = new AcwMaster(AcwMasterType.GoboGroup, 7);
                         break;
-                    case TitanSurfaceLayerSpeedSource.Colour1:
+                    case TitanSurfaceLayerSpeedSource.Rate1:
                         master = new AcwMaster(AcwMasterType.ColourGroup, 0);
                         break;
-                    case TitanSurfaceLayerSpeedSource.Colour2:
+                    case TitanSurfaceLayerSpeedSource.Rate2:
                         master = new AcwMaster(AcwMasterType.ColourGroup, 1);
                         break;
-                    case TitanSurfaceLayerSpeedSource.Colour3:
+                    case TitanSurfaceLayerSpeedSource.Rate3:
                         master = new AcwMaster(AcwMasterType.ColourGroup, 2);
                         break;
-                    case TitanSurfaceLayerSpeedSource.Colour4:
+                    case TitanSurfaceLayerSpeedSource.Rate4:
                         master = new AcwMaster(AcwMasterType.ColourGroup, 3);
                         break;
                     default:
@@ -1215,14 +1215,14 @@ namespace Weltezo.Screens.Touch.Controls
         {
             var surfaceItemType = (TitanSurfaceItemType)e.Parameter;
 
-            // Replica types create a surface. Layer needs a selected surface, or a selected layer
+            // Screen, ModularLED and Projector create a surface. Layer needs a selected surface, or a selected layer
             // whose surface is then used. Other types do nothing, and the add pane closes in every
             // case.
             switch (surfaceItemType)
             {
-                case TitanSurfaceItemType.ReplicaRectangle:
-                case TitanSurfaceItemType.ReplicaEllipse:
-                case TitanSurfaceItemType.ReplicaCustom:
+                case TitanSurfaceItemType.Screen:
+                case TitanSurfaceItemType.ModularLED:
+                case TitanSurfaceItemType.Projector:
                     ContextExecutor.BeginFireEvent(CreateSurfaceEventId, new ActionParameter("surfaceItemType", surfaceItemType));
                     break;
                 case TitanSurfaceItemType.Layer:

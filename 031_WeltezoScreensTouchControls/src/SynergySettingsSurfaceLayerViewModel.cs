@@ -76,8 +76,8 @@ namespace Weltezo.Screens.Touch.Controls
 
                 switch(LayerInfo.FixtureInfo.SpeedSource.Type)
                 {
-                    case AcwMasterType.RateMaster: this.SpeedSource = TitanSurfaceLayerSpeedSource.RateMaster1 + LayerInfo.FixtureInfo.SpeedSource.Index; break;
-                    case AcwMasterType.BpmMaster: this.SpeedSource = TitanSurfaceLayerSpeedSource.BpmMaster1 + LayerInfo.FixtureInfo.SpeedSource.Index; break;
+                    case AcwMasterType.RateMaster: this.SpeedSource = TitanSurfaceLayerSpeedSource.Rate1 + LayerInfo.FixtureInfo.SpeedSource.Index; break;
+                    case AcwMasterType.BpmMaster: this.SpeedSource = TitanSurfaceLayerSpeedSource.BPM1 + LayerInfo.FixtureInfo.SpeedSource.Index; break;
                     default: this.SpeedSource = TitanSurfaceLayerSpeedSource.None; break;
                 }
 

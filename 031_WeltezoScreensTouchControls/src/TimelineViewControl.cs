@@ -445,9 +445,9 @@ namespace Weltezo.Screens.Touch.Controls
 				{
 					this.operationMode = value;
 
-					// Returning to NONE clears the highlights left by the previous mode. Any mode
+					// Returning to none clears the highlights left by the previous mode. Any mode
 					// change also removes the highlight from sourceModel.
-					if(this.operationMode == HandleOperations.NONE)
+					if(this.operationMode == HandleOperations.none)
 					{
 						this.ViewModel.ClearTrackHighlights(false, true);
 					}
@@ -466,12 +466,12 @@ namespace Weltezo.Screens.Touch.Controls
 
 		private bool InCopyMoveMode
 		{
-			get { return this.OperationMode == HandleOperations.COPY || this.OperationMode == HandleOperations.MOVE || this.OperationMode == HandleOperations.SWAP; }
+			get { return this.OperationMode == HandleOperations.copy || this.OperationMode == HandleOperations.move || this.OperationMode == HandleOperations.paste; }
 		}
 
 		private bool InDeleteMode
 		{
-			get { return this.OperationMode == HandleOperations.DELETE; }
+			get { return this.OperationMode == HandleOperations.delete; }
 		}
 
 		public TimelineAddableItems ItemToAdd
@@ -628,7 +628,7 @@ namespace Weltezo.Screens.Touch.Controls
 										{
 											EarliestStartPoint = startPos;
 										}
-										if(model.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.PLAYBACK)
+										if(model.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.Playback)
 										{
 											double endPos = ((TimelinePlaybackTriggerGroupViewModel)model).EndPos;
 											if(endPos > LatestEndPoint)
@@ -910,7 +910,7 @@ namespace Weltezo.Screens.Touch.Controls
 								}
 								
 								//	If trigger is playback, also test against end position:
-								if (triggerModel.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.PLAYBACK)
+								if (triggerModel.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.Playback)
 								{
 									TimelinePlaybackTriggerGroupViewModel playbackModel = (TimelinePlaybackTriggerGroupViewModel)triggerModel;
 
@@ -1005,7 +1005,7 @@ namespace Weltezo.Screens.Touch.Controls
 								// snap point was found.
 								double minDifference = double.MaxValue;
 								//	Playback triggers are the only ones to have an end to test against: 
-								foreach (TimelinePlaybackTriggerGroupViewModel triggerModel in this.ViewModel.GetAllTriggerModels().Where(m => m.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.PLAYBACK).Cast<TimelinePlaybackTriggerGroupViewModel>())
+								foreach (TimelinePlaybackTriggerGroupViewModel triggerModel in this.ViewModel.GetAllTriggerModels().Where(m => m.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.Playback).Cast<TimelinePlaybackTriggerGroupViewModel>())
 								{
 									//	Test against start of model:
 									double dist = Math.Abs(valueAtMouseUp - triggerModel.Position);

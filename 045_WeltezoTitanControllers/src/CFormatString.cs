@@ -14,6 +14,23 @@ namespace Weltezo.Titan.Controllers
 
         public static string SPrintfUltraLight(string format, params object[] args)
         {
+            return Format(format, false, args);
+        }
+
+        /// <summary>
+        /// Formats with the cue view's number style: Precise keeps the format's decimals, Rounded
+        /// shows fractional conversions without decimals, Dynamic drops trailing zero decimals.
+        /// </summary>
+        public static string SPrintfUltraLight(NumberStyleOptions style, string format, params object[] args)
+        {
+            if (style == NumberStyleOptions.Rounded && format != null)
+                format = Specifier.Replace(format, m => "fF".IndexOf(m.Groups[4].Value[0]) >= 0
+                    ? "%" + m.Groups[1].Value + m.Groups[2].Value + ".0" + m.Groups[4].Value : m.Value);
+            return Format(format, style == NumberStyleOptions.Dynamic, args);
+        }
+
+        private static string Format(string format, bool trimZeros, object[] args)
+        {
             if (format == null)
                 return string.Empty;
             int next = 0;
@@ -43,6 +60,8 @@ namespace Weltezo.Titan.Controllers
                         text = char.ToUpperInvariant(conversion) == 'F'
                             ? number.ToString("F" + (precision < 0 ? 6 : precision), CultureInfo.InvariantCulture)
                             : number.ToString("0." + new string('0', precision < 0 ? 6 : precision) + conversion + "+00", CultureInfo.InvariantCulture);
+                        if (trimZeros && char.ToUpperInvariant(conversion) == 'F' && text.Contains("."))
+                            text = text.TrimEnd('0').TrimEnd('.');
                         break;
                     case 'g': case 'G':
                         text = Convert.ToDouble(arg, CultureInfo.InvariantCulture).ToString("G" + (precision < 0 ? 6 : Math.Max(precision, 1)), CultureInfo.InvariantCulture);

@@ -345,6 +345,7 @@ namespace Weltezo.Titan.Controllers
     /// </summary>
     public enum PlaybackViewColumnIds
     {
+        None = -1,
         Legend = 0,
         DelayIn = 1,
         FadeIn = 2,

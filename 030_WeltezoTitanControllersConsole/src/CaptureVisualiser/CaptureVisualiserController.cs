@@ -344,13 +344,13 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
         {
             // With the position wheel, a camera action takes priority over a fixture action. With
             // any other wheel, only camera actions map, and fixture actions give None.
-            if(wheelControl == AttributeElement.Position)
+            if(wheelControl == AttributeElement.Visualiser)
             {
                 if(cameraAction == CameraActions.None)
                 {
                     switch(fixtureAction)
                     {
-                        case FixtureActions.Position:
+                        case FixtureActions.Move:
                             return VisualiserEditAction.FixturePosition;
                         case FixtureActions.Scale:
                             return VisualiserEditAction.FixtureScale;

@@ -100,15 +100,15 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                             // A preview state overrides both selection and activity.
                             switch (this.BoundHandle.PreviewSelected)
                             {
-                                case PreviewState.HighLight:
+                                case PreviewState.Selected:
                                     panelLedColour.Level = GroupView.SelectedLevel;
                                     break;
 
-                                case PreviewState.LowLight:
+                                case PreviewState.DeSelected:
                                     panelLedColour.Level = GroupView.LowlightLevel;
                                     break;
 
-                                case PreviewState.None:
+                                case PreviewState.Inactive:
 
                                     if (this.BoundHandle.Selected && !(this.GroupView.ShowMimics && GroupView.SelectedLevel <= 0.0f))
                                     {

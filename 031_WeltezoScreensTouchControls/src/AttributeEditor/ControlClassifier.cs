@@ -101,9 +101,9 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor
 
             List<AttributeEditorBank> bankList = new List<AttributeEditorBank>();
             AttributeEditorBank currentBank = null;
-            // No group may carry AttributeBankNames.Error. The loop starts with that value and no
+            // No group may carry AttributeBankNames.All. The loop starts with that value and no
             // bank, so such a first group would open none.
-            AttributeBankNames currentBankType = AttributeBankNames.Error;
+            AttributeBankNames currentBankType = AttributeBankNames.All;
 
             foreach (AttributeEditorOptionGroup group in selectedOptionGroups)
             {

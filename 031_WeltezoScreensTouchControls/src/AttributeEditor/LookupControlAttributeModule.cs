@@ -60,7 +60,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor
                     {
                         // Groups are tried by descending Weight, so Weight 2 decides which
                         // competing groups this one beats when claiming both controls.
-                        AttributeEditorOptionGroup currentOptionGroup = new AttributeEditorOptionGroup() { Weight = 2, AttributeBank = AttributeBankNames.Aspect };
+                        AttributeEditorOptionGroup currentOptionGroup = new AttributeEditorOptionGroup() { Weight = 2, AttributeBank = AttributeBankNames.Special };
                         currentOptionGroup.Options.Add(new LookupControlEditorOption() { ModuleId = this.Id, Label = "Media\nSelection", Wide = true, ParentControl = control, ChildControl = childControl });
                         // Listing both controls as covered stops any other module's group from
                         // also showing them.

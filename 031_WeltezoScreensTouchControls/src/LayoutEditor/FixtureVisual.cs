@@ -52,13 +52,13 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             Pen o = Border;
             // Preview states take precedence over the committed selection. A preview deselection
             // keeps the normal foreground.
-            if (ViewModel.PreviewSelect == Weltezo.Titan.Controllers.Handles.PreviewState.Selection)
+            if (ViewModel.PreviewSelect == Weltezo.Titan.Controllers.Handles.PreviewState.Selected)
             {
                 b = PreviewSelectedBackground;
                 o = PreviewSelectedBorder;
                 f = SelectedForeground;
             }
-            else if (ViewModel.PreviewSelect == Weltezo.Titan.Controllers.Handles.PreviewState.DeSelection)
+            else if (ViewModel.PreviewSelect == Weltezo.Titan.Controllers.Handles.PreviewState.DeSelected)
             {
                 b = PreviewDeSelectedBackground;
                 o = PreviewDeSelectedBorder;

@@ -114,12 +114,12 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
         /// <summary>
         /// Property for setting the overlay state of the view controller (Dependency property)
         /// </summary>
-        public static readonly DependencyProperty OverlayStateProperty = DependencyProperty.Register("OverlayState", typeof(FixtureOverlay), typeof(EffectEditor), new UIPropertyMetadata(FixtureOverlay.None));
+        public static readonly DependencyProperty OverlayStateProperty = DependencyProperty.Register("OverlayState", typeof(FixtureOverlay), typeof(EffectEditor), new UIPropertyMetadata(FixtureOverlay.Off));
 
         /// <summary>
         /// Property for setting the pixel map display mode. (Dependency property)
         /// </summary>
-        public static readonly DependencyProperty PixelMapDisplayProperty = DependencyProperty.Register("PixelMapDisplay", typeof(PixelMapDisplayMode), typeof(EffectEditor), new UIPropertyMetadata(PixelMapDisplayMode.Layout));
+        public static readonly DependencyProperty PixelMapDisplayProperty = DependencyProperty.Register("PixelMapDisplay", typeof(PixelMapDisplayMode), typeof(EffectEditor), new UIPropertyMetadata(PixelMapDisplayMode.Auto));
 
         /// <summary>
         /// Current fixture controller object

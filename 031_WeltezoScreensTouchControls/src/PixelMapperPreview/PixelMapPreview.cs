@@ -138,7 +138,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelMapperPreview
 
         }
 
-        public static readonly DependencyProperty OverlayStateProperty = DependencyProperty.Register("OverlayState", typeof(FixtureOverlay), typeof(PixelMapPreview), new UIPropertyMetadata(FixtureOverlay.Names));
+        public static readonly DependencyProperty OverlayStateProperty = DependencyProperty.Register("OverlayState", typeof(FixtureOverlay), typeof(PixelMapPreview), new UIPropertyMetadata(FixtureOverlay.On));
 
         public FixtureOverlay OverlayState
         {

@@ -80,7 +80,7 @@ namespace Weltezo.Screens.Touch.Controls.ShowLibraryDisplay {
 		/// declaring it afterwards is fine.
 		/// </summary>
 		private static readonly IComparer<KeyType> hardwareOrder = Comparer<KeyType>.Create(KeyOrderer);
-		private static readonly List<KeyType> keyOrder = new List<KeyType> { KeyType.Black, KeyType.Blue, KeyType.Grey, KeyType.Timeline };
+		private static readonly List<KeyType> keyOrder = new List<KeyType> { KeyType.Black, KeyType.Swop, KeyType.Flash, KeyType.SelectTouch };
 
 		public string HandleTypeName {
 			get {
@@ -111,7 +111,7 @@ namespace Weltezo.Screens.Touch.Controls.ShowLibraryDisplay {
 
 	public class HandleKeyViewModel : ViewModelBase {
 
-		KeyType keyType = KeyType.Num;
+		KeyType keyType = KeyType.Any;
 
 		string action;
 
@@ -180,13 +180,13 @@ namespace Weltezo.Screens.Touch.Controls.ShowLibraryDisplay {
 
 		public HashSet<KeyType> KeyTypeFilter = new HashSet<KeyType>();
 		/// <summary>
-		/// Timeline and Num keys are removed in Fill, so they need no entry here. Any other type
+		/// SelectTouch and Any keys are removed in Fill, so they need no entry here. Any other type
 		/// that reaches a handle must be present.
 		/// </summary>
 		public Dictionary<KeyType, KeyTypeDisplayInfo> KeyTypeDisplayMap = new Dictionary<KeyType, KeyTypeDisplayInfo> {
 			{KeyType.Black, new KeyTypeDisplayInfo("Black", "Black") },
-			{KeyType.Blue, new KeyTypeDisplayInfo("Blue", "Blue") },
-			{KeyType.Grey, new KeyTypeDisplayInfo("Grey", "Grey") },
+			{KeyType.Swop, new KeyTypeDisplayInfo("Blue", "Blue") },
+			{KeyType.Flash, new KeyTypeDisplayInfo("Grey", "Grey") },
 			{KeyType.Touch, new KeyTypeDisplayInfo("Touch", "White") }
 		};
 		public KeyProfileViewModel() {
@@ -228,12 +228,12 @@ namespace Weltezo.Screens.Touch.Controls.ShowLibraryDisplay {
 				return;
 			}
 
-			// Yields one group, and so one HandleKeyProfileViewModel, per HandleType. Timeline and
-			// Num keys and the whole Timeline handle type are left out.
+			// Yields one group, and so one HandleKeyProfileViewModel, per HandleType. SelectTouch and
+			// Any keys and the whole Timeline handle type are left out.
 			var groups = from k in Info.Info.Actions
 						 where
-							k.Key.Type != KeyType.Timeline &&
-							k.Key.Type != KeyType.Num &&
+							k.Key.Type != KeyType.SelectTouch &&
+							k.Key.Type != KeyType.Any &&
 							k.Key.HandleType != "Timeline"
 						 group k by k.Key.HandleType;
 

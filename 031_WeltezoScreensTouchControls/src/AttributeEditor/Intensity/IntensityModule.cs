@@ -109,7 +109,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.Intensity
                 groups.Add(new AttributeEditorOptionGroup
                 {
                     Weight = 2.0f,
-                    AttributeBank = AttributeBankNames.Dimmer,
+                    AttributeBank = AttributeBankNames.Intensity,
                     Options =
                     {
                          new IntensityEditorOption()

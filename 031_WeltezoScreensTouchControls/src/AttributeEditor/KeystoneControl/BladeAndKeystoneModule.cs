@@ -188,7 +188,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl
                 // The weight is the total number of controls the option covers, extras included.
                 group.Weight = option.Controls.Count;
                 group.CoveredControls.AddRange(option.Controls.Values);
-                group.AttributeBank = AttributeBankNames.AffectsStage;
+                group.AttributeBank = AttributeBankNames.Shutter;
                 result.Add(group);
                 
 
@@ -229,7 +229,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl
                 group.Options.Add(option);
                 group.Weight = option.Controls.Count;
                 group.CoveredControls.AddRange(option.Controls.Values);
-                group.AttributeBank = AttributeBankNames.AffectsStage;
+                group.AttributeBank = AttributeBankNames.Shutter;
                 result.Add(group);
             }
             // Reaching eight guarantees BladeBottomLeft is present for the label.
@@ -253,7 +253,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl
                 group.Options.Add(option);
                 group.Weight = option.Controls.Count;
                 group.CoveredControls.AddRange(option.Controls.Values);
-                group.AttributeBank = AttributeBankNames.AffectsStage;
+                group.AttributeBank = AttributeBankNames.Shutter;
                 result.Add(group);
             }
             // Reaching four guarantees BladeEdgeBottomRotate is present for the label.
@@ -285,7 +285,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl
                 group.Options.Add(option);
                 group.Weight = option.Controls.Count;
                 group.CoveredControls.AddRange(option.Controls.Values);
-                group.AttributeBank = AttributeBankNames.AffectsStage;
+                group.AttributeBank = AttributeBankNames.Shutter;
                 result.Add(group);
             }
 

@@ -53,7 +53,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.MediaServer
 			// Replaced by the match count when the group is returned.
 			optionGroup.Weight = 1F;
 
-			optionGroup.AttributeBank = AttributeBankNames.MISC;
+			optionGroup.AttributeBank = AttributeBankNames.Unclassified;
 			int matchedControls = 0;
 			#region matching
 

@@ -76,7 +76,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.Position
                 var group = new AttributeEditorOptionGroup 
                 { 
                     Weight = 2f,
-                    AttributeBank = AttributeBankNames.POS_ATT
+                    AttributeBank = AttributeBankNames.Position
                 };
                 group.Options.Add(option);
                 group.CoveredControls.Add(panControl);

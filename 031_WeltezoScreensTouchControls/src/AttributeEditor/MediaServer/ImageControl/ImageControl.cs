@@ -50,7 +50,7 @@ class ImageControlAttributeModule : IWpfAttributeModule
 		aiControl.Wide = true;
 		group.Options.Add(aiControl);
 		group.Weight = 1;
-		group.AttributeBank = AttributeBankNames.General;
+		group.AttributeBank = AttributeBankNames.Special;
 
 		var controlsFound = 0;
 		// Only ids 896, 897 and 898 with exactly three functions count. A repeated id counts

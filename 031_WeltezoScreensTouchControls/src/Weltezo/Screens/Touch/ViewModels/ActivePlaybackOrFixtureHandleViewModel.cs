@@ -297,7 +297,7 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 return HandleState.PreviewSelected;
             }
-            else if (this.PreviewSelected == Titan.Controllers.Handles.PreviewState.Deselected)
+            else if (this.PreviewSelected == Titan.Controllers.Handles.PreviewState.DeSelected)
             {
                 return HandleState.PreviewDeSelected;
             }

@@ -39,7 +39,7 @@ namespace Weltezo.Screens.Touch.ViewModels
             else
             {
                 var groupName = UppserCasePattern.Replace(Handle.GroupName, " $1").Trim();
-                var pageName = Controller.GetInterlacedGroupParent(Handle.Group).GetPageName(Handle, HandleGroup.PageNameFormat.Medium);
+                var pageName = Controller.GetInterlacedGroupParent(Handle.Group).GetPageName(Handle, HandleGroup.PageNameFormat.LegendIfSetLabelOtherwise);
                 // Assigned groups read as "<group>: Page <medium page name>".
                 Location = $"{groupName}: Page {pageName}";
             }

@@ -227,7 +227,7 @@ namespace Weltezo.Screens.Touch.ViewModels
         protected string legend = string.Empty;
         Color halo = Colors.Transparent;
         int index = -1;
-        PreviewState previewSelected = PreviewState.PreviewNeutral;
+        PreviewState previewSelected = PreviewState.Inactive;
         /// <summary>
         /// Read both when a handle is attached and when it is detached. Keep it unchanged while a
         /// handle is assigned so that registration and deregistration match.
@@ -377,7 +377,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                 if (handle != null && !UnassignedHandleGroup.IsAnyUnassignedGroup(handle.Group))
                 {
                     var userGroupName = UppserCasePattern.Replace(handle.Group, " $1").Trim();
-                    var pageName = Controller[handle.Group].GetPageName(handle.Page, HandleGroup.PageNameFormat.Descriptive);
+                    var pageName = Controller[handle.Group].GetPageName(handle.Page, HandleGroup.PageNameFormat.LabelAndLegend);
                     Location = string.Format("{0}, {1}.{2:000}", userGroupName, pageName, handle.Index + 1);
                 }
                 else
@@ -520,11 +520,11 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 state = HandleState.Highlighted;
             }
-            else if (PreviewSelected == PreviewState.PreviewSelected)
+            else if (PreviewSelected == PreviewState.Selected)
             {
                 state = HandleState.PreviewSelected;
             }
-            else if (PreviewSelected == PreviewState.PreviewDeselected)
+            else if (PreviewSelected == PreviewState.DeSelected)
             {
                 state = HandleState.PreviewDeSelected;
             }
