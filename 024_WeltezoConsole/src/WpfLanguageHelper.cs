@@ -25,7 +25,7 @@ namespace Weltezo.Console
       // Null outside a running WPF application, in which case only the theme file is scanned.
       if (Application.Current != null)
         DiscoverResources(Application.Current.Resources);
-      DiscoverResources(Application.LoadComponent(new System.Uri("/Weltezo.Screens.Touch;component/themes/generic.xaml", System.UriKind.Relative)) as ResourceDictionary);
+      DiscoverResources(Application.LoadComponent(new System.Uri("/Weltezo;component/themes/generic.xaml", System.UriKind.Relative)) as ResourceDictionary);
       return visited.Count;
     }
 
