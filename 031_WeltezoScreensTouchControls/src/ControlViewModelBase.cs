@@ -162,7 +162,7 @@ namespace Weltezo.Screens.Touch.Controls
                         case ControlDisplayStyles.Levels:
                             // A programmer-owned value never shows a palette. The playback palette
                             // id is used only when the value's Source lacks the Programmer flag.
-                            if (controlValue != null && (controlValue.Source & RemoteDataSource.Programmer) != RemoteDataSource.Programmer)
+                            if (controlValue != null && (controlValue.Source & ControlValueSource.Programmer) != ControlValueSource.Programmer)
                             {
                                 this.ActivePalette = controlValue.PaletteIds.PlaybackId;
                             }

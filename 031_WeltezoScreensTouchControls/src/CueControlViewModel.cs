@@ -81,7 +81,7 @@ namespace Weltezo.Screens.Touch.Controls {
 					return "-";
 				}
 				// Source is a flag set, so the bit is masked rather than compared for equality.
-				if ((ControlInfo.ControlInfo.LiveLevel.Source & Acw.Titan.AcwLiveLevelSource.NotFound) == Acw.Titan.AcwLiveLevelSource.NotFound) {
+				if ((ControlInfo.ControlInfo.LiveLevel.Source & Acw.Titan.ControlValueSource.NotFound) == Acw.Titan.ControlValueSource.NotFound) {
 					IsTrackedValue = false;
 					IsNumericValue = false;
 					return "-";
@@ -91,13 +91,13 @@ namespace Weltezo.Screens.Touch.Controls {
 				// A tracking-blocked level is marked as tracked when tracking is shown; otherwise
 				// the whole control is hidden.
 				if (ViewTrackingOption) {
-					if ((ControlInfo.ControlInfo.LiveLevel.Source & Acw.Titan.AcwLiveLevelSource.TrackingBlocked) == Acw.Titan.AcwLiveLevelSource.TrackingBlocked) {
+					if ((ControlInfo.ControlInfo.LiveLevel.Source & Acw.Titan.ControlValueSource.TrackingBlocked) == Acw.Titan.ControlValueSource.TrackingBlocked) {
 						IsTrackedValue = true;
 					} else {
 						IsTrackedValue = false;
 					}
 				} else {
-					if ((ControlInfo.ControlInfo.LiveLevel.Source & Acw.Titan.AcwLiveLevelSource.TrackingBlocked) == Acw.Titan.AcwLiveLevelSource.TrackingBlocked) {
+					if ((ControlInfo.ControlInfo.LiveLevel.Source & Acw.Titan.ControlValueSource.TrackingBlocked) == Acw.Titan.ControlValueSource.TrackingBlocked) {
 						IsTrackedValue = false;
 						IsNumericValue = false;
 						HideControl = true;

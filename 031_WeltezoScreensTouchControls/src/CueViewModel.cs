@@ -1146,7 +1146,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// stable across updates. ShapeEditorReference must be set before a cue with shapes
         /// arrives.
         /// </summary>
-        private void UpdateShapes(List<PlaybackCueShapeInformation> shapesInCue)
+        private void UpdateShapes(List<CueShapeInformation> shapesInCue)
         {
             var newShapes = shapesInCue
                 .Where(info => info.ShapeType != AcwShapeType.Skip)
@@ -1279,7 +1279,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                     // Goes through UpdateLegend so that console data is not echoed back as a
                     // legend edit.
-                    UpdateLegend(PlaybackCueInformationExtensions.GetDescription(cue));
+                    UpdateLegend(cue.GetDescription());
 
                     UpdateNotes(cue.Notes);
                     // Shapes
@@ -1313,7 +1313,7 @@ namespace Weltezo.Screens.Touch.Controls
                             // target is shown by its description alone.
                             if (target is SteppedPlaybackHandle && autoloadInfo.GotoCueId > 0)
                             {
-                                var cueName = PlaybackCueInformationExtensions.GetDescription(((SteppedPlaybackStateInfo)target.Info).CueIdMap[autoloadInfo.GotoCueId]);
+                                var cueName = ((SteppedPlaybackStateInfo)target.Info).CueIdMap[autoloadInfo.GotoCueId].GetDescription();
                                 autoload += $"{autoloadInfo.Action} {cueName.Trim()} in {target.Description};\n";
                             }
                             else

@@ -299,7 +299,7 @@ namespace Weltezo.Screens.Touch.Controls
                                     // include the PixelMap flag can be toggled. Pixel-map-driven
                                     // levels are left out of the selection.
                                     if (stateInfo != null && stateInfo.ControlInfo != null && stateInfo.ControlInfo.LiveLevel != null
-                                        && ((stateInfo.ControlInfo.LiveLevel.Source & AcwControlSources.PixelMap) != AcwControlSources.PixelMap)) {
+                                        && ((stateInfo.ControlInfo.LiveLevel.Source & ControlValueSource.PixelMap) != ControlValueSource.PixelMap)) {
                                         PlaybackEditor.CueFixtureSelection.ToggleControl(momCtrlModel.ControlHandle);
                                     }
                                 }
@@ -354,7 +354,7 @@ namespace Weltezo.Screens.Touch.Controls
                     }
                 } else if (DisplayOption == ControlDisplayStyles.Levels) {
                     if (allControls.Any(con => con.ControlInfo != null && con.ControlInfo.LiveLevel != null
-                                    && ((con.ControlInfo.LiveLevel.Source & AcwControlSources.PixelMap) != AcwControlSources.PixelMap))) {
+                                    && ((con.ControlInfo.LiveLevel.Source & ControlValueSource.PixelMap) != ControlValueSource.PixelMap))) {
                         ContextExecutor.FireEvent("Touch.CueView.ControlsSelected");
                     }
                 }

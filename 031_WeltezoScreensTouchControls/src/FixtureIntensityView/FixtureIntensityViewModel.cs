@@ -82,7 +82,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
             if (FixtureInfo != null)
             {
                 // get the dimmer control info (always there)
-                FixtureInfo.ControlMap.TryGetValue((int)StandardControls.Dimmer, out dimmerControlInfo);
+                FixtureInfo.ControlMap.TryGetValue((int)FixtureControlId.Dimmer, out dimmerControlInfo);
             }
 
             this.DimmerControlInfo = dimmerControlInfo;
@@ -159,7 +159,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
 
                 // The level counts as programmer-driven when its source has any of the three
                 // programmer flags.
-                var programmerLevelActive = ((int)info.ProgrammerLevel.Source & (int)(AcwAttributeFlags.Programmer | AcwAttributeFlags.MA1Programmer | AcwAttributeFlags.MA2Programmer)) > 0;
+                var programmerLevelActive = ((int)info.ProgrammerLevel.Source & (int)(ControlValueSource.Programmer | ControlValueSource.MA1Programmer | ControlValueSource.MA2Programmer)) > 0;
                 // The pre-programmer level is captured on the first update where the programmer is
                 // active, before Level is overwritten below. For example, 0.4 is held while the
                 // programmer sets 0.7, so the tile shows GoingUp until the programmer releases.

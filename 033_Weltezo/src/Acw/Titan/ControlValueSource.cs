@@ -16,6 +16,11 @@ namespace Weltezo.Acw.Titan
         XFade = 8,
         EffectBlocked = 16,
         EffectUnblocked = 32,
-        Override = 64
+        Override = 64,
+        PixelMap = 128,
+        MA1Programmer = 256,
+        MA2Programmer = 512,
+        NotFound = 1024,
+        TrackingBlocked = 2048
     }
 }

@@ -47,19 +47,19 @@ namespace Weltezo.Acw.Titan
         public AcwRecordMask AttributeGroups { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<AcwTimeSpan> Delay { get; set; }
+        public PlaybackCueTimePropertyInformation Delay { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<AcwTimeSpan> Fade { get; set; }
+        public PlaybackCueTimePropertyInformation Fade { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<AcwTimeSpan> DelayOut { get; set; }
+        public PlaybackCueTimePropertyInformation DelayOut { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<AcwTimeSpan> FadeOut { get; set; }
+        public PlaybackCueTimePropertyInformation FadeOut { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<float> FixtureOverlap { get; set; }
+        public PlaybackCueFloatPropertyInformation FixtureOverlap { get; set; }
 
         [DataMember]
         public AcwLinkType Link { get; set; }
@@ -77,19 +77,19 @@ namespace Weltezo.Acw.Titan
         public bool MoveInDarkInhibit { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<AcwTimeSpan> MoveInDarkDelay { get; set; }
+        public PlaybackCueTimePropertyInformation MoveInDarkDelay { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<AcwTimeSpan> MoveInDarkFade { get; set; }
+        public PlaybackCueTimePropertyInformation MoveInDarkFade { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<AcwTimeSpan> AutoloadDelay { get; set; }
+        public PlaybackCueTimePropertyInformation AutoloadDelay { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<AcwTimeSpan> AutoloadFade { get; set; }
+        public PlaybackCueTimePropertyInformation AutoloadFade { get; set; }
 
         [DataMember]
-        public AcwSourcedValue<AcwTimeSpan> AutoloadFadeOut { get; set; }
+        public PlaybackCueTimePropertyInformation AutoloadFadeOut { get; set; }
 
         [DataMember]
         public double SpeedMultiplier { get; set; }
