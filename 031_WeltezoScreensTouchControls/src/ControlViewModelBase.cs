@@ -786,7 +786,7 @@ namespace Weltezo.Screens.Touch.Controls
                     // A shape without the PixelVolumesSupportFixtureFunctions tag is shown as
                     // "[Off]", but only while a control handle is attached. Otherwise the legend
                     // is shown.
-                    if (ControlHandle != null && shapeInf != null && !shapeInf.TaggedProperties.HasFlag(TaggedProperties.PixelVolumesSupportFixtureFunctions))
+                    if (ControlHandle != null && shapeInf != null && !shapeInf.TaggedProperties.HasFlag(AcwShapeTaggedProperty.PixelVolumesSupportFixtureFunctions))
                     {
                         this.ShapesNames = OffControlText;
                     }

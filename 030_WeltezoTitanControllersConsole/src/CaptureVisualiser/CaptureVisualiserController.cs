@@ -1809,7 +1809,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
             }
 
             // The edit is sent even when the stage id is not found. The list is then empty.
-            var transactionToken = this.Session.CreatePropertyEditToken(PropertyEditType.Start, stageName);
+            var transactionToken = this.Session.CreatePropertyEditToken(AcwPropertyEditType.Start, stageName);
         
             //properties provided here are from the Titan Server (refactored to controller). This controller is the client.
             //Except, in this instance where the client has created the updates (upon selecting a light/crate on the visualiser). 

@@ -7,5 +7,6 @@ namespace Weltezo.Acw.Titan
     public static class AcwPropertyEditType
     {
         public const int KeyFrames = 1;
+        public const int Start = 2;
     }
 }

@@ -16,6 +16,7 @@ namespace Weltezo.Acw.Titan
         BeatCount = 32,
         Cycles = 64,
         MasterSpeed = 128,
-        Shape = 256
+        Shape = 256,
+        PixelVolumesSupportFixtureFunctions = 512
     }
 }

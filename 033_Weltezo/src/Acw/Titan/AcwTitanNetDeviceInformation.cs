@@ -12,6 +12,7 @@ namespace Weltezo.Acw.Titan
     [DataContract]
     [KnownType(typeof(AcwTitanNetServerInformation))]
     [KnownType(typeof(AcwDfeNodeInformation))]
+    [KnownType(typeof(AcwTitanNetBackupServerInformation))]
     public class AcwTitanNetDeviceInformation : IExtensibleDataObject
     {
         /// <summary>Whether the device answered the last ping.</summary>

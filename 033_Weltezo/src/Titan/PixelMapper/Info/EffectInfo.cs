@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using Weltezo.Menus;
 using Weltezo.Menus.Language;
@@ -126,6 +127,14 @@ namespace Weltezo.Titan.PixelMapper.Info
         public void AddLayer(LayerInfo layer)
         {
             AddChild(Layers, layer);
+        }
+
+        /// <summary>
+        /// The video overlay laid over the whole effect, if it has one; null otherwise.
+        /// </summary>
+        public EffectVisualInfo GetVideoEffect()
+        {
+            return Animations.OfType<VideoOverlayVisualEffect>().FirstOrDefault();
         }
 
         /// <summary>

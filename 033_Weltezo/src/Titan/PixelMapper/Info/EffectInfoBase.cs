@@ -29,6 +29,14 @@ namespace Weltezo.Titan.PixelMapper.Info
         /// </summary>
         public abstract string TypeId { get; }
 
+        /// <summary>
+        /// The item's name as shown to the user; its type name unless the kind names itself.
+        /// </summary>
+        public virtual string DisplayName
+        {
+            get { return TypeId; }
+        }
+
         public virtual int Id
         {
             get { return id; }

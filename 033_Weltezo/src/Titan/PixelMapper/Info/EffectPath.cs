@@ -66,6 +66,17 @@ namespace Weltezo.Titan.PixelMapper.Info
         }
 
         /// <summary>
+        /// A new path for the head's parent (the head taken off); this path is not changed.
+        /// </summary>
+        public EffectPath PopHead()
+        {
+            var path = new EffectPath();
+            path.types.AddRange(types.Take(types.Count - 1));
+            path.ids.AddRange(ids.Take(ids.Count - 1));
+            return path;
+        }
+
+        /// <summary>
         /// The same path with another id for its head.
         /// </summary>
         internal EffectPath WithHeadId(int id)

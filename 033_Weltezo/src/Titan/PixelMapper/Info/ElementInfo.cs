@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Weltezo.Titan.PixelMapper.Info
 {
@@ -24,6 +25,15 @@ namespace Weltezo.Titan.PixelMapper.Info
         public void AddAnimation(AnimationInfo animation)
         {
             AddChild(Animations, animation);
+        }
+
+        /// <summary>
+        /// Removes the animation with this id; false when the element has none.
+        /// </summary>
+        public bool DeleteAnimation(int animationId)
+        {
+            var animation = Animations.FirstOrDefault(a => a.Id == animationId);
+            return animation != null && RemoveChild(Animations, animation);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
         /// <summary>
         /// The name of the direction as shown to the user.
         /// </summary>
-        public abstract string DisplayName { get; }
+        public abstract override string DisplayName { get; }
 
         /// <summary>
         /// The place of a fixture along the direction, in the units of the fixture grid, for a

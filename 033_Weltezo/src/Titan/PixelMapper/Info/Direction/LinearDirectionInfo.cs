@@ -8,7 +8,7 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
     /// A direction along a line: a shape runs away from the line through the origin (X, Y, as
     /// fractions of the grid) that is square to the angle (degrees, 0 runs left to right).
     /// </summary>
-    public class LinearDirectionInfo : DirectionInfo
+    public class LinearDirectionInfo : OriginDirectionInfo
     {
         public const string ItemTypeId = "LinearDirection";
 
@@ -37,13 +37,13 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
             set => angle.Value = value;
         }
 
-        public float X
+        public override float X
         {
             get => x.Value;
             set => x.Value = value;
         }
 
-        public float Y
+        public override float Y
         {
             get => y.Value;
             set => y.Value = value;

@@ -8,7 +8,7 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
     /// A direction out from a point: a shape runs away from the centre (X, Y, as fractions of the
     /// grid) in every direction.
     /// </summary>
-    public class RadialDirectionInfo : DirectionInfo
+    public class RadialDirectionInfo : OriginDirectionInfo
     {
         public const string ItemTypeId = "RadialDirection";
 
@@ -28,13 +28,13 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
             get { return "Radial"; }
         }
 
-        public float X
+        public override float X
         {
             get => x.Value;
             set => x.Value = value;
         }
 
-        public float Y
+        public override float Y
         {
             get => y.Value;
             set => y.Value = value;

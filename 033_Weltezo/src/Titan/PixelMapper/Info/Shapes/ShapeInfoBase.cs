@@ -46,10 +46,9 @@ namespace Weltezo.Titan.PixelMapper.Info.Shapes
             set => legend.Value = value;
         }
 
-        public string DisplayName
+        public override string DisplayName
         {
             get => displayName.Value;
-            set => displayName.Value = value;
         }
 
         public bool IsOff
