@@ -120,7 +120,7 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                                         // its master is Special.
                                         if (this.BoundHandle is GroupHandle)
                                         {
-                                            if (((GroupHandle)this.BoundHandle).Info.Level <= 0.0f && ((GroupHandle)this.BoundHandle).Info.GroupInfo.MasterInfo.Type != Weltezo.Acw.Titan.AcwMasterType.Special)
+                                            if (((GroupHandle)this.BoundHandle).Info.Level <= 0.0f && ((GroupHandle)this.BoundHandle).Info.GroupInfo.MasterInfo.Type != Weltezo.Acw.Titan.AcwGroupMasterType.Special)
                                             {
                                                 flashStates = LedState.FlashStates.Pulsing;
                                             }
@@ -181,7 +181,7 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                                                     // A group at or below zero level pulses, unless its
                                                     // master is Special. Level is still set here, but it
                                                     // is not sent while the LED pulses.
-                                                    if (groupInfo.Level <= 0.0f && groupInfo.GroupInfo.MasterInfo.Type != Weltezo.Acw.Titan.AcwMasterType.Special)
+                                                    if (groupInfo.Level <= 0.0f && groupInfo.GroupInfo.MasterInfo.Type != Weltezo.Acw.Titan.AcwGroupMasterType.Special)
                                                     {
                                                         flashStates = LedState.FlashStates.Pulsing;
                                                     }

@@ -39,7 +39,7 @@ namespace Weltezo.Titan.Controllers.Console.Editor.Playbacks
 		private readonly MenuProperty<bool> cueTimecodeDisabled = new MenuProperty<bool>(true);
 
 		[MenuProperty("TimecodeFrameRate", MenuAPIVisibility.None)]
-		private readonly MenuProperty<AcwFrameRate> timecodeFrameRateProperty = new MenuProperty<AcwFrameRate>(AcwFrameRate.Fps24);
+		private readonly MenuProperty<AcwFrameRate> timecodeFrameRateProperty = new MenuProperty<AcwFrameRate>(TimecodeTime.DefaultFrameRate);
 
 		[MenuProperty("TimecodeOffset", MenuAPIVisibility.None)]
 		private readonly MenuProperty<ObservableTimecodeTime> timecodeOffset = new MenuProperty<ObservableTimecodeTime>( new ObservableTimecodeTime(TimecodeTime.Zero) );
@@ -198,11 +198,11 @@ namespace Weltezo.Titan.Controllers.Console.Editor.Playbacks
 						timecodeSourceInfo.Updated += TimecodeSourceInfo_Updated;
 						// Falls back to the default rate when the source has no Info or no frame
 						// rate.
-						TimecodeFrameRate = timecodeSourceInfo?.Info?.FrameRate ?? AcwFrameRate.Fps24;
+						TimecodeFrameRate = timecodeSourceInfo?.Info?.FrameRate ?? TimecodeTime.DefaultFrameRate;
 					}	
 					else
 					{
-						TimecodeFrameRate = AcwFrameRate.Fps24;
+						TimecodeFrameRate = TimecodeTime.DefaultFrameRate;
 					}
 
 				}
@@ -211,7 +211,7 @@ namespace Weltezo.Titan.Controllers.Console.Editor.Playbacks
 		
 		private void TimecodeSourceInfo_Updated(object sender, EventArgs e)
 		{
-			TimecodeFrameRate = timecodeSourceInfo?.Info?.FrameRate ?? AcwFrameRate.Fps24;
+			TimecodeFrameRate = timecodeSourceInfo?.Info?.FrameRate ?? TimecodeTime.DefaultFrameRate;
 		}
 		
 		

@@ -28,7 +28,6 @@ namespace Weltezo.Acw.Titan
         shutterMaster,
         eightBitMaster,
         sixteenBitMaster,
-        Special,
         BPMController,
         GoboGroup,
         ColourGroup,

@@ -9,6 +9,18 @@ namespace Weltezo.Acw.Titan
     [DataContract]
     public class AcwTitanNetServerInformation : AcwTitanNetDeviceInformation
     {
+        public AcwTitanNetServerInformation()
+        {
+        }
+
+        /// <summary>
+        /// The server information of a device known only by its device information.
+        /// </summary>
+        public AcwTitanNetServerInformation(AcwTitanNetDeviceInformation source)
+            : base(source)
+        {
+        }
+
         [DataMember]
         public string ShowName { get; set; }
 

@@ -52,6 +52,14 @@ namespace Weltezo.Acw.Titan
 		}
 
 		/// <summary>
+		/// A time at the default frame rate.
+		/// </summary>
+		public TimecodeTime(int hours, int minutes, int seconds, int frames, bool disabled)
+			: this(hours, minutes, seconds, frames, disabled, DefaultFrameRate)
+		{
+		}
+
+		/// <summary>
 		/// Copy constructor
 		/// </summary>
 		public TimecodeTime(TimecodeTime source)

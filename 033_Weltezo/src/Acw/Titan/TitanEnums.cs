@@ -49,6 +49,7 @@ namespace Weltezo.Acw.Titan {
         Monte,
         Normal,
         Handle,
+        Special,
         Htp = HTP,
         None = Disabled
     }
