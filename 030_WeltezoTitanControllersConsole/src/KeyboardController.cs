@@ -87,7 +87,7 @@ namespace Weltezo.Titan.Controllers.Console
 		/// <returns></returns>
 		private BaseTextInputInformation MaskedTextInputInfoProvider(MenuCaption menuCaption, XmlNode xml)
 		{
-			return new MaskedTextInputInformation(menuCaption);
+			return new ActionParameterTextInputInformation(menuCaption);
 		}
 
 		protected BaseTextInputInformation TimecodeTextInputInfoProvider(MenuCaption menuCaption, XmlNode xml)
@@ -127,7 +127,7 @@ namespace Weltezo.Titan.Controllers.Console
 			// Prefer Weltezo.Keyboard DLL if available
 			if (keyboard != null)
 			{
-				keyboard.UpdateVisibility(value);
+				keyboard.UpdateVisibility((KeyboardView.KeyboardOpenCommands)value);
 				return;
 			}
 
@@ -159,7 +159,7 @@ namespace Weltezo.Titan.Controllers.Console
 
 		protected virtual void SetKeyboardVisibleKey(BaseTextInputInformation textInputInfo)
 		{
-			KeyboardOpenCommands visibility = KeyboardOpenCommands.Hide;
+			KeyboardOpenCommands visibility = KeyboardOpenCommands.Close;
 			if (textInputInfo != null)
 			{
 				// Order matters, because each later check overrides the earlier ones. Start
@@ -168,17 +168,17 @@ namespace Weltezo.Titan.Controllers.Console
 				// hidden.
 				if (textInputInfo.MaskRegex == null || textInputInfo.MaskRegex.IsMatch("a") || textInputInfo.MaskRegex.IsMatch("A"))
 				{
-					visibility = KeyboardOpenCommands.ShowQwerty;
+					visibility = KeyboardOpenCommands.ShowText;
 				}
 				
 				if (textInputInfo is PictureTextInputInformation && ((PictureTextInputInformation)textInputInfo).PictureMode)
 				{
-					visibility = KeyboardOpenCommands.ShowNumeric;
+					visibility = KeyboardOpenCommands.ShowForcePicture;
 				}
 
 				if (textInputInfo is PictureTextInputInformation && !((PictureTextInputInformation)textInputInfo).ShowKeyboard)
 				{
-					visibility = KeyboardOpenCommands.Hide;
+					visibility = KeyboardOpenCommands.Close;
 				}
 			}
 

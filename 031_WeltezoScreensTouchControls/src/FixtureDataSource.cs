@@ -613,7 +613,7 @@ namespace Weltezo.Screens.Touch.Controls
                 case DataSourceView.ConnectedCue:
                 case DataSourceView.Frozen:
                 case DataSourceView.Mastered:
-                    handles = Fixtures.GetAllFixtureHandles(includeCells: true);
+                    handles = Fixtures.GetAllFixtureHandles(includeLayers: true);
                     break;
 
                 case DataSourceView.Programmer:

@@ -710,7 +710,7 @@ namespace Weltezo.Screens.Touch.Controls
                 if (mapping.EditType == AcwUserMappingEditType.EditControl)
                 {
                     AcwUserMappingControlEdit edit = mapping as AcwUserMappingControlEdit;
-                    AcwExchangeMappedControlBase result = ExchangeController.GetMappedControl(edit.DestinationControl).FirstOrDefault();
+                    AcwExchangeMappedControlBase result = ExchangeController.GetMappedControl(edit.DestinationControl, false).FirstOrDefault();
 
                     if (result is AcwExchangeSingleControl)
                     {

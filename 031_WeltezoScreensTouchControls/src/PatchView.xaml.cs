@@ -407,7 +407,7 @@ public partial class PatchView : SkinableScreenControl, IPatchViewFilter
                 if (Fixtures != null)
                 {
                     // Models are synced first because everything below reads PatchedFixtures.
-                    PatchedFixtures.SyncModels(from handle in Fixtures.GetAllFixtureHandles(excludeParked: false).ToList()
+                    PatchedFixtures.SyncModels(from handle in Fixtures.GetAllFixtureHandles(includeLayers: true).ToList()
                         from pair in GetHandleAddressPairs(handle)
                         select pair, UpdateFixtureCallback);
                     // RDM fixtures are refreshed before Filter, which calls UpdateRdmFilter in

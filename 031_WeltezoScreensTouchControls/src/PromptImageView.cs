@@ -119,7 +119,7 @@ namespace Weltezo.Screens.Touch.Controls
                 // value then overrides later plain SetValue calls.
                 this.BeginAnimation(PromptVisibilityChangedProperty, myDoubleAnimation);
                 // The keyboard hide is requested when the fade starts, not when it ends.
-                this.ContextExecutor.BeginFireEvent("Prompt.RequestKeyboardState", new ActionParameter("state",AbstractKeyboardController.KeyboardOpenCommands.Hide));
+                this.ContextExecutor.BeginFireEvent("Prompt.RequestKeyboardState", new ActionParameter("state",AbstractKeyboardController.KeyboardOpenCommands.Close));
             }
         }
 
@@ -137,7 +137,7 @@ namespace Weltezo.Screens.Touch.Controls
                 myDoubleAnimation.RepeatBehavior = new RepeatBehavior(1);
 
                 this.BeginAnimation(PromptVisibilityChangedProperty, myDoubleAnimation);
-                this.ContextExecutor.BeginFireEvent("Prompt.RequestKeyboardState", new ActionParameter("state", AbstractKeyboardController.KeyboardOpenCommands.Show));
+                this.ContextExecutor.BeginFireEvent("Prompt.RequestKeyboardState", new ActionParameter("state", AbstractKeyboardController.KeyboardOpenCommands.ShowAuto));
             }
         }
 

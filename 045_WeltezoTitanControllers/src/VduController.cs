@@ -470,7 +470,7 @@ namespace Weltezo.Titan.Controllers
                 // streams still load.
                 if (rootNode == null)
                 {
-                    Console.WriteLine("Workspace root node not found in one of the streams.");
+                    System.Console.WriteLine("Workspace root node not found in one of the streams.");
                     return;
                 }
 
@@ -482,7 +482,7 @@ namespace Weltezo.Titan.Controllers
             }
             else
             {
-                Console.WriteLine("For some reason one of the streams is null.");
+                System.Console.WriteLine("For some reason one of the streams is null.");
             }
         }
 
