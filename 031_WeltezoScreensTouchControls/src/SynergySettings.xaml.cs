@@ -940,46 +940,46 @@ namespace Weltezo.Screens.Touch.Controls
             if (SelectedSurfaceItem.ItemType == TitanSurfaceItemType.Layer)
             {
                 AcwMaster master;
-                // BPM1 to BPM8 map to master indices 0 to 7, and Rate1 to Rate4 map to
-                // indices 0 to 3. For example, BPM3 becomes index 2. Any other
+                // BPM1 to BPM8 map to BPM masters 0 to 7, and Rate1 to Rate4 map to rate masters
+                // 0 to 3. For example, BPM3 becomes BPM master 2. Any other
                 // value sends AcwMaster.None.
                 switch (speedSource)
                 {
                     case TitanSurfaceLayerSpeedSource.BPM1:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 0);
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 0);
                         break;
                     case TitanSurfaceLayerSpeedSource.BPM2:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 1);
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 1);
                         break;
                     case TitanSurfaceLayerSpeedSource.BPM3:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 2);
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 2);
                         break;
                     case TitanSurfaceLayerSpeedSource.BPM4:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 3);
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 3);
                         break;
                     case TitanSurfaceLayerSpeedSource.BPM5:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 4);
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 4);
                         break;
                     case TitanSurfaceLayerSpeedSource.BPM6:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 5);
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 5);
                         break;
                     case TitanSurfaceLayerSpeedSource.BPM7:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 6);
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 6);
                         break;
                     case TitanSurfaceLayerSpeedSource.BPM8:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 7);
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 7);
                         break;
                     case TitanSurfaceLayerSpeedSource.Rate1:
-                        master = new AcwMaster(AcwMasterType.ColourGroup, 0);
+                        master = new AcwMaster(AcwMasterType.RateMaster, 0);
                         break;
                     case TitanSurfaceLayerSpeedSource.Rate2:
-                        master = new AcwMaster(AcwMasterType.ColourGroup, 1);
+                        master = new AcwMaster(AcwMasterType.RateMaster, 1);
                         break;
                     case TitanSurfaceLayerSpeedSource.Rate3:
-                        master = new AcwMaster(AcwMasterType.ColourGroup, 2);
+                        master = new AcwMaster(AcwMasterType.RateMaster, 2);
                         break;
                     case TitanSurfaceLayerSpeedSource.Rate4:
-                        master = new AcwMaster(AcwMasterType.ColourGroup, 3);
+                        master = new AcwMaster(AcwMasterType.RateMaster, 3);
                         break;
                     default:
                         master = AcwMaster.None;
