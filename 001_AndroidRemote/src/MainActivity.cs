@@ -181,7 +181,7 @@ namespace AndroidRemote
 						panelManager.AndroidIconController.SetCurrentIconId (path);
 						
 						// Inform the device the new sketch is ready
-						panelManager.MenuSystem.InjectInput(MenuEventTypes.UpdateProperty, "SketchComplete");
+						panelManager.MenuSystem.InjectInput(MenuEventTypes.OnPropertyChanged, "SketchComplete", string.Empty);
 					}
 				}
 			}

@@ -17,7 +17,7 @@ public static class VisualTreeHelperExtended
     /// <typeparam name="T">The 'type' of parent that should be looked for.</typeparam>
     /// <param name="element">The valid target (usually a control) to start scanning from</param>
     /// <returns>The found 'type', if any, else default(T).</returns>
-    public static T FindVisualParent<T>(DependencyObject element) where T : DependencyObject
+    public static T FindVisualParent<T>(this DependencyObject element) where T : DependencyObject
     {
         DependencyObject current = element;
         while (current != null)
@@ -58,7 +58,7 @@ public static class VisualTreeHelperExtended
     /// <typeparam name="T">Type of element to be searched for.</typeparam>
     /// <param name="referenceVisual">Visual element to start searching down the tree from.</param>
     /// <returns>Element that matches the search criteria. If unsuccessful will return null.</returns>
-    public static T GetVisualChild<T>(System.Windows.UIElement referenceVisual) where T : System.Windows.UIElement
+    public static T GetVisualChild<T>(this System.Windows.UIElement referenceVisual) where T : System.Windows.UIElement
     {
         return GetVisualChildDepthFirst<T>(referenceVisual);
     }

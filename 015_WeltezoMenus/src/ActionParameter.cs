@@ -191,7 +191,12 @@ namespace Weltezo.Menus
 
         protected void OnValueChanged(object oldValue, MenuPropertyAuthorCredentials author)
         {
-            ValueChanged?.Invoke(this, new ActionParameterChangedEventArgs(this, oldValue, author));
+            ValueChanged?.Invoke(this, CreateValueChangedEventArgs(oldValue, author));
+        }
+
+        protected virtual ActionParameterChangedEventArgs CreateValueChangedEventArgs(object oldValue, MenuPropertyAuthorCredentials author)
+        {
+            return new ActionParameterChangedEventArgs(this, oldValue, author);
         }
 
         /// <summary>

@@ -30,4 +30,25 @@ namespace Weltezo.Menus
 
         public MenuPropertyAuthorCredentials Author { get; private set; }
     }
+
+    /// <summary>
+    /// The change of a <see cref="MenuProperty{TValue}"/>: the old and new values as <typeparamref name="T"/>
+    /// (its default where a value is not one).
+    /// </summary>
+    public class ActionParameterChangedEventArgs<T> : ActionParameterChangedEventArgs
+    {
+        public ActionParameterChangedEventArgs(ActionParameter parameter, object oldValue, MenuPropertyAuthorCredentials author)
+            : base(parameter, oldValue, author)
+        { }
+
+        public new T OldValue
+        {
+            get { return base.OldValue is T value ? value : default(T); }
+        }
+
+        public new T NewValue
+        {
+            get { return base.NewValue is T value ? value : default(T); }
+        }
+    }
 }

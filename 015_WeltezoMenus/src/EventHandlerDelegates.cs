@@ -28,7 +28,7 @@ namespace Weltezo.Menus
                                 /// names. Values 11 to 15 are each distinct.
                                 /// </summary>
                                 OnOff = 11, Previous = 12, Next = 13, Alert = 14, Collapsed = 15, RadioButton = 16, RadioList = 17,
-                                Toggle = 18, Tight = 19, IconOnly = 20, PagedActionMenu = 21, Bullet = 22, Gray = 23 };
+                                Toggle = 18, Tight = 19, IconOnly = 20, PagedActionMenu = 21, Bullet = 22, Gray = 23, Curve = 24, DataInfo = 25 };
 
     /// <summary>
     /// Indicates a flag being sent to or from Menu components in a IEnumerable(int> context.
@@ -1311,6 +1311,11 @@ namespace Weltezo.Menus
         /// Not usable, so left out of the lists built from the properties.
         /// </summary>
         Unusable = 6,
+
+        /// <summary>
+        /// Visible in this console's own screens only.
+        /// </summary>
+        Local = 7,
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using Weltezo.Menus.Language;
+using Weltezo.Menus.TextInput;
 
 namespace Weltezo.Menus
 {
@@ -604,6 +605,7 @@ namespace Weltezo.Menus
                     if (previousPage.PageCaption.TextInputInfo != null)
                     {
                         previousPage.PageCaption.TextInputInfo.UnWireEvents();
+                        TextEditor.Instance.EndEdit(previousPage.PageCaption.TextInputInfo);
                     }
                     previousPage.PageCaption.CaptionChanged -= CaptionWatcher;
                 }
@@ -613,6 +615,7 @@ namespace Weltezo.Menus
                     if (captionPage.PageCaption.TextInputInfo != null)
                     {
                         captionPage.PageCaption.TextInputInfo.WireUpEvents();
+                        TextEditor.Instance.Edit(captionPage.PageCaption.TextInputInfo);
                     }
                 }
 

@@ -39,6 +39,14 @@ namespace Weltezo.Menus
         }
 
         /// <summary>
+        /// Its change events carry the values typed, as <see cref="ActionParameterChangedEventArgs{TValue}"/>.
+        /// </summary>
+        protected override ActionParameterChangedEventArgs CreateValueChangedEventArgs(object oldValue, MenuPropertyAuthorCredentials author)
+        {
+            return new ActionParameterChangedEventArgs<TValue>(this, oldValue, author);
+        }
+
+        /// <summary>
         ///   Attempts to set the value of the specified property.
         /// </summary>
         /// <param name="value">The new value for the identified item</param>

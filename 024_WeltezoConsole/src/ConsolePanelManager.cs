@@ -936,21 +936,21 @@ namespace Weltezo.Console
             // The control name is the item name plus index, so item "Item" with index 3 becomes
             // "Item.3". Value is passed unscaled. rawValue and the level delta are multiplied by
             // LevelScaleFactor.
-            MenuSystem.InjectInput(MenuEventTypes.DataChanged, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("rawValue", e.RawValue*e.LevelScaleFactor), new ActionParameter("level", LevelAdjust.Delta(e.Value*e.LevelScaleFactor, true)), new ActionParameter("timeDelta", e.TimeDelta));
+            MenuSystem.InjectInput(MenuEventTypes.OnValueChanged, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("rawValue", e.RawValue*e.LevelScaleFactor), new ActionParameter("level", LevelAdjust.Delta(e.Value*e.LevelScaleFactor, true)), new ActionParameter("timeDelta", e.TimeDelta));
         }
 
         private void PanelItemDecoder_WheelStepped(object sender, PanelItemEventArgs e)
         {
             // A negative value decrements. Zero and positive values increment.
             if (e.Value < 0)
-                MenuSystem.InjectInput(MenuEventTypes.Decrement, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("timeDelta", e.TimeDelta));
+                MenuSystem.InjectInput(MenuEventTypes.OnStepPrevious, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("timeDelta", e.TimeDelta));
             else
-                MenuSystem.InjectInput(MenuEventTypes.Increment, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("timeDelta", e.TimeDelta));
+                MenuSystem.InjectInput(MenuEventTypes.OnStepNext, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("timeDelta", e.TimeDelta));
         }
 
         private void PanelItemDecoder_KeyUp(object sender, PanelItemEventArgs e)
         {
-            MenuSystem.InjectInput(MenuEventTypes.KeyUp, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("timeStamp", e.TimeStamp));
+            MenuSystem.InjectInput(MenuEventTypes.OnButtonUp, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("timeStamp", e.TimeStamp));
         }
 
         private void PanelItems_ValueChanged(object sender, PanelItemEventArgs e)
@@ -958,24 +958,24 @@ namespace Weltezo.Console
             // Faders are addressed by item name alone, with group and index passed as separate
             // arguments, unlike keys and wheels. The level is matched from the old value to the
             // new one.
-            MenuSystem.InjectInput(MenuEventTypes.DataChanged, e.ItemName, e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("level", LevelAdjust.LevelMatch(e.OldValue, e.Value)));
+            MenuSystem.InjectInput(MenuEventTypes.OnFaderChange, e.ItemName, e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("level", LevelAdjust.LevelMatch(e.OldValue, e.Value)));
         }
 
         private void PanelItemDecoder_ValueInitialise(object sender, PanelItemEventArgs e)
         {
-            MenuSystem.InjectInput(MenuEventTypes.Initialise, e.ItemName, e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue));
+            MenuSystem.InjectInput(MenuEventTypes.OnValueInitialise, e.ItemName, e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue));
         }
 
         private void PanelItems_KeyDown(object sender, PanelItemEventArgs e)
         {
-            MenuSystem.InjectInput(MenuEventTypes.KeyDown, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("timeStamp", e.TimeStamp));
+            MenuSystem.InjectInput(MenuEventTypes.OnButtonDown, string.Format("{0}.{1}", e.ItemName, e.Index), e.Group, e.Index, new ActionParameter("value", e.Value), new ActionParameter("oldValue", e.OldValue), new ActionParameter("timeStamp", e.TimeStamp));
         }
 
         private void PanelItems_StimulusEvent(object sender, StimulusEventArgs e)
         {
             // Stimuli from the panel and from NetworkInputController both arrive here and are
             // injected as user input.
-            MenuSystem.InjectInput(InputSources.UserInput, MenuEventTypes.DataChanged, e.StimulusData.ClassName, e.StimulusData.Group, e.StimulusData.Index, new ActionParameter("value", e.StimulusData), new ActionParameter("timeStamp", e.StimulusData.TimeStamp));
+            MenuSystem.InjectInput(InputSources.Stimulus, MenuEventTypes.OnValueChanged, e.StimulusData.ClassName, e.StimulusData.Group, e.StimulusData.Index, new ActionParameter("value", e.StimulusData), new ActionParameter("timeStamp", e.StimulusData.TimeStamp));
         }
 
         /// <summary>

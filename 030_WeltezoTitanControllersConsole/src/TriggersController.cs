@@ -660,7 +660,7 @@ namespace Weltezo.Titan.Controllers.Console
             TriggerTypes type = TriggerTypes.Binary;
             // A Level event becomes a Level trigger. Every other event type, including unknown
             // ones, becomes Binary.
-            if (eventType == MenuEventTypes.Level)
+            if (eventType == MenuEventTypes.OnFaderChange)
             {
                 type = TriggerTypes.Level;
             }

@@ -73,8 +73,8 @@ namespace Weltezo.Screens.Touch.Controls
             if (wheelIndex > -1)
             {
                 // Down is sent before up so the menu sees one complete press.
-                MenuManager.InjectInput(MenuEventTypes.KeyDown, this.Name, "Increase", wheelIndex);
-                MenuManager.InjectInput(MenuEventTypes.KeyUp, this.Name, "Increase", wheelIndex);     // Touch sends up command immediately
+                MenuManager.InjectInput(MenuEventTypes.OnButtonDown, this.Name, "Increase", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonUp, this.Name, "Increase", wheelIndex);     // Touch sends up command immediately
             }
         }
 
@@ -84,8 +84,8 @@ namespace Weltezo.Screens.Touch.Controls
             int wheelIndex = attributeWheels.IndexOf((AttributeWheelBase)(AttributeWheel)sender);
             if (wheelIndex > -1)
             {
-                MenuManager.InjectInput(MenuEventTypes.KeyDown, this.Name, "At", wheelIndex);
-                MenuManager.InjectInput(MenuEventTypes.KeyUp, this.Name, "At", wheelIndex);     // Touch sends up command immediately
+                MenuManager.InjectInput(MenuEventTypes.OnButtonDown, this.Name, "At", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonUp, this.Name, "At", wheelIndex);     // Touch sends up command immediately
             }
         }
 
@@ -95,8 +95,8 @@ namespace Weltezo.Screens.Touch.Controls
             int wheelIndex = attributeWheels.IndexOf((AttributeWheelBase)(AttributeWheel)sender);
             if (wheelIndex > -1)
             {
-                MenuManager.InjectInput(MenuEventTypes.KeyDown, this.Name, "Decrease", wheelIndex);
-                MenuManager.InjectInput(MenuEventTypes.KeyUp, this.Name, "Decrease", wheelIndex);     // Touch sends up command immediately
+                MenuManager.InjectInput(MenuEventTypes.OnButtonDown, this.Name, "Decrease", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonUp, this.Name, "Decrease", wheelIndex);     // Touch sends up command immediately
             }
         }
 
@@ -107,7 +107,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 // value is only +1 or -1 here, so rawValue is +10 or -10 and the direction string
                 // follows the sign.
-                MenuManager.InjectInput(MenuEventTypes.SpinWheel, this.Name, value > 0 ? "Increase" : "Decrease", wheelIndex,
+                MenuManager.InjectInput(MenuEventTypes.OnValueChanged, this.Name, value > 0 ? "Increase" : "Decrease", wheelIndex,
                     new ActionParameter("timeStamp", timeStamp),
                     new ActionParameter("timeDelta", timeStamp),
                     new ActionParameter("rawValue", value * 10));
@@ -120,7 +120,7 @@ namespace Weltezo.Screens.Touch.Controls
             if (wheelIndex > -1)
             {
                 // rawValue passes the mouse Delta unchanged, e.g. 120 for one notch.
-                MenuManager.InjectInput(MenuEventTypes.SpinNext, this.Name, "Increase", wheelIndex,
+                MenuManager.InjectInput(MenuEventTypes.OnStepNext, this.Name, "Increase", wheelIndex,
                     new ActionParameter("timeStamp", timeStamp),
                     new ActionParameter("timeDelta", timeStamp),
                     new ActionParameter("rawValue", value));
@@ -135,7 +135,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 // Only reached for a Delta of zero or less, so rawValue is zero or negative, e.g.
                 // -120.
-                MenuManager.InjectInput(MenuEventTypes.SpinPrevious, this.Name, "Decrease", wheelIndex,
+                MenuManager.InjectInput(MenuEventTypes.OnStepPrevious, this.Name, "Decrease", wheelIndex,
                     new ActionParameter("timeStamp", timeStamp),
                     new ActionParameter("timeDelta", timeStamp),
                     new ActionParameter("rawValue", value));

@@ -95,7 +95,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 // Only user drags inject a fader move; system-driven levels would otherwise feed
                 // back as new input.
-                MenuManager.BeginInjectInput(MenuEventTypes.FaderMove, "FaderMove.Fader." + Key, Group, Index,
+                MenuManager.BeginInjectInput(MenuEventTypes.OnFaderChange, "FaderMove.Fader." + Key, Group, Index,
                     new ActionParameter("value", value),
                     new ActionParameter("oldValue", oldValue),
                     new ActionParameter("level", LevelAdjust.LevelMatch(oldValue, value))

@@ -95,7 +95,7 @@ namespace Weltezo.Screens.Touch.Controls
 
             SaveCurrentPageScrollPosition();
 
-            PageButtonPress(sender, MenuEventTypes.PreviewDownEvent);
+            PageButtonPress(sender, MenuEventTypes.OnButtonDown);
         }
 
         private void PageButton_PreviewMouseUp(object sender, MouseButtonEventArgs e)
@@ -104,7 +104,7 @@ namespace Weltezo.Screens.Touch.Controls
             if (sender is Button) {
                 currentPage = ((Button)sender).Content as HandlePageViewModel;
             }
-            PageButtonPress(sender, MenuEventTypes.PreviewUpEvent);
+            PageButtonPress(sender, MenuEventTypes.OnButtonUp);
         }
 
         /// <summary>

@@ -877,7 +877,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
             if (menuManager != null && selectionId != "" && e.Handle != null)
             {
-                menuManager.BeginInjectInput(MenuEventTypes.BeginSelection, selectionId, e.Handle.Group, e.Handle.Index, GetInjectInputParameters());
+                menuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, selectionId, e.Handle.Group, e.Handle.Index, GetInjectInputParameters());
             }
         }
 
@@ -900,12 +900,12 @@ namespace Weltezo.Screens.Touch.Controls
                     }
                     if (handles.Count > 0)
                     {
-                        menuManager.BeginInjectInput(e.Preview ? MenuEventTypes.PreviewRangeSelection : MenuEventTypes.RangeSelection, SelectionId, e.StartHandle.Group, handleIndexes);
+                        menuManager.BeginInjectInput(e.Preview ? MenuEventTypes.OnPreviewRangeSelect : MenuEventTypes.OnRangeSelect, SelectionId, e.StartHandle.Group, handleIndexes);
                     }
 
                     if (!e.Preview)
                     {
-                        menuManager.BeginInjectInput(MenuEventTypes.Selected, SelectionId, e.StartHandle.Group, e.StartHandle.Index, GetInjectInputParameters());
+                        menuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, e.StartHandle.Group, e.StartHandle.Index, GetInjectInputParameters());
                     }
                 }
                 else if (e.StartHandle != null && e.EndHandle != null)
@@ -915,10 +915,10 @@ namespace Weltezo.Screens.Touch.Controls
                     // only the start handle is sent.
                     if (e.StartHandle.CompareTo(e.EndHandle) != 0)
                     {
-                        menuManager.BeginInjectInput(MenuEventTypes.BeginSelection, SelectionId, e.EndHandle.Group, e.EndHandle.Index, GetInjectInputParameters());
-                        menuManager.BeginInjectInput(MenuEventTypes.Selected, SelectionId, e.EndHandle.Group, e.EndHandle.Index, GetInjectInputParameters());
+                        menuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, SelectionId, e.EndHandle.Group, e.EndHandle.Index, GetInjectInputParameters());
+                        menuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, e.EndHandle.Group, e.EndHandle.Index, GetInjectInputParameters());
                     }
-                    menuManager.BeginInjectInput(MenuEventTypes.Selected, SelectionId, e.StartHandle.Group, e.StartHandle.Index, GetInjectInputParameters());
+                    menuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, e.StartHandle.Group, e.StartHandle.Index, GetInjectInputParameters());
                 }
             }
         }
@@ -996,7 +996,7 @@ namespace Weltezo.Screens.Touch.Controls
                 handleContainer.listHandleDisplay_PreviewMouseLeftButtonDown(e);
                 if (handleContainer != null && handleContainer.startHandle != null && MenuManager != null)
                 {
-                    MenuManager.InjectInput(MenuEventTypes.BeginSelection, SelectionId
+                    MenuManager.InjectInput(MenuEventTypes.OnButtonDown, SelectionId
                                     , handleContainer.startHandle.Group, handleContainer.startHandle.Index, GetInjectInputParameters());
                 }
             }

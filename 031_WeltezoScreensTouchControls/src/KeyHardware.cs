@@ -122,7 +122,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 		private void SendKeyDown()
 		{
-			MenuManager?.BeginInjectInput(MenuEventTypes.KeyDown, Key, Group, Index, new ActionParameter("timeStamp", DateTime.Now));
+			MenuManager?.BeginInjectInput(MenuEventTypes.OnButtonDown, Key, Group, Index, new ActionParameter("timeStamp", DateTime.Now));
 		}
 
 		private void SendKeyUp()
@@ -130,7 +130,7 @@ namespace Weltezo.Screens.Touch.Controls
 			// Both flags are cleared so that either kind of press ends on any release.
 			IsPressed = false;
 			Latched = false;
-			MenuManager?.BeginInjectInput(MenuEventTypes.KeyUp, Key, Group, Index, new ActionParameter("timeStamp", DateTime.Now));
+			MenuManager?.BeginInjectInput(MenuEventTypes.OnButtonUp, Key, Group, Index, new ActionParameter("timeStamp", DateTime.Now));
 		}
 
 		protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)

@@ -667,7 +667,7 @@ namespace Weltezo.Screens.Touch.Controls
                     {
                         rangeStartIndex = model.Index;
                         
-                        MenuManager.BeginInjectInput(MenuEventTypes.KeyDown, SelectionId, HandleGroupName, model.Index);
+                        MenuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, SelectionId, HandleGroupName, model.Index);
                     }
                 }
             }
@@ -694,21 +694,21 @@ namespace Weltezo.Screens.Touch.Controls
                     if (rangeStartIndex != model.Index)
                     {
                         // sweep range
-                        MenuManager.BeginInjectInput(MenuEventTypes.KeyDown, SelectionId, HandleGroupName, model.Index);
+                        MenuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, SelectionId, HandleGroupName, model.Index);
                         // The start key is released while the end key is still down, so both keys
                         // are held together for a moment.
-                        MenuManager.BeginInjectInput(MenuEventTypes.KeyUp, SelectionId, HandleGroupName, rangeStartIndex);
+                        MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, HandleGroupName, rangeStartIndex);
                     }
 
                     rangeStartIndex = -1;
 
                     // release last key
-                    MenuManager.BeginInjectInput(MenuEventTypes.KeyUp, SelectionId, HandleGroupName, model.Index);
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, HandleGroupName, model.Index);
                 }
             }
             else if (rangeStartIndex >= 0)
             {
-                MenuManager.BeginInjectInput(MenuEventTypes.KeyUp, SelectionId, HandleGroupName, rangeStartIndex);
+                MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, HandleGroupName, rangeStartIndex);
                 rangeStartIndex = -1;
             }
         }

@@ -106,8 +106,8 @@ namespace Weltezo.Screens.Touch.Controls
 
                 // Key down then key up, so the menu manager sees one complete press. Without a
                 // MenuManager the click is dropped.
-                this.MenuManager.InjectInput(MenuEventTypes.OnKeyDown, "ShapeListControl", shapeName, 0);
-                this.MenuManager.InjectInput(MenuEventTypes.OnKeyUp, "ShapeListControl", shapeName, 0);
+                this.MenuManager.InjectInput(MenuEventTypes.OnButtonDown, "ShapeListControl", shapeName, 0);
+                this.MenuManager.InjectInput(MenuEventTypes.OnButtonUp, "ShapeListControl", shapeName, 0);
             }
         }
     }

@@ -212,8 +212,8 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     // A press followed by a release is injected so the desk sees one complete tap
                     // of the level key.
-                    this.MenuManager.BeginInjectInput(MenuEventTypes.Press, "WheelView", "At", percentage);
-                    this.MenuManager.BeginInjectInput(MenuEventTypes.Release, "WheelView", "At", percentage);
+                    this.MenuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, "WheelView", "At", percentage);
+                    this.MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, "WheelView", "At", percentage);
                 }
             }
         }

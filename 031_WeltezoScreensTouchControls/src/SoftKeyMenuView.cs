@@ -50,7 +50,7 @@ namespace Weltezo.Screens.Touch.Controls
         protected override void RegisterInterfaces()
         {
             ActionProvider provider = Provider;
-            ActionExecutor executor = ProviderBase.Executor;
+            IScriptExecutor executor = ProviderBase.Executor;
             // Without a global executor, SoftKeyMenu.ButtonSelected is not registered.
             if (executor != null)
             {

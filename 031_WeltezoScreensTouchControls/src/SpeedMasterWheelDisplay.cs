@@ -140,8 +140,8 @@ namespace Weltezo.Screens.Touch.Controls
 				if (int.TryParse((string)e.Parameter, out attr) && MenuManager != null)
 				{
 					// Selection is injected before the set event for the same attribute.
-					MenuManager.BeginInjectInput(MenuEventTypes.AttributeSelected, "WheelView", "At", attr);
-					MenuManager.BeginInjectInput(MenuEventTypes.AttributeSet, "WheelView", "At", attr);
+					MenuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, "WheelView", "At", attr);
+					MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, "WheelView", "At", attr);
 				}
 			}
 		}

@@ -1156,8 +1156,8 @@ namespace Weltezo.Screens.Touch.Controls
 			{
 				// A DOWN then UP input pair acts as one press of TimelineSelect on the trigger's
 				// handle. Triggers that are locked, or on a locked track, are ignored.
-				this.MenuManager.BeginInjectInput(MenuEventTypes.DOWN, "TimelineSelect", model.TriggerGroupHandle.Group, model.TriggerGroupHandle.Index, new ActionParameter[]{new ActionParameter("timeStamp", DateTime.Now)});
-				this.MenuManager.BeginInjectInput(MenuEventTypes.UP, "TimelineSelect", model.TriggerGroupHandle.Group, model.TriggerGroupHandle.Index, new ActionParameter[]{new ActionParameter("timeStamp", DateTime.Now)});
+				this.MenuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, "TimelineSelect", model.TriggerGroupHandle.Group, model.TriggerGroupHandle.Index, new ActionParameter[]{new ActionParameter("timeStamp", DateTime.Now)});
+				this.MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, "TimelineSelect", model.TriggerGroupHandle.Group, model.TriggerGroupHandle.Index, new ActionParameter[]{new ActionParameter("timeStamp", DateTime.Now)});
 			}
 		}
 

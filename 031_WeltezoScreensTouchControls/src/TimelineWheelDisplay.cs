@@ -215,8 +215,8 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     // A press and then a release are injected, so the menu sees a complete button
                     // press on the "At" wheel.
-                    MenuManager.BeginInjectInput(MenuEventTypes.PressedEvent, "WheelView", "At", index);
-                    MenuManager.BeginInjectInput(MenuEventTypes.ReleasedEvent, "WheelView", "At", index);
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, "WheelView", "At", index);
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, "WheelView", "At", index);
                 }
             }
         }

@@ -122,8 +122,8 @@ namespace Weltezo.Screens.Touch.Controls
             int wheelIndex = attributeWheels.IndexOf((TimesAttributeWheel)sender);
             if (wheelIndex > -1)
             {
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonDown, "TimesWheelView", "Delay", wheelIndex);
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonUp, "TimesWheelView", "Delay", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonDown, "TimesWheelView", "Delay", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonUp, "TimesWheelView", "Delay", wheelIndex);
             }
         }
 
@@ -132,8 +132,8 @@ namespace Weltezo.Screens.Touch.Controls
             int wheelIndex = attributeWheels.IndexOf((TimesAttributeWheel)sender);
             if (wheelIndex > -1)
             {
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonDown, "WheelView", "At", wheelIndex);
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonUp, "WheelView", "At", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonDown, "WheelView", "At", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonUp, "WheelView", "At", wheelIndex);
             }
         }
 
@@ -142,8 +142,8 @@ namespace Weltezo.Screens.Touch.Controls
             int wheelIndex = attributeWheels.IndexOf((TimesAttributeWheel)sender);
             if (wheelIndex > -1)
             {
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonDown, "TimesWheelView", "Fade", wheelIndex);
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonUp, "TimesWheelView", "Fade", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonDown, "TimesWheelView", "Fade", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonUp, "TimesWheelView", "Fade", wheelIndex);
             }
         }
 
@@ -156,7 +156,7 @@ namespace Weltezo.Screens.Touch.Controls
                 // Decrease, with zero counting as Decrease. EditDelay chooses Delay or Fade,
                 // giving names such as "IncreaseFade".
                 float adjustedValue = (value * 10);
-                MenuManager.InjectInput(MenuEventTypes.MenuWheelChanged, "TimesWheelView", (value > 0 ? "Increase" : "Decrease") + (this.EditDelay ? "Delay" : "Fade"), wheelIndex,
+                MenuManager.InjectInput(MenuEventTypes.OnValueChanged, "TimesWheelView", (value > 0 ? "Increase" : "Decrease") + (this.EditDelay ? "Delay" : "Fade"), wheelIndex,
                      new ActionParameter("timeStamp", timeStamp),
                      new ActionParameter("timeDelta", timeStamp),
                      new ActionParameter("rawValue", adjustedValue));

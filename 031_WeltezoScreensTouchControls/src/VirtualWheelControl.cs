@@ -214,7 +214,7 @@ namespace Weltezo.Screens.Touch.Controls
                 if (flag < 0)
                 {
                     this.MenuManager.InjectInput(
-                    MenuEventTypes.WheelCCW,
+                    MenuEventTypes.OnStepPrevious,
                     String.Format("{0}.{1}", this.Key, this.Index),
                     this.Group,
                     this.Index,
@@ -224,7 +224,7 @@ namespace Weltezo.Screens.Touch.Controls
                 else
                 {
                     this.MenuManager.InjectInput(
-                    MenuEventTypes.WheelCW,
+                    MenuEventTypes.OnStepNext,
                     String.Format("{0}.{1}", this.Key, this.Index),
                     this.Group,
                     this.Index,
@@ -236,7 +236,7 @@ namespace Weltezo.Screens.Touch.Controls
 
             // Sent on every call, including zero-length drag steps.
             this.MenuManager.InjectInput(
-                MenuEventTypes.WheelAbsolute,
+                MenuEventTypes.OnValueChanged,
                 String.Format("{0}.{1}", this.Key, this.Index),
                 this.Group,
                 this.Index,

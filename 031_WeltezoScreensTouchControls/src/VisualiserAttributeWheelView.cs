@@ -52,8 +52,8 @@ namespace Weltezo.Screens.Touch.Controls
             int wheelIndex = attributeWheels.IndexOf((VisualiserAttributeWheel)sender);
             if (wheelIndex > -1)
             {
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonDown, this.Name, "Increase", wheelIndex);
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonUp, this.Name, "Increase", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonDown, this.Name, "Increase", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonUp, this.Name, "Increase", wheelIndex);
             }
         }
 
@@ -62,8 +62,8 @@ namespace Weltezo.Screens.Touch.Controls
             int wheelIndex = attributeWheels.IndexOf((VisualiserAttributeWheel)sender);
             if (wheelIndex > -1)
             {
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonDown, this.Name, "At", wheelIndex);
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonUp, this.Name, "At", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonDown, this.Name, "At", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonUp, this.Name, "At", wheelIndex);
             }
         }
 
@@ -72,8 +72,8 @@ namespace Weltezo.Screens.Touch.Controls
             int wheelIndex = attributeWheels.IndexOf((VisualiserAttributeWheel)sender);
             if (wheelIndex > -1)
             {
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonDown, this.Name, "Decrease", wheelIndex);
-                MenuManager.InjectInput(MenuEventTypes.MenuButtonUp, this.Name, "Decrease", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonDown, this.Name, "Decrease", wheelIndex);
+                MenuManager.InjectInput(MenuEventTypes.OnButtonUp, this.Name, "Decrease", wheelIndex);
             }
         }
 
@@ -96,17 +96,17 @@ namespace Weltezo.Screens.Touch.Controls
 
         protected override void AttributeWheelView_WheelIncrement(AttributeWheelBase sender, float value, double timeStamp)
         {
-            SendInput(sender, MenuEventTypes.MenuWheelChanged, value, timeStamp);
+            SendInput(sender, MenuEventTypes.OnValueChanged, value, timeStamp);
         }
 
         protected override void AttributeWheelView_WheelStepNext(AttributeWheelBase sender, float value, double timeStamp)
         {
-            SendInput(sender, MenuEventTypes.MenuEncoderStepNext, value, timeStamp);
+            SendInput(sender, MenuEventTypes.OnStepNext, value, timeStamp);
         }
 
         protected override void AttributeWheelView_WheelStepPrevious(AttributeWheelBase sender, float value, double timeStamp)
         {
-            SendInput(sender, MenuEventTypes.MenuEncoderStepPrevious, value, timeStamp);
+            SendInput(sender, MenuEventTypes.OnStepPrevious, value, timeStamp);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Weltezo.Menus.Providers
     {
         private readonly List<string> registeredActions = new List<string>();
         private readonly List<string> registeredProperties = new List<string>();
+        private readonly HashSet<string> providedEvents = new HashSet<string>();
 
         public IEnumerable<string> RegisteredProperties
         {
@@ -94,11 +95,28 @@ namespace Weltezo.Menus.Providers
         public void RegisterEvent(string name)
         {
             Executor.RegisterEvent(name);
+            providedEvents.Add(name);
         }
 
+        /// <summary>
+        /// False when the event was already registered (by another provider); it is provided here all the same.
+        /// </summary>
         public bool TryRegisterEvent(string name)
         {
+            providedEvents.Add(name);
             return Executor.TryRegisterEvent(name);
+        }
+
+        /// <summary>
+        /// The name under which this provider's event <paramref name="name"/> fires.
+        /// </summary>
+        public string GetProvidedEventByName(string name)
+        {
+            if (!providedEvents.Contains(name))
+            {
+                throw new KeyNotFoundException(string.Format("The event \"{0}\" is not provided here", name));
+            }
+            return name;
         }
 
         public void FireEvent(string name, params ActionParameter[] parameters)

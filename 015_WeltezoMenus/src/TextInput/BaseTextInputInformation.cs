@@ -34,6 +34,14 @@ namespace Weltezo.Menus.TextInput
             set { text = value ?? string.Empty; }
         }
 
+        /// <summary>
+        /// The text as the screens show it.
+        /// </summary>
+        public virtual string DisplayText
+        {
+            get { return Text; }
+        }
+
         public int CursorPos { get; set; }
 
         public int SelectionLength { get; set; }

@@ -65,8 +65,8 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
             trigger.Inverted = inverted;
             
             IEnumerable<int> addresses = Enumerable.Repeat(index, 1);
-            trigger.Action = CreateMacroFromScript(MacroRecorder.BuildInjectInputScript(MenuEventTypes.ButtonSelect, className, group, addresses));
-            trigger.OffAction = CreateMacroFromScript(MacroRecorder.BuildInjectInputScript(MenuEventTypes.ButtonRelease, className, group, addresses));
+            trigger.Action = CreateMacroFromScript(MacroRecorder.BuildInjectInputScript(MenuEventTypes.OnButtonDown, className, group, addresses));
+            trigger.OffAction = CreateMacroFromScript(MacroRecorder.BuildInjectInputScript(MenuEventTypes.OnButtonUp, className, group, addresses));
 
             var classTitle = className.PascalCaseToNatural();
             var groupTitle = group.PascalCaseToNatural();

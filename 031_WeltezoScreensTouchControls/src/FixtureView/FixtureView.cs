@@ -451,7 +451,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
             if (e.Handle == SelectedFixture)
             {
                 this.Menus.PushOrReloadMenu("mainWindowStack", "Windows.FixtureView");
-                this.Menus.InjectInput(MenuEventTypes.KeyPress, "CloseWindow", PanelItem.NoGroupValue, 0);
+                this.Menus.InjectInput(MenuEventTypes.OnSelect, "CloseWindow", PanelItem.NoGroupValue, 0);
             }
         }
 

@@ -445,7 +445,7 @@ namespace Weltezo.Screens.Touch.Controls.Menu
 
             // The bound property value is read as raw image bytes. Stack must be set here, since
             // its Executor supplies the value.
-            if ((currentPromptItem.Caption.Icon.IconBinding != null) && Stack.Executor.TryGetProperty(currentPromptItem.Caption.Icon.IconBinding.PropertyId, out resultData) && (resultData.Value != null))
+            if ((currentPromptItem.Caption.Icon.IconBinding != null) && Stack.Executor.TryGetProperty(currentPromptItem.Caption.Icon.IconBinding, out resultData) && (resultData.Value != null))
             {
                 var source = new BitmapImage();
                 source.BeginInit();

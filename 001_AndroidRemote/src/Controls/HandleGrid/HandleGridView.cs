@@ -311,7 +311,7 @@ namespace AndroidRemote.Controls.HandleGrid {
                     && handle != null)
                 {
                     // A long press is sent as one DoubleTap event, not as a Down and Up pair.
-                    MenuManager.BeginInjectInput(MenuEventTypes.DoubleTap, SelectionId, handle.Group, handle.Index);
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnRangeSelect, SelectionId, handle.Group, handle.Index);
                 }
 			} catch (Exception ex) {
 				ExceptionManager.LogException(ex, TraceEventType.Critical);

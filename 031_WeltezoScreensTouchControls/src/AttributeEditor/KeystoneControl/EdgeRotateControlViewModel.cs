@@ -486,23 +486,23 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl
         {
             switch(SelectedHandle){
                 case BladeControlElement.Top:
-                case BladeControlElement.TopRotateLeft:
-                case BladeControlElement.TopRotateRight:
+                case BladeControlElement.TopLeftRotate:
+                case BladeControlElement.TopRightRotate:
                     AssignWheelsFromParts(ControlPart.Top, ControlPart.TopRotate);
                     break;
                 case BladeControlElement.Right:
-                case BladeControlElement.RightRotateRight:
-                case BladeControlElement.RightRotateLeft:
+                case BladeControlElement.RightBottomRotate:
+                case BladeControlElement.RightTopRotate:
                     AssignWheelsFromParts(ControlPart.Right, ControlPart.RightRotate);
                     break;
                 case BladeControlElement.Bottom:
-                case BladeControlElement.BottomRotateRight:
-                case BladeControlElement.BottomRotateLeft:
+                case BladeControlElement.BottomRightRotate:
+                case BladeControlElement.BottomLeftRotate:
                     AssignWheelsFromParts(ControlPart.Bottom, ControlPart.BottomRotate);
                     break;
                 case BladeControlElement.Left:
-                case BladeControlElement.LeftRotateLeft:
-                case BladeControlElement.LeftRotateRight:
+                case BladeControlElement.LeftBottomRotate:
+                case BladeControlElement.LeftTopRotate:
                     AssignWheelsFromParts(ControlPart.Left, ControlPart.LeftRotate);
                     break;
                 default:
@@ -521,23 +521,23 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl
             switch (SelectedHandle)
             {
                 case BladeControlElement.Top:
-                case BladeControlElement.TopRotateLeft:
-                case BladeControlElement.TopRotateRight:
+                case BladeControlElement.TopLeftRotate:
+                case BladeControlElement.TopRightRotate:
                     TopRotate.ScaledValue = 0.5;
                     break;
                 case BladeControlElement.Right:
-                case BladeControlElement.RightRotateRight:
-                case BladeControlElement.RightRotateLeft:
+                case BladeControlElement.RightBottomRotate:
+                case BladeControlElement.RightTopRotate:
                     RightRotate.ScaledValue = 0.5;
                     break;
                 case BladeControlElement.Bottom:
-                case BladeControlElement.BottomRotateRight:
-                case BladeControlElement.BottomRotateLeft:
+                case BladeControlElement.BottomRightRotate:
+                case BladeControlElement.BottomLeftRotate:
                     BottomRotate.ScaledValue = 0.5;
                     break;
                 case BladeControlElement.Left:
-                case BladeControlElement.LeftRotateLeft:
-                case BladeControlElement.LeftRotateRight:
+                case BladeControlElement.LeftBottomRotate:
+                case BladeControlElement.LeftTopRotate:
                     LeftRotate.ScaledValue = 0.5;
                     break;
             }
