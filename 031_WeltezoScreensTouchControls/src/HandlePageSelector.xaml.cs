@@ -189,7 +189,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
             if (PageScrollChanged != null)
             {
-                PageScrollChanged(this, new ScrollRequest(ScrollRequest.Directions.Vertical, ScrollRequest.Behaviour.Absolute, (float)verticalScrollPosition));
+                PageScrollChanged(this, new ScrollRequest(ScrollRequest.Directions.Vertical, ScrollRequest.Behaviour.AbsoluteScroll, (float)verticalScrollPosition));
             }
         }
     }

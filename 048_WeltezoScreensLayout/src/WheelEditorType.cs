@@ -14,6 +14,11 @@ namespace Weltezo.Screens.Layout
         PhaseAngle,
         IntegerValue,
         DoubleValue,
-        MenuProperty
+        MenuProperty,
+        Cue,
+        /// <summary>
+        /// A wheel editor shown without its image.
+        /// </summary>
+        EditorNoImage
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Wintellect PowerCollections' Set, OrderedBag and Pair, written from the suite's calls.
+// Stand-in for Wintellect PowerCollections' Set, BigList, OrderedBag and Pair, written from the suite's calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +27,12 @@ namespace Wintellect.PowerCollections
             ExceptWith(collection);
         }
     }
+
+    /// <summary>
+    /// A list (here a plain one: the suite uses it as a collection of a few items).
+    /// </summary>
+    public class BigList<T> : List<T>
+    { }
 
     /// <summary>
     /// A collection kept sorted by a comparison; equal items keep their order of insertion.

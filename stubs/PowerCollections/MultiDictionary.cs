@@ -1,5 +1,5 @@
 // Stand-in for Wintellect PowerCollections' MultiDictionary: a dictionary of value lists,
-// written from the suite's calls (Add, Remove, Clear, the indexer, ContainsKey, Values, foreach).
+// written from the suite's calls (Add, Remove, Clear, the indexer, ContainsKey, Count, Keys, Values, foreach).
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,6 +64,19 @@ namespace Wintellect.PowerCollections
         public bool ContainsKey(TKey key)
         {
             return items.ContainsKey(key);
+        }
+
+        /// <summary>
+        /// The number of keys.
+        /// </summary>
+        public int Count
+        {
+            get { return items.Count; }
+        }
+
+        public ICollection<TKey> Keys
+        {
+            get { return items.Keys.ToList(); }
         }
 
         /// <summary>

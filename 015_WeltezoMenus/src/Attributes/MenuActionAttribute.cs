@@ -45,10 +45,6 @@ namespace Weltezo.Menus
             LegacyOnAction = legacyOnAction;
         }
 
-        public MenuActionAttribute(string id, string description, MenuAPIVisibility visibility)
-            : this(id, description, false, visibility)
-        { }
-
         public MenuActionAttribute(string id, bool global, MenuAPIVisibility visibility = default(MenuAPIVisibility))
             : this(id, null, global, visibility)
         { }

@@ -28,7 +28,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                         shortCutMode = "X";
                     }
 
-                    if (this.Workspace.RecallPosition == Layout.Stack.RecallPosition.ScreenPosition)
+                    if (this.Workspace.RecallPosition == Layout.Stack.RecallPosition.AsRecorded)
                     {
                         // Screen-position recall returns here, so no filter suffix is added.
                         return shortCutMode + "⌖";
