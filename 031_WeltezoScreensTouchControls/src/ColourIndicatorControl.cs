@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Weltezo.Acw;
+using Weltezo.General.WpfControlLibrary;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
 using Weltezo.Screens.Layout;

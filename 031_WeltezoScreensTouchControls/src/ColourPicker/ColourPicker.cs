@@ -6,6 +6,7 @@ using System.Windows.Media;
 namespace Weltezo.Screens.Touch.Controls.ColourPicker
 {
     using Weltezo.Acw;
+    using Weltezo.General.WpfControlLibrary;
     using Weltezo.Menus;
     using Weltezo.Screens.Layout.Wpf;
     using Weltezo.Menus.Providers;
