@@ -127,7 +127,7 @@ namespace Weltezo.Titan.Controllers.Console
 			// Prefer Weltezo.Keyboard DLL if available
 			if (keyboard != null)
 			{
-				keyboard.UpdateVisibility(value);
+				keyboard.UpdateVisibility((KeyboardView.KeyboardOpenCommands)value);
 				return;
 			}
 
@@ -159,26 +159,26 @@ namespace Weltezo.Titan.Controllers.Console
 
 		protected virtual void SetKeyboardVisibleKey(BaseTextInputInformation textInputInfo)
 		{
-			KeyboardOpenCommands visibility = KeyboardOpenCommands.Hide;
+			KeyboardOpenCommands visibility = KeyboardOpenCommands.Close;
 			if (textInputInfo != null)
 			{
 				// Order matters, because each later check overrides the earlier ones. Start
 				// hidden. Use QWERTY if there is no mask or the mask accepts a letter. Picture
-				// mode switches to numeric. A picture entry with ShowKeyboard false always ends
+				// mode switches to the picture pad. A picture entry with ShowKeyboard false always ends
 				// hidden.
 				if (textInputInfo.MaskRegex == null || textInputInfo.MaskRegex.IsMatch("a") || textInputInfo.MaskRegex.IsMatch("A"))
 				{
-					visibility = KeyboardOpenCommands.ShowQwerty;
+					visibility = KeyboardOpenCommands.ShowText;
 				}
 				
 				if (textInputInfo is PictureTextInputInformation && ((PictureTextInputInformation)textInputInfo).PictureMode)
 				{
-					visibility = KeyboardOpenCommands.ShowNumeric;
+					visibility = KeyboardOpenCommands.ShowForcePicture;
 				}
 
 				if (textInputInfo is PictureTextInputInformation && !((PictureTextInputInformation)textInputInfo).ShowKeyboard)
 				{
-					visibility = KeyboardOpenCommands.Hide;
+					visibility = KeyboardOpenCommands.Close;
 				}
 			}
 

@@ -234,7 +234,7 @@ namespace Weltezo.Titan.Controllers.Console
                     var lang = new MenuLanguage();
                     macro.LoadXml(macroNode, lang);
                     //Run the macro in Actions state
-                    macro.Run(MacroSection.Actions);
+                    macro.Run(MacroSection.Sequence);
                 }
                 else
                 {

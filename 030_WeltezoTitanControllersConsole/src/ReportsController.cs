@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Serialization;
 
+using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Entities;
 using Weltezo.Acw.Titan.Handles;

@@ -231,7 +231,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 		public string SizeSource
 		{
 			get { return  Info.SizeSource.ToString(); }
-			set {  Info.SizeSource = int.Parse(value); }
+			set {  Info.SizeSource = AcwMaster.Parse(value); }
 		}
 
 		[XmlAttribute(AttributeName = "UserNumber")]

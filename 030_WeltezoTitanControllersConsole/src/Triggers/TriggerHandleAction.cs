@@ -24,7 +24,7 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
             List<ActionParameter> parameters = new List<ActionParameter>(actionVariables);
             parameters.Add(new ActionParameter("targetHandle", TargetHandle));
             
-            ActionMacro.Run(1, MacroSection.Body, parameters.ToArray());
+            ActionMacro.Run(1, MacroSection.Sequence, parameters.ToArray());
         }
 
         public override string TypeId

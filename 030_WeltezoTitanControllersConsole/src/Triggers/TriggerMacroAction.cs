@@ -22,7 +22,7 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
 
         public virtual void Run(params ActionParameter[] actionVariables)
         {
-            ActionMacro.Run(1, MacroSection.Body, actionVariables);
+            ActionMacro.Run(1, MacroSection.Sequence, actionVariables);
         }
 
         public virtual string TypeId

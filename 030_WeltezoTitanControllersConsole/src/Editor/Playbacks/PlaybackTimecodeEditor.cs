@@ -118,7 +118,7 @@ namespace Weltezo.Titan.Controllers.Console.Editor.Playbacks
                 }
 
 
-		[MenuAction("RefreshTimecodes", null, MenuAPIVisibility.None)]
+		[MenuAction("RefreshTimecodes", description: null, visibility: MenuAPIVisibility.None)]
 		public void RefreshTimeCodes()
 		{
 			FillCueTimecode(cueSelection.CueSelection.ContextHandle);
@@ -247,13 +247,13 @@ namespace Weltezo.Titan.Controllers.Console.Editor.Playbacks
 
 		public delegate void OffsetHandler(TimecodeTime offset);
 		
-		[MenuAction("Add", "Add Timecode Offset", MenuAPIVisibility.None)]
+		[MenuAction("Add", "Add Timecode Offset", visibility: MenuAPIVisibility.None)]
 		public void Add(TimecodeTime offset)
 		{
 			AddOrSubtractTimecodeOffset(offset, true);
 		}
 
-		[MenuAction("Subtract", "Subtract Timecode Offset", MenuAPIVisibility.None)]
+		[MenuAction("Subtract", "Subtract Timecode Offset", visibility: MenuAPIVisibility.None)]
 		public void Subtract(TimecodeTime offset)
 		{
 			AddOrSubtractTimecodeOffset(offset, false);
