@@ -156,7 +156,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 if(ParentPlayback != null)
                 {
-                    IsInABMode = ParentPlayback.StreamStateChange == AcwOutputStream.ATwoBTwo;
+                    IsInABMode = ParentPlayback.StreamStateChange == AcwOutputStream.AB;
                     if (!IsInABMode)
                         IsABLiveCue = false;
                     else
@@ -453,11 +453,11 @@ namespace Weltezo.Screens.Touch.Controls
             }
             else
             {
-                // && binds tighter than ||. The row counts as selected when preview is Off, or in
-                // HighlightAndFilter when the handle is selected; any other preview state gives
+                // && binds tighter than ||. The row counts as selected when preview is Selected, or in
+                // Inactive when the handle is selected; any other preview state gives
                 // false.
-                Selected = CueHandle.PreviewSelected == PreviewState.Off ||
-                           CueHandle.PreviewSelected == PreviewState.HighlightAndFilter && CueHandle.Selected;
+                Selected = CueHandle.PreviewSelected == PreviewState.Selected ||
+                           CueHandle.PreviewSelected == PreviewState.Inactive && CueHandle.Selected;
 
                 Highlighted = CueHandle.Highlighted;
             }
@@ -864,13 +864,13 @@ namespace Weltezo.Screens.Touch.Controls
                 case AcwTrackingType.CueOnly:
                     Tracking = "Cue Only";
                     break;
-                case AcwTrackingType.SoloExcludingShapes:
+                case AcwTrackingType.SoloIndex:
                     Tracking = "Solo Excluding Shapes";
                     break;
                 case AcwTrackingType.Solo:
                     Tracking = "Solo";
                     break;
-                case AcwTrackingType.BlockShapes:
+                case AcwTrackingType.BlockShape:
                     Tracking = "Block Shapes";
                     break;
                 case AcwTrackingType.NotSet:
@@ -1182,10 +1182,10 @@ namespace Weltezo.Screens.Touch.Controls
            
             switch (stateInfo.PlaybackInfo.Type)
             {
-                case AcwPlaybackType.CueStack:
+                case AcwPlaybackType.Chase:
                     progressCalculator = new ChaseProgressCalculator();
                     break;
-                case AcwPlaybackType.List:
+                case AcwPlaybackType.CueList:
                     progressCalculator = new CueListProgressCalculator();
                     break;
                 default:

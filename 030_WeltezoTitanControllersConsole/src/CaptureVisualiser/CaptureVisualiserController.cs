@@ -344,13 +344,13 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
         {
             // With the position wheel, a camera action takes priority over a fixture action. With
             // any other wheel, only camera actions map, and fixture actions give None.
-            if(wheelControl == AttributeElement.Position)
+            if(wheelControl == AttributeElement.Visualiser)
             {
                 if(cameraAction == CameraActions.None)
                 {
                     switch(fixtureAction)
                     {
-                        case FixtureActions.Position:
+                        case FixtureActions.Move:
                             return VisualiserEditAction.FixturePosition;
                         case FixtureActions.Scale:
                             return VisualiserEditAction.FixtureScale;
@@ -479,7 +479,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
             // another client reloads the view.
             if(args.StreamingData.ClientId != this.Session.ClientId)
             {
-                if(args.StreamingData.FileAction == AcwStreamingAction.New && args.StreamingData.FileType == AcwStreamingFileType.CaptureShow)
+                if(args.StreamingData.FileAction == AcwStreamingAction.New && args.StreamingData.FileType == AcwStreamingFileType.Capture)
                 {
                     BeginInvoke(new VoidHandler(
                         delegate()

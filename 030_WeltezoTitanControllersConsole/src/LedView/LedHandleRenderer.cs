@@ -100,15 +100,15 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                             // A preview state overrides both selection and activity.
                             switch (this.BoundHandle.PreviewSelected)
                             {
-                                case PreviewState.HighLight:
+                                case PreviewState.Selected:
                                     panelLedColour.Level = GroupView.SelectedLevel;
                                     break;
 
-                                case PreviewState.LowLight:
+                                case PreviewState.DeSelected:
                                     panelLedColour.Level = GroupView.LowlightLevel;
                                     break;
 
-                                case PreviewState.None:
+                                case PreviewState.Inactive:
 
                                     if (this.BoundHandle.Selected && !(this.GroupView.ShowMimics && GroupView.SelectedLevel <= 0.0f))
                                     {
@@ -204,7 +204,7 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                                                 // pulses, except a speed master.
                                                 if(masterInfo.Level <= 0.0f || masterInfo.SpeedMultiplier <= 0.0f)
                                                 {
-                                                    if(masterInfo.Type != AcwMasterType.SpeedMaster)
+                                                    if(masterInfo.Type != AcwMasterType.speedMaster)
                                                     {
                                                         flashStates = LedState.FlashStates.Pulsing;
                                                     }

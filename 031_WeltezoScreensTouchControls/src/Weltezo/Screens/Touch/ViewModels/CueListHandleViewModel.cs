@@ -80,16 +80,16 @@ namespace Weltezo.Screens.Touch.ViewModels
         {
             switch (mode)
             {
-                case HandleFaderMode.Speed:
+                case HandleFaderMode.EffectSpeed:
                     // Speed mode shows the effect speed multiplier, or 0 when the live info is not
                     // cue list live info.
                     return new StreamValueMultiplexer<float>((Info?.LivePlaybackInfo as LiveCueListInformation)?.EffectSpeedMultiplier ?? 0f);
-                case HandleFaderMode.Fader:
+                case HandleFaderMode.ManualCrossfade:
                     // Stream A comes from the default live info; stream B is filled only while A/B
                     // is loaded.
                     StreamValueMultiplexer<float> value = new StreamValueMultiplexer<float>(Info?.LivePlaybackInfo?.ManualCrossfadeLevel ?? 0f);
                     if (ABLoaded)
-                        value[AcwOutputStream.B] = Info?.GetLivePlaybackInfo(AcwOutputStream.B)?.ManualCrossfadeLevel ?? 0f;
+                        value[AcwOutputStream.AB] = Info?.GetLivePlaybackInfo(AcwOutputStream.AB)?.ManualCrossfadeLevel ?? 0f;
                     return value;
             }
             return base.GetFaderLevel(mode);
