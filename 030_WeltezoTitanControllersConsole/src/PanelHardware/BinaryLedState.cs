@@ -61,7 +61,7 @@ namespace Weltezo.Titan.Controllers.Console.PanelHardware
                     // the static level.
                     case FlashStates.Decaying:
                         TimeSpan timeSinceRested = DateTime.Now.Subtract(animateTimeStamp);
-                        if ( timeSinceRested.Milliseconds > 200 )
+                        if ( timeSinceRested.TotalMilliseconds > 200 )
                         {
                             State = FlashStates.Static;
                             animateLevel = StaticLevel;
