@@ -18,7 +18,8 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
         Camera1,
         Camera2,
         Camera3,
-        Camera4
+        Camera4,
+        Camera_None
     }
 
     public enum CameraActions
