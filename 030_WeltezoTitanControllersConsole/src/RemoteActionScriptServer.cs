@@ -58,10 +58,13 @@ namespace Weltezo.Titan.Controllers.Console
         {
             try
             {
-                string address = "net.pipe://localhost/TitanPanel";
+                // The address comes from the settings (net.pipe by default); a host without the
+                // named-pipe transport names a net.tcp address there, which gets a NetTcpBinding.
+                string address = Properties.Settings.Default.actionScriptServerUrl;
                 host = new ServiceHost(this, new Uri(address));
 
-                host.AddServiceEndpoint(typeof(IActionScript), BindingHelper.CreatePipeBinding(), "ActionScriptServer");
+                var binding = address.StartsWith("net.tcp:") ? (System.ServiceModel.Channels.Binding)BindingHelper.CreateDefaultTcpBinding() : BindingHelper.CreatePipeBinding();
+                host.AddServiceEndpoint(typeof(IActionScript), binding, "ActionScriptServer");
                 host.Open();
                 SubscribeToClientSubscriptionChanges();
                 StartPulse();

@@ -99,5 +99,14 @@ namespace Weltezo.Titan.Controllers.Console.Properties {
                 this["showLicenseAgreement"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("net.pipe://localhost/TitanPanel")]
+        public string actionScriptServerUrl {
+            get {
+                return ((string)(this["actionScriptServerUrl"]));
+            }
+        }
     }
 }
