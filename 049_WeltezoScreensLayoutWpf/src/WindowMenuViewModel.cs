@@ -800,7 +800,7 @@ namespace Weltezo.Screens.Layout.Wpf
             {
                 case "MenuItemToggleViewModel": return new MenuItemToggleViewModel(stackId);
                 case "MenuItemTextViewModel": return new MenuItemTextViewModel(stackId);
-                // needs 030 WpfIconController, not built yet: case "MenuItemPictureTextViewModel": return new MenuItemPictureTextViewModel(stackId);
+                case "MenuItemPictureTextViewModel": return new MenuItemPictureTextViewModel(stackId);
                 case "MenuItemLinkViewModel":
                     {
                         // Inside a parent, a link becomes an option of that parent's pop-up.

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using Weltezo.Acw;
+using Weltezo.Acw.Events;
+using Weltezo.Acw.Panel;
+using Weltezo.Acw.UsbExpert;
+using Weltezo.Menus;
+using Weltezo.Menus.Providers;
+using Weltezo.Menus.Triggers;
+using Weltezo.Titan.Controllers.Console;
+using Weltezo.Titan.Controllers.Console.PanelHardware;
+using Weltezo.Titan.Controllers.Console.Triggers;
+using Xunit;
+
+namespace Weltezo.Tests
+{
+    /// <summary>The console controllers (030); the menu system shares one static executor, hence the collection.</summary>
+    [Collection("Menu system")]
+    public class ConsoleControllersTests
+    {
+        [MenuProvider("Remote")]
+        public class Target
+        {
+            public readonly List<int> Received = new List<int>();
+
+            [MenuAction("Apply")]
+            public void Apply(int value) => Received.Add(value);
+        }
+
+        class Client : IAcwEventNotify<PanelEvents>, IActionScriptClientNotify
+        {
+            public readonly BlockingCollection<string> Scripts = new BlockingCollection<string>();
+            public void OnActionRecorded(ActionScriptInformation script) => Scripts.Add(script.Id);
+            public void OnEvent(PanelEvents id, AcwEventData eventData) { }
+        }
+
+        static MenuManager Load(string menus)
+        {
+            var manager = new MenuManager();
+            var xml = "<weltezo.menus><mainMenu id='Main' stack='Primary'>" + menus + "</mainMenu></weltezo.menus>";
+            manager.AddMenus(new Dictionary<string, Stream> { { "test.amx", new MemoryStream(Encoding.UTF8.GetBytes(xml)) } }, name => null);
+            manager.FinishLoad();
+            return manager;
+        }
+
+        [Fact]
+        public void RemoteScriptRunsInThePanelsMenuContextAndCapturedInputReachesTheClient()
+        {
+            var manager = Load("<input id='Go'><events><event type='OnButtonDown'>Remote.Apply(2)</event></events></input>");
+            var target = new Target();
+            using (var provider = new ActionProvider())
+            {
+                provider.RegisterProvider(target);
+                // The service's address setting (a host's App.config sets it; the test runner reads no application settings).
+                var settings = typeof(RemoteActionScriptServer).Assembly.GetType("Weltezo.Titan.Controllers.Console.Properties.Settings");
+                ((System.Configuration.ApplicationSettingsBase)settings.GetProperty("Default").GetValue(null))["actionScriptServerUrl"] = "net.tcp://localhost:18771/TitanPanel";
+                var server = new RemoteActionScriptServer { MenuSystem = manager, Provider = provider };
+                server.StartServer();
+                var client = new Client();
+                var factory = new DuplexChannelFactory<IActionScript>(new InstanceContext(client), new NetTcpBinding(SecurityMode.None),
+                    "net.tcp://localhost:18771/TitanPanel/ActionScriptServer");
+                try
+                {
+                    var remote = factory.CreateChannel();
+                    remote.ExecuteActionScript("Remote.Apply(5)");
+                    Assert.Equal(new[] { 5 }, target.Received);
+                    var apply = remote.GetActionScriptCommands().Single(c => c.Id == "Remote.Apply");
+                    Assert.Equal(typeof(int).ToString(), apply.Arguments.Single().Type);
+
+                    server.Subscribe(PanelEvents.CallRecorded, client, new AcwAllowAllEventFilter(), "test", false);
+                    remote.StartUserInputCapture();
+                    manager.InjectInput(MenuEventTypes.OnButtonDown, "Go", null, 0);
+                    manager.Executor.FlushWorkQueue(TimeSpan.FromSeconds(5));
+                    remote.StopUserInputCapture();
+                    Assert.Equal(new[] { 5, 2 }, target.Received);
+                    Assert.True(client.Scripts.TryTake(out var recorded, 5000));
+                    Assert.Equal("Menu.InjectInput(\"OnButtonDown\",\"Go\",\"\",0)", recorded);
+                    server.MenuSystem = null;
+                    var fault = Assert.Throws<FaultException<PanelException>>(() => server.ExecuteActionScript("Remote.Apply(1)"));
+                    Assert.Contains("menu system", fault.Detail.Message);
+                }
+                finally
+                {
+                    factory.Abort();
+                    server.StopServer();
+                }
+            }
+        }
+
+        [Fact]
+        public void DmxLevelOverThresholdPressesThePanelButtonAndBelowReleasesIt()
+        {
+            var manager = Load("<input id='Go'><events><event type='OnButtonDown'>Remote.Apply(1)</event><event type='OnButtonUp'>Remote.Apply(0)</event></events></input>");
+            var target = new Target();
+            using (var provider = new ActionProvider())
+            {
+                provider.RegisterProvider(target);
+                var mapping = new TriggerMapping { Enabled = true };
+                var key = DmxStimulusAdaptor.GetKey(2, 1, 5);
+                mapping.AddTrigger(key, TriggerFactory.CreatePanelButtonTrigger(new DmxStimulusAdaptor(), "Go", "", 0, false, 128));
+                foreach (var level in new[] { 200, 10 })
+                {
+                    mapping.Fire(new DmxChangeEvent { PanelId = 2, PortIndex = 1, Address = new DmxAssignment(1, 4), RawLevel = level });
+                    manager.Executor.FlushWorkQueue(TimeSpan.FromSeconds(5));
+                }
+                Assert.Equal(new[] { 1, 0 }, target.Received);
+            }
+        }
+    
+        /// <summary>The panel decoder with its panel-service clients joined as ConnectToAcw joins them.</summary>
+        class Decoder : PanelItemDecoder
+        {
+            /// <summary>A decoder registers its menu actions once a process, so the tests share one.</summary>
+            public static readonly Decoder Shared = new Decoder();
+
+            public void JoinPanels(Panels panels) { AcwPanel = panels; AcwSubscribe(); panels.Connect(); }
+        }
+
+        [Fact]
+        public void SignedKeyFromThePanelServiceRaisesKeyDownForTheMappedItemAndUnsignedKeyIsDropped()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(UsbExpertTests).TypeHandle);
+            AcwSigning.NewKey(out var privateKey, out var publicKey);
+            var pressed = new BlockingCollection<PanelItemEventArgs>();
+            EventHandler<PanelItemEventArgs> onKeyDown = (sender, e) => pressed.Add(e);
+            var decoder = Decoder.Shared;
+            {
+                decoder.LoadItemMappingXml(new MemoryStream(Encoding.UTF8.GetBytes("<weltezo.panel><class name='Go'><button panelId='41' itemId='12' index='3'/></class>" +
+                    "<signatures><panel id='41'>" + publicKey + "</panel></signatures></weltezo.panel>")));
+                decoder.JoinPanels(new Panels());
+                var panel = new Panels();
+                panel.Connect();
+                PanelItemDecoder.KeyDown += onKeyDown;
+                try
+                {
+                    panel.KeyPress(new List<KeyValue> { new KeyValue(41, 12, 1) });
+                    Assert.False(pressed.TryTake(out _, 1000));
+                    var signedKey = new KeyValue(41, 12, 1);
+                    AcwSigning.OpenKey(41, privateKey);
+                    signedKey.Sign(41);
+                    panel.KeyPress(new List<KeyValue> { signedKey });
+                    Assert.True(pressed.TryTake(out var key, 5000));
+                    Assert.Equal("Go", key.ItemName);
+                    Assert.Equal(3, key.Index);
+                }
+                finally
+                {
+                    PanelItemDecoder.KeyDown -= onKeyDown;
+                }
+            }
+        }
+
+        [Fact]
+        public void PulseOnceLedLightsForOneReadThenDecaysToItsStaticLevel()
+        {
+            var led = new BinaryLedState(new PanelItem(1, 3, "binaryLed"));
+            led.State = LedState.FlashStates.PulseOnce;
+            Assert.Equal(1, led.Level);
+            Assert.Equal(LedState.FlashStates.Decaying, led.State);
+            Thread.Sleep(1100);
+            Assert.Equal(0, led.Level);
+            Assert.Equal(LedState.FlashStates.Static, led.State);
+        }
+    }
+}
