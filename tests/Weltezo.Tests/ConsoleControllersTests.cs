@@ -11,12 +11,15 @@ using Weltezo.Acw;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Panel;
 using Weltezo.Acw.UsbExpert;
+using Weltezo.Acw.UsbExpert.Ups;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Menus.Triggers;
+using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
 using Weltezo.Titan.Controllers.Console.Triggers;
+using Weltezo.Titan.Controllers.Console.Ups;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -121,6 +124,7 @@ namespace Weltezo.Tests
             public static readonly Decoder Shared = new Decoder();
 
             public void JoinPanels(Panels panels) { AcwPanel = panels; AcwSubscribe(); panels.Connect(); }
+            public void JoinUps(Weltezo.Acw.UsbExpert.Ups.Ups ups) { AcwUpsPanel = ups; AcwUpsSubscribe(); }
         }
 
         [Fact]
@@ -155,6 +159,37 @@ namespace Weltezo.Tests
                     PanelItemDecoder.KeyDown -= onKeyDown;
                 }
             }
+        }
+
+        /// <summary>The console's settings as a host gives them: each number one second, the rest their defaults.</summary>
+        class ConsoleSettings : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public ConsoleSettings() : base(typeof(IConsoleSettingsProvider)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)message;
+                var type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                var value = type == typeof(int) ? 1000 : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void UpsOnBatteryCountsDownAndMainsBackLeavesThePastLossToAcknowledge()
+        {
+            var ups = new Weltezo.Acw.UsbExpert.Ups.Ups();
+            Decoder.Shared.JoinUps(ups);
+            var settings = new SettingsController((IConsoleSettingsProvider)new ConsoleSettings().GetTransparentProxy(), new DistributedPropertiesController());
+            var controller = new UpsController(Decoder.Shared, settings, new TitanEngineController(), new EventLogController());
+            var events = (Weltezo.Acw.UsbExpert.Contracts.IUpsEvents)ups;
+            events.BatteryStatusChanged(new UpsBatteryInformation(1) { BatteryStatus = UpsBatteryState.OnBattery, BatteryTime = TimeSpan.FromMinutes(10) });
+            Assert.Equal(UpsState.Warning, controller.Status);
+            Assert.True(controller.PowerLost);
+            Assert.True(controller.UpsTimeRemaining <= TimeSpan.FromMinutes(4));
+            events.BatteryStatusChanged(new UpsBatteryInformation(1) { BatteryStatus = UpsBatteryState.Charging, BatteryTime = TimeSpan.FromMinutes(30) });
+            Assert.Equal(UpsState.Ok, controller.Status);
+            Assert.False(controller.PowerLost);
+            Assert.True(controller.NotifyPastPowerLoss);
         }
 
         [Fact]
