@@ -25,7 +25,5 @@ namespace Weltezo.Acw
 
         [EnumMember]
         Inactive,
-
-        None = NoSwatch
     }
 }

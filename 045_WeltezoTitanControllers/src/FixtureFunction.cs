@@ -405,7 +405,7 @@ namespace Weltezo.Titan.Controllers
             SwatchId = defaultSwatch;
             // After a revert the swatch state is None, not the Inactive value a new instance
             // starts with.
-            SwatchState = AcwSwatchState.None;
+            SwatchState = AcwSwatchState.NoSwatch;
             DisplayFormat = defaultDisplayFormat;
 
             RaiseValueChanged();
