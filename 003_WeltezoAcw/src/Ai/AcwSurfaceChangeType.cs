@@ -16,8 +16,6 @@ namespace Weltezo.Acw.Ai
 		[EnumMember]
 		PropertyChanged = 2,
 		[EnumMember]
-		Deleted = 3,
-		New = Created,
-		Changed = PropertyChanged
+		Deleted = 3
 	}
 }

@@ -201,7 +201,7 @@ namespace Weltezo.Titan.Controllers.Media {
 					// New surfaces are only ensured and refreshed here. The count-changed event
 					// for them is raised from UpdateInfoItemMarshalled once the first fetch
 					// succeeds.
-					case AcwSurfaceChangeType.New:
+					case AcwSurfaceChangeType.Created:
 						// ensure infoItem exists and get data
 						this.EnsureItemExists( eventData.SurfaceId, GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate | GetInfoOptions.ForceAsyncUpdate );
 						// update the data too
@@ -220,7 +220,7 @@ namespace Weltezo.Titan.Controllers.Media {
 							TitanSurfaceCountChanged( this, null );
 						}
 						break;
-					case AcwSurfaceChangeType.Changed:
+					case AcwSurfaceChangeType.PropertyChanged:
 						// some other change, just need an update
 						this.UpdateInfoItemAsync( eventData.SurfaceId );
 						// Change types other than New, Deleted and Changed are ignored.
