@@ -171,7 +171,7 @@ namespace Weltezo.Titan.Controllers.Media {
 			this.MediaEventsClient = this.Session.GetClient<IMediaEvents, INotifyMediaEventsEvents>(
 				c => {
 					c.EventFrequency = 4;
-					c.Subscribe( MediaEvents.TitanSurface, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false );
+					c.Subscribe( MediaEvents.SurfaceChanged, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false );
 				},
 				c => {
 					c.UnSubscribeAll( this.Session.ClientId.ClientId );

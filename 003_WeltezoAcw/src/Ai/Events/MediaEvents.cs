@@ -16,6 +16,5 @@ namespace Weltezo.Acw.Ai.Events
         MediaServerAdded,
         MediaServerRemoved,
         SingleServerMediaBankUpdate,
-        TitanSurface = SurfaceChanged
     }
 }
