@@ -15,7 +15,6 @@ namespace Weltezo.Acw.Ai {
         Prism = 3,
         Video3d512x512 = 4,
         PrototypePrism = 5,
-        Surface = Screen,
     }
 
 

@@ -328,7 +328,7 @@ namespace Weltezo.Titan.Controllers.Media
 			switch (itemType)
 			{
 				case TitanSurfaceItemType.Screen:
-					return TitanSurfaceType.Surface;
+					return TitanSurfaceType.Screen;
 
 				case TitanSurfaceItemType.Projector:
 					return TitanSurfaceType.Projector;
@@ -353,7 +353,7 @@ namespace Weltezo.Titan.Controllers.Media
 		{
 			switch (surfaceType)
 			{
-				case TitanSurfaceType.Surface:
+				case TitanSurfaceType.Screen:
 					return TitanSurfaceItemType.Screen;
 
 				case TitanSurfaceType.Projector:
