@@ -532,7 +532,7 @@ namespace Weltezo.Titan.Controllers
                                 // create stream and start it
                                 var settings = new VideoStreamSettings();
                                 // Thumbnails are 64x64 JPEG frames at one frame per second.
-                                settings.Format = Acw.Graphics.GraphicFormats.JPEG;
+                                settings.Format = Acw.Graphics.GraphicFormats.JpegImage;
                                 settings.FramesPerSecond = 1f;
                                 settings.Height = 64;
                                 settings.Width = 64;

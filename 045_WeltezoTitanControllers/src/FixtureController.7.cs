@@ -91,13 +91,13 @@ namespace Weltezo.Titan.Controllers
                     // For any other frame type bmp stays null, and the swatch is then cleared.
                     switch (frame.Type)
                     {
-                        case GraphicFormats.Jpeg:
+                        case GraphicFormats.JpegImage:
                             // The MemoryStream is left open because a Bitmap created from a stream
                             // reads from it for its whole lifetime.
                             bmp = new Bitmap(new MemoryStream(frame.Data));
                             break;
 
-                        case GraphicFormats.BitmapRgb24:
+                        case GraphicFormats.RGB:
                             bmp = new Bitmap(frame.Width, frame.Height, PixelFormat.Format24bppRgb);
                             var bmpData = bmp.LockBits(new Rectangle(0, 0, frame.Width, frame.Height),
                                 ImageLockMode.WriteOnly,

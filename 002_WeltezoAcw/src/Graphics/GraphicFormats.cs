@@ -10,12 +10,6 @@ namespace Weltezo.Acw.Graphics
         JpegImage,
         PngImage,
         RGB,
-        ScribbleIcon,
-        Jpeg = JpegImage,
-        JPEG = JpegImage,
-        /// <summary>
-        /// Raw pixels, three bytes (red, green, blue) each.
-        /// </summary>
-        BitmapRgb24 = RGB
+        ScribbleIcon
     }
 }
