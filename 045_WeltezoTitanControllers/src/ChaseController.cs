@@ -245,8 +245,8 @@ namespace Weltezo.Titan.Controllers
                 if (direction != value)
                 {
                     direction = value;
-                    DirectionIsForwards = (direction == Acw.Titan.AcwChasePlayOrder.Forward);
-                    DirectionIsBackwards = (direction == Acw.Titan.AcwChasePlayOrder.Backward);
+                    DirectionIsForwards = (direction == Acw.Titan.AcwChasePlayOrder.Forwards);
+                    DirectionIsBackwards = (direction == Acw.Titan.AcwChasePlayOrder.Backwards);
                     DirectionIsBounce = (direction == Acw.Titan.AcwChasePlayOrder.Bounce);
                     DirectionIsRandom = (direction == Acw.Titan.AcwChasePlayOrder.Random);
                 }
@@ -280,12 +280,12 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("Direction.Forwards", "Chase Direction Forwards")]
         public void DirectionForwards()
         {
-            SetDirection(Session.CreateToken(), Acw.Titan.AcwChasePlayOrder.Forward);
+            SetDirection(Session.CreateToken(), Acw.Titan.AcwChasePlayOrder.Forwards);
         }
         [MenuAction("Direction.Backwards", "Chase Direction Backwards")]
         public void DirectionBackwards()
         {
-            SetDirection(Session.CreateToken(), Acw.Titan.AcwChasePlayOrder.Backward);
+            SetDirection(Session.CreateToken(), Acw.Titan.AcwChasePlayOrder.Backwards);
         }
         [MenuAction("Direction.Bounce", "Chase Direction Bounce")]
         public void DirectionBounce()

@@ -143,7 +143,7 @@ namespace Weltezo.Titan.Controllers
 
             unmapped.ConditionName = func.ConditionName;
             unmapped.Invert = func.Invert;
-            unmapped.MappingType = AcwExchangeMappingType.NotSet;
+            unmapped.MappingType = AcwExchangeMappingType.NoMappingType;
             unmapped.Name = func.Name;
             unmapped.RangeMax = func.MaxValue;
             unmapped.RangeMin = func.MinValue;

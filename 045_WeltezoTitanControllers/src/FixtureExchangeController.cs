@@ -488,7 +488,7 @@ namespace Weltezo.Titan.Controllers
             {
                 // Only multi-source specific-range mappings take wheel input, and only on wheel 0.
                 // Other kinds and wheel indexes change nothing.
-                if (selectedFunction.MappingType == AcwExchangeMappingType.MultiSource || selectedFunction.MappingType == AcwExchangeMappingType.MultiSourceRange)
+                if (selectedFunction.MappingType == AcwExchangeMappingType.MultiSourceMappingType || selectedFunction.MappingType == AcwExchangeMappingType.MultiSourceRange)
                 {
                     AcwSpecificRangeFunctionMapping fMapping = SelectedFunction as AcwSpecificRangeFunctionMapping;
 
@@ -562,7 +562,7 @@ namespace Weltezo.Titan.Controllers
             {
                 // Specific-range mappings that are not multi-source return here without sending
                 // anything, and blockUpdateEvent stays set.
-                if (selectedFunction.MappingType == AcwExchangeMappingType.MultiSource || selectedFunction.MappingType == AcwExchangeMappingType.MultiSourceRange)
+                if (selectedFunction.MappingType == AcwExchangeMappingType.MultiSourceMappingType || selectedFunction.MappingType == AcwExchangeMappingType.MultiSourceRange)
                 {
                     AcwSpecificRangeFunctionMapping fMapping = selectedFunction as AcwSpecificRangeFunctionMapping;
                     // The single value is sent as both minimum and maximum.

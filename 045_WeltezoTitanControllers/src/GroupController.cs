@@ -552,7 +552,7 @@ namespace Weltezo.Titan.Controllers
 
             //Group master type is changed to None in the fixtureController if this Group is the only master that
             //a fixture is belongs to 
-            if (gmasterType == AcwGroupMasterType.None)
+            if (gmasterType == AcwGroupMasterType.Disabled)
             {
                 KillGroupMaster(handle.Group, handle.Index);
                 return;

@@ -191,7 +191,7 @@ namespace Weltezo.Titan.Controllers
 				// A type outside these cases leaves GroupMaster as it was.
 				switch (info.Type)
 				{
-					case AcwGroupMasterType.None:
+					case AcwGroupMasterType.Disabled:
 						GroupMaster = "Disabled";
 						break;
 
@@ -199,7 +199,7 @@ namespace Weltezo.Titan.Controllers
 						GroupMaster = "Scale Master";
 						break;
 
-					case AcwGroupMasterType.Htp:
+					case AcwGroupMasterType.HTP:
 						GroupMaster = "HTP";
 						break;
 
@@ -234,7 +234,7 @@ namespace Weltezo.Titan.Controllers
 			{
 				case "HTP":
 					GroupMaster = "HTP";
-					TitanGroups.SetGroupMasterType(Session.CreateToken(), SelectedGroup.GroupId, AcwGroupMasterType.Htp);
+					TitanGroups.SetGroupMasterType(Session.CreateToken(), SelectedGroup.GroupId, AcwGroupMasterType.HTP);
 					break;
 
 				case "Limit":
@@ -249,7 +249,7 @@ namespace Weltezo.Titan.Controllers
 
 				case "Disabled":
 					GroupMaster = "Disabled";
-					TitanGroups.SetGroupMasterType(Session.CreateToken(), SelectedGroup.GroupId, AcwGroupMasterType.None);
+					TitanGroups.SetGroupMasterType(Session.CreateToken(), SelectedGroup.GroupId, AcwGroupMasterType.Disabled);
 					break;
 
 				case "Scale Master":

@@ -27,7 +27,7 @@ namespace Weltezo.Titan.Controllers
             // Offset types other than Percent and Seconds get no unit suffix.
             if (UseUnits) {
                 switch (element.ValueType) {
-                    case (AcwLinkOffsetType.Percent):
+                    case (AcwLinkOffsetType.Percentage):
                         unit = "%";
                         break;
                     case (AcwLinkOffsetType.Seconds):
@@ -41,7 +41,7 @@ namespace Weltezo.Titan.Controllers
                 return alias;
             }
             float offsetValue = element.Offset;
-            if (element.ValueType == AcwLinkOffsetType.Percent) {
+            if (element.ValueType == AcwLinkOffsetType.Percentage) {
                 // e.g. a percent offset of 0.25 shows "25%".
                 offsetValue *= 100;
             }
@@ -75,7 +75,7 @@ namespace Weltezo.Titan.Controllers
             // The percent division also applies to cleared and alias values, e.g. typed 25 stores
             // 0.25.
             if (targetParameter.Parent.Value is ObservableLinkValue) {
-                if (((ObservableLinkValue)targetParameter.Parent.Value).ValueType == AcwLinkOffsetType.Percent) {
+                if (((ObservableLinkValue)targetParameter.Parent.Value).ValueType == AcwLinkOffsetType.Percentage) {
                     convertedValue = convertedValue/100.0f;
                 }
                 ((ObservableLinkValue)targetParameter.Parent.Value).Offset = convertedValue;

@@ -61,7 +61,7 @@ namespace Weltezo.Titan.Controllers
                 CoerceCallback = time => time.HasValue ? time : AcwTimeSpan.Zero
             };
             releaseToHome = new DistributedProperty<bool>(true) { DisplayName = "Release To Home" };
-            releasePriority = new DistributedProperty<AcwDefaultPlaybackPriorities>(AcwDefaultPlaybackPriorities.Normal) { DisplayName = "Release Priority" };
+            releasePriority = new DistributedProperty<AcwDefaultPlaybackPriorities>(AcwDefaultPlaybackPriorities.MediumPriority) { DisplayName = "Release Priority" };
             swopAllShapes = new DistributedProperty<bool>(true) { DisplayName = "Swop Shapes" };
             selectedPlaybackName = new MenuProperty<string>(string.Empty);
             timeEditCueNumber = new MenuProperty<float>(1f);

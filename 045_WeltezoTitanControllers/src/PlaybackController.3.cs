@@ -415,7 +415,7 @@ namespace Weltezo.Titan.Controllers
             {
                 // Blind playbacks always load to the Blind stream, whatever the AB stream is.
                 var acwOutputStream = playbackHandle.Blind ? AcwOutputStream.Blind : Programmers.ABOutputStream;
-                var loadResult = AcwLoadPlaybackResults.LoadCompletedNewPlay;
+                var loadResult = AcwLoadPlaybackResults.Loaded;
                 
                 bool hasBeenLoaded = playbackHandle.ABLoaded;
                 // On ProgrammerB a playback that is already AB-loaded is not loaded again. It is
@@ -423,13 +423,13 @@ namespace Weltezo.Titan.Controllers
                 // false at the end of this method.
                 if (acwOutputStream == AcwOutputStream.AB && hasBeenLoaded)
                 {
-                    loadResult = AcwLoadPlaybackResults.PlaybackNoLoaded;
+                    loadResult = AcwLoadPlaybackResults.NotLoaded;
                     this.handleController.HoldHandle(playbackHandle);
                 }
                 else
                 {
                     loadResult = TitanCueLibrary.LoadPlayback(playbackHandle.PlaybackId, loadType, acwOutputStream, this.Session.ClientId);
-                    if (loadResult == AcwLoadPlaybackResults.LoadCompletedNewPlay)
+                    if (loadResult == AcwLoadPlaybackResults.Loaded)
                     {
                         if (acwOutputStream == AcwOutputStream.AB) streamStateChanged = true;
                         this.handleController.HoldHandle(playbackHandle);
@@ -442,7 +442,7 @@ namespace Weltezo.Titan.Controllers
                     }
                 }
 
-                playbackHandle.Playing = loadResult != AcwLoadPlaybackResults.PlaybackNoLoaded;
+                playbackHandle.Playing = loadResult != AcwLoadPlaybackResults.NotLoaded;
 
                 if (streamStateChanged)
                 {
@@ -578,7 +578,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("ReleasePlayback", typeof(Action < Handle, AcwTimeSpan, Boolean>))]
         public void ReleasePlayback(Handle handle, AcwTimeSpan fadeTime, bool useMasterReleaseTime)
         {
-            ReleasePlaybackInternal(handle, fadeTime, useMasterReleaseTime, AcwDefaultPlaybackPriorities.Normal);
+            ReleasePlaybackInternal(handle, fadeTime, useMasterReleaseTime, AcwDefaultPlaybackPriorities.MediumPriority);
 		}
 
         private void ReleasePlaybackInternal(Handle handle, AcwTimeSpan fadeTime, bool useMasterReleaseTime, AcwDefaultPlaybackPriorities priority)
@@ -627,7 +627,7 @@ namespace Weltezo.Titan.Controllers
             // Releasing everything uses Emergency priority. Otherwise the configured
             // ReleasePriority limits which playbacks are released. A single ReleasePlayback uses
             // Normal.
-            AcwDefaultPlaybackPriorities priority = allPlaybacks ? AcwDefaultPlaybackPriorities.Emergency : ReleasePriority;
+            AcwDefaultPlaybackPriorities priority = allPlaybacks ? AcwDefaultPlaybackPriorities.MaximumPriority : ReleasePriority;
 
             foreach (var playback in GetAllPlaybackHandles())
             {

@@ -108,7 +108,7 @@ namespace Weltezo.Titan.Controllers
 		};
 
 		[MenuProperty("ReleasePriority", false, default(MenuAPIVisibility))]
-		private readonly DistributedProperty<AcwDefaultPlaybackPriorities> releasePriority = new DistributedProperty<AcwDefaultPlaybackPriorities>(AcwDefaultPlaybackPriorities.Normal)
+		private readonly DistributedProperty<AcwDefaultPlaybackPriorities> releasePriority = new DistributedProperty<AcwDefaultPlaybackPriorities>(AcwDefaultPlaybackPriorities.MediumPriority)
 		{
 			DisplayName = "Release Priority"
 		};

@@ -3001,7 +3001,7 @@ namespace Weltezo.Titan.Controllers
                     token = editShape.InProgrammer ? programmerToken : transactionToken;
                     // Fixed values restart at one beat per cycle; any other source follows the
                     // shape spread.
-                    if (CurrentBeatCountSource == AcwBeatCountSource.SetValues)
+                    if (CurrentBeatCountSource == AcwBeatCountSource.Custom)
                     {
                         ShapeLibrary.SetShapePropertyValue(token, editShape.Id, new TitanProperty<ShapeProperties>(ShapeProperties.BeatsPerCycle, new AcwBeatCount(1)));
                     }
@@ -3046,7 +3046,7 @@ namespace Weltezo.Titan.Controllers
             currentBeatCountProperty.SetValue(beatCount.Count, MenuPropertyAuthorCredentials.Owner);
             // A custom beat count means fixed values were set; anything else shows as taken from
             // tempo.
-            currentBeatCountSourceProperty.SetValue(beatCount.IsCustom ? AcwBeatCountSource.SetValues : AcwBeatCountSource.TempoValues, MenuPropertyAuthorCredentials.Owner);
+            currentBeatCountSourceProperty.SetValue(beatCount.IsCustom ? AcwBeatCountSource.Custom : AcwBeatCountSource.TempoValues, MenuPropertyAuthorCredentials.Owner);
 
             currentCycles.SetValue(cycles, MenuPropertyAuthorCredentials.Owner);
         }

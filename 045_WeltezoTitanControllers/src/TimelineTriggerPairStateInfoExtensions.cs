@@ -55,7 +55,7 @@ namespace Weltezo.Titan.Controllers
                 case TimelineTriggerTypes.Playback:
                     return new AcwTimelineTrackTriggerPair(
                             info.TrackId,
-                            info.GetTriggerWithCommand(AcwEngineQueueCommands.Release, false).Id
+                            info.GetTriggerWithCommand(AcwEngineQueueCommands.ReleasePlayback, false).Id
                     );
                 default:
                     return new AcwTimelineTrackTriggerPair(

@@ -895,7 +895,7 @@ namespace Weltezo.Titan.Controllers
                         if (panelShutdownDataLoadFailed && ActiveSession.Id == LocalDeviceSessionId)
                         {
                             if (ActiveSession.ServerInfo.ServerMode == AcwDeviceMode.MasterBackups ||
-                                ActiveSession.ServerInfo.ServerMode == AcwDeviceMode.SlaveBackups)
+                                ActiveSession.ServerInfo.ServerMode == AcwDeviceMode.SlaveAndBackup)
                             {
                                 RaisePanelShutdownDataLoadEvent(true); // we have just been restarted after a crash during loading showdata, so tell the world to use failsafe!
                             }
@@ -1366,7 +1366,7 @@ namespace Weltezo.Titan.Controllers
             // passed.
             if (LocalDevice != null && LocalDevice.ServerInfo != null && LocalDevice.ServerInfo.BackupTarget != null)
             {
-                if (LocalDevice.ServerInfo.ServerMode == AcwDeviceMode.Backup || LocalDevice.ServerInfo.ServerMode == AcwDeviceMode.SlaveBackups)
+                if (LocalDevice.ServerInfo.ServerMode == AcwDeviceMode.Backup || LocalDevice.ServerInfo.ServerMode == AcwDeviceMode.SlaveAndBackup)
                 {
                     couldTakeOver = true;
                 }

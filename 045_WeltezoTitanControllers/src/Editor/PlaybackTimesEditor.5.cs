@@ -146,7 +146,7 @@ namespace Weltezo.Titan.Controllers.Editor
 			cueNotes.SetValue("", Property.MenuPropertyAuthorCredentials.Owner);
 			// -1 is the neutral curve value for a mixed selection. A comparer may replace it.
 			cueCurve.SetValue(-1, Property.MenuPropertyAuthorCredentials.Owner);
-			cueLinkOffsetType.SetValue(AcwLinkOffsetType.Time, Property.MenuPropertyAuthorCredentials.Owner);
+			cueLinkOffsetType.SetValue(AcwLinkOffsetType.Seconds, Property.MenuPropertyAuthorCredentials.Owner);
 			//Check which values in action parameters are different - new values in action parameters are set on detection of difference
 			foreach (ActionParameterTestMultipleValues comparisor in actionParameterComparisors)
 			{

@@ -24,8 +24,6 @@ namespace Weltezo.Acw.Titan {
         CrossFade,
         Latched,
         AUTO_DOWNSTREAM,
-        NORMAL_FADER = Normal,
-        CrossFaded = CrossFade
     }
     /// <summary>
     /// Various mehtods for gorup masters are supplided but disabled can also be selected
@@ -42,8 +40,6 @@ namespace Weltezo.Acw.Titan {
         Absolute,
         Monte,
         Normal,
-        Htp = HTP,
-        None = Disabled
     }
     /// <summary>
     /// Default priorities available for use when running a leagcy based controller - these are reference only - not explicitly required
@@ -59,10 +55,7 @@ namespace Weltezo.Acw.Titan {
         HighPriority = 75,
         ProgrammerPriority = 100,
         HighlightPriority = 101,
-        MaximumPriority = 125,
-        DontCare = NoPriority,
-        Normal = MediumPriority,
-        Emergency = MaximumPriority
+        MaximumPriority = 125
     }
     /// <summary>
     /// Cue List mode for setting QP or Sub Master style faders - used by cue list controller
@@ -106,8 +99,6 @@ namespace Weltezo.Acw.Titan {
         /// </summary>
         Empty,
         Unknown,
-        Forward = Forwards,
-        Backward = Backwards
     }
     /// <summary>
     /// Settings global manual or none for a chase
@@ -157,7 +148,6 @@ namespace Weltezo.Acw.Titan {
         TempoValues = -5,
         BeatCount = -6,
         Seconds = -7,
-        SetValues = Custom
     }
     public enum AcwAttributeControl {
         /// <summary>
@@ -200,8 +190,6 @@ namespace Weltezo.Acw.Titan {
         SpecificRangeMappingType,
         RGBColourMappingType,
         MultiSourceRange,
-        NotSet = NoMappingType,
-        MultiSource = MultiSourceMappingType
     }
     // A semicolon after an enum body is allowed and has no effect.
     ;
@@ -238,9 +226,7 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Offset is calculated based on a a fixed time in seconds
         /// </summary>
-        Seconds,
-        Percent = Percentage,
-        Time = Seconds
+        Seconds
     }
     /// <summary>
     /// Describes the direction of the fade - fading up or down or none being crossfaded
@@ -356,7 +342,6 @@ namespace Weltezo.Acw.Titan {
         PlaybackAndForceStart,
         PlaybackStop,
         WaitForGo,
-        Release = ReleasePlayback
     }
     /// <summary>
     /// Categories used when writing to the event log
@@ -395,9 +380,7 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Int value = 2
         /// </summary>
-        AlreadyLoaded = 2,
-        PlaybackNoLoaded = NotLoaded,
-        LoadCompletedNewPlay = Loaded
+        AlreadyLoaded = 2
     }
 
     /// <summary>
@@ -419,7 +402,6 @@ namespace Weltezo.Acw.Titan {
         Full = 9,
         MasterBackups = 10,
         Offline = 11,
-        SlaveBackups = SlaveAndBackup,
         // a panel with no engine of its own (a remote's device information)
         PanelOnly = 12
     }

@@ -61,7 +61,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 					// Latched.
 					if ( titanPropertyId == "FlashOutTime" )
 					{
-						if ( playbackInfo is MemoryStateInfo info && info.FaderMode == AcwCueMode.CrossFaded )
+						if ( playbackInfo is MemoryStateInfo info && info.FaderMode == AcwCueMode.CrossFade )
 						{
 							CueLibrary.SetPlaybackCuePropertyValue(
 								token,

@@ -71,7 +71,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
             : base(playbackController, handleController)
         {
             // Starts as a normal fader until the selected cue is read in.
-            modeProperty = new MenuProperty<AcwCueMode>(AcwCueMode.NORMAL_FADER)
+            modeProperty = new MenuProperty<AcwCueMode>(AcwCueMode.Normal)
                                {
                                    DisplayName = "Cue Fader Mode"
                                };
@@ -313,7 +313,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
                                 // that cue to auto downstream. The sentinel branches never change
                                 // the mode.
                                 if ( titanPropertyId == "FadeOut" &&
-                                     filteredItem.FaderMode == AcwCueMode.NORMAL_FADER )
+                                     filteredItem.FaderMode == AcwCueMode.Normal )
                                     CueLibrary.SetPlaybackCuePropertyValue( token, filteredItem.PlaybackInfo.Id,
                                                                             filteredItem.Cue.Id,
                                                                             new TitanProperty<PlaybackCueProperties>(

@@ -59,7 +59,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
     #region Priority
     public const string PriorityPropertyId = "HandleOptions.Playbacks.Priority";
     [MenuProperty("Priority")]
-    private readonly MenuProperty<AcwDefaultPlaybackPriorities> priorityProperty = new MenuProperty<AcwDefaultPlaybackPriorities>(AcwDefaultPlaybackPriorities.DontCare) { DisplayName = "Priority" };
+    private readonly MenuProperty<AcwDefaultPlaybackPriorities> priorityProperty = new MenuProperty<AcwDefaultPlaybackPriorities>(AcwDefaultPlaybackPriorities.NoPriority) { DisplayName = "Priority" };
 
     public AcwDefaultPlaybackPriorities Priority
     {

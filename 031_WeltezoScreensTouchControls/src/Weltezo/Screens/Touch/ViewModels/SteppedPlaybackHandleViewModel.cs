@@ -221,7 +221,7 @@ namespace Weltezo.Screens.Touch.ViewModels
             }
 
 
-            if(Info.PlaybackInfo.Priority != (int)AcwDefaultPlaybackPriorities.Normal)
+            if(Info.PlaybackInfo.Priority != (int)AcwDefaultPlaybackPriorities.MediumPriority)
             {
                 list.Add(new PlaybackPriorityDashboardItem(Info.PlaybackInfo.Priority));
             }
