@@ -78,21 +78,21 @@ namespace Weltezo.Titan.Controllers.Editor
 				// When the cue's delay source has the Programmer flag, the field shows the
 				// Programmer marker instead of the stored time. Each time field below follows the
 				// same rule, so the handlers can recognise the marker when it comes back.
-				cueDelayInTime.SetValue(timeInfo.Delay.Source.HasFlag(AcwControlSource.Programmer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.Delay.Value, Property.MenuPropertyAuthorCredentials.Owner);
-				cueFadeInTime.SetValue(timeInfo.Fade.Source.HasFlag(AcwControlSource.Programmer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.Fade.Value, Property.MenuPropertyAuthorCredentials.Owner);
-				cueDelayOutTime.SetValue(timeInfo.DelayOut.Source.HasFlag(AcwControlSource.Programmer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.DelayOut.Value, Property.MenuPropertyAuthorCredentials.Owner);
-				cueFadeOutTime.SetValue(timeInfo.FadeOut.Source.HasFlag(AcwControlSource.Programmer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.FadeOut.Value, Property.MenuPropertyAuthorCredentials.Owner);
-				cueFixtureOverlap.SetValue((timeInfo.FixtureOverlap.Source.HasFlag(AcwControlSource.Programmer) ? (float)AcwTimeUsage.Programmer : timeInfo.FixtureOverlap.Value), Property.MenuPropertyAuthorCredentials.Owner);
+				cueDelayInTime.SetValue(timeInfo.Delay.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.Delay.Value, Property.MenuPropertyAuthorCredentials.Owner);
+				cueFadeInTime.SetValue(timeInfo.Fade.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.Fade.Value, Property.MenuPropertyAuthorCredentials.Owner);
+				cueDelayOutTime.SetValue(timeInfo.DelayOut.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.DelayOut.Value, Property.MenuPropertyAuthorCredentials.Owner);
+				cueFadeOutTime.SetValue(timeInfo.FadeOut.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.FadeOut.Value, Property.MenuPropertyAuthorCredentials.Owner);
+				cueFixtureOverlap.SetValue((timeInfo.FixtureOverlap.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (float)AcwTimeUsage.Programmer : timeInfo.FixtureOverlap.Value), Property.MenuPropertyAuthorCredentials.Owner);
 				// The link offset is wrapped together with its value type and has no Programmer
 				// substitution.
 				cueLinkOffset.SetValue(new ObservableLinkValue(timeInfo.LinkOffset), Property.MenuPropertyAuthorCredentials.Owner);
 				cueLinkOffsetType.SetValue(timeInfo.LinkOffset.ValueType, Property.MenuPropertyAuthorCredentials.Owner);
-				cueMoveInDarkDelay.SetValue(timeInfo.MoveInDarkDelay.Source.HasFlag(AcwControlSource.Programmer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.MoveInDarkDelay.Value, Property.MenuPropertyAuthorCredentials.Owner);
-				cueMoveInDarkFade.SetValue(timeInfo.MoveInDarkFade.Source.HasFlag(AcwControlSource.Programmer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.MoveInDarkFade.Value, Property.MenuPropertyAuthorCredentials.Owner);
+				cueMoveInDarkDelay.SetValue(timeInfo.MoveInDarkDelay.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.MoveInDarkDelay.Value, Property.MenuPropertyAuthorCredentials.Owner);
+				cueMoveInDarkFade.SetValue(timeInfo.MoveInDarkFade.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.MoveInDarkFade.Value, Property.MenuPropertyAuthorCredentials.Owner);
 
-				cueAutoloadDelay.SetValue(timeInfo.AutoloadDelay.Source.HasFlag(AcwControlSource.Programmer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.AutoloadDelay.Value, Property.MenuPropertyAuthorCredentials.Owner);
-				cueAutoloadFade.SetValue(timeInfo.AutoloadFade.Source.HasFlag(AcwControlSource.Programmer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.AutoloadFade.Value, Property.MenuPropertyAuthorCredentials.Owner);
-				cueAutoloadFadeOut.SetValue(timeInfo.AutoloadFadeOut.Source.HasFlag(AcwControlSource.Programmer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.AutoloadFadeOut.Value, Property.MenuPropertyAuthorCredentials.Owner);
+				cueAutoloadDelay.SetValue(timeInfo.AutoloadDelay.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.AutoloadDelay.Value, Property.MenuPropertyAuthorCredentials.Owner);
+				cueAutoloadFade.SetValue(timeInfo.AutoloadFade.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.AutoloadFade.Value, Property.MenuPropertyAuthorCredentials.Owner);
+				cueAutoloadFadeOut.SetValue(timeInfo.AutoloadFadeOut.Source.HasFlag(AcwControlSource.SourceProgrammer) ? (AcwTimeSpan)AcwTimeUsage.Programmer : timeInfo.AutoloadFadeOut.Value, Property.MenuPropertyAuthorCredentials.Owner);
 
 				// The InProgrammer flags are read from the cue's time sources and not from the
 				// displayed values.
@@ -363,15 +363,15 @@ namespace Weltezo.Titan.Controllers.Editor
 				// value removes the flag and then writes the new time, all under one token.
 				if ((AcwTimeSpan)changedArgs.NewValue == (AcwTimeSpan)AcwTimeUsage.Programmer)
 				{
-					SetCueProperty(token, "DelaySource", AcwControlSource.Programmer | AcwControlSource.Cue, true);
+					SetCueProperty(token, "DelaySource", AcwControlSource.SourceProgrammer | AcwControlSource.Cue, true);
 				}
 				else if ((AcwTimeSpan)changedArgs.NewValue == (AcwTimeSpan)AcwTimeUsage.WardrobeValue)
 				{
-					SetCueProperty(token, "DelaySource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "DelaySource", AcwControlSource.SourceProgrammer, false);
 				}
 				else
 				{
-					SetCueProperty(token, "DelaySource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "DelaySource", AcwControlSource.SourceProgrammer, false);
 					SetCueProperty(token, "Delay", (AcwTimeSpan)changedArgs.NewValue);
 				}
 			}
@@ -414,15 +414,15 @@ namespace Weltezo.Titan.Controllers.Editor
 
 				if ((AcwTimeSpan)changedArgs.NewValue == (AcwTimeSpan)AcwTimeUsage.Programmer)
 				{
-					SetCueProperty(token, "FadeSource", AcwControlSource.Programmer | AcwControlSource.Cue, true);
+					SetCueProperty(token, "FadeSource", AcwControlSource.SourceProgrammer | AcwControlSource.Cue, true);
 				}
 				else if ((AcwTimeSpan)changedArgs.NewValue == (AcwTimeSpan)AcwTimeUsage.WardrobeValue)
 				{
-					SetCueProperty(token, "FadeSource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "FadeSource", AcwControlSource.SourceProgrammer, false);
 				}
 				else
 				{
-					SetCueProperty(token, "FadeSource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "FadeSource", AcwControlSource.SourceProgrammer, false);
 					SetCueProperty(token, "Fade", (AcwTimeSpan)changedArgs.NewValue);
 				}
 			}
@@ -452,15 +452,15 @@ namespace Weltezo.Titan.Controllers.Editor
 
 				if ((AcwTimeSpan)changedArgs.NewValue == (AcwTimeSpan)AcwTimeUsage.Programmer)
 				{
-					SetCueProperty(token, "DelayOutSource", AcwControlSource.Programmer | AcwControlSource.Cue, true);
+					SetCueProperty(token, "DelayOutSource", AcwControlSource.SourceProgrammer | AcwControlSource.Cue, true);
 				}
 				else if ((AcwTimeSpan)changedArgs.NewValue == (AcwTimeSpan)AcwTimeUsage.WardrobeValue)
 				{
-					SetCueProperty(token, "DelayOutSource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "DelayOutSource", AcwControlSource.SourceProgrammer, false);
 				}
 				else
 				{
-					SetCueProperty(token, "DelayOutSource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "DelayOutSource", AcwControlSource.SourceProgrammer, false);
 					SetCueProperty(token, "DelayOut", (AcwTimeSpan)changedArgs.NewValue);
 				}
 			}
@@ -485,15 +485,15 @@ namespace Weltezo.Titan.Controllers.Editor
 
 				if ((AcwTimeSpan)changedArgs.NewValue == (AcwTimeSpan)AcwTimeUsage.Programmer)
 				{
-					SetCueProperty(token, "FadeOutSource", AcwControlSource.Programmer | AcwControlSource.Cue, true);
+					SetCueProperty(token, "FadeOutSource", AcwControlSource.SourceProgrammer | AcwControlSource.Cue, true);
 				}
 				else if ((AcwTimeSpan)changedArgs.NewValue == (AcwTimeSpan)AcwTimeUsage.WardrobeValue)
 				{
-					SetCueProperty(token, "FadeOutSource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "FadeOutSource", AcwControlSource.SourceProgrammer, false);
 				}
 				else
 				{
-					SetCueProperty(token, "FadeOutSource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "FadeOutSource", AcwControlSource.SourceProgrammer, false);
 					SetCueProperty(token, "FadeOut", (AcwTimeSpan)changedArgs.NewValue);
 					// Only a real fade-out time, and not the Programmer or WardrobeValue markers,
 					// switches a memory playback whose current cue is Normal to CrossFade. The
@@ -532,15 +532,15 @@ namespace Weltezo.Titan.Controllers.Editor
 				// to float, the same way FillCueProperties writes them.
 				if ((float)changedArgs.NewValue == (float) AcwTimeUsage.Programmer)
 				{
-					SetCueProperty(token, "FixtureOverlapSource", AcwControlSource.Programmer | AcwControlSource.Cue, true);
+					SetCueProperty(token, "FixtureOverlapSource", AcwControlSource.SourceProgrammer | AcwControlSource.Cue, true);
 				}
 				else if ((float)changedArgs.NewValue == (float) AcwTimeUsage.WardrobeValue)
 				{
-					SetCueProperty(token, "FixtureOverlapSource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "FixtureOverlapSource", AcwControlSource.SourceProgrammer, false);
 				}
 				else
 				{
-					SetCueProperty(token, "FixtureOverlapSource", AcwControlSource.Programmer, false);
+					SetCueProperty(token, "FixtureOverlapSource", AcwControlSource.SourceProgrammer, false);
 					SetCueProperty(token, "FixtureOverlap", (float)changedArgs.NewValue);
 				}
 			}

@@ -234,17 +234,17 @@ namespace Weltezo.Titan.Controllers.Editor
                 if ((AcwTimeSpan)changedArgs.NewValue == AcwTimeUsage.FromProgrammer)
                 {
                     // This adds the flags; the other two cases remove Programmer.
-                    SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Cue | AcwControlSource.Programmer, bAdd: true);
+                    SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Cue | AcwControlSource.SourceProgrammer, bAdd: true);
                 }
                 else
                 {
                     if ((AcwTimeSpan)changedArgs.NewValue == AcwTimeUsage.ShortTime)
                     {
-                        SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Programmer, bAdd: false);
+                        SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.SourceProgrammer, bAdd: false);
                     }
                     else
                     {
-                        SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.Programmer, bAdd: false);
+                        SetCueProperty(token, "MoveInDarkDelaySource", AcwControlSource.SourceProgrammer, bAdd: false);
                         // The source is written before the time, in the same transaction.
                         SetCueProperty(token, "MoveInDarkDelay", ((AcwTimeSpan)changedArgs.NewValue).TimeValue);
                     }
@@ -275,17 +275,17 @@ namespace Weltezo.Titan.Controllers.Editor
                 // removes it and stores the fade time.
                 if ((AcwTimeSpan)changedArgs.NewValue == AcwTimeUsage.FromProgrammer)
                 {
-                    SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Cue | AcwControlSource.Programmer, bAdd: true);
+                    SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Cue | AcwControlSource.SourceProgrammer, bAdd: true);
                 }
                 else
                 {
                     if ((AcwTimeSpan)changedArgs.NewValue == AcwTimeUsage.ShortTime)
                     {
-                        SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Programmer, bAdd: false);
+                        SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.SourceProgrammer, bAdd: false);
                     }
                     else
                     {
-                        SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.Programmer, bAdd: false);
+                        SetCueProperty(token, "MoveInDarkFadeSource", AcwControlSource.SourceProgrammer, bAdd: false);
                         SetCueProperty(token, "MoveInDarkFade", ((AcwTimeSpan)changedArgs.NewValue).TimeValue);
                     }
                 }
@@ -704,13 +704,13 @@ namespace Weltezo.Titan.Controllers.Editor
                 // When a time's source carries the Programmer flag, the FromProgrammer marker is
                 // shown in place of its stored value. Values are set with the Owner credential so
                 // the change handlers do not write them back to the cue.
-                programmerCueDelayInTime.SetValue(timeInfo.Delay.Source.HasFlag(AcwControlSource.Programmer) ? AcwTimeUsage.FromProgrammer : timeInfo.Delay.Value, MenuPropertyAuthorCredentials.Owner);
-                programmerCueFadeInTime.SetValue(timeInfo.Fade.Source.HasFlag(AcwControlSource.Programmer) ? AcwTimeUsage.FromProgrammer : timeInfo.Fade.Value, MenuPropertyAuthorCredentials.Owner);
-                programmerCueDelayOutTime.SetValue(timeInfo.DelayOut.Source.HasFlag(AcwControlSource.Programmer) ? AcwTimeUsage.FromProgrammer : timeInfo.DelayOut.Value, MenuPropertyAuthorCredentials.Owner);
-                programmerCueFadeOutTime.SetValue(timeInfo.FadeOut.Source.HasFlag(AcwControlSource.Programmer) ? AcwTimeUsage.FromProgrammer : timeInfo.FadeOut.Value, MenuPropertyAuthorCredentials.Owner);
+                programmerCueDelayInTime.SetValue(timeInfo.Delay.Source.HasFlag(AcwControlSource.SourceProgrammer) ? AcwTimeUsage.FromProgrammer : timeInfo.Delay.Value, MenuPropertyAuthorCredentials.Owner);
+                programmerCueFadeInTime.SetValue(timeInfo.Fade.Source.HasFlag(AcwControlSource.SourceProgrammer) ? AcwTimeUsage.FromProgrammer : timeInfo.Fade.Value, MenuPropertyAuthorCredentials.Owner);
+                programmerCueDelayOutTime.SetValue(timeInfo.DelayOut.Source.HasFlag(AcwControlSource.SourceProgrammer) ? AcwTimeUsage.FromProgrammer : timeInfo.DelayOut.Value, MenuPropertyAuthorCredentials.Owner);
+                programmerCueFadeOutTime.SetValue(timeInfo.FadeOut.Source.HasFlag(AcwControlSource.SourceProgrammer) ? AcwTimeUsage.FromProgrammer : timeInfo.FadeOut.Value, MenuPropertyAuthorCredentials.Owner);
                 // The overlap property holds an int, so the FromProgrammer marker is cast to int
                 // to share the property with real overlap values.
-                programmerCueFixtureOverlap.SetValue(timeInfo.FixtureOverlap.Source.HasFlag(AcwControlSource.Programmer) ? ((int)AcwTimeUsage.FromProgrammer) : timeInfo.FixtureOverlap.Value, MenuPropertyAuthorCredentials.Owner);
+                programmerCueFixtureOverlap.SetValue(timeInfo.FixtureOverlap.Source.HasFlag(AcwControlSource.SourceProgrammer) ? ((int)AcwTimeUsage.FromProgrammer) : timeInfo.FixtureOverlap.Value, MenuPropertyAuthorCredentials.Owner);
 
                 // The "in programmer" flags come from ProgrammerCueTimeSourceProperties, not from
                 // the Source checks above. The move-in-dark flags are not set here.

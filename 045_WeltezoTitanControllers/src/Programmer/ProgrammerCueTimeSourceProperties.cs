@@ -54,19 +54,19 @@ namespace Weltezo.Titan.Controllers.Programmer
         /// HasFlag checks only the fixtureProgrammer bits, so a source that combines it with other
         /// flags still counts as in the programmer.
         /// </summary>
-        internal bool IsFadeTimeInProgrammer => ProgrammerFadeTimeSource.HasFlag(AcwControlSource.fixtureProgrammer);
+        internal bool IsFadeTimeInProgrammer => ProgrammerFadeTimeSource.HasFlag(AcwControlSource.SourceProgrammer);
 
-        internal bool IsDelayTimeInProgrammer => ProgrammerDelayTimeSource.HasFlag(AcwControlSource.fixtureProgrammer);
+        internal bool IsDelayTimeInProgrammer => ProgrammerDelayTimeSource.HasFlag(AcwControlSource.SourceProgrammer);
 
-        internal bool IsFadeOutTimeInProgrammer => ProgrammerFadeOutTimeSource.HasFlag(AcwControlSource.fixtureProgrammer);
+        internal bool IsFadeOutTimeInProgrammer => ProgrammerFadeOutTimeSource.HasFlag(AcwControlSource.SourceProgrammer);
 
-        internal bool IsDelayOutTimeInProgrammer => ProgrammerDelayOutTimeSource.HasFlag(AcwControlSource.fixtureProgrammer);
+        internal bool IsDelayOutTimeInProgrammer => ProgrammerDelayOutTimeSource.HasFlag(AcwControlSource.SourceProgrammer);
 
-        internal bool IsFixtureOverlapInProgrammer => ProgrammerFixtureOverlapSource.HasFlag(AcwControlSource.fixtureProgrammer);
+        internal bool IsFixtureOverlapInProgrammer => ProgrammerFixtureOverlapSource.HasFlag(AcwControlSource.SourceProgrammer);
 
-        internal bool IsMoveInDarkFadeInProgrammer => ProgrammerMoveInDarkFadeSource.HasFlag(AcwControlSource.fixtureProgrammer);
+        internal bool IsMoveInDarkFadeInProgrammer => ProgrammerMoveInDarkFadeSource.HasFlag(AcwControlSource.SourceProgrammer);
 
-        internal bool IsMoveInDarkDelayInProgrammer => ProgrammerMoveInDarkDelaySource.HasFlag(AcwControlSource.fixtureProgrammer);
+        internal bool IsMoveInDarkDelayInProgrammer => ProgrammerMoveInDarkDelaySource.HasFlag(AcwControlSource.SourceProgrammer);
 
         /// <summary>
         /// Set only in the constructors, so each instance is a snapshot of the sources at

@@ -13,7 +13,5 @@ namespace Weltezo.Acw.Titan
         Cue = 8,
         PropertyOverride = 16,
         Recorded = 32,
-        Programmer = SourceProgrammer,
-        fixtureProgrammer = SourceProgrammer
     }
 }
