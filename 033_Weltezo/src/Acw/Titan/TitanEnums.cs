@@ -29,9 +29,7 @@ namespace Weltezo.Acw.Titan {
         CueLTP_Tracking,
         CueLTP_TrackingInhibitive,
         Tracking,
-        Relative,
-        NORMAL_FADER = Normal,
-        CrossFaded = CrossFade
+        Relative
     }
     /// <summary>
     /// Various mehtods for gorup masters are supplided but disabled can also be selected
@@ -49,9 +47,7 @@ namespace Weltezo.Acw.Titan {
         Monte,
         Normal,
         Handle,
-        Special,
-        Htp = HTP,
-        None = Disabled
+        Special
     }
     /// <summary>
     /// Default priorities available for use when running a leagcy based controller - these are reference only - not explicitly required
@@ -68,10 +64,7 @@ namespace Weltezo.Acw.Titan {
         ProgrammerPriority = 100,
         HighlightPriority = 101,
         MaximumPriority = 125,
-        VeryHigh = 90,
-        DontCare = NoPriority,
-        Normal = MediumPriority,
-        Emergency = MaximumPriority
+        VeryHigh = 90
     }
     /// <summary>
     /// Cue List mode for setting QP or Sub Master style faders - used by cue list controller
@@ -117,9 +110,7 @@ namespace Weltezo.Acw.Titan {
         Empty,
         Unknown,
         BounceForwards,
-        Loop,
-        Forward = Forwards,
-        Backward = Backwards
+        Loop
     }
     /// <summary>
     /// Settings global manual or none for a chase
@@ -168,8 +159,7 @@ namespace Weltezo.Acw.Titan {
         Custom = -4,
         TempoValues = -5,
         BeatCount = -6,
-        Seconds = -7,
-        SetValues = Custom
+        Seconds = -7
     }
     public enum AcwAttributeControl {
         /// <summary>
@@ -212,9 +202,7 @@ namespace Weltezo.Acw.Titan {
         SpecificRangeMappingType,
         RGBColourMappingType,
         MultiSourceRange,
-        Relative,
-        NotSet = NoMappingType,
-        MultiSource = MultiSourceMappingType
+        Relative
     }
     // A semicolon after an enum body is allowed and has no effect.
     ;
@@ -252,9 +240,7 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Offset is calculated based on a a fixed time in seconds
         /// </summary>
-        Seconds,
-        Percent = Percentage,
-        Time = Seconds
+        Seconds
     }
     /// <summary>
     /// Describes the direction of the fade - fading up or down or none being crossfaded
@@ -374,8 +360,7 @@ namespace Weltezo.Acw.Titan {
         PlaybackStop,
         WaitForGo,
         FinishPlayback,
-        FireCues,
-        Release = ReleasePlayback
+        FireCues
     }
     /// <summary>
     /// Categories used when writing to the event log
@@ -414,9 +399,7 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Int value = 2
         /// </summary>
-        AlreadyLoaded = 2,
-        PlaybackNoLoaded = NotLoaded,
-        LoadCompletedNewPlay = Loaded
+        AlreadyLoaded = 2
     }
 
     /// <summary>
@@ -438,7 +421,6 @@ namespace Weltezo.Acw.Titan {
         Full = 9,
         MasterBackups = 10,
         Offline = 11,
-        SlaveBackups = SlaveAndBackup,
         // a panel with no engine of its own (a remote's device information)
         PanelOnly = 12
     }
