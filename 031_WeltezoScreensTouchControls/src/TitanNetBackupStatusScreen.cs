@@ -126,7 +126,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
             var info = e.Data;
             // Finished notifications never reach the progress bar; only in-progress updates do.
-            if (info.InfoType != LoadShowInformationNotification.Finished)
+            if (info.InfoType != AcwLoadShowProgressType.Finished)
             {
                 UpdateProgressBar(info);
             }

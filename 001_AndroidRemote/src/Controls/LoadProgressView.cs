@@ -67,7 +67,7 @@ namespace AndroidRemote.Controls
             var data = e.Data;
             // Saved-show notifications are skipped, so only load progress appears. The update is
             // posted because progress arrives off the UI thread.
-            if (data.InfoType != LoadShowInformationNotification.ShowSaved)
+            if (data.InfoType != AcwLoadShowProgressType.ShowSaved)
             {
                 Post(() =>
                 {

@@ -20,6 +20,15 @@ namespace Weltezo.Acw.Titan.Show
         [Description("")]
         NotifyVersion = 9000,
 
+        /// <summary>
+        /// Notifications beside NotifyVersion: the show has been saved; the load has finished.
+        /// </summary>
+        [Description("")]
+        ShowSaved = 9001,
+
+        [Description("")]
+        Finished = 9002,
+
 
         //Load progress state
         [Description("Initialising")]
