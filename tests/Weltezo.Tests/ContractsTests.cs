@@ -8,6 +8,7 @@ using System.Xml;
 using System.Xml.XPath;
 using Weltezo.Acw;
 using Weltezo.Acw.Events;
+using Weltezo.Acw.Panel;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Handles;
 using Weltezo.Acw.Titan.Show;
@@ -264,6 +265,56 @@ namespace Weltezo.Tests
             Assert.Equal(3f, right.GetConvertedFixtureLocation(fixture, 4, 4));
             Assert.Equal((float)Math.Round(Math.Sqrt(2), 4), circle.GetConvertedFixtureLocation(fixture, 4, 4));
             Assert.Null(DirectionMaskFactory.Create(Direction.Random));
+        }
+
+        class RecordingClient : IAcwEventNotify<PanelEvents>, IActionScriptClientNotify
+        {
+            public List<string> Recorded = new List<string>();
+            public void OnEvent(PanelEvents id, AcwEventData eventData) { }
+            public void OnActionRecorded(ActionScriptInformation script) => Recorded.Add(script.Id);
+        }
+
+        [Fact]
+        public void RecordedActionsAreEachKeptInTheirBatchAndHandedToClientsOneByOne()
+        {
+            var queue = new EventDataQueuePublishFilter<ActionScriptEvent>();
+            AcwEventData batch = null;
+            foreach (var id in new[] { "Go", "Go" })
+                batch = queue.Publishing(new ActionScriptEvent(new ActionScriptInformation { Id = id }), batch);
+
+            var client = new RecordingClient();
+            Assert.True(new PanelCallBackFilter().NotifyClient(client, PanelEvents.CallRecorded, batch));
+            Assert.Equal(new[] { "Go", "Go" }, client.Recorded);
+        }
+
+        [Fact]
+        public void BoundedTransitionsRunFromTheFirstKeyFrameToTheSecond()
+        {
+            foreach (var transition in new BoundedKeyFrameTransitionInfo[] { new EaseKeyFrameTransitionInfo(), new EaseBothKeyFrameTransitionInfo(), new BounceTransitionInfo() })
+            {
+                Assert.Equal(0, transition.GetFunctionValue(0), 6);
+                Assert.Equal(1, transition.GetFunctionValue(1), 6);
+            }
+            Assert.Equal(0.5, new EaseBothKeyFrameTransitionInfo().GetFunctionValue(0.5), 6);
+        }
+
+        [Fact]
+        public void EffectItemsFindTheirParentAndDropAnimationsById()
+        {
+            var effect = new EffectInfo { Id = 1 };
+            var layer = new LayerInfo { Id = 2 };
+            effect.AddLayer(layer);
+            var element = new ElementInfo { Id = 4 };
+            layer.AddElement(element);
+            var animation = new AnimationInfo { Id = 5 };
+            element.AddAnimation(animation);
+
+            Assert.Equal(element.Path, animation.Path.PopHead());
+            Assert.True(element.DeleteAnimation(5));
+            Assert.False(element.DeleteAnimation(5));
+            Assert.Null(effect.GetVideoEffect());
+            effect.AddAnimation(new VideoOverlayVisualEffect { Id = 6 });
+            Assert.IsType<VideoOverlayVisualEffect>(effect.GetVideoEffect());
         }
     }
 }
