@@ -751,10 +751,10 @@ namespace Weltezo.Titan.Controllers.Console
 
                 if (handle is ScaleableMasterHandle)
                 {
-                    if (((ScaleableMasterHandle)handle).Master.Type != Acw.Titan.AcwMasterType.BPMController)
+                    if (((ScaleableMasterHandle)handle).Master.Type != Acw.Titan.AcwMasterType.BPMMaster)
                     {
                         // The PioneerDJBPM action is only offered when the handle is a scaleable
-                        // master of the BPMController type. Every other master has it removed.
+                        // master of the BPMMaster type. Every other master has it removed.
                         actions = actions.Where(a => a != "PioneerDJBPM").ToList();
                     }
                 }

@@ -184,8 +184,8 @@ namespace Weltezo.Screens.Touch.Controls
 
             if (CurrentStep == null) { CurrentStep = 0; }
             // Forward wraps step 9 to 0 and backward wraps step 0 to 9. Any order other than
-            // Forwards, Backwards or BounceForwards picks a random step.
-            if (owner.PlayOrder == AcwChasePlayOrder.Forwards || (owner.PlayOrder == AcwChasePlayOrder.BounceForwards && bounceForward))
+            // Forwards, Backwards or Bounce picks a random step.
+            if (owner.PlayOrder == AcwChasePlayOrder.Forwards || (owner.PlayOrder == AcwChasePlayOrder.Bounce && bounceForward))
             {
                 CurrentStep++;
                 if (CurrentStep == 10)
@@ -193,7 +193,7 @@ namespace Weltezo.Screens.Touch.Controls
                     CurrentStep = 0;
                 }
             }
-            else if (owner.PlayOrder == AcwChasePlayOrder.Backwards || (owner.PlayOrder == AcwChasePlayOrder.BounceForwards && bounceBack))
+            else if (owner.PlayOrder == AcwChasePlayOrder.Backwards || (owner.PlayOrder == AcwChasePlayOrder.Bounce && bounceBack))
             {
                 CurrentStep--;
                 if (CurrentStep == -1)

@@ -116,7 +116,6 @@ namespace Weltezo.Acw.Titan {
         /// </summary>
         Empty,
         Unknown,
-        BounceForwards,
         Loop,
         Forward = Forwards,
         Backward = Backwards

@@ -236,7 +236,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                 list.Add(DashboardLinksDisabled);
             }
 
-            if (Info.PlaybackInfo.SpeedSource.Type == AcwMasterType.UserAssignableMasters)
+            if (Info.PlaybackInfo.SpeedSource.Type == AcwMasterType.RateMaster)
             {
                 // The master index is zero-based and shown one-based, so index 0 shows as "Rate
                 // 1".
@@ -248,7 +248,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                 // The large wheel has no index, so the badge has no value.
                 list.Add(new DashboardItem(DashboardItem.ItemType.AssignmentDescriptor, "L. Clk", null));
             }
-            if (Info.PlaybackInfo.SpeedSource.Type == AcwMasterType.Tapper)
+            if (Info.PlaybackInfo.SpeedSource.Type == AcwMasterType.BPMMaster)
             {
                 list.Add(new DashboardItem(DashboardItem.ItemType.AssignmentDescriptor, "BPM", (Info.PlaybackInfo.SpeedSource.Index + 1).ToString()));
             }
