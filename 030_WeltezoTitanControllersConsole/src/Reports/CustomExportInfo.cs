@@ -632,7 +632,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 		public string Blind
 		{
 			get { return Info.Blind ? "Yes" : "No"; }
-			set { Info.Stream = value == "Yes" ? AcwOutputStream.Tracked : AcwOutputStream.LiveTracked; }
+			set { Info.Stream = value == "Yes" ? AcwOutputStream.Blind : AcwOutputStream.Live; }
 		}
 
 		[XmlIgnore, XmlAttribute(AttributeName = "ForwardTracking")]

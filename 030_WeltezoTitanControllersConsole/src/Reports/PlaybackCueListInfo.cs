@@ -93,7 +93,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 			}
 			set
 			{
-				Info.Stream = (value == "Yes") ? AcwOutputStream.LowPri : AcwOutputStream.HighPri;
+				Info.Stream = (value == "Yes") ? AcwOutputStream.Blind : AcwOutputStream.Live;
 			}
 		}
 

@@ -7,7 +7,6 @@ namespace Weltezo.Acw.Titan
 	{
 		Live, Blind, AB, StreamCount, NoStream, OutputStream,
 		Assert, KeepAlive, Indicator, Both, Remote, All, KeyFrame,
-		Tracked, LiveTracked, LowPri, HighPri,
 		A = Live, B = AB, Main = Live, LiveProgrammer = Live, LiveFinal = Live, Output = Live, Titan = Live, ABChange = AB, ProgrammerB = AB
 	}
 }
