@@ -294,8 +294,8 @@ namespace AndroidRemote.Controls.HandleGrid {
                     }
                     // A tap is sent as a Down followed by an Up, so the console sees one complete
                     // press on this handle.
-                    MenuManager.BeginInjectInput(MenuEventTypes.Down, SelectionId, group, index[0]);
-                    MenuManager.BeginInjectInput(MenuEventTypes.Up, SelectionId, group, index[0]);
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, SelectionId, group, index[0]);
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, group, index[0]);
                 }
 			} catch (Exception ex) {
 				ExceptionManager.LogException(ex, TraceEventType.Critical);
@@ -311,7 +311,7 @@ namespace AndroidRemote.Controls.HandleGrid {
                     && handle != null)
                 {
                     // A long press is sent as one DoubleTap event, not as a Down and Up pair.
-                    MenuManager.BeginInjectInput(MenuEventTypes.DoubleTap, SelectionId, handle.Group, handle.Index);
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnRangeSelect, SelectionId, handle.Group, handle.Index);
                 }
 			} catch (Exception ex) {
 				ExceptionManager.LogException(ex, TraceEventType.Critical);

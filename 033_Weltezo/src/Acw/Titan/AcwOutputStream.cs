@@ -6,7 +6,6 @@ namespace Weltezo.Acw.Titan
 	public enum AcwOutputStream
 	{
 		Live, Blind, AB, StreamCount, NoStream, OutputStream,
-		Assert, KeepAlive, Indicator, Both, Remote, All, KeyFrame,
-		A = Live, B = AB, Main = Live, LiveProgrammer = Live, LiveFinal = Live, Output = Live, Titan = Live, ABChange = AB, ProgrammerB = AB
+		Assert, KeepAlive, Indicator, Both, Remote, All, KeyFrame
 	}
 }

@@ -36,7 +36,7 @@ namespace Weltezo.Screens.Touch.ViewModels
         public bool LoadDashboard = false;
 
         HandleController controller = null;
-        HandleHaloView showHalo = HandleHaloView.CurrentShow;
+        HandleHaloView showHalo = HandleHaloView.Custom;
         HandleState selectionState = HandleState.Normal;
         bool previewMarqueeTouched = false;
         bool selected = false;
@@ -208,15 +208,15 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 switch (mode)
                 {
-                    case HandleFaderMode.CrossFade:
+                    case HandleFaderMode.Crossfade:
                         return "XFade";
-                    case HandleFaderMode.Manual:
+                    case HandleFaderMode.ManualCrossfade:
                         return "Manual";
-                    case HandleFaderMode.Rate:
+                    case HandleFaderMode.EffectSpeed:
                         return "FX Rate";
                     case HandleFaderMode.Level:
                         return "Level";
-                    case HandleFaderMode.Disabled:
+                    case HandleFaderMode.Nothing:
                         return "";
 
                 }
@@ -227,7 +227,7 @@ namespace Weltezo.Screens.Touch.ViewModels
         protected string legend = string.Empty;
         Color halo = Colors.Transparent;
         int index = -1;
-        PreviewState previewSelected = PreviewState.PreviewNeutral;
+        PreviewState previewSelected = PreviewState.Inactive;
         /// <summary>
         /// Read both when a handle is attached and when it is detached. Keep it unchanged while a
         /// handle is assigned so that registration and deregistration match.
@@ -377,7 +377,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                 if (handle != null && !UnassignedHandleGroup.IsAnyUnassignedGroup(handle.Group))
                 {
                     var userGroupName = UppserCasePattern.Replace(handle.Group, " $1").Trim();
-                    var pageName = Controller[handle.Group].GetPageName(handle.Page, HandleGroup.PageNameFormat.Descriptive);
+                    var pageName = Controller[handle.Group].GetPageName(handle.Page, HandleGroup.PageNameFormat.LabelAndLegend);
                     Location = string.Format("{0}, {1}.{2:000}", userGroupName, pageName, handle.Index + 1);
                 }
                 else
@@ -520,11 +520,11 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 state = HandleState.Highlighted;
             }
-            else if (PreviewSelected == PreviewState.PreviewSelected)
+            else if (PreviewSelected == PreviewState.Selected)
             {
                 state = HandleState.PreviewSelected;
             }
-            else if (PreviewSelected == PreviewState.PreviewDeselected)
+            else if (PreviewSelected == PreviewState.DeSelected)
             {
                 state = HandleState.PreviewDeSelected;
             }
