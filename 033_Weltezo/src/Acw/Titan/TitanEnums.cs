@@ -109,7 +109,6 @@ namespace Weltezo.Acw.Titan {
         /// </summary>
         Empty,
         Unknown,
-        BounceForwards,
         Loop
     }
     /// <summary>
