@@ -364,7 +364,7 @@ namespace AndroidRemote.Controls
 						if (picIn.PictureClient.Value is int) 
 						{
 							var icon = (int)picIn.PictureClient.Value;
-							var androidIconInfo = this.IconController.GetIconInfo(icon, GetInfoOptions.ResendPacket) as AndroidIconStateInfo;
+							var androidIconInfo = this.IconController.GetIconInfo(icon, GetInfoOptions.ForceAsyncUpdate) as AndroidIconStateInfo;
 							if (androidIconInfo != null && androidIconInfo.IconImage != null) 
 							{
 								this.ImageView.SetImageDrawable (androidIconInfo.IconImage);

@@ -182,12 +182,12 @@ namespace AndroidRemote.Controls.AttributeEditor
                     {
                         // Handlers are detached with a new delegate for the same method, which
                         // .NET matches by target and method, so the removal works.
-                        editor.FixtureEditor.WheelAssignmentChanged -= new EventHandler<Weltezo.Titan.Controllers.Handles.EventArgs<int>>(editor_WheelAssignmentChanged);
+                        editor.FixtureEditor.WheelAttributes.WheelAssignmentChanged -= new EventHandler<Weltezo.Titan.Controllers.Handles.EventArgs<int>>(editor_WheelAssignmentChanged);
                     }
                     editor = value;
                     if (editor != null)
                     {
-                        editor.FixtureEditor.WheelAssignmentChanged += new EventHandler<Weltezo.Titan.Controllers.Handles.EventArgs<int>>(editor_WheelAssignmentChanged);
+                        editor.FixtureEditor.WheelAttributes.WheelAssignmentChanged += new EventHandler<Weltezo.Titan.Controllers.Handles.EventArgs<int>>(editor_WheelAssignmentChanged);
                     }
                     // Runs even when the new editor is null, which clears the attribute and the
                     // selected item.

@@ -105,7 +105,7 @@ namespace AndroidRemote.Controls.HandleGrid
 			HandleGroupPageInfo pageInfo = this[position];
 			if (string.IsNullOrEmpty(pageInfo.PageLegend))
 			{
-				pageLegandView.Text = "Page " + HandleGroup.GetPageName(position, HandleGroup.PageNameFormat.Numeric);
+				pageLegandView.Text = "Page " + HandleGroup.GetPageName(position, HandleGroup.PageNameFormat.IndexLabelOnly);
 			}
 			else
 			{
