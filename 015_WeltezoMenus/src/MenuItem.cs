@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using Weltezo.Menus.Language;
-using Weltezo.Menus.TextInput;
 
 namespace Weltezo.Menus
 {
@@ -605,7 +604,6 @@ namespace Weltezo.Menus
                     if (previousPage.PageCaption.TextInputInfo != null)
                     {
                         previousPage.PageCaption.TextInputInfo.UnWireEvents();
-                        TextEditor.Instance.EndEdit(previousPage.PageCaption.TextInputInfo);
                     }
                     previousPage.PageCaption.CaptionChanged -= CaptionWatcher;
                 }
@@ -615,7 +613,6 @@ namespace Weltezo.Menus
                     if (captionPage.PageCaption.TextInputInfo != null)
                     {
                         captionPage.PageCaption.TextInputInfo.WireUpEvents();
-                        TextEditor.Instance.Edit(captionPage.PageCaption.TextInputInfo);
                     }
                 }
 

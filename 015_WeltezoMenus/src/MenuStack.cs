@@ -1,6 +1,7 @@
 using Weltezo.General.ExceptionHandling;
 using Weltezo.General.Utilities;
 using Weltezo.Menus.Debugger.CustomDebuggers;
+using Weltezo.Menus.TextInput;
 using Weltezo.Menus.Variables;
 using System;
 using System.Collections;
@@ -1335,6 +1336,7 @@ namespace Weltezo.Menus
 
             if (CurrentMenu is ActionMenuBase) ((ActionMenuBase)CurrentMenu).OnEnteringMenu();
             OnEnteringMenu();
+            EditTextInput(CurrentMenu);
 
             if (newMenu != null)
             {
@@ -1444,6 +1446,10 @@ namespace Weltezo.Menus
                 leavingMenu.VisibleItemsChanged -= Menu_VisibleItemsChangedChanged;
                 leavingMenu.LatchStateChanged -= Menu_LatchStateChanged;
 
+                foreach (MenuItem item in leavingMenu.Prompts.Concat(leavingMenu.Items))
+                {
+                    TextEditor.Instance.EndEdit(item.CurrentCaptionPage?.PageCaption?.TextInputInfo);
+                }
                 RunActions((ActionMenuBase)leavingMenu, String.Empty, MenuEventTypes.OnExit);
                 OnMenuExited(leavingMenu);
 
@@ -2130,12 +2136,26 @@ namespace Weltezo.Menus
                     }
                     this.WireUpEvents(CurrentMenu, e.NewPage);
                     this.ItemPageEntersView(e.NewPage);
+                    TextEditor.Instance.EndEdit((e.OldPage as MenuCaptionPage)?.PageCaption?.TextInputInfo);
+                    EditTextInput(CurrentMenu);
                 }
                 finally
                 {
                     UnlockMenuChanges();
                 }
             });
+        }
+
+        /// <summary>
+        /// The keyboard edits the text input of the menu's first prompt, else first item, that shows one.
+        /// </summary>
+        private static void EditTextInput(IMenu menu)
+        {
+            var textInput = menu?.Prompts.Concat(menu.Items).Select(item => item.CurrentCaptionPage?.PageCaption?.TextInputInfo).FirstOrDefault(info => info != null);
+            if (textInput != null)
+            {
+                TextEditor.Instance.Edit(textInput);
+            }
         }
 
         private void ItemPageEntersView(ActionMenuItemPage newPage)

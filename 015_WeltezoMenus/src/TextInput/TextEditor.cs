@@ -3,8 +3,9 @@ using System;
 namespace Weltezo.Menus.TextInput
 {
     /// <summary>
-    /// The text input that the console's keyboard edits: the caption text input shown last, until
-    /// its caption goes. <see cref="TextInputInfoUpdated"/> fires when it changes and when its text does.
+    /// The text input that the console's keyboard edits: that of the menu entered last (its first
+    /// prompt or item that shows one), until the menu is left or the caption page changes.
+    /// <see cref="TextInputInfoUpdated"/> fires when it changes and when its text does.
     /// </summary>
     public class TextEditor
     {
