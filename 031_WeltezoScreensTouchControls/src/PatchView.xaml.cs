@@ -407,7 +407,7 @@ public partial class PatchView : SkinableScreenControl, IPatchViewFilter
                 if (Fixtures != null)
                 {
                     // Models are synced first because everything below reads PatchedFixtures.
-                    PatchedFixtures.SyncModels(from handle in Fixtures.GetAllFixtureHandles(excludeParked: false).ToList()
+                    PatchedFixtures.SyncModels(from handle in Fixtures.GetAllFixtureHandles(includeLayers: true).ToList()
                         from pair in GetHandleAddressPairs(handle)
                         select pair, UpdateFixtureCallback);
                     // RDM fixtures are refreshed before Filter, which calls UpdateRdmFilter in
@@ -442,7 +442,7 @@ public partial class PatchView : SkinableScreenControl, IPatchViewFilter
     {
         viewModel.Controller = base.Handles;
         viewModel.IconController = Icons;
-        viewModel.ShowHalo = HandleHaloView.SelectionExternal | HandleHaloView.SelectionInternal;
+        viewModel.ShowHalo = HandleHaloView.Custom;
         viewModel.Handle = hap.Handle;
         viewModel.ShowingParkedAddress = ShowParkedAddress;
         // View models are reused by SyncModels, so the address must be cleared for non-extra rows,

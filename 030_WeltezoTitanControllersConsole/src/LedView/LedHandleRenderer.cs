@@ -100,15 +100,15 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                             // A preview state overrides both selection and activity.
                             switch (this.BoundHandle.PreviewSelected)
                             {
-                                case PreviewState.HighLight:
+                                case PreviewState.Selected:
                                     panelLedColour.Level = GroupView.SelectedLevel;
                                     break;
 
-                                case PreviewState.LowLight:
+                                case PreviewState.DeSelected:
                                     panelLedColour.Level = GroupView.LowlightLevel;
                                     break;
 
-                                case PreviewState.None:
+                                case PreviewState.Inactive:
 
                                     if (this.BoundHandle.Selected && !(this.GroupView.ShowMimics && GroupView.SelectedLevel <= 0.0f))
                                     {
@@ -120,7 +120,7 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                                         // its master is Special.
                                         if (this.BoundHandle is GroupHandle)
                                         {
-                                            if (((GroupHandle)this.BoundHandle).Info.Level <= 0.0f && ((GroupHandle)this.BoundHandle).Info.GroupInfo.MasterInfo.Type != Weltezo.Acw.Titan.AcwMasterType.Special)
+                                            if (((GroupHandle)this.BoundHandle).Info.Level <= 0.0f && ((GroupHandle)this.BoundHandle).Info.GroupInfo.MasterInfo.Type != Weltezo.Acw.Titan.AcwGroupMasterType.Special)
                                             {
                                                 flashStates = LedState.FlashStates.Pulsing;
                                             }
@@ -181,7 +181,7 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                                                     // A group at or below zero level pulses, unless its
                                                     // master is Special. Level is still set here, but it
                                                     // is not sent while the LED pulses.
-                                                    if (groupInfo.Level <= 0.0f && groupInfo.GroupInfo.MasterInfo.Type != Weltezo.Acw.Titan.AcwMasterType.Special)
+                                                    if (groupInfo.Level <= 0.0f && groupInfo.GroupInfo.MasterInfo.Type != Weltezo.Acw.Titan.AcwGroupMasterType.Special)
                                                     {
                                                         flashStates = LedState.FlashStates.Pulsing;
                                                     }
@@ -204,7 +204,7 @@ namespace Weltezo.Titan.Controllers.Console.LedView
                                                 // pulses, except a speed master.
                                                 if(masterInfo.Level <= 0.0f || masterInfo.SpeedMultiplier <= 0.0f)
                                                 {
-                                                    if(masterInfo.Type != AcwMasterType.SpeedMaster)
+                                                    if(masterInfo.Type != AcwMasterType.speedMaster)
                                                     {
                                                         flashStates = LedState.FlashStates.Pulsing;
                                                     }
