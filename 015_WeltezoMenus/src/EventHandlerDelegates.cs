@@ -28,7 +28,9 @@ namespace Weltezo.Menus
                                 /// names. Values 11 to 15 are each distinct.
                                 /// </summary>
                                 OnOff = 11, Previous = 12, Next = 13, Alert = 14, Collapsed = 15, RadioButton = 16, RadioList = 17,
-                                Toggle = 18, Tight = 19, IconOnly = 20, PagedActionMenu = 21, Bullet = 22, Gray = 23, Curve = 24, DataInfo = 25 };
+                                Toggle = 18, Tight = 19, IconOnly = 20, PagedActionMenu = 21, Bullet = 22, Gray = 23, Curve = 24, DataInfo = 25,
+                                // The softkey styles of the remote's menus (001's SoftkeyMenuButton).
+                                All = 26, AllNoWrap = 27, Wrap = 28, ButtonOnly = 29, NoButton = 30, NoButtonNoWrap = 31 };
 
     /// <summary>
     /// Indicates a flag being sent to or from Menu components in a IEnumerable(int> context.
