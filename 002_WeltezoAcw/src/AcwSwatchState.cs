@@ -26,8 +26,6 @@ namespace Weltezo.Acw
         [EnumMember]
         Inactive,
         Image,
-        Normal,
-
-        None = NoSwatch
+        Normal
     }
 }
