@@ -455,7 +455,7 @@ namespace Weltezo.Titan.Controllers
 			}
 
 			// The default framerate
-			return AcwFrameRate.TwentyFive;
+			return AcwFrameRate.Fps25;
 		}
 
 		/// <summary>Makes a new Timecode Time from the specified components</summary>
@@ -1064,11 +1064,11 @@ namespace Weltezo.Titan.Controllers
 				// Delta mode passes the value to Skip, and absolute mode sets it outright. Both
 				// use 25 fps whatever the timer's own rate. For example, 10 seconds with delta
 				// true is passed to Skip as 00:00:10:00.
-				this.Timecode.Skip(timerId, new TimecodeTime(timeValue, AcwFrameRate.TwentyFive));
+				this.Timecode.Skip(timerId, new TimecodeTime(timeValue, AcwFrameRate.Fps25));
 			}
 			else
 			{
-				this.Timecode.SetCurrentTime(timerId, new TimecodeTime(timeValue, AcwFrameRate.TwentyFive));
+				this.Timecode.SetCurrentTime(timerId, new TimecodeTime(timeValue, AcwFrameRate.Fps25));
 			}
 		}
 

@@ -15,7 +15,7 @@ namespace Weltezo.Titan.Controllers
         {
             var timecode = value as Weltezo.Acw.Titan.TimecodeTime;
             // Null or non-timecode values show Fr25.
-            return timecode != null ? timecode.FrameRate : AcwFrameRate.Fr25;
+            return timecode != null ? timecode.FrameRate : AcwFrameRate.Fps25;
         }
 
         public override object ConvertBack(object value, ConvertedActionParameter targetParameter, object parameter)

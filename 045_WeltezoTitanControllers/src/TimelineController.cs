@@ -1301,7 +1301,7 @@ namespace Weltezo.Titan.Controllers
             {
                 return new ObservableTimecodeTime(TimecodeTime.ZeroWithRate(timelineHandle.TimerHandle.Info.Info.FrameRate));
             }
-            return new ObservableTimecodeTime(TimecodeTime.ZeroWithRate(AcwFrameRate.Frame_30fps));
+            return new ObservableTimecodeTime(TimecodeTime.ZeroWithRate(AcwFrameRate.Fps30));
         }
 
         private int StorePlaybackForTrigger(AcwTransactionToken token)
@@ -1446,7 +1446,7 @@ namespace Weltezo.Titan.Controllers
             {
                 // With no time given, playback starts from the local cursor position, read at 30
                 // fps.
-                TitanTimecode.SetCurrentTime(timelineHandle.Info.TimecodeId, time ?? new TimecodeTime(timelineHandle.Info.CursorPosition, AcwFrameRate.Frame_30fps));
+                TitanTimecode.SetCurrentTime(timelineHandle.Info.TimecodeId, time ?? new TimecodeTime(timelineHandle.Info.CursorPosition, AcwFrameRate.Fps30));
                 TitanTimecode.Play(timelineHandle.Info.TimecodeId);
             }
         }
@@ -1491,7 +1491,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     time = TimeSpan.Zero - time;
                 }
-                TitanTimecode.Skip(timelineHandle.Info.TimecodeId, new TimecodeTime(time, AcwFrameRate.Frame_30fps));
+                TitanTimecode.Skip(timelineHandle.Info.TimecodeId, new TimecodeTime(time, AcwFrameRate.Fps30));
             }
         }
 

@@ -333,7 +333,7 @@ namespace Weltezo.Titan.Controllers.Editor
 				// Without a usable timer, the id is 0 and the times fall back to zero at 60 fps.
 				ContextTimelineTimecodeId = 0;
 
-				ContextTimelineFrameRate = AcwFrameRate.Avol60fps;
+				ContextTimelineFrameRate = AcwFrameRate.Fps60;
 
 				ContextTimelinePausedTime = new ObservableTimecodeTime(TimecodeTime.ZeroWithRate(ContextTimelineFrameRate));
 
@@ -615,7 +615,7 @@ namespace Weltezo.Titan.Controllers.Editor
 		/// <summary>
 		/// The frame rate of the context timeline's timecode.
 		/// </summary>
-		private AcwFrameRate ContextTimelineFrameRate = AcwFrameRate.Avol60fps;
+		private AcwFrameRate ContextTimelineFrameRate = AcwFrameRate.Fps60;
 
 		/// <summary>
 		/// Gets or sets the context timeline time offset.

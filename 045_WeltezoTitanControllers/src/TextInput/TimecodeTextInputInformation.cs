@@ -57,7 +57,7 @@ namespace Weltezo.Titan.Controllers.TextInput
 
 		protected bool IsThreeDigitFrameRate
 		{
-			get { return Time.FrameRate == AcwFrameRate.EFrameRate240fps; }
+			get { return Time.FrameRate == AcwFrameRate.Fps240; }
 		}
 
 		public override string Text

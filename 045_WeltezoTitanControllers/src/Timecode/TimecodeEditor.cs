@@ -45,13 +45,13 @@ namespace Weltezo.Titan.Controllers.Timecode
 
         [MenuProperty("StartTime")]
         private readonly MenuProperty<ObservableTimecodeTime> startTime = new MenuProperty<ObservableTimecodeTime>(
-            new ObservableTimecodeTime(TimecodeTime.ZeroWithRate(AcwFrameRate.PAL)));
+            new ObservableTimecodeTime(TimecodeTime.ZeroWithRate(AcwFrameRate.Fps25)));
 
         [MenuProperty("LiveTime")]
-        private readonly MenuProperty<string> liveTime = new MenuProperty<string>(TimecodeTime.ZeroWithRate(AcwFrameRate.PAL).ToString());
+        private readonly MenuProperty<string> liveTime = new MenuProperty<string>(TimecodeTime.ZeroWithRate(AcwFrameRate.Fps25).ToString());
 
         [MenuProperty("FrameRate")]
-        private readonly DistributedProperty<AcwFrameRate> frameRate = new DistributedProperty<AcwFrameRate>(AcwFrameRate.PAL);
+        private readonly DistributedProperty<AcwFrameRate> frameRate = new DistributedProperty<AcwFrameRate>(AcwFrameRate.Fps25);
 
         [MenuProperty("IsControlAllowed")]
         private readonly MenuProperty<bool> isControlAllowed = new MenuProperty<bool>(false);

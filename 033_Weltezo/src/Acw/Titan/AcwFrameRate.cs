@@ -14,11 +14,5 @@ namespace Weltezo.Acw.Titan
         Fps100,
         Fps1000,
         Fps240,
-        Fr25 = Fps25,
-        PAL = Fps25,
-        TwentyFive = Fps25,
-        Frame_30fps = Fps30,
-        Avol60fps = Fps60,
-        EFrameRate240fps = Fps240
     }
 }
