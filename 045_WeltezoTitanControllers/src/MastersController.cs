@@ -352,14 +352,14 @@ namespace Weltezo.Titan.Controllers
                         // GetMasterHandle(int).
                         switch (type.Type)
                         {
-                            case AcwMasterType.sizeMaster:
+                            case AcwMasterType.SizeMaster:
                             case AcwMasterType.speedMaster:
                             case AcwMasterType.shutterMaster:
                             case AcwMasterType.eightBitMaster:
                             case AcwMasterType.sixteenBitMaster:
                                 masterHandle = new ScaleableMasterHandle(handle.Group, handle.Page, handle.Index, type, masterId);
                                 break;
-                            case AcwMasterType.aBmaster:
+                            case AcwMasterType.ABMaster:
                                 masterHandle = new ABMasterHandle(handle.Group, handle.Page, handle.Index, type, masterId);
                                 break;
                             default:
@@ -878,7 +878,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     switch (rateHandle.Master.Type)
                     {
-                        case AcwMasterType.rateMaster:
+                        case AcwMasterType.RateMaster:
                         case AcwMasterType.rateTapOnlyMaster:
                             // Rate masters are seeded with their current BPM, and the computed
                             // tempo is written back as an absolute BPM.
@@ -2101,12 +2101,12 @@ namespace Weltezo.Titan.Controllers
 
             // AB and grand master follow-ups run after the info fields are filled in, since both
             // read them.
-            if (master.MasterType.Type == AcwMasterType.aBmaster)
+            if (master.MasterType.Type == AcwMasterType.ABMaster)
             {
                 ProcessABMaster(masterInfo, masterHandle, master.LevelSetByClientId);
             }
 
-            if (master.MasterType.Type == AcwMasterType.grandMaster)
+            if (master.MasterType.Type == AcwMasterType.GrandMaster)
             {
                 this.RefreshGrandMasterOutput();
             }
@@ -2133,18 +2133,18 @@ namespace Weltezo.Titan.Controllers
                     {
                         // Only the live level properties follow server events. The FaderLevel
                         // properties, which Restore returns to, are left untouched.
-                        case AcwMasterType.presetMaster:
+                        case AcwMasterType.PresetMaster:
                             Provider.SetProperty("Masters.PresetLevel", masterLevel);
                             break;
 
-                        case AcwMasterType.playbackMaster:
+                        case AcwMasterType.PlaybackMaster:
                             Provider.SetProperty("Masters.PlaybackLevel", masterLevel);
                             break;
-                        case AcwMasterType.aBmaster:
+                        case AcwMasterType.ABMaster:
                             // AB level events can trigger auto-commit (see ProcessABMaster).
                             ProcessABMaster(masterInfo, masterHandle, clientId);
                             break;
-                        case AcwMasterType.grandMaster:
+                        case AcwMasterType.GrandMaster:
                             this.RefreshGrandMasterOutput();
                             break;
                     }
@@ -2208,7 +2208,7 @@ namespace Weltezo.Titan.Controllers
                         // depending on how it was created.
                         switch (master.MasterType.Type)
                         {
-                            case AcwMasterType.sizeMaster:
+                            case AcwMasterType.SizeMaster:
                             case AcwMasterType.speedMaster:
                             case AcwMasterType.shutterMaster:
                             case AcwMasterType.eightBitMaster:
@@ -2218,7 +2218,7 @@ namespace Weltezo.Titan.Controllers
                                 // group as having no context.
                                 titanHandle = new ScaleableMasterHandle("Unassigned", 0, 0, master.MasterType, masterId);
                                 break;
-                            case AcwMasterType.aBmaster:
+                            case AcwMasterType.ABMaster:
                                 titanHandle = new ABMasterHandle("Unassigned", 0, 0, master.MasterType, masterId);
                                 break;
                             default:

@@ -221,7 +221,7 @@ namespace Weltezo.Titan.Controllers
                             // A playback following a speed master is never given its own BPM here.
                             // The master is set and synced instead, so every playback linked to it
                             // moves together.
-                            if (playbackInfo.PlaybackInfo.SpeedSource.Type == AcwMasterType.MasterSpeed)
+                            if (playbackInfo.PlaybackInfo.SpeedSource.Type == AcwMasterType.speedMaster)
                             {
                             // if linked to masterspeed send a masterspeed update instead
                             mastersController.SetAndSyncMaster(playbackInfo.PlaybackInfo.SpeedSource, bpm, time);

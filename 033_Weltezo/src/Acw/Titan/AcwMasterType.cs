@@ -28,13 +28,5 @@ namespace Weltezo.Acw.Titan
         shutterMaster,
         eightBitMaster,
         sixteenBitMaster,
-        MasterSpeed = speedMaster,
-        Bpm = BPMMaster,
-        aBmaster = ABMaster,
-        grandMaster = GrandMaster,
-        playbackMaster = PlaybackMaster,
-        presetMaster = PresetMaster,
-        rateMaster = RateMaster,
-        sizeMaster = SizeMaster
     }
 }

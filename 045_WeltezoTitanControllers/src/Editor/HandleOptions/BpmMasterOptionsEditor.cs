@@ -105,7 +105,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
         {
             // Only Bpm-type masters qualify. Other scaleable master handles in the selection take
             // no part in any change below.
-            FilteredHandles = GetHandlesOfType<ScaleableMasterHandle>(AllSelectedHandles).Where(h => h.Master.Type == AcwMasterType.Bpm);
+            FilteredHandles = GetHandlesOfType<ScaleableMasterHandle>(AllSelectedHandles).Where(h => h.Master.Type == AcwMasterType.BPMMaster);
         }
 
         public float BPM {
