@@ -885,7 +885,7 @@ namespace Weltezo.Titan.Controllers.Shapes
             {
                 var selectedGroups = this.Groups.GetSelectedGroupHandles(true).Select(h => h.TitanId).ToList();
 
-                var keyFrameId = this.KeyFrames.RecordKeyFrame(token, Programmer.CurrentProgrammerIds, keyFrameShapeId, (AcwRecordMode)recordMode, AcwOverwriteMode.Merge, 0, selectedGroups);
+                var keyFrameId = this.KeyFrames.RecordKeyFrame(token, Programmer.CurrentProgrammerIds, keyFrameShapeId, (AcwRecordMode)recordMode, AcwOverwriteMode.OverwriteModeMerge, 0, selectedGroups);
                 this.SetKeyFrameLegendFromProgrammer(token, keyFrameShapeId, keyFrameId);
             }
         }

@@ -9,8 +9,6 @@ namespace Weltezo.Acw.Titan
 		OverwriteModeMerge, 
 		OverwriteModeReplace, 
 		OverwriteModeMergeExisting,
-		OverwriteReplaceByFixture,
-		Merge = OverwriteModeMerge,
-		Replace = OverwriteModeReplace
+		OverwriteReplaceByFixture
 	}
 }

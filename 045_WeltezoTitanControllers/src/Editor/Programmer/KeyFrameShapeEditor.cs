@@ -421,7 +421,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
             {
                 // replace true discards the frame's existing data; false merges the programmer
                 // into it.
-                Controller.OverwriteKeyFrame(AcwTransactionToken.Null, shapeHandle.TitanId, stepNumber, recordMode, replace ? AcwOverwriteMode.Replace : AcwOverwriteMode.Merge);
+                Controller.OverwriteKeyFrame(AcwTransactionToken.Null, shapeHandle.TitanId, stepNumber, recordMode, replace ? AcwOverwriteMode.OverwriteModeReplace : AcwOverwriteMode.OverwriteModeMerge);
             }
         }
 
