@@ -406,7 +406,7 @@ namespace Weltezo.Titan.Controllers
                         {
                             return string.Format("Cue {0}", info.UserNumber);
                         }
-                        else if (info.Type == AcwPlaybackType.Cuelist)
+                        else if (info.Type == AcwPlaybackType.CueList)
                         {
                             return string.Format("Cue List {0}", info.UserNumber);
                         }

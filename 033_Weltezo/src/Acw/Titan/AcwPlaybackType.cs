@@ -20,6 +20,5 @@ namespace Weltezo.Acw.Titan
         PlayBack,
         Sequence,
         Timer,
-        Cuelist = CueList
     }
 }
