@@ -658,7 +658,7 @@ namespace Weltezo.Titan.Controllers
         {
             // This method only picks between ReleaseToHome and None. The user settings then decide
             // the actual release mode.
-            Clear(mask, presets, selected, playbackController.ReleaseToHome ? AcwReleaseOverride.ReleaseToHome : AcwReleaseOverride.None, clearAllProgrammers, fadeTime);
+            Clear(mask, presets, selected, playbackController.ReleaseToHome ? AcwReleaseOverride.NoneWithHome : AcwReleaseOverride.None, clearAllProgrammers, fadeTime);
         }
 
         public void Clear(AcwRecordMask mask, bool presets, bool selected, AcwReleaseOverride releaseOverride, bool clearAllProgrammers, float fadeTime)
@@ -677,7 +677,7 @@ namespace Weltezo.Titan.Controllers
                     // Both None and ReleaseToHome defer to the user settings. Any other override
                     // is applied as given, without setting a fade time or the cue-time and rate
                     // options.
-                    if (releaseOverride == AcwReleaseOverride.None || releaseOverride == AcwReleaseOverride.ReleaseToHome)
+                    if (releaseOverride == AcwReleaseOverride.None || releaseOverride == AcwReleaseOverride.NoneWithHome)
                     {
                         if (Provider.GetPropertyBoolean("UserSettings.Programmer.Editor.Fixtures.Clear.Release")) // Fade down and clear programmer
                         {

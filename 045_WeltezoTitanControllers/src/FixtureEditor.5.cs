@@ -36,7 +36,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     if (Provider.GetPropertyBoolean("UserSettings.Programmer.Editor.Fixtures.Clear.Release"))
                     {
-             			options.Release = this.playbackController.ReleaseToHome ? AcwReleaseOverride.Home : AcwReleaseOverride.On;   
+             			options.Release = this.playbackController.ReleaseToHome ? AcwReleaseOverride.OnWithHome : AcwReleaseOverride.On;   
                     }
                     else
                     {
@@ -106,7 +106,7 @@ namespace Weltezo.Titan.Controllers
             if (TitanProgrammers != null)
             {
                 var options = Programmers.CreateClearOptionsForCurrentProgrammer();
-                options.Release = this.playbackController.ReleaseToHome ? AcwReleaseOverride.Home : AcwReleaseOverride.On;
+                options.Release = this.playbackController.ReleaseToHome ? AcwReleaseOverride.OnWithHome : AcwReleaseOverride.On;
                 options.FadeTime = fadeTime.TotalSeconds;
                 TitanProgrammers.ClearProgrammer(options, Session.ClientId);
 

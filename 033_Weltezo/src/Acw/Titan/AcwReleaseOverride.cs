@@ -19,7 +19,5 @@ namespace Weltezo.Acw.Titan
 		FadeToHome,
 		FadeToNull,
 		ReleaseToHomeFadeTime,
-		ReleaseToHome = NoneWithHome,
-		Home = OnWithHome
 	}
 }
