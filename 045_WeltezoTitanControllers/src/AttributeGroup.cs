@@ -236,14 +236,14 @@ namespace Weltezo.Titan.Controllers
 		{
 			switch (AcwAttributeMaskFromAttributeGroup(attributeBank))
 			{
-				case AcwRecordMask.Position: return AcwRestoreType.Position;
-				case AcwRecordMask.Colour: return AcwRestoreType.Colour;
-				case AcwRecordMask.Gobo: return AcwRestoreType.Gobo;
-				case AcwRecordMask.Beam: return AcwRestoreType.Beam;
-				case AcwRecordMask.Effect: return AcwRestoreType.Effect;
-				case AcwRecordMask.Special: return AcwRestoreType.Special;
-				case AcwRecordMask.FX: return AcwRestoreType.FX;
-				default: return AcwRestoreType.Intensity;
+				case AcwRecordMask.Position: return AcwRestoreType.RestoreTypeBankChangeP;
+				case AcwRecordMask.Colour: return AcwRestoreType.RestoreTypeBankChangeC;
+				case AcwRecordMask.Gobo: return AcwRestoreType.RestoreTypeBankChangeG;
+				case AcwRecordMask.Beam: return AcwRestoreType.RestoreTypeBankChangeB;
+				case AcwRecordMask.Effect: return AcwRestoreType.RestoreTypeBankChangeE;
+				case AcwRecordMask.Special: return AcwRestoreType.RestoreTypeBankChangeS;
+				case AcwRecordMask.FX: return AcwRestoreType.RestoreTypeBankChangeFX;
+				default: return AcwRestoreType.RestoreTypeBankChangeI;
 			}
 		}
 

@@ -223,7 +223,7 @@ namespace Weltezo.Titan.Controllers
             // restore point is made only after this check, so an empty align leaves no undo entry.
             if (refLocations.Count > 0 && adjustLocations.Count > 0)
             {
-                history.CreateRestorePoint(AcwRestoreType.Align); // create restore point next
+                history.CreateRestorePoint(AcwRestoreType.RestoreTypeAlign); // create restore point next
                 TitanFixtures.AlignFixtures(Programmers.CurrentProgrammerIds, refLocations, adjustLocations, options,Session.ClientId);// mark transaction, align
                 Selection.StartNewSelection = true;
 
@@ -251,7 +251,7 @@ namespace Weltezo.Titan.Controllers
             // align.
             if (newPosition.Count > 0 && adjustLocations.Count > 0)
             {
-                history.CreateRestorePoint(AcwRestoreType.Align);
+                history.CreateRestorePoint(AcwRestoreType.RestoreTypeAlign);
                 TitanFixtures.AlignFixtures(Programmers.CurrentProgrammerIds, newPosition, adjustLocations, options, Session.ClientId);
                 Selection.StartNewSelection = true;
             }
@@ -384,7 +384,7 @@ namespace Weltezo.Titan.Controllers
                 attributeMask = (AcwRecordMask.Intensity | AcwRecordMask.Colour | AcwRecordMask.Position | AcwRecordMask.Beam | AcwRecordMask.Gobo | AcwRecordMask.Effect | AcwRecordMask.AllAttributes | AcwRecordMask.Position | AcwRecordMask.FX);
             }
 
-            history.CreateRestorePoint(AcwRestoreType.Locate);
+            history.CreateRestorePoint(AcwRestoreType.RestoreTypeLocate);
 
             TitanProgrammers.LocateFixtures(Session.ClientId, Selection.GetFixtureLocations(), attributeMask, AcwLocateMode.White, Programmers.CurrentProgrammerIds);
             Selection.StartNewSelection = true;
@@ -393,7 +393,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("LocateBlack", "Locate Black")]
         public void LocateBlack()
         {
-            history.CreateRestorePoint(AcwRestoreType.Locate);
+            history.CreateRestorePoint(AcwRestoreType.RestoreTypeLocate);
 
             // Locate black covers only level and colour.
             TitanProgrammers.LocateFixtures(Session.ClientId,
@@ -411,7 +411,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("LocateSelectedFixturesControls", "Locate Attributes")]
         public void LocateSelectedFixturesControls(IEnumerable<int> controlIds)
         {
-            history.CreateRestorePoint(AcwRestoreType.Locate);
+            history.CreateRestorePoint(AcwRestoreType.RestoreTypeLocate);
 
             TitanProgrammers.LocateFixtureControls(Session.ClientId, Selection.GetFixtureLocations(),
                                                             controlIds.ToList(), Programmers.CurrentProgrammerIds);
@@ -459,7 +459,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("FlipPanTilt", "Flip Pan and Tilt")]
         public void FlipPanTilt()
         {
-            history.CreateRestorePoint(AcwRestoreType.FlipPanTilt);
+            history.CreateRestorePoint(AcwRestoreType.RestoreTypeFlip);
             TitanFixtures.FlipPanAndTilt(Session.ClientId, Programmers.CurrentProgrammerIds, Selection.GetSelectedFixtureIds());// mark transaction, flip pan and tilt
             Selection.StartNewSelection = true;
         }

@@ -49,7 +49,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("RemainderDim", "Remainder Dim", true)]
         public void RemainderDim()
         {
-            history.CreateRestorePoint(AcwRestoreType.None, null);
+            history.CreateRestorePoint(AcwRestoreType.RestoreTypeNone, null);
 
             // This dims every fixture outside the selection. It also excludes the SuperId of each
             // selected fixture, so the parent of a selected sub-fixture is left alone.
@@ -112,7 +112,7 @@ namespace Weltezo.Titan.Controllers
             ActionScript.AnnotateContextDescription(control.Name);
 
             if (createRestorePoint)
-                history.CreateRestorePoint(AcwRestoreType.None, null);
+                history.CreateRestorePoint(AcwRestoreType.RestoreTypeNone, null);
 
             var attribute = new ControlValue();
 
@@ -172,7 +172,7 @@ namespace Weltezo.Titan.Controllers
         public void SetControlValueById(int controlId, int functionId, float value, bool programmer, bool createRestorePoint)
         {
             if (createRestorePoint)
-                history.CreateRestorePoint(AcwRestoreType.None, null);
+                history.CreateRestorePoint(AcwRestoreType.RestoreTypeNone, null);
 
             // The value is always taken as scaled, even for display-value ranges, unlike the
             // overload that takes an attribute.
@@ -184,7 +184,7 @@ namespace Weltezo.Titan.Controllers
         {
             if (createRestorePoint)
             {
-                history.CreateRestorePoint(AcwRestoreType.None, null);
+                history.CreateRestorePoint(AcwRestoreType.RestoreTypeNone, null);
             }
             var fanDef = SelectedFanCurve;
 
@@ -330,7 +330,7 @@ namespace Weltezo.Titan.Controllers
                     // range. On every other path it stays false, so the function step at the end
                     // always runs after the nudge.
                     ForceCreateRestorePoint = true;
-                    history.CreateRestorePoint(AcwRestoreType.None, null);
+                    history.CreateRestorePoint(AcwRestoreType.RestoreTypeNone, null);
 
                     bool valueChanged = false;
 

@@ -53,7 +53,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("CreateRestorePoint", typeof(StringHandler))]
         public void CreateRestorePoint(string type)
         {
-            AcwRestoreType parsed = AcwRestoreType.ProgrammerChange;
+            AcwRestoreType parsed = AcwRestoreType.RestoreTypeProgrammerChange;
             if(!string.IsNullOrEmpty(type))
             {
                 // An unknown name makes Enum.Parse throw, and nothing here catches it. A null or
@@ -171,7 +171,7 @@ namespace Weltezo.Titan.Controllers
                 case AcwRestoreType.SubmasterSelect:
                 case AcwRestoreType.SubmasterDelete:
                 case AcwRestoreType.UpdateCueFromBlindCopy:
-                case AcwRestoreType.ProgrammerChange://Encompasses all from here although usually set to below.
+                case AcwRestoreType.RestoreTypeProgrammerChange://Encompasses all from here although usually set to below.
                     {
 
                         return true;

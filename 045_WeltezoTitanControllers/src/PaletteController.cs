@@ -2409,7 +2409,7 @@ namespace Weltezo.Titan.Controllers
                 var selectedGroupIds = Groups.GetSelectedGroupHandles(true, false).
                                                 Select(item => item.TitanId).ToList();
 
-                history.CreateRestorePoint(AcwRestoreType.RecallPalette, null);
+                history.CreateRestorePoint(AcwRestoreType.RestoreTypeApplyPalette, null);
 
                 var fixtureLocations = editor.SelectionManager.ContextProgrammerSelection.GetFixtureLocations();
 
@@ -2433,7 +2433,7 @@ namespace Weltezo.Titan.Controllers
 
             if (editor.SelectionManager.ContextProgrammerSelection.SelectedFixtures.Count > 0)
             {
-                history.CreateRestorePoint(AcwRestoreType.RecallPalette, null);
+                history.CreateRestorePoint(AcwRestoreType.RestoreTypeApplyPalette, null);
                 // X positions are shifted so the leftmost fixture sits at 0: order positions 3, 4
                 // and 6 become 0, 1 and 3.
                 var zeroPoint = editor.SelectionManager.ContextProgrammerSelection.PatternFilteredSelection.GetHandleOrder().Min(h => h.OrderX);

@@ -763,7 +763,7 @@ namespace Weltezo.Titan.Controllers
                 }
                 else
                 {
-                    this.history.CreateRestorePoint(AcwRestoreType.Selection, token);
+                    this.history.CreateRestorePoint(AcwRestoreType.RestoreTypeFixtureSelection, token);
                 }
             }
         }

@@ -85,20 +85,5 @@ namespace Weltezo.Acw.Titan
 		WheelPageStrideChanged,
 		WheelValueOff,
 		WheelValueOn,
-		None = RestoreTypeNone,
-		Selection = RestoreTypeFixtureSelection,
-		Intensity = RestoreTypeBankChangeI,
-		Position = RestoreTypeBankChangeP,
-		Colour = RestoreTypeBankChangeC,
-		Gobo = RestoreTypeBankChangeG,
-		Beam = RestoreTypeBankChangeB,
-		Effect = RestoreTypeBankChangeE,
-		Special = RestoreTypeBankChangeS,
-		FX = RestoreTypeBankChangeFX,
-		Locate = RestoreTypeLocate,
-		ProgrammerChange = RestoreTypeProgrammerChange,
-		RecallPalette = RestoreTypeApplyPalette,
-		Align = RestoreTypeAlign,
-		FlipPanTilt = RestoreTypeFlip
 	}
 }
