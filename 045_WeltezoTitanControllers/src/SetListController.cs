@@ -1710,11 +1710,11 @@ namespace Weltezo.Titan.Controllers
 						}
 						if (operation == HandleController.HandleOperations.move)
 						{
-							SetList.MoveTrack(token, sourceSetListId, GetCopyMoveSourceTrackTitanIds(), destSetListId,dest.TitanId, (insertAfter ? AcwSetListMoveOptions.Insert : AcwSetListMoveOptions.Overwrite));
+							SetList.MoveTrack(token, sourceSetListId, GetCopyMoveSourceTrackTitanIds(), destSetListId,dest.TitanId, (insertAfter ? AcwSetListMoveOptions.InsertAfter : AcwSetListMoveOptions.Overwrite));
 						}
 						else
 						{
-							SetList.CopyTrack(token, sourceSetListId, GetCopyMoveSourceTrackTitanIds(), destSetListId, dest.TitanId, (insertAfter ? AcwSetListMoveOptions.Insert : AcwSetListMoveOptions.Overwrite));
+							SetList.CopyTrack(token, sourceSetListId, GetCopyMoveSourceTrackTitanIds(), destSetListId, dest.TitanId, (insertAfter ? AcwSetListMoveOptions.InsertAfter : AcwSetListMoveOptions.Overwrite));
 						}
 					}
 					else if (destinationHandle is SetListHandle)
@@ -1733,11 +1733,11 @@ namespace Weltezo.Titan.Controllers
 							{
 								// -1 as the destination track is used when the drop target is a
 								// whole set list.
-								SetList.MoveTrack(token, sourceSetListId, GetCopyMoveSourceTrackTitanIds(), dest.TitanId,-1, (insertAfter ? AcwSetListMoveOptions.Insert : AcwSetListMoveOptions.Overwrite));
+								SetList.MoveTrack(token, sourceSetListId, GetCopyMoveSourceTrackTitanIds(), dest.TitanId,-1, (insertAfter ? AcwSetListMoveOptions.InsertAfter : AcwSetListMoveOptions.Overwrite));
 							}
 							else
 							{
-								SetList.CopyTrack(token, sourceSetListId, GetCopyMoveSourceTrackTitanIds(), dest.TitanId, -1,(insertAfter ? AcwSetListMoveOptions.Insert : AcwSetListMoveOptions.Overwrite));
+								SetList.CopyTrack(token, sourceSetListId, GetCopyMoveSourceTrackTitanIds(), dest.TitanId, -1,(insertAfter ? AcwSetListMoveOptions.InsertAfter : AcwSetListMoveOptions.Overwrite));
 							}
 						}
 					}

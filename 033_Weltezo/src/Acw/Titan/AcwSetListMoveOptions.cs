@@ -8,6 +8,5 @@ namespace Weltezo.Acw.Titan
 		InsertBefore,
 		InsertAfter,
 		Overwrite,
-		Insert = InsertAfter
 	}
 }
