@@ -524,7 +524,7 @@ namespace Weltezo.Titan.Controllers.Info
         [HandleOptionLink( Localisation.HandleOptions.Playbacks.ShapeBehaviour )]
         public AcwShapeLTPType ShapeBehaviour
         {
-            get { return PlaybackInfo?.ShapeLTP ?? AcwShapeLTPType.Disabled; }
+            get { return PlaybackInfo?.ShapeLTP ?? AcwShapeLTPType.Off; }
         }
 
         [HandleOptionLink( Localisation.HandleOptions.Playbacks.SpeedSource )]

@@ -7,8 +7,6 @@ namespace Weltezo.Acw.Titan
 	{
 		Global,
 		Off,
-		On,
-		Disabled = Off,
-		LTP = On
+		On
 	}
 }

@@ -225,7 +225,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 
     public const string ShapeBehaviourPropertyId = "HandleOptions.Playbacks.ShapeBehaviour";
     [MenuProperty("ShapeBehaviour")]
-    private readonly MenuProperty<AcwShapeLTPType> shapeBehaviourProperty = new MenuProperty<AcwShapeLTPType>(AcwShapeLTPType.LTP) { DisplayName = "Shape Behaviour" };
+    private readonly MenuProperty<AcwShapeLTPType> shapeBehaviourProperty = new MenuProperty<AcwShapeLTPType>(AcwShapeLTPType.On) { DisplayName = "Shape Behaviour" };
 
     public AcwShapeLTPType ShapeBehaviour
     {
