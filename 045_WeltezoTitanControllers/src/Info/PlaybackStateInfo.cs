@@ -567,7 +567,7 @@ namespace Weltezo.Titan.Controllers.Info
         [HandleOptionLink( Localisation.HandleOptions.PlaybackShapes.SizeOnFader )]
         public AcwShapeSizePlaybackOption EffectSizeOnFader
         {
-            get { return PlaybackInfo?.ShapeSizeWithLevel ?? AcwShapeSizePlaybackOption.Disabled; }
+            get { return PlaybackInfo?.ShapeSizeWithLevel ?? AcwShapeSizePlaybackOption.NoneFader; }
         }
 
         [HandleOptionLink( Localisation.HandleOptions.PlaybackShapes.SpeedOnFader )]

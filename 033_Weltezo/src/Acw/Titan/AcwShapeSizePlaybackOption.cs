@@ -9,6 +9,5 @@ namespace Weltezo.Acw.Titan
 		AllFader,
 		HTPFader,
 		SmallestAvailable,
-		Disabled = NoneFader
 	}
 }
