@@ -486,7 +486,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("ProgrammerShapesList", typeof(MenuItemsHandler))]
         public List<MenuItem> ProgrammerShapesList()
         {
-            return ProgrammerShapes(highlightEdit: false, highlightAllOverride: false, highlightAbsolute: false, source: AcwShapeSource.Programmer);
+            return ProgrammerShapes(highlightEdit: false, highlightAllOverride: false, highlightAbsolute: false, source: AcwShapeSource.Editor);
         }
 
         /// <summary>
@@ -496,7 +496,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("ProgrammerAbsoluteShapesList", typeof(MenuItemsHandler))]
         public List<MenuItem> ProgrammerAbsoluteShapesList()
         {
-            return ProgrammerShapes(highlightEdit: false, highlightAllOverride: false, highlightAbsolute: true, source: AcwShapeSource.Programmer);
+            return ProgrammerShapes(highlightEdit: false, highlightAllOverride: false, highlightAbsolute: true, source: AcwShapeSource.Editor);
         }
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("EditShapesList", typeof(MenuItemsHandler))]
         public List<MenuItem> EditShapesList()
         {
-            return ProgrammerShapes(highlightEdit: true, highlightAllOverride: false, highlightAbsolute: false, source: AcwShapeSource.PlaybackShapes);
+            return ProgrammerShapes(highlightEdit: true, highlightAllOverride: false, highlightAbsolute: false, source: AcwShapeSource.Playbacks);
         }
 
         /// <summary>
@@ -518,7 +518,7 @@ namespace Weltezo.Titan.Controllers
         {
             var list = new List<MenuItem>();
 
-            var infos = ShapeLibrary.GetRunningShapes(AcwShapeSource.PlaybackShapes, AcwOutputStream.Live)
+            var infos = ShapeLibrary.GetRunningShapes(AcwShapeSource.Playbacks, AcwOutputStream.Live)
                 .Where((info) => info.GetFixtureIds().Any()).ToList();
             
             // The empty flag counts every running playback shape with fixtures, before the filter
@@ -993,7 +993,7 @@ namespace Weltezo.Titan.Controllers
         {
             // Rebuilds the item list with edit shapes highlighted, so the on/off change below
             // reaches exactly the shapes being edited.
-            ProgrammerShapes(highlightEdit: true, highlightAllOverride: false, highlightAbsolute: false, source: AcwShapeSource.Programmer);
+            ProgrammerShapes(highlightEdit: true, highlightAllOverride: false, highlightAbsolute: false, source: AcwShapeSource.Editor);
 
             switch (key)
             {
@@ -1856,7 +1856,7 @@ namespace Weltezo.Titan.Controllers
             currentOffProperties.SetValue(0, MenuPropertyAuthorCredentials.Owner);
             currentPropertiesInProgrammer.SetValue(0, MenuPropertyAuthorCredentials.Owner);
 
-            var info = ShapeLibrary.GetRunningShapes(AcwShapeSource.Programmer, Programmers.OutputStream).Where((singleInfo) => singleInfo.GetFixtureIds().Any()).LastOrDefault();
+            var info = ShapeLibrary.GetRunningShapes(AcwShapeSource.Editor, Programmers.OutputStream).Where((singleInfo) => singleInfo.GetFixtureIds().Any()).LastOrDefault();
             if (info != null)
             {
                 SoloEditShape(info);

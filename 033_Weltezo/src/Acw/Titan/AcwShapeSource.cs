@@ -7,8 +7,6 @@ namespace Weltezo.Acw.Titan
 		/// </summary>
 		All        = 0,
 		Editor     = 1,
-		Playbacks  = 2,
-		Programmer = Editor,
-		PlaybackShapes = Playbacks
+		Playbacks  = 2
 	}
 }
