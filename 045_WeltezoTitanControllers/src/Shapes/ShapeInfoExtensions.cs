@@ -29,7 +29,7 @@ namespace Weltezo.Titan.Controllers.Shapes
     public static string GetLegendOrDefault(this ShapeStateInfo shapeInfo, AcwShapeType shapeType = AcwShapeType.Flat)
     {
       // ReSharper disable once PossibleNullReferenceException
-      return shapeInfo?.EffectEditorShapeInformation.GetLegendOrDefault(shapeType == AcwShapeType.KeyFrame
+      return shapeInfo?.EffectEditorShapeInformation.GetLegendOrDefault(shapeType == AcwShapeType.KeyFrameShape
                                                                          ? DefaultKeyFrameShapeLegend
                                                                          : DefaultShapeLegend) ?? string.Empty;
     }

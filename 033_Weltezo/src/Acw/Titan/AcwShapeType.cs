@@ -10,8 +10,6 @@ namespace Weltezo.Acw.Titan
         Ramp = 2,
         Flat = 4,
         KeyFrameShape = 8,
-        KeyFrame = KeyFrameShape,
-        KeyFrames = KeyFrameShape,
         MaskShape = 16,
         SuperShape = 32,
         All = Dynamic | Ramp | Flat | KeyFrameShape | MaskShape | SuperShape

@@ -840,7 +840,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
         private void OnEditShapeInfoUpdated(object sender, EventArgs e)
         {
             var info = EditShapeInfo;
-            EditShapeHandleName = info.GetLegendOrDefault(AcwShapeType.KeyFrames);
+            EditShapeHandleName = info.GetLegendOrDefault(AcwShapeType.KeyFrameShape);
 
             UpdateCurrentStep();
         }
