@@ -788,7 +788,7 @@ namespace Weltezo.Titan.Controllers
                     {
                         // The final argument is true only for the level change subscription, and
                         // only when this session has the Main role.
-                        c.Subscribe(PlaybackEvents.LivePlaybackLevelChange, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, this.Session.Role == AcwShowSectionRoles.Main);
+                        c.Subscribe(PlaybackEvents.LivePlaybackLevelChange, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, this.Session.Role == AcwShowSectionRoles.Master);
                         c.Subscribe(PlaybackEvents.LivePlaybackStateValueChange, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
                     }
                 },

@@ -455,7 +455,7 @@ namespace Weltezo.Titan.Controllers
                                 if (ad.Attributes != null) ad.Attributes.TryGetValue("Name", out legend);
                                 var server = new TitanTcpWcfSession(url,  id, legend)
                                 {
-                                    Role = AcwShowSectionRoles.TitanShowSectionNone
+                                    Role = AcwShowSectionRoles.None
                                 };
                                 AddSession(server);
                                 serverListUpdated = true;

@@ -5,6 +5,6 @@ namespace Weltezo.Acw.Titan
 	/// </summary>
 	public enum AcwShowSectionRoles
 	{
-		Master, Backup, Slave, MultiMaster, Visualiser, Controller, Monitor, Remote, None, TitanShowSectionClient, TitanShowSectionNone = None, Main = Master
+		Master, Backup, Slave, MultiMaster, Visualiser, Controller, Monitor, Remote, None, TitanShowSectionClient
 	}
 }
