@@ -9,10 +9,6 @@ namespace Weltezo.Acw.Titan
 		Size1 = 1,
 		Size2 = 2,
 		Size3 = 3,
-		Size4 = 4,
-		SizeMaster1 = Size1,
-		SizeMaster2 = Size2,
-		SizeMaster3 = Size3,
-		SizeMaster4 = Size4
+		Size4 = 4
 	}
 }

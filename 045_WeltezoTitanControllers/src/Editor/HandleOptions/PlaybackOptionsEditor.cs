@@ -354,11 +354,11 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
       {
         case AcwSizeSource.Local:
           return "Local";
-        case AcwSizeSource.SizeMaster1:
-        case AcwSizeSource.SizeMaster2:
-        case AcwSizeSource.SizeMaster3:
-        case AcwSizeSource.SizeMaster4:
-          return string.Format("Size Master {0}", source - AcwSizeSource.SizeMaster1 + 1);
+        case AcwSizeSource.Size1:
+        case AcwSizeSource.Size2:
+        case AcwSizeSource.Size3:
+        case AcwSizeSource.Size4:
+          return string.Format("Size Master {0}", source - AcwSizeSource.Size1 + 1);
         default:
           return string.Empty;
       }
@@ -569,7 +569,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
       // Five items get sort indices 0 to 4: Local, then size masters 1 to 4.
       int sort = 0;
       items.Add(CreateSizeSourceItem(AcwSizeSource.Local, ref sort, "row1", grouped));
-      for (AcwSizeSource input = AcwSizeSource.SizeMaster1; input <= AcwSizeSource.SizeMaster4; input++)
+      for (AcwSizeSource input = AcwSizeSource.Size1; input <= AcwSizeSource.Size4; input++)
         items.Add(CreateSizeSourceItem(input, ref sort, "row2", grouped));
       return items;
     }
