@@ -22,17 +22,5 @@ namespace Weltezo.Acw.Titan
         Undefined,
         Unassigned,
         MSEx_0__SourceAllValues,
-        BPMMaster1 = BPM1,
-        BPMMaster2 = BPM2,
-        BPMMaster3 = BPM3,
-        BPMMaster4 = BPM4,
-        TCNETMaster1 = BPM5,
-        TCNETMaster2 = BPM6,
-        TCNETMaster3 = BPM7,
-        TCNETMaster4 = BPM8,
-        RateMaster1 = Rate1,
-        RateMaster2 = Rate2,
-        RateMaster3 = Rate3,
-        RateMaster4 = Rate4
     }
 }

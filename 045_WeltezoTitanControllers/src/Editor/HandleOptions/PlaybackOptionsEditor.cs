@@ -289,24 +289,24 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
           return "Free Run";
         case AcwSpeedSource.LocalClock:
           return "Local Clock";
-        case AcwSpeedSource.RateMaster1:
-        case AcwSpeedSource.RateMaster2:
-        case AcwSpeedSource.RateMaster3:
-        case AcwSpeedSource.RateMaster4:
+        case AcwSpeedSource.Rate1:
+        case AcwSpeedSource.Rate2:
+        case AcwSpeedSource.Rate3:
+        case AcwSpeedSource.Rate4:
           // For example, RateMaster3 gives 3 - 1 + 1 = 3, which reads "Rate Master 3".
-          return string.Format("Rate Master {0}", source - AcwSpeedSource.RateMaster1 + 1);
-        case AcwSpeedSource.BPMMaster1:
-        case AcwSpeedSource.BPMMaster2:
-        case AcwSpeedSource.BPMMaster3:
-        case AcwSpeedSource.BPMMaster4:
-          return string.Format("BPM Master {0}", source - AcwSpeedSource.BPMMaster1 + 1);
-        case AcwSpeedSource.TCNETMaster1:
-        case AcwSpeedSource.TCNETMaster2:
-        case AcwSpeedSource.TCNETMaster3:
-        case AcwSpeedSource.TCNETMaster4:
+          return string.Format("Rate Master {0}", source - AcwSpeedSource.Rate1 + 1);
+        case AcwSpeedSource.BPM1:
+        case AcwSpeedSource.BPM2:
+        case AcwSpeedSource.BPM3:
+        case AcwSpeedSource.BPM4:
+          return string.Format("BPM Master {0}", source - AcwSpeedSource.BPM1 + 1);
+        case AcwSpeedSource.BPM5:
+        case AcwSpeedSource.BPM6:
+        case AcwSpeedSource.BPM7:
+        case AcwSpeedSource.BPM8:
           // TCNET masters are labelled as BPM Masters numbered on from the four real ones, so
           // TCNETMaster1 reads "BPM Master 5" and TCNETMaster4 reads "BPM Master 8".
-          return string.Format("BPM Master {0}", source - AcwSpeedSource.TCNETMaster1 + 5);
+          return string.Format("BPM Master {0}", source - AcwSpeedSource.BPM5 + 5);
         default:
           // Values outside the known sources produce no text.
           return string.Empty;
@@ -505,11 +505,11 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
       items.Add(CreateSpeedSourceItem(AcwSpeedSource.FreeRun, ref sort, "row1", grouped));
       items.Add(CreateSpeedSourceItem(AcwSpeedSource.LocalClock, ref sort, "row1", grouped));
       // These loops rely on each block of four masters having consecutive enum values.
-      for (AcwSpeedSource input = AcwSpeedSource.RateMaster1; input <= AcwSpeedSource.RateMaster4; input++)
+      for (AcwSpeedSource input = AcwSpeedSource.Rate1; input <= AcwSpeedSource.Rate4; input++)
         items.Add(CreateSpeedSourceItem(input, ref sort, "row2", grouped));
-      for (AcwSpeedSource input = AcwSpeedSource.BPMMaster1; input <= AcwSpeedSource.BPMMaster4; input++)
+      for (AcwSpeedSource input = AcwSpeedSource.BPM1; input <= AcwSpeedSource.BPM4; input++)
         items.Add(CreateSpeedSourceItem(input, ref sort, "row3", grouped));
-      for (AcwSpeedSource input = AcwSpeedSource.TCNETMaster1; input <= AcwSpeedSource.TCNETMaster4; input++)
+      for (AcwSpeedSource input = AcwSpeedSource.BPM5; input <= AcwSpeedSource.BPM8; input++)
         items.Add(CreateSpeedSourceItem(input, ref sort, "row4", grouped));
       return items;
     }
