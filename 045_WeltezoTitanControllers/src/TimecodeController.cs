@@ -139,10 +139,10 @@ namespace Weltezo.Titan.Controllers
 			this.timecodeEditors.Add(this.contextEditor = new TimecodeEditor(this, "Timecode.Context"));
 
             // Create the timer editors we may need
-            this.AddTimecodeEditor("One", AcwTimecodeClock.System1);
-            this.AddTimecodeEditor("Two", AcwTimecodeClock.System2);
-            this.AddTimecodeEditor("Three", AcwTimecodeClock.System3);
-            this.AddTimecodeEditor("Four", AcwTimecodeClock.System4);
+            this.AddTimecodeEditor("One", AcwTimecodeClock.Master);
+            this.AddTimecodeEditor("Two", AcwTimecodeClock.Alternate1);
+            this.AddTimecodeEditor("Three", AcwTimecodeClock.Alternate2);
+            this.AddTimecodeEditor("Four", AcwTimecodeClock.Alternate3);
 
             this.playbackController = playbackController;
 			// Assigning Session subscribes to Connected and Disconnected. The Titan clients are

@@ -31,7 +31,7 @@ namespace Weltezo.Titan.Controllers.Timecode
 
         #region Menu Properties
         [MenuProperty("SelectedTimecode")]
-        private readonly MenuProperty<AcwTimecodeClock> selectedTimecode = new MenuProperty<AcwTimecodeClock>(AcwTimecodeClock.TimecodeOne);
+        private readonly MenuProperty<AcwTimecodeClock> selectedTimecode = new MenuProperty<AcwTimecodeClock>(AcwTimecodeClock.Master);
 
         [MenuProperty("SelectedTimecodeHandle")]
         private readonly MenuProperty<Handles.Handle> selectedTimecodeHandle =

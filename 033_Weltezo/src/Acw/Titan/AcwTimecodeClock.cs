@@ -9,13 +9,8 @@ namespace Weltezo.Acw.Titan
         ProTimeClock = -1,
         None = 0,
         Master = 891,
-        System1 = Master,
-        TimecodeOne = Master,
         Alternate1 = 892,
-        System2 = Alternate1,
         Alternate2 = 893,
-        System3 = Alternate2,
         Alternate3 = 894,
-        System4 = Alternate3
     }
 }
