@@ -32,13 +32,13 @@ namespace Weltezo.Titan.Controllers
         {
             this.timeConverter = new AcwTimeSpanConverter(new KeyValuePair<AcwTimeUsage, string>(AcwTimeUsage.TrackTime, "*"))
             {
-                DisplayMode = AcwTimeSpanConverter.DisplayFormat.FormattedWithHours,
+                DisplayMode = AcwTimeSpanConverter.DisplayFormat.HoursMinutesSeconds,
                 DefaultTime = AcwTimeSpan.Zero
             };
 
             this.timeInputConverter = new AcwTimeSpanConverter(new KeyValuePair<AcwTimeUsage, string>(AcwTimeUsage.TrackTime, "*"))
             {
-                DisplayMode = AcwTimeSpanConverter.DisplayFormat.InputFormatted,
+                DisplayMode = AcwTimeSpanConverter.DisplayFormat.HoursMinutesSecondsInput,
                 DefaultTime = AcwTimeSpan.Zero
             };
 

@@ -18,9 +18,7 @@ namespace Weltezo.Acw.Titan
             Seconds,
             SecondsInput,
             HoursMinutesSeconds,
-            HoursMinutesSecondsInput,
-            FormattedWithHours = HoursMinutesSeconds,
-            InputFormatted = HoursMinutesSecondsInput
+            HoursMinutesSecondsInput
         }
 
         public DisplayFormat DisplayMode { get; set; }
