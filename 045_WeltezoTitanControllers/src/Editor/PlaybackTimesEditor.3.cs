@@ -590,15 +590,15 @@ namespace Weltezo.Titan.Controllers.Editor
             // Only reassigns when the type actually changes, so repeated presses make no redundant
             // assignment. TimeOrDefault keeps the existing duration, so switching off and back on
             // preserves it.
-            if (ProgrammerControlDelayTime.TimeType != AcwTimeUsage.DD_Off)
-                ProgrammerControlDelayTime = new AcwTimeSpan(AcwTimeUsage.DD_Off, ProgrammerControlDelayTime.TimeOrDefault);
+            if (ProgrammerControlDelayTime.TimeType != AcwTimeUsage.Off)
+                ProgrammerControlDelayTime = new AcwTimeSpan(AcwTimeUsage.Off, ProgrammerControlDelayTime.TimeOrDefault);
         }
         [MenuAction("Programmer.SetControlDelayTimeOn", typeof(VoidHandler))]
         public void SetProgrammerControlDelayTimeOn()
         {
             // Same rule as the off action: the duration is kept and only the time type changes.
-            if (ProgrammerControlDelayTime.TimeType != AcwTimeUsage.DD_On)
-                ProgrammerControlDelayTime = new AcwTimeSpan(AcwTimeUsage.DD_On, ProgrammerControlDelayTime.TimeOrDefault);
+            if (ProgrammerControlDelayTime.TimeType != AcwTimeUsage.On)
+                ProgrammerControlDelayTime = new AcwTimeSpan(AcwTimeUsage.On, ProgrammerControlDelayTime.TimeOrDefault);
         }
 
         public AcwTimeSpan ProgrammerControlFadeTime
@@ -669,14 +669,14 @@ namespace Weltezo.Titan.Controllers.Editor
         {
             // Only reassigns when the type changes, and the duration is preserved through
             // TimeOrDefault.
-            if (this.ProgrammerControlFadeTime.TimeType != AcwTimeUsage.DD_Off)
-                ProgrammerControlFadeTime = new AcwTimeSpan(AcwTimeUsage.DD_Off, ProgrammerControlFadeTime.TimeOrDefault);
+            if (this.ProgrammerControlFadeTime.TimeType != AcwTimeUsage.Off)
+                ProgrammerControlFadeTime = new AcwTimeSpan(AcwTimeUsage.Off, ProgrammerControlFadeTime.TimeOrDefault);
         }
         [MenuAction("Programmer.SetControlFadeTimeOn", typeof(VoidHandler))]
         public void SetProgrammerControlFadeTimeOn()
         {
-            if (ProgrammerControlFadeTime.TimeType != AcwTimeUsage.DD_On)
-                ProgrammerControlFadeTime = new AcwTimeSpan(AcwTimeUsage.DD_On, ProgrammerControlFadeTime.TimeOrDefault);
+            if (ProgrammerControlFadeTime.TimeType != AcwTimeUsage.On)
+                ProgrammerControlFadeTime = new AcwTimeSpan(AcwTimeUsage.On, ProgrammerControlFadeTime.TimeOrDefault);
         }
         #endregion
     }

@@ -44,7 +44,5 @@ namespace Weltezo.Acw.Titan
         None = -19,
         UseOther = -20,
         Next = -21,
-        DD_Off = Off,
-        DD_On = On
     }
 }
