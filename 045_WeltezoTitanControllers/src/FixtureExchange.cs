@@ -120,7 +120,7 @@ namespace Weltezo.Titan.Controllers
         {
             List<AcwUserMappingBase> edits = new List<AcwUserMappingBase>();
 
-            edits.Add(new AcwUserMappingControlEdit(AcwUserMappingEditType.AddControlMapping, sourceControlId, destControlId));
+            edits.Add(new AcwUserMappingControlEdit(AcwUserMappingEditType.ControlMake, sourceControlId, destControlId));
 
             Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Add Function Mapping"), 
                 Exchange.NameInformation, edits, false);
@@ -155,7 +155,7 @@ namespace Weltezo.Titan.Controllers
         {
             List<AcwUserMappingBase> functionEdit = new List<AcwUserMappingBase>();
 
-            functionEdit.Add(new AcwUserMappingFixedPointEdit(AcwUserMappingEditType.AddFixedMapping, sourceValues, destControlId, destFuncId));
+            functionEdit.Add(new AcwUserMappingFixedPointEdit(AcwUserMappingEditType.FunctionMakeFixedPoint, sourceValues, destControlId, destFuncId));
 
             Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Add Function Mapping"),
                 Exchange.NameInformation, functionEdit, false);
@@ -171,7 +171,7 @@ namespace Weltezo.Titan.Controllers
 
             BreakExistingFunctionMappings(sourceControlId, sourceFuncId, edits);
 
-            edits.Add(new AcwUserMappingFunctionEdit(AcwUserMappingEditType.AddFunctionMapping, sourceControlId, destControlId, sourceFuncId, destFuncId));
+            edits.Add(new AcwUserMappingFunctionEdit(AcwUserMappingEditType.FunctionMake, sourceControlId, destControlId, sourceFuncId, destFuncId));
 
             Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Add Function Mapping"),
                 Exchange.NameInformation, edits, false);
@@ -184,7 +184,7 @@ namespace Weltezo.Titan.Controllers
             {
                 foreach (AcwFunctionMappingBase func in control.HasSourceFunction(sourceFuncId))
                 {
-                    edits.Add(new AcwUserMappingFunctionEdit(AcwUserMappingEditType.BreakFunctionMapping, func.SourceControl, func.DestControl, func.SourceFunction, func.DestFunction));
+                    edits.Add(new AcwUserMappingFunctionEdit(AcwUserMappingEditType.FunctionBreak, func.SourceControl, func.DestControl, func.SourceFunction, func.DestFunction));
                 }
             }
         }
@@ -218,7 +218,7 @@ namespace Weltezo.Titan.Controllers
         public void SetControlsUnmapped(IEnumerable<Tuple<int, int>> controls)
         {
             Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Break Control Mapping"), Exchange.NameInformation,
-                new List<AcwUserMappingBase>(controls.Select((pair) => new AcwUserMappingControlEdit(AcwUserMappingEditType.BreakControlMapping, pair.Item1, pair.Item2))), false);
+                new List<AcwUserMappingBase>(controls.Select((pair) => new AcwUserMappingControlEdit(AcwUserMappingEditType.ControlBreak, pair.Item1, pair.Item2))), false);
         }
 
         public void SetRGBFunctionUnmapped(int srcControl, int destControl, int srcFunction, int destFunction, 
@@ -252,7 +252,7 @@ namespace Weltezo.Titan.Controllers
                 normalFunction.DestRangeMin = newRangeMin;
                 normalFunction.DestRangeMax = newRangeMax;
 
-                AcwUserMappingRangeEdit rangeEdit = new AcwUserMappingRangeEdit(AcwUserMappingEditType.SetNormalMappingRange, 
+                AcwUserMappingRangeEdit rangeEdit = new AcwUserMappingRangeEdit(AcwUserMappingEditType.RangeEditDest, 
                     srcControlId, destControlId, srcFunctionId, destFunctionId, newRangeMin, newRangeMax);
                 
                 Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Edit Range"),
@@ -265,7 +265,7 @@ namespace Weltezo.Titan.Controllers
                 // newRangeMax is ignored.
                 fixedFunction.DestRange = newRangeMin;
 
-                AcwUserMappingFixedRangeEdit srcEdit = new AcwUserMappingFixedRangeEdit(AcwUserMappingEditType.SetSrcFixedMapping,
+                AcwUserMappingFixedRangeEdit srcEdit = new AcwUserMappingFixedRangeEdit(AcwUserMappingEditType.FixedRangeEdit,
                     srcControlId, destControlId, srcFunctionId, destFunctionId, newRangeMin);
 
                 Exchange = Fixtures.TitanFixtures.SetFixtureExchangeMapping(Fixtures.Session.CreateToken("Edit Range"),

@@ -16,12 +16,5 @@ namespace Weltezo.Acw.Titan
 		FunctionBreakRGB,
 		RangeEditDest,      
 		FixedRangeEdit,
-		AddControlMapping = ControlMake,
-		BreakControlMapping = ControlBreak,
-		AddFunctionMapping = FunctionMake,
-		AddFixedMapping = FunctionMakeFixedPoint,
-		BreakFunctionMapping = FunctionBreak,
-		SetNormalMappingRange = RangeEditDest,
-		SetSrcFixedMapping = FixedRangeEdit    
 	}
 }
