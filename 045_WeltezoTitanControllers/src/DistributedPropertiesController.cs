@@ -301,7 +301,7 @@ namespace Weltezo.Titan.Controllers
                 AcwTransactionToken scriptToken = Session.CreateScriptToken(null, false);
 
                 // Create a scope so we free the lock when we are done.
-                using (AutoDistributedLock sectionLock = TryGetLock(scriptToken, "DistributedProperties.SyncroniseWithTitan", true, AcwLockState.Write, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(45)))
+                using (AutoDistributedLock sectionLock = TryGetLock(scriptToken, "DistributedProperties.SyncroniseWithTitan", true, AcwLockState.ExclusiveReadWrite, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(45)))
                 {
                     if (sectionLock.Succeeded)
                     {

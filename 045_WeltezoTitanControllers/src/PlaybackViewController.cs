@@ -353,7 +353,7 @@ namespace Weltezo.Titan.Controllers
             var token = this.Session.CreateScriptToken("Synchronise Playback View"); //This is a script dependant controller, so we call in such as such.
             token.System = true;
 
-            using (var lck = distributedProperties.TryGetLock(token, "PlaybackView.SyncroniseWithTitan", true, AcwLockState.ReadOnlySharing, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(45)))
+            using (var lck = distributedProperties.TryGetLock(token, "PlaybackView.SyncroniseWithTitan", true, AcwLockState.SharedRead, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(45)))
             {
                 if (lck.Succeeded)
                 {

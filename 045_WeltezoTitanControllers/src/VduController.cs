@@ -935,7 +935,7 @@ namespace Weltezo.Titan.Controllers
             // nothing is done and the property stays unset.
             if (DistributedProperties.Session.IsConnected)
             {
-                using (AutoDistributedLock lck = DistributedProperties.TryGetLock(token, "Workspace.AssignFactoryLock", true, AcwLockState.Exclusive, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(15)))
+                using (AutoDistributedLock lck = DistributedProperties.TryGetLock(token, "Workspace.AssignFactoryLock", true, AcwLockState.ExclusiveReadWrite, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(15)))
                 {
                     if (lck.Succeeded)
                     {
@@ -1003,7 +1003,7 @@ namespace Weltezo.Titan.Controllers
             if (DistributedProperties.Session.IsConnected)
             {
                 AcwTransactionToken token = Session.CreateScriptToken();
-                using (AutoDistributedLock lck = DistributedProperties.TryGetLock(token, "Workspace.AssignFactoryLock", true, AcwLockState.Exclusive, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(15)))
+                using (AutoDistributedLock lck = DistributedProperties.TryGetLock(token, "Workspace.AssignFactoryLock", true, AcwLockState.ExclusiveReadWrite, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(15)))
                 {
                     string factoryAssigned;
                     if (lck.Succeeded && DistributedProperties.TryGetProperty(token, "Workspace.FactoryAssigned." + e.SourceId, true, out factoryAssigned))

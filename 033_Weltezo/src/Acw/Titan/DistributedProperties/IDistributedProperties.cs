@@ -34,10 +34,7 @@ namespace Weltezo.Acw.Titan.DistributedProperties
         /// Used for read-write properties. This state does not allow threads to share the lock, and any pending operations for other
         /// threads will be put on a queue to be processed when access is available.
         /// </summary>
-        ExclusiveReadWrite,
-        ReadOnlySharing = SharedRead,
-        Exclusive = ExclusiveReadWrite,
-        Write = ExclusiveReadWrite
+        ExclusiveReadWrite
     }
 
     /// <summary>
