@@ -176,7 +176,7 @@ namespace Weltezo.Titan.Controllers
 						mergePriority.SetValue((int)modulePropertyDictionary["Merge Priority"].Value, Property.MenuPropertyAuthorCredentials.Owner);
 						synchronizationAddress.SetValue((int)modulePropertyDictionary["Synchronization Address"].Value, Property.MenuPropertyAuthorCredentials.Owner);
 						break;
-					case DmxNodeTypes.ExpertDmxPanel:
+					case DmxNodeTypes.ExpertDmx:
 					case DmxNodeTypes.LocalDmx:
 						breakLength.SetValue((int)modulePropertyDictionary["Break Length"].Value, Property.MenuPropertyAuthorCredentials.Owner);
 						markAfterBreakLength.SetValue((int)modulePropertyDictionary["Mark After Break Length"].Value, Property.MenuPropertyAuthorCredentials.Owner);
@@ -494,7 +494,7 @@ namespace Weltezo.Titan.Controllers
 					// Enum.TryParse accepts member names and numeric strings. Anything else falls
 					// back to ExpertDmxPanel instead of failing.
 					if (!Enum.TryParse(moduleId, out moduleType))
-						moduleType = DmxNodeTypes.ExpertDmxPanel;
+						moduleType = DmxNodeTypes.ExpertDmx;
 				}
 
 				// The module type's numeric value is passed as the module id, so this only reaches
@@ -863,7 +863,7 @@ namespace Weltezo.Titan.Controllers
 		public bool IsExpertDmxPortOutput(int panelId, int portId)
 		{
 			// Matching is by the port-number property of local Expert DMX panel nodes.
-			return Dmx.GetDmxNodes(LocalDeviceId, AcwDmxNodeFilter.Local).Any(p => p.Type == DmxNodeTypes.ExpertDmxPanel && p.GetPropertyById(DmxNodeProperties.ExpertDmxPanelPortNumber).ExplicitValue<int>() == portId);
+			return Dmx.GetDmxNodes(LocalDeviceId, AcwDmxNodeFilter.Local).Any(p => p.Type == DmxNodeTypes.ExpertDmx && p.GetPropertyById(DmxNodeProperties.ExpertDmxPanelPortNumber).ExplicitValue<int>() == portId);
 		}
 
 		[MenuAction("DisconnectExpertDmxPort", typeof(IndexedIntHandler), null, false, MenuAPIVisibility.None)]
@@ -871,7 +871,7 @@ namespace Weltezo.Titan.Controllers
 		{
 			// The query is materialised before any node is disconnected, so the loop does not
 			// enumerate a result that the disconnects may change.
-			foreach (var node in Dmx.GetDmxNodes(LocalDeviceId, AcwDmxNodeFilter.Local).Where(p => p.Type == DmxNodeTypes.ExpertDmxPanel && p.GetPropertyById(DmxNodeProperties.ExpertDmxPanelPortNumber).ExplicitValue<int>() == portId).ToArray())
+			foreach (var node in Dmx.GetDmxNodes(LocalDeviceId, AcwDmxNodeFilter.Local).Where(p => p.Type == DmxNodeTypes.ExpertDmx && p.GetPropertyById(DmxNodeProperties.ExpertDmxPanelPortNumber).ExplicitValue<int>() == portId).ToArray())
 			{
 				Dmx.DisconnectNode(LocalDeviceId, node.ModuleId, node.Id);
 			}

@@ -12,6 +12,5 @@ namespace Weltezo.Acw.Titan
         DmxBnc,
         LocalDmx,
         ObvolinTvBreakout,
-        ExpertDmxPanel = ExpertDmx
     }
 }
