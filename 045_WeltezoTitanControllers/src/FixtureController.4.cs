@@ -287,9 +287,9 @@ namespace Weltezo.Titan.Controllers
                             // another thread from changing it between the three subscriptions.
                             lock (controlsChangedFilterLock)
                             {
-                                c.Subscribe(FixtureEvents.ControlChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
-                                c.Subscribe(FixtureEvents.ControlTimeChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
-                                c.Subscribe(FixtureEvents.ControlFunctionsChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
+                                c.Subscribe(FixtureEvents.FixtureControlChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
+                                c.Subscribe(FixtureEvents.FixtureControlTimesChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
+                                c.Subscribe(FixtureEvents.FixtureControlFunctionsChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
                             }
                             c.Subscribe(FixtureEvents.GroupChanged, groupChangedFilter, Session.ClientId.ClientId, false);
                             c.Subscribe(FixtureEvents.SwatchChanged, swatchChangedFilter, Session.ClientId.ClientId, false);

@@ -489,7 +489,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     try
                     {
-                        FixtureNotifications.Subscribe(FixtureEvents.Updated, controlsChangedFilter, Session.ClientId.ClientId, false);
+                        FixtureNotifications.Subscribe(FixtureEvents.FixtureChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
                         FixtureNotifications.Subscribe(FixtureEvents.Edited, controlsChangedFilter, Session.ClientId.ClientId, false);
                         FixtureNotifications.Subscribe(FixtureEvents.Deleted, controlsChangedFilter, Session.ClientId.ClientId, false);
 

@@ -23,10 +23,6 @@ namespace Weltezo.Acw.Titan.Fixtures.Events
         FixtureNameChanged,
         ProgrammerSelectStateChanged,
         ProgrammerStateChanged,
-        ControlChanged = FixtureControlChanged,
-        ControlTimeChanged = FixtureControlTimesChanged,
-        ControlFunctionsChanged = FixtureControlFunctionsChanged,
-        Updated = FixtureChanged
     }
 
     //the server runs these notifications
