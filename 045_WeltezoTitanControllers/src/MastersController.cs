@@ -1595,10 +1595,10 @@ namespace Weltezo.Titan.Controllers
                 {
                     client.EventFrequency = 3;
 
-                    client.Subscribe(MasterEvents.MasterLevel, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
-                    client.Subscribe(MasterEvents.MasterLegend, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
+                    client.Subscribe(MasterEvents.MasterLevelChanged, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
+                    client.Subscribe(MasterEvents.MasterLegendChanged, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
                     client.Subscribe(MasterEvents.MasterReleased, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
-                    client.Subscribe(MasterEvents.SpeedMasterProperty, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
+                    client.Subscribe(MasterEvents.SpeedMasterPropertyChanged, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
                     client.Subscribe(MasterEvents.MasterABModeChange, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
                 },
             client => { client.UnSubscribeAll(this.Session.ClientId.ClientId); });
@@ -1700,7 +1700,7 @@ namespace Weltezo.Titan.Controllers
                 if (this.Session.ClientId.ClientId == clientId)
                 {
                     // Reset in AB mode
-                    if (changeType == ABMasterChange.ExitStoring)
+                    if (changeType == ABMasterChange.Exited)
                         handle.Disabled = false;
 
                     handle.Active = (changeType & ABMasterChange.Storing_VALUE) == 0;

@@ -798,7 +798,7 @@ namespace Weltezo.Titan.Controllers
             MasterEventsClient = this.Session.GetClient<IMasterEvents, INotifyMasterEventsEvents>(c =>
                 {
                     c.EventFrequency = 4;
-                    c.Subscribe(MasterEvents.LevelChange, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
+                    c.Subscribe(MasterEvents.MasterLevelChanged, new AcwAllowAllEventFilter(), this.Session.ClientId.ClientId, false);
                 },
                 c => c.UnSubscribeAll(this.Session.ClientId.ClientId));
         }

@@ -18,7 +18,6 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         Abchange = 0x08,
         Activate = 0x10,
         Storing_VALUE = 0x20,
-        ExitStoring = Exited
     };
 
     public enum MasterEvents
@@ -28,11 +27,7 @@ namespace Weltezo.Acw.Titan.IntensityMasters.Events
         SpeedMasterPropertyChanged,
         MasterReleased,
         MasterPropertyChanged,
-        MasterABModeChange,
-        MasterLevel = MasterLevelChanged,
-        LevelChange = MasterLevelChanged,
-        MasterLegend = MasterLegendChanged,
-        SpeedMasterProperty = SpeedMasterPropertyChanged
+        MasterABModeChange
     }
 
     public interface INotifyMasterEvents : Weltezo.Acw.Events.IAcwEventNotify<MasterEvents>
