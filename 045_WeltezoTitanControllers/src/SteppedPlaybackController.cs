@@ -34,7 +34,7 @@ namespace Weltezo.Titan.Controllers
         private SteppedPlaybackHandle connectedPlaybackHandle;
 
         protected object controllerLock = new object();
-        public LiveCueState ConnectedPlaybackLiveCueState { get; protected set; } = LiveCueState.Default;
+        public LiveCueState ConnectedPlaybackLiveCueState { get; protected set; } = LiveCueState.None;
 
         /// <summary>
         /// Subscribes to handle releases so that removing the connected playback's handle
@@ -544,7 +544,7 @@ namespace Weltezo.Titan.Controllers
         {
             this.ConnectedPlaybackId = -1;
             this.ConnectedPlaybackState = LivePlaybackStates.NotPlaying;
-            this.ConnectedPlaybackLiveCueState = LiveCueState.Default;
+            this.ConnectedPlaybackLiveCueState = LiveCueState.None;
         }
 
         [MenuAction("PauseChase", typeof(VoidHandler))]

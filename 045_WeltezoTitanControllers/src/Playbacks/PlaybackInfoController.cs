@@ -549,7 +549,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
                     // playback was captured for a manual crossfade. Other states report nothing.
                     switch (cueState)
                     {
-                        case LiveCueState.ManualxFade:
+                        case LiveCueState.FadeManual:
                             raiseManualCrossfadeEvent = !(newLiveInfo.ManualCrossfadeSetByClientId == this.Session.ClientId);
                             break;
 

@@ -15,7 +15,5 @@ namespace Weltezo.Acw.Titan
         LiveLinkLoading,
         RightCueAtSpeed,
         RightCueload,
-        Default = None,
-        ManualxFade = FadeManual
     }
 }
