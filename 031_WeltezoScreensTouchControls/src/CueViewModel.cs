@@ -225,7 +225,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// </summary>
         private void CueViewModel_CueUpdated(object sender, LivePlayBackCueInformation cueInfo)
         {
-            if(CueInfo.Id == cueInfo.CueId && cueInfo.State == LivePlaybackStates.Off)
+            if(CueInfo.Id == cueInfo.CueId && cueInfo.State == LivePlaybackStates.Stopped)
             {
                 if (CueInfo.LiveCueInformation == null)
                     CueInfo.LiveCueInformation = cueInfo;
@@ -1209,7 +1209,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                 progressCalculator.CueStateInfo = this.PlaybackInfo;
                 // Any live state other than Off ends a move in dark indication.
-                if (this.cueInfo.LiveCueInformation.State != LivePlaybackStates.Off)
+                if (this.cueInfo.LiveCueInformation.State != LivePlaybackStates.Stopped)
                     MoveInDarkStarted = false;
                 DelayInProgress = this.progressCalculator.CalculateDelayInProgress(this.cueInfo.LiveCueInformation.FadePosition, this.DelayIn);
                 DelayOutProgress = this.progressCalculator.CalulateDelayOutProgress(this.cueInfo.LiveCueInformation.FadePosition, this.DelayOut, this.DelayIn);
@@ -1363,7 +1363,7 @@ namespace Weltezo.Screens.Touch.Controls
                     // While the playback is Off every bar is cleared. Otherwise live info is taken
                     // only from the active cue matching this cue's id; with no match, the bars are
                     // cleared.
-                    if (liveInfo.State == LivePlaybackStates.Off)
+                    if (liveInfo.State == LivePlaybackStates.Stopped)
                     {
                         ResetProgress();
                     }

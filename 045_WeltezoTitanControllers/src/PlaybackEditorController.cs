@@ -448,7 +448,7 @@ namespace Weltezo.Titan.Controllers
                     SteppedPlaybackStateInfo info = ((SteppedPlaybackHandle)SelectedPlayback).Info;
                     if (info != null &&
                         info.LivePlaybackInfo != null &&
-                        info.LivePlaybackInfo.State != LivePlaybackStates.Off)
+                        info.LivePlaybackInfo.State != LivePlaybackStates.Stopped)
                     {
                         // A value of 0 or less means there is no live cue, and the lookup falls
                         // through to the later cases.

@@ -543,7 +543,7 @@ namespace Weltezo.Titan.Controllers
         public virtual void DisconnectPlayback()
         {
             this.ConnectedPlaybackId = -1;
-            this.ConnectedPlaybackState = LivePlaybackStates.NotPlaying;
+            this.ConnectedPlaybackState = LivePlaybackStates.Stopped;
             this.ConnectedPlaybackLiveCueState = LiveCueState.None;
         }
 

@@ -500,7 +500,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
             bool playbackIsMacro = playbackInfo?.PlaybackInfo.Type == Weltezo.Acw.Titan.AcwPlaybackType.Macro;
 
             if ((playbackInfo != null) && (liveInfo != null)) {
-                if ((liveInfo.State == LivePlaybackStates.Active) ||
+                if ((liveInfo.State == LivePlaybackStates.Running) ||
                     (liveInfo.ActiveCues?.Any() == true)) { return true; }
                 return playbackIsMacro && liveInfo.State == LivePlaybackStates.Disabled;
             }
@@ -578,7 +578,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
 
                 // Only stream A drives the Playing flag. Every handle not yet playing is switched
                 // on, and a single activation is reported.
-                if ((newLiveInfo.State != LivePlaybackStates.Inactive) &&
+                if ((newLiveInfo.State != LivePlaybackStates.Stopped) &&
                     (stream == AcwOutputStream.Live)) {
                     // It was previously inactive
                     PlaybackHandle firstInactiveHandle = null;
@@ -626,7 +626,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
                     // Only stream A state changes switch Playing. Stream B only contributes
                     // through otherStreamChanged.
                     if (stateChange && stream == AcwOutputStream.Live) {
-                        if (newLiveInfo.State != LivePlaybackStates.Inactive) {
+                        if (newLiveInfo.State != LivePlaybackStates.Stopped) {
                             if (!controllerPlaybackHandle.Playing)
                             {
                                 // It was previously inactive

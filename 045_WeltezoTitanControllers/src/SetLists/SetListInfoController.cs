@@ -775,16 +775,16 @@ namespace Weltezo.Titan.Controllers.SetLists
           // Change types not listed here are ignored.
           switch (tue.ChangeType)
           {
-            case SetListTrackChangeType.Changed:
+            case SetListTrackChangeType.Updated:
               this.UpdateInfoItemAsync(tue.SetListId);
               break;
-            case SetListTrackChangeType.Added:
+            case SetListTrackChangeType.Created:
               // The info is refreshed first, then a handle is claimed. GetHandleFromId claims only
               // if the id is unmapped and the server reports it as existing.
               this.UpdateInfoItemAsync(tue.SetListId);
               this.GetHandleFromId(tue.SetListId);
               break;
-            case SetListTrackChangeType.Removed:
+            case SetListTrackChangeType.Deleted:
               // The handle is released with no transaction token, and before the info item is
               // removed.
               this.handleController.ReleaseHandle(null, this.GetHandle(tue.SetListId));

@@ -53,10 +53,6 @@ namespace Weltezo.Acw.Titan
         Running,
         Paused,
         Disabled,
-        Off = Stopped,
-        Inactive = Stopped,
-        NotPlaying = Stopped,
-        Active = Running
     }
 
     /// <summary>
@@ -79,9 +75,6 @@ namespace Weltezo.Acw.Titan
         Deleted,
         Updated,
         Moved,
-        Added = Created,
-        Removed = Deleted,
-        Changed = Updated
     }
 
 }

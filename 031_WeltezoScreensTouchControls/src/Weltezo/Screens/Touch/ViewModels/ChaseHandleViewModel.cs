@@ -70,7 +70,7 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 // The progress indicator is told the chase stopped only when the live state is Off
                 // and an indicator is attached.
-                if (livePlaybackInfo.State == LivePlaybackStates.Off && this.progress != null)
+                if (livePlaybackInfo.State == LivePlaybackStates.Stopped && this.progress != null)
                 {
                     this.progress.Stopped();
                 }
