@@ -221,7 +221,7 @@ namespace Weltezo.Titan.Controllers
                         physicalInfo.Info.Sync(newInfo);
                     }
                     physicalInfo.OnUpdated();
-                    RaisePhysicalInformationObjectChanged(id, PhysicalInformationEvents.PhysicalUpdated);
+                    RaisePhysicalInformationObjectChanged(id, PhysicalInformationEvents.Updated);
                 }
 
             }
@@ -365,11 +365,11 @@ namespace Weltezo.Titan.Controllers
                     c =>
                     {
                         c.EventFrequency = 3;
-                        c.Subscribe(PhysicalInformationEvents.PhysicalCreated, new AcwAllowAllEventFilter(),
+                        c.Subscribe(PhysicalInformationEvents.Created, new AcwAllowAllEventFilter(),
                                        this.Session.ClientId.ClientId, false);
-                        c.Subscribe(PhysicalInformationEvents.PhysicalDeleted, new AcwAllowAllEventFilter(),
+                        c.Subscribe(PhysicalInformationEvents.Deleted, new AcwAllowAllEventFilter(),
                                        this.Session.ClientId.ClientId, false);
-                        c.Subscribe(PhysicalInformationEvents.PhysicalUpdated, new AcwAllowAllEventFilter(),
+                        c.Subscribe(PhysicalInformationEvents.Updated, new AcwAllowAllEventFilter(),
                                        this.Session.ClientId.ClientId, false);
                     }, 
                     c =>
@@ -407,7 +407,7 @@ namespace Weltezo.Titan.Controllers
 
                     if (data.ClientId != this.Session.ClientId)
                     {
-                        this.RaisePhysicalInformationObjectChanged(data.Id, PhysicalInformationEvents.PhysicalCreated);
+                        this.RaisePhysicalInformationObjectChanged(data.Id, PhysicalInformationEvents.Created);
                     }
                 }
             }
@@ -429,7 +429,7 @@ namespace Weltezo.Titan.Controllers
 
                     if (data.ClientId != this.Session.ClientId)
                     {
-                        this.RaisePhysicalInformationObjectChanged(data.Id, PhysicalInformationEvents.PhysicalDeleted);
+                        this.RaisePhysicalInformationObjectChanged(data.Id, PhysicalInformationEvents.Deleted);
                     }
                 }
             }

@@ -7,10 +7,7 @@ namespace Weltezo.Acw.Titan.PhysicalInformation.Events
     {
         Created,
         Deleted,
-        Updated,
-        PhysicalCreated = Created,
-        PhysicalDeleted = Deleted,
-        PhysicalUpdated = Updated
+        Updated
     }
 
     /// <summary>
