@@ -253,7 +253,7 @@ namespace Weltezo.Titan.Controllers
             {
                 foreach (PixelMapLifecycleEventData pixelMapLifecycle in e.EffectInfo.Items)
                 {
-                    if (pixelMapLifecycle.Type == PixelMapperLifecycleEvents.PixelMapCreated)
+                    if (pixelMapLifecycle.Type == PixelMapperLifecycleEvents.Create)
                     {
                         OnPixelMapCreated?.Invoke(this, pixelMapLifecycle);
                     }

@@ -27,7 +27,6 @@ namespace Weltezo.Acw.Titan.PixelMapper
         PixelMapperLifecyclePostRender,
         PixelMapperLifecyclePreLoadEffect,
         PixelMapperLifecycleUpdateEffect,
-        PixelMapCreated = Create
     }
 
     /// <summary>
