@@ -139,10 +139,10 @@ namespace Weltezo.Titan.Controllers
 			this.timecodeEditors.Add(this.contextEditor = new TimecodeEditor(this, "Timecode.Context"));
 
             // Create the timer editors we may need
-            this.AddTimecodeEditor("One", AcwTimecodeClock.System1);
-            this.AddTimecodeEditor("Two", AcwTimecodeClock.System2);
-            this.AddTimecodeEditor("Three", AcwTimecodeClock.System3);
-            this.AddTimecodeEditor("Four", AcwTimecodeClock.System4);
+            this.AddTimecodeEditor("One", AcwTimecodeClock.Master);
+            this.AddTimecodeEditor("Two", AcwTimecodeClock.Alternate1);
+            this.AddTimecodeEditor("Three", AcwTimecodeClock.Alternate2);
+            this.AddTimecodeEditor("Four", AcwTimecodeClock.Alternate3);
 
             this.playbackController = playbackController;
 			// Assigning Session subscribes to Connected and Disconnected. The Titan clients are
@@ -455,7 +455,7 @@ namespace Weltezo.Titan.Controllers
 			}
 
 			// The default framerate
-			return AcwFrameRate.TwentyFive;
+			return AcwFrameRate.Fps25;
 		}
 
 		/// <summary>Makes a new Timecode Time from the specified components</summary>
@@ -1064,11 +1064,11 @@ namespace Weltezo.Titan.Controllers
 				// Delta mode passes the value to Skip, and absolute mode sets it outright. Both
 				// use 25 fps whatever the timer's own rate. For example, 10 seconds with delta
 				// true is passed to Skip as 00:00:10:00.
-				this.Timecode.Skip(timerId, new TimecodeTime(timeValue, AcwFrameRate.TwentyFive));
+				this.Timecode.Skip(timerId, new TimecodeTime(timeValue, AcwFrameRate.Fps25));
 			}
 			else
 			{
-				this.Timecode.SetCurrentTime(timerId, new TimecodeTime(timeValue, AcwFrameRate.TwentyFive));
+				this.Timecode.SetCurrentTime(timerId, new TimecodeTime(timeValue, AcwFrameRate.Fps25));
 			}
 		}
 

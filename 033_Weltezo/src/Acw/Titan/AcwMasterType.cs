@@ -32,13 +32,5 @@ namespace Weltezo.Acw.Titan
         ColourGroup,
         Auto,
         LargeWheel,
-        MasterSpeed = speedMaster,
-        Bpm = BPMMaster,
-        aBmaster = ABMaster,
-        grandMaster = GrandMaster,
-        playbackMaster = PlaybackMaster,
-        presetMaster = PresetMaster,
-        rateMaster = RateMaster,
-        sizeMaster = SizeMaster
     }
 }

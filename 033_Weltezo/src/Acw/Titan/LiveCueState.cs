@@ -20,7 +20,5 @@ namespace Weltezo.Acw.Titan
         Mid,
         Exiting,
         MixOut,
-        Default = None,
-        ManualxFade = FadeManual
     }
 }
