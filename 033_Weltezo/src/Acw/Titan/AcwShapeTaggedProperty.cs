@@ -17,6 +17,7 @@ namespace Weltezo.Acw.Titan
         Cycles = 64,
         MasterSpeed = 128,
         Shape = 256,
-        PixelVolumesSupportFixtureFunctions = 512
+        PixelVolumesSupportFixtureFunctions = 512,
+        ShapeLocked = 1024
     }
 }
