@@ -126,9 +126,13 @@ namespace Weltezo.Titan
             return NoLicence;
         }
 
+        /// <summary>
+        /// The check at start-up: it fails (SecurityException) unless the engine is licensed.
+        /// </summary>
         public static Task CheckSecurity(bool showMessage)
         {
-            return Task.FromResult(CheckSecurity());
+            var result = CheckSecurity();
+            return result == 0 ? Task.CompletedTask : Task.FromException(new Security.SecurityException(string.Format("Security check returned {0}.", result)));
         }
 
         public void LoadFactorySettings(int deskType, string urlPrefix, int tcpPort, int deviceId, Guid acnGuid, string showPath, bool newShow) { }
