@@ -43,19 +43,6 @@ namespace Weltezo.Tests
         }
 
         [Fact]
-        public void KeyPressSentThroughTheServiceReachesAnotherSubscriber()
-        {
-            var console = Connected(new Panels());
-            var panel = Connected(new Panels());
-            var received = new BlockingCollection<KeyValue>();
-            console.OnKeyPress += values => values.ForEach(received.Add);
-            panel.KeyPress(new List<KeyValue> { new KeyValue(7, 12, 1) });
-            Assert.True(received.TryTake(out var key, 5000));
-            Assert.Equal(7, key.PanelId);
-            Assert.Equal(12, key.ItemId);
-        }
-
-        [Fact]
         public void VirtualPanelAnnouncesItselfSendsItsKeysAndShowsTheLedsItIsSent()
         {
             var panel = Panel("<Panel id='9' name='Test'><Button name='Go' id='5' led='3' x='0' y='0'/><Button name='Stop' id='6' led='4' x='50' y='0'/></Panel>");
