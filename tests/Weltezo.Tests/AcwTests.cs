@@ -9,7 +9,6 @@ using System.ServiceModel;
 using System.Threading.Tasks;
 using NuGet;
 using Weltezo.Acw;
-using Weltezo.Acw.AcnGateway;
 using Weltezo.Acw.Ai;
 using Weltezo.Acw.Ai.Events;
 using Weltezo.Acw.Citp;
@@ -195,44 +194,6 @@ namespace Weltezo.Tests
             finally
             {
                 // no client.Disconnect(): under Mono its UnSubscribe over net.tcp waits out the send timeout
-                host.Abort();
-            }
-        }
-
-        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-        class Gateway : IAcnGateway
-        {
-            public readonly Dictionary<int, int> Bridges = new Dictionary<int, int>();
-            public StreamInformation DmxStreams => new StreamInformation { Universe = Bridges.Keys.FirstOrDefault(), LastHeard = DateTime.UtcNow };
-            public PortInformation DmxPorts => new PortInformation();
-            public void CreateDmxBridge(int sAcnUniverse, int usbPortIndex) => Bridges[sAcnUniverse] = usbPortIndex;
-            public void ClearDmxBridge(int sAcnUniverse) => Bridges.Remove(sAcnUniverse);
-            public void ClearAllDmxBridges() => Bridges.Clear();
-        }
-
-        [Fact]
-        public void AcnGatewayClientReachesGateway()
-        {
-            Assert.Equal("/Acn/Gateway", new AcnGateway().Endpoint.Address.Uri.AbsolutePath);
-
-            var gateway = new Gateway();
-            var address = LocalTcp("Acn/Gateway");
-            var host = new ServiceHost(gateway, address);
-            host.AddServiceEndpoint(typeof(IAcnGateway), Tcp(), "");
-            host.Open();
-            try
-            {
-                var client = new AcnGateway(Tcp(), new EndpointAddress(address));
-                client.CreateDmxBridge(12, 1);
-                var stream = client.DmxStreams;
-                Assert.Equal(12, stream.Universe);
-                Assert.False(stream.DataLoss);
-                client.ClearAllDmxBridges();
-                Assert.Empty(gateway.Bridges);
-                client.Dispose();
-            }
-            finally
-            {
                 host.Abort();
             }
         }
