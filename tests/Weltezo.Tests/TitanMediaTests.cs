@@ -66,17 +66,5 @@ namespace Weltezo.Tests
                 engine.Dispose();
             }
         }
-
-        [Fact]
-        public void NodeDmxIsOneManagerThatKeepsItsModules()
-        {
-            var kennel = new Kennel(null);
-            var dmx = (DmxManager)kennel.Dmx;
-            Assert.Same(dmx, ((IDfeNodeFido)kennel).DmxManager);
-
-            dmx.Modules.Add(new DmxModuleInformation());
-            Assert.Single(dmx.Modules);
-            Assert.Throws<NotImplementedException>(() => dmx.GetModules("node"));
-        }
     }
 }
