@@ -26,11 +26,6 @@ namespace Weltezo.Screens.Layout.Wpf
     /// </summary>
     public Dispatcher Dispatcher { get; set; }
 
-    protected ScreenView WpfParent
-    {
-      get { return this.parent as ScreenView; }
-    }
-
     /// <summary>
     /// Sets the layout at once on the view's thread; from any other thread it is queued there.
     /// </summary>
