@@ -14,19 +14,15 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
             Message = message == null ? null : message.ToString();
             Categories = new[] { category };
             Priority = priority;
-            EventId = eventId;
             Severity = severity;
             Title = title;
-            ExtendedProperties = properties ?? new Dictionary<string, object>();
         }
 
         public string Message { get; set; }
         public ICollection<string> Categories { get; set; }
         public string Title { get; set; }
         public int Priority { get; set; }
-        public int EventId { get; set; }
         public TraceEventType Severity { get; set; }
-        public IDictionary<string, object> ExtendedProperties { get; set; }
 
         public override string ToString()
         {
