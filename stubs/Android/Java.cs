@@ -214,6 +214,16 @@ namespace Java.Interop
                     packages[packageNames[i]] = lookups[i];
         }
 
+        /// <summary>The managed type for a Java class ("pkg/Name") from its package's registered lookup; null if none.</summary>
+        internal static Type Lookup(string javaType)
+        {
+            Converter<string, Type> lookup;
+            lock (packages)
+                if (!packages.TryGetValue(javaType.Substring(0, System.Math.Max(0, javaType.LastIndexOf('/'))), out lookup))
+                    return null;
+            return lookup(javaType);
+        }
+
         /// <summary>The managed name for a Java class from "java/name:Managed.Name" entries ('/' there marks a nested class).</summary>
         public static string LookupTypeMapping(string[] mappings, string javaType)
         {
@@ -287,5 +297,42 @@ namespace Java.Lang
         public ICharSequence SubSequenceFormatted(int start, int end) { return new String(value.Substring(start, end - start)); }
 
         public override string ToString() { return value; }
+    }
+}
+
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
+
+        public string AbsolutePath { get; }
+
+        /// <summary>Makes a new empty file, prefix + a unique part + suffix, in the folder.</summary>
+        public static File CreateTempFile(string prefix, string suffix, File directory)
+        {
+            var path = System.IO.Path.Combine(directory.AbsolutePath, prefix + Guid.NewGuid().ToString("N") + (suffix ?? ".tmp"));
+            System.IO.File.WriteAllBytes(path, new byte[0]);
+            return new File(path);
+        }
+    }
+}
+
+namespace Java.Math
+{
+    public class BigInteger : Java.Lang.Object
+    {
+        readonly System.Numerics.BigInteger value;
+        BigInteger(System.Numerics.BigInteger value) { this.value = value; }
+
+        public static BigInteger ValueOf(long value) { return new BigInteger(value); }
+
+        /// <summary>Two's complement, most significant byte first, in the fewest bytes.</summary>
+        public byte[] ToByteArray()
+        {
+            var bytes = value.ToByteArray();
+            Array.Reverse(bytes);
+            return bytes;
+        }
     }
 }

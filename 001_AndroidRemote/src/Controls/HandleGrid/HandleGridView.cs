@@ -9,7 +9,6 @@ namespace AndroidRemote.Controls.HandleGrid {
 	using Android.Widget;
 	using Android.OS;
 	using Android.Views;
-	using Android.Database;
 	using Weltezo.General.ExceptionHandling;
 	using System.Diagnostics;
 	using Weltezo.AndroidLib;
