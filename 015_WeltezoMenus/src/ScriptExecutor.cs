@@ -232,8 +232,10 @@ namespace Weltezo.Menus
 
             foreach (var methodInfo in methods)
             {
-                // for each method, see if it has a MenuAction attribute
-                foreach (MenuActionAttribute attribute in methodInfo.GetCustomAttributes(typeof(MenuActionAttribute), true))
+                // for each method, see if it has a MenuAction attribute; an override that declares an
+                // action again (and Mono, which repeats an inherited attribute) gives one per id, the
+                // most derived
+                foreach (MenuActionAttribute attribute in methodInfo.GetCustomAttributes(typeof(MenuActionAttribute), true).Cast<MenuActionAttribute>().GroupBy(item => item.ActionId).Select(item => item.First()))
                 {
                     // If, so, register it with the menu subsystem
                     try
@@ -274,7 +276,9 @@ namespace Weltezo.Menus
 
                         // With root namespace "Audio" and action id "Mute" this gives
                         // "Audio.Mute"; an empty or null namespace leaves the id unprefixed.
-                        var registerActionId = string.IsNullOrEmpty(rootNamespace) ? attribute.ActionId : string.Format("{0}.{1}", rootNamespace, attribute.ActionId);
+                        // An action declared with no id takes its method's name.
+                        var actionId = attribute.ActionId ?? methodInfo.Name;
+                        var registerActionId = string.IsNullOrEmpty(rootNamespace) ? actionId : string.Format("{0}.{1}", rootNamespace, actionId);
                         registeredActions.Add(registerActionId);
                         if (attribute.Global)
                         {
@@ -366,7 +370,7 @@ namespace Weltezo.Menus
             var attributes = provider.GetCustomAttributes(typeof(MenuProviderAttribute), inherit);
             if (attributes.Length > 0)
             {
-                return attributes.Select(item => ((MenuProviderAttribute)item).Name);
+                return attributes.Select(item => ((MenuProviderAttribute)item).Name).Distinct();
             }
             return Enumerable.Empty<string>();
         }
