@@ -25,7 +25,7 @@ namespace Weltezo.Acw
 
         [EnumMember]
         Inactive,
-
-        None = NoSwatch
+        Image,
+        Normal
     }
 }

@@ -415,38 +415,38 @@ namespace Weltezo.Titan.Controllers
             {
                 // Blind playbacks always load to the Blind stream, whatever the AB stream is.
                 var acwOutputStream = playbackHandle.Blind ? AcwOutputStream.Blind : Programmers.ABOutputStream;
-                var loadResult = AcwLoadPlaybackResults.LoadCompletedNewPlay;
+                var loadResult = AcwLoadPlaybackResults.Loaded;
                 
                 bool hasBeenLoaded = playbackHandle.ABLoaded;
                 // On ProgrammerB a playback that is already AB-loaded is not loaded again. It is
                 // only held, and the result is forced to PlaybackNoLoaded, so Playing ends up
                 // false at the end of this method.
-                if (acwOutputStream == AcwOutputStream.ProgrammerB && hasBeenLoaded)
+                if (acwOutputStream == AcwOutputStream.AB && hasBeenLoaded)
                 {
-                    loadResult = AcwLoadPlaybackResults.PlaybackNoLoaded;
+                    loadResult = AcwLoadPlaybackResults.NotLoaded;
                     this.handleController.HoldHandle(playbackHandle);
                 }
                 else
                 {
                     loadResult = TitanCueLibrary.LoadPlayback(playbackHandle.PlaybackId, loadType, acwOutputStream, this.Session.ClientId);
-                    if (loadResult == AcwLoadPlaybackResults.LoadCompletedNewPlay)
+                    if (loadResult == AcwLoadPlaybackResults.Loaded)
                     {
-                        if (acwOutputStream == AcwOutputStream.ProgrammerB) streamStateChanged = true;
+                        if (acwOutputStream == AcwOutputStream.AB) streamStateChanged = true;
                         this.handleController.HoldHandle(playbackHandle);
                         // Activation events fire only for live-track loads. A new play on
                         // ProgrammerB only marks the stream state change.
-                        if (acwOutputStream != AcwOutputStream.ProgrammerB) // Only live track
+                        if (acwOutputStream != AcwOutputStream.AB) // Only live track
                         {
                             OnPlaybackActivated(playbackHandle, true);
                         }
                     }
                 }
 
-                playbackHandle.Playing = loadResult != AcwLoadPlaybackResults.PlaybackNoLoaded;
+                playbackHandle.Playing = loadResult != AcwLoadPlaybackResults.NotLoaded;
 
                 if (streamStateChanged)
                 {
-                    playbackHandle.StreamStateChange = AcwOutputStream.ProgrammerB;
+                    playbackHandle.StreamStateChange = AcwOutputStream.AB;
                 }
             }
         }
@@ -519,18 +519,18 @@ namespace Weltezo.Titan.Controllers
                 TitanCueLibrary.KillPlayback(playbackHandle.PlaybackId, this.MasterReleaseTime.TotalSeconds, globalReleaseMask.AcwAttributeMask, this.ReleaseToHome, this.Programmers.ABOutputStream, Session.ClientId);
                 // Active is read after the library kill. A playback that is still active, or any
                 // kill on ProgrammerB, raises no deactivation event and keeps IsMatched.
-                if (!playbackHandle.Active && Programmers.ABOutputStream != AcwOutputStream.ProgrammerB)
+                if (!playbackHandle.Active && Programmers.ABOutputStream != AcwOutputStream.AB)
                 {
                     playbackHandle.IsMatched = false;
                     OnPlaybackDeactivated(playbackHandle, true, true);
                 }
                 else
                 {
-                    if (Programmers.ABOutputStream == AcwOutputStream.ProgrammerB)
+                    if (Programmers.ABOutputStream == AcwOutputStream.AB)
                     {
                         // On ProgrammerB the change is only recorded as a stream state change. No
                         // listeners are told.
-                        playbackHandle.StreamStateChange = AcwOutputStream.ProgrammerB;
+                        playbackHandle.StreamStateChange = AcwOutputStream.AB;
                     }
                 }
             }
@@ -578,7 +578,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("ReleasePlayback", typeof(Action < Handle, AcwTimeSpan, Boolean>))]
         public void ReleasePlayback(Handle handle, AcwTimeSpan fadeTime, bool useMasterReleaseTime)
         {
-            ReleasePlaybackInternal(handle, fadeTime, useMasterReleaseTime, AcwDefaultPlaybackPriorities.Normal);
+            ReleasePlaybackInternal(handle, fadeTime, useMasterReleaseTime, AcwDefaultPlaybackPriorities.MediumPriority);
 		}
 
         private void ReleasePlaybackInternal(Handle handle, AcwTimeSpan fadeTime, bool useMasterReleaseTime, AcwDefaultPlaybackPriorities priority)
@@ -598,16 +598,16 @@ namespace Weltezo.Titan.Controllers
                         playbackHandle.Playing = false;
 
                         ClearLatchPlayback(handle);
-                        if (!playbackHandle.Active && Programmers.ABOutputStream != AcwOutputStream.ProgrammerB)
+                        if (!playbackHandle.Active && Programmers.ABOutputStream != AcwOutputStream.AB)
                         {
                             playbackHandle.IsMatched = false;
                             OnPlaybackDeactivated(playbackHandle, true, true);
                         }
                         else
                         {
-                            if (Programmers.ABOutputStream == AcwOutputStream.ProgrammerB)
+                            if (Programmers.ABOutputStream == AcwOutputStream.AB)
                             {
-                                playbackHandle.StreamStateChange = AcwOutputStream.ProgrammerB;
+                                playbackHandle.StreamStateChange = AcwOutputStream.AB;
                             }
                         }
                     }
@@ -627,7 +627,7 @@ namespace Weltezo.Titan.Controllers
             // Releasing everything uses Emergency priority. Otherwise the configured
             // ReleasePriority limits which playbacks are released. A single ReleasePlayback uses
             // Normal.
-            AcwDefaultPlaybackPriorities priority = allPlaybacks ? AcwDefaultPlaybackPriorities.Emergency : ReleasePriority;
+            AcwDefaultPlaybackPriorities priority = allPlaybacks ? AcwDefaultPlaybackPriorities.MaximumPriority : ReleasePriority;
 
             foreach (var playback in GetAllPlaybackHandles())
             {

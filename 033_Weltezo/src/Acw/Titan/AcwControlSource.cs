@@ -13,7 +13,8 @@ namespace Weltezo.Acw.Titan
         Cue = 8,
         PropertyOverride = 16,
         Recorded = 32,
-        Programmer = SourceProgrammer,
-        fixtureProgrammer = SourceProgrammer
+        OverrideZero = 64,
+        Global = 128,
+        Timecode_FadeNegative = 256
     }
 }

@@ -9,6 +9,18 @@ namespace Weltezo.Acw.Titan
     [DataContract]
     public class AcwTitanNetServerInformation : AcwTitanNetDeviceInformation
     {
+        public AcwTitanNetServerInformation()
+        {
+        }
+
+        /// <summary>
+        /// The server information of a device known only by its device information.
+        /// </summary>
+        public AcwTitanNetServerInformation(AcwTitanNetDeviceInformation source)
+            : base(source)
+        {
+        }
+
         [DataMember]
         public string ShowName { get; set; }
 
@@ -18,13 +30,15 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public AcwTitanNetDeviceInformation BackupTarget { get; set; }
 
-        public bool IsMatchingSoftwareVersion { get; set; }
-
         [DataMember]
         public AcwSecurityMode SecurityMode { get; set; }
 
         [DataMember]
         public bool DmxEnabled { get; set; }
+
+        /// <summary>When the server's licence runs out (UTC).</summary>
+        [DataMember]
+        public System.DateTime LicenseExpiryDate { get; set; }
 
         [DataMember]
         public System.Collections.Generic.List<AcwTitanNetDeviceInformation> Clients { get; set; }

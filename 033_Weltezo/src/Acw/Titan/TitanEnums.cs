@@ -24,8 +24,12 @@ namespace Weltezo.Acw.Titan {
         CrossFade,
         Latched,
         AUTO_DOWNSTREAM,
-        NORMAL_FADER = Normal,
-        CrossFaded = CrossFade
+        Cue,
+        CueHTP_Inhibitive,
+        CueLTP_Tracking,
+        CueLTP_TrackingInhibitive,
+        Tracking,
+        Relative
     }
     /// <summary>
     /// Various mehtods for gorup masters are supplided but disabled can also be selected
@@ -42,8 +46,8 @@ namespace Weltezo.Acw.Titan {
         Absolute,
         Monte,
         Normal,
-        Htp = HTP,
-        None = Disabled
+        Handle,
+        Special
     }
     /// <summary>
     /// Default priorities available for use when running a leagcy based controller - these are reference only - not explicitly required
@@ -60,9 +64,7 @@ namespace Weltezo.Acw.Titan {
         ProgrammerPriority = 100,
         HighlightPriority = 101,
         MaximumPriority = 125,
-        DontCare = NoPriority,
-        Normal = MediumPriority,
-        Emergency = MaximumPriority
+        VeryHigh = 90
     }
     /// <summary>
     /// Cue List mode for setting QP or Sub Master style faders - used by cue list controller
@@ -87,7 +89,8 @@ namespace Weltezo.Acw.Titan {
         Absolute,
         FlipFlop,
         Rubberband,
-        TrackPosition
+        TrackPosition,
+        BeingLiveFader
     }
 
     /// <summary>
@@ -106,8 +109,7 @@ namespace Weltezo.Acw.Titan {
         /// </summary>
         Empty,
         Unknown,
-        Forward = Forwards,
-        Backward = Backwards
+        Loop
     }
     /// <summary>
     /// Settings global manual or none for a chase
@@ -156,8 +158,7 @@ namespace Weltezo.Acw.Titan {
         Custom = -4,
         TempoValues = -5,
         BeatCount = -6,
-        Seconds = -7,
-        SetValues = Custom
+        Seconds = -7
     }
     public enum AcwAttributeControl {
         /// <summary>
@@ -200,22 +201,22 @@ namespace Weltezo.Acw.Titan {
         SpecificRangeMappingType,
         RGBColourMappingType,
         MultiSourceRange,
-        NotSet = NoMappingType,
-        MultiSource = MultiSourceMappingType
+        Relative
     }
     // A semicolon after an enum body is allowed and has no effect.
     ;
     public enum AcwMatchingType {
         /// <summary>
         /// Unmapped is -1, so NoMatchingType is 0 and the rest count up to
-        /// PreferPreviousColourModel at 4.
+        /// Fixed at 5.
         /// </summary>
         Unmapped = -1,
         NoMatchingType,
         CombineSources,
         FindBestMatch,
         ColourModel,
-        PreferPreviousColourModel
+        PreferPreviousColourModel,
+        Fixed
     }
     ;
     /// <summary>
@@ -238,9 +239,7 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Offset is calculated based on a a fixed time in seconds
         /// </summary>
-        Seconds,
-        Percent = Percentage,
-        Time = Seconds
+        Seconds
     }
     /// <summary>
     /// Describes the direction of the fade - fading up or down or none being crossfaded
@@ -276,7 +275,10 @@ namespace Weltezo.Acw.Titan {
         /// The output ports only.
         /// </summary>
         Outputs,
-        Local
+        Local,
+        DfeNodes,
+        ProcessingNodes,
+        DmxNode
     }
     /// <summary>
     /// Commands that can be appled to the TitanOne display engine via the Api command buffer
@@ -356,7 +358,8 @@ namespace Weltezo.Acw.Titan {
         PlaybackAndForceStart,
         PlaybackStop,
         WaitForGo,
-        Release = ReleasePlayback
+        FinishPlayback,
+        FireCues
     }
     /// <summary>
     /// Categories used when writing to the event log
@@ -395,9 +398,7 @@ namespace Weltezo.Acw.Titan {
         /// <summary>
         /// Int value = 2
         /// </summary>
-        AlreadyLoaded = 2,
-        PlaybackNoLoaded = NotLoaded,
-        LoadCompletedNewPlay = Loaded
+        AlreadyLoaded = 2
     }
 
     /// <summary>
@@ -419,7 +420,6 @@ namespace Weltezo.Acw.Titan {
         Full = 9,
         MasterBackups = 10,
         Offline = 11,
-        SlaveBackups = SlaveAndBackup,
         // a panel with no engine of its own (a remote's device information)
         PanelOnly = 12
     }

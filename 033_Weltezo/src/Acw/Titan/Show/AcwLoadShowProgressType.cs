@@ -20,6 +20,15 @@ namespace Weltezo.Acw.Titan.Show
         [Description("")]
         NotifyVersion = 9000,
 
+        /// <summary>
+        /// Notifications beside NotifyVersion: the show has been saved; the load has finished.
+        /// </summary>
+        [Description("")]
+        ShowSaved = 9001,
+
+        [Description("")]
+        Finished = 9002,
+
 
         //Load progress state
         [Description("Initialising")]
@@ -76,6 +85,9 @@ namespace Weltezo.Acw.Titan.Show
         [Description("Refreshing USB Panels")]
         RefreshingUsbPanels = 150,
 
+        [Description("Clearing console panel items")]
+        ClearingConsolePanelItems = 151,
+
         [Description("Loading import data")]
         LoadingImport = 160,
 
@@ -102,6 +114,9 @@ namespace Weltezo.Acw.Titan.Show
 
         [Description("Loading show settings")]
         LoadingShowSettings = 240,
+
+        [Description("Starting static parameters")]
+        CompleteStartingStaticParameters = 241,
 
         /// <summary>
         /// At 250, LoadingTimeline is the highest load step.
