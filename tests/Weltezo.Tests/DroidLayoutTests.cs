@@ -19,6 +19,8 @@ namespace Weltezo.Tests
         {
             // the test thread is the UI thread; the screen is added before the menus load, as the remote starts
             Looper.PrepareMainLooper();
+            // the control factories are the process's: a new screen manager starts from none
+            DroidScreenManager.ControlFactory.Clear();
             var screens = new DroidScreenManager();
             var menus = new MenuManager();
             screens.MenuSystem = menus;

@@ -1,0 +1,50 @@
+using System.Diagnostics;
+using System.Threading;
+using Android.App;
+using Android.OS;
+using Android.Views;
+using AndroidRemote;
+using Weltezo.Screens.Droid.Layout;
+using Weltezo.Titan.Controllers;
+using Xunit;
+
+namespace Weltezo.Tests
+{
+    /// <summary>The remote's panel manager registers its menu providers in the shared executor, and its screen manager the process's control factories.</summary>
+    [Collection("Menu system")]
+    public class AndroidRemoteTests
+    {
+        class Launcher : MainActivity
+        {
+            public static AndroidPanelManager Manager { get { return panelManager; } }
+        }
+
+        [Fact]
+        public void RemoteStartsAndConnectsToTheEmulator()
+        {
+            // the host: the test thread is the UI thread, then it launches the app's main activity
+            Looper.PrepareMainLooper();
+            DroidScreenManager.ControlFactory.Clear();
+            var activity = Activity.Launch(typeof(Launcher), null);
+            var manager = Launcher.Manager;
+            Assert.Same(manager.MainScreen, ((ViewGroup)activity.ContentView).GetChildAt(1));
+
+            manager.ConnectToEmulator();
+            var state = manager.MenuSystem.Executor.GetProperty("Titan.StartState");
+            var wait = Stopwatch.StartNew();
+            while (!TitanEngineController.StartupStates.OfflineMode.Equals(state.Value) && wait.ElapsedMilliseconds < 10000)
+            {
+                Looper.MainLooper.RunPending();
+                Thread.Sleep(50);
+            }
+            Assert.Equal(TitanEngineController.StartupStates.OfflineMode, state.Value);
+
+            // a recreated activity (turned screen) gets a new main screen from the same panel manager
+            var again = Activity.Launch(typeof(Launcher), null);
+            Assert.Same(manager, Launcher.Manager);
+            Assert.Same(manager.MainScreen, ((ViewGroup)again.ContentView).GetChildAt(1));
+            Assert.NotSame(((ViewGroup)activity.ContentView).GetChildAt(1), manager.MainScreen);
+            Looper.MainLooper.RunPending();
+        }
+    }
+}
