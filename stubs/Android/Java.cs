@@ -1,7 +1,8 @@
 // Stand-in for the Java side of the Android host (Xamarin.Android's Java.Lang, Java.Interop and Android.Runtime
 // JNI layer), only the members 001, 008 and 018 call. There is no Java VM: a "Java object" is an entry in a handle
 // table that remembers its class name, the managed peer bound to it and the values its setters were given, so a
-// binding class's getX/setX calls (008) read back what was set. Other Java methods do nothing.
+// binding class's getX/setX calls (008) read back what was set. Other Java methods do nothing. Java.IO.File and
+// Java.Math.BigInteger work on the host's files and numbers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
