@@ -253,7 +253,7 @@ namespace Weltezo.Titan.Controllers
             {
                 foreach (PixelMapLifecycleEventData pixelMapLifecycle in e.EffectInfo.Items)
                 {
-                    if (pixelMapLifecycle.Type == PixelMapperLifecycleEvents.PixelMapCreated)
+                    if (pixelMapLifecycle.Type == PixelMapperLifecycleEvents.Create)
                     {
                         OnPixelMapCreated?.Invoke(this, pixelMapLifecycle);
                     }
@@ -287,9 +287,9 @@ namespace Weltezo.Titan.Controllers
                             // another thread from changing it between the three subscriptions.
                             lock (controlsChangedFilterLock)
                             {
-                                c.Subscribe(FixtureEvents.ControlChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
-                                c.Subscribe(FixtureEvents.ControlTimeChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
-                                c.Subscribe(FixtureEvents.ControlFunctionsChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
+                                c.Subscribe(FixtureEvents.FixtureControlChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
+                                c.Subscribe(FixtureEvents.FixtureControlTimesChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
+                                c.Subscribe(FixtureEvents.FixtureControlFunctionsChanged, controlsChangedFilter, Session.ClientId.ClientId, false);
                             }
                             c.Subscribe(FixtureEvents.GroupChanged, groupChangedFilter, Session.ClientId.ClientId, false);
                             c.Subscribe(FixtureEvents.SwatchChanged, swatchChangedFilter, Session.ClientId.ClientId, false);

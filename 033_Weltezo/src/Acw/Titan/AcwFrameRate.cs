@@ -15,11 +15,5 @@ namespace Weltezo.Acw.Titan
         Fps1000,
         Fps240,
         FrameRate60DropFrame,
-        Fr25 = Fps25,
-        PAL = Fps25,
-        TwentyFive = Fps25,
-        Frame_30fps = Fps30,
-        Avol60fps = Fps60,
-        EFrameRate240fps = Fps240
     }
 }

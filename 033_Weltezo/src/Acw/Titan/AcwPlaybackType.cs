@@ -23,6 +23,5 @@ namespace Weltezo.Acw.Titan
         Ordinary,
         PixelMap,
         Unknown,
-        Cuelist = CueList
     }
 }

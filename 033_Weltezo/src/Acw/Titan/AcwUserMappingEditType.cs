@@ -17,12 +17,5 @@ namespace Weltezo.Acw.Titan
 		RangeEditDest,      
 		FixedRangeEdit,
 		EditControl,
-		AddControlMapping = ControlMake,
-		BreakControlMapping = ControlBreak,
-		AddFunctionMapping = FunctionMake,
-		AddFixedMapping = FunctionMakeFixedPoint,
-		BreakFunctionMapping = FunctionBreak,
-		SetNormalMappingRange = RangeEditDest,
-		SetSrcFixedMapping = FixedRangeEdit    
 	}
 }
