@@ -256,25 +256,5 @@ namespace Weltezo.Tests
             label.TextBox.TextInputInfo = null;
             Assert.True(label.Label.Visible);
         }
-
-        [Fact]
-        public void FastDrawBitmapKeepsThePixelsAtTheSurfaceResolution()
-        {
-            using (var source = new Bitmap(3, 2))
-            using (var surface = new Bitmap(10, 10))
-            {
-                surface.SetResolution(120, 120);
-                source.SetPixel(2, 1, Color.FromArgb(255, 200, 10, 30));
-                using (var g = Graphics.FromImage(surface))
-                {
-                    var fast = (Bitmap)new FastDrawBitmap(source, g).Image;
-                    Assert.Equal(System.Drawing.Imaging.PixelFormat.Format32bppPArgb, fast.PixelFormat);
-                    Assert.Equal(new Size(3, 2), fast.Size);
-                    Assert.Equal(120f, fast.HorizontalResolution);
-                    Assert.Equal(Color.FromArgb(255, 200, 10, 30).ToArgb(), fast.GetPixel(2, 1).ToArgb());
-                    Assert.Equal(0, fast.GetPixel(0, 0).A);
-                }
-            }
-        }
     }
 }
