@@ -55,10 +55,6 @@ namespace Weltezo.Acw.Titan
         Disabled,
         Fading,
         ManualCrossfade,
-        Off = Stopped,
-        Inactive = Stopped,
-        NotPlaying = Stopped,
-        Active = Running
     }
 
     /// <summary>
@@ -81,9 +77,6 @@ namespace Weltezo.Acw.Titan
         Deleted,
         Updated,
         Moved,
-        Added = Created,
-        Removed = Deleted,
-        Changed = Updated
     }
 
 }
