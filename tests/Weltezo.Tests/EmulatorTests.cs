@@ -44,7 +44,7 @@ namespace Weltezo.Tests
 
             var programmer = hub.Programmer.GetPanelProgrammerPlaybacks(Panel).LiveProgrammer;
             ControlChangedEventArgs changed = null;
-            hub.FixtureEvents.FixtureControlChanged += (s, e) => changed = e;
+            hub.FixtureEvents.ControlChanged += (s, e) => changed = e;
             hub.Programmer.LocateFixtures(Panel, new[] { new AcwFixtureLocation(1001) }, AcwRecordMask.All, AcwLocateMode.Normal, programmer);
             Assert.Equal(new[] { 1001 }, hub.Programmer.GetProgrammerFixtures(programmer));
             var dimmer = hub.Fixtures.GetFixtureControl(1001, (int)AcwFixtureControl.Bright);
