@@ -502,7 +502,7 @@ namespace Weltezo.Titan.Controllers
                 // The shared filter is changed first so the subscription sent next carries this
                 // playback's id.
                 cueEventFilter.Subscribe(handle.TitanId);
-                TitanPlaybackEvents.Subscribe(PlaybackEvents.MoveInDarkFiredOnCuePercentageCompleted, cueEventFilter, Session.ClientId.ClientId, false);
+                TitanPlaybackEvents.Subscribe(PlaybackEvents.MoveInDarkFired, cueEventFilter, Session.ClientId.ClientId, false);
             }
             catch (CommunicationException e)
             {
@@ -523,7 +523,7 @@ namespace Weltezo.Titan.Controllers
             try
             {
                 cueEventFilter.Unsubscribe(handle.TitanId);
-                TitanPlaybackEvents.Subscribe(PlaybackEvents.MoveInDarkFiredOnCuePercentageCompleted, cueEventFilter, Session.ClientId.ClientId, false);
+                TitanPlaybackEvents.Subscribe(PlaybackEvents.MoveInDarkFired, cueEventFilter, Session.ClientId.ClientId, false);
             }
             catch (CommunicationException e)
             {
@@ -542,7 +542,7 @@ namespace Weltezo.Titan.Controllers
                 base.onSessionConnected(playbackevents);
                 // The same shared filter is resubscribed on each new session, so ids added earlier
                 // still apply. The base connection handling runs first.
-                playbackevents.Subscribe(PlaybackEvents.MoveInDarkFiredOnCuePercentageCompleted, cueEventFilter, Session.ClientId.ClientId, false);
+                playbackevents.Subscribe(PlaybackEvents.MoveInDarkFired, cueEventFilter, Session.ClientId.ClientId, false);
             }
             catch (CommunicationException e)
             {

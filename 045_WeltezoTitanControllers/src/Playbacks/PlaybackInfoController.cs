@@ -276,7 +276,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
         protected virtual void onSessionConnected(IPlaybackEvents playbackevents)
         {
             playbackevents.Subscribe(
-                PlaybackEvents.PlaybackLiveStateChanged,
+                PlaybackEvents.LiveStateChanged,
                 new AcwAllowAllEventFilter(),
                 Session.ClientId.ClientId,
                 false); 

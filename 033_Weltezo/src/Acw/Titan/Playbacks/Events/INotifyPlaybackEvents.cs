@@ -22,8 +22,6 @@ namespace Weltezo.Acw.Titan.Playbacks.Events
         ProgrammerTransactionCommit = 12,
         RequestAddPlayback = 13,
         RequestAddPlaybackCue = 14,
-        PlaybackLiveStateChanged = LiveStateChanged,
-        MoveInDarkFiredOnCuePercentageCompleted = MoveInDarkFired
     }
 
     /// <summary>
