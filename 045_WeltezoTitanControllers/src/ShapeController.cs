@@ -456,7 +456,7 @@ namespace Weltezo.Titan.Controllers
                         // holds no item for.
                         if (item.ShapeId > 0 && item.Fixture.Id > 0)
                         {
-                            if (item.ChangeType == AcwShapeFixtureChangeType.Removed)
+                            if (item.ChangeType == AcwShapeFixtureChangeType.Deleted)
                             {
                                 ShapeStateInfo shapeInfo = info as ShapeStateInfo;
 
@@ -508,7 +508,7 @@ namespace Weltezo.Titan.Controllers
                                     fixtureInfo.AttributeGroupInProgrammer |= AcwRecordMask.Shape;
                                 }
                             }
-                            else if (item.ChangeType == AcwShapeFixtureChangeType.Updated)
+                            else if (item.ChangeType == AcwShapeFixtureChangeType.PropertyChanged)
                             {
 
                                 ShapeStateInfo shapeInfo = info as ShapeStateInfo;

@@ -21,8 +21,6 @@ namespace Weltezo.Acw.Titan.Shapes.Events
         Deleted = 4,
 
         [EnumMember]
-        OrderChanged = 5,
-        Removed = Deleted,
-        Updated = PropertyChanged
+        OrderChanged = 5
     }
 }
