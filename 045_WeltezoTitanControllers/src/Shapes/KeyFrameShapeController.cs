@@ -145,7 +145,7 @@ namespace Weltezo.Titan.Controllers.Shapes
                     c.EventFrequency = EventFrequency;
                     // Subscribes under this session's client id. The teardown lambda below drops
                     // every subscription for that id.
-                    c.Subscribe(KeyFrameShapeEvents.OnShapeChanged, keyFrameChangedFilter, Session.ClientId.ClientId, false);
+                    c.Subscribe(KeyFrameShapeEvents.ShapeChanged, keyFrameChangedFilter, Session.ClientId.ClientId, false);
                 },
                 (c) => { c.UnSubscribeAll(Session.ClientId.ClientId); });
         }

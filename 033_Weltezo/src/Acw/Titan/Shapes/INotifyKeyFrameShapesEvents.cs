@@ -25,8 +25,7 @@ namespace Weltezo.Acw.Titan.Shapes
     public enum KeyFrameShapeEvents
     {
         [EnumMember]
-        ShapeChanged = 1,
-        OnShapeChanged = ShapeChanged
+        ShapeChanged = 1
     }
 
     public interface INotifyKeyFrameShapesEvents : IAcwEventNotify<KeyFrameShapeEvents>
