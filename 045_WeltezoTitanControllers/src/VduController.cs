@@ -308,7 +308,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     AcwNewShowType newShowType = info.NewShowType;
 
-                    if (newShowType == AcwNewShowType.None)
+                    if (newShowType == AcwNewShowType.NoNewShowType)
                     {
                         // 'None' indicates that the user simply issued an "Open Show" command the Titan started automatically.
                         // We need to figure out which internal command has just been called for us.

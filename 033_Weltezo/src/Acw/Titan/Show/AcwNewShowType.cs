@@ -20,6 +20,5 @@ namespace Weltezo.Acw.Titan.Show
         NewUsingStartupItems,
         RestoreShutdown,
         WaitForNewShow,
-        None = NoNewShowType
     }
 }
