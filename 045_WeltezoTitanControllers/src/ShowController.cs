@@ -482,7 +482,7 @@ namespace Weltezo.Titan.Controllers
 			
 			// ForceLoadXML restricts the load to non-binary files. Otherwise the engine may pick
 			// either format.
-			var loadType = ForceLoadXML ? AcwTitanShowFileType.NotBinary : AcwTitanShowFileType.CanBeEitherBinaryOrNot;
+			var loadType = ForceLoadXML ? AcwTitanShowFileType.XML : AcwTitanShowFileType.Both;
 				
 			LoadShow(showPath, showParts, loadType);
         }
@@ -688,7 +688,7 @@ namespace Weltezo.Titan.Controllers
 			{
 				var referenceTime = DateTime.Now;
 				return (from version in show.VersionsInReverseDateOrder
-						where version.FileType.HasFlag(AcwTitanShowFileType.Binary) || version.FileType.HasFlag(AcwTitanShowFileType.NotBinary)
+						where version.FileType.HasFlag(AcwTitanShowFileType.Binary) || version.FileType.HasFlag(AcwTitanShowFileType.XML)
 						select ShowVersionMenuItem(version, referenceTime)).ToList();
 			}
 			return new List<MenuItem>();
@@ -730,7 +730,7 @@ namespace Weltezo.Titan.Controllers
 			// enumerated. A show left with no versions is removed.
 			var showsToRemove = new List<string>();
 			// Entries that are not show files, or have no type, are never listed.
-			Predicate<AcwShowVersionInformation> veryVersion = v => v.FileType == AcwTitanShowFileType.NotShowFile || v.FileType == AcwTitanShowFileType.None;
+			Predicate<AcwShowVersionInformation> veryVersion = v => v.FileType == AcwTitanShowFileType.NotShowFile || v.FileType == AcwTitanShowFileType.Unknown;
 			foreach (var show in discoveredShows)
 			{
 				show.Value.Versions.RemoveAll(veryVersion);

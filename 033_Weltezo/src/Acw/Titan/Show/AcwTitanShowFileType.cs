@@ -18,8 +18,5 @@ namespace Weltezo.Acw.Titan.Show
 
         Both = Binary | XML,
         NotShowFile = 8,
-        None = Unknown,
-        NotBinary = XML,
-        CanBeEitherBinaryOrNot = Both
     }
 }
