@@ -392,7 +392,7 @@ namespace Weltezo.Titan.Controllers
                         if (!playbackMacroInfo.MasterClient || this.Session.Role == Acw.Titan.AcwShowSectionRoles.None)
                         {
                             // Connect the playback to the required Macro
-                            if (this.showController.LoadState == Weltezo.Acw.Titan.Show.LoadStates.Finished)
+                            if (this.showController.LoadState == Weltezo.Acw.Titan.Show.LoadStates.Loaded)
                             {
                                 RecallMacro(playbackMacroInfo);
                             }

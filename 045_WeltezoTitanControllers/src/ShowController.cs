@@ -1097,7 +1097,7 @@ namespace Weltezo.Titan.Controllers
 		#endregion
 
 		[MenuProperty("LoadState")]
-		private readonly MenuProperty<LoadStates> loadState = new MenuProperty<LoadStates>(LoadStates.NotLoaded);
+		private readonly MenuProperty<LoadStates> loadState = new MenuProperty<LoadStates>(LoadStates.NoShow);
 		
 		public LoadStates LoadState
 		{
@@ -2158,7 +2158,7 @@ namespace Weltezo.Titan.Controllers
 					// finish the load.
 					if (LoadState != LoadStates.Loading
 						&& LoadState != LoadStates.LoadingNoControl
-						&& LoadState != LoadStates.NotLoaded)
+						&& LoadState != LoadStates.NoShow)
 					{
 						OnLoadFinished(this, EventArgs.Empty);
 					}

@@ -18,7 +18,5 @@ namespace Weltezo.Acw.Titan.Show
         LoadingNoControl,
         LoadingTitanNetError,
         WaitingOnOtherApp,
-        NotLoaded = NoShow,
-        Finished = Loaded
     }
 }
