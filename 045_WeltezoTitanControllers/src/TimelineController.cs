@@ -439,11 +439,11 @@ namespace Weltezo.Titan.Controllers
                         EnsureItemExists(data.TimelineId, GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate | GetInfoOptions.ForceAsyncUpdate);
                         UpdateInfoItemAsync(data.TimelineId);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Add:
+                    case AcwTimelineChangeType.Created:
                         EnsureItemExists(data.TimelineId, GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate | GetInfoOptions.ForceAsyncUpdate);
                         UpdateInfoItemAsync(data.TimelineId);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Delete:
+                    case AcwTimelineChangeType.Deleted:
                         // data is a fresh variable on each foreach iteration (C# 5 and later), so
                         // each queued action sees its own entry and not the last one in the batch.
                         asyncWorkQueue.UniqueInvoke(data.TimelineId, (Action)(() => 
@@ -478,7 +478,7 @@ namespace Weltezo.Titan.Controllers
                     case AcwTimelineChangeType.kAcwTimelineChange_MetaData:
                         TimelineTracks.UpdateTrackAsync(data.TrackId);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Delete:
+                    case AcwTimelineChangeType.Deleted:
                         // Track info is removed and the deletion announced before the parent
                         // timeline is refreshed, so the refreshed track list no longer includes
                         // it.
@@ -520,7 +520,7 @@ namespace Weltezo.Titan.Controllers
                     case AcwTimelineChangeType.kAcwTimelineChange_Deactivate:
                         TimelineTriggerGroups.UpdateTriggerGroupActiveFlag(data.TriggerGroupId, false);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Add:
+                    case AcwTimelineChangeType.Created:
                         UpdateInfoItemAsync(data.TimelineId);
                         break;
                 }
@@ -559,7 +559,7 @@ namespace Weltezo.Titan.Controllers
                         // id as the key.
                         TimelineTriggerGroups.UpdateTriggerGroupAsync((data.TriggerGroupId == 0) ? data.TriggerId : data.TriggerGroupId);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Delete:
+                    case AcwTimelineChangeType.Deleted:
                         asyncWorkQueue.UniqueInvoke(data.TriggerId, (Action)(() =>
                             {
                                 TimelineTriggerGroups.TimelineTriggerGroupInfoDeleted((data.TriggerGroupId == 0) ? data.TriggerId : data.TriggerGroupId);

@@ -41,7 +41,5 @@ namespace Weltezo.Acw.Titan.Timeline.Events
         kAcwTimelineChange_NewBranchList,
         [EnumMember]
         kAcwTimelineChange_NewBranchSelection,
-        kAcwTimelineChange_Add = Created,
-        kAcwTimelineChange_Delete = Deleted
     }
 }
