@@ -255,10 +255,10 @@ namespace Weltezo.Titan.Controllers
             TitanTimelineEventsClient = session.GetClient<ITimelineEvents, INotifyTimelineEventsEvents>(timelineEvents =>
             {
                 timelineEvents.EventFrequency = 3;
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_TRIGGER_GROUP_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_TRIGGER_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TimelineChanged, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TimelineTrackChanged, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TimelineTrackTriggerGroupChanged, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TimelineTrackTriggerChanged, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
             },
             timelineEvents => timelineEvents.UnSubscribeAll(Session.ClientId.ClientId));
 

@@ -11,11 +11,7 @@ namespace Weltezo.Acw.Titan.Timeline.Events
         TimelineChanged = 1,
         TimelineTrackChanged = 2,
         TimelineTrackTriggerGroupChanged = 3,
-        TimelineTrackTriggerChanged = 4,
-        TIMELINE_CHANGED = TimelineChanged,
-        TIMELINE_TRACK_CHANGED = TimelineTrackChanged,
-        TIMELINE_TRACK_TRIGGER_GROUP_CHANGED = TimelineTrackTriggerGroupChanged,
-        TIMELINE_TRACK_TRIGGER_CHANGED = TimelineTrackTriggerChanged
+        TimelineTrackTriggerChanged = 4
     }
 
     /// <summary>
