@@ -10,8 +10,5 @@ namespace Weltezo.Acw.Upload
         Complete,
         Error,
         WaitingToUpload,
-        Uploading = InProgress,
-        Success = Complete,
-        Failure = Error
     }
 }

@@ -307,7 +307,7 @@ namespace Weltezo.Titan.Controllers.Media
                     // A file counts as a success only if every server it was sent to succeeded.
                     bool success = UploadMediaFileToServers(currentFile, serverMap);
 
-                    UploadHelper.UpdateCurrentFileUploadStatus(success ? AcwUploadStatus.Success : AcwUploadStatus.Failure);
+                    UploadHelper.UpdateCurrentFileUploadStatus(success ? AcwUploadStatus.Complete : AcwUploadStatus.Error);
 
                     RaiseMediaUploadInfoChanged();
                 }
@@ -387,7 +387,7 @@ namespace Weltezo.Titan.Controllers.Media
                         var success = MediaServer.StartMediaUpload(deviceId, file, bankName, Session.ClientId);
                         if (!success)
                         {
-                            UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Failure);
+                            UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Error);
                             allSucceeded = false;
                             RaiseMediaUploadInfoChanged();
 
@@ -409,7 +409,7 @@ namespace Weltezo.Titan.Controllers.Media
                             // below is skipped.
                             if (!(success = MediaServer.SendMediaUploadData(deviceId, UploadHelper.CurrentFileBuffer, bytes, Session.ClientId)))
                             {
-                                UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Failure);
+                                UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Error);
                                 allSucceeded = false;
                                 RaiseMediaUploadInfoChanged();
 
@@ -432,7 +432,7 @@ namespace Weltezo.Titan.Controllers.Media
                             // loop then stops.
                             if (StopCurrentUpload)
                             {
-                                UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Failure);
+                                UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Error);
                                 RaiseMediaUploadInfoChanged();
 
                                 MediaServer.CleanUpFailedUpload(deviceId, file, bankName, Session.ClientId);
@@ -447,13 +447,13 @@ namespace Weltezo.Titan.Controllers.Media
                             success = MediaServer.FinishMediaUpload(deviceId, AutoTranscodeUploads, Session.ClientId);
                             if (!success)
                             {
-                                UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Failure);
+                                UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Error);
                                 allSucceeded = false;
                                 RaiseMediaUploadInfoChanged();
                             }
                             else
                             {
-                                UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Success);
+                                UploadHelper.UpdateCurrentServer(deviceId, serverName, AcwUploadStatus.Complete);
                             }
                         }
                     }

@@ -79,7 +79,7 @@ namespace Weltezo.Titan.Controllers.Media
 					UploadData.CurrentFilename = Path.GetFileName(currentUploadingFile);
 
 					UploadData.CurrentUploadSize = (ulong)fileSizes[currentUploadingFile];
-					UploadData.FileUploadStatuses[currentUploadingFile] = AcwUploadStatus.Uploading;
+					UploadData.FileUploadStatuses[currentUploadingFile] = AcwUploadStatus.InProgress;
 
 					file = currentUploadingFile;
 
