@@ -84,14 +84,14 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
                 //   Note on/off, Note Touch and Note afterTouch
                 case MidiCommands.NoteOff:
                 case MidiCommands.NoteOn:
-                case MidiCommands.NoteTouch:
+                case MidiCommands.Aftertouch:
                 case MidiCommands.NoteAfterTouch:
                     return midiCommand.Data2;
 
                 //   Control change.
                 //   and aftertouch....
-                case MidiCommands.ControlChange:
-                case MidiCommands.AfterTouch:
+                case MidiCommands.Continuous:
+                case MidiCommands.ChannelPressure:
                     return midiCommand.Data1;
 
                 //   Pitch is a 14 bit 'centre' value
@@ -134,7 +134,7 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
             // so a single binding can catch all three.
             if (Command.Command == MidiCommands.NoteOn ||
                 Command.Command == MidiCommands.NoteOff ||
-                Command.Command == MidiCommands.NoteTouch)
+                Command.Command == MidiCommands.Aftertouch)
             {
                 // This writes to the command itself. Once it runs, a NoteOff's Data2 is 0, and so
                 // is its raw level.
@@ -207,7 +207,7 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
                 //   Note on/off, Note Touch and Note afterTouch
                 case MidiCommands.NoteOff:
                 case MidiCommands.NoteOn:
-                case MidiCommands.NoteTouch:
+                case MidiCommands.Aftertouch:
                 case MidiCommands.NoteAfterTouch:
                     min = 0;
                     max = 0x7f; //   Velocity.
@@ -215,8 +215,8 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
 
                 //   Control change.
                 //   and aftertouch....
-                case MidiCommands.ControlChange:
-                case MidiCommands.AfterTouch:
+                case MidiCommands.Continuous:
+                case MidiCommands.ChannelPressure:
                     min = 0;
                     max = 0x7f; //   Data.
                     break;

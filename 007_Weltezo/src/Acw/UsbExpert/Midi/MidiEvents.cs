@@ -46,14 +46,6 @@ namespace Weltezo.Acw.UsbExpert.Midi
         SystemMessage = 0x0F,
 
         /// <summary>
-        /// The MIDI names of the nibbles above: polyphonic key pressure is a note's touch, controller
-        /// messages are control changes, channel pressure is the channel's aftertouch.
-        /// </summary>
-        NoteTouch = Aftertouch,
-        ControlChange = Continuous,
-        AfterTouch = ChannelPressure,
-
-        /// <summary>
         /// A pressure reading of a held note that is none of the MIDI nibbles; its level is the
         /// second data byte, as for the other note commands.
         /// </summary>
