@@ -21,7 +21,5 @@ namespace Weltezo.Acw.Titan.Show
         SavingShow,
         SavingShowToDevice,
         LoadFailed,
-        NotLoaded = NoShow,
-        Finished = Loaded
     }
 }
