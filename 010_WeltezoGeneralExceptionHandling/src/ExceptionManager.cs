@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 
 namespace Weltezo.General.ExceptionHandling
 {
@@ -30,7 +31,11 @@ namespace Weltezo.General.ExceptionHandling
 
 		public static void Initialise(string name)
 		{
-			manager = new WindowsExceptionManager(name);
+			// On the Android host (its API, Mono.Android, is loaded with the app's activities) the
+			// Android manager; the desktop programs get the Windows one.
+			manager = AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "Mono.Android")
+				? (AbstractExceptionManager)new AndroidExceptionManager()
+				: new WindowsExceptionManager(name);
 			manager.Initialise();
 		}
 

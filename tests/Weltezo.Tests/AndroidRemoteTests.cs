@@ -1,9 +1,12 @@
+using System;
 using System.Diagnostics;
 using System.Threading;
 using Android.App;
 using Android.OS;
 using Android.Views;
+using Android.Widget;
 using AndroidRemote;
+using Weltezo.General.ExceptionHandling;
 using Weltezo.Screens.Droid.Layout;
 using Weltezo.Titan.Controllers;
 using Xunit;
@@ -27,16 +30,26 @@ namespace Weltezo.Tests
             DroidScreenManager.ControlFactory.Clear();
             var activity = Activity.Launch(typeof(Launcher), null);
             var manager = Launcher.Manager;
+            Assert.IsType<AndroidExceptionManager>(ExceptionManager.Manager);
             Assert.Same(manager.MainScreen, ((ViewGroup)activity.ContentView).GetChildAt(1));
 
-            manager.ConnectToEmulator();
-            var state = manager.MenuSystem.Executor.GetProperty("Titan.StartState");
-            var wait = Stopwatch.StartNew();
-            while (!TitanEngineController.StartupStates.OfflineMode.Equals(state.Value) && wait.ElapsedMilliseconds < 10000)
+            void RunUntil(Func<bool> done)
             {
-                Looper.MainLooper.RunPending();
-                Thread.Sleep(50);
+                var wait = Stopwatch.StartNew();
+                while (!done() && wait.ElapsedMilliseconds < 10000)
+                {
+                    Looper.MainLooper.RunPending();
+                    Thread.Sleep(50);
+                }
             }
+
+            // the menus load in the background, then the connection menu shows its softkeys; its key connects to the emulator
+            RunUntil(() => manager.MainScreen.FindViewById(Resource.Id.softkeyButton) != null);
+            var key = manager.MainScreen.FindViewById<Button>(Resource.Id.softkeyButton);
+            Assert.Equal("Emulator", key.Text);
+            key.PerformClick();
+            var state = manager.MenuSystem.Executor.GetProperty("Titan.StartState");
+            RunUntil(() => TitanEngineController.StartupStates.OfflineMode.Equals(state.Value));
             Assert.Equal(TitanEngineController.StartupStates.OfflineMode, state.Value);
 
             // a recreated activity (turned screen) gets a new main screen from the same panel manager
