@@ -17,13 +17,5 @@ namespace Weltezo.General.IconLibrary
 		/// The icon library is asked to refresh its icons.
 		/// </summary>
 		RefreshIconLibrary,
-		/// <summary>
-		/// The name a refresh request is signalled under; watchers wait on RefreshIconLibrary.
-		/// </summary>
-		RefreshIcons = RefreshIconLibrary,
-		/// <summary>
-		/// The name a library change is signalled under; watchers wait on NewIcon.
-		/// </summary>
-		IconLibraryChanged = NewIcon,
 	}
 }

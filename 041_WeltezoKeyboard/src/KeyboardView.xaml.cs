@@ -110,7 +110,7 @@ namespace Weltezo.Keyboard
                                 break;
                             case KeyboardMode.NetworkLibrary:
                                 this.RefreshNetworkLibraryAsync();
-                                IconWatcher.Signal(IconEvents.RefreshIcons);
+                                IconWatcher.Signal(IconEvents.RefreshIconLibrary);
                                 break;
                         }
 

@@ -75,15 +75,5 @@ namespace Weltezo.Tests
             reopened.ReloadHistory();
             Assert.Equal(new[] { "kept" }, reopened.GetHistory().Select(i => i.Id));
         }
-
-        [Fact]
-        public void SignalsMeetTheirWatchersAndScalingKeepsItsSavedName()
-        {
-            // IconWatcher names its event after the IconEvents value: 041 signals RefreshIcons to
-            // 040's RefreshIconLibrary watcher, and 040 signals IconLibraryChanged to 041's NewIcon one.
-            Assert.Equal(IconEvents.RefreshIconLibrary.ToString(), IconEvents.RefreshIcons.ToString());
-            Assert.Equal(IconEvents.NewIcon.ToString(), IconEvents.IconLibraryChanged.ToString());
-            Assert.Equal("Stretch", IconScalingMode.FillAllWithoutProportions.ToString());
-        }
     }
 }

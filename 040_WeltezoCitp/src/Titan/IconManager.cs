@@ -100,7 +100,7 @@ namespace Weltezo.Citp.Titan
 
       clientToIcon[source.ClientId] = icon.Id;
 
-      IconWatcher.Signal(IconEvents.IconLibraryChanged);
+      IconWatcher.Signal(IconEvents.NewIcon);
     }
 
 
