@@ -18,11 +18,6 @@ namespace Weltezo.General.IconLibrary
 
         Fill = 2,
 
-        Stretch = 3,
-
-        /// <summary>
-        /// Another name for Stretch: fills both axes without keeping the proportions.
-        /// </summary>
-        FillAllWithoutProportions = Stretch
+        Stretch = 3
     }
 }
