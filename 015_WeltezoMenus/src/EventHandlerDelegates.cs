@@ -16,7 +16,7 @@ namespace Weltezo.Menus
     /// <summary>
     /// A flag to indicate clipping on a value-bar.
     /// </summary>
-    public enum ClippingType { ClipNone, ClipMin, ClipMax, ClipBoth, ClipMinMax = ClipBoth, NC }
+    public enum ClippingType { ClipNone, ClipMin, ClipMax, ClipBoth, NC }
 
     /// <summary>
     /// Button display formatting style.
@@ -50,9 +50,6 @@ namespace Weltezo.Menus
         /// The event was handled.
         /// </summary>
         Handled,
-
-        // The names the action handlers use: the first three end the event, the others let it go on.
-        Stop = Handled, Suppress = Handled, Continue = UnHandled, Default = UnHandled, Allow = UnHandled,
     }
 
     /// <summary>
@@ -1092,11 +1089,6 @@ namespace Weltezo.Menus
         top = 6,
 
         /// <summary>
-        /// No move: the same as hold.
-        /// </summary>
-        None = hold,
-
-        /// <summary>
         /// Go on forward into the item's menu.
         /// </summary>
         GoForward = 7,
@@ -1293,11 +1285,6 @@ namespace Weltezo.Menus
         /// Visible only while connected to a console.
         /// </summary>
         ConnectedOnly = 4,
-
-        /// <summary>
-        /// Hidden: the same as Hidden.
-        /// </summary>
-        NotVisible = Hidden,
 
         /// <summary>
         /// Shown as when its value is the default (not every selected item has it).

@@ -192,7 +192,7 @@ namespace Weltezo.Titan.Controllers
 				foreach (var item in moduleInfo.Properties.Where(prop => (int)prop.PropertyId >= 200 && (int)prop.PropertyId <= 299))
 				{
 					var menuItem = new MenuItem(item.PropertyId.ToString(), item.Name, item.Name);
-					menuItem.MoveAfter = MenuMove.None;
+					menuItem.MoveAfter = MenuMove.hold;
 					menuItem.DisplayStyle = DisplayStyles.Toggle;
 					menuItem.AddPage("True", new MenuCaptionPage(new MenuCaption("Allowed") { Highlight = true, ParentCaption = item.Name }, item.PropertyId.ToString()));
 					menuItem.AddPage("False", new MenuCaptionPage(new MenuCaption("Denied") { Highlight = false, ParentCaption = item.Name }, item.PropertyId.ToString()));

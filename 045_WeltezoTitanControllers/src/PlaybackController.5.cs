@@ -380,7 +380,7 @@ namespace Weltezo.Titan.Controllers {
 		public EventPropergation AppendPlaybackStep(Handle handle, float cueNumber) {
 			// Only the playback currently in edit takes the step. For any other handle the event
 			// continues on to others.
-			if (handle != PlaybackEditHandle) return EventPropergation.Continue;
+			if (handle != PlaybackEditHandle) return EventPropergation.UnHandled;
 			return AppendOrInsertPlaybackCue(handle, cueNumber);
 		}
 
@@ -392,10 +392,10 @@ namespace Weltezo.Titan.Controllers {
 			if (handle != null)
 			{
 				AppendOrInsertPlaybackStep(token, handleSteppedPlaybackHandle, cueNumber);
-				return EventPropergation.Stop;			// Stop the event in case this was triggered with a SoftKey label
+				return EventPropergation.Handled;			// Stop the event in case this was triggered with a SoftKey label
 			}
 
-			return EventPropergation.Continue;
+			return EventPropergation.UnHandled;
 		}
 
 		[MenuAction("AppendCue", "Append Cue", TestVisible = true)]
@@ -409,10 +409,10 @@ namespace Weltezo.Titan.Controllers {
 			if (handle != null)
 			{
 				AppendOrInsertPlaybackStep(token, handleSteppedPlaybackHandle, CalculateNextHighestIntegerStep(handleSteppedPlaybackHandle.Info.Cues));
-				return EventPropergation.Stop;			// Stop the event in case this was triggered with a SoftKey label
+				return EventPropergation.Handled;			// Stop the event in case this was triggered with a SoftKey label
 			}
 
-			return EventPropergation.Continue;
+			return EventPropergation.UnHandled;
 		}
 		public void AppendOrInsertPlaybackStep(AcwTransactionToken token, SteppedPlaybackHandle handle, float cueNumber)
 		{

@@ -55,9 +55,9 @@ namespace Weltezo.Titan.Controllers
             // Suppresses events raised by the handle currently open for playback edit.
             if (handle == PlaybackEditHandle)
             {
-                return EventPropergation.Suppress;
+                return EventPropergation.Handled;
             }
-            return EventPropergation.Allow;
+            return EventPropergation.UnHandled;
         }
 
         /// <summary>
@@ -436,10 +436,10 @@ namespace Weltezo.Titan.Controllers
                         destHandle.Info.PlaybackInfo.Type
                         );
 
-                return EventPropergation.Suppress;
+                return EventPropergation.Handled;
             }
 
-            return EventPropergation.Allow;
+            return EventPropergation.UnHandled;
         }
 
         public void QuickBuildPlaybacks(AcwTransactionToken token, List<int> sourcePlaybacks, PlaybackHandle destPlayback, List<AcwFixtureLocation> fixtures, AcwPlaybackType Type)

@@ -561,7 +561,7 @@ namespace Weltezo.Titan.Controllers
         public EventPropergation AddGroup(GroupHandle selectedHandle)
         {
             // Dont do anything if no context shape
-            if (ContextShapeId == null) return EventPropergation.Continue;
+            if (ContextShapeId == null) return EventPropergation.UnHandled;
 
             var token = CreateTokenForShape(ContextShapeInfo.ShapeInformation);
 
@@ -574,7 +574,7 @@ namespace Weltezo.Titan.Controllers
                 updatingSelection = false;
             }
 
-            return EventPropergation.Continue;
+            return EventPropergation.UnHandled;
         }
 
         /// <summary>

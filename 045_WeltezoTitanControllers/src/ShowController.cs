@@ -1286,7 +1286,7 @@ namespace Weltezo.Titan.Controllers
 
         [MenuProperty("RenderFrameRate")]
 		private readonly MenuProperty<int> _RenderFrameRate = new MenuProperty<int>(40)
-        {DisplayName = "Render Frame Rate (Hz)", MinValue = 1, MaxValue = 44, ClipValue = ClippingType.ClipMinMax, Description = "The system wide render frame rate. Modifying this value changes the DMX output frame rate."};
+        {DisplayName = "Render Frame Rate (Hz)", MinValue = 1, MaxValue = 44, ClipValue = ClippingType.ClipBoth, Description = "The system wide render frame rate. Modifying this value changes the DMX output frame rate."};
 		
 		public int RenderFrameRate
 		{

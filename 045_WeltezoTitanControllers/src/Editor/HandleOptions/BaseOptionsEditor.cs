@@ -259,7 +259,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 				ContextHandle = default(THandle);
 
 				foreach ( MenuProperty property in Options )
-					property.Visible = VisibilityMode.NotVisible;
+					property.Visible = VisibilityMode.Hidden;
 			}
 
 			PostFilterOptions();

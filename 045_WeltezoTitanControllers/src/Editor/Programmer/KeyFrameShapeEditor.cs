@@ -532,7 +532,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
             try
             {
                 Controller.RecordQuickBuildKeyFrames(AcwTransactionToken.Null, keyFrameShapeHandle.TitanId, currentStep, playbackHandles.Concat(paletteHandles), fixtureLocations);
-                return EventPropergation.Stop;
+                return EventPropergation.Handled;
             }
             catch (Exception e)
             {
@@ -540,7 +540,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
                 // continue to other handlers, while Stop on success ends it.
                 ExceptionManager.LogException(e, TraceEventType.Error);
                 return
-                    EventPropergation.Default;
+                    EventPropergation.UnHandled;
             }
         }
 
@@ -691,7 +691,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
         {
             if (EditShapeInfo == null)
             {
-                return EventPropergation.Stop;
+                return EventPropergation.Handled;
             }
 
             // Outside add/remove mode nothing is changed, but the event is still stopped.
@@ -704,7 +704,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
                 this.ShapeEditorGroupSelect.AddGroup(selectedHandle);
                 this.updatingSelection = false;
             }
-            return EventPropergation.Stop;
+            return EventPropergation.Handled;
         }
 
         /// <summary>
