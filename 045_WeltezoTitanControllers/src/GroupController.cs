@@ -524,11 +524,11 @@ namespace Weltezo.Titan.Controllers
             // A Match adjustment does nothing until the physical fader reaches the group's level
             // within the given accuracy. Once matched, the group stays matched until
             // UpdateInfoItem sees the level or scale change. Other adjustment types always apply.
-            if (value.Adjustment == AdjustmentType.Match && !groupHandle.IsMatched)
+            if (value.Adjustment == AdjustmentType.LevelMatch && !groupHandle.IsMatched)
                 groupHandle.IsMatched = TitanGroups.IsGroupLevelMatched(
                     groupHandle.GroupId, value, accuracy, this.CurrentOutputStream);
 
-            if (value.Adjustment != AdjustmentType.Match || groupHandle.IsMatched)
+            if (value.Adjustment != AdjustmentType.LevelMatch || groupHandle.IsMatched)
                 AdjustGroupFaderLevel(groupHandle, value);
         }
 

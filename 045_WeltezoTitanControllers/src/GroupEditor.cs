@@ -564,7 +564,7 @@ namespace Weltezo.Titan.Controllers
 									float value;
 									switch (angleOffset.Adjustment)
 									{
-										case AdjustmentType.Level:
+										case AdjustmentType.Absolute:
 											{
 												value = angleOffset.Level;
 											}
@@ -600,7 +600,7 @@ namespace Weltezo.Titan.Controllers
 									float value;
 									switch (scaleOffset.Adjustment)
 									{
-										case AdjustmentType.Level:
+										case AdjustmentType.Absolute:
 											{
 												value = scaleOffset.Level;
 											}

@@ -3,5 +3,5 @@ namespace Weltezo.Menus.Maths
     /// <summary>
 	/// Types of adjustment to conduct.
 	/// </summary>
-	public enum AdjustmentType { None, Absolute, LevelMatch, Delta, MatchFirst, Reset, IncTo, And, Level = Absolute, Match = LevelMatch }
+	public enum AdjustmentType { None, Absolute, LevelMatch, Delta, MatchFirst, Reset, IncTo, And }
 }
