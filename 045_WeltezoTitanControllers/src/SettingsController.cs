@@ -54,7 +54,7 @@ namespace Weltezo.Titan.Controllers
             useTemporaryChaseSpeed = new DistributedProperty<bool>(false) { DisplayName = "Use Temporary Speed" };
             displayHalo = new DistributedProperty<bool>(true) { DisplayName = "Display Halos" };
             handleButtonSize = new DistributedProperty<HandleButtonSize>(HandleButtonSize.Normal) { DisplayName = "Handle Button Size" };
-            textSize = new DistributedProperty<DiscreteSize>(DiscreteSize.Medium) { DisplayName = "Text Size" };
+            textSize = new DistributedProperty<DiscreteSize>(DiscreteSize.Normal) { DisplayName = "Text Size" };
             autoLegend = new DistributedProperty<bool>(true) { DisplayName = "Auto Legend" };
             showMimics = new DistributedProperty<bool>(false) { DisplayName = "Show Mimics" };
             pressAndHoldForFanEnabled = new DistributedProperty<bool>(false) { DisplayName = "Fan Press and Hold" };

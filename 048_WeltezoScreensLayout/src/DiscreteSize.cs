@@ -42,8 +42,6 @@ namespace Weltezo.Screens.Layout
         /// <summary>
         /// Global size if appropriate for a popup window
         /// </summary>
-        Global,
-
-        Medium = Normal
+        Global
     }
 }
