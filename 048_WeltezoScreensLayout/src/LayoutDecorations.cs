@@ -22,6 +22,5 @@ namespace Weltezo.Screens.Layout
         Quick = 8,
         Adjust = 16,
         AdjustWithTitle = 32,
-        None = Off
     }
 }

@@ -142,7 +142,7 @@ namespace Weltezo.Screens.Layout.Wpf
 														      new UIPropertyMetadata( false ) );
 			LayoutDecorationsProperty = DependencyProperty.Register("LayoutDecorations", typeof(LayoutDecorations),
 															        typeof( StackRegionWindowControl ),
-															        new PropertyMetadata( LayoutDecorations.None ) );
+															        new PropertyMetadata( LayoutDecorations.Off ) );
 			ActiveProperty = DependencyProperty.Register("Active", typeof(bool),
 														 typeof( StackRegionWindowControl ),
 														 new PropertyMetadata( false ) );
