@@ -224,9 +224,9 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         /// <summary>
-        /// Defaults to OverlayModes.Close.
+        /// Defaults to OverlayModes.None.
         /// </summary>
-        public static readonly DependencyProperty OverlayModeProperty = DependencyProperty.Register("OverlayMode", typeof(OverlayModes), typeof(OverlayButtons), new UIPropertyMetadata(OverlayModes.Close));
+        public static readonly DependencyProperty OverlayModeProperty = DependencyProperty.Register("OverlayMode", typeof(OverlayModes), typeof(OverlayButtons), new UIPropertyMetadata(OverlayModes.None));
 
         public OverlayModes OverlayMode
         {

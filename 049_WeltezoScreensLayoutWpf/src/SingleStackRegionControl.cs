@@ -43,8 +43,8 @@ namespace Weltezo.Screens.Layout.Wpf
     {
       if ((this.DisplayGrid != null) && (this.TiedStack != null))
       {
-        this.OpenOverlayMode = (this.TiedStack.OverlayMode == OverlayModes.OPENOVERLAY);
-        this.ModalWarningMode = (this.TiedStack.OverlayMode == OverlayModes.MODALWARNING);
+        this.OpenOverlayMode = (this.TiedStack.OverlayMode == OverlayModes.OpenOverlayMode);
+        this.ModalWarningMode = (this.TiedStack.OverlayMode == OverlayModes.ModalWarningMode);
 
         List<String> oldWindows = new List<String>(this.DisplayWindows.Keys);
 

@@ -212,7 +212,7 @@ namespace Weltezo.Screens.Layout.Wpf
         {
             if (DisplayGrid != null && TiedStack != null)
             {
-                LayoutMode = TiedStack.OverlayMode == OverlayModes.Layout;
+                LayoutMode = TiedStack.OverlayMode == OverlayModes.LayoutOverlayMode;
                 OpenOverlayMode = TiedStack.OverlayMode == OverlayModes.OpenOverlayMode;
                 ModalWarningMode = TiedStack.OverlayMode == OverlayModes.ModalWarningMode;
 
@@ -392,13 +392,13 @@ namespace Weltezo.Screens.Layout.Wpf
         {
             UpdateStack();
 
-            if (TiedStack.OverlayMode == OverlayModes.GroupOverlay || TiedStack.OverlayMode == OverlayModes.ContextOverlay)
+            if (TiedStack.OverlayMode == OverlayModes.GroupOverlay || TiedStack.OverlayMode == OverlayModes.ContextOverlayMode)
             {
                 // Group and context overlays fall back to Normal when this region has no windows
                 // or ContextOverlay is off. The return leaves each window's OverlayMode as it was.
                 if (DisplayWindows.Values.Count == 0 || !ContextOverlay)  // auto-close if required
                 {
-                    TiedStack.OverlayMode = OverlayModes.Normal;
+                    TiedStack.OverlayMode = OverlayModes.None;
                     return;
                 }
             }

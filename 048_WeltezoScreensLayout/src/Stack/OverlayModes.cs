@@ -12,12 +12,5 @@ namespace Weltezo.Screens.Layout.Stack
         AppearanceOverlayMode = 4,
         ModalWarningMode = 5,
         GroupOverlay = 6,
-        // the names the WPF back end and the touch controls use
-        Normal = None,
-        Close = None,
-        Layout = LayoutOverlayMode,
-        OPENOVERLAY = OpenOverlayMode,
-        ContextOverlay = ContextOverlayMode,
-        MODALWARNING = ModalWarningMode,
     }
 }
