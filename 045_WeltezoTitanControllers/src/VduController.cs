@@ -41,7 +41,7 @@ namespace Weltezo.Titan.Controllers
         protected object managerLock = new object();
 
         [MenuProperty("RecallPosition", false, MenuAPIVisibility.None)]
-        readonly MenuProperty<RecallPosition> recallPosition = new MenuProperty<RecallPosition>(RecallPosition.Default);
+        readonly MenuProperty<RecallPosition> recallPosition = new MenuProperty<RecallPosition>(RecallPosition.WhereSelected);
 
         [MenuProperty("CurrentScreenFilter", false, MenuAPIVisibility.None)]
         readonly MenuProperty<string> currentScreenFilter = new MenuProperty<string>(string.Empty);
@@ -525,7 +525,7 @@ namespace Weltezo.Titan.Controllers
             {
                 if (Manager.WorkspaceExists(workspaceHandle.Id))
                 {
-                    if (Manager.GetWorkspaceInformation(workspaceHandle.Id).RecallPosition == RecallPosition.Default)
+                    if (Manager.GetWorkspaceInformation(workspaceHandle.Id).RecallPosition == RecallPosition.WhereSelected)
                     {
                         IEnumerable<string> targetRegionIds = Enumerable.Empty<string>();
 
@@ -1397,7 +1397,7 @@ namespace Weltezo.Titan.Controllers
         /// <summary>
         /// Creates a workspace and returns its id.
         /// </summary>
-        public int CreateWorkspace(AcwUserNumber userNumber, string name, int icon, bool visibleOnly, bool removeOthers, string recallFilter = "", RecallPosition recallPosition = RecallPosition.Default)
+        public int CreateWorkspace(AcwUserNumber userNumber, string name, int icon, bool visibleOnly, bool removeOthers, string recallFilter = "", RecallPosition recallPosition = RecallPosition.WhereSelected)
         {
             // An empty user number is passed to the manager as 0. Name and icon are set after
             // recording, in separate calls.

@@ -95,19 +95,19 @@ namespace Weltezo.Titan.Controllers
         }
 
         public int RecordWorkspace(bool visibleWindowsOnly, bool removeOthers, string recallFilter = "",
-                                   RecallPosition recallPostion = RecallPosition.Normal)
+                                   RecallPosition recallPostion = RecallPosition.WhereSelected)
         {
             return RecordWorkspace(visibleWindowsOnly, removeOthers, 0, recallFilter, recallPostion);
         }
 
         public int RecordWorkspace(bool visibleWindowsOnly, bool removeOthers, int userNumber, string recallFilter = "",
-                                   RecallPosition recallPosition = RecallPosition.Normal)
+                                   RecallPosition recallPosition = RecallPosition.WhereSelected)
         {
             return RecordWorkspace(visibleWindowsOnly, removeOthers, userNumber, WorkspaceOrigin.Local, recallFilter, recallPosition);
         }
 
         private int RecordWorkspace(bool visibleWindowsOnly, bool removeOthers, int userNumber, WorkspaceOrigin mode, string recallFilter = "",
-                                    RecallPosition recallPosition = RecallPosition.Normal)
+                                    RecallPosition recallPosition = RecallPosition.WhereSelected)
         {
             // An empty filter string gives a null filter, which records no recall filter.
             HashSet<string> filter = string.IsNullOrEmpty(recallFilter) ? null

@@ -7,7 +7,5 @@ namespace Weltezo.Screens.Layout.Stack
     {
         WhereSelected = 0,
         AsRecorded = 1,
-        Default = WhereSelected,
-        Normal = WhereSelected,
     }
 }
