@@ -109,7 +109,7 @@ namespace Weltezo.Screens.Layout.Wpf
 						var icon = WpfIconController.LoadIcon(scribbleIcon);
 						if (icon != null)
 						{
-							icon.ScalingMode = IconScalingMode.FillAllWithoutProportions;
+							icon.ScalingMode = IconScalingMode.Stretch;
 							// The image is twice as wide as the height and stretched to fill it. A
 							// height of 40 renders 80 by 40.
 							this.Image = icon.Render(this.Height * 2, this.Height);
