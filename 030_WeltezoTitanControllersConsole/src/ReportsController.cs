@@ -453,7 +453,7 @@ namespace Weltezo.Titan.Controllers.Console
                     // The logo is copied next to the report so the output can reference it
                     Stream imageStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Weltezo.Titan.Controllers.Console.ReportTemplates.Weltezo_logo.png");
                     // The logo goes into destpath\Images, where the "Images/" prefix points.
-                    using (FileStream imgFileStream = new FileStream(imagedest + @"\Weltezo_logo.png", FileMode.Create))
+                    using (FileStream imgFileStream = new FileStream(Path.Combine(imagedest, "Weltezo_logo.png"), FileMode.Create))
                     {
                         byte[] imgData = new byte[imageStream.Length + 1];
                         imageStream.Read(imgData, 0, Convert.ToInt32(imageStream.Length));
@@ -567,7 +567,7 @@ namespace Weltezo.Titan.Controllers.Console
             Stream imageStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Weltezo.Titan.Controllers.Console.ReportTemplates.Weltezo_logo.png");
             // The logo goes into the temp folder, beside the intermediate HTML that is rendered to
             // PDF.
-            using (FileStream imgFileStream = new FileStream(tempDirectoryPath + @"\Weltezo_logo.png", FileMode.Create))
+            using (FileStream imgFileStream = new FileStream(Path.Combine(tempDirectoryPath, "Weltezo_logo.png"), FileMode.Create))
             {
                 byte[] imgData = new byte[imageStream.Length + 1];
                 imageStream.Read(imgData, 0, Convert.ToInt32(imageStream.Length));

@@ -10,16 +10,21 @@ using System.Threading;
 using Weltezo.Acw;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Panel;
+using Weltezo.Acw.Titan;
+using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.UsbExpert;
 using Weltezo.Acw.UsbExpert.Ups;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Menus.Triggers;
+using Weltezo.Remote;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
 using Weltezo.Titan.Controllers.Console.Triggers;
 using Weltezo.Titan.Controllers.Console.Ups;
+using Weltezo.Titan.Controllers.Session;
+using Weltezo.TitanEmulator;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -179,6 +184,9 @@ namespace Weltezo.Tests
         {
             var ups = new Weltezo.Acw.UsbExpert.Ups.Ups();
             Decoder.Shared.JoinUps(ups);
+            var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var manager = Load("<input id='Report'><events><event type='OnButtonDown'>Reports.SelectDevice(\"LocalDevice/" + dir + "\")</event>" +
+                "<event type='OnButtonUp'>Reports.GenerateReport(\"CSV\", true, false, false, false, false, true)</event></events></input>");
             var settings = new SettingsController((IConsoleSettingsProvider)new ConsoleSettings().GetTransparentProxy(), new DistributedPropertiesController());
             var controller = new UpsController(Decoder.Shared, settings, new TitanEngineController(), new EventLogController());
             var events = (Weltezo.Acw.UsbExpert.Contracts.IUpsEvents)ups;
@@ -202,6 +210,78 @@ namespace Weltezo.Tests
             Thread.Sleep(1100);
             Assert.Equal(0, led.Level);
             Assert.Equal(LedState.FlashStates.Static, led.State);
+        }
+
+        /// <summary>An engine contract: <c>answer</c> gives the result (null: that of <c>target</c>, the emulator's service).</summary>
+        class Engine : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            readonly object target;
+            readonly Func<System.Runtime.Remoting.Messaging.IMethodCallMessage, object> answer;
+            Engine(Type contract, object target, Func<System.Runtime.Remoting.Messaging.IMethodCallMessage, object> answer) : base(contract) { this.target = target; this.answer = answer; }
+            public static T Serve<T>(object target, Func<System.Runtime.Remoting.Messaging.IMethodCallMessage, object> answer) => (T)new Engine(typeof(T), target, answer).GetTransparentProxy();
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)message;
+                var result = answer(call) ?? (target == null ? null : call.MethodBase.Invoke(target, call.Args));
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void CsvReportOfTheMenuActionListsTheShowsFixturesAndGroups()
+        {
+            var hub = new EmulatorHub();
+            hub.Start();
+            hub.LoadSimpleShow();
+            // The emulator's show, with what the emulator leaves out: modes, behaviours, uses, software version.
+            var services = new object[] {
+                Engine.Serve<IFixtures>(hub.Fixtures, call => call.MethodName == "GetFixtureModelModeInfoForFixtureId" ? hub.Fixtures.FixtureModelModes.Single()
+                    : call.MethodName == "GetFixturesBehaviour" ? new List<FixtureBehaviour>() : null),
+                Engine.Serve<ICueLibrary>(hub.CueLibrary, call => call.MethodName.EndsWith("WhereFixtureUsed") ? new List<int>() : null),
+                hub.Groups, hub.Show, hub.Handles };
+            var titan = Engine.Serve<ITitanHub>(hub, call => call.MethodName == "get_DeviceInfo" ? new AcwTitanNetServerInformation { Legend = "Desk", SoftwareVersion = "1.0" } : null);
+            EventHandler connected = null;
+            var session = Engine.Serve<ITitanSession>(null, call =>
+            {
+                var contract = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType.GetGenericArguments().FirstOrDefault();
+                if (call.MethodName == "add_Connected") connected += (EventHandler)call.Args[0];
+                return call.MethodName == "get_TitanHub" ? titan : call.MethodName == "get_SectionName" ? "Main"
+                    : call.MethodName == "GetClient" ? Activator.CreateInstance(typeof(TitanEmulatorAdaptor<,>).MakeGenericType(contract, typeof(INullInterface)), services.FirstOrDefault(contract.IsInstanceOfType), null) : null;
+            });
+            var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var manager = Load("<input id='Report'><events><event type='OnButtonDown'>Reports.SelectDevice(\"LocalDevice/" + dir + "\")</event>" +
+                "<event type='OnButtonUp'>Reports.GenerateReport(\"CSV\", true, false, false, false, false, true)</event></events></input>");
+            var settings = new SettingsController((IConsoleSettingsProvider)new ConsoleSettings().GetTransparentProxy(), new DistributedPropertiesController());
+            const string key = @"HKEY_CURRENT_USER\Software\Weltezo\Titan";
+            var showData = Microsoft.Win32.Registry.GetValue(key, "ShowData", null);
+            // Reports go beside the show data where that is on the selected device.
+            Microsoft.Win32.Registry.SetValue(key, "ShowData", Path.Combine(dir, "ShowData"));
+            using (var reports = new ReportsController(session, settings))
+            {
+                try
+                {
+                    connected(session, EventArgs.Empty);
+                    manager.InjectInput(MenuEventTypes.OnButtonDown, "Report", null, 0);
+                    // The job ends by opening the folder in the desktop's shell, which a machine without one refuses.
+                    var opened = Record.Exception(() => manager.InjectInput(MenuEventTypes.OnButtonUp, "Report", null, 0));
+                    Assert.True(opened == null || opened.GetBaseException() is System.ComponentModel.Win32Exception, opened?.ToString());
+                    var folder = Directory.GetDirectories(Path.Combine(dir, "Reports")).Single();
+                    Assert.Equal(new[] { "Fixtures.csv", "Groups.csv", "ShowInfo.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
+                    var fixtures = File.ReadAllLines(Path.Combine(folder, "Fixtures.csv"));
+                    Assert.Equal(4, fixtures.Length);
+                    Assert.StartsWith("\"FixtureNumber\",\"Name\",\"Manufacturer\",\"Mode\",\"ShortName\",\"Legend\",\"IconId\",\"Address\",\"Universe\"", fixtures[0]);
+                    Assert.StartsWith("\"2\",\"Spot\",\"Acme\",\"Basic\",\"Spot\",\"Spot 2\",\"0\",\"4\",\"1\"", fixtures[2]);
+                    Assert.Equal(new[] { "\"GroupNumber\",\"Legend\",\"Location\",\"IconId\",\"MasterType\",\"MasterLevel\",\"MasterScale\",\"Fixtures\"",
+                        "\"\",\"All Spots\",\", 1.001\",\"0\",\"ScaleMaster\",\"100%\",\"1\",\"Spot (1, 2, 3)\"" }, File.ReadAllLines(Path.Combine(folder, "Groups.csv")));
+                    Assert.Contains("Software Version: 1.0", File.ReadAllLines(Path.Combine(folder, "ShowInfo.txt")));
+                }
+                finally
+                {
+                    if (showData == null) Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Weltezo\Titan", true).DeleteValue("ShowData");
+                    else Microsoft.Win32.Registry.SetValue(key, "ShowData", showData);
+                    if (Directory.Exists(dir)) Directory.Delete(dir, true);
+                }
+            }
         }
     }
 }
