@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Runtime.CompilerServices;
+using System.Runtime.Remoting.Messaging;
 using System.Text;
 using System.Threading;
 using Weltezo.Acw;
@@ -216,14 +217,14 @@ namespace Weltezo.Tests
         class Engine : System.Runtime.Remoting.Proxies.RealProxy
         {
             readonly object target;
-            readonly Func<System.Runtime.Remoting.Messaging.IMethodCallMessage, object> answer;
-            Engine(Type contract, object target, Func<System.Runtime.Remoting.Messaging.IMethodCallMessage, object> answer) : base(contract) { this.target = target; this.answer = answer; }
-            public static T Serve<T>(object target, Func<System.Runtime.Remoting.Messaging.IMethodCallMessage, object> answer) => (T)new Engine(typeof(T), target, answer).GetTransparentProxy();
-            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+            readonly Func<IMethodCallMessage, object> answer;
+            Engine(Type contract, object target, Func<IMethodCallMessage, object> answer) : base(contract) { this.target = target; this.answer = answer; }
+            public static T Serve<T>(object target, Func<IMethodCallMessage, object> answer) => (T)new Engine(typeof(T), target, answer).GetTransparentProxy();
+            public override IMessage Invoke(IMessage message)
             {
-                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)message;
+                var call = (IMethodCallMessage)message;
                 var result = answer(call) ?? (target == null ? null : call.MethodBase.Invoke(target, call.Args));
-                return new System.Runtime.Remoting.Messaging.ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }
         }
 
