@@ -187,7 +187,7 @@ namespace WkHtmlToXSharp
             html = Regex.Replace(html, @"<(script|style|head)\b.*?</\1\s*>", string.Empty, RegexOptions.Singleline | RegexOptions.IgnoreCase);
             html = Regex.Replace(html, @"\s+", " ");
             html = Regex.Replace(html, @"</?(br|p|div|tr|h[1-6]|li|table|ul|ol)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
-            html = Regex.Replace(html, @"</t[dh]\s*>", "  ", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, @"</t[dh]\s*>|<t[dh]\b[^>]*/>", "  ", RegexOptions.IgnoreCase);
             html = Regex.Replace(html, @"<[^>]*>", string.Empty);
             return WebUtility.HtmlDecode(html);
         }
