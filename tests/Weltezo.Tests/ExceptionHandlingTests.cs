@@ -12,8 +12,9 @@ namespace Weltezo.Tests
         {
             ExceptionManager.Initialise("tests");
             ExceptionRecordedArgs seen = null;
-            ExceptionManager.Manager.ExceptionRecorded += (s, e) => seen = e;
             var ex = new ObvolinException("boom", new InvalidOperationException("inner"));
+            // background work of other tests may log too: keep only this test's exception
+            ExceptionManager.Manager.ExceptionRecorded += (s, e) => { if (e.Exception == ex) seen = e; };
             ExceptionManager.LogException(ex, TraceEventType.Warning);
             Assert.Same(ex, seen.Exception);
             Assert.Equal(TraceEventType.Warning, seen.SeverityLevel);
