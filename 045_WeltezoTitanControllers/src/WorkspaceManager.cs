@@ -103,7 +103,7 @@ namespace Weltezo.Titan.Controllers
         public int RecordWorkspace(bool visibleWindowsOnly, bool removeOthers, int userNumber, string recallFilter = "",
                                    RecallPosition recallPosition = RecallPosition.WhereSelected)
         {
-            return RecordWorkspace(visibleWindowsOnly, removeOthers, userNumber, WorkspaceOrigin.Local, recallFilter, recallPosition);
+            return RecordWorkspace(visibleWindowsOnly, removeOthers, userNumber, WorkspaceOrigin.User, recallFilter, recallPosition);
         }
 
         private int RecordWorkspace(bool visibleWindowsOnly, bool removeOthers, int userNumber, WorkspaceOrigin mode, string recallFilter = "",
@@ -182,7 +182,7 @@ namespace Weltezo.Titan.Controllers
         private int CopyFactoryWorkspace(FactoryWorkspace source, AcwTransactionToken token)
         {
             Workspace space = new Workspace(source);
-            space.Origin = WorkspaceOrigin.Local;
+            space.Origin = WorkspaceOrigin.User;
             AddWorkspace(space, true, token);
             Store.SetProperty(token, WorkspaceEntityId, space.Id, "FactorySourceId", source.Id);
             return space.Id;
@@ -540,7 +540,7 @@ namespace Weltezo.Titan.Controllers
                     space.Load(child, provider);
                     if (space.Origin != WorkspaceOrigin.Shutdown)
                     {
-                        space.Origin = WorkspaceOrigin.Local;
+                        space.Origin = WorkspaceOrigin.User;
                     }
 
                     // A user number already taken in the store is dropped to 0. Because

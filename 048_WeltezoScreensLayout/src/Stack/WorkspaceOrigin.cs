@@ -10,9 +10,5 @@ namespace Weltezo.Screens.Layout.Stack
         Shutdown = 2,
         Default = 3,
         UserFactory = 4,
-        /// <summary>
-        /// Held on this console: the same as User.
-        /// </summary>
-        Local = User
     }
 }
