@@ -3998,7 +3998,7 @@ namespace Weltezo.Titan.Controllers
                     break;
                 }
                 case "EndsInLinearDirection":
-                    direction = PixelMapper.Info.Direction.Direction.Fan;
+                    direction = PixelMapper.Info.Direction.Direction.EndsInLinear;
                     break;
                 case "RandomDirection":
                     direction = PixelMapper.Info.Direction.Direction.Random;

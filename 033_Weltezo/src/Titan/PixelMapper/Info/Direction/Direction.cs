@@ -33,6 +33,5 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
         LeftUp,
         CircleOut,
         LinearOut,
-        Fan = EndsInLinear
     }
 }
