@@ -127,6 +127,7 @@ namespace Weltezo.Tests
             Assert.True(new DmxLineKey(DmxAssignment.Parked).IsParked);
             Assert.False(DmxLineKey.TryParse("Universe=x;Output=Dmx", out parsed));
             Assert.False(DmxLineKey.TryParse("Universe=1;Output=Nowhere", out parsed));
+            Assert.Equal("Dmx.0.5", new DmxAssignment(0, 5).SaveString());
         }
 
         [Fact]
