@@ -1,6 +1,6 @@
 // Replacement for the ACN library's SLP user agent (RFC 2608, Service Location Protocol version 2): the device
 // manager that 045's TitanEngineController uses to find engines, called members only, written from its callers and
-// the RFC. Service requests go to the SLP multicast group; AgentEndPoint points them elsewhere (a test on loopback).
+// the RFC. Service requests go to the SLP multicast group; AgentEndPoint points them elsewhere.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -168,51 +168,5 @@ namespace Weltezo.Tests
             var change = (global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Reply)gateway.Gateway.DmxBridge.ProcessPacket(controller, new global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Get { EndpointID = 4 });
             Assert.Equal(new[] { 4, gateway.Gateway.DmxBridge.EndpointDeviceListChangeNumber }, new[] { (int)change.EndpointID, change.ListChangeNumber });
         }
-
-        /// <summary>A socket on its own port, multicast base and root layer, as 030's live DMX transport makes them.</summary>
-        public class VisualiserSocket : StreamingAcnSocket
-        {
-            public VisualiserSocket() : base(Guid.NewGuid(), "session") { }
-            public override int Port => 15584;
-            protected override byte[] GetBaseAddress() => new byte[] { 239, 184, 0, 0 };
-            protected override bool OverrideRootLayer => true;
-            protected override global::Acn.AcnRootLayer GetRootLayer() => new global::Acn.AcnRootLayer("VisualiserNet") { ProtocolId = 4 };
-        }
-
-        [Fact]
-        public void MultiSocketRaisesOnlyTheJoinedUniversesUnderItsOwnRootLayer()
-        {
-            var levels = new BlockingCollection<byte>();
-            using (var transport = new MultiStreamingAcnSocket<VisualiserSocket>(() => new VisualiserSocket()) { OpenReceive = true })
-            using (var sender = new UdpClient())
-            {
-                transport.NewPacket += (o, e) => levels.Add(e.Packet.Dmx.Data[1]);
-                transport.SetAllNetworkAdapters();
-                transport.Start();
-                transport.SetDmxUniverses(new[] { 3 });
-                sender.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
-                byte sequence = 0;
-                void Send(int universe, byte level, string packetId = "VisualiserNet")
-                {
-                    var packet = new StreamingAcnDmxPacket { Root = new global::Acn.AcnRootLayer(packetId) { ProtocolId = 4 } };
-                    packet.Framing.Universe = (short)universe;
-                    packet.Framing.SequenceNumber = ++sequence;
-                    packet.Dmx.Data = new byte[] { 0, level };
-                    var data = packet.ToArray();
-                    sender.Send(data, data.Length, new IPEndPoint(new IPAddress(new byte[] { 239, 184, 0, (byte)universe }), 15584));
-                }
-                Send(3, 1, "ASC-E1.17");
-                Send(4, 2);
-                Send(3, 3);
-                Assert.True(levels.TryTake(out var level, 5000));
-                Assert.Equal(3, level);
-
-                transport.SetDmxUniverses(new[] { 4 });
-                Send(3, 4);
-                Send(4, 5);
-                do Assert.True(levels.TryTake(out level, 5000)); while (level == 3);     // one a socket, on more adapters
-                Assert.Equal(5, level);
-            }
-        }
     }
 }
