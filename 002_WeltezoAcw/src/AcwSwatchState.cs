@@ -25,5 +25,7 @@ namespace Weltezo.Acw
 
         [EnumMember]
         Inactive,
+        Image,
+        Normal
     }
 }

@@ -156,7 +156,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 if(ParentPlayback != null)
                 {
-                    IsInABMode = ParentPlayback.StreamStateChange == AcwOutputStream.ATwoBTwo;
+                    IsInABMode = ParentPlayback.StreamStateChange == AcwOutputStream.AB;
                     if (!IsInABMode)
                         IsABLiveCue = false;
                     else
@@ -453,11 +453,11 @@ namespace Weltezo.Screens.Touch.Controls
             }
             else
             {
-                // && binds tighter than ||. The row counts as selected when preview is Off, or in
-                // HighlightAndFilter when the handle is selected; any other preview state gives
+                // && binds tighter than ||. The row counts as selected when preview is Selected, or in
+                // Inactive when the handle is selected; any other preview state gives
                 // false.
-                Selected = CueHandle.PreviewSelected == PreviewState.Off ||
-                           CueHandle.PreviewSelected == PreviewState.HighlightAndFilter && CueHandle.Selected;
+                Selected = CueHandle.PreviewSelected == PreviewState.Selected ||
+                           CueHandle.PreviewSelected == PreviewState.Inactive && CueHandle.Selected;
 
                 Highlighted = CueHandle.Highlighted;
             }
@@ -864,13 +864,13 @@ namespace Weltezo.Screens.Touch.Controls
                 case AcwTrackingType.CueOnly:
                     Tracking = "Cue Only";
                     break;
-                case AcwTrackingType.SoloExcludingShapes:
+                case AcwTrackingType.SoloIndex:
                     Tracking = "Solo Excluding Shapes";
                     break;
                 case AcwTrackingType.Solo:
                     Tracking = "Solo";
                     break;
-                case AcwTrackingType.BlockShapes:
+                case AcwTrackingType.BlockShape:
                     Tracking = "Block Shapes";
                     break;
                 case AcwTrackingType.NotSet:
@@ -1146,7 +1146,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// stable across updates. ShapeEditorReference must be set before a cue with shapes
         /// arrives.
         /// </summary>
-        private void UpdateShapes(List<PlaybackCueShapeInformation> shapesInCue)
+        private void UpdateShapes(List<CueShapeInformation> shapesInCue)
         {
             var newShapes = shapesInCue
                 .Where(info => info.ShapeType != AcwShapeType.Skip)
@@ -1182,10 +1182,10 @@ namespace Weltezo.Screens.Touch.Controls
            
             switch (stateInfo.PlaybackInfo.Type)
             {
-                case AcwPlaybackType.CueStack:
+                case AcwPlaybackType.Chase:
                     progressCalculator = new ChaseProgressCalculator();
                     break;
-                case AcwPlaybackType.List:
+                case AcwPlaybackType.CueList:
                     progressCalculator = new CueListProgressCalculator();
                     break;
                 default:
@@ -1279,7 +1279,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                     // Goes through UpdateLegend so that console data is not echoed back as a
                     // legend edit.
-                    UpdateLegend(PlaybackCueInformationExtensions.GetDescription(cue));
+                    UpdateLegend(cue.GetDescription());
 
                     UpdateNotes(cue.Notes);
                     // Shapes
@@ -1313,7 +1313,7 @@ namespace Weltezo.Screens.Touch.Controls
                             // target is shown by its description alone.
                             if (target is SteppedPlaybackHandle && autoloadInfo.GotoCueId > 0)
                             {
-                                var cueName = PlaybackCueInformationExtensions.GetDescription(((SteppedPlaybackStateInfo)target.Info).CueIdMap[autoloadInfo.GotoCueId]);
+                                var cueName = ((SteppedPlaybackStateInfo)target.Info).CueIdMap[autoloadInfo.GotoCueId].GetDescription();
                                 autoload += $"{autoloadInfo.Action} {cueName.Trim()} in {target.Description};\n";
                             }
                             else

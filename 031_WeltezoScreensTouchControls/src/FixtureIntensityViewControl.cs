@@ -254,7 +254,7 @@ namespace Weltezo.Screens.Touch.Controls
             }
 			if (Properties.TryGetValue("ShowHalo", out property))
 			{
-                ViewModel.ShowHalo = property.Value is HandleHaloView haloView ? haloView : HandleHaloView.Dome;
+                ViewModel.ShowHalo = property.Value is HandleHaloView haloView ? haloView : HandleHaloView.Custom;
             }
 
 			if (Properties.TryGetValue("ShowTrackedLevels", out property))
@@ -456,7 +456,7 @@ namespace Weltezo.Screens.Touch.Controls
 					{
 						// Without a Playbacks controller the playback stays null and only the cue
 						// term is added.
-						playback = FixtureDataSource.Playbacks.GetPlaybackHandle(cueHandle.PlaybackId, tracked: true, extractFromUnfolded: true) as PlaybackHandle;
+						playback = FixtureDataSource.Playbacks.GetPlaybackHandle(cueHandle.PlaybackId, true, true) as PlaybackHandle;
 					}
 					cueString = cueHandle.Info.Cue.GetDescription();
 					break;

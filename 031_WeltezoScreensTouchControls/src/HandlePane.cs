@@ -264,7 +264,7 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         public static readonly DependencyProperty ButtonScaleProperty = DependencyProperty.Register("ButtonScale",
-               typeof(HandleButtonSize), typeof(HandlePane), new PropertyMetadata(HandleButtonSize.Medium));
+               typeof(HandleButtonSize), typeof(HandlePane), new PropertyMetadata(HandleButtonSize.Normal));
 
         public HandleButtonSize ButtonScale
         {
@@ -275,7 +275,7 @@ namespace Weltezo.Screens.Touch.Controls
             }
         }
 
-        private HandleButtonSize localButtonSize = HandleButtonSize.Default;
+        private HandleButtonSize localButtonSize = HandleButtonSize.Global;
         public HandleButtonSize LocalButtonSize
         {
             get { return localButtonSize; }
@@ -289,7 +289,7 @@ namespace Weltezo.Screens.Touch.Controls
             }
         }
 
-        private HandleButtonSize globalButtonSize = HandleButtonSize.Medium;
+        private HandleButtonSize globalButtonSize = HandleButtonSize.Normal;
         public HandleButtonSize GlobalButtonSize
         {
             get { return globalButtonSize; }
@@ -309,7 +309,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// </summary>
         protected void UpdateButtonSize()
         {
-            ButtonScale = LocalButtonSize != HandleButtonSize.Default ? LocalButtonSize : GlobalButtonSize;
+            ButtonScale = LocalButtonSize != HandleButtonSize.Global ? LocalButtonSize : GlobalButtonSize;
         }
 
         public static readonly DependencyProperty FixedItemCountProperty = DependencyProperty.Register("FixedItemCount",
@@ -348,7 +348,7 @@ namespace Weltezo.Screens.Touch.Controls
             return value > 0 ? value : 1;
         }
 
-        private CommandController.ChannelSelectionModes displayNumberType = CommandController.ChannelSelectionModes.Channel;
+        private CommandController.ChannelSelectionModes displayNumberType = CommandController.ChannelSelectionModes.UserNumber;
 
         public CommandController.ChannelSelectionModes DisplayNumberType
         {
@@ -417,7 +417,7 @@ namespace Weltezo.Screens.Touch.Controls
             set { displayHalo = value; }
         }
 
-        private HandleHaloView showHalo = HandleHaloView.Value;
+        private HandleHaloView showHalo = HandleHaloView.Custom;
         public HandleHaloView ShowHalo
         {
             get { return showHalo; }
@@ -877,7 +877,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
             if (menuManager != null && selectionId != "" && e.Handle != null)
             {
-                menuManager.BeginInjectInput(MenuEventTypes.BeginSelection, selectionId, e.Handle.Group, e.Handle.Index, GetInjectInputParameters());
+                menuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, selectionId, e.Handle.Group, e.Handle.Index, GetInjectInputParameters());
             }
         }
 
@@ -900,12 +900,12 @@ namespace Weltezo.Screens.Touch.Controls
                     }
                     if (handles.Count > 0)
                     {
-                        menuManager.BeginInjectInput(e.Preview ? MenuEventTypes.PreviewRangeSelection : MenuEventTypes.RangeSelection, SelectionId, e.StartHandle.Group, handleIndexes);
+                        menuManager.BeginInjectInput(e.Preview ? MenuEventTypes.OnPreviewRangeSelect : MenuEventTypes.OnRangeSelect, SelectionId, e.StartHandle.Group, handleIndexes);
                     }
 
                     if (!e.Preview)
                     {
-                        menuManager.BeginInjectInput(MenuEventTypes.Selected, SelectionId, e.StartHandle.Group, e.StartHandle.Index, GetInjectInputParameters());
+                        menuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, e.StartHandle.Group, e.StartHandle.Index, GetInjectInputParameters());
                     }
                 }
                 else if (e.StartHandle != null && e.EndHandle != null)
@@ -915,10 +915,10 @@ namespace Weltezo.Screens.Touch.Controls
                     // only the start handle is sent.
                     if (e.StartHandle.CompareTo(e.EndHandle) != 0)
                     {
-                        menuManager.BeginInjectInput(MenuEventTypes.BeginSelection, SelectionId, e.EndHandle.Group, e.EndHandle.Index, GetInjectInputParameters());
-                        menuManager.BeginInjectInput(MenuEventTypes.Selected, SelectionId, e.EndHandle.Group, e.EndHandle.Index, GetInjectInputParameters());
+                        menuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, SelectionId, e.EndHandle.Group, e.EndHandle.Index, GetInjectInputParameters());
+                        menuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, e.EndHandle.Group, e.EndHandle.Index, GetInjectInputParameters());
                     }
-                    menuManager.BeginInjectInput(MenuEventTypes.Selected, SelectionId, e.StartHandle.Group, e.StartHandle.Index, GetInjectInputParameters());
+                    menuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, e.StartHandle.Group, e.StartHandle.Index, GetInjectInputParameters());
                 }
             }
         }
@@ -996,7 +996,7 @@ namespace Weltezo.Screens.Touch.Controls
                 handleContainer.listHandleDisplay_PreviewMouseLeftButtonDown(e);
                 if (handleContainer != null && handleContainer.startHandle != null && MenuManager != null)
                 {
-                    MenuManager.InjectInput(MenuEventTypes.BeginSelection, SelectionId
+                    MenuManager.InjectInput(MenuEventTypes.OnButtonDown, SelectionId
                                     , handleContainer.startHandle.Group, handleContainer.startHandle.Index, GetInjectInputParameters());
                 }
             }

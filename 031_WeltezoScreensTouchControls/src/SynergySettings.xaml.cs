@@ -510,7 +510,7 @@ namespace Weltezo.Screens.Touch.Controls
             if (unmatchedSurfaces != null)
             {
                 UnmatchedSurfaces.SyncModels(
-                    unmatchedSurfaces.Where(s => s.SurfaceType == TitanSurfaceType.None),
+                    unmatchedSurfaces.Where(s => s.SurfaceType == TitanSurfaceType.Undefined),
                     (info, model) =>
                     {
                         model.Info = info;
@@ -940,46 +940,46 @@ namespace Weltezo.Screens.Touch.Controls
             if (SelectedSurfaceItem.ItemType == TitanSurfaceItemType.Layer)
             {
                 AcwMaster master;
-                // GObo1 to GObo8 map to gobo group indices 0 to 7, and Colour1 to Colour4 map to
-                // colour group indices 0 to 3. For example, GObo3 becomes gobo group 2. Any other
+                // BPM1 to BPM8 map to BPM masters 0 to 7, and Rate1 to Rate4 map to rate masters
+                // 0 to 3. For example, BPM3 becomes BPM master 2. Any other
                 // value sends AcwMaster.None.
                 switch (speedSource)
                 {
-                    case TitanSurfaceLayerSpeedSource.GObo1:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 0);
+                    case TitanSurfaceLayerSpeedSource.BPM1:
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 0);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo2:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 1);
+                    case TitanSurfaceLayerSpeedSource.BPM2:
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 1);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo3:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 2);
+                    case TitanSurfaceLayerSpeedSource.BPM3:
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 2);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo4:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 3);
+                    case TitanSurfaceLayerSpeedSource.BPM4:
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 3);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo5:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 4);
+                    case TitanSurfaceLayerSpeedSource.BPM5:
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 4);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo6:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 5);
+                    case TitanSurfaceLayerSpeedSource.BPM6:
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 5);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo7:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 6);
+                    case TitanSurfaceLayerSpeedSource.BPM7:
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 6);
                         break;
-                    case TitanSurfaceLayerSpeedSource.GObo8:
-                        master = new AcwMaster(AcwMasterType.GoboGroup, 7);
+                    case TitanSurfaceLayerSpeedSource.BPM8:
+                        master = new AcwMaster(AcwMasterType.BPMMaster, 7);
                         break;
-                    case TitanSurfaceLayerSpeedSource.Colour1:
-                        master = new AcwMaster(AcwMasterType.ColourGroup, 0);
+                    case TitanSurfaceLayerSpeedSource.Rate1:
+                        master = new AcwMaster(AcwMasterType.RateMaster, 0);
                         break;
-                    case TitanSurfaceLayerSpeedSource.Colour2:
-                        master = new AcwMaster(AcwMasterType.ColourGroup, 1);
+                    case TitanSurfaceLayerSpeedSource.Rate2:
+                        master = new AcwMaster(AcwMasterType.RateMaster, 1);
                         break;
-                    case TitanSurfaceLayerSpeedSource.Colour3:
-                        master = new AcwMaster(AcwMasterType.ColourGroup, 2);
+                    case TitanSurfaceLayerSpeedSource.Rate3:
+                        master = new AcwMaster(AcwMasterType.RateMaster, 2);
                         break;
-                    case TitanSurfaceLayerSpeedSource.Colour4:
-                        master = new AcwMaster(AcwMasterType.ColourGroup, 3);
+                    case TitanSurfaceLayerSpeedSource.Rate4:
+                        master = new AcwMaster(AcwMasterType.RateMaster, 3);
                         break;
                     default:
                         master = AcwMaster.None;
@@ -1215,14 +1215,14 @@ namespace Weltezo.Screens.Touch.Controls
         {
             var surfaceItemType = (TitanSurfaceItemType)e.Parameter;
 
-            // Replica types create a surface. Layer needs a selected surface, or a selected layer
+            // Screen, ModularLED and Projector create a surface. Layer needs a selected surface, or a selected layer
             // whose surface is then used. Other types do nothing, and the add pane closes in every
             // case.
             switch (surfaceItemType)
             {
-                case TitanSurfaceItemType.ReplicaRectangle:
-                case TitanSurfaceItemType.ReplicaEllipse:
-                case TitanSurfaceItemType.ReplicaCustom:
+                case TitanSurfaceItemType.Screen:
+                case TitanSurfaceItemType.ModularLED:
+                case TitanSurfaceItemType.Projector:
                     ContextExecutor.BeginFireEvent(CreateSurfaceEventId, new ActionParameter("surfaceItemType", surfaceItemType));
                     break;
                 case TitanSurfaceItemType.Layer:

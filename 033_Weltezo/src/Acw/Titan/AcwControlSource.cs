@@ -13,5 +13,8 @@ namespace Weltezo.Acw.Titan
         Cue = 8,
         PropertyOverride = 16,
         Recorded = 32,
+        OverrideZero = 64,
+        Global = 128,
+        Timecode_FadeNegative = 256
     }
 }

@@ -14,5 +14,6 @@ namespace Weltezo.Acw.Titan
         Fps100,
         Fps1000,
         Fps240,
+        FrameRate60DropFrame,
     }
 }

@@ -28,5 +28,9 @@ namespace Weltezo.Acw.Titan
         shutterMaster,
         eightBitMaster,
         sixteenBitMaster,
+        GoboGroup,
+        ColourGroup,
+        Auto,
+        LargeWheel,
     }
 }

@@ -20,5 +20,8 @@ namespace Weltezo.Acw.Titan
         PlayBack,
         Sequence,
         Timer,
+        Ordinary,
+        PixelMap,
+        Unknown,
     }
 }

@@ -16,5 +16,6 @@ namespace Weltezo.Acw.Titan
 		FunctionBreakRGB,
 		RangeEditDest,      
 		FixedRangeEdit,
+		EditControl,
 	}
 }

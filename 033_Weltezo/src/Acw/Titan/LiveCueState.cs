@@ -15,5 +15,10 @@ namespace Weltezo.Acw.Titan
         LiveLinkLoading,
         RightCueAtSpeed,
         RightCueload,
+        Empty,
+        Entering,
+        Mid,
+        Exiting,
+        MixOut,
     }
 }

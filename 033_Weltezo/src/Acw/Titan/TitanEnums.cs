@@ -24,6 +24,12 @@ namespace Weltezo.Acw.Titan {
         CrossFade,
         Latched,
         AUTO_DOWNSTREAM,
+        Cue,
+        CueHTP_Inhibitive,
+        CueLTP_Tracking,
+        CueLTP_TrackingInhibitive,
+        Tracking,
+        Relative
     }
     /// <summary>
     /// Various mehtods for gorup masters are supplided but disabled can also be selected
@@ -40,6 +46,8 @@ namespace Weltezo.Acw.Titan {
         Absolute,
         Monte,
         Normal,
+        Handle,
+        Special
     }
     /// <summary>
     /// Default priorities available for use when running a leagcy based controller - these are reference only - not explicitly required
@@ -55,7 +63,8 @@ namespace Weltezo.Acw.Titan {
         HighPriority = 75,
         ProgrammerPriority = 100,
         HighlightPriority = 101,
-        MaximumPriority = 125
+        MaximumPriority = 125,
+        VeryHigh = 90
     }
     /// <summary>
     /// Cue List mode for setting QP or Sub Master style faders - used by cue list controller
@@ -80,7 +89,8 @@ namespace Weltezo.Acw.Titan {
         Absolute,
         FlipFlop,
         Rubberband,
-        TrackPosition
+        TrackPosition,
+        BeingLiveFader
     }
 
     /// <summary>
@@ -99,6 +109,7 @@ namespace Weltezo.Acw.Titan {
         /// </summary>
         Empty,
         Unknown,
+        Loop
     }
     /// <summary>
     /// Settings global manual or none for a chase
@@ -147,7 +158,7 @@ namespace Weltezo.Acw.Titan {
         Custom = -4,
         TempoValues = -5,
         BeatCount = -6,
-        Seconds = -7,
+        Seconds = -7
     }
     public enum AcwAttributeControl {
         /// <summary>
@@ -190,20 +201,22 @@ namespace Weltezo.Acw.Titan {
         SpecificRangeMappingType,
         RGBColourMappingType,
         MultiSourceRange,
+        Relative
     }
     // A semicolon after an enum body is allowed and has no effect.
     ;
     public enum AcwMatchingType {
         /// <summary>
         /// Unmapped is -1, so NoMatchingType is 0 and the rest count up to
-        /// PreferPreviousColourModel at 4.
+        /// Fixed at 5.
         /// </summary>
         Unmapped = -1,
         NoMatchingType,
         CombineSources,
         FindBestMatch,
         ColourModel,
-        PreferPreviousColourModel
+        PreferPreviousColourModel,
+        Fixed
     }
     ;
     /// <summary>
@@ -262,7 +275,10 @@ namespace Weltezo.Acw.Titan {
         /// The output ports only.
         /// </summary>
         Outputs,
-        Local
+        Local,
+        DfeNodes,
+        ProcessingNodes,
+        DmxNode
     }
     /// <summary>
     /// Commands that can be appled to the TitanOne display engine via the Api command buffer
@@ -342,6 +358,8 @@ namespace Weltezo.Acw.Titan {
         PlaybackAndForceStart,
         PlaybackStop,
         WaitForGo,
+        FinishPlayback,
+        FireCues
     }
     /// <summary>
     /// Categories used when writing to the event log

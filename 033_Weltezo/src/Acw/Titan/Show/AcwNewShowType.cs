@@ -20,5 +20,6 @@ namespace Weltezo.Acw.Titan.Show
         NewUsingStartupItems,
         RestoreShutdown,
         WaitForNewShow,
+        Permanent,
     }
 }

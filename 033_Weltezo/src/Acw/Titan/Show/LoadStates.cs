@@ -18,5 +18,8 @@ namespace Weltezo.Acw.Titan.Show
         LoadingNoControl,
         LoadingTitanNetError,
         WaitingOnOtherApp,
+        SavingShow,
+        SavingShowToDevice,
+        LoadFailed,
     }
 }

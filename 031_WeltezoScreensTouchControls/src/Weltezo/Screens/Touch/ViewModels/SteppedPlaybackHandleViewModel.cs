@@ -46,11 +46,11 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 switch ((AcwDefaultPlaybackPriorities)priorityValue)
                 {
-                    case AcwDefaultPlaybackPriorities.Low:
+                    case AcwDefaultPlaybackPriorities.LowPriority:
                         return "Low";
-                    case AcwDefaultPlaybackPriorities.High:
+                    case AcwDefaultPlaybackPriorities.HighPriority:
                         return "HI";
-                    case AcwDefaultPlaybackPriorities.Timecode:
+                    case AcwDefaultPlaybackPriorities.ProgrammerPriority:
                         return "PROG";
                     case AcwDefaultPlaybackPriorities.VeryHigh:
                         return "V HI";
@@ -64,7 +64,7 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 // Low is the only priority shown as an alert; every other level is shown as a
                 // warning.
-                if (priorityValue == (int)AcwDefaultPlaybackPriorities.Low)
+                if (priorityValue == (int)AcwDefaultPlaybackPriorities.LowPriority)
                     return DashboardItem.ItemType.ModeAlert;
                 return DashboardItem.ItemType.ModeWarning;
             }
@@ -181,7 +181,7 @@ namespace Weltezo.Screens.Touch.ViewModels
 
                 if (this.CurrentCueViewModel != null)
                 {
-                    this.CurrentCueViewModel.UnderManualCrossfadeControl = handleInformation.MultipleCuesLiveCueState == Acw.Titan.LiveCueState.ManualCrossFader;
+                    this.CurrentCueViewModel.UnderManualCrossfadeControl = handleInformation.MultipleCuesLiveCueState == Acw.Titan.LiveCueState.FadeManual;
                 }
                 // Progress arrives as a fraction and is truncated to a percentage, so 0.425
                 // becomes 42.
@@ -210,7 +210,7 @@ namespace Weltezo.Screens.Touch.ViewModels
         protected override List<DashboardItem> GetDashboardItems()
         {
             List<DashboardItem> list = base.GetDashboardItems();
-            if (this.Info.LivePlaybackInfo.MultipleCuesLiveCueState == Acw.Titan.LiveCueState.ManualCrossFader)
+            if (this.Info.LivePlaybackInfo.MultipleCuesLiveCueState == Acw.Titan.LiveCueState.FadeManual)
             {
                 list.Add(DashboardInManual);
             }
@@ -236,7 +236,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                 list.Add(DashboardLinksDisabled);
             }
 
-            if (Info.PlaybackInfo.SpeedSource.Type == AcwMasterType.UserAssignableMasters)
+            if (Info.PlaybackInfo.SpeedSource.Type == AcwMasterType.RateMaster)
             {
                 // The master index is zero-based and shown one-based, so index 0 shows as "Rate
                 // 1".
@@ -248,7 +248,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                 // The large wheel has no index, so the badge has no value.
                 list.Add(new DashboardItem(DashboardItem.ItemType.AssignmentDescriptor, "L. Clk", null));
             }
-            if (Info.PlaybackInfo.SpeedSource.Type == AcwMasterType.Tapper)
+            if (Info.PlaybackInfo.SpeedSource.Type == AcwMasterType.BPMMaster)
             {
                 list.Add(new DashboardItem(DashboardItem.ItemType.AssignmentDescriptor, "BPM", (Info.PlaybackInfo.SpeedSource.Index + 1).ToString()));
             }
