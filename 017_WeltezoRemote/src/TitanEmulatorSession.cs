@@ -259,6 +259,14 @@ namespace Weltezo.Remote
             {
                 return new TitanEmulatorAdaptor<TContract, INullInterface>(emulator.Fixtures as TContract, null);
             }
+            else if (typeof(TContract) == typeof(IShow))
+            {
+                return new TitanEmulatorAdaptor<TContract, INullInterface>(emulator.Show as TContract, null);
+            }
+            else if (typeof(TContract) == typeof(Acw.Titan.Handles.IHandles))
+            {
+                return new TitanEmulatorAdaptor<TContract, INullInterface>(emulator.Handles as TContract, null);
+            }
             return null;
         }
 

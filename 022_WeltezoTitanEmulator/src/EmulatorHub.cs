@@ -379,7 +379,8 @@ namespace Weltezo.TitanEmulator
                                ComputerName = "TitanEmulator",
                                Legend = "Titan Emulator",
                                EndPointAddress = "Local",
-                               IdColour = new AcwColour(255, 255, 0, 0)
+                               IdColour = new AcwColour(255, 255, 0, 0),
+                               SoftwareVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString()
                            };
             }
         }

@@ -1088,7 +1088,17 @@ namespace Weltezo.TitanEmulator
 
         public List<FixtureBehaviour> GetFixturesBehaviour(List<int> fixtureIds)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            // Each fixture's controls as they stand; an unknown id throws KeyNotFoundException.
+            return fixtureIds.Select(id => new FixtureBehaviour
+            {
+                FixtureId = id,
+                ControlsBehaviours = this.fixtureIdMap[id].GetControls(AcwRecordMask.All).Select(c => new FixtureControlBehaviour
+                {
+                    Id = c.Id, Name = c.Name, Group = c.Group, Inverted = c.Inverted, Frozen = c.Frozen,
+                    Curve = c.Curve, UpperLimit = c.UpperLimit, LowerLimit = c.LowerLimit, Offset = c.Offset
+                }).ToList()
+            }).ToList();
         }
 
         public void SetControlOffsetToDifferenceFromRelease(AcwProgrammerIdPair programmerIds, List<int> fixtureIds)
@@ -1144,7 +1154,8 @@ namespace Weltezo.TitanEmulator
 
         public AcwFixtureModelModeInformation GetFixtureModelModeInfoForFixtureId(int fixtureId)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            return this.dummyFixtures[this.fixtureIdMap[fixtureId].FixtureModelModeId.ModelModeId];
         }
 
         public void ExchangeFixtures(AcwTransactionToken token, Dictionary<int, DmxAssignment> fixturesWithAddresses, string manufacturerName, string fixtureName,

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Runtime.CompilerServices;
-using System.Runtime.Remoting.Messaging;
 using System.Text;
 using System.Threading;
 using Weltezo.Acw;
@@ -185,9 +184,6 @@ namespace Weltezo.Tests
         {
             var ups = new Weltezo.Acw.UsbExpert.Ups.Ups();
             Decoder.Shared.JoinUps(ups);
-            var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            var manager = Load("<input id='Report'><events><event type='OnButtonDown'>Reports.SelectDevice(\"LocalDevice/" + dir + "\")</event>" +
-                "<event type='OnButtonUp'>Reports.GenerateReport(\"CSV\", true, false, false, false, false, true)</event></events></input>");
             var settings = new SettingsController((IConsoleSettingsProvider)new ConsoleSettings().GetTransparentProxy(), new DistributedPropertiesController());
             var controller = new UpsController(Decoder.Shared, settings, new TitanEngineController(), new EventLogController());
             var events = (Weltezo.Acw.UsbExpert.Contracts.IUpsEvents)ups;
@@ -213,42 +209,12 @@ namespace Weltezo.Tests
             Assert.Equal(LedState.FlashStates.Static, led.State);
         }
 
-        /// <summary>An engine contract: <c>answer</c> gives the result (null: that of <c>target</c>, the emulator's service).</summary>
-        class Engine : System.Runtime.Remoting.Proxies.RealProxy
-        {
-            readonly object target;
-            readonly Func<IMethodCallMessage, object> answer;
-            Engine(Type contract, object target, Func<IMethodCallMessage, object> answer) : base(contract) { this.target = target; this.answer = answer; }
-            public static T Serve<T>(object target, Func<IMethodCallMessage, object> answer) => (T)new Engine(typeof(T), target, answer).GetTransparentProxy();
-            public override IMessage Invoke(IMessage message)
-            {
-                var call = (IMethodCallMessage)message;
-                var result = answer(call) ?? (target == null ? null : call.MethodBase.Invoke(target, call.Args));
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         [Fact]
         public void CsvReportOfTheMenuActionListsTheShowsFixturesAndGroups()
         {
-            var hub = new EmulatorHub();
-            hub.Start();
-            hub.LoadSimpleShow();
-            // The emulator's show, with what the emulator leaves out: modes, behaviours, uses, software version.
-            var services = new object[] {
-                Engine.Serve<IFixtures>(hub.Fixtures, call => call.MethodName == "GetFixtureModelModeInfoForFixtureId" ? hub.Fixtures.FixtureModelModes.Single()
-                    : call.MethodName == "GetFixturesBehaviour" ? new List<FixtureBehaviour>() : null),
-                Engine.Serve<ICueLibrary>(hub.CueLibrary, call => call.MethodName.EndsWith("WhereFixtureUsed") ? new List<int>() : null),
-                hub.Groups, hub.Show, hub.Handles };
-            var titan = Engine.Serve<ITitanHub>(hub, call => call.MethodName == "get_DeviceInfo" ? new AcwTitanNetServerInformation { Legend = "Desk", SoftwareVersion = "1.0" } : null);
-            EventHandler connected = null;
-            var session = Engine.Serve<ITitanSession>(null, call =>
-            {
-                var contract = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType.GetGenericArguments().FirstOrDefault();
-                if (call.MethodName == "add_Connected") connected += (EventHandler)call.Args[0];
-                return call.MethodName == "get_TitanHub" ? titan : call.MethodName == "get_SectionName" ? "Main"
-                    : call.MethodName == "GetClient" ? Activator.CreateInstance(typeof(TitanEmulatorAdaptor<,>).MakeGenericType(contract, typeof(INullInterface)), services.FirstOrDefault(contract.IsInstanceOfType), null) : null;
-            });
+            // The remote's session over the emulator (internal to 017); the panel manager names the show's section.
+            var session = (ISessionConnection)Activator.CreateInstance(typeof(RemotePanelManager).Assembly.GetType("Weltezo.Remote.TitanEmulatorSession"), true);
+            session.SectionName = "Main";
             var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             var manager = Load("<input id='Report'><events><event type='OnButtonDown'>Reports.SelectDevice(\"LocalDevice/" + dir + "\")</event>" +
                 "<event type='OnButtonUp'>Reports.GenerateReport(\"CSV\", true, false, false, false, false, true)</event></events></input>");
@@ -261,7 +227,7 @@ namespace Weltezo.Tests
             {
                 try
                 {
-                    connected(session, EventArgs.Empty);
+                    session.FullConnect();
                     manager.InjectInput(MenuEventTypes.OnButtonDown, "Report", null, 0);
                     // The job ends by opening the folder in the desktop's shell, which a machine without one refuses.
                     var opened = Record.Exception(() => manager.InjectInput(MenuEventTypes.OnButtonUp, "Report", null, 0));
@@ -274,7 +240,7 @@ namespace Weltezo.Tests
                     Assert.StartsWith("\"2\",\"Spot\",\"Acme\",\"Basic\",\"Spot\",\"Spot 2\",\"0\",\"4\",\"1\"", fixtures[2]);
                     Assert.Equal(new[] { "\"GroupNumber\",\"Legend\",\"Location\",\"IconId\",\"MasterType\",\"MasterLevel\",\"MasterScale\",\"Fixtures\"",
                         "\"\",\"All Spots\",\", 1.001\",\"0\",\"ScaleMaster\",\"100%\",\"1\",\"Spot (1, 2, 3)\"" }, File.ReadAllLines(Path.Combine(folder, "Groups.csv")));
-                    Assert.Contains("Software Version: 1.0", File.ReadAllLines(Path.Combine(folder, "ShowInfo.txt")));
+                    Assert.Contains("Software Version: " + typeof(EmulatorHub).Assembly.GetName().Version, File.ReadAllLines(Path.Combine(folder, "ShowInfo.txt")));
                 }
                 finally
                 {

@@ -27,7 +27,6 @@ namespace Weltezo.Tests
             var live = session.GetClient<ILivePlayback>().Client;
             live.Play(2001, -1f, AcwOutputStream.Live, new AcwClientId("remote"));
             Assert.Equal(new[] { 2001 }, live.LivePlaybacks);
-            Assert.Null(session.GetClient<IShow>());
         }
     }
 }

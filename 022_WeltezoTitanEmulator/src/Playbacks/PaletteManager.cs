@@ -151,13 +151,14 @@ namespace Weltezo.TitanEmulator.Playbacks
         }
 
         /// <summary>
-        /// Only name, user number and icon are carried over; other palette fields keep their
+        /// Only id, name, user number and icon are carried over; other palette fields keep their
         /// defaults.
         /// </summary>
         protected PaletteInformation ConvertInfo(Playback playback)
         {
             return new PaletteInformation()
             {
+                Id = playback.Id,
                 Legend = playback.Legend,
                 UserNumber = playback.UserNumber,
                 IconId = playback.IconId

@@ -19,6 +19,14 @@ namespace Weltezo.TitanEmulator.Playbacks
         {
             return cueIdMap[cueId].GetInformation();
         }
+        /// <summary>
+        /// The ids of the cues that hold the fixture.
+        /// </summary>
+        internal IEnumerable<int> CuesUsing(int fixtureId)
+        {
+            return cueIdMap.Values.Where(cue => cue.FixturesInThisCue != null && cue.FixturesInThisCue.Any(location => location.Id == fixtureId)).Select(cue => cue.Id);
+        }
+
         internal PlaybackInformation GetInformation()
         {
             return this;

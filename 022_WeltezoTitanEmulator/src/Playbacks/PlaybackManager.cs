@@ -311,7 +311,16 @@ namespace Weltezo.TitanEmulator.Playbacks
 
         public List<int> GetCuesWhereFixtureUsed(int fixId)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            return PlaybacksUsing(fixId, false).SelectMany(playback => playback.CuesUsing(fixId)).ToList();
+        }
+
+        /// <summary>
+        /// The palettes, or the other playbacks, with a cue that holds the fixture.
+        /// </summary>
+        IEnumerable<Playback> PlaybacksUsing(int fixId, bool palettes)
+        {
+            return playbackIdMap.Values.Where(playback => (playback.Type == AcwPlaybackType.Palette) == palettes && playback.CuesUsing(fixId).Any());
         }
 
         public int GetNextCueIdToAdvanceTo(int playbackId, bool reverseDirection, AcwOutputStream stream)
@@ -321,7 +330,8 @@ namespace Weltezo.TitanEmulator.Playbacks
 
         public List<int> GetPalettesWhereFixtureUsed(int fixId)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            return PlaybacksUsing(fixId, true).Select(playback => playback.Id).ToList();
         }
 
         public AcwFixtureLocation GetPlaybackCueFixtureOrder(int playbackId, int cueId, int fixtureId)
@@ -356,7 +366,8 @@ namespace Weltezo.TitanEmulator.Playbacks
 
         public List<int> GetPlaybacksWhereFixtureUsed(int fixId)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            return PlaybacksUsing(fixId, false).Select(playback => playback.Id).ToList();
         }
 
         public int InsertPlaybackCue(AcwTransactionToken token, AcwProgrammerIdPair programmerIds, int playbackId, float cueNumber, AcwRecordMode recordMode, AcwRecordMask mask, AcwClientId clientId)
