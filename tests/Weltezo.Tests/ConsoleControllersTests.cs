@@ -184,6 +184,7 @@ namespace Weltezo.Tests
         {
             var ups = new Weltezo.Acw.UsbExpert.Ups.Ups();
             Decoder.Shared.JoinUps(ups);
+            new MenuManager(); // a fresh menu executor: the controllers register their properties in it
             var settings = new SettingsController((IConsoleSettingsProvider)new ConsoleSettings().GetTransparentProxy(), new DistributedPropertiesController());
             var controller = new UpsController(Decoder.Shared, settings, new TitanEngineController(), new EventLogController());
             var events = (Weltezo.Acw.UsbExpert.Contracts.IUpsEvents)ups;
