@@ -791,14 +791,32 @@ namespace Weltezo.TitanEmulator
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Show property values by their id's key; the render frame rate starts at 40 Hz.
+        /// </summary>
+        Dictionary<string, object> showProperties = new Dictionary<string, object> { { ShowProperties.RenderFrameRate, 40 } };
+
         public TitanProperty<ShowProperties> GetShowPropertyValue(ShowProperties propertyId)
         {
-            throw new NotImplementedException();
+            object value;
+            this.showProperties.TryGetValue(propertyId, out value);
+            return new TitanProperty<ShowProperties>(propertyId, value);
         }
 
+        /// <summary>
+        /// Stores the value; an id that IShow also reads as a property sets that property.
+        /// </summary>
         public void SetShowPropertyValue(AcwTransactionToken token, TitanProperty<ShowProperties> value)
         {
-            throw new NotImplementedException();
+            this.showProperties[value.PropertyId] = value.Value;
+            switch ((string)value.PropertyId)
+            {
+                case ShowProperties.AutosaveEnabled: this.AutoSaveEnabled = value.ExplicitValue<bool>(); break;
+                case ShowProperties.AutosaveDuration: this.AutoSaveDuration = value.ExplicitValue<int>(); break;
+                case ShowProperties.AutosaveMaxCount: this.AutoSaveMaxCount = value.ExplicitValue<int>(); break;
+                case ShowProperties.LockShutdownFile: this.LockStartUpShowFile = value.ExplicitValue<bool>(); break;
+                case ShowProperties.RunStartupPlaybacks: this.RunStartupPlaybacks = value.ExplicitValue<bool>(); break;
+            }
         }
 
         public Task<Dictionary<int, int>> ImportFixtures(AcwTransactionToken token, IEnumerable<int> fixtureIds, AcwShowId showId)
