@@ -539,9 +539,14 @@ namespace Weltezo.TitanEmulator.Playbacks
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The playback's type, or None when no playback has the id.
+        /// </summary>
         public AcwPlaybackType TryGetPlaybackType(int playbackId)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            Playback playback;
+            return playbackIdMap.TryGetValue(playbackId, out playback) ? playback.Type : AcwPlaybackType.None;
         }
 
         public List<int> UnfoldPlayback(AcwTransactionToken token, int playbackId, AcwClientId clientId)
