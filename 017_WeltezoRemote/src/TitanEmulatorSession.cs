@@ -286,6 +286,10 @@ namespace Weltezo.Remote
             {
                 return new TitanEmulatorAdaptor<TContract, TCallbackEvents>(emulator.Handles as TContract, emulator.HandleEvents as TCallbackEvents);
             }
+            else if (typeof(TContract) == typeof(Acw.Titan.DistributedProperties.IDistributedProperties))
+            {
+                return new TitanEmulatorAdaptor<TContract, TCallbackEvents>(emulator.DistributedProperties as TContract, emulator.DistributedPropertiesEvents as TCallbackEvents);
+            }
             return null;
         }
 

@@ -144,6 +144,22 @@ namespace Weltezo.TitanEmulator
         }
 
         #endregion
+
+        #region Distributed Properties
+
+        DistributedPropertiesManager DistributedPropertiesManager { get; set; }
+
+        public Acw.Titan.DistributedProperties.IDistributedProperties DistributedProperties
+        {
+            get { return DistributedPropertiesManager; }
+        }
+
+        public Acw.Titan.Clients.IDistributedPropertiesNotificationsEvents DistributedPropertiesEvents
+        {
+            get { return DistributedPropertiesManager; }
+        }
+
+        #endregion
 	    #region Client Management
 
         public void RegisterClient(AcwClientId clientId, AcwTitanNetDeviceInformation deviceInfo)
@@ -228,6 +244,9 @@ namespace Weltezo.TitanEmulator
 
             HandleManager = new HandlesManager();
             managers.Add(HandleManager);
+
+            DistributedPropertiesManager = new DistributedPropertiesManager();
+            managers.Add(DistributedPropertiesManager);
         }
 
 
