@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Android.App;
@@ -6,7 +7,9 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidRemote;
+using Weltezo.Acw.Titan.Show;
 using Weltezo.General.ExceptionHandling;
+using Weltezo.Menus;
 using Weltezo.Screens.Droid.Layout;
 using Weltezo.Titan.Controllers;
 using Xunit;
@@ -47,10 +50,24 @@ namespace Weltezo.Tests
             RunUntil(() => manager.MainScreen.FindViewById(Resource.Id.softkeyButton) != null);
             var key = manager.MainScreen.FindViewById<Button>(Resource.Id.softkeyButton);
             Assert.Equal("Emulator", key.Text);
+            // the controllers load the emulator's show with no error logged (the wheel controller's reads of timeline and
+            // master properties, which the remote's controllers do not register, aside)
+            var errors = new List<Exception>();
+            bool loading = false;
+            EventHandler<ExceptionRecordedArgs> record = (s, e) =>
+            {
+                loading |= e.Message == "Starting loading show";
+                if (e.SeverityLevel <= TraceEventType.Warning && !(e.Exception is ObvolinPropertyException)) errors.Add(e.Exception);
+            };
+            ExceptionManager.Manager.ExceptionRecorded += record;
             key.PerformClick();
             var state = manager.MenuSystem.Executor.GetProperty("Titan.StartState");
-            RunUntil(() => TitanEngineController.StartupStates.OfflineMode.Equals(state.Value));
+            var load = manager.MenuSystem.Executor.GetProperty("Show.LoadState");
+            RunUntil(() => loading && !LoadStates.Loading.Equals(load.Value));
+            ExceptionManager.Manager.ExceptionRecorded -= record;
             Assert.Equal(TitanEngineController.StartupStates.OfflineMode, state.Value);
+            Assert.Equal(LoadStates.Loaded, load.Value);
+            Assert.Empty(errors);
 
             // a recreated activity (turned screen) gets a new main screen from the same panel manager
             var again = Activity.Launch(typeof(Launcher), null);
