@@ -137,18 +137,20 @@ namespace Weltezo.TitanEmulator
         }
 
         /// <summary>
-        /// Sets a property the section holds and raises the change; false when it holds none.
+        /// Sets a property the section holds and raises the change; false when there is no such
+        /// section or property.
         /// </summary>
         public bool TrySetDistributedPropertyValue(AcwTransactionToken token, string showSectionId, AcwClientId clientId, AcwDistributedProperty distributedProperty)
         {
             EmulatorHub.CommunicationDelay();
             lock (locks)
             {
-                if (!sections[showSectionId].ContainsKey(distributedProperty.Id))
+                Dictionary<string, AcwDistributedProperty> section;
+                if (!sections.TryGetValue(showSectionId, out section) || !section.ContainsKey(distributedProperty.Id))
                 {
                     return false;
                 }
-                sections[showSectionId][distributedProperty.Id] = distributedProperty;
+                section[distributedProperty.Id] = distributedProperty;
             }
             DistributedPropertyChanged?.Invoke(this, new DistributedPropertyChangedEventArgs { DistributedProperty = distributedProperty, ShowSection = showSectionId, ClientId = clientId });
             return true;
@@ -163,14 +165,17 @@ namespace Weltezo.TitanEmulator
         }
 
         /// <summary>
-        /// The named properties the section holds; names it does not hold are left out.
+        /// The named properties the section holds; names it does not hold (or all, when there is no
+        /// such section) are left out.
         /// </summary>
         public List<AcwDistributedProperty> GetDistributedPropertyValues(string showSectionId, List<string> distributedPropertyNames)
         {
             EmulatorHub.CommunicationDelay();
             lock (locks)
             {
-                return distributedPropertyNames.Where(sections[showSectionId].ContainsKey).Select(n => sections[showSectionId][n]).ToList();
+                Dictionary<string, AcwDistributedProperty> section;
+                sections.TryGetValue(showSectionId, out section);
+                return distributedPropertyNames.Where(n => section != null && section.ContainsKey(n)).Select(n => section[n]).ToList();
             }
         }
 
