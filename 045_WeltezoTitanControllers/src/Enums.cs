@@ -169,6 +169,8 @@ namespace Weltezo.Titan.Controllers
         GetOnStaleDoesNotTriggerAsyncUpdate = 2,
         ForceSyncUpdateOnStale = 4,
         ForceAsyncUpdate = 8,
+        GetBigWaveforms = 16,
+        GetSmallWaveforms = 32,
     }
 
     public enum GroupLayoutMode

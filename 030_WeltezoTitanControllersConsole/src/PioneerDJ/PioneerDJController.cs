@@ -246,7 +246,7 @@ namespace Weltezo.Titan.Controllers.Console.PioneerDJ
         private void UpdatePlayer(int id)
         {
             // The item must exist before the async update can fill it.
-            this.EnsureItemExists(id, GetInfoOptions.ForceSyncUpdateOnStale);
+            this.EnsureItemExists(id, GetInfoOptions.GetBigWaveforms | GetInfoOptions.GetSmallWaveforms);
             this.UpdateInfoItemAsync(id);   
         }
 
@@ -346,7 +346,7 @@ namespace Weltezo.Titan.Controllers.Console.PioneerDJ
 
             foreach (var eye in players)
             {
-                this.EnsureItemExists(eye.Id, GetInfoOptions.ForceSyncUpdateOnStale);
+                this.EnsureItemExists(eye.Id, GetInfoOptions.GetBigWaveforms | GetInfoOptions.GetSmallWaveforms);
 
                 var stateInfo = this.GetInfoItem(eye.Id);
                 var result = stateInfo as PioneerDJPlayerStateInfo;
