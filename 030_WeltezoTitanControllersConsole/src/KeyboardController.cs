@@ -87,7 +87,7 @@ namespace Weltezo.Titan.Controllers.Console
 		/// <returns></returns>
 		private BaseTextInputInformation MaskedTextInputInfoProvider(MenuCaption menuCaption, XmlNode xml)
 		{
-			return new ActionParameterTextInputInformation(menuCaption);
+			return new MaskedTextInputInformation(menuCaption);
 		}
 
 		protected BaseTextInputInformation TimecodeTextInputInfoProvider(MenuCaption menuCaption, XmlNode xml)
