@@ -95,18 +95,22 @@ namespace Weltezo.Titan.Controllers.Console
                     SessionStatus = String.Format("Backing Up {0}", backupTargetLegend);
                     NetworkIcon = NetworkIcons.Updating;
                     break;
+                case TitanEngineController.StartupStates.ButtonOSMode:
                 case TitanEngineController.StartupStates.Loading:
+                case TitanEngineController.StartupStates.Full:
+                case TitanEngineController.StartupStates.Mini:
                     SessionStatus = String.Empty;
                     NetworkIcon = NetworkIcons.None;
                     break;
-                case TitanEngineController.StartupStates.DebugMode:
+                case TitanEngineController.StartupStates.SafeModePanel:
                     SessionStatus = "DMX spoiler active";
                     NetworkIcon = NetworkIcons.None;
                     break;
-                case TitanEngineController.StartupStates.OfflineMode:
-                case TitanEngineController.StartupStates.DongleActive:
-                case TitanEngineController.StartupStates.DongleTitanOneActive:
-                case TitanEngineController.StartupStates.DongleTitanTwoActive:
+                case TitanEngineController.StartupStates.NetworkAuthentication:
+                case TitanEngineController.StartupStates.NetworkCertificateExchanged:
+                case TitanEngineController.StartupStates.NetworkClientRequest:
+                case TitanEngineController.StartupStates.NetworkEstablished:
+                case TitanEngineController.StartupStates.NetworkTransition:
                     // Only the exact "LocalDevice" id counts as this console hosting the session.
                     // Any other value, including null, shows it as following the remote device.
                     if (sessionId != "LocalDevice")

@@ -198,9 +198,9 @@ namespace Weltezo.Titan.Controllers.Console
                     this.Mode = DeskMode.Initialising;
                 }
                 else if (this.Session.State == TitanEngineController.StartupStates.Startup
-                    || this.Session.State == TitanEngineController.StartupStates.Waiting
-                    || this.Session.State == TitanEngineController.StartupStates.RemoteEngineUnavailable
-                    || this.Session.State == TitanEngineController.StartupStates.ChangingSession)
+                    || this.Session.State == TitanEngineController.StartupStates.Stopped
+                    || this.Session.State == TitanEngineController.StartupStates.StartFailed
+                    || this.Session.State == TitanEngineController.StartupStates.StopFailed)
                 {
                     this.Mode = DeskMode.Startup;
                 }

@@ -163,11 +163,11 @@ namespace AndroidRemote.Controls.TitleBar
 			// connecting branch until the console reports a state.
 			switch (State)
 			{
-				case TitanEngineController.StartupStates.OfflineMode:
-				case TitanEngineController.StartupStates.DongleActive:
-				case TitanEngineController.StartupStates.DongleTitanOneActive:
-				case TitanEngineController.StartupStates.DongleTitanTwoActive:
-				case TitanEngineController.StartupStates.DebugMode:
+				case TitanEngineController.StartupStates.Started:
+				case TitanEngineController.StartupStates.StartedSyncing:
+				case TitanEngineController.StartupStates.Executing:
+				case TitanEngineController.StartupStates.ExecutingSyncing:
+				case TitanEngineController.StartupStates.ExecutingSyncingMusical:
 
 					sld.AddState (new int[] { Android.Resource.Attribute.StatePressed }, Resources.GetDrawable (Resource.Drawable.bkg_titanmain_running_pressed));
 					sld.AddState (new int[0], Resources.GetDrawable (Resource.Drawable.bkg_titanmain_running));
@@ -177,7 +177,10 @@ namespace AndroidRemote.Controls.TitleBar
 					break;
 
 				case TitanEngineController.StartupStates.Startup:
-				case TitanEngineController.StartupStates.ChangingSession:
+				case TitanEngineController.StartupStates.Synchronising:
+				case TitanEngineController.StartupStates.OSStarting:
+				case TitanEngineController.StartupStates.MusicalStarting:
+				case TitanEngineController.StartupStates.Initialising:
 				case TitanEngineController.StartupStates.Loading:
 
 					sld.AddState (new int[] { Android.Resource.Attribute.StatePressed }, Resources.GetDrawable (Resource.Drawable.bkg_titanmain_starting_pressed));
