@@ -135,20 +135,17 @@ namespace Weltezo.WebAPI
         /// </summary>
         public bool UpdateAPIPanelState(StartupStates startState)
         {
-            if (startState == StartupStates.StartedIfPreviouslyStarted
-                || startState == StartupStates.Playback
-                || startState == StartupStates.AutoRunShow
-                || startState == StartupStates.Full
-                || startState == StartupStates.FullNoStation)
+            // On while the engine runs the show here (licensed, offline or debug); off in backup,
+            // while waiting or loading, and on licence errors.
+            if (startState == StartupStates.OfflineMode
+                || startState == StartupStates.DongleActive
+                || startState == StartupStates.DongleTitanOneActive
+                || startState == StartupStates.DongleTitanTwoActive
+                || startState == StartupStates.DebugMode)
             {
                 // Turn web services on...
                 state = APIPanelState.Ready;
                 return true;
-            }
-            else if (startState == StartupStates.Paused)
-            {
-                state = APIPanelState.NotReady;
-                return false;
             }
             else
             {

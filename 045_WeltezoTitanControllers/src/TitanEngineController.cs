@@ -1149,11 +1149,6 @@ namespace Weltezo.Titan.Controllers
             OSStarting = 30,
             MusicalStarting = 31,
             Initialising = 32,
-            StartedIfPreviouslyStarted = 33,
-            Playback = 34,
-            AutoRunShow = 35,
-            FullNoStation = 36,
-            Paused = 37,
         }
 
         void RemoveSession(string sessionId)
