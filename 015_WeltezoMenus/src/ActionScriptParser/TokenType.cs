@@ -56,6 +56,5 @@ namespace Weltezo.Menus.ActionScriptParser
         BOOLEAN,
         RELATIONAL,
         WHITESPACE,
-        NUMBER,
     }
 }
