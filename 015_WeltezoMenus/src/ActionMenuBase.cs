@@ -98,11 +98,6 @@ namespace Weltezo.Menus
             base.LoadXml(node, language);
         }
 
-        protected virtual MenuMove? DefaultMenuMove()
-        {
-            return null;
-        }
-
         public virtual void OnEnteringMenu()
         { }
 
