@@ -138,8 +138,10 @@ namespace Weltezo.Keyboard
         /// </summary>
         public void ToggleCapsLockAndAutoShift()
         {
-            CapsLock = !CapsLock;
-            AutoShift = CapsLock;
+            // GetKeyState shows the new state only once the window has read the key messages.
+            bool on = !CapsLock;
+            CapsLock = on;
+            AutoShift = on;
         }
 
         /// <summary>
