@@ -259,6 +259,14 @@ namespace Weltezo.Remote
             {
                 return new TitanEmulatorAdaptor<TContract, INullInterface>(emulator.Fixtures as TContract, null);
             }
+            else if (typeof(TContract) == typeof(IShow))
+            {
+                return new TitanEmulatorAdaptor<TContract, INullInterface>(emulator.Show as TContract, null);
+            }
+            else if (typeof(TContract) == typeof(Acw.Titan.Handles.IHandles))
+            {
+                return new TitanEmulatorAdaptor<TContract, INullInterface>(emulator.Handles as TContract, null);
+            }
             return null;
         }
 
@@ -285,6 +293,10 @@ namespace Weltezo.Remote
             else if (typeof(TContract) == typeof(Acw.Titan.Handles.IHandles))
             {
                 return new TitanEmulatorAdaptor<TContract, TCallbackEvents>(emulator.Handles as TContract, emulator.HandleEvents as TCallbackEvents);
+            }
+            else if (typeof(TContract) == typeof(Acw.Titan.DistributedProperties.IDistributedProperties))
+            {
+                return new TitanEmulatorAdaptor<TContract, TCallbackEvents>(emulator.DistributedProperties as TContract, emulator.DistributedPropertiesEvents as TCallbackEvents);
             }
             return null;
         }
