@@ -19,6 +19,16 @@ namespace Weltezo.Menus
         public Func<object, Version, object> CoerseOldCallback { get; set; }
 
         /// <summary>
+        /// Takes the loaded value through <see cref="CoerseOldCallback"/>; true when that changed it.
+        /// </summary>
+        public override bool UpgradeValue(object loadedValue, Version fromVersion, Property.MenuPropertyAuthorCredentials author)
+        {
+            var upgraded = CoerseOldCallback == null ? loadedValue : CoerseOldCallback(loadedValue, fromVersion);
+            SetValue(upgraded, author);
+            return !Equals(upgraded, loadedValue);
+        }
+
+        /// <summary>
         /// Initializes a instance of <see cref="DistributedProperty&lt;TValue&gt;"/>
         /// </summary>
         /// <param name="value">The initial value</param>
