@@ -8,6 +8,7 @@ namespace Weltezo.Screens.Touch.Controls
         OutTimes = 3,
         Shapes = 4,
         Effects = 5,
-        ProgrammerTimes = 6
+        ProgrammerTimes = 6,
+        Source = 7
     }
 }

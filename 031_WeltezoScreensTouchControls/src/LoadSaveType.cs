@@ -5,6 +5,8 @@ namespace Weltezo.Screens.Touch.Controls
         None = 0,
         NewShow = 1,
         LoadingShow = 2,
-        LoadingOldShow = 3
+        LoadingOldShow = 3,
+        LoadShowFile = 4,
+        LoadShowFileAndStaticParameters = 5
     }
 }

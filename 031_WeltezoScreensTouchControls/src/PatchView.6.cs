@@ -138,6 +138,7 @@ namespace Weltezo.Screens.Touch.Controls
             Capture,
             Notes,
             AttributeBehaviour,
+            Required,
         }
 
         public delegate void FunctionMappingHandler(AcwFunctionMappingBase value);

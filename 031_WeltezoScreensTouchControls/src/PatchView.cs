@@ -732,7 +732,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         private ContentPresenter curvesPresenter;
         #endregion
-        private AttributeBehaviours visibleBehaviour = AttributeBehaviours.Default;
+        private AttributeBehaviours visibleBehaviour = AttributeBehaviours.Curve;
 
         #endregion
 

@@ -440,7 +440,7 @@ public partial class PatchView : SkinableScreenControl, IPatchViewFilter
 
     private void UpdateFixture(HandleAddressPair hap, FixturePatchViewModel viewModel)
     {
-        viewModel.Controller = base.Handles;
+        viewModel.Controller = Handles;
         viewModel.IconController = Icons;
         viewModel.ShowHalo = HandleHaloView.SelectionExternal | HandleHaloView.SelectionInternal;
         viewModel.Handle = hap.Handle;

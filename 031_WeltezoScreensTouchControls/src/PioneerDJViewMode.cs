@@ -4,6 +4,7 @@ namespace Weltezo.Screens.Touch.Controls
     {
         Full = 0,
         Master = 1,
-        Condensed = 2
+        Condensed = 2,
+        CDJ1 = 3
     }
 }

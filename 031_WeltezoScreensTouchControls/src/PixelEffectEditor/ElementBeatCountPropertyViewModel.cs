@@ -110,7 +110,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
             }
             // Every selected element gets the same count, computed from this view model's Value
             // rather than its own count.
-            foreach (var effectElement in SelectedElements)
+            foreach (ElementPropertyContainer effectElement in SelectedElements)
             {
                 effectElement.WriteBack(newBeatCount);
             }

@@ -59,7 +59,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
         {
             var delta = newValue - oldValue;
 
-            foreach (var effectElement in SelectedElements)
+            foreach (ElementPropertyContainer effectElement in SelectedElements)
             {
                 effectElement.WriteBack(new PropertyDelta(delta));
             }
