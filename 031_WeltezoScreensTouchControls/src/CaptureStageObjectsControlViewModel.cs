@@ -339,7 +339,7 @@ namespace Weltezo.Screens.Touch.Controls
         }
       }
 
-      foreach (var child in elementViewModel.Children)
+      foreach (CaptureStageObjectViewModel child in elementViewModel.Children)
       {
         AddProperties(child, propertyViewModels);
       }

@@ -54,8 +54,8 @@ namespace Weltezo.Screens.Touch.Controls
         private int shapeId;
         private ShapeStateInfo shapeInfo;
 
-        private AttributeTime fadeTime = new AttributeTime(0);
-        private AttributeTime delayTime = new AttributeTime(0);
+        private AttributeTime fadeTime = new AttributeTime(0f);
+        private AttributeTime delayTime = new AttributeTime(0f);
         private bool delayTimeActive;
 
         private bool isGlobalFadeInTime = true;
@@ -162,7 +162,7 @@ namespace Weltezo.Screens.Touch.Controls
                         case ControlDisplayStyles.Levels:
                             // A programmer-owned value never shows a palette. The playback palette
                             // id is used only when the value's Source lacks the Programmer flag.
-                            if (controlValue != null && (controlValue.Source & RemoteDataSource.Programmer) != RemoteDataSource.Programmer)
+                            if (controlValue != null && (controlValue.Source & ControlValueSource.Programmer) != ControlValueSource.Programmer)
                             {
                                 this.ActivePalette = controlValue.PaletteIds.PlaybackId;
                             }
@@ -786,7 +786,7 @@ namespace Weltezo.Screens.Touch.Controls
                     // A shape without the PixelVolumesSupportFixtureFunctions tag is shown as
                     // "[Off]", but only while a control handle is attached. Otherwise the legend
                     // is shown.
-                    if (ControlHandle != null && shapeInf != null && !shapeInf.TaggedProperties.HasFlag(TaggedProperties.PixelVolumesSupportFixtureFunctions))
+                    if (ControlHandle != null && shapeInf != null && !shapeInf.TaggedProperties.HasFlag(AcwShapeTaggedProperty.PixelVolumesSupportFixtureFunctions))
                     {
                         this.ShapesNames = OffControlText;
                     }

@@ -1008,7 +1008,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                             // A fixture with no dimmer control gets null DimmerInfo. FilterFixture
                             // then returns false, so it never shows in the filtered views.
-                            this.fixtureHandle.Info.ControlMap.TryGetValue((byte)ControlBit.Dimmer, out FixtureControlStateInfo newInfo);
+                            this.fixtureHandle.Info.ControlMap.TryGetValue((int)FixtureControlId.Dimmer, out FixtureControlStateInfo newInfo);
                             DimmerInfo = newInfo;
                         }
                         else

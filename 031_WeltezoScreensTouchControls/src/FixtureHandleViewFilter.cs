@@ -127,7 +127,7 @@ namespace Weltezo.Screens.Touch.Controls
 		}
 	}
 
-	internal class UniverseFilter : IFixtureHandleViewFilter
+	internal class UniverseFilter : IFixtureHandleViewFilter, IPatchViewFilter
 	{
 		private int dmxLine;
 
@@ -153,6 +153,11 @@ namespace Weltezo.Screens.Touch.Controls
 			return handle == null || handle.Info.FixtureInfo.DmxAddress == null
 				|| (!(handle.Info.FixtureInfo.DmxAddress.AbsoluteAddress() < 0 && this.DmxLine == -1)
 					&& !(handle.Info.FixtureInfo.DmxAddress.AbsoluteAddress() >= 0 && handle.Info.FixtureInfo.DmxAddress.Universe == this.DmxLine));
+		}
+
+		public bool IsFiltered(Weltezo.Screens.Touch.ViewModels.HandleViewModel model)
+		{
+			return IsFiltered(model.Handle as FixtureHandle);
 		}
 	}
 }

@@ -83,13 +83,13 @@ namespace Weltezo.Screens.Touch.Controls {
         Frozen = FixtureInfo.ControlMap.Values.All(c => c.ControlInfo.Frozen);
 
         FixtureControlStateInfo temp;
-        if (FixtureInfo.ControlMap.TryGetValue(FixtureControl.Pan, out temp)) {
+        if (FixtureInfo.ControlMap.TryGetValue((int)Acw.Titan.FixtureControlId.Pan, out temp)) {
           Pan = temp;
         }
         else {
           Pan = null;
         }
-        if (FixtureInfo.ControlMap.TryGetValue(FixtureControl.Tilt, out temp)) {
+        if (FixtureInfo.ControlMap.TryGetValue((int)Acw.Titan.FixtureControlId.Tilt, out temp)) {
           Tilt = temp;
         }
         else {

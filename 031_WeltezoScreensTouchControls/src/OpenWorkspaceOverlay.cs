@@ -237,7 +237,7 @@ namespace Weltezo.Screens.Touch.Controls
 				string stackId = view.BindableMenuStack.Id;
 				var menuSystem = view.BindableMenuStack.MenuSystem;
 				string region = view.Region.Id;
-				MenuView.menuItemSelectQueue(() =>
+				MenuView.menuItemSelectQueue.Invoke(() =>
                     {
                     var menuId = string.Empty;
 

@@ -479,7 +479,7 @@ namespace Weltezo.Screens.Touch.Controls
                     {
                         // Fire the columnSelected event so that we can update the position of the
                         // slider.
-                        var column = this.GetDisplayColumn(header.Column);
+                        var column = GetDisplayColumn(header.Column);
 
                         if (this.IsColumnSortable(column))
                         {
@@ -500,7 +500,7 @@ namespace Weltezo.Screens.Touch.Controls
                 else if (dep is DataGridCell)
                 {
                     var cell = (DataGridCell)dep;
-                    var column = this.GetDisplayColumn(cell.Column);
+                    var column = GetDisplayColumn(cell.Column);
 
                     if (this.ColumnSelectionMode)
                     {

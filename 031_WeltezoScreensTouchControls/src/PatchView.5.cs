@@ -654,12 +654,12 @@ namespace Weltezo.Screens.Touch.Controls
                             case SelectionSource.Handles:
                             case SelectionSource.Touch:
                             case SelectionSource.FixtureChange:
-                                CurvesDataGrid.ScrollToItem(ContextFixture, scrollAttributes: false);
+                                CurvesDataGrid.ScrollToItem(ContextFixture, false, false);
                                 break;
                             case SelectionSource.ColumnChange:
                                 // A column change scrolls to that column as well as to the row.
                                 // The other sources scroll vertically only.
-                                CurvesDataGrid.ScrollToItem(ContextFixture, CurvesDataGrid.Columns.IndexOf(column), false);
+                                CurvesDataGrid.ScrollToItem(ContextFixture, CurvesDataGrid.Columns.IndexOf(column), false, false);
                                 break;
                         }
                         // Only a Handles source writes SelectedItems here. Touch, column and
@@ -718,7 +718,7 @@ namespace Weltezo.Screens.Touch.Controls
                     {
                         SetCurvesSelection(FilteredFixtures, true, SelectionSource.Touch);
                         int controlId = ((CurvesDataGridTextColumn)columnHeader.Column).ControlId;
-                        var col = this.GetDisplayColumn(columnHeader.Column);
+                        var col = GetDisplayColumn(columnHeader.Column);
                         ContextExecutor.FireEvent(GetColumnEvent(col), new ActionParameter("controlId", controlId));                        
                     }
                 }

@@ -420,7 +420,7 @@ public partial class PatchView : SkinableScreenControl, IPatchViewFilter
                     UpdateAvailableLines();
                     UpdateCurrentDmxLineUseage(SelectedDmxLine);
                     UpdateFixtureTypes();
-                    RaiseFixtureSelectionEvents(selected: false);
+                    RaiseFixtureSelectionEvents(false);
                 }
             }
             else
@@ -581,7 +581,7 @@ public partial class PatchView : SkinableScreenControl, IPatchViewFilter
             if (DataGrid != null)
             {
                 // The context fixture is kept in view after the rows are replaced.
-                DataGrid.ScrollToItem(ContextFixture, scrollIntoView: true, focus: false);
+                DataGrid.ScrollToItem(ContextFixture, false, false);
             }
             if (ViewMode == PatchViewMode.RdmGrid)
             {

@@ -179,7 +179,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 					if( col != null && col.IsReadOnly == false )
 					{
-						pv.SetSelection( pv.SelectedItems, true, SelectionSource.ColumnChange );
+						pv.SetSelection( pv.SelectedItems, true, SelectionSource.ColumnChange, false, false );
 						pv.UpdateCurrentCell();
 					}
 					else

@@ -645,7 +645,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 // Models are kept in UserNumber order. Each model gets the current icon controller
                 // and halo view before its handle is assigned.
-                PlaybackGroupModels.SyncModels(handles: PlaybackGroupController.GetAllPlaybackGroupHandles().OrderBy(h => h.UserNumber), updateModel: (handle, model) =>
+                PlaybackGroupModels.SyncModels(source: PlaybackGroupController.GetAllPlaybackGroupHandles().OrderBy(h => h.UserNumber), updateModel: (handle, model) =>
                 {
                     model.IconController = IconController;
                     model.ShowHalo = HaloView;

@@ -2120,7 +2120,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// Orders by user number, then by absolute DMX address. Fixtures without info sort as
         /// address 0 within their user number.
         /// </summary>
-        private IEnumerable<FixtureHandle> Sort(IEnumerable<FixtureHandle> list)
+        private IEnumerable<T> Sort<T>(IEnumerable<T> list) where T : FixtureHandle
         {
             return list
               .OrderBy(item => item.UserNumber)

@@ -620,7 +620,7 @@ namespace Weltezo.Screens.Touch.Controls
 								if(this.MouseDownTarget.ViewMode != TimelineTrackViewMode.LOCKED && this.MouseDownTarget.IsSelected)
 								{
 
-									List<TimelineTriggerGroupViewModel> selectedTriggers = this.ViewModel.GetSelectedTriggerModels();
+									List<TimelineTriggerGroupViewModel> selectedTriggers = this.ViewModel.GetSelectedTriggerModels().ToList();
 									foreach(TimelineTriggerGroupViewModel model in selectedTriggers)
 									{
 										double startPos = model.Position;
@@ -828,7 +828,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 		private void SetSelectedTriggerDragOffset(double offset)
 		{
-			List<TimelineTriggerGroupViewModel> selectedModels = this.ViewModel.GetSelectedTriggerModels();
+			List<TimelineTriggerGroupViewModel> selectedModels = this.ViewModel.GetSelectedTriggerModels().ToList();
 			foreach (TimelineTriggerGroupViewModel model in selectedModels)
 			{
 				model.DragOffset = offset;
@@ -1421,7 +1421,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 		public void DeleteCommandExecuted(object sender, ExecutedRoutedEventArgs args)
 		{
-			List<TimelineTriggerGroupViewModel> models = this.ViewModel.GetSelectedTriggerModels();
+			List<TimelineTriggerGroupViewModel> models = this.ViewModel.GetSelectedTriggerModels().ToList();
 
 			foreach(TimelineTriggerGroupViewModel model in models)
 			{

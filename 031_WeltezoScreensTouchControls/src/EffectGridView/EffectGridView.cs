@@ -160,7 +160,7 @@ namespace Weltezo.Screens.Touch.Controls.EffectGridView
                         // assignments become keys 0, 1 and 2.
                         int count = 0;
 
-                        WheelViewParameters wheelParameters = new WheelViewParameters(NumberOfWheels, String.Empty, String.Empty,
+                        var wheelParameters = new Titan.Controllers.WheelViewParameters(NumberOfWheels, String.Empty, String.Empty,
                             false,
                             property.WheelAssignments.ToDictionary(k => count++, v => v.ContextElement.Properties.FirstOrDefault()));
 

@@ -290,7 +290,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureChannelGrid
 					{
 						this.IsNumericValue = false;
 					}
-					return this.OffControlText;
+					return OffControlText;
 				}
 				else if(programmerLevel.IsOn())
 				{
@@ -298,7 +298,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureChannelGrid
 					{
 						this.IsNumericValue = false;
 					}
-					return this.OnControlText;
+					return OnControlText;
 				}
 				else
 				{
@@ -333,11 +333,11 @@ namespace Weltezo.Screens.Touch.Controls.FixtureChannelGrid
 			}
 			else if(this.FadeTime.Time.TimeType == AcwTimeUsage.Off)
 			{
-				return this.OffControlText;
+				return OffControlText;
 			}
 			else if(this.FadeTime.Time.TimeType == AcwTimeUsage.On)
 			{
-				return this.OnControlText;
+				return OnControlText;
 			}
 			else if(this.FadeTime.Time.HasValue)
 			{
@@ -365,11 +365,11 @@ namespace Weltezo.Screens.Touch.Controls.FixtureChannelGrid
 			}
 			else if(this.DelayTime.Time.TimeType == AcwTimeUsage.Off)
 			{
-				return this.OffControlText;
+				return OffControlText;
 			}
 			else if(this.DelayTime.Time.TimeType == AcwTimeUsage.On)
 			{
-				return this.OnControlText;
+				return OnControlText;
 			}
 			 else if(this.DelayTime.Time.HasValue)
 			{

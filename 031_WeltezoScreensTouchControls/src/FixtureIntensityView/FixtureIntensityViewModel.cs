@@ -82,7 +82,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
             if (FixtureInfo != null)
             {
                 // get the dimmer control info (always there)
-                FixtureInfo.ControlMap.TryGetValue((int)StandardControls.Dimmer, out dimmerControlInfo);
+                FixtureInfo.ControlMap.TryGetValue((int)FixtureControlId.Dimmer, out dimmerControlInfo);
             }
 
             this.DimmerControlInfo = dimmerControlInfo;

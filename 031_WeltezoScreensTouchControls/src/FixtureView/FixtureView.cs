@@ -343,7 +343,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
                     {
                         // The dimmer becomes one row for each dimmer address from the controller,
                         // each keyed by that address rather than the fixture start address.
-                        if (controlInfo.ControlInfo.Id == (int)FixtureControlID.Dimmer)
+                        if (controlInfo.ControlInfo.Id == (int)FixtureControlId.Dimmer)
                         {
                             foreach (DmxAssignment dimmerDMX in Fixtures.GetFixtureDimmerAddresses(fixture.Id))
                             {

@@ -544,7 +544,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
                             // order. The wheel callbacks below use the same index to look the
                             // property back up.
                             int count = 0;
-                            WheelViewParameters parameters = new WheelViewParameters(
+                            var parameters = new Titan.Controllers.WheelViewParameters(
                                 this.NumberOfWheels,
                                 string.Empty,
                                 string.Empty,

@@ -229,7 +229,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
                 {
                     wheelValues.Add(0, Element.StartTimeProperty);
                 }
-                WheelViewParameters wheelViews = new WheelViewParameters(Parent.WheelCount, String.Empty, String.Empty, false, wheelValues);
+                var wheelViews = new Titan.Controllers.WheelViewParameters(Parent.WheelCount, String.Empty, String.Empty, false, wheelValues);
 
                 var wheelHelpers = wheelValues;
                 var helpers = MenuPropertyWheelHelper.CreateWheelHelpers(wheelHelpers, Element, this.MenuEvents);

@@ -106,7 +106,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
                     // Atan2 gives -180 to 180 degrees, with screen Y growing downward. Adding 450
                     // and taking modulo 360 puts 0 straight up and increases clockwise: up -90
                     // becomes 0, right 0 becomes 90, down 90 becomes 180, left 180 becomes 270.
-                    ControlViewModel.SetValue((value + 450) % 360, true);
+                    ControlViewModel.SetValue((value + 450) % 360, true, false);
                 }
                 else if (deltaX * deltaX > 4 || deltaY * deltaY > 4)
                 {

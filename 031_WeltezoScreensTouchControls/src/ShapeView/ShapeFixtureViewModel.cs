@@ -104,7 +104,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
             {
                 // Name and user number are refreshed only while a handle is set. Clearing the
                 // handle keeps the last values.
-                this.Name = this.Handle.GetDescription();
+                this.Name = this.Handle.GetDescription(false);
                 this.UserNumber = this.Handle.UserNumber.ToString();
             }
 

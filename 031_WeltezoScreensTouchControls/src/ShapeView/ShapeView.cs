@@ -490,7 +490,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
                     case ShapeEditor.ShapeParameters.PHASEOFFSET:
                         return this.ContextShape.PhaseOffset;
                     case ShapeEditor.ShapeParameters.BEATCOUNT:
-                        return this.ContextShape.BeatCount.Count;
+                        return (float)this.ContextShape.BeatCount.Count;
                     case ShapeEditor.ShapeParameters.CYCLES:
                         // Cycles is converted through its text, which is parsed with the current
                         // culture.

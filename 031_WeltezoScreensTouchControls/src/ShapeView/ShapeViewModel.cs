@@ -136,7 +136,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
             
             if (ShapeInfo.ShapeInfo.ShapeInformation is ShapeInfo info
                 && info.PlaybackType == AcwPlaybackType.NoPlayback
-                && !info.TaggedProperties.HasFlag(AcwTaggedProperty.ShapeLocked))
+                && !info.TaggedProperties.HasFlag(AcwShapeTaggedProperty.ShapeLocked))
             {
                 value = "-"; // several timefade shapes are named as blocks. This is confusing when blocks have no time nor dim, hence the "-"
             }

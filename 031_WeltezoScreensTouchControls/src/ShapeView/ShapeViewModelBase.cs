@@ -127,7 +127,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
         /// A value of -1 means the global value is used. It shows "Global" even when valueOff is
         /// true.
         /// </summary>
-        protected void SetSpeed(float value, bool valueOff)
+        protected void SetSpeed(float value, bool valueOff = false)
         {
             Speed = value;
             if (Speed == -1f)
@@ -158,7 +158,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
             }
         }
 
-        protected void SetTempo(float value, bool valueOff)
+        protected void SetTempo(float value, bool valueOff = false)
         {
             Tempo = value;
             if (Tempo == -1f)
@@ -190,7 +190,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
         }
 
 
-        protected void SetSize(float value, bool valueOff)
+        protected void SetSize(float value, bool valueOff = false)
         {
             // This check runs only in debug builds. Release builds store and display values
             // outside -1..100 unchanged.
@@ -229,7 +229,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
         /// A phase of -1 marks both phase and spread as "Global". Spread is formatted with no
         /// units, and it follows the phase's off flag.
         /// </summary>
-        protected void SetFixturePhase(float value, int spread, bool valueOff)
+        protected void SetFixturePhase(float value, int spread, bool valueOff = false)
         {
             FixturePhase = value;
             Spread = spread;
@@ -279,7 +279,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
             }
         }
 
-        protected void SetPhaseOffset(float value, bool valueOff)
+        protected void SetPhaseOffset(float value, bool valueOff = false)
         {
             PhaseOffset = value;
             if (PhaseOffset == -1f)

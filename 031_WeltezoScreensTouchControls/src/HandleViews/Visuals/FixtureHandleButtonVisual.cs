@@ -78,14 +78,14 @@ namespace Weltezo.Screens.Touch.Controls.HandleViews.Visuals
                 // 15-high legend leaves 45.
                 var viewboxBounds = new Rect(bounds.Left, bounds.Top, bounds.Width, bounds.Height - legendText.Height);
                 var formattext = FormatText(FixtureOrderConverter.Convert(FixtureInfo.FixtureOrderNumber), FixtureOrderBrush, bounds.Size,
-                    TextAlignment.Right, OrderFontSize);
+                    TextAlignment.Right, NumberFontSize);
 
                 var textSize = new Size(formattext.Width, formattext.Height);
                 // Scaling about the middle of the right edge keeps the right-aligned number
                 // against that side as it grows or shrinks.
                 var scale = CaclulateViewBoxScale(viewboxBounds.Size, textSize);
 
-                var midBounds = viewboxBounds.TopRight.Midpoint(viewboxBounds.BottomRight);
+                var midBounds = GeometryExtensions.Midpoint(viewboxBounds.TopRight, viewboxBounds.BottomRight);
 
                 dc.PushTransform(new ScaleTransform(scale, scale, midBounds.X, midBounds.Y));
                 DrawText(dc, formattext, viewboxBounds, VerticalAlignment.Center);

@@ -259,8 +259,8 @@ namespace Weltezo.Screens.Touch.Controls.HandleViews.Visuals
 		{
 			// A zero-size content yields scale 0 instead of infinity. Example: target 100x20 and
 			// content 50x20 give min(2, 1) = 1.
-			double scaleX = contentSize.Width.IsZero() ? 0 : targetSize.Width / contentSize.Width;
-			double scaleY = contentSize.Height.IsZero() ? 0 : targetSize.Height / contentSize.Height;
+			double scaleX = DoubleUtil.IsZero(contentSize.Width) ? 0 : targetSize.Width / contentSize.Width;
+			double scaleY = DoubleUtil.IsZero(contentSize.Height) ? 0 : targetSize.Height / contentSize.Height;
 
 			return Math.Min(scaleX, scaleY);
 		}
