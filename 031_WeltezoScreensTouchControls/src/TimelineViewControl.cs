@@ -445,9 +445,9 @@ namespace Weltezo.Screens.Touch.Controls
 				{
 					this.operationMode = value;
 
-					// Returning to NONE clears the highlights left by the previous mode. Any mode
+					// Returning to none clears the highlights left by the previous mode. Any mode
 					// change also removes the highlight from sourceModel.
-					if(this.operationMode == HandleOperations.NONE)
+					if(this.operationMode == HandleOperations.none)
 					{
 						this.ViewModel.ClearTrackHighlights(false, true);
 					}
@@ -466,12 +466,12 @@ namespace Weltezo.Screens.Touch.Controls
 
 		private bool InCopyMoveMode
 		{
-			get { return this.OperationMode == HandleOperations.COPY || this.OperationMode == HandleOperations.MOVE || this.OperationMode == HandleOperations.SWAP; }
+			get { return this.OperationMode == HandleOperations.copy || this.OperationMode == HandleOperations.move || this.OperationMode == HandleOperations.paste; }
 		}
 
 		private bool InDeleteMode
 		{
-			get { return this.OperationMode == HandleOperations.DELETE; }
+			get { return this.OperationMode == HandleOperations.delete; }
 		}
 
 		public TimelineAddableItems ItemToAdd
@@ -617,7 +617,7 @@ namespace Weltezo.Screens.Touch.Controls
 								// Selection bounds are gathered only for a selected trigger that
 								// is not locked. A playback trigger contributes its end position;
 								// other triggers contribute only their start.
-								if(this.MouseDownTarget.ViewMode != TimelineTrackViewMode.LOCKED && this.MouseDownTarget.IsSelected)
+								if(this.MouseDownTarget.ViewMode != TimelineTrackViewMode.Collapsed && this.MouseDownTarget.IsSelected)
 								{
 
 									List<TimelineTriggerGroupViewModel> selectedTriggers = this.ViewModel.GetSelectedTriggerModels().ToList();
@@ -628,7 +628,7 @@ namespace Weltezo.Screens.Touch.Controls
 										{
 											EarliestStartPoint = startPos;
 										}
-										if(model.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.PLAYBACK)
+										if(model.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.Playback)
 										{
 											double endPos = ((TimelinePlaybackTriggerGroupViewModel)model).EndPos;
 											if(endPos > LatestEndPoint)
@@ -910,7 +910,7 @@ namespace Weltezo.Screens.Touch.Controls
 								}
 								
 								//	If trigger is playback, also test against end position:
-								if (triggerModel.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.PLAYBACK)
+								if (triggerModel.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.Playback)
 								{
 									TimelinePlaybackTriggerGroupViewModel playbackModel = (TimelinePlaybackTriggerGroupViewModel)triggerModel;
 
@@ -1005,7 +1005,7 @@ namespace Weltezo.Screens.Touch.Controls
 								// snap point was found.
 								double minDifference = double.MaxValue;
 								//	Playback triggers are the only ones to have an end to test against: 
-								foreach (TimelinePlaybackTriggerGroupViewModel triggerModel in this.ViewModel.GetAllTriggerModels().Where(m => m.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.PLAYBACK).Cast<TimelinePlaybackTriggerGroupViewModel>())
+								foreach (TimelinePlaybackTriggerGroupViewModel triggerModel in this.ViewModel.GetAllTriggerModels().Where(m => m.TriggerGroupInfo.TriggerGroupType == TimelineTriggerTypes.Playback).Cast<TimelinePlaybackTriggerGroupViewModel>())
 								{
 									//	Test against start of model:
 									double dist = Math.Abs(valueAtMouseUp - triggerModel.Position);
@@ -1152,7 +1152,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 		private void SelectTriggerFromMouseUp(TimelineTriggerGroupViewModel model)
 		{
-			if (model != null && model.ViewMode != TimelineTrackViewMode.LOCKED && !this.ViewModel.TrackModelLookup[model.TrackId].Locked)
+			if (model != null && model.ViewMode != TimelineTrackViewMode.Collapsed && !this.ViewModel.TrackModelLookup[model.TrackId].Locked)
 			{
 				// A DOWN then UP input pair acts as one press of TimelineSelect on the trigger's
 				// handle. Triggers that are locked, or on a locked track, are ignored.
@@ -1260,21 +1260,21 @@ namespace Weltezo.Screens.Touch.Controls
 		private void TrackViewModeCommandExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
 			TimelineTrackViewModel trackModel = (TimelineTrackViewModel)e.Parameter;
-			// Each tap cycles AVAILABLE → MINIMAL → LOCKED → AVAILABLE. Both the track info and
+			// Each tap cycles Full → Compact → Collapsed → Full. Both the track info and
 			// the view model are set, then the triggers are resynchronised to the new mode.
 			switch (trackModel.ViewMode)
 			{
-				case TimelineTrackViewMode.LOCKED:
-					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.AVAILABLE;
-					trackModel.ViewMode = TimelineTrackViewMode.AVAILABLE;
+				case TimelineTrackViewMode.Collapsed:
+					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.Full;
+					trackModel.ViewMode = TimelineTrackViewMode.Full;
 					break;
-				case TimelineTrackViewMode.MINIMAL:
-					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.LOCKED;
-					trackModel.ViewMode = TimelineTrackViewMode.LOCKED;
+				case TimelineTrackViewMode.Compact:
+					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.Collapsed;
+					trackModel.ViewMode = TimelineTrackViewMode.Collapsed;
 					break;
-				case TimelineTrackViewMode.AVAILABLE:
-					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.MINIMAL;
-					trackModel.ViewMode = TimelineTrackViewMode.MINIMAL;
+				case TimelineTrackViewMode.Full:
+					trackModel.TrackInfo.ViewMode = TimelineTrackViewMode.Compact;
+					trackModel.ViewMode = TimelineTrackViewMode.Compact;
 					break;
 			}
 
