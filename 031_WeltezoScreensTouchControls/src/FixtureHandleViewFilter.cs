@@ -150,14 +150,23 @@ namespace Weltezo.Screens.Touch.Controls
 		/// </summary>
 		public bool IsFiltered(FixtureHandle handle)
 		{
-			return handle == null || handle.Info.FixtureInfo.DmxAddress == null
-				|| (!(handle.Info.FixtureInfo.DmxAddress.AbsoluteAddress() < 0 && this.DmxLine == -1)
-					&& !(handle.Info.FixtureInfo.DmxAddress.AbsoluteAddress() >= 0 && handle.Info.FixtureInfo.DmxAddress.Universe == this.DmxLine));
+			return handle == null || IsFiltered(handle.Info.FixtureInfo.DmxAddress);
 		}
 
+		/// <summary>
+		/// The patch view's rows, by the address the row shows (its own address for an RDM device),
+		/// under the same rule.
+		/// </summary>
 		public bool IsFiltered(Weltezo.Screens.Touch.ViewModels.HandleViewModel model)
 		{
-			return IsFiltered(model.Handle as FixtureHandle);
+			return IsFiltered(model is Weltezo.Screens.Touch.ViewModels.FixtureGenericPatchViewModel row ? row.DmxAddress : (model as RdmFixtureViewModel)?.DmxAddress);
+		}
+
+		private bool IsFiltered(Weltezo.Acw.DmxAssignment address)
+		{
+			return address == null
+				|| (!(address.AbsoluteAddress() < 0 && this.DmxLine == -1)
+					&& !(address.AbsoluteAddress() >= 0 && address.Universe == this.DmxLine));
 		}
 	}
 }
