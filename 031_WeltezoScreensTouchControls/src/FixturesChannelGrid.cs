@@ -270,7 +270,7 @@ namespace Weltezo.Screens.Touch.Controls
                 // The loop ends only once the assignment contains the control id.
                 while (!Editor.FixtureEditor.WheelAttributes.IsAttributteInCurrentWheelAssignement(inview))
                 {
-                    Editor.FixtureEditor.SelectAttributeBank(attributeGroupId, (int)WheelPageStride, (int)WheelAllocation);
+                    Editor.FixtureEditor.SelectAttributeBank(attributeGroupId, WheelPageStride, WheelAllocation);
                 }
                 Editor.FixtureEditor.UpdateAttributeBank();
             }

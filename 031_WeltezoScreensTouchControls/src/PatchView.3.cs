@@ -221,8 +221,8 @@ namespace Weltezo.Screens.Touch.Controls
                     {
                         var universes = from selected in addToSelection
                                         group selected by
-                                             selected.Handle.Info.FixtureInfo.DmxAddress.AbsoluteAddress() < 0 ? -1 :
-                                                selected.Handle.Info.FixtureInfo.DmxAddress.Universe into g
+                                             selected.FixtureInfo.FixtureInfo.DmxAddress.AbsoluteAddress() < 0 ? -1 :
+                                                selected.FixtureInfo.FixtureInfo.DmxAddress.Universe into g
                                         select g.Key;
 
                         if (universes.Count() == 1)
@@ -404,7 +404,7 @@ namespace Weltezo.Screens.Touch.Controls
                 preview ? "PatchViewControl.PreviewDimmersSelected" : "PatchViewControl.DimmersSelected",
                 new ActionParameter("dimmers",
                     (from model in this.SelectedItems
-                     where model.IsExtraDimmer || model.Handle.Info.IsDimmer
+                     where model.IsExtraDimmer || model.FixtureInfo.IsDimmer
                      group model by model.Handle into g
                      select new { Fixture = g.Key, Dimmers = g.Select(model => model.DmxAddress) })
                      .ToDictionary(item => item.Fixture, item => item.Dimmers)

@@ -16,7 +16,7 @@ namespace Weltezo.Screens.Touch.Controls.TextViewModel
     {
         public int WheelCount {get;set;}
 
-        protected void StartEditingWheels<T>(WheelEditorType editorType, Action startEditingDelegate, T currentValue, Action endEditingDelegate, IWheelViewParameters wheelParameters, Action<double, int, bool, double> wheelChangedDelegate = null, Action<double, int, bool, double> wheelStepDelegate = null, Action<T> valueChangedDelegate = null, Action<T> confirmDelegate = null, Action<T> cancelDelegate = null, MenuProperty property = null)
+        protected void StartEditingWheels<T>(WheelEditorType editorType, Action startEditingDelegate, T currentValue, Action endEditingDelegate, IWheelViewParameters wheelParameters, Action<double, int, bool, double> wheelChangedDelegate = null, Action<double, int, bool, double> wheelStepDelegate = null, Action<T> valueChangedDelegate = null, Action<T> confirmDelegate = null, Action<T> cancelDelegate = null, MenuProperty propertyToWriteBack = null)
         {
             // Same pairing as for text edits: finish runs if firing the event throws, and then the
             // exception is rethrown.
@@ -33,7 +33,7 @@ namespace Weltezo.Screens.Touch.Controls.TextViewModel
                                         new ActionParameter("CancelAction", cancelDelegate),
                                         new ActionParameter("FinishAction", endEditingDelegate),
                                         new ActionParameter("CurrentValue", currentValue),
-                                        new ActionParameter("SourceProperty", property));
+                                        new ActionParameter("SourceProperty", propertyToWriteBack));
             }
             catch
             {
