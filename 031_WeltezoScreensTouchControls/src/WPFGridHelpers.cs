@@ -11,7 +11,7 @@ namespace Weltezo.Screens.Touch.Controls
   /// </summary>
   public static class WPFGridHelpers
   {
-    public static DataGridCell GetCell(DataGrid gridReference, int row, int column)
+    public static DataGridCell GetCell(this DataGrid gridReference, int row, int column)
     {
 
       DataGridRow rowContainer = GetRow(gridReference, row);

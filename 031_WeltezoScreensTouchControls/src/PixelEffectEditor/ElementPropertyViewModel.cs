@@ -32,6 +32,12 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 
         }
 
+        /// <summary>Raises PropertyChanged for the property the expression names, as in () => Colour.</summary>
+        protected void OnPropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            OnPropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+        }
+
         /// <summary>
         /// Only the first container's properties are subscribed (note the break), so only changes
         /// from the context element refresh this model. The parameterless constructor leaves

@@ -129,7 +129,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 				if (editLayerCommand != value)
 				{
 					editLayerCommand = value;
-					OnPropertyChanged(() => EditLayer);
+					OnPropertyChanged(nameof(EditLayer));
 				}
 			}
 		}
