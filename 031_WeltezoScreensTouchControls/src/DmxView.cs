@@ -298,7 +298,7 @@ namespace Weltezo.Screens.Touch.Controls
     protected void SyncFixtureTypeFilters()
     {
       FixtureTypeFilters.SyncModels(
-        Fixtures.FixtureModels.Values.OrderBy( ( AcwFixtureModelInformation type ) => type.Model == "Dimmer" ? string.Empty : type.Model ).Prepend(
+        Enumerable.Prepend(Fixtures.FixtureModels.Values.OrderBy( ( AcwFixtureModelInformation type ) => type.Model == "Dimmer" ? string.Empty : type.Model ),
           FixtureTypeViewModel.AllTypesInfo
         ),
         ( AcwFixtureModelInformation type, FixtureTypeViewModel model ) =>

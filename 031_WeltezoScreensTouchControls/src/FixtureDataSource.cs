@@ -661,7 +661,7 @@ namespace Weltezo.Screens.Touch.Controls
             fixtureModels.AddRange(
                 PreFilteredFixtures
                     .Select((fix) => fix?.Info?.FixtureInfo?.FixtureModelModeId.ModelId ?? 0)
-                    .Append(SelectedFixtureTypeId)
+                    .Concat(new[] { SelectedFixtureTypeId })
                     .Distinct()
                     .OrderBy((typeId) => typeId)
                     .SelectNotNull((modelId) => {
