@@ -11,6 +11,9 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.MediaServer
         OnceREV = 6,
         Stop = 7,
         Pause = 8,
-        MTC = 9
+        MTC = 9,
+        PlayBounce = 10,
+        PlayReverse = 11,
+        PlayRandom = 12
     }
 }
