@@ -82,6 +82,16 @@ namespace Weltezo.General.WpfControlLibrary
 
         protected abstract ElementsT GetVisualChildFromIndex(int index);
 
+        /// <summary>The parts take the room the editor is given; with no bound it asks for none.</summary>
+        protected override Size MeasureOverride(Size constraint)
+        {
+            foreach (var element in elements.Values)
+            {
+                element.Measure(constraint);
+            }
+            return new Size(double.IsInfinity(constraint.Width) ? 0 : constraint.Width, double.IsInfinity(constraint.Height) ? 0 : constraint.Height);
+        }
+
         public static ElementsT GetQuadLocation(DependencyObject obj)
         {
             return (ElementsT)obj.GetValue(QuadLocationProperty);

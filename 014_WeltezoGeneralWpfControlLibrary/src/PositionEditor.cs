@@ -22,15 +22,6 @@ namespace Weltezo.General.WpfControlLibrary
             return elements.Keys.OrderBy(key => key).ElementAt(index);
         }
 
-        protected override Size MeasureOverride(Size constraint)
-        {
-            foreach (var element in elements.Values)
-            {
-                element.Measure(constraint);
-            }
-            return new Size(double.IsInfinity(constraint.Width) ? 0 : constraint.Width, double.IsInfinity(constraint.Height) ? 0 : constraint.Height);
-        }
-
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
             elements[PositionControlElement.Background].Arrange(new Rect(arrangeBounds));
