@@ -15,8 +15,6 @@ namespace Weltezo.Acw.Titan
         Recorded = 32,
         OverrideZero = 64,
         Global = 128,
-        Timecode_FadeNegative = 256,
-        Programmer = SourceProgrammer,
-        fixtureProgrammer = SourceProgrammer
+        Timecode_FadeNegative = 256
     }
 }

@@ -6,7 +6,6 @@ namespace Weltezo.Acw.Titan
 	public enum AcwOutputStream
 	{
 		Live, Blind, AB, StreamCount, NoStream, OutputStream,
-		Assert, KeepAlive, Indicator, Both, Remote, All, KeyFrame,
-		Tracked, LiveTracked, LowPri, HighPri
+		Assert, KeepAlive, Indicator, Both, Remote, All, KeyFrame
 	}
 }
