@@ -164,7 +164,7 @@ namespace Weltezo.Titan.Controllers.Console
 			{
 				// Order matters, because each later check overrides the earlier ones. Start
 				// hidden. Use QWERTY if there is no mask or the mask accepts a letter. Picture
-				// mode switches to numeric. A picture entry with ShowKeyboard false always ends
+				// mode switches to the picture pad. A picture entry with ShowKeyboard false always ends
 				// hidden.
 				if (textInputInfo.MaskRegex == null || textInputInfo.MaskRegex.IsMatch("a") || textInputInfo.MaskRegex.IsMatch("A"))
 				{
