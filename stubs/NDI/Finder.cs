@@ -7,7 +7,7 @@ namespace NewTek.NDI
 {
     public class Finder : IDisposable
     {
-        public Finder(bool showLocalSources = false, string[] groups = null, string[] extraIps = null)
+        public Finder(bool showLocalSources)
         {
             if (!NDIlib.IsInitialised)
             {
