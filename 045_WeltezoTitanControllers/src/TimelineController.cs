@@ -255,10 +255,10 @@ namespace Weltezo.Titan.Controllers
             TitanTimelineEventsClient = session.GetClient<ITimelineEvents, INotifyTimelineEventsEvents>(timelineEvents =>
             {
                 timelineEvents.EventFrequency = 3;
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_TRIGGER_GROUP_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
-                timelineEvents.Subscribe(TimelineEvents.TIMELINE_TRACK_TRIGGER_CHANGED, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TimelineChanged, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TimelineTrackChanged, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TimelineTrackTriggerGroupChanged, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
+                timelineEvents.Subscribe(TimelineEvents.TimelineTrackTriggerChanged, new AcwAllowAllEventFilter(), Session.ClientId.ClientId, false);
             },
             timelineEvents => timelineEvents.UnSubscribeAll(Session.ClientId.ClientId));
 
@@ -439,11 +439,11 @@ namespace Weltezo.Titan.Controllers
                         EnsureItemExists(data.TimelineId, GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate | GetInfoOptions.ForceAsyncUpdate);
                         UpdateInfoItemAsync(data.TimelineId);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Add:
+                    case AcwTimelineChangeType.Created:
                         EnsureItemExists(data.TimelineId, GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate | GetInfoOptions.ForceAsyncUpdate);
                         UpdateInfoItemAsync(data.TimelineId);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Delete:
+                    case AcwTimelineChangeType.Deleted:
                         // data is a fresh variable on each foreach iteration (C# 5 and later), so
                         // each queued action sees its own entry and not the last one in the batch.
                         asyncWorkQueue.UniqueInvoke(data.TimelineId, (Action)(() => 
@@ -478,7 +478,7 @@ namespace Weltezo.Titan.Controllers
                     case AcwTimelineChangeType.kAcwTimelineChange_MetaData:
                         TimelineTracks.UpdateTrackAsync(data.TrackId);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Delete:
+                    case AcwTimelineChangeType.Deleted:
                         // Track info is removed and the deletion announced before the parent
                         // timeline is refreshed, so the refreshed track list no longer includes
                         // it.
@@ -520,7 +520,7 @@ namespace Weltezo.Titan.Controllers
                     case AcwTimelineChangeType.kAcwTimelineChange_Deactivate:
                         TimelineTriggerGroups.UpdateTriggerGroupActiveFlag(data.TriggerGroupId, false);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Add:
+                    case AcwTimelineChangeType.Created:
                         UpdateInfoItemAsync(data.TimelineId);
                         break;
                 }
@@ -559,7 +559,7 @@ namespace Weltezo.Titan.Controllers
                         // id as the key.
                         TimelineTriggerGroups.UpdateTriggerGroupAsync((data.TriggerGroupId == 0) ? data.TriggerId : data.TriggerGroupId);
                         break;
-                    case AcwTimelineChangeType.kAcwTimelineChange_Delete:
+                    case AcwTimelineChangeType.Deleted:
                         asyncWorkQueue.UniqueInvoke(data.TriggerId, (Action)(() =>
                             {
                                 TimelineTriggerGroups.TimelineTriggerGroupInfoDeleted((data.TriggerGroupId == 0) ? data.TriggerId : data.TriggerGroupId);
@@ -1301,7 +1301,7 @@ namespace Weltezo.Titan.Controllers
             {
                 return new ObservableTimecodeTime(TimecodeTime.ZeroWithRate(timelineHandle.TimerHandle.Info.Info.FrameRate));
             }
-            return new ObservableTimecodeTime(TimecodeTime.ZeroWithRate(AcwFrameRate.Frame_30fps));
+            return new ObservableTimecodeTime(TimecodeTime.ZeroWithRate(AcwFrameRate.Fps30));
         }
 
         private int StorePlaybackForTrigger(AcwTransactionToken token)
@@ -1446,7 +1446,7 @@ namespace Weltezo.Titan.Controllers
             {
                 // With no time given, playback starts from the local cursor position, read at 30
                 // fps.
-                TitanTimecode.SetCurrentTime(timelineHandle.Info.TimecodeId, time ?? new TimecodeTime(timelineHandle.Info.CursorPosition, AcwFrameRate.Frame_30fps));
+                TitanTimecode.SetCurrentTime(timelineHandle.Info.TimecodeId, time ?? new TimecodeTime(timelineHandle.Info.CursorPosition, AcwFrameRate.Fps30));
                 TitanTimecode.Play(timelineHandle.Info.TimecodeId);
             }
         }
@@ -1491,7 +1491,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     time = TimeSpan.Zero - time;
                 }
-                TitanTimecode.Skip(timelineHandle.Info.TimecodeId, new TimecodeTime(time, AcwFrameRate.Frame_30fps));
+                TitanTimecode.Skip(timelineHandle.Info.TimecodeId, new TimecodeTime(time, AcwFrameRate.Fps30));
             }
         }
 

@@ -145,7 +145,7 @@ namespace Weltezo.Titan.Controllers.Shapes
                     c.EventFrequency = EventFrequency;
                     // Subscribes under this session's client id. The teardown lambda below drops
                     // every subscription for that id.
-                    c.Subscribe(KeyFrameShapeEvents.OnShapeChanged, keyFrameChangedFilter, Session.ClientId.ClientId, false);
+                    c.Subscribe(KeyFrameShapeEvents.ShapeChanged, keyFrameChangedFilter, Session.ClientId.ClientId, false);
                 },
                 (c) => { c.UnSubscribeAll(Session.ClientId.ClientId); });
         }
@@ -885,7 +885,7 @@ namespace Weltezo.Titan.Controllers.Shapes
             {
                 var selectedGroups = this.Groups.GetSelectedGroupHandles(true).Select(h => h.TitanId).ToList();
 
-                var keyFrameId = this.KeyFrames.RecordKeyFrame(token, Programmer.CurrentProgrammerIds, keyFrameShapeId, (AcwRecordMode)recordMode, AcwOverwriteMode.Merge, 0, selectedGroups);
+                var keyFrameId = this.KeyFrames.RecordKeyFrame(token, Programmer.CurrentProgrammerIds, keyFrameShapeId, (AcwRecordMode)recordMode, AcwOverwriteMode.OverwriteModeMerge, 0, selectedGroups);
                 this.SetKeyFrameLegendFromProgrammer(token, keyFrameShapeId, keyFrameId);
             }
         }

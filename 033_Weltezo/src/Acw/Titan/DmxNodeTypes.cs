@@ -20,6 +20,5 @@ namespace Weltezo.Acw.Titan
         PhyiscalOut,
         LIVE_DMX_LEVELS = 256,
         LIVE_DMX_OVERRIDES = 512,
-        ExpertDmxPanel = ExpertDmx
     }
 }

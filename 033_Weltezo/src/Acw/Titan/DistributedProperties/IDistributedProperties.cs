@@ -37,9 +37,6 @@ namespace Weltezo.Acw.Titan.DistributedProperties
         ExclusiveReadWrite,
         EnterHighConcurrency,
         WriteShare,
-        ReadOnlySharing = SharedRead,
-        Exclusive = ExclusiveReadWrite,
-        Write = ExclusiveReadWrite
     }
 
     /// <summary>

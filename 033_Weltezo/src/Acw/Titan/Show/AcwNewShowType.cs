@@ -21,6 +21,5 @@ namespace Weltezo.Acw.Titan.Show
         RestoreShutdown,
         WaitForNewShow,
         Permanent,
-        None = NoNewShowType
     }
 }

@@ -21,8 +21,5 @@ namespace Weltezo.Acw.Titan.Show
         Titan = 16,
         Object3DShow = 32,
         AutoSave = 64,
-        None = Unknown,
-        NotBinary = XML,
-        CanBeEitherBinaryOrNot = Both
     }
 }
