@@ -252,11 +252,11 @@ namespace Weltezo.Screens.Touch.ViewModels
             {
                 list.Add(new DashboardItem(DashboardItem.ItemType.AssignmentDescriptor, "BPM", (Info.PlaybackInfo.SpeedSource.Index + 1).ToString()));
             }
-            // A size source of 0 or less means none. The number is shown as it is, without the +1
-            // applied to speed sources.
-            if (Info.PlaybackInfo.SizeSource > 0)
+            // Local (0) means no size master. The master's number (Size1 is 1) is shown as it is,
+            // without the +1 applied to speed sources.
+            if (Info.SizeSource > 0)
             {
-                list.Add(new DashboardItem(DashboardItem.ItemType.AssignmentDescriptor, "Size", Info.PlaybackInfo.SizeSource.ToString()));
+                list.Add(new DashboardItem(DashboardItem.ItemType.AssignmentDescriptor, "Size", ((int)Info.SizeSource).ToString()));
             }
 
             return list;
