@@ -54,8 +54,8 @@ namespace Weltezo.Screens.Touch.Controls
         private int shapeId;
         private ShapeStateInfo shapeInfo;
 
-        private AttributeTime fadeTime = new AttributeTime(0);
-        private AttributeTime delayTime = new AttributeTime(0);
+        private AttributeTime fadeTime = new AttributeTime(0f);
+        private AttributeTime delayTime = new AttributeTime(0f);
         private bool delayTimeActive;
 
         private bool isGlobalFadeInTime = true;

@@ -661,7 +661,7 @@ namespace Weltezo.Screens.Touch.Controls
             fixtureModels.AddRange(
                 PreFilteredFixtures
                     .Select((fix) => fix?.Info?.FixtureInfo?.FixtureModelModeId.ModelId ?? 0)
-                    .Append(SelectedFixtureTypeId)
+                    .Concat(new[] { SelectedFixtureTypeId })
                     .Distinct()
                     .OrderBy((typeId) => typeId)
                     .SelectNotNull((modelId) => {
@@ -1008,7 +1008,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                             // A fixture with no dimmer control gets null DimmerInfo. FilterFixture
                             // then returns false, so it never shows in the filtered views.
-                            this.fixtureHandle.Info.ControlMap.TryGetValue((byte)ControlBit.Dimmer, out FixtureControlStateInfo newInfo);
+                            this.fixtureHandle.Info.ControlMap.TryGetValue((int)FixtureControlId.Dimmer, out FixtureControlStateInfo newInfo);
                             DimmerInfo = newInfo;
                         }
                         else
