@@ -85,7 +85,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                 // Software consoles size their slots from the media output count. Other consoles
                 // use the hardware processing slots.
-                if (NodeInfo.ConsoleType == ConsoleTypes.Software)
+                if (NodeInfo.ConsoleType == (int)AcwDeskType.TitanMediaEngine)
                 {
                     SlotCount = NodeInfo.MediaOutputCount;
                     SurfaceCount = NodeInfo.SurfaceCount;

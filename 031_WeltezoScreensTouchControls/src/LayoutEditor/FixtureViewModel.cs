@@ -115,14 +115,14 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
                         // Otherwise both ids stay 0.
                         if (finfo.Cells.Count > 2)
                         {
-                            var locs = finfo.Cells.Values.ToList<AcwFixtureLocation>();
+                            var locs = finfo.Cells.Values.Select(cell => new AcwFixtureLocation(cell.Id, cell.XPosition, cell.YPosition)).ToList();
                             locs.Sort(AcwFixtureLocation.XandYYComparer.Instance);
                             topId = locs.First().Id;
                             bottomId = locs.Last().Id;
                         }
                         foreach (var cell in finfo.Cells.Values)
                         {
-                            var newLocation = new AcwFixtureLocation(cell);
+                            var newLocation = new AcwFixtureLocation(cell.Id, cell.XPosition, cell.YPosition) { Angle = cell.Angle };
                             // For example, a scale of 0.5 moves a cell at (2, 4) to (1, 2).
                             newLocation.XPosition *= SubLocationScale;
                             newLocation.YPosition *= SubLocationScale;

@@ -12,6 +12,12 @@ namespace Weltezo.Acw.Titan
         [DataMember]
         public AcwControlSource Source { get; set; }
 
+        /// <summary>
+        /// The palette the value is taken from; 0 for none.
+        /// </summary>
+        [DataMember]
+        public int PaletteId { get; set; }
+
         public ExtensionDataObject ExtensionData { get; set; }
     }
 
