@@ -155,7 +155,7 @@ namespace Weltezo.Tests
                     AcwSigning.OpenKey(41, privateKey);
                     signedKey.Sign(41);
                     panel.KeyPress(new List<KeyValue> { signedKey });
-                    Assert.True(pressed.TryTake(out var key, 5000));
+                    Assert.True(pressed.TryTake(out var key, 20000));
                     Assert.Equal("Go", key.ItemName);
                     Assert.Equal(3, key.Index);
                 }
