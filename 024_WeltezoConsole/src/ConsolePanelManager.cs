@@ -1094,6 +1094,7 @@ namespace Weltezo.Console
             CitpController = new CitpController(Selection, Fixtures);
             Shell = new ShellController();
             DeviceInformationController = new DeviceInformationController() { Session = Titan.Session };
+            SystemMonitor = new SystemMonitorController() { Session = Titan.Session };
             // The device information controller must exist before this, and before it is handed to
             // Dmx and Titan below.
             PhysicalOutputController = new PhysicalOutputController() { EngineController = Titan, DeviceController = DeviceInformationController, DmxController = Dmx };
