@@ -88,13 +88,18 @@ namespace Weltezo.Menus
         }
 
         /// <summary>
-        /// Reads the <c>after</c>, <c>sortIndex</c> and <c>group</c> attributes, then the events.
+        /// Reads the <c>after</c>, <c>sortIndex</c> and <c>group</c> attributes, the <c>menuLink</c>
+        /// elements (one onto the touch stack is a <see cref="PopUpMenuLink"/>), then the events.
         /// </summary>
         public override void LoadXml(XmlNode node, Language.MenuLanguage language)
         {
             MoveAfter = LoadAfterAttribute(node) ?? MoveAfter;
             SortIndex = LoadSortIndexAttribute(node);
             GroupId = node.SelectSingleNode("@group")?.Value ?? GroupId;
+            foreach (XmlNode link in node.SelectNodes("menuLink"))
+            {
+                childMenuLinks.Add(link.SelectSingleNode("@stack")?.Value == MenuManager.TouchStackId ? new PopUpMenuLink(link, language) : new MenuLink(link, language));
+            }
             base.LoadXml(node, language);
         }
 

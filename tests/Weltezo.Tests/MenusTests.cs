@@ -60,6 +60,38 @@ namespace Weltezo.Tests
         }
     
         [Fact]
+        public void AnItemsMenuLinksOpenTheirMenusOnTheirStacksAndSaveBack()
+        {
+            var manager = Load(
+                "<mainMenu id='Main' stack='Primary'><menuItem id='Open' caption='Open'>" +
+                "<menuLink id='Sub'/><menuLink id='Pop' stack='Touch' behaviour='PushOrRaise'/></menuItem></mainMenu>" +
+                "<menu id='Sub'><description>Sub</description></menu><menu id='Pop'><description>Pop</description></menu>");
+            Assert.Empty(manager.MenuLoadErrors);
+            var links = manager.Library["Main"].VisibleItems.Single().ChildMenuLinks;
+            manager.SelectMenuItemById("Primary", "Open");
+            Assert.Equal("Sub", manager.Stacks["Primary"].CurrentMenuId);
+            Assert.Equal("Pop", manager.Stacks["Touch"].CurrentMenuId);
+
+            var saved = new StringBuilder();
+            using (var writer = System.Xml.XmlWriter.Create(saved, new System.Xml.XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                var menuEvent = new MenuEvent();
+                menuEvent.ChildMenuLinks.AddRange(links);
+                writer.WriteStartElement("event");
+                menuEvent.SaveXml(writer);
+                writer.WriteEndElement();
+            }
+            var node = new System.Xml.XmlDocument();
+            node.LoadXml(saved.ToString());
+            var read = new MenuEvent();
+            read.LoadXml(node.DocumentElement, null);
+            Assert.Equal(new[] { "Sub", "Pop" }, read.ChildMenuLinks.Select(l => l.MenuId));
+            Assert.IsNotType<PopUpMenuLink>(read.ChildMenuLinks[0]);
+            var popUp = Assert.IsType<PopUpMenuLink>(read.ChildMenuLinks[1]);
+            Assert.Equal(MenuLinkBehaviour.PushOrRaise, popUp.Behaviour);
+        }
+
+        [Fact]
         public void PropertySetThroughExecutorIsReadBackAndReportsChanges()
         {
             var executor = new ScriptExecutor();
