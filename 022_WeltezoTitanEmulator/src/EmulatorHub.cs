@@ -285,6 +285,7 @@ namespace Weltezo.TitanEmulator
             var prefix = "Weltezo.TitanEmulator.TestShow";
             Assembly assembly = Assembly.GetExecutingAssembly();
             LoadShow(assembly.GetManifestResourceStream(prefix + "." + leafname));
+            ShowManager.Name = Path.GetFileNameWithoutExtension(leafname);
         }
 
         /// <summary>

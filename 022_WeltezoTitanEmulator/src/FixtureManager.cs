@@ -763,10 +763,19 @@ namespace Weltezo.TitanEmulator
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Sets each fixture's control to its live value moved by the delta (a part of its range,
+        /// kept within it), as SetFixtureControlCurrentValue sets a value.
+        /// </summary>
         public void SetFixtureControlValueDelta(AcwProgrammerIdPair programmerIds, List<int> FixtureId, int ControlId, float Delta, bool Programmer, AcwClientId clientId)
         {
             EmulatorHub.CommunicationDelay();
-            throw new NotImplementedException();
+            foreach (int fixtureId in FixtureId)
+            {
+                var value = this.fixtureIdMap[fixtureId].GetControlInformation(ControlId).LiveLevel;
+                value.RangeValue.ScaledValue = Math.Min(Math.Max(value.RangeValue.ScaledValue + Delta, 0), 1);
+                this.fixtureIdMap[fixtureId].SetControlValue(ControlId, value, Programmer);
+            }
         }
 
         public void SetFixtureDmxAddress(AcwTransactionToken token, int FixtureId, DmxAssignment dmxAddress)

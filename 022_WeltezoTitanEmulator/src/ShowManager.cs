@@ -41,7 +41,13 @@ namespace Weltezo.TitanEmulator
         {
             this.showSections.Clear();
             this.LoadState = LoadStates.NoShow;
+            this.Name = null;
         }
+
+        /// <summary>
+        /// The loaded show's name; null for a show read from a stream.
+        /// </summary>
+        internal string Name { get; set; }
         #endregion
 
         #region Implementation of IManager.Load
@@ -134,9 +140,9 @@ namespace Weltezo.TitanEmulator
         #region Implementation of CurrentShow property
         public AcwShowInformation CurrentShow
         {
-            // A new placeholder object is built on every read, so callers never share an instance.
-            // The Name text is the only field set.
-            get { return new AcwShowInformation { Name = "IShow.CurrentShow not implemented" }; }
+            // A new object is built on every read, so callers never share an instance. The name is
+            // the only field set.
+            get { return new AcwShowInformation { Name = this.Name }; }
         }
         #endregion
 

@@ -1,14 +1,25 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Weltezo.Acw;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
+using Weltezo.Acw.Titan.Show;
+using Weltezo.General.ExceptionHandling;
+using Weltezo.Menus.Maths;
+using Weltezo.Remote;
+using Weltezo.Titan.Controllers;
+using Weltezo.Titan.Controllers.Handles;
+using Weltezo.Titan.Controllers.Handles.Custom;
+using Weltezo.Titan.Controllers.Session;
 using Weltezo.TitanEmulator;
 using Xunit;
 
 namespace Weltezo.Tests
 {
+    [Collection("Menu system")]
     public class EmulatorTests
     {
         private static readonly AcwClientId Panel = new AcwClientId("panel-1");
@@ -104,6 +115,58 @@ namespace Weltezo.Tests
 
             var show = "<ShowData><IDPool ID='1001' /><FixtureInfo><FixtureTypes /><FixtureData /></FixtureInfo><Playbacks><Playback ID='1002' Type='1' /></Playbacks><Groups /><acw.sections /></ShowData>";
             Assert.Throws<System.IndexOutOfRangeException>(() => hub.LoadShow(new MemoryStream(Encoding.UTF8.GetBytes(show))));
+        }
+
+        /// <summary>The Android remote's panel manager without its screen and device (the host's part).</summary>
+        class Remote : AndroidRemote.AndroidPanelManager
+        {
+            protected override void StartScreenManager() { }
+            protected override void StopScreens() { }
+            protected override string GetHardwareIdentifier() { return "test"; }
+            protected override void CreateIconController() { Icons = new AndroidRemote.AndroidIconController(); }
+            // a handle group for the show's cue list, which the remote's panel map does not name
+            protected override void InitialiseControllers() { base.InitialiseControllers(); Handles.DeclareGroup(new HandleGroup("Playbacks", 10, 10)); }
+            public ShowController ShowControl => Show;
+            public PlaybackController PlaybackControl => Playbacks;
+            public CommandController CommandLine => Commands;
+            public ITitanSession Session => Titan.Session;
+        }
+
+        [Fact]
+        public void RemoteControllersGoRaiseKillAndNudgeLevelsOnTheEmulator()
+        {
+            // as the app's main activity starts it
+            ExceptionManager.Initialise();
+            var remote = new Remote();
+            Assert.True(remote.Start());
+            remote.ConnectToEmulator();
+            var wait = Stopwatch.StartNew();
+            while ((remote.ShowControl.LoadState != LoadStates.Loaded || remote.ShowControl.ShowName == "") && wait.ElapsedMilliseconds < 10000) Thread.Sleep(50);
+            Assert.Equal("simpleshow", remote.ShowControl.ShowName);
+            var live = remote.Session.GetClient<ILivePlayback>().Client;
+            var fixtures = remote.Session.GetClient<IFixtures>().Client;
+            var stream = remote.PlaybackControl.Programmers.ABOutputStream;
+
+            var cueList = new CueListHandle("Playbacks", 0, 0, 2001);
+            remote.PlaybackControl.CueLists.PlayPlayback(cueList);
+            // live before its first cue, then Go fires that (the show's cue list holds none: cue 0)
+            var state = live.LiveState(2001, stream);
+            Assert.Equal(LivePlaybackStates.Running, state.State);
+            Assert.Equal(0, state.LiveCue);
+            remote.PlaybackControl.KillPlayback(cueList);
+            Assert.Equal(LivePlaybackStates.Stopped, live.LiveState(2001, stream).State);
+
+            remote.PlaybackControl.PlayPlayback(cueList, LevelAdjust.Absolute(0.5f), 0.05f);
+            state = live.LiveState(2001, stream);
+            Assert.Equal(LivePlaybackStates.Running, state.State);
+            Assert.Equal(0.5f, state.Level);
+            remote.PlaybackControl.KillPlayback(cueList);
+            Assert.Empty(live.LivePlaybacks);
+
+            remote.CommandLine.RunCommand("1 THRU 2 @ 50");
+            remote.CommandLine.RunCommand("1 THRU 3 @ +10");
+            Assert.Equal(new[] { 0.6f, 0.6f, 0.1f }, new[] { 1001, 1002, 1003 }.Select(id => fixtures.GetFixtureControl(id, (int)AcwFixtureControl.Bright).LiveLevel.RangeValue.ScaledValue));
+            remote.Stop();
         }
     }
 }

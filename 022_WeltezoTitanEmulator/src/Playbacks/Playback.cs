@@ -46,8 +46,8 @@ namespace Weltezo.TitanEmulator.Playbacks
 
 
         /// <summary>
-        /// The live cue, or null while the playback is not live; a playback with no cues goes
-        /// live on cue 0. One state serves every output stream.
+        /// The live cue, or null while the playback is not live; cue 0 while it is loaded before
+        /// its first cue or has no cues. One state serves every output stream.
         /// </summary>
         int? liveCue;
 
@@ -66,17 +66,35 @@ namespace Weltezo.TitanEmulator.Playbacks
             return GetLiveState(stream);
         }
 
+        /// <summary>
+        /// The playback's level, 0 from its release until a fader sets it.
+        /// </summary>
+        internal float Level { get; set; }
+
+        /// <summary>
+        /// Puts a playback that is not live live before its first cue, which its next Go fires;
+        /// false when it was live already.
+        /// </summary>
+        internal bool Load()
+        {
+            if (IsLive) return false;
+            liveCue = 0;
+            return true;
+        }
+
         internal void Release()
         {
             liveCue = null;
+            Level = 0;
         }
 
         internal LivePlaybackInformation GetLiveState(AcwOutputStream stream)
         {
             return new LivePlaybackInformation(Id, stream){
                 State = IsLive ? LivePlaybackStates.Running : LivePlaybackStates.Stopped,
+                Level = Level,
                 LiveCue = liveCue ?? 0,
-                ActiveCues = IsLive && Cues.Count > 0 ? new List<int> { liveCue.Value } : new List<int>()
+                ActiveCues = IsLive && Cues.Contains(liveCue.Value) ? new List<int> { liveCue.Value } : new List<int>()
             };
         }
 

@@ -377,22 +377,39 @@ namespace Weltezo.TitanEmulator.Playbacks
 
         public bool IsLoaded(int playbackId, AcwOutputStream stream)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            return playbackIdMap[playbackId].IsLive;
         }
 
+        /// <summary>
+        /// Whether the fader's move from one level to the other passed the playback's level,
+        /// give or take the accuracy.
+        /// </summary>
         public bool IsPlaybackLevelMatched(int playbackId, float startLevel, float endLevel, float accuracy, AcwOutputStream stream)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            float level = playbackIdMap[playbackId].Level;
+            return Math.Min(startLevel, endLevel) - accuracy <= level && level <= Math.Max(startLevel, endLevel) + accuracy;
         }
 
+        /// <summary>
+        /// Releases the playback as ReleasePlayback does.
+        /// </summary>
         public void KillPlayback(int playbackId, float fadeTime, AcwRecordMask releaseMask, bool releaseToHome, AcwOutputStream stream, AcwClientId clientId)
         {
-            throw new NotImplementedException();
+            ReleasePlayback(playbackId, fadeTime, false, releaseMask, false, releaseToHome, stream, default(AcwDefaultPlaybackPriorities), clientId);
         }
 
+        /// <summary>
+        /// Loads the playback live before its first cue; one that is live stays as it is.
+        /// </summary>
         public AcwLoadPlaybackResults LoadPlayback(int playbackId, AcwLoadPlaybackType loadType, AcwOutputStream stream, AcwClientId clientId)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            var playback = playbackIdMap[playbackId];
+            if (!playback.Load()) return AcwLoadPlaybackResults.AlreadyLoaded;
+            EmulatorHub.NotificationManager.PostLiveStateChanged(playback.GetLiveState(stream));
+            return AcwLoadPlaybackResults.Loaded;
         }
 
         public void MovePlaybackCues(AcwTransactionToken token, int sourcePlaybackId, List<int> sourceCueIds, int destinationPlaybackId, int destinationCueId, bool insertAfter, float cueNumberHint, AcwClientId clientId)
@@ -470,9 +487,16 @@ namespace Weltezo.TitanEmulator.Playbacks
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Sets the playback's level (a delta from the level it has) and answers it.
+        /// </summary>
         public float SetPlaybackLevel(int playbackId, LevelAdjust level, AcwClientId clientId, AcwOutputStream stream)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            var playback = playbackIdMap[playbackId];
+            playback.Level = level.Adjustment == AdjustmentType.Delta ? Math.Min(Math.Max(playback.Level + level.Level, 0), 1) : level.Level;
+            EmulatorHub.NotificationManager.PostLiveStateChanged(playback.GetLiveState(stream));
+            return playback.Level;
         }
 
         public void SetPlaybackManualLevel(int playbackId, LevelAdjust level, AcwClientId clientId, AcwOutputStream stream)
