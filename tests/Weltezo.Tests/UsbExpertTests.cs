@@ -2,7 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
 using UsbBridge;
 using VirtualPanel.Controllers;
@@ -81,6 +83,37 @@ namespace Weltezo.Tests
             Assert.Throws<PanelLayoutException>(() => Panel("<Panel name='no id'/>"));
             Assert.Throws<PanelLayoutException>(() => Panel("<Panel id='1'><Button name='B' id='x' x='0' y='0'/></Panel>"));
             Assert.Throws<PanelLayoutException>(() => Panel("<Panel id='1'><Button name='B' id='2' y='0'/></Panel>"));
+        }
+
+        [Fact]
+        public void AnotherPanelReplacesTheOneBeforeARefusedOneChangesNothingAndARollerDragTurnsItsWheel()
+        {
+            var hub = Connected(new Hub());
+            var keys = Connected(new Panels());
+            var received = new BlockingCollection<PanelItemValue>();
+            keys.OnKeyPress += values => values.ForEach(received.Add);
+            keys.OnWheelMoved += values => values.ForEach(received.Add);
+            var bridge = UsbPanelBridge.GetInstance();
+            Panel("<Panel id='6' name='Virtual Panel'><Button name='Flash' id='1' x='0' y='0'/></Panel>");
+            bridge.Connect();
+            bridge.RefreshPanels();
+            Eventually(() => hub.GetPanels().Any(p => p.PanelId == 6));
+
+            var panel = Panel("<Panel id='7' name='Test Desk'><Button name='Flash' id='21' x='0' y='0'/><Roller name='R' id='2' x='50' y='0'/></Panel>");
+            bridge.RefreshPanels();
+            Eventually(() => hub.GetPanels().Any(p => p.PanelId == 7) && hub.GetPanels().All(p => p.PanelId != 6));
+            Assert.Throws<PanelLayoutException>(() => Panel("<Panel id='8'><Button name='Flash' id='41' x='0' y='0'/><Button name='B' id='x' x='0' y='0'/></Panel>"));
+            ((ButtonControl)panel.Controls["Flash"]).OnKeyDown();
+            Assert.True(received.TryTake(out var key, 5000));
+            Assert.Equal(new[] { 7, 21, 1 }, new[] { key.PanelId, key.ItemId, key.Value });
+
+            foreach (var (mouse, y) in new[] { ("OnMouseDown", 30), ("OnMouseMove", 26) })
+            {
+                typeof(Control).GetMethod(mouse, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel.Controls["R"], new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, y, 0) });
+            }
+            Assert.True(received.TryTake(out var wheel, 5000));
+            Assert.IsType<WheelValue>(wheel);
+            Assert.Equal(new[] { 7, 2, 4 }, new[] { wheel.PanelId, wheel.ItemId, wheel.Value });
         }
 
         [Fact]

@@ -220,6 +220,19 @@ namespace UsbBridge
 			}
 		}
 
+		public void ClearButtons()
+		{
+			// The panel on screen is replaced: its panels leave the service and its buttons are forgotten.
+			foreach( var panelId in PanelIds() )
+			{
+				_hub.RemoveVirtualPanel( panelId );
+			}
+			lock( _buttons )
+			{
+				_buttons.Clear();
+			}
+		}
+
 		public void RefreshPanels()
 		{
 			// Each panel of the on-screen buttons is announced to the hub as a virtual panel.

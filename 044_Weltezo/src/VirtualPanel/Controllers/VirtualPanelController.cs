@@ -109,6 +109,7 @@ namespace VirtualPanel.Controllers
 			bankButtons.Clear();
 			buttonStates.Clear();
 			rollers.Clear();
+			usbBridge.ClearButtons();
 		}
 
 		public bool HasButton(string e)

@@ -133,7 +133,6 @@ namespace Weltezo.VirtualPanel
 				_panelDocument = new XmlDocument { XmlResolver = null };
 				_panelDocument.Load( fileName );
 				_rootNode = _panelDocument.DocumentElement;
-				_controller.ClearAll();
 				panel = new PanelBase( _rootNode );
 			}
 			catch( PanelLayoutException )

@@ -2,6 +2,7 @@ namespace Weltezo.VirtualPanel
 {
 	using System.Drawing;
 	using System.Globalization;
+	using System.Linq;
 	using System.Windows.Forms;
 	using System.Xml;
 	using global::VirtualPanel.Controllers;
@@ -10,7 +11,8 @@ namespace Weltezo.VirtualPanel
 	/// <summary>
 	/// A console panel on screen, built from the root element of a panel definition file:
 	/// &lt;Panel id name width height&gt; holding &lt;Button&gt; and &lt;Roller&gt; elements placed at x, y.
-	/// Buttons and rollers are bound to the panel controller by their name.
+	/// Buttons and rollers are bound to the panel controller by their name, in place of the panel bound before, once
+	/// the whole definition has been read: a refused definition leaves that panel's bindings as they were.
 	/// </summary>
 	public class PanelBase : UserControl
 	{
@@ -36,17 +38,27 @@ namespace Weltezo.VirtualPanel
 						Read( node, "colour", "#FFFFFF" ), Read( node, "fontsize", "8" ), Number( node, "led", 0 ), Read( node, "ledtype", "" ), Read( node, "ledpos", "Top" ),
 						Read( node, "binaryled", "true" ) == "true" );
 					button.Name = name;
-					controller.BindButton( name, button );
 					control = button;
 				}
 				else
 				{
-					var roller = new RollerControl { Name = name };
-					controller.BindRoller( roller, name );
-					control = roller;
+					// A roller without an id is its panel's wheel by its place among the rollers.
+					control = new RollerControl( PanelId, Number( node, "id", Controls.OfType<RollerControl>().Count() + 1 ) ) { Name = name };
 				}
 				control.Bounds = new Rectangle( Number( node, "x", null ), Number( node, "y", null ), Number( node, "width", 48 ), Number( node, "height", 48 ) );
 				Controls.Add( control );
+			}
+			controller.ClearAll();
+			foreach( Control control in Controls )
+			{
+				if( control is RollerControl )
+				{
+					controller.BindRoller( (RollerControl)control, control.Name );
+				}
+				else
+				{
+					controller.BindButton( control.Name, (ButtonControl)control );
+				}
 			}
 		}
 
