@@ -18,6 +18,7 @@ using Weltezo.Menus;
 using Weltezo.Menus.Providers;
 using Weltezo.Menus.Triggers;
 using Weltezo.Remote;
+using Weltezo.Screens.Layout;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
@@ -125,8 +126,9 @@ namespace Weltezo.Tests
         /// <summary>The panel decoder with its panel-service clients joined as ConnectToAcw joins them.</summary>
         class Decoder : PanelItemDecoder
         {
-            /// <summary>A decoder registers its menu actions once a process, so the tests share one.</summary>
-            public static readonly Decoder Shared = new Decoder();
+            /// <summary>A decoder registers its menu actions once a process (in the menu executor made last), so the tests share one.</summary>
+            public static Decoder Shared => shared ?? (shared = new Decoder());
+            static Decoder shared;
 
             public void JoinPanels(Panels panels) { AcwPanel = panels; AcwSubscribe(); panels.Connect(); }
             public void JoinUps(Weltezo.Acw.UsbExpert.Ups.Ups ups) { AcwUpsPanel = ups; AcwUpsSubscribe(); }
@@ -250,6 +252,28 @@ namespace Weltezo.Tests
                     if (Directory.Exists(dir)) Directory.Delete(dir, true);
                 }
             }
+        }
+
+        [Fact]
+        public void ArenaPanelMapOpensItsTouchScreenAndItsFirstMenuPlacesThePromptAndSoftkeysThere()
+        {
+            // PanelManager.Start reads both from the Arena's own assembly, then builds the handle groups and opens the
+            // map's WPF screens; FinishLoad enters the primary stack's main menu.
+            var arena = System.Reflection.Assembly.Load("Arena");
+            var menus = new MenuManager();
+            Decoder.Shared.LoadItemMappingXml(arena);
+            var screen = (ScreenPanelItem)Assert.Single(Decoder.Shared.WpfScreens);
+            Assert.Subset(new HashSet<string>(Decoder.Shared.HandleGroups.Keys), new HashSet<string> { "Playbacks", "Timeline", "Presets" });
+            menus.PluginManager.RegisterPlugin(new LayoutMenuPlugin());
+            menus.LoadMenusFromAssembly(arena, new[] { arena, typeof(MenuManager).Assembly });
+            menus.FinishLoad();
+            Assert.Equal("Arena.MainMenu", menus.PrimaryStack.CurrentMenuId);
+            var layouts = (LayoutMenuExtension)menus.PrimaryStack.CurrentMenu.Extensions[typeof(LayoutMenuPlugin)];
+            IEnumerable<string> Controls(ScreenLayoutSection section) =>
+                section is ScreenLayoutControl control ? new[] { control.ControlType } :
+                section is ScreenLayoutArea area ? Controls(area.GetContents(layouts, screen.Group, screen.Index)) :
+                section is ScreenLayoutSet set ? set.GetAreas(layouts, screen.Group, screen.Index).SelectMany(Controls) : new string[0];
+            Assert.Equal(new[] { "Prompt", "SoftKeyMenuView" }, Controls(layouts.GetLayout(screen.Group, screen.Index)));
         }
     }
 }
