@@ -72,12 +72,10 @@ namespace Weltezo.Tests
             connection = SqliteHelper.CreateDatabase(file);
             using (var transaction = connection.BeginTransaction())
             {
-                DbObjectFactory.CreateTable(typeof(TransactionScript), transaction);
-                DbObjectFactory.CreateTable(typeof(Transaction), transaction);
-                DbObjectFactory.CreateTable(typeof(Lamp), transaction);
-                DbObjectFactory.CreateTable(typeof(Dimmer), transaction);
-                DbObjectFactory.CreateTable(typeof(DbUserInformation), transaction);
-                DbObjectFactory.CreateTable(typeof(DbGroupInformation), transaction);
+                foreach (var type in new[] { typeof(TransactionScript), typeof(Transaction), typeof(Lamp), typeof(Dimmer), typeof(DbUserInformation), typeof(DbGroupInformation) })
+                {
+                    CreateTable(DbObjectFactory.GetDbSchema(type), transaction);
+                }
                 transaction.Commit();
             }
         }
@@ -110,9 +108,40 @@ namespace Weltezo.Tests
             return script;
         }
 
-        private string[] Legends() => new DbObjectSelector<DbUserInformation>().Select(connection).Select(u => u.Legend).ToArray();
+        /// <summary>The table of a stored type as the engine's database holds it (the engine makes them).</summary>
+        private static void CreateTable(DbSchema schema, DbTransaction transaction)
+        {
+            var columns = schema.Fields.Select(f => f.Id + " " + f.DbType + (f.Nullable ? "" : " NOT NULL") + (f.FieldAttributeDecoration.Unique ? " UNIQUE" : ""))
+                .Concat(schema.Fields.Where(f => !string.IsNullOrEmpty(f.FieldAttributeDecoration.ForeignKeyTable))
+                    .Select(f => $"FOREIGN KEY ({f.Id}) REFERENCES {f.FieldAttributeDecoration.ForeignKeyTable}({f.FieldAttributeDecoration.ForeignKeyColumn}) DEFERRABLE INITIALLY DEFERRED"))
+                .Concat(new[] { "PRIMARY KEY (" + string.Join(", ", schema.KeyProperties.Select(k => k.Id + (k.FieldAttributeDecoration.AutoIncrement ? " ASC" : ""))) + ")" });
+            new FreeFormCommand($"CREATE TABLE {schema.TableId} ({string.Join(", ", columns)});").Run(transaction);
+        }
 
-        private string[] Names() => new DbObjectSelector<Lamp>().Select(connection).Select(l => l.Name).ToArray();
+        /// <summary>The stored objects of type T with these key values (all of them with none), read back as bound objects.</summary>
+        private List<T> Select<T>(params object[] keyValues) where T : new()
+        {
+            var schema = DbObjectFactory.GetDbSchema(typeof(T));
+            var command = new SelectCommand(schema.TableId, schema.Fields.Select(f => f.Id).ToArray());
+            command.Where(new DbObjectSelector<T>(keyValues));
+            var result = new List<T>();
+            command.Run(connection, reader =>
+            {
+                var item = new T();
+                foreach (var field in schema.Fields)
+                {
+                    if (item is DbObject dbObject) dbObject.SetFieldFromDatabase(field.Id, reader[field.Id]);
+                    else field.SetValueFromDatabase(item, reader[field.Id]);
+                }
+                ((IDbObject)item).IsBound = true;
+                result.Add(item);
+            });
+            return result;
+        }
+
+        private string[] Legends() => Select<DbUserInformation>().Select(u => u.Legend).ToArray();
+
+        private string[] Names() => Select<Lamp>().Select(l => l.Name).ToArray();
 
         [Fact]
         public void EntityIsInsertedUpdatedReadBackAndUndone()
@@ -125,17 +154,17 @@ namespace Weltezo.Tests
                     using (var insert = new InsertOperation(t, new DbUserInformation())) ((DbUserInformation)insert.NewObject).LoadInfo(info, insert);
                 }
             });
-            var users = new DbObjectSelector<DbUserInformation>().Select(connection);
+            var users = Select<DbUserInformation>();
             var update = Run(t => users.ForEach(u => u.Legend += " 2"));
             Assert.Equal(new[] { "Ben 2", "Anna 2" }, Legends());
-            var read = (AcwUserInformation)new DbObjectSelector<DbUserInformation>(4).Select(connection).Single().GetInfo();
+            var read = (AcwUserInformation)Select<DbUserInformation>(4).Single().GetInfo();
             Assert.Equal(("Anna 2", "s", new AcwColour(0xff0000).ToString(), AcwUserNumber.Empty), (read.Legend, read.PropertySectionId, read.Halo.ToString(), read.UserNumber));
 
-            var log = new DbObjectSelector<Transaction>().Select(connection).Single(l => l.TransactionScriptId == update.TransactionId);
+            var log = Select<Transaction>().Single(l => l.TransactionScriptId == update.TransactionId);
             Run(t => log.RunUndo(op =>
             {
                 var undo = (UndoUpdateOperation)op;
-                new DbObjectSelector<DbUserInformation>(undo.Id).Select(connection).Single().SetPropertyValue(undo.PropertyId, undo.OldValue);
+                Select<DbUserInformation>(undo.Id).Single().SetPropertyValue(undo.PropertyId, undo.OldValue);
             }));
             Assert.Equal(new[] { "Ben", "Anna" }, Legends());
         }
@@ -150,7 +179,7 @@ namespace Weltezo.Tests
             {
                 using (var insert = new InsertOperation(t, new DbGroupInformation())) ((DbGroupInformation)insert.NewObject).LoadInfo(info, insert);
             });
-            var group = new DbObjectSelector<DbGroupInformation>(7).Select(connection).Single();
+            var group = Select<DbGroupInformation>(7).Single();
             Assert.Equal((0.4f, 2f), (group.MasterInfo.LiveLevel.Level, group.FixtureLocations[3].YPosition));
 
             var master = new GroupMasterInfo { FadeIn = AcwTimeSpan.FromSeconds(2) };
@@ -160,7 +189,7 @@ namespace Weltezo.Tests
                 group.MasterInfo = master;
                 group.FixtureLocations = new Dictionary<int, AcwFixtureLocation>(group.FixtureLocations) { [4] = new AcwFixtureLocation(4, 5f, 6f) };
             });
-            var read = (GroupInformation)new DbObjectSelector<DbGroupInformation>(7).Select(connection).Single().GetInfo();
+            var read = (GroupInformation)Select<DbGroupInformation>(7).Single().GetInfo();
             Assert.Equal((0.6f, 2f, "3 4", 5f), (read.MasterInfo.LiveLevel.Level, read.MasterInfo.FadeIn.TotalSeconds, string.Join(" ", read.FixtureLocations.Keys), read.FixtureLocations[4].XPosition));
         }
 
@@ -168,11 +197,11 @@ namespace Weltezo.Tests
         public void MenuPropertyChangesAreStoredOnlyFromOtherAuthorsThanTheDatabase()
         {
             Run(t => new InsertOperation(t, new Dimmer()).Dispose());
-            var dimmer = new DbObjectSelector<Dimmer>(1).Select(connection).Single();
+            var dimmer = Select<Dimmer>(1).Single();
             Assert.Equal(0.5f, dimmer.GetPropertyValue<float>("Level"));
             dimmer.SetFieldFromDatabase("Level", 0.2);
             Run(t => dimmer.SetPropertyValue("Level", 0.8f, MenuPropertyAuthorCredentials.Owner));
-            Assert.Equal(0.8f, new DbObjectSelector<Dimmer>(1).Select(connection).Single().GetPropertyValue<float>("Level"));
+            Assert.Equal(0.8f, Select<Dimmer>(1).Single().GetPropertyValue<float>("Level"));
         }
 
         [Fact]
@@ -186,11 +215,6 @@ namespace Weltezo.Tests
             var select = new SelectCommand("Lamps", "Id", "Name");
             select.Where(new DbObjectSelector<Lamp>(2));
             Assert.Equal("SELECT Id, Name FROM Lamps WHERE Id = @id0 ORDER BY Name DESC LIMIT 1;", select.OrderByDescending("Name").Limit(1).SqlCommand);
-            var sql = new FreeFormCommand("SELECT sql FROM sqlite_master WHERE name = ?");
-            sql.Value(null, "Users");
-            string created = null;
-            sql.RunQuery(connection, r => created = r.GetString(0));
-            Assert.Equal("CREATE TABLE Users (Id integer NOT NULL, Legend text UNIQUE , IconId integer NOT NULL, Halo blob, UserNumber blob UNIQUE , PropertySectionId text, PRIMARY KEY (Id))", created);
         }
 
         [Fact]
@@ -209,7 +233,7 @@ namespace Weltezo.Tests
             var error = Assert.Throws<SQLiteException>(() => transaction.Run(connection));
             Assert.Contains("DELETE", error.Message);
             Assert.Equal(new[] { "spot" }, Names());
-            Assert.Single(new DbObjectSelector<TransactionScript>().Select(connection));
+            Assert.Single(Select<TransactionScript>());
         }
     }
 }

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
-using System.Linq;
-using Weltezo.Data.SqlCommand;
 
 namespace Weltezo.Data.DbProperties
 {
     /// <summary>
-    /// Builds and caches one <see cref="DbSchema"/> per stored type, and the tables they describe.
+    /// Builds and caches one <see cref="DbSchema"/> per stored type.
     /// </summary>
     public static class DbObjectFactory
     {
@@ -52,26 +49,6 @@ namespace Weltezo.Data.DbProperties
                 return "datetime";
             }
             return "blob";
-        }
-
-        /// <summary>
-        /// Creates the table of a stored type from its schema (after its schema actions ran).
-        /// </summary>
-        public static void CreateTable(Type type, DbTransaction transaction)
-        {
-            var schema = GetDbSchema(type);
-            var command = new CreateTableCommand(schema.TableId);
-            foreach (var field in schema.Fields)
-            {
-                var decoration = field.FieldAttributeDecoration;
-                command.Column(field.Id, field.DbType, field.Nullable, decoration.ForeignKeyTable, decoration.ForeignKeyColumn, decoration.Unique);
-            }
-            if (schema.KeyProperties.Any())
-            {
-                // An auto-increment key is declared ASC so an integer key is SQLite's row id.
-                command.PrimaryKey(schema.KeyProperties.Select(k => Tuple.Create(k.Id, k.FieldAttributeDecoration.AutoIncrement)));
-            }
-            command.Run(transaction);
         }
     }
 }

@@ -13,10 +13,7 @@ namespace Weltezo.Screens.Framework
     {
         private readonly Label label = new Label();
         private readonly HungryTextBox textBox = new HungryTextBox();
-        private DisplayStyles displayStyle;
         private bool highlight;
-        private string icon;
-        private HorizontalAlignment iconAlignment;
 
         public EntryLabel()
         {
@@ -59,15 +56,7 @@ namespace Weltezo.Screens.Framework
             set { label.TextAlign = value; }
         }
 
-        public DisplayStyles DisplayStyle
-        {
-            get { return displayStyle; }
-            set
-            {
-                displayStyle = value;
-                Invalidate(true);
-            }
-        }
+        public DisplayStyles DisplayStyle { get; set; }
 
         public bool Highlight
         {
@@ -85,25 +74,9 @@ namespace Weltezo.Screens.Framework
         /// <summary>
         /// The icon library key of the item's icon
         /// </summary>
-        public string Icon
-        {
-            get { return icon; }
-            set
-            {
-                icon = value;
-                Invalidate(true);
-            }
-        }
+        public string Icon { get; set; }
 
-        public HorizontalAlignment IconAlignment
-        {
-            get { return iconAlignment; }
-            set
-            {
-                iconAlignment = value;
-                Invalidate(true);
-            }
-        }
+        public HorizontalAlignment IconAlignment { get; set; }
 
         private void ShowColours()
         {
