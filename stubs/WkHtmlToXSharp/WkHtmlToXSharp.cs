@@ -2,7 +2,7 @@
 // Win32/Win64 native bundles), which is not served here. Written from 030's ReportsController: it
 // converts the page named in ObjectSettings.Page to a PDF of its text (tags dropped, block elements
 // and table cells broken into lines, entities decoded), in Helvetica on A4 pages of the chosen
-// orientation and margins. The native bundles are only recorded.
+// orientation and margins. It needs no native bundle: registering one does nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -46,14 +46,9 @@ namespace WkHtmlToXSharp
 
     public static class WkHtmlToXLibrariesManager
     {
-        private static readonly List<INativeBundle> bundles = new List<INativeBundle>();
-
+        /// <summary>Takes the native library for the platform; the text converter here needs none.</summary>
         public static void Register(INativeBundle bundle)
         {
-            lock (bundles)
-            {
-                bundles.Add(bundle);
-            }
         }
     }
 
