@@ -9,21 +9,8 @@ namespace Weltezo.Titan.Controllers
 	public class AttributeMenuItem : MenuItem
 	{
 		/// <summary>
-		/// Starts empty; the setter replaces the whole list, so holders of the old list no longer
-		/// see later changes.
-		/// </summary>
-		private List<IFixtureAttribute> attributes = new List<IFixtureAttribute>();
-
-		public AttributeMenuItem()
-		{}
-
-		/// <summary>
 		/// List of attributes associated with this menuitem
 		/// </summary>
-		public List<IFixtureAttribute> Attributes
-		{
-			get { return attributes; }
-			set { attributes = value; }
-		}
+		public List<IFixtureAttribute> Attributes { get; } = new List<IFixtureAttribute>();
 	}
 }

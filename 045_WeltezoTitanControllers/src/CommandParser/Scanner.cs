@@ -152,7 +152,6 @@ namespace Weltezo.Titan.Controllers.CommandParser
                 break;
             }
 
-            token.Skipped = Skipped;
             Skipped = new List<Token>();
             lookAheadToken = token;
             return token;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace Weltezo.Titan.Controllers.CommandParser
 {
@@ -35,11 +34,6 @@ namespace Weltezo.Titan.Controllers.CommandParser
         {
             get { return EndPos - StartPos; }
         }
-
-        /// <summary>
-        /// The whitespace tokens stepped over just before this one.
-        /// </summary>
-        public List<Token> Skipped { get; set; }
 
         /// <summary>
         /// Widens this token to cover the given one too.
