@@ -27,7 +27,7 @@ namespace Mono.Zeroconf
             {
                 foreach (var item in items)
                     if (string.Equals(item.Key, key, StringComparison.OrdinalIgnoreCase))
-                        return new TxtRecordItem(item.Key, item.Value);
+                        return new TxtRecordItem(item.Value);
                 return null;
             }
         }
@@ -61,13 +61,10 @@ namespace Mono.Zeroconf
 
     public class TxtRecordItem
     {
-        public TxtRecordItem(string key, string valueString)
+        public TxtRecordItem(string valueString)
         {
-            Key = key;
             ValueString = valueString;
         }
-
-        public string Key { get; private set; }
 
         public string ValueString { get; private set; }
     }
