@@ -739,8 +739,6 @@ namespace Weltezo.Menus
         /// </summary>
         IgnoreEmptyNamespace = 0x0,
 
-        None = 0x0,
-
         Never = 0x1,
     }
 

@@ -44,7 +44,6 @@ namespace Weltezo.Titan.Controllers.Console
         ChannelPressure = 13,
         PitchBend = 14,
         SystemMessage = 15,
-        NoteTouch = Aftertouch,
         NoteAfterTouch = 16,
         // System messages by their whole MIDI status byte, as MidiCommands.SystemExclusive (0xF0).
         TimeCodeQuarterFrame = 0xF1,

@@ -4,7 +4,6 @@ namespace Weltezo.Screens.Touch.Controls
     {
         UserNumber = 0,
         LastSelected = 1,
-        DmxAddress = 2,
-        Default = UserNumber
+        DmxAddress = 2
     }
 }

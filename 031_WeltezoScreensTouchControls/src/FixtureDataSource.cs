@@ -23,7 +23,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         private DataSourceView currentViewSource = default(DataSourceView);
         private int selectedFixtureTypeId;
-        private ChannelGridSortMode sortMode = ChannelGridSortMode.Default;
+        private ChannelGridSortMode sortMode = ChannelGridSortMode.UserNumber;
 
         private bool includeCells = true;
         private bool showTrackedLevels = true;
@@ -736,7 +736,7 @@ namespace Weltezo.Screens.Touch.Controls
             switch (SortMode)
             {
                 default:
-                case ChannelGridSortMode.Default:
+                case ChannelGridSortMode.UserNumber:
                     return items.OrderBy((h) => h.UserNumber);
 
                 case ChannelGridSortMode.LastSelected:
@@ -755,7 +755,7 @@ namespace Weltezo.Screens.Touch.Controls
             switch (SortMode)
             {
                 default:
-                case ChannelGridSortMode.Default:
+                case ChannelGridSortMode.UserNumber:
                     fixtureHandles.Sort((a, b) => a.UserNumber.CompareTo(b.UserNumber));
                     break;
 

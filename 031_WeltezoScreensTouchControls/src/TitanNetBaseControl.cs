@@ -695,7 +695,7 @@ namespace Weltezo.Screens.Touch.Controls
                 if (!startupModeSet && Properties.TryGetValue("ShowOverview", out param))
                 {
                     startupModeSet = true;
-                    ViewMode = (bool)Properties["ShowOverview"].Value ? TitanNetSettingsViewMode.Overview : TitanNetSettingsViewMode.Node;
+                    ViewMode = (bool)Properties["ShowOverview"].Value ? TitanNetSettingsViewMode.DmxOverview : TitanNetSettingsViewMode.Node;
 
                 }
 

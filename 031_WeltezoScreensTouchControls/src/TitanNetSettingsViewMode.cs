@@ -4,7 +4,6 @@ namespace Weltezo.Screens.Touch.Controls
     {
         Node = 0,
         DmxOverview = 1,
-        Overview = DmxOverview,
         WirelessNetworkConnections = 2
     }
 }

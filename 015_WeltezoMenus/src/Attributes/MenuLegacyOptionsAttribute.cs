@@ -8,7 +8,7 @@ namespace Weltezo.Menus
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public class MenuLegacyOptionsAttribute : Attribute
     {
-        public MenuLegacyOptionsAttribute(LegacyMenuOptions options = LegacyMenuOptions.None)
+        public MenuLegacyOptionsAttribute(LegacyMenuOptions options = LegacyMenuOptions.IgnoreEmptyNamespace)
         {
             Options = options;
         }

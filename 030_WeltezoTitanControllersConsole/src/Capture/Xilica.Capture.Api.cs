@@ -1027,7 +1027,6 @@ namespace Capture
         public enum CCFormType
         {
             Unsupported = 0,
-            Invalid = Unsupported,
             Box = 1,
             Mesh = 2,
             Count = 3,

@@ -129,7 +129,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 
                 // Custom positions stay out of the preset map, and a stored preset replaces the
                 // default for its view.
-                if (updateInfoItem.Info.Preset != CaptureCameraPresetPosition.Custom)
+                if (updateInfoItem.Info.Preset != CaptureCameraPresetPosition.None)
                 {
                     presetPositionsMap[updateInfoItem.Info.Preset] = updateInfoItem.Info;
                 }
@@ -261,7 +261,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                     if (cameraPos != null)
                     {
                         var camInfo = cameraPos.Info;
-                        if (camInfo != null && camInfo.Preset == Weltezo.Titan.Controllers.Console.CaptureVisualiser.CaptureCameraPresetPosition.Custom)
+                        if (camInfo != null && camInfo.Preset == Weltezo.Titan.Controllers.Console.CaptureVisualiser.CaptureCameraPresetPosition.None)
                         {
                             // The menu item id is the entity Id, and the Tag carries the position
                             // itself.

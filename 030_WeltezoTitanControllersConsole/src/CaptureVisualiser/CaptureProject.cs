@@ -190,7 +190,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                 // project but are not tracked.
                 switch (type)
                 {
-                    case Capture.Component.CCFormType.Invalid:
+                    case Capture.Component.CCFormType.Unsupported:
                     case Capture.Component.CCFormType.Mesh:
                         break;
                     case Capture.Component.CCFormType.Box:

@@ -33,7 +33,6 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
     public enum CaptureCameraPresetPosition
     {
         None,
-        Custom = None,
         FrontView,
         TopView,
         LeftSideView,

@@ -187,7 +187,7 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
             if (command == PanelMidiCommands.Note
                 || command == PanelMidiCommands.NoteOn
                 || command == PanelMidiCommands.NoteOff
-                || command == PanelMidiCommands.NoteTouch
+                || command == PanelMidiCommands.Aftertouch
                 || command == PanelMidiCommands.NoteAfterTouch)
             {
                 byteStrings.Add(value.ToString("X2"));

@@ -12,7 +12,7 @@ namespace Weltezo.Screens.Layout.Stack
     /// Contains window LCD screen menus in a virtual stack.
     /// </summary>
     [MenuProvider("")]
-    [MenuLegacyOptions(LegacyMenuOptions.None)]
+    [MenuLegacyOptions(LegacyMenuOptions.IgnoreEmptyNamespace)]
     public class WindowStack : MenuStack
     {
         #region private data
