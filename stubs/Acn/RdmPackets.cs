@@ -6,6 +6,15 @@ using Acn.Rdm;
 
 namespace Acn.Rdm.Packets.Product
 {
+    /// <summary>A reply whose parameter data is a text label.</summary>
+    public abstract class LabelReply : RdmPacket
+    {
+        protected LabelReply(RdmParameters parameterId) : base(RdmCommands.GetCommandResponse, parameterId) { }
+        public string Label { get; set; } = string.Empty;
+        protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
+        protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+    }
+
     public class ManufacturerLabel
     {
         public class Get : RdmPacket
@@ -13,12 +22,9 @@ namespace Acn.Rdm.Packets.Product
             public Get() : base(RdmCommands.GetCommand, RdmParameters.ManufacturerLabel) { }
         }
 
-        public class GetReply : RdmPacket
+        public class GetReply : LabelReply
         {
-            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.ManufacturerLabel) { }
-            public string Label { get; set; } = string.Empty;
-            protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
-            protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+            public GetReply() : base(RdmParameters.ManufacturerLabel) { }
         }
     }
 }
@@ -32,12 +38,9 @@ namespace Acn.Rdm.Packets.Product
             public Get() : base(RdmCommands.GetCommand, RdmParameters.DeviceLabel) { }
         }
 
-        public class GetReply : RdmPacket
+        public class GetReply : LabelReply
         {
-            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.DeviceLabel) { }
-            public string Label { get; set; } = string.Empty;
-            protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
-            protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+            public GetReply() : base(RdmParameters.DeviceLabel) { }
         }
     }
 }
@@ -212,20 +215,22 @@ namespace Acn.Rdm.Packets.Net
             public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointMode) { }
         }
 
-        public class GetReply : EndpointPacket
+        public abstract class ModePacket : EndpointPacket
         {
-            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointMode) { }
+            protected ModePacket(RdmCommands command) : base(command, RdmParameters.EndpointMode) { }
             public EndpointModes EndpointMode { get; set; }
             protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); EndpointMode = (EndpointModes)data.ReadByte(); }
             protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.Write((byte)EndpointMode); }
         }
 
-        public class Set : EndpointPacket
+        public class GetReply : ModePacket
         {
-            public Set() : base(RdmCommands.SetCommand, RdmParameters.EndpointMode) { }
-            public EndpointModes EndpointMode { get; set; }
-            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); EndpointMode = (EndpointModes)data.ReadByte(); }
-            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.Write((byte)EndpointMode); }
+            public GetReply() : base(RdmCommands.GetCommandResponse) { }
+        }
+
+        public class Set : ModePacket
+        {
+            public Set() : base(RdmCommands.SetCommand) { }
         }
 
         public class SetReply : RdmPacket
@@ -244,20 +249,22 @@ namespace Acn.Rdm.Packets.Net
             public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointLabel) { }
         }
 
-        public class GetReply : EndpointPacket
+        public abstract class LabelPacket : EndpointPacket
         {
-            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointLabel) { }
+            protected LabelPacket(RdmCommands command) : base(command, RdmParameters.EndpointLabel) { }
             public string Label { get; set; } = string.Empty;
             protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); Label = data.ReadString(); }
             protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteText(Label); }
         }
 
-        public class Set : EndpointPacket
+        public class GetReply : LabelPacket
         {
-            public Set() : base(RdmCommands.SetCommand, RdmParameters.EndpointLabel) { }
-            public string Label { get; set; } = string.Empty;
-            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); Label = data.ReadString(); }
-            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteText(Label); }
+            public GetReply() : base(RdmCommands.GetCommandResponse) { }
+        }
+
+        public class Set : LabelPacket
+        {
+            public Set() : base(RdmCommands.SetCommand) { }
         }
     }
 }
