@@ -15,12 +15,6 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
         [MenuProperty("Angle")]
         protected readonly MenuProperty<float> angle = new MenuProperty<float>(0f) { Persist = true };
 
-        [MenuProperty("X")]
-        protected readonly MenuProperty<float> x = new MenuProperty<float>(0f) { Persist = true };
-
-        [MenuProperty("Y")]
-        protected readonly MenuProperty<float> y = new MenuProperty<float>(0f) { Persist = true };
-
         public override string TypeId
         {
             get { return ItemTypeId; }
@@ -35,18 +29,6 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
         {
             get => angle.Value;
             set => angle.Value = value;
-        }
-
-        public override float X
-        {
-            get => x.Value;
-            set => x.Value = value;
-        }
-
-        public override float Y
-        {
-            get => y.Value;
-            set => y.Value = value;
         }
 
         public override float GetConvertedFixtureLocation(AcwFixtureLocation location, float maxX, float maxY)

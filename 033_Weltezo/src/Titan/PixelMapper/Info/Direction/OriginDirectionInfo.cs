@@ -1,3 +1,5 @@
+using Weltezo.Menus;
+
 namespace Weltezo.Titan.PixelMapper.Info.Direction
 {
     /// <summary>
@@ -6,8 +8,22 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
     /// </summary>
     public abstract class OriginDirectionInfo : DirectionInfo
     {
-        public abstract float X { get; set; }
+        [MenuProperty("X")]
+        protected readonly MenuProperty<float> x = new MenuProperty<float>(0f) { Persist = true };
 
-        public abstract float Y { get; set; }
+        [MenuProperty("Y")]
+        protected readonly MenuProperty<float> y = new MenuProperty<float>(0f) { Persist = true };
+
+        public float X
+        {
+            get => x.Value;
+            set => x.Value = value;
+        }
+
+        public float Y
+        {
+            get => y.Value;
+            set => y.Value = value;
+        }
     }
 }

@@ -12,11 +12,13 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
     {
         public const string ItemTypeId = "RadialDirection";
 
-        [MenuProperty("X")]
-        protected readonly MenuProperty<float> x = new MenuProperty<float>(0.5f) { Persist = true };
-
-        [MenuProperty("Y")]
-        protected readonly MenuProperty<float> y = new MenuProperty<float>(0.5f) { Persist = true };
+        public RadialDirectionInfo()
+        {
+            x.DefaultValue = 0.5f;
+            y.DefaultValue = 0.5f;
+            x.Reset();
+            y.Reset();
+        }
 
         public override string TypeId
         {
@@ -26,18 +28,6 @@ namespace Weltezo.Titan.PixelMapper.Info.Direction
         public override string DisplayName
         {
             get { return "Radial"; }
-        }
-
-        public override float X
-        {
-            get => x.Value;
-            set => x.Value = value;
-        }
-
-        public override float Y
-        {
-            get => y.Value;
-            set => y.Value = value;
         }
 
         public override float GetConvertedFixtureLocation(AcwFixtureLocation location, float maxX, float maxY)
