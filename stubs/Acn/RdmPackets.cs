@@ -88,7 +88,6 @@ namespace Acn.Rdm.Packets.Net
         {
             public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointListChange) { }
             public int ListChangeNumber { get; set; }
-            protected override void ReadData(RdmBinaryReader data) { ListChangeNumber = data.ReadNetworkInt32(); }
             protected override void WriteData(RdmBinaryWriter data) { data.WriteNetwork(ListChangeNumber); }
         }
     }
@@ -107,12 +106,6 @@ namespace Acn.Rdm.Packets.Net
         {
             public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevices) { }
             public List<UId> DeviceIds { get; set; } = new List<UId>();
-            protected override void ReadData(RdmBinaryReader data)
-            {
-                base.ReadData(data);
-                while (data.BaseStream.Position < data.BaseStream.Length)
-                    DeviceIds.Add(data.ReadUId());
-            }
             protected override void WriteData(RdmBinaryWriter data)
             {
                 base.WriteData(data);
@@ -135,7 +128,6 @@ namespace Acn.Rdm.Packets.Net
         {
             public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevicesListChange) { }
             public int ListChangeNumber { get; set; }
-            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); ListChangeNumber = data.ReadNetworkInt32(); }
             protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteNetwork(ListChangeNumber); }
         }
     }
