@@ -11,8 +11,6 @@ namespace Acn.Rdm
 {
     public enum RdmCommands : byte
     {
-        Discovery = 0x10,
-        DiscoveryResponse = 0x11,
         GetCommand = 0x20,
         GetCommandResponse = 0x21,
         SetCommand = 0x30,
