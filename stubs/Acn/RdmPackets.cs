@@ -69,7 +69,7 @@ namespace Acn.Rdm.Packets.Net
         public class Reply : RdmPacket
         {
             public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointList) { }
-            public List<short> EndpointIDs { get; set; } = new List<short>();
+            public List<short> EndpointIDs { get; } = new List<short>();
             protected override void ReadData(RdmBinaryReader data)
             {
                 while (data.BaseStream.Position < data.BaseStream.Length)
@@ -105,7 +105,7 @@ namespace Acn.Rdm.Packets.Net
         public class Reply : EndpointPacket
         {
             public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevices) { }
-            public List<UId> DeviceIds { get; set; } = new List<UId>();
+            public List<UId> DeviceIds { get; } = new List<UId>();
             protected override void WriteData(RdmBinaryWriter data)
             {
                 base.WriteData(data);

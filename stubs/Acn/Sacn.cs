@@ -154,15 +154,12 @@ namespace Acn.Sockets
         AcnRootLayer rootLayer;
 
         /// <summary>
-        /// The sender id and name would identify what the socket sends; here it only receives.
+        /// The sender id would identify what the socket sends; here it only receives.
         /// </summary>
         public StreamingAcnSocket(Guid senderId, string sourceName)
         {
-            SenderId = senderId;
             SourceName = sourceName;
         }
-
-        public Guid SenderId { get; private set; }
 
         public string SourceName { get; private set; }
 
