@@ -6,6 +6,15 @@ using Acn.Rdm;
 
 namespace Acn.Rdm.Packets.Product
 {
+    /// <summary>A reply whose parameter data is a text label.</summary>
+    public abstract class LabelReply : RdmPacket
+    {
+        protected LabelReply(RdmParameters parameterId) : base(RdmCommands.GetCommandResponse, parameterId) { }
+        public string Label { get; set; } = string.Empty;
+        protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
+        protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+    }
+
     public class ManufacturerLabel
     {
         public class Get : RdmPacket
@@ -13,12 +22,9 @@ namespace Acn.Rdm.Packets.Product
             public Get() : base(RdmCommands.GetCommand, RdmParameters.ManufacturerLabel) { }
         }
 
-        public class GetReply : RdmPacket
+        public class GetReply : LabelReply
         {
-            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.ManufacturerLabel) { }
-            public string Label { get; set; } = string.Empty;
-            protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
-            protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+            public GetReply() : base(RdmParameters.ManufacturerLabel) { }
         }
     }
 }
@@ -32,12 +38,9 @@ namespace Acn.Rdm.Packets.Product
             public Get() : base(RdmCommands.GetCommand, RdmParameters.DeviceLabel) { }
         }
 
-        public class GetReply : RdmPacket
+        public class GetReply : LabelReply
         {
-            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.DeviceLabel) { }
-            public string Label { get; set; } = string.Empty;
-            protected override void ReadData(RdmBinaryReader data) { Label = data.ReadString(); }
-            protected override void WriteData(RdmBinaryWriter data) { data.WriteText(Label); }
+            public GetReply() : base(RdmParameters.DeviceLabel) { }
         }
     }
 }
@@ -66,7 +69,7 @@ namespace Acn.Rdm.Packets.Net
         public class Reply : RdmPacket
         {
             public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointList) { }
-            public List<short> EndpointIDs { get; set; } = new List<short>();
+            public List<short> EndpointIDs { get; } = new List<short>();
             protected override void ReadData(RdmBinaryReader data)
             {
                 while (data.BaseStream.Position < data.BaseStream.Length)
@@ -85,7 +88,6 @@ namespace Acn.Rdm.Packets.Net
         {
             public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointListChange) { }
             public int ListChangeNumber { get; set; }
-            protected override void ReadData(RdmBinaryReader data) { ListChangeNumber = data.ReadNetworkInt32(); }
             protected override void WriteData(RdmBinaryWriter data) { data.WriteNetwork(ListChangeNumber); }
         }
     }
@@ -103,13 +105,7 @@ namespace Acn.Rdm.Packets.Net
         public class Reply : EndpointPacket
         {
             public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevices) { }
-            public List<UId> DeviceIds { get; set; } = new List<UId>();
-            protected override void ReadData(RdmBinaryReader data)
-            {
-                base.ReadData(data);
-                while (data.BaseStream.Position < data.BaseStream.Length)
-                    DeviceIds.Add(data.ReadUId());
-            }
+            public List<UId> DeviceIds { get; } = new List<UId>();
             protected override void WriteData(RdmBinaryWriter data)
             {
                 base.WriteData(data);
@@ -132,7 +128,6 @@ namespace Acn.Rdm.Packets.Net
         {
             public Reply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointDevicesListChange) { }
             public int ListChangeNumber { get; set; }
-            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); ListChangeNumber = data.ReadNetworkInt32(); }
             protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteNetwork(ListChangeNumber); }
         }
     }
@@ -212,20 +207,22 @@ namespace Acn.Rdm.Packets.Net
             public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointMode) { }
         }
 
-        public class GetReply : EndpointPacket
+        public abstract class ModePacket : EndpointPacket
         {
-            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointMode) { }
+            protected ModePacket(RdmCommands command) : base(command, RdmParameters.EndpointMode) { }
             public EndpointModes EndpointMode { get; set; }
             protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); EndpointMode = (EndpointModes)data.ReadByte(); }
             protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.Write((byte)EndpointMode); }
         }
 
-        public class Set : EndpointPacket
+        public class GetReply : ModePacket
         {
-            public Set() : base(RdmCommands.SetCommand, RdmParameters.EndpointMode) { }
-            public EndpointModes EndpointMode { get; set; }
-            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); EndpointMode = (EndpointModes)data.ReadByte(); }
-            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.Write((byte)EndpointMode); }
+            public GetReply() : base(RdmCommands.GetCommandResponse) { }
+        }
+
+        public class Set : ModePacket
+        {
+            public Set() : base(RdmCommands.SetCommand) { }
         }
 
         public class SetReply : RdmPacket
@@ -244,20 +241,22 @@ namespace Acn.Rdm.Packets.Net
             public Get() : base(RdmCommands.GetCommand, RdmParameters.EndpointLabel) { }
         }
 
-        public class GetReply : EndpointPacket
+        public abstract class LabelPacket : EndpointPacket
         {
-            public GetReply() : base(RdmCommands.GetCommandResponse, RdmParameters.EndpointLabel) { }
+            protected LabelPacket(RdmCommands command) : base(command, RdmParameters.EndpointLabel) { }
             public string Label { get; set; } = string.Empty;
             protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); Label = data.ReadString(); }
             protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteText(Label); }
         }
 
-        public class Set : EndpointPacket
+        public class GetReply : LabelPacket
         {
-            public Set() : base(RdmCommands.SetCommand, RdmParameters.EndpointLabel) { }
-            public string Label { get; set; } = string.Empty;
-            protected override void ReadData(RdmBinaryReader data) { base.ReadData(data); Label = data.ReadString(); }
-            protected override void WriteData(RdmBinaryWriter data) { base.WriteData(data); data.WriteText(Label); }
+            public GetReply() : base(RdmCommands.GetCommandResponse) { }
+        }
+
+        public class Set : LabelPacket
+        {
+            public Set() : base(RdmCommands.SetCommand) { }
         }
     }
 }
