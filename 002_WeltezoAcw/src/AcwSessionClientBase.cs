@@ -55,6 +55,7 @@ namespace Weltezo.Acw
         /// <param name="factory">The ChannelFactory for the session</param>
         protected virtual void ConfigureFactory(ChannelFactory factory)
         {
+            KnownTypesSerializerBehavior.AddTo(factory.Endpoint);
             // Lets object graphs of any size deserialize on every operation that uses the data
             // contract serializer.
             foreach (OperationDescription opDesc in factory.Endpoint.Contract.Operations)

@@ -25,6 +25,8 @@ namespace Weltezo.TitanEmulator
         public Fixture()
         {
             Programmers = new List<AcwProgrammerIdPair>();
+            // a fixture of the show, not one a visualiser or media server hands in
+            ActiveFixtureId = string.Empty;
         }
         /// <summary>
         /// Precondition: Start has run and the fixture type map already holds this fixture's

@@ -1149,7 +1149,8 @@ namespace Weltezo.TitanEmulator
 
         public AcwFixtureModelModeInformation GetFixtureModelModeInfo(int fixtureTypeModeId)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            return this.dummyFixtures[fixtureTypeModeId];
         }
 
         public AcwFixtureModelModeInformation GetFixtureModelModeInfoForFixtureId(int fixtureId)

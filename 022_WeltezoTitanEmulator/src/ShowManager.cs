@@ -273,7 +273,9 @@ namespace Weltezo.TitanEmulator
         #region Implementation of RegisterShowSection(string,AcwShowSectionRoles,AcwClientId)
         public void RegisterShowSection(string sectionName, AcwShowSectionRoles role, AcwClientId clientId)
         {
-            throw new NotImplementedException();
+            // A client's section is kept with the show; a name the show does not hold starts empty.
+            if (!this.showSections.ContainsKey(sectionName))
+                this.showSections[sectionName] = new System.Xml.Linq.XElement("acw.section", new System.Xml.Linq.XAttribute("name", sectionName)).ToString();
         }
         #endregion
 

@@ -41,7 +41,8 @@ namespace Weltezo.TitanEmulator.Fixtures
                 Mode = mode.Name,
                 Id = new AcwModelIdPair(base.Id, GenerateModeId(Manufacturer, Model, mode.Name, idSource)),
                 ShortName = Personality.ShortName,
-                ChannelCount = mode.Channels
+                ChannelCount = mode.Channels,
+                AtlaBase = new AtlaBaseKey { TypeId = Personality.AtlaBaseDevice.TypeID, ModeId = mode.AtlaBaseMode.ModeID }
             };
         }
 
