@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.ServiceModel;
 using System.Threading.Tasks;
 using Citp.Packets;
 using Citp.Packets.CaEx;
@@ -13,14 +15,13 @@ using Citp.Packets.PInf;
 using Citp.Packets.SDmx;
 using Citp.Sockets;
 using Microsoft.Win32;
+using TitanEngineService;
 using Weltezo.Acw;
 using Weltezo.Acw.Citp.Clients;
 using Weltezo.Citp;
 using Weltezo.Citp.ActiveFixture;
 using Weltezo.Citp.Brokers;
-using Weltezo.Citp.DmxFilter;
 using Weltezo.Citp.PersonalityMapping;
-using Weltezo.Citp.Titan;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -48,6 +49,7 @@ namespace Weltezo.Tests
             }
         }
 
+        [CallbackBehavior(UseSynchronizationContext = false)]
         class HubSubscriber : ICitpHubEvents
         {
             public readonly BlockingCollection<List<int>> Selections = new BlockingCollection<List<int>>();
@@ -77,38 +79,60 @@ namespace Weltezo.Tests
         }
 
         [Fact]
-        public void VisualiserIsToldWhatTheConsoleOffersAndSelectionsPassBothWaysThroughTheHub()
+        public void VisualiserIsConnectedAndGetsTheEnginesPatchWhileSelectionsPassBothWaysThroughTheHub()
         {
             var received = new BlockingCollection<CitpPacket>();
-            var tcp = Connect(out var visualiser, received);
-            var selection = new SelectionManager();
-            var hub = new AcwCitpHub(selection);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            // the service's settings, as its App.config gives them (a test process reads no settings file)
+            var settings = (ApplicationSettingsBase)typeof(CitpController).Assembly.GetType("Weltezo.Citp.Properties.Settings").GetProperty("Default").GetValue(null);
+            settings["TitanAddress"] = "net.tcp://localhost:18790/Titan/";
+            settings["CitpHubAddress"] = "net.tcp://localhost:18791/Citp/Hub";
+            var engine = new TitanEngineHost("net.tcp://localhost:18790/Titan/", null);
+            engine.Open();
             var console = new HubSubscriber();
-            hub.AddSubscriber(console);
-            var session = new TitanSessionManager();
-            session.Start();
-            var broker = new CitpVisualiserBroker(tcp, session, null, new TitanDmxFilter(session), new PersonalityManager(), selection);
+            var controller = new CitpController();
             try
             {
-                broker.Start();
-                Assert.Contains(DmxCapabilities.External_Universe_Source, Next<SDmxCapabilities>(received).Capabilities);
-                Assert.Equal(new[] { "Type", "Mode" }, Next<CaExSetCueRecordingCapabilities>(received).Options.Select(o => o.Name));
-                Next<CaExEnterShow>(received);
-                Next<CaExFixtureListRequest>(received);
+                using (var peer = new CitpMulticastSocket())
+                {
+                    controller.Start();
+                    peer.Open(IPAddress.Loopback);
+                    // the visualiser announces its TCP port until the console connects to it
+                    var location = new CitpPInfPeerLocation { Name = "Visualiser", Type = "Visualizer", State = "Running", ListeningTCPPort = (ushort)((IPEndPoint)listener.LocalEndpoint).Port };
+                    var accepted = listener.AcceptTcpClientAsync();
+                    for (var tries = 0; tries < 20 && !accepted.Wait(1000); tries++)
+                        peer.BeginSend(location);
+                    Assert.True(accepted.IsCompleted);
+                    var visualiser = new CitpClient(accepted.Result);
+                    visualiser.NewPacket += (s, e) => received.Add(e.Packet);
+                    visualiser.Start();
+                    Assert.Equal("Titan Emulator", Next<CitpPInfPeerName>(received).Name);
 
-                visualiser.BeginSend(new CaExFixtureSelection { FixtureIds = new List<uint> { 5, 6 } });
-                Assert.True(console.Selections.TryTake(out var fromVisualiser, 10000));
-                Assert.Equal(new[] { 5, 6 }, fromVisualiser);
+                    visualiser.BeginSend(new CaExFixtureListRequest());
+                    var patch = Next<CaExFixtureList>(received);
+                    Assert.Equal(new uint[] { 1001, 1002, 1003 }, patch.Fixtures.Select(f => f.FixtureId).OrderBy(id => id));
+                    Assert.All(patch.Fixtures, f => Assert.Equal(("Acme", "Spot", "Basic", 3), (f.ManufacturerName, f.FixtureName, f.ModeName, (int)f.ChannelCount)));
+                    Assert.Equal(new ushort[] { 0, 3, 6 }, patch.Fixtures.Select(f => f.DMXAddress).OrderBy(a => a));
 
-                // the console's selection goes to the visualiser without the ids below 1
-                hub.UpdateSelection(new List<int> { 0, 3 });
-                Assert.Equal(new uint[] { 3 }, Next<CaExFixtureSelection>(received).FixtureIds);
+                    var hub = new DuplexChannelFactory<ICitpHubPublisher>(new InstanceContext(console), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:18791/Citp/Hub").CreateChannel();
+                    hub.Subscribe();
+                    visualiser.BeginSend(new CaExFixtureSelection { FixtureIds = new List<uint> { 1001, 1003 } });
+                    Assert.True(console.Selections.TryTake(out var fromVisualiser, 10000));
+                    Assert.Equal(new[] { 1001, 1003 }, fromVisualiser);
+
+                    // the console's selection goes to the visualiser without the ids below 1
+                    hub.UpdateSelection(new List<int> { 0, 1002 });
+                    Assert.Equal(new uint[] { 1002 }, Next<CaExFixtureSelection>(received).FixtureIds);
+                    visualiser.Dispose();
+                }
             }
             finally
             {
-                broker.Dispose();
-                visualiser.Dispose();
-                session.Dispose();
+                listener.Stop();
+                engine.Abort();
+                // under Mono closing a duplex client waits out its close timeout (a minute for each engine client)
+                Task.Run(() => controller.Dispose());
             }
         }
 
