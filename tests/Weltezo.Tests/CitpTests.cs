@@ -131,7 +131,7 @@ namespace Weltezo.Tests
             {
                 listener.Stop();
                 engine.Abort();
-                // under Mono closing a duplex client waits out its close timeout (a minute for each engine client)
+                // under Mono closing the engine session's duplex clients waits out their close timeout (about a minute)
                 Task.Run(() => controller.Dispose());
             }
         }
