@@ -1158,7 +1158,8 @@ namespace Weltezo.TitanEmulator
 
         public AcwFixtureModelModeInformation GetFixtureModelModeInfo(int fixtureTypeModeId)
         {
-            throw new NotImplementedException();
+            EmulatorHub.CommunicationDelay();
+            return this.dummyFixtures[fixtureTypeModeId];
         }
 
         public AcwFixtureModelModeInformation GetFixtureModelModeInfoForFixtureId(int fixtureId)
