@@ -390,12 +390,14 @@ namespace Weltezo.Titan.Controllers
                         return;
                     }
                 }
-                else if (Provider.GetPropertyBoolean("Editor.Timelines.ShowTimelineOnWheels")
-                        || Provider.GetPropertyBoolean("Timelines.IsTimelineConnected"))
+                // A front end without timelines or masters (the remote) registers none of these
+                // properties: like the expert wing's, one that is not registered reads as false.
+                else if ((Provider.PropertyExists("Editor.Timelines.ShowTimelineOnWheels") && Provider.GetPropertyBoolean("Editor.Timelines.ShowTimelineOnWheels"))
+                        || (Provider.PropertyExists("Timelines.IsTimelineConnected") && Provider.GetPropertyBoolean("Timelines.IsTimelineConnected")))
                 {
                     showView = WheelViews.Timeline;
                 }
-                else if (Provider.GetPropertyBoolean("Masters.IsMasterConnected"))
+                else if (Provider.PropertyExists("Masters.IsMasterConnected") && Provider.GetPropertyBoolean("Masters.IsMasterConnected"))
                 {
                     showView = WheelViews.SpeedMaster;
                 }
