@@ -6,11 +6,12 @@ namespace Weltezo.Titan.Controllers
 {
     /// <summary>
     /// C printf-style formatting for the display formats of fixture personalities ("%.1f%%", "%3d"...):
-    /// flags - + space 0, width, precision and the conversions d i u x X o f F e E g G s c and %%.
+    /// flags - + space 0, width, precision and the conversions d i u x X o f F e E g G s c and %%; and p, the personality's
+    /// percentage code (016's DisplayFormatConverter, which the emulator sends): "%3p" of 50 gives "50%".
     /// </summary>
     public static class CFormatString
     {
-        private static readonly Regex Specifier = new Regex(@"%([-+ 0#]*)(\d*)(?:\.(\d+))?([diuxXofFeEgGsc%])");
+        private static readonly Regex Specifier = new Regex(@"%([-+ 0#]*)(\d*)(?:\.(\d+))?([diuxXofFeEgGscp%])");
 
         public static string SPrintfUltraLight(string format, params object[] args)
         {
@@ -65,6 +66,9 @@ namespace Weltezo.Titan.Controllers
                         break;
                     case 'g': case 'G':
                         text = Convert.ToDouble(arg, CultureInfo.InvariantCulture).ToString("G" + (precision < 0 ? 6 : Math.Max(precision, 1)), CultureInfo.InvariantCulture);
+                        break;
+                    case 'p':
+                        text = Convert.ToDouble(arg, CultureInfo.InvariantCulture).ToString("F" + Math.Max(precision, 0), CultureInfo.InvariantCulture) + "%";
                         break;
                     case 'c':
                         text = arg is char ? arg.ToString() : ((char)Convert.ToInt32(arg, CultureInfo.InvariantCulture)).ToString();

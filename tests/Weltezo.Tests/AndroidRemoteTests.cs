@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidRemote;
+using AndroidRemote.Controls.HandleGrid;
+using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Show;
 using Weltezo.General.ExceptionHandling;
 using Weltezo.Menus;
@@ -26,7 +29,7 @@ namespace Weltezo.Tests
         }
 
         [Fact]
-        public void RemoteStartsAndConnectsToTheEmulator()
+        public void RemoteConnectsToTheEmulatorAndSetsTheSelectedFixturesFromItsWheel()
         {
             // the host: the test thread is the UI thread, then it launches the app's main activity
             Looper.PrepareMainLooper();
@@ -50,23 +53,43 @@ namespace Weltezo.Tests
             RunUntil(() => manager.MainScreen.FindViewById(Resource.Id.softkeyButton) != null);
             var key = manager.MainScreen.FindViewById<Button>(Resource.Id.softkeyButton);
             Assert.Equal("Emulator", key.Text);
-            // the controllers load the emulator's show with no error logged (the wheel controller's reads of timeline and
-            // master properties, which the remote's controllers do not register, aside)
+            // the controllers load the emulator's show with no error logged, and the key's script moves to the fixtures menu
             var errors = new List<Exception>();
             bool loading = false;
             EventHandler<ExceptionRecordedArgs> record = (s, e) =>
             {
                 loading |= e.Message == "Starting loading show";
-                if (e.SeverityLevel <= TraceEventType.Warning && !(e.Exception is ObvolinPropertyException)) errors.Add(e.Exception);
+                if (e.SeverityLevel <= TraceEventType.Warning) errors.Add(e.Exception);
             };
             ExceptionManager.Manager.ExceptionRecorded += record;
             key.PerformClick();
             var state = manager.MenuSystem.Executor.GetProperty("Titan.StartState");
             var load = manager.MenuSystem.Executor.GetProperty("Show.LoadState");
-            RunUntil(() => loading && !LoadStates.Loading.Equals(load.Value));
-            ExceptionManager.Manager.ExceptionRecorded -= record;
+            RunUntil(() => loading && !LoadStates.Loading.Equals(load.Value) && manager.MainScreen.FindViewById(Resource.Id.content) != null);
             Assert.Equal(TitanEngineController.StartupStates.OfflineMode, state.Value);
             Assert.Equal(LoadStates.Loaded, load.Value);
+            Assert.Equal("Remote.FixturesMenu", manager.MenuSystem.PrimaryStack.CurrentMenuId);
+            Assert.Equal("Playbacks", manager.MainScreen.FindViewById<Button>(Resource.Id.softkeyButton).Text);
+
+            // the handle grid holds the show's spots (the panel map's Fixtures group); two taps select two of them
+            var grid = manager.MainScreen.FindViewById<GridView>(Resource.Id.content);
+            Assert.Equal(new[] { "Spot 1", "Spot 2", "Spot 3" }, new[] { 0, 1, 2 }.Select(i => ((HandleBaseView)grid.GetChildAt(i)).BoundHandle.Legend));
+            grid.PerformItemClick(grid.GetChildAt(0), 0, 0);
+            grid.PerformItemClick(grid.GetChildAt(1), 1, 1);
+            var title = manager.MainScreen.FindViewById<TextView>(Resource.Id.AttributeTitle);
+            var value = manager.MainScreen.FindViewById<TextView>(Resource.Id.MidSectionLabel);
+            RunUntil(() => title.Text == "Dimmer");
+
+            // a swipe up the first wheel raises the dimmer of both in the emulator's programmer, and the wheel shows it
+            value.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 100, 0));
+            value.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Move, 0, 0, 0));
+            value.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+            RunUntil(() => value.Text == "Dimmer\n50%");
+            ExceptionManager.Manager.ExceptionRecorded -= record;
+            Assert.Equal("Dimmer\n50%", value.Text);
+            var fixtures = ((TitanEngineController)manager.MenuSystem.Executor.GetProperty("Session.Controller").Value).Session.GetClient<IFixtures>().Client;
+            Func<int, ControlValue> dimmer = id => fixtures.GetFixtureControls(id, AcwRecordMask.All).Single(c => c.Name == "Dimmer").ProgrammerLevel;
+            Assert.Equal(new float?[] { 50f, 50f, 0f }, new[] { 1001, 1002, 1003 }.Select(id => dimmer(id)?.RangeValue?.DisplayValue));
             Assert.Empty(errors);
 
             // a recreated activity (turned screen) gets a new main screen from the same panel manager
