@@ -337,7 +337,7 @@ namespace Weltezo.TitanEmulator
 
 		public void SetPageIndex(string group, int index, string showSectionId, AcwClientId clientId, bool setShared)
 		{
-			throw new NotImplementedException();
+			ChangePage(group, index, showSectionId, clientId);
 		}
 
 		public void SetPageLegend(AcwTransactionToken token, string group, int index, string legend, string showSectionId, AcwClientId clientId)
