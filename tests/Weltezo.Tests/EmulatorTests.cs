@@ -124,8 +124,6 @@ namespace Weltezo.Tests
             protected override void StopScreens() { }
             protected override string GetHardwareIdentifier() { return "test"; }
             protected override void CreateIconController() { Icons = new AndroidRemote.AndroidIconController(); }
-            // a handle group for the show's cue list, which the remote's panel map does not name
-            protected override void InitialiseControllers() { base.InitialiseControllers(); Handles.DeclareGroup(new HandleGroup("Playbacks", 10, 10)); }
             public ShowController ShowControl => Show;
             public PlaybackController PlaybackControl => Playbacks;
             public CommandController CommandLine => Commands;
