@@ -218,11 +218,13 @@ namespace Weltezo.Titan.Controllers
 			get { return selectedFunctionId; }
 			set
 			{
-				if (selectedFunctionId != value)
+				// An update that comes between the attribute's creation and its controllers being set
+				// is taken by the sync that follows them (Fill, or the next update).
+				if (selectedFunctionId != value && FixtureController != null)
 				{
 					selectedFunctionId = value;
 					// With no filtered functions yet, the full list for this control is fetched
-					// first so that the id can be found. This needs FixtureController to be set.
+					// first so that the id can be found.
 					if (this.Functions.Count == 0)
 					{
 						var fixInfo = FixtureController.TitanFixtures.GetFixtureControlFunctions(FixtureId, ControlId, true);

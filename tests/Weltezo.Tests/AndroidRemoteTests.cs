@@ -73,6 +73,7 @@ namespace Weltezo.Tests
 
             // the handle grid holds the show's spots (the panel map's Fixtures group); two taps select two of them
             var grid = manager.MainScreen.FindViewById<GridView>(Resource.Id.content);
+            RunUntil(() => ((HandleBaseView)grid.GetChildAt(2))?.BoundHandle?.Legend == "Spot 3");
             Assert.Equal(new[] { "Spot 1", "Spot 2", "Spot 3" }, new[] { 0, 1, 2 }.Select(i => ((HandleBaseView)grid.GetChildAt(i)).BoundHandle.Legend));
             grid.PerformItemClick(grid.GetChildAt(0), 0, 0);
             grid.PerformItemClick(grid.GetChildAt(1), 1, 1);
