@@ -6,17 +6,10 @@ using Weltezo.General.WpfControlLibrary;
 namespace Weltezo.Keyboard
 {
     /// <summary>
-    /// A scribble icon in one of the keyboard's icon lists; in delete mode it can be selected.
+    /// An item of the keyboard's lists that can be ticked.
     /// </summary>
-    public class ImageLibraryItem : ViewModelBase
+    public abstract class SelectableItem : ViewModelBase
     {
-        public ImageLibraryItem(ScribbleIcon icon)
-        {
-            Icon = icon;
-        }
-
-        public ScribbleIcon Icon { get; }
-
         private bool isSelected;
         public bool IsSelected
         {
@@ -33,9 +26,22 @@ namespace Weltezo.Keyboard
     }
 
     /// <summary>
+    /// A scribble icon in one of the keyboard's icon lists; in delete mode it can be selected.
+    /// </summary>
+    public class ImageLibraryItem : SelectableItem
+    {
+        public ImageLibraryItem(ScribbleIcon icon)
+        {
+            Icon = icon;
+        }
+
+        public ScribbleIcon Icon { get; }
+    }
+
+    /// <summary>
     /// A place the image browser starts from: the pictures folder or a removable, network or CD drive.
     /// </summary>
-    public class BaseDirectoryItem : ViewModelBase
+    public class BaseDirectoryItem : SelectableItem
     {
         private readonly string name;
 
@@ -43,7 +49,6 @@ namespace Weltezo.Keyboard
         {
             Path = new Uri(path);
             this.name = name;
-            DriveType = driveType;
         }
 
         public BaseDirectoryItem(DriveInfo drive)
@@ -52,8 +57,6 @@ namespace Weltezo.Keyboard
         }
 
         public Uri Path { get; }
-
-        public DriveType DriveType { get; }
 
         /// <summary>
         /// True for this folder and any folder below it.
@@ -66,20 +69,6 @@ namespace Weltezo.Keyboard
             }
             string root = Path.LocalPath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
             return (path.LocalPath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar).StartsWith(root, StringComparison.OrdinalIgnoreCase);
-        }
-
-        private bool isSelected;
-        public bool IsSelected
-        {
-            get { return isSelected; }
-            set
-            {
-                if (value != isSelected)
-                {
-                    isSelected = value;
-                    OnPropertyChanged("IsSelected");
-                }
-            }
         }
 
         public override string ToString()
