@@ -25,9 +25,6 @@ namespace Weltezo.General.ExceptionHandling
 	{
 		public ObvolinLifecycleLogEntry(ApplicationLifecycleEvents lifecycleEvent, string message) : base(message)
 		{
-			LifecycleEvent = lifecycleEvent;
 		}
-
-		public ApplicationLifecycleEvents LifecycleEvent { get; private set; }
 	}
 }
