@@ -397,7 +397,6 @@ namespace Android.Widget
             public LayoutParams(int width, int height) : base(width, height) { }
 
             public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
             public int RightMargin { get; set; }
             public int BottomMargin { get; set; }
             public IList<LayoutRules> Rules { get { return rules.AsReadOnly(); } }
