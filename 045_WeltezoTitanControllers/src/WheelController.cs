@@ -215,6 +215,15 @@ namespace Weltezo.Titan.Controllers
             }
         }
 
+        /// <summary>
+        /// A front end without timelines or masters (the remote) registers none of their
+        /// properties: like the expert wing's, one that is not registered reads as false.
+        /// </summary>
+        private bool IsRegisteredAndTrue(string propertyId)
+        {
+            return Provider.PropertyExists(propertyId) && Provider.GetPropertyBoolean(propertyId);
+        }
+
         private bool ExpertTouchConnected
         {
             get
@@ -390,14 +399,12 @@ namespace Weltezo.Titan.Controllers
                         return;
                     }
                 }
-                // A front end without timelines or masters (the remote) registers none of these
-                // properties: like the expert wing's, one that is not registered reads as false.
-                else if ((Provider.PropertyExists("Editor.Timelines.ShowTimelineOnWheels") && Provider.GetPropertyBoolean("Editor.Timelines.ShowTimelineOnWheels"))
-                        || (Provider.PropertyExists("Timelines.IsTimelineConnected") && Provider.GetPropertyBoolean("Timelines.IsTimelineConnected")))
+                else if (IsRegisteredAndTrue("Editor.Timelines.ShowTimelineOnWheels")
+                        || IsRegisteredAndTrue("Timelines.IsTimelineConnected"))
                 {
                     showView = WheelViews.Timeline;
                 }
-                else if (Provider.PropertyExists("Masters.IsMasterConnected") && Provider.GetPropertyBoolean("Masters.IsMasterConnected"))
+                else if (IsRegisteredAndTrue("Masters.IsMasterConnected"))
                 {
                     showView = WheelViews.SpeedMaster;
                 }
