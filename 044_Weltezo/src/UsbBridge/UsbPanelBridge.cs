@@ -195,10 +195,7 @@ namespace UsbBridge
 			}
 			StopWorker();
 			System.Windows.Forms.Application.ApplicationExit -= OnCloseMessage;
-			foreach( var panelId in PanelIds() )
-			{
-				_hub.RemoveVirtualPanel( panelId );
-			}
+			RemoveVirtualPanels();
 			// The clients close side by side; a service that does not answer within two seconds is not waited for.
 			var closing = new Action[] { _screens.Disconnect, _leds.Disconnect, _panels.Disconnect, _hub.Disconnect };
 			System.Threading.Tasks.Task.WaitAll( closing.Select( System.Threading.Tasks.Task.Run ).ToArray(), 2000 );
@@ -223,10 +220,7 @@ namespace UsbBridge
 		public void ClearButtons()
 		{
 			// The panel on screen is replaced: its panels leave the service and its buttons are forgotten.
-			foreach( var panelId in PanelIds() )
-			{
-				_hub.RemoveVirtualPanel( panelId );
-			}
+			RemoveVirtualPanels();
 			lock( _buttons )
 			{
 				_buttons.Clear();
@@ -313,6 +307,14 @@ namespace UsbBridge
 				_instance = new UsbPanelBridge();
 			}
 			return _instance;
+		}
+
+		private void RemoveVirtualPanels()
+		{
+			foreach( var panelId in PanelIds() )
+			{
+				_hub.RemoveVirtualPanel( panelId );
+			}
 		}
 
 		private List<int> PanelIds()

@@ -42,8 +42,9 @@ namespace Weltezo.VirtualPanel
 		{
 			if( e.Button == MouseButtons.Left && e.Y != _lastY )
 			{
-				UsbPanelBridge.GetInstance().SetWheelValue( _panelId, _lastY - e.Y, _wheelId );
-				Value += _lastY - e.Y;
+				var counts = _lastY - e.Y;
+				UsbPanelBridge.GetInstance().SetWheelValue( _panelId, counts, _wheelId );
+				Value += counts;
 				_lastY = e.Y;
 			}
 			base.OnMouseMove( e );
