@@ -11,9 +11,11 @@ namespace Weltezo.Acw.Citp
     public abstract class AcwPublisher<TCallbackContract>
     {
         /// <summary>
-        /// Guarded by locking the list itself. The list holds each callback channel at most once.
+        /// Guarded by locking the dictionary itself. It holds each callback channel at most once,
+        /// keyed by the channel's session: under Mono GetCallbackChannel returns a new object at
+        /// each call, so the object cannot tell one channel from another.
         /// </summary>
-        private readonly List<TCallbackContract> subscriptions = new List<TCallbackContract>();
+        private readonly Dictionary<string, TCallbackContract> subscriptions = new Dictionary<string, TCallbackContract>();
         private ServiceHost service;
         protected delegate void PublishEvent(TCallbackContract subscriber);
 
@@ -56,12 +58,9 @@ namespace Weltezo.Acw.Citp
         {
             lock (subscriptions)
             {
-                // A repeated Subscribe from the same callback channel is ignored, so it gets each
-                // event once.
-                if (!subscriptions.Contains(remoteClient))
-                {
-                    this.subscriptions.Add(remoteClient);
-                }
+                // A repeated Subscribe from the same callback channel takes the place of its entry,
+                // so it gets each event once.
+                this.subscriptions[((IContextChannel)remoteClient).SessionId] = remoteClient;
             }
         }
 
@@ -75,7 +74,7 @@ namespace Weltezo.Acw.Citp
         {
             lock (subscriptions)
             {
-                this.subscriptions.Remove(remoteClient);
+                this.subscriptions.Remove(((IContextChannel)remoteClient).SessionId);
             }
         }
 
@@ -85,19 +84,19 @@ namespace Weltezo.Acw.Citp
         /// </summary>
         protected void Publish(PublishEvent targetEvent)
         {
-            List<TCallbackContract> copy;
+            List<KeyValuePair<string, TCallbackContract>> copy;
 
             // Take a snapshot.
             lock (subscriptions)
             {
-                copy = new List<TCallbackContract>(subscriptions);
+                copy = new List<KeyValuePair<string, TCallbackContract>>(subscriptions);
             }
 
-            foreach (TCallbackContract subscriber in copy)
+            foreach (KeyValuePair<string, TCallbackContract> subscriber in copy)
             {
                 try
                 {
-                    targetEvent.Invoke(subscriber);
+                    targetEvent.Invoke(subscriber.Value);
                 }
                 catch (System.TimeoutException)
                 {
@@ -108,7 +107,7 @@ namespace Weltezo.Acw.Citp
                     // Genrally because the pipe client has gone away
                     lock (subscriptions)
                     {
-                        this.subscriptions.Remove(subscriber);
+                        this.subscriptions.Remove(subscriber.Key);
                     }
                 }
                 catch (System.ServiceModel.CommunicationException)
@@ -117,7 +116,7 @@ namespace Weltezo.Acw.Citp
                     // dropped. A timeout above keeps it.
                     lock (subscriptions)
                     {
-                        this.subscriptions.Remove(subscriber);
+                        this.subscriptions.Remove(subscriber.Key);
                     }
                 }
             }

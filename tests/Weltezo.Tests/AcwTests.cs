@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -160,6 +161,7 @@ namespace Weltezo.Tests
         }
 
         // the selection hub's side, as 040's AcwCitpHub derives it
+        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
         class CitpHub : AcwPublisher<ICitpHubEvents>, ICitpHubPublisher
         {
             public void UpdateSelection(List<int> titanIds) => Publish(p => p.NewSelection(titanIds));
@@ -169,32 +171,48 @@ namespace Weltezo.Tests
         [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
         class CitpSubscriber : AcwSubscriberBase<ICitpHubPublisher>, ICitpHubEvents
         {
-            public readonly TaskCompletionSource<List<int>> Selection = new TaskCompletionSource<List<int>>();
+            public readonly BlockingCollection<List<int>> Selections = new BlockingCollection<List<int>>();
             public CitpSubscriber(EndpointAddress address) : base(address, Tcp()) { }
-            public void NewSelection(List<int> fixtureIds) => Selection.TrySetResult(fixtureIds);
+            public void NewSelection(List<int> fixtureIds) => Selections.Add(fixtureIds);
             public void Update(List<int> ids) => ConnectedChannel.UpdateSelection(ids);
+            // Disconnect's UnSubscribe without its Close
+            public void Leave() => ConnectedChannel.UnSubscribe();
         }
 
         [Fact]
-        public void CitpSelectionReachesSubscriberThroughHub()
+        public void CitpSelectionReachesEachSubscriberOnceThroughHubUntilItUnsubscribes()
         {
             var address = LocalTcp("Citp/Hub");
             // AcwPublisher.Start relies on default endpoints, which Mono builds one binding per contract
             var host = new ServiceHost(typeof(CitpHub), address);
             host.AddServiceEndpoint(typeof(ICitpHubPublisher), Tcp(), "");
             host.Open();
-            var client = new CitpSubscriber(new EndpointAddress(address));
+            var sender = new CitpSubscriber(new EndpointAddress(address));
+            var leaver = new CitpSubscriber(new EndpointAddress(address));
             try
             {
-                client.Connect();
-                Assert.True(client.IsAlive());
-                client.Update(new List<int> { 7, 9 });
-                Assert.True(client.Selection.Task.Wait(10000));
-                Assert.Equal(new[] { 7, 9 }, client.Selection.Task.Result);
+                // each Connect subscribes again on the open channel, as the poll renews the subscription
+                for (var renewals = 0; renewals < 3; renewals++)
+                {
+                    sender.Connect();
+                    leaver.Connect();
+                }
+                Assert.True(sender.IsAlive());
+                sender.Update(new List<int> { 7, 9 });
+                foreach (var client in new[] { sender, leaver })
+                {
+                    Assert.True(client.Selections.TryTake(out var selection, 10000));
+                    Assert.Equal(new[] { 7, 9 }, selection);
+                    Assert.False(client.Selections.TryTake(out selection, 1000));
+                }
+                leaver.Leave();
+                sender.Update(new List<int> { 8 });
+                Assert.True(sender.Selections.TryTake(out var last, 10000));
+                Assert.False(leaver.Selections.TryTake(out last, 1000));
             }
             finally
             {
-                // no client.Disconnect(): under Mono its UnSubscribe over net.tcp waits out the send timeout
+                // no Disconnect(): under Mono its Close over net.tcp waits out the close timeout
                 host.Abort();
             }
         }
