@@ -82,15 +82,34 @@ namespace Weltezo.Tests
             RunUntil(() => title.Text == "Dimmer");
 
             // a swipe up the first wheel raises the dimmer of both in the emulator's programmer, and the wheel shows it
-            value.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 100, 0));
-            value.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Move, 0, 0, 0));
-            value.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+            void Swipe()
+            {
+                value.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 100, 0));
+                value.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Move, 0, 0, 0));
+                value.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+            }
+            Swipe();
             RunUntil(() => value.Text == "Dimmer\n50%");
-            ExceptionManager.Manager.ExceptionRecorded -= record;
             Assert.Equal("Dimmer\n50%", value.Text);
             var fixtures = ((TitanEngineController)manager.MenuSystem.Executor.GetProperty("Session.Controller").Value).Session.GetClient<IFixtures>().Client;
-            Func<int, ControlValue> dimmer = id => fixtures.GetFixtureControls(id, AcwRecordMask.All).Single(c => c.Name == "Dimmer").ProgrammerLevel;
-            Assert.Equal(new float?[] { 50f, 50f, 0f }, new[] { 1001, 1002, 1003 }.Select(id => dimmer(id)?.RangeValue?.DisplayValue));
+            Func<string, IEnumerable<float?>> levels = name => new[] { 1001, 1002, 1003 }.Select(id => fixtures.GetFixtureControls(id, AcwRecordMask.All).Single(c => c.Name == name).ProgrammerLevel?.RangeValue?.DisplayValue);
+            Assert.Equal(new float?[] { 50f, 50f, 0f }, levels("Dimmer"));
+
+            // the Position key puts Pan and Tilt on the wheels; a swipe on Pan moves both spots' Pan and leaves their Dimmer; the Intensity key brings Dimmer back
+            var keys = manager.MainScreen.FindViewById(Resource.Id.softkeyButton).Parent.Parent.Parent;
+            Func<string, Button> softkey = caption => Enumerable.Range(0, keys.ChildCount).Select(i => keys.GetChildAt(i).FindViewById<Button>(Resource.Id.softkeyButton)).Single(b => b.Text == caption);
+            Func<int, string> wheel = i => value.Parent.Parent.Parent.Parent.GetChildAt(i).FindViewById<TextView>(Resource.Id.AttributeTitle).Text;
+            softkey("Position").PerformClick();
+            RunUntil(() => wheel(0) == "Pan" && wheel(1) == "Tilt");
+            Assert.Equal(new[] { "Pan", "Tilt" }, new[] { wheel(0), wheel(1) });
+            Swipe();
+            RunUntil(() => value.Text == "Pan\n100%");
+            Assert.Equal(new float?[] { 100f, 100f, 50f }, levels("Pan"));
+            Assert.Equal(new float?[] { 50f, 50f, 0f }, levels("Dimmer"));
+            softkey("Intensity").PerformClick();
+            RunUntil(() => value.Text == "Dimmer\n50%");
+            Assert.Equal("Dimmer\n50%", value.Text);
+            ExceptionManager.Manager.ExceptionRecorded -= record;
             Assert.Empty(errors);
 
             // a recreated activity (turned screen) gets a new main screen from the same panel manager
