@@ -141,7 +141,6 @@ namespace Weltezo.Tests
 
             var trigger = loaded.Tracks.Single().Triggers.Single();
             Assert.Equal("Timeline:1/TimelineTrack:2/TimelineTrigger:5", trigger.Path.ToString());
-            Assert.Same(trigger, loaded.Find(trigger.Path));
             Assert.Equal(0.5, ((FirePlaybackActionInfo)trigger.Action).Level);
 
             var source = EffectInfoFactory.Clone(timeline);
@@ -178,7 +177,7 @@ namespace Weltezo.Tests
         {
             var effect = new EffectInfo { Id = 1, MasterSpeed = 120, RunCycles = 2 };
             var layer = new LayerInfo { Id = 2, UseMaster = true };
-            effect.AddLayer(layer);
+            effect.Layers.Add(layer);
             effect.AddAnimation(new AnimationInfo { Id = 3 });
             var element = new ElementInfo { Id = 4 };
             layer.AddElement(element);
@@ -190,7 +189,6 @@ namespace Weltezo.Tests
             Assert.Equal(new[] { 3 }, loaded.Animations.Select(a => a.Id));
             var animation = loaded.Layers[0].Elements.Single().Animations.Single();
             Assert.Equal("Effect:1/Layer:2/Element:4/Animation:5", animation.Path.ToString());
-            Assert.Same(animation, loaded.Find(animation.Path));
 
             var source = EffectInfoFactory.Clone(effect);
             Assert.True(source.Layers[0].DeleteElement(4));
@@ -204,14 +202,15 @@ namespace Weltezo.Tests
         {
             var super = new SuperShapeInfo { Id = 1, Cycles = 3, TaggedProperties = AcwShapeTaggedProperty.Size };
             var layer = new KeyFrameShapeInfo { Id = 2 };
-            super.AddLayer(layer);
-            layer.AddKeyFrame(new KeyFrameInfo { Id = 7, StartTime = 0.5, CueId = 9, Transition = new LinearKeyFrameTransitionInfo { Id = 1 } });
+            super.Layers.Add(layer);
+            layer.KeyFrames.Add(new KeyFrameInfo { Id = 7, StartTime = 0.5, CueId = 9, Transition = new LinearKeyFrameTransitionInfo { Id = 1 } });
 
             var loaded = Reload(super);
             Assert.Equal(3, loaded.Cycles);
             Assert.Equal(AcwShapeTaggedProperty.Size, loaded.TaggedProperties);
             Assert.IsType<KeyFrameShapeInfo>(loaded.Layers.Single());
-            var keyFrame = (KeyFrameInfo)Reload(layer).Find(KeyFrameInfo.CreatePath(2, 7));
+            var keyFrame = Reload(layer).KeyFrames.Single();
+            Assert.Equal(KeyFrameInfo.CreatePath(2, 7), keyFrame.Path);
             Assert.Equal(9, keyFrame.CueId);
             Assert.IsType<LinearKeyFrameTransitionInfo>(keyFrame.Transition);
 
@@ -303,7 +302,7 @@ namespace Weltezo.Tests
         {
             var effect = new EffectInfo { Id = 1 };
             var layer = new LayerInfo { Id = 2 };
-            effect.AddLayer(layer);
+            effect.Layers.Add(layer);
             var element = new ElementInfo { Id = 4 };
             layer.AddElement(element);
             var animation = new AnimationInfo { Id = 5 };

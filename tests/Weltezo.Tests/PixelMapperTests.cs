@@ -18,7 +18,7 @@ namespace Weltezo.Tests
             var effect = new EffectInfo { Id = 1, RunCycles = runCycles, FillBehaviour = fill };
             var layer = new LayerInfo { Id = 2 };
             layer.AddElement(element);
-            effect.AddLayer(layer);
+            effect.Layers.Add(layer);
             var engine = new EffectEngine { Effect = effect };
             engine.RenderFrame(TimeSpan.FromSeconds(now));
             return engine;

@@ -124,11 +124,6 @@ namespace Weltezo.Titan.PixelMapper.Info
             set => blockEffect.Value = value;
         }
 
-        public void AddLayer(LayerInfo layer)
-        {
-            AddChild(Layers, layer);
-        }
-
         /// <summary>
         /// The video overlay laid over the whole effect, if it has one; null otherwise.
         /// </summary>

@@ -321,22 +321,6 @@ namespace Weltezo.Titan.PixelMapper.Info
         }
 
         /// <summary>
-        /// The item the path leads to below this one (this item when the path ends here), or null.
-        /// </summary>
-        public EffectInfoBase Find(EffectPath itemPath)
-        {
-            EffectInfoBase found = null;
-            WalkTree(item =>
-            {
-                if (found == null && itemPath.Equals(item.Path))
-                {
-                    found = item;
-                }
-            });
-            return found;
-        }
-
-        /// <summary>
         /// The direct child of the given type and id, or null.
         /// </summary>
         protected virtual EffectInfoBase FindChild(string type, int id)

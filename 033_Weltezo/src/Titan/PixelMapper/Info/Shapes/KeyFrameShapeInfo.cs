@@ -22,10 +22,5 @@ namespace Weltezo.Titan.PixelMapper.Info.Shapes
         }
 
         public IList<KeyFrameInfo> KeyFrames { get; } = new List<KeyFrameInfo>();
-
-        public void AddKeyFrame(KeyFrameInfo keyFrame)
-        {
-            AddChild(KeyFrames, keyFrame);
-        }
     }
 }

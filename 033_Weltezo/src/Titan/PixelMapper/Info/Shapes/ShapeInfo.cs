@@ -66,11 +66,6 @@ namespace Weltezo.Titan.PixelMapper.Info.Shapes
 
         public IList<ShapeInfo> Layers { get; } = new List<ShapeInfo>();
 
-        public void AddLayer(ShapeInfo layer)
-        {
-            AddChild(Layers, layer);
-        }
-
         /// <summary>
         /// The direction the shape runs over its fixtures; null when it has none.
         /// </summary>
