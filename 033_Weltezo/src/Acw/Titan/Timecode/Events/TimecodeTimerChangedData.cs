@@ -12,13 +12,6 @@ namespace Weltezo.Acw.Titan.Timecode.Events
     {
         public TimecodeTimerChangedData() { }
 
-        public TimecodeTimerChangedData(AcwTimecodeChangeType changeType, int timerId)
-        {
-            TimerId = timerId;
-            ChangeType = changeType;
-            Key = BuildKey();
-        }
-
         public override object BuildKey()
         {
             return TimerId;

@@ -10,15 +10,6 @@ namespace Weltezo.Acw.Titan.Timeline.Events
 	{
 		public TimelineTrackChangedData() { }
 
-		public TimelineTrackChangedData(AcwTimelineChangeType changeType, int timelineId, int trackId, string propertyId)
-		{
-			TimelineId = timelineId;
-			TrackId = trackId;
-			PropertyId = propertyId;
-			ChangeType = changeType;
-			Key = BuildKey();
-		}
-
 		public override object BuildKey()
 		{
 			return new TimelineChangedEventKey(TrackId, ChangeType);
