@@ -450,8 +450,13 @@ namespace AndroidRemote.Controls.HandleGrid
 		{
 			ClearHandleEventHandlers();
 			ClearInfoEventHandlers();
+			if (iconInfo != null)
+			{
+				iconInfo.Updated -= IconInfo_Updated;
+			}
 
 			boundHandle = null;
+			iconInfo = null;
 			handleInfo = null;
 			base.Dispose(disposing);
 		}
