@@ -30,10 +30,7 @@ namespace AndroidRemote.Controls.HandleGrid
 				if (group != value)
 				{
 					group = value;
-					if (group != null)
-					{
-						NotifyDataSetChanged();
-					}
+					NotifyDataSetChanged();
 				}
 			}
 		}
