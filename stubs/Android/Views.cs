@@ -284,6 +284,9 @@ namespace Android.Views
         }
 
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
+        /// <summary>Not called: the stand-in has no windows.</summary>
+        protected virtual void OnAttachedToWindow() { }
+        protected virtual void OnDetachedFromWindow() { }
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;

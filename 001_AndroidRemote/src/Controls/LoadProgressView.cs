@@ -109,6 +109,25 @@ namespace AndroidRemote.Controls
             this.Progress.Progress = (int)val;
         }
 
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            if (show != null)
+            {
+                show.LoadSaveShowProgressReceived -= Show_LoadSaveShowProgressReceived;
+                show.LoadSaveShowProgressReceived += Show_LoadSaveShowProgressReceived;
+            }
+        }
+
+        protected override void OnDetachedFromWindow()
+        {
+            if (show != null)
+            {
+                show.LoadSaveShowProgressReceived -= Show_LoadSaveShowProgressReceived;
+            }
+            base.OnDetachedFromWindow();
+        }
+
         ShowController show;
     }
 }
