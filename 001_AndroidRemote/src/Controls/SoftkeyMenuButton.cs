@@ -177,6 +177,8 @@ namespace AndroidRemote.Controls
 
         void TextEntryBox_KeyPress(object sender, View.KeyEventArgs e)
         {
+            e.Handled = false;
+
             // Enter closes the soft keyboard; the key event is not marked handled, so the box
             // still gets it.
             if (e.KeyCode == Keycode.Enter)
@@ -390,7 +392,7 @@ namespace AndroidRemote.Controls
 				this.TextEntryBox.Text = item.Caption.TextInputInfo.Text;
 				// Restores the cursor and selection kept by the input info, so a redraw does not
 				// lose the user's place.
-				this.TextEntryBox.SetSelection (item.Caption.TextInputInfo.CursorPos, item.Caption.TextInputInfo.SelectionLength);
+				this.TextEntryBox.SetSelection (item.Caption.TextInputInfo.CursorPos, item.Caption.TextInputInfo.CursorPos + item.Caption.TextInputInfo.SelectionLength);
 
             }
             else
