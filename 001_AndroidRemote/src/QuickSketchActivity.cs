@@ -206,11 +206,15 @@ namespace AndroidRemote
 
 			//Restore from bundle
 			if (savedInstanceState != null) {
-				// The drawing is stored in the bundle as a parcelable bitmap, so a missing or
-				// cleared entry gives null and the view keeps its blank sketch.
-				var drawing = (Bitmap)savedInstanceState.GetParcelable (BundleDrawingId);
-				if (drawing != null) {
-					touchPaintView.Sketch = drawing;
+				// The drawing is written to a cache file whose path is stored in the bundle, so a
+				// missing entry or unreadable file gives null and the view keeps its blank sketch.
+				var drawingPath = savedInstanceState.GetString (BundleDrawingId);
+				if (drawingPath != null) {
+					var options = new BitmapFactory.Options { InMutable = true };
+					var drawing = BitmapFactory.DecodeFile (drawingPath, options);
+					if (drawing != null) {
+						touchPaintView.Sketch = drawing;
+					}
 				}
 				// Width and colour are checked with ContainsKey because GetInt would return 0 for
 				// a missing key, giving a zero-width stroke or a transparent pen.
@@ -234,7 +238,22 @@ namespace AndroidRemote
 			base.OnSaveInstanceState (outState);
 
 			//Put in the state
-			outState.PutParcelable(BundleDrawingId, touchPaintView.Sketch);
+			var sketch = touchPaintView.Sketch;
+			if (sketch != null) {
+				try
+				{
+					File sketchFile = new File(CacheDir, "quickSketchState.png");
+					using (var stream = new System.IO.FileStream(sketchFile.AbsolutePath, System.IO.FileMode.Create))
+					{
+						sketch.Compress(Bitmap.CompressFormat.Png, 90, stream);
+					}
+					outState.PutString(BundleDrawingId, sketchFile.AbsolutePath);
+				}
+				catch (System.Exception exception)
+				{
+					ExceptionManager.LogException(exception, TraceEventType.Critical);
+				}
+			}
 			// Width and colour are saved as ints and read back with GetInt in OnCreate, so both
 			// sides must keep the same type.
 			outState.PutInt(BundleStrokeWidthId, touchPaintView.StrokeWidth);

@@ -306,6 +306,7 @@ namespace Java.IO
     public class File : Java.Lang.Object
     {
         public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
+        public File(File parent, string child) : this(System.IO.Path.Combine(parent.AbsolutePath, child)) { }
 
         public string AbsolutePath { get; }
 
