@@ -131,8 +131,8 @@ namespace Weltezo.Acw
                 writer.WriteAttributeString( "z", ZPosition.ToString( CultureInfo.InvariantCulture ) );
             }
 
-            // Angle is omitted when zero or negative, so a negative angle is not saved.
-            if( Angle > 0 )
+            // Angle is omitted only when zero.
+            if( Angle != 0 )
             {
                 writer.WriteAttributeString( "angle", Angle.ToString( CultureInfo.InvariantCulture ) );
             }
