@@ -266,7 +266,7 @@ namespace Weltezo.Acw
 
                 lock( threadLock )
                 {
-                    if( Started )
+                    if( Started && ( result == connectResult || result.CompletedSynchronously ) )
                     {
                         if( Connected )
                         {
