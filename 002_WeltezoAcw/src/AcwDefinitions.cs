@@ -75,10 +75,13 @@ namespace Weltezo.Acw
             await Task.Run(() =>
             {
                 var waitHandles = new List<WaitHandle>(services.Count);
+                var openResults = new List<IAsyncResult>(services.Count);
 
                 services.ForEach((service) =>
                 {
-                    waitHandles.Add(service.Host.BeginOpen(OpenTimeout, null, null).AsyncWaitHandle);
+                    var openResult = service.Host.BeginOpen(OpenTimeout, null, null);
+                    openResults.Add(openResult);
+                    waitHandles.Add(openResult.AsyncWaitHandle);
                 });
 
                 // WaitAll with no timeout blocks until every BeginOpen completes; each open is
@@ -86,6 +89,11 @@ namespace Weltezo.Acw
                 if (waitHandles.Count > 0 && !WaitHandle.WaitAll(waitHandles.ToArray()))
                 {
                     throw new InvalidOperationException("Not all ACW clients started correctly in the alloted time.");
+                }
+
+                for (int i = 0; i < openResults.Count; i++)
+                {
+                    services[i].Host.EndOpen(openResults[i]);
                 }
             });
         }
