@@ -35,6 +35,10 @@ namespace Weltezo.Acw
 			{
 				this.Abort();
 			}
+			catch (TimeoutException)
+			{
+				this.Abort();
+			}
 		}
 
 		public ICommunicationObject ComunicationChannel => this.InnerChannel;
