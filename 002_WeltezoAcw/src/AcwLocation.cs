@@ -38,8 +38,8 @@ namespace Weltezo.Acw
             #region IComparer<AcwLocation> Members
 
             /// <summary>
-            /// Orders by X, then by Y. The float difference is truncated to int, so positions
-            /// closer than 1 apart compare as equal: 0.4 against 0.0 gives (int)0.4, which is 0.
+            /// Orders by X, then by Y. Only the sign of the float difference is used, so any
+            /// two distinct positions are ordered: 0.4 against 0.0 gives 1.
             /// </summary>
             public int Compare(AcwLocation a, AcwLocation b)
             {
@@ -61,9 +61,9 @@ namespace Weltezo.Acw
                     float xDifference = a.XPosition - b.XPosition;
                     if (xDifference == 0)
                     {
-                        return (int)(a.YPosition - b.YPosition);
+                        return a.YPosition.CompareTo(b.YPosition);
                     }
-                    return (int)xDifference;
+                    return xDifference < 0 ? -1 : 1;
                 }
             }
 
@@ -89,8 +89,8 @@ namespace Weltezo.Acw
             #region IComparer<AcwLocation> Members
 
             /// <summary>
-            /// Orders by Y, then by X. The same truncation applies, so positions less than 1 apart
-            /// on the primary axis compare as equal.
+            /// Orders by Y, then by X. Only the sign of each difference is used, so positions
+            /// that differ on the primary axis never compare as equal.
             /// </summary>
             public int Compare(AcwLocation a, AcwLocation b)
             {
@@ -113,9 +113,9 @@ namespace Weltezo.Acw
                     float yDifference = a.YPosition - b.YPosition;
                     if (yDifference == 0)
                     {
-                        return (int)(a.XPosition - b.XPosition);
+                        return a.XPosition.CompareTo(b.XPosition);
                     }
-                    return (int)yDifference;
+                    return yDifference < 0 ? -1 : 1;
                 }
             }
 
@@ -142,7 +142,7 @@ namespace Weltezo.Acw
 
             /// <summary>
             /// Orders by the sum X+Y, then by Y, which groups positions along the same
-            /// anti-diagonal. Differences are truncated to int just as in the other comparers.
+            /// anti-diagonal. Only the sign of each difference is used, as in the other comparers.
             /// </summary>
             public int Compare(AcwLocation a, AcwLocation b)
             {
@@ -165,9 +165,9 @@ namespace Weltezo.Acw
                     float xyDifference = (a.XPosition + a.YPosition) - (b.XPosition + b.YPosition);
                     if (xyDifference == 0)
                     {
-                        return (int)(a.YPosition - b.YPosition);
+                        return a.YPosition.CompareTo(b.YPosition);
                     }
-                    return (int)xyDifference;
+                    return xyDifference < 0 ? -1 : 1;
                 }
             }
 
