@@ -93,11 +93,18 @@ namespace Weltezo.Acw
             }
             finally
             {
-                if (timer != null)
+                Timer current = timer;
+                if (current != null && !IsDisposed)
                 {
                     // One-shot re-arm, so polls never overlap when a probe takes longer than
                     // PollFrequency.
-                    timer.Change(PollFrequency, TimeSpan.FromMilliseconds(Timeout.Infinite));
+                    try
+                    {
+                        current.Change(PollFrequency, TimeSpan.FromMilliseconds(Timeout.Infinite));
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
                 }
             }
         }
