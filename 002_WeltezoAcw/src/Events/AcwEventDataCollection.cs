@@ -69,14 +69,14 @@ namespace Weltezo.Acw.Events
         }
 
         /// <summary>
-        /// Clear does not check read only mode, and after deserialization it empties only the
-        /// dictionary, not the items that are enumerated.
+        /// Clear does not check read only mode; after deserialization there is no dictionary, so
+        /// it leaves the items that are enumerated as they are.
         /// </summary>
         public void Clear()
         {
             lock ( this )
             {
-                items.Clear();
+                items?.Clear();
             }
         }
 
@@ -93,9 +93,12 @@ namespace Weltezo.Acw.Events
 
         public IEnumerator<TData> GetEnumerator()
         {
-            if ( Items != null )
+            lock ( this )
             {
-                return Items.GetEnumerator();
+                if ( Items != null )
+                {
+                    return Items.ToList().GetEnumerator();
+                }
             }
 
             return Enumerable.Empty<TData>().GetEnumerator();
@@ -103,9 +106,12 @@ namespace Weltezo.Acw.Events
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            if ( Items != null )
+            lock ( this )
             {
-                return Items.GetEnumerator();
+                if ( Items != null )
+                {
+                    return Items.ToList().GetEnumerator();
+                }
             }
 
             return Enumerable.Empty<TData>().GetEnumerator();
