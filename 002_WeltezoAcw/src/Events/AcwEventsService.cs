@@ -122,6 +122,22 @@ namespace Weltezo.Acw.Events
             NewPulse += AcwObjectEventsService_NewPulse;
             NewPublish += OnPublish;
             started = true;
+
+            // Released when the instance context closes: at the end of a per-session instance's
+            // session, or at the host's close for a single instance that serves every client.
+            if ( OperationContext.Current != null )
+            {
+                OperationContext.Current.InstanceContext.Closed += InstanceContext_Closed;
+            }
+        }
+
+        private void InstanceContext_Closed( object sender, EventArgs e )
+        {
+            lock ( pulseLock )
+            {
+                Stop();
+                pulseTimer.Dispose();
+            }
         }
 
         private void Stop()
@@ -147,6 +163,9 @@ namespace Weltezo.Acw.Events
             try
             {
                 Pulse( 25 );
+            }
+            catch ( ObjectDisposedException )
+            {
             }
             catch ( Exception err )
             {
@@ -178,13 +197,16 @@ namespace Weltezo.Acw.Events
         /// </summary>
         private void AcwObjectEventsService_NewPulse( object sender, EventArgs e )
         {
-            pulseCounter--;
-
-            if ( pulseCounter < 1 )
+            lock ( eventData )
             {
-                Fire();
+                pulseCounter--;
 
-                pulseCounter = EventFrequency;
+                if ( pulseCounter < 1 )
+                {
+                    Fire();
+
+                    pulseCounter = EventFrequency;
+                }
             }
         }
 
@@ -278,7 +300,12 @@ namespace Weltezo.Acw.Events
                 TFilter filter;
                 // Events this session has not subscribed to, or that the subscriber's filter
                 // rejects, are dropped from the batch.
-                if ( eventFilters.TryGetValue( eventInfo.Id, out filter ) && filter.AllowData( newValue ) )
+                bool subscribed;
+                lock ( eventFilters )
+                {
+                    subscribed = eventFilters.TryGetValue( eventInfo.Id, out filter );
+                }
+                if ( subscribed && filter.AllowData( newValue ) )
                 {
                     SignalInfo signalData = null;
 
@@ -388,6 +415,10 @@ namespace Weltezo.Acw.Events
             {
                 Subscribe( eventId, OperationContext.Current.GetCallbackChannel<TNotificationContract>(), filter, clientId, masterClient );
             }
+            catch ( FaultException )
+            {
+                throw;
+            }
             catch ( Exception err )
             {
                 OnUnhandledException( err );
@@ -416,7 +447,10 @@ namespace Weltezo.Acw.Events
 
                 subscribedClientId = clientId;
 
-                eventFilters[ eventId ] = filter;
+                lock ( eventFilters )
+                {
+                    eventFilters[ eventId ] = filter;
+                }
 
                 if ( SubscriptionChanged != null )
                 {
@@ -473,7 +507,10 @@ namespace Weltezo.Acw.Events
                     throw new AcwEventNotFoundException( eventId.ToString(), "Unable to un-subscribe to the requested event. An event with this id was not found." );
                 }
 
-                eventFilters.Remove( eventId );
+                lock ( eventFilters )
+                {
+                    eventFilters.Remove( eventId );
+                }
 
                 if ( SubscriptionChanged != null )
                 {
@@ -501,7 +538,10 @@ namespace Weltezo.Acw.Events
         /// </summary>
         public void UnSubscribeAll( string clientId )
         {
-            eventFilters.Clear();
+            lock ( eventFilters )
+            {
+                eventFilters.Clear();
+            }
 
             if ( SubscriptionChanged != null )
             {
