@@ -120,11 +120,16 @@ namespace Weltezo.Acw.Titan
                 }
                 try
                 {
-                    // Open blocks until the channel opens or fails; only EndpointNotFoundException
-                    // is treated as a retryable failure, others propagate to the caller.
+                    // Open blocks until the channel opens or fails; communication errors and
+                    // timeouts are treated as retryable failures, others propagate to the caller.
                     acwClient.ComunicationChannel.Open();
                 }
-                catch ( EndpointNotFoundException )
+                catch ( CommunicationException )
+                {
+                    Disconnect();
+                    return false;
+                }
+                catch ( TimeoutException )
                 {
                     Disconnect();
                     return false;
