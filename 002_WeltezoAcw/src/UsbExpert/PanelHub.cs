@@ -180,12 +180,21 @@ namespace Weltezo.Acw.UsbExpert
 
                 // Only the thread that wins statusLock drains the queue; others just enqueue and
                 // return, relying on the winner to pick up their entries. The Count and Dequeue
-                // calls here are not under the queue lock.
-                while (statusEventQueue.Count > 0)
+                // calls here are made under the queue lock.
+                while (true)
                 {
+                    PanelStatusArgs NextStatus;
+                    lock (statusEventQueue)
+                    {
+                        if (statusEventQueue.Count == 0)
+                        {
+                            break;
+                        }
+                        NextStatus = statusEventQueue.Dequeue();
+                    }
                     // Raised asynchronously, so handlers do not block the thread reporting the
                     // status.
-                    AcwEventsProvider<PanelHub, PanelStatusArgs>.RaiseEventAsync(ref OnPanelStatus, this, statusEventQueue.Dequeue());
+                    AcwEventsProvider<PanelHub, PanelStatusArgs>.RaiseEventAsync(ref OnPanelStatus, this, NextStatus);
                 }
 
                 Monitor.Exit(statusLock);
