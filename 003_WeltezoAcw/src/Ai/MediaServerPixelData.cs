@@ -15,14 +15,14 @@ namespace Weltezo.Acw.Ai
 		private AcwColour[] pixelSamples;
 
 		/// <summary>
-		/// These members are get-only. They rely on the serializer writing fields directly, since
-		/// there is no setter.
+		/// These members are read-only to callers. The serializer sets them through their private
+		/// setters.
 		/// </summary>
 		[DataMember]
-		public List<AcwFixtureLocation> Locations { get { return this.locations; } }
+		public List<AcwFixtureLocation> Locations { get { return this.locations; } private set { this.locations = value; } }
 
 		[DataMember]
-		public AcwColour[] PixelSamples { get { return this.pixelSamples; } }
+		public AcwColour[] PixelSamples { get { return this.pixelSamples; } private set { this.pixelSamples = value; } }
 
 		/// <summary>
 		/// Each sample starts as a new AcwColour, so no slot is null. A null sequence throws.
