@@ -574,6 +574,7 @@ namespace Weltezo.Acw.Titan {
             this.SpeedSource = source.SpeedSource;
             this.SizeSource = source.SizeSource;
             this.ShapeLTP = source.ShapeLTP;
+            this.ShapesAreSwopped = source.ShapesAreSwopped;
             this.IsLoaded = source.IsLoaded;
             this.Stream = source.Stream;
             this.FireFlags = source.FireFlags;
@@ -947,7 +948,7 @@ namespace Weltezo.Acw.Titan {
         }
 
         public bool Equals(AcwPlaybackCueKey key) {
-            return (key.PlaybackId == this.PlaybackId) && (key.CueId == this.CueId);
+            return (key.PlaybackId == this.PlaybackId) && (key.CueId == this.CueId) && (key.Stream == this.Stream);
         }
     }
     
