@@ -118,9 +118,14 @@ namespace Weltezo.Acw.Titan
                 return IPAddress.Loopback;
             }
 
-            // Any value other than empty or "localhost" must be a literal IP address, or Parse
-            // throws.
-            return IPAddress.Parse(HostAddress);
+            // Any value other than empty or "localhost" is either a literal IP address or a host
+            // name that is resolved through DNS.
+            if (IPAddress.TryParse(HostAddress, out IPAddress address))
+            {
+                return address;
+            }
+
+            return Dns.GetHostAddresses(HostAddress).First();
         }
 
         public void UpdateHostAddress(OperationContext context)
