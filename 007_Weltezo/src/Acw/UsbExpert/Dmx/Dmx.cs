@@ -26,6 +26,11 @@ namespace Weltezo.Acw.UsbExpert.Dmx
         private Queue<DmxData> dmxDataCache;
 
         /// <summary>
+        /// Guards dmxDataCache between callback threads and readers.
+        /// </summary>
+        private readonly object dmxDataCacheLock = new object();
+
+        /// <summary>
         /// Connects to the DMX named-pipe endpoint of the local service.
         /// </summary>
         public Dmx()
@@ -189,8 +194,11 @@ namespace Weltezo.Acw.UsbExpert.Dmx
             if (NewDmxInput != null)
                 NewDmxInput(data);
             // The queue has no size limit; each frame stays in it until a client calls ReadDmx.
-            if (dmxDataCache != null)
-                dmxDataCache.Enqueue(data);
+            lock (dmxDataCacheLock)
+            {
+                if (dmxDataCache != null)
+                    dmxDataCache.Enqueue(data);
+            }
         }
 
         public event PanelItemEventHandler<DmxData> NewDmxOutput;
@@ -230,11 +238,14 @@ namespace Weltezo.Acw.UsbExpert.Dmx
         /// </summary>
         public IDmxData ReadDmx()
         {
-            if (dmxDataCache == null)
-                dmxDataCache = new Queue<DmxData>();
-            if (dmxDataCache.Count != 0)
-                return dmxDataCache.Dequeue();
-            return null;
+            lock (dmxDataCacheLock)
+            {
+                if (dmxDataCache == null)
+                    dmxDataCache = new Queue<DmxData>();
+                if (dmxDataCache.Count != 0)
+                    return dmxDataCache.Dequeue();
+                return null;
+            }
         }
 
         #endregion
