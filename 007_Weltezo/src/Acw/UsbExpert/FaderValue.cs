@@ -14,6 +14,7 @@ namespace Weltezo.Acw.UsbExpert
         public FaderValue(FaderValue source)
             : base(source)
         {
+            speed = source.speed;
         }
 
         public FaderValue(int panelId, int itemId, int value)
