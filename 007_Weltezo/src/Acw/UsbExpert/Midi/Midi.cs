@@ -28,6 +28,7 @@ namespace Weltezo.Acw.UsbExpert.Midi
         /// Keyed by (PanelId, ItemId); only the latest timecode for each port is kept.
         /// </summary>
         private Dictionary<Tuple<int, int>, MidiTimeInformation> timecodeCache;
+        private readonly object cacheLock = new object();
 
         /// <summary>
         /// Connects to the MIDI named-pipe endpoint of the local service.
@@ -143,8 +144,11 @@ namespace Weltezo.Acw.UsbExpert.Midi
                 NewMidiData(data);
             // The queue has no size limit, so a client that reads once and then stops polling
             // keeps collecting messages.
-            if (midiDataCache != null)
-                midiDataCache.Enqueue(data);
+            lock (cacheLock)
+            {
+                if (midiDataCache != null)
+                    midiDataCache.Enqueue(data);
+            }
         }
 
         public event PanelItemEventHandler<MidiCommand> NewMidiCommand;
@@ -165,8 +169,11 @@ namespace Weltezo.Acw.UsbExpert.Midi
                 NewMidiTimecode(timecode);
             // Overwrites older timecode for the same port, so ReadTimecode only ever returns the
             // newest value.
-            if (timecodeCache != null)
-                timecodeCache[new Tuple<int, int>(timecode.PanelId, timecode.ItemId)] = timecode;
+            lock (cacheLock)
+            {
+                if (timecodeCache != null)
+                    timecodeCache[new Tuple<int, int>(timecode.PanelId, timecode.ItemId)] = timecode;
+            }
         }
 
         public event PanelItemEventHandler<MidiTimeInformation> NewGeneratorTimecode;
@@ -190,11 +197,14 @@ namespace Weltezo.Acw.UsbExpert.Midi
         /// </summary>
         public IMidiData ReadMidiData()
         {
-            if (midiDataCache == null)
-                midiDataCache = new Queue<MidiData>();
-            if (midiDataCache.Count != 0)
-                return midiDataCache.Dequeue();
-            return null;
+            lock (cacheLock)
+            {
+                if (midiDataCache == null)
+                    midiDataCache = new Queue<MidiData>();
+                if (midiDataCache.Count != 0)
+                    return midiDataCache.Dequeue();
+                return null;
+            }
         }
 
         /// <summary>
@@ -214,12 +224,15 @@ namespace Weltezo.Acw.UsbExpert.Midi
         /// </summary>
         public IMidiTimeInformation ReadTimecode(int panelId, int portId)
         {
-            if (timecodeCache == null)
-                timecodeCache = new Dictionary<Tuple<int, int>, MidiTimeInformation>();
-            MidiTimeInformation timecode;
-            if (timecodeCache.TryGetValue(new Tuple<int, int>(panelId, portId), out timecode))
-                return timecode;
-            return null;
+            lock (cacheLock)
+            {
+                if (timecodeCache == null)
+                    timecodeCache = new Dictionary<Tuple<int, int>, MidiTimeInformation>();
+                MidiTimeInformation timecode;
+                if (timecodeCache.TryGetValue(new Tuple<int, int>(panelId, portId), out timecode))
+                    return timecode;
+                return null;
+            }
         }
 
         #endregion
