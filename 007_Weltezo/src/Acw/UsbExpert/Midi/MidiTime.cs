@@ -33,7 +33,7 @@ namespace Weltezo.Acw.UsbExpert.Midi
             this.Frames = source.Frames;
             this.Seconds = source.Seconds;
             this.Minutes = source.Minutes;
-            this.Hours = source.Hours;
+            this.hours = source.hours;
         }
 
         public int TotalFrames
