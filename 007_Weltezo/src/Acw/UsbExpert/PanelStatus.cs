@@ -34,6 +34,7 @@ namespace Weltezo.Acw.UsbExpert
 		/// Copy constructor
 		/// </summary>
 		public PanelStatus(PanelStatus source)
+			: base(source)
 		{
 			PanelName = source.PanelName;
 			State = source.State;
