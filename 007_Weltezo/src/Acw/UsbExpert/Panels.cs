@@ -24,6 +24,7 @@ namespace Weltezo.Acw.UsbExpert {
         private Queue<KeyValue> readKeyPressBuffer;
         private Queue<FaderValue> readFaderBuffer;
         private Queue<WheelValue> readWheelBuffer;
+        private readonly object bufferLock = new object();
 
         /// <summary>
         /// Move faders to specified levels.
@@ -92,9 +93,11 @@ namespace Weltezo.Acw.UsbExpert {
 
             // Store the event in the buffer
             if(readKeyPressBuffer != null) {
-                // The queues are not locked, and callbacks may run at the same time as reads.
+                // The queues are locked, because callbacks may run at the same time as reads.
+                lock (bufferLock) {
                 foreach(var value in values) {
                     readKeyPressBuffer.Enqueue(value);
+                }
                 }
             }
         }
@@ -108,8 +111,10 @@ namespace Weltezo.Acw.UsbExpert {
 
             // Store the event in the buffer
             if ( readFaderBuffer != null ) {
+                lock (bufferLock) {
                 foreach ( var value in values ) {
                     readFaderBuffer.Enqueue( value );
+                }
                 }
             }
         }
@@ -123,8 +128,10 @@ namespace Weltezo.Acw.UsbExpert {
 
             // Store the event in the buffer
             if ( readWheelBuffer != null) { 
+                lock (bufferLock) {
                 foreach(var value in values) {
                     readWheelBuffer.Enqueue( value );
+                }
                 }
             }
         }
@@ -159,6 +166,7 @@ namespace Weltezo.Acw.UsbExpert {
         /// </summary>
         public IPanelItemValue ReadKeyPress()
         {
+            lock (bufferLock) {
             // The first read turns buffering on and returns null, because nothing was buffered
             // yet.
             if( readKeyPressBuffer == null )
@@ -172,6 +180,7 @@ namespace Weltezo.Acw.UsbExpert {
                 return readKeyPressBuffer.Dequeue();
 
             return null;
+            }
         }
 
 
@@ -180,6 +189,7 @@ namespace Weltezo.Acw.UsbExpert {
         /// </summary>
         public IPanelItemValue ReadFader()
         {
+            lock (bufferLock) {
             if (readFaderBuffer == null)
             {
                 readFaderBuffer = new Queue<FaderValue>();
@@ -189,6 +199,7 @@ namespace Weltezo.Acw.UsbExpert {
                 return readFaderBuffer.Dequeue();
 
             return null;
+            }
         }
 
 
@@ -197,6 +208,7 @@ namespace Weltezo.Acw.UsbExpert {
         /// </summary>
         public IPanelItemValue ReadWheel()
         {
+            lock (bufferLock) {
             if (readWheelBuffer == null)
             {
                 readWheelBuffer = new Queue<WheelValue>();
@@ -206,6 +218,7 @@ namespace Weltezo.Acw.UsbExpert {
                 return readWheelBuffer.Dequeue();
 
             return null;
+            }
         }
     }
 }
