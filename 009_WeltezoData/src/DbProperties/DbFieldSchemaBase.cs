@@ -141,7 +141,7 @@ namespace Weltezo.Data.DbProperties
                 ConvertFromDatabase = dbValue => dbValue;
                 ConvertToDatabase = obj => obj;
                 // The array is copied so a cloned value does not share its buffer with the source.
-                Clone = obj => ((byte[])obj).Clone();
+                Clone = obj => ((byte[])obj)?.Clone();
                 return;
             }
             if (FieldType == typeof(List<int>))
@@ -175,7 +175,7 @@ namespace Weltezo.Data.DbProperties
                     return array;
                 };
 
-                Clone = obj => new List<int>((List<int>)obj);
+                Clone = obj => obj == null ? null : new List<int>((List<int>)obj);
 
                 return;
             }
@@ -220,7 +220,7 @@ namespace Weltezo.Data.DbProperties
                     return bytes;
                 };
 
-                Clone = obj => new Dictionary<int, int>((Dictionary<int, int>)obj);
+                Clone = obj => obj == null ? null : new Dictionary<int, int>((Dictionary<int, int>)obj);
 
                 return;
             }
@@ -319,7 +319,7 @@ namespace Weltezo.Data.DbProperties
             {
                 // Everything else goes through Convert.ChangeType, so the database value must be
                 // IConvertible to FieldType.
-                ConvertFromDatabase = dbValue => dbValue == DBNull.Value ? null : Convert.ChangeType(dbValue, FieldType);
+                ConvertFromDatabase = dbValue => dbValue == DBNull.Value ? null : Convert.ChangeType(dbValue, System.Nullable.GetUnderlyingType(FieldType) ?? FieldType);
 
                 ConvertToDatabase = obj => obj;
 
