@@ -53,7 +53,7 @@ namespace Weltezo.Data.SqlCommand
             foreach (var value in Values)
             {
                 var param = dbCommand.CreateParameter();
-                param.Value = value;
+                param.Value = value ?? DBNull.Value;
                 dbCommand.Parameters.Add(param);
             }
 
@@ -72,7 +72,7 @@ namespace Weltezo.Data.SqlCommand
                 foreach (var value in Values)
                 {
                     var param = dbCommand.CreateParameter();
-                    param.Value = value;
+                    param.Value = value ?? DBNull.Value;
                     dbCommand.Parameters.Add(param);
                 }
 
