@@ -69,9 +69,16 @@ namespace Weltezo.Data.SqlCommand
             }
             else
             {
-                // Cached path: a clone shares the column names, so stored defaults are appended in
-                // the same order.
-                this.ColumnValues[0].AddRange(defaultValues);
+                // Cached path: a clone shares the column names, so the default columns are read
+                // from this object in the same order.
+                var defaultColumns = ColumnNames.Skip(ColumnNames.Count() - defaultValues.Count).ToList();
+                foreach (var property in Schema.Fields)
+                {
+                    if (defaultColumns.Contains(property.Id))
+                    {
+                        this.ColumnValues[0].Add(property.GetValueForDatabase(NewObject));
+                    }
+                }
             }
         }
 
