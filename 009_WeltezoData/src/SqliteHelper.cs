@@ -80,11 +80,15 @@ namespace Weltezo.Data
             SQLiteBlob blob = sqliteReader.GetBlob(index, false);
             byte[] buffer = new byte[65000];
             int offset = 0;
-            // Assumes the stream starts at position 0 and never returns 0 bytes early, or the loop
-            // would spin.
+            // Stops early if the stream ends before Length bytes are read, e.g. when it does not
+            // start at position 0.
             while (offset < stream.Length)
             {
                 int chunk = stream.Read(buffer, 0, buffer.Length);
+                if (chunk <= 0)
+                {
+                    break;
+                }
                 blob.Write(buffer, chunk, offset);
                 offset += chunk;
             }
