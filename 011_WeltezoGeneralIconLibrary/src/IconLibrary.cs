@@ -291,6 +291,7 @@ namespace Weltezo.General.IconLibrary
             MemoryStream i = new MemoryStream();
             // Saves in the image's own format rather than converting it.
             image.Save(i, image.RawFormat);
+            i.Position = 0;
 
             BitmapImage b = new BitmapImage();
             b.BeginInit();
