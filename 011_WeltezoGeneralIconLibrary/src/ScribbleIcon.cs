@@ -173,6 +173,7 @@ namespace Weltezo.General.IconLibrary
 				// The cached thumbnail is redrawn on next access.
 				strokes = new StrokeCollection(value);
 				rendered = false;
+				highResolutionRendered = false;
 			}
 		}
 
@@ -250,6 +251,7 @@ namespace Weltezo.General.IconLibrary
 			// Local time, to match the local file time that Update compares it with.
 			this.LoadedTime = DateTime.Now;
 			this.rendered = false;
+			this.highResolutionRendered = false;
 		}
 
 		protected DateTime LoadedTime { get; set; }
@@ -504,7 +506,16 @@ namespace Weltezo.General.IconLibrary
 		public IconScalingMode ScalingMode
 		{
 			get { return scalingMode; }
-			set { scalingMode = value; }
+			set
+			{
+				if (scalingMode != value)
+				{
+					scalingMode = value;
+					rendered = false;
+					OnPropertyChanged("ScalingMode");
+					OnPropertyChanged("ImageSource");
+				}
+			}
 		}
 
 		public void Render()
@@ -539,10 +550,10 @@ namespace Weltezo.General.IconLibrary
 				DrawingVisual drawingVisual = new DrawingVisual();
 				using (DrawingContext drawingContext = drawingVisual.RenderOpen())
 				{
-					// The clip is pushed before the scale, so it is in output pixels, not canvas
-					// units.
-					drawingContext.PushClip(new RectangleGeometry(inkCanvasDefaultViewBox));
+					// The scale is pushed before the clip, so the clip is in canvas units, not
+					// output pixels.
 					drawingContext.PushTransform(new ScaleTransform(scaleWidth, scaleHeight));
+					drawingContext.PushClip(new RectangleGeometry(inkCanvasDefaultViewBox));
 					Strokes.Draw(drawingContext);
 					// Two pops, matching the clip and the transform.
 					drawingContext.Pop();
