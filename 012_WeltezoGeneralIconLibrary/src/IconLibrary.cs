@@ -214,6 +214,7 @@ namespace Weltezo.General.IconLibrary
             // it after EndInit.
             var imageStream = new MemoryStream();
             image.Save(imageStream, image.RawFormat);
+            imageStream.Position = 0;
             BitmapImage bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
             bitmapImage.StreamSource = imageStream;
@@ -398,8 +399,8 @@ namespace Weltezo.General.IconLibrary
         public void PurgeWorkingSet()
         {
 
-            // Deletes files but does not clear the cache, so previously cached working icons can
-            // still be returned by Get.
+            // Deletes files and clears the cache, so later lookups read icons from disk again.
+            iconCache.Clear();
             foreach (string file in Directory.GetFiles(WorkDirectoryPath))
             {
                 try
