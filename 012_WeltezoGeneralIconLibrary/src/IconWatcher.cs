@@ -37,9 +37,9 @@ namespace Weltezo.General.IconLibrary
             // signal or watch the shared named event.
             eventSecurity.AddAccessRule(new EventWaitHandleAccessRule(everyone, EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify, AccessControlType.Allow));
 
-            // AutoReset means each Set wakes one waiting watcher, so only one of several watchers
-            // in a category is notified per signal.
-            var wait = new EventWaitHandle(false, EventResetMode.AutoReset, BuildEventName(category), out createdNew, eventSecurity);
+            // ManualReset means each Set wakes every waiting watcher in a category, and each
+            // watcher resets the event after it wakes.
+            var wait = new EventWaitHandle(false, EventResetMode.ManualReset, BuildEventName(category), out createdNew, eventSecurity);
             watchList.Add(wait);
         }
 
@@ -83,6 +83,7 @@ namespace Weltezo.General.IconLibrary
                 {
                     return;
                 }
+                waitHandles[signalIndex].Reset();
                 RaiseIconsChanged();
             }
         }
