@@ -88,7 +88,7 @@ namespace Weltezo.General.Utilities.Colour.Filters
 		/// </summary>
 		public static Filter Clear = new Filter(130, "Clear", new Yxy ( 0.950, 0.311, 0.317 ));
 		public static Filter MarineBlue = new Filter(131, "Marine Blue", new Yxy ( 0.413, 0.199, 0.305 ));
-		public static Filter MediumBlue = new Filter(132, "Medium Blue", new Yxy ( 0.083, 0.0137, 0.110 ));
+		public static Filter MediumBlue = new Filter(132, "Medium Blue", new Yxy ( 0.083, 0.137, 0.110 ));
 		public static Filter GoldenAmber = new Filter(134, "Golden Amber", new Yxy ( 0.378, 0.501, 0.371 ));
 		public static Filter DeepGoldenAmber = new Filter(135, "Deep Golden Amber", new Yxy ( 0.195, 0.667, 0.326 ));
 		public static Filter PaleLavender = new Filter(136, "Pale Lavender", new Yxy ( 0.432, 0.288, 0.254 ));
