@@ -40,7 +40,9 @@ namespace Weltezo.General.Utilities
                                                                            Quote(executableFile))
                                              };
 
-            Run(startInfo, log);
+            int exitCode = Run(startInfo, log);
+            if (exitCode != 0)
+                throw new InvalidOperationException(String.Format("Creating service {0} failed with exit code {1}.", serviceName, exitCode));
         }
 
         /// <summary>
@@ -72,7 +74,9 @@ namespace Weltezo.General.Utilities
             // already stopped or stop fails.
             Run(startInfo, log);
             startInfo.Arguments = String.Format("delete \"{0}\"", Quote(serviceName));
-            Run(startInfo, log);
+            int exitCode = Run(startInfo, log);
+            if (exitCode != 0)
+                throw new InvalidOperationException(String.Format("Deleting service {0} failed with exit code {1}.", serviceName, exitCode));
         }
 
         private static string Quote(string value)
