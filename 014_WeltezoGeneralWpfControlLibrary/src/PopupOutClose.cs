@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
@@ -17,6 +19,26 @@ namespace Weltezo.General.WpfControlLibrary
             CloseOnInsideClickProperty = DependencyProperty.Register("CloseOnInsideClick", typeof(bool), typeof(PopupOutClose), new PropertyMetadata(true));
             SourceOpenButtonProperty = DependencyProperty.Register("SourceOpenButton", typeof(ButtonBase), typeof(PopupOutClose), new PropertyMetadata(null));
             DefaultStyleKeyProperty.OverrideMetadata(typeof(PopupOutClose), new FrameworkPropertyMetadata(typeof(PopupOutClose)));
+
+            // handledEventsToo is true, so releases already handled by other controls still reach
+            // OnMouseUp.
+            EventManager.RegisterClassHandler(typeof(Window), MouseUpEvent, new MouseButtonEventHandler(OnWindowMouseUp), true);
+        }
+
+        private static readonly List<WeakReference> instances = new List<WeakReference>();
+
+        private static void OnWindowMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            List<PopupOutClose> live = new List<PopupOutClose>();
+            lock (instances)
+            {
+                for (int i = instances.Count - 1; i >= 0; i--)
+                {
+                    PopupOutClose popup = instances[i].Target as PopupOutClose;
+                    if (popup == null) instances.RemoveAt(i); else live.Insert(0, popup);
+                }
+            }
+            foreach (PopupOutClose popup in live) popup.OnMouseUp(sender, e);
         }
 
         public PopupOutClose()
@@ -24,9 +46,7 @@ namespace Weltezo.General.WpfControlLibrary
             // Built-in closing is turned off because OnMouseUp decides instead.
             StaysOpen = true;
 
-            // handledEventsToo is true, so releases already handled by other controls still reach
-            // OnMouseUp.
-            EventManager.RegisterClassHandler(typeof(Window), MouseUpEvent, new MouseButtonEventHandler(OnMouseUp), true);
+            lock (instances) { instances.Add(new WeakReference(this)); }
         }
 
         private void OnMouseUp(object sender, MouseButtonEventArgs e)
