@@ -151,8 +151,9 @@ namespace Weltezo.General.WpfControlLibrary
         #region Internal protocols
 
         internal void NotifyItemClicked(SelectionAreaItem item) {
-            // The adorner layer is looked up once, in OnInitialized. A click cannot show the lasso
-            // without it.
+            // The adorner layer is looked up again when OnInitialized found none. A click cannot
+            // show the lasso without it.
+            if (adornerLayer == null) adornerLayer = AdornerLayer.GetAdornerLayer(this);
             if (adornerLayer == null) {
                 throw new NullReferenceException("Could not get an AdornerLayer object. Initialization cannot continue.");
             }
@@ -243,6 +244,7 @@ namespace Weltezo.General.WpfControlLibrary
                 CurrentPosition = StartPosition;
                 clickedItem = null;
                 FocusedArea = this;
+                if (adornerLayer == null) adornerLayer = AdornerLayer.GetAdornerLayer(this);
                 adornerLayer.Clip = clipGeometry;
                 adornerLayer.Remove(adorner);
                 adornerLayer.Add(adorner);
@@ -453,6 +455,7 @@ namespace Weltezo.General.WpfControlLibrary
 
             // The clip covers all drawn descendants of this control, expressed in the adorner
             // layer's coordinates. This way the lasso is cut off at this control's edges.
+            if (adornerLayer == null) adornerLayer = AdornerLayer.GetAdornerLayer(this);
             clipGeometry = new RectangleGeometry(VisualTreeHelper.GetDescendantBounds(this));
             clipGeometry.Transform = (Transform)TransformToVisual(adornerLayer);
             // The clip is frozen because it is rebuilt on every resize and is not edited
