@@ -180,7 +180,7 @@ namespace Weltezo.General.WpfControlLibrary
 			}
 			// A drag pinned to the bottom edge keeps the mouse X, because at zero saturation every
 			// hue maps to the same colour and the X computed from hue would jump.
-			if (mousePosition.Y == ActualHeight)
+			if (IsHueSaturationChanging && mousePosition.Y == ActualHeight)
 			{
 				this.MarkerPositionX = mousePosition.X;
 				this.MarkerPositionY = this.ActualHeight;
@@ -202,9 +202,8 @@ namespace Weltezo.General.WpfControlLibrary
 		/// </summary>
 		protected override void OnPreviewMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
 		{
-			// This local shadows the mousePosition field, so a click does not update the field
-			// that UpdateMarkerPosition checks.
-			Point mousePosition = e.MouseDevice.GetPosition(this);
+			// The click updates the mousePosition field that UpdateMarkerPosition checks.
+			mousePosition = e.MouseDevice.GetPosition(this);
 			// Capturing the mouse keeps move and button-up events coming while the drag leaves the
 			// pane.
 			Mouse.Capture(this);
@@ -290,15 +289,15 @@ namespace Weltezo.General.WpfControlLibrary
 			spectrum.EndPoint = new Point(1, 0.5);
 			spectrum.ColorInterpolationMode = ColorInterpolationMode.SRgbLinearInterpolation;
 			IList<Color> colours = HSI.CreateSpectrum();
-			// Stops are spread evenly; with 6 colours they sit at 0, 1/6 up to 5/6.
-			double offset = 1.0 / colours.Count;
+			// Stops are spread evenly; with 6 colours they sit at 0, 1/5 up to 1.
+			double offset = 1.0 / (colours.Count - 1);
 			int number;
 			for (number = 0; number < colours.Count; number++)
 			{
 				spectrum.GradientStops.Add(new GradientStop(colours[number], number * offset));
 			}
-			// The last stop is moved to 1 so the final colour reaches the right edge instead of
-			// stopping at 5/6; with no colours this index is out of range.
+			// The last stop is set to exactly 1 so the final colour reaches the right edge; with
+			// no colours this index is out of range.
 			spectrum.GradientStops[number - 1].Offset = 1;
 
 			Background = spectrum;
