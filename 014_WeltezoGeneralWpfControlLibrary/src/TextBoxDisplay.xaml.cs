@@ -191,7 +191,7 @@ namespace Weltezo.General.WpfControlLibrary
         /// <summary>Update visible text information.</summary>
         private void UpdateText()
         {
-            string text = this.Text;
+            string text = this.Text ?? string.Empty;
             // Start and length are clamped to the text so Substring stays in range. For example,
             // "abcdef" with start 4 and length 5 gives start 4 and length 2.
             int selectionStart = Math.Min(this.SelectionStart, text.Length);
