@@ -118,6 +118,8 @@ namespace Weltezo.General.WpfControlLibrary
                 // Bindings are attached before the swap, so the new visual already has its pens
                 // when it first draws. Assigning Transition disposes the previous visual.
                 SetTransitionVisualBindings(viewer, transition);
+                transition.Inverted = viewer.Invert;
+                transition.ShowLimits = viewer.ShowLimits;
                 viewer.Transition = transition;
                 viewer.VisualContainer.Children.Add(viewer.Transition);
                 // The new visual has empty bounds until ArrangeOverride gives it a size, and that
