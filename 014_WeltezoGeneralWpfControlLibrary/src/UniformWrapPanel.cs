@@ -367,7 +367,7 @@ namespace Weltezo.General.WpfControlLibrary
                 var extraWidthSize = availableSize.Width + ExtraWidthForColumns;
                 // Example: factor 2 and scale 0.5 give a regulation value of 4, so the column
                 // count is rounded to a multiple of 4.
-                var columnRegulationValue = (int)Math.Round(ColumnRegulationFactor / ItemWidthScale, MidpointRounding.AwayFromZero);
+                var columnRegulationValue = Math.Max(1, (int)Math.Round(ColumnRegulationFactor / ItemWidthScale, MidpointRounding.AwayFromZero));
                 if (ContainerWidth != 0 && !Double.IsNaN(ContainerWidth))
                 {
                     // Columns are first computed for the reference ContainerWidth and then scaled
@@ -396,7 +396,7 @@ namespace Weltezo.General.WpfControlLibrary
             }
             else
             {
-                var rowRegulationValue = (int)Math.Round(RowRegulationFactor / ItemHeightScale, MidpointRounding.AwayFromZero);
+                var rowRegulationValue = Math.Max(1, (int)Math.Round(RowRegulationFactor / ItemHeightScale, MidpointRounding.AwayFromZero));
                 double rows = 1;
                 if (ContainerHeight != 0 && !Double.IsNaN(ContainerHeight))
                 {
