@@ -177,6 +177,7 @@ namespace Weltezo.General.WpfControlLibrary
             lassoGeometry = rect.LassoGeometry;
             break;
          case LassoArrangeType.ClipBounds:
+            lassoGeometry = rect.LassoGeometry;
             if (lassoGeometry != null) {
                transform = lassoGeometry.Transform.Inverse as Transform;
             }
