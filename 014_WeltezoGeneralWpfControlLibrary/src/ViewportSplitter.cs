@@ -44,6 +44,8 @@ public class ViewportSplitter : ContentControl
 
         ViewportPositions = ((MeshGeometry3D)((Viewport2DVisual3D)Viewport.Children.First(item => item is Viewport2DVisual3D)).Geometry).Positions;
         TexturePositions = ((MeshGeometry3D)((Viewport2DVisual3D)Viewport.Children.First(item => item is Viewport2DVisual3D)).Geometry).TextureCoordinates;
+
+        OnSplitPositionChanged(SplitPosition, SplitPosition);
     }
 
     public double SplitPosition
@@ -82,6 +84,11 @@ public class ViewportSplitter : ContentControl
         if (newSplitPosition > 1 || newSplitPosition < 0)
         {
             throw new ArgumentOutOfRangeException("newSplitPosition", "A new split position was provided outside of the allowable range of 0 - 1.");
+        }
+
+        if (ViewportPositions == null || TexturePositions == null)
+        {
+            return;
         }
 
         // Only the X of the split vertices 1, 2, 6 and 7 moves; Y and Z are kept.
