@@ -207,7 +207,7 @@ namespace Weltezo.General.WpfControlLibrary.ZoomBar
                     // Example: container 300 wide, one fixed item of 100, proportions 1 and 3 give
                     // a unit of 50 and widths 50 and 150. With a total of 0 nothing is
                     // distributed.
-                    double unitWidth = (container.RenderSize.Width - totalWidths) / totalProportion;
+                    double unitWidth = Math.Max(0, (container.RenderSize.Width - totalWidths) / totalProportion);
 
                     foreach (KeyValuePair<ContentPresenter, double> kvp in elements)
                         kvp.Key.Width = kvp.Value * unitWidth;
