@@ -87,8 +87,8 @@ namespace Weltezo.Menus.ActionScriptParser
 
         public override Expression Clone()
         {
-            // The clone keeps only the property id; converter id and parameter are dropped.
-            return new ActionParameterExpression() { Link = new MenuPropertyLink(this.Link.PropertyId) };
+            // The clone uses the same link, so the property id, converter id and parameter are kept.
+            return new ActionParameterExpression() { Link = this.Link };
         }
 
         public override string PrintTree(Expression.FormatOptions options)
