@@ -96,7 +96,7 @@ namespace Weltezo.Menus.ActionScriptParser.Expressions
 						leftstring = Expression.SurroundWithBrackets(leftstring);
 					}
 
-					if (IsChild(RightChild, OperationType.Add) || IsChild(RightChild, OperationType.Subtract) || IsChild(RightChild, OperationType.Divide))
+					if (IsChild(RightChild, OperationType.Add) || IsChild(RightChild, OperationType.Subtract) || IsChild(RightChild, OperationType.Multiply) || IsChild(RightChild, OperationType.Divide))
 					{
 						rightstring = Expression.SurroundWithBrackets(rightstring);
 					}
