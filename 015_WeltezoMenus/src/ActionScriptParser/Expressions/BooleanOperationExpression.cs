@@ -57,6 +57,11 @@ namespace Weltezo.Menus.ActionScriptParser.Expressions
 			if (Type == OperationType.And)
 			{
 				var op = options.HasFlag(FormatOptions.NoSpaces) ? "&&" : " && ";
+				var right = RightChild.PrintTree(options);
+				if (RightChild is BooleanOperationExpression && ((BooleanOperationExpression)RightChild).Type != OperationType.And)
+				{
+					right = "(" + right + ")";
+				}
 
 				if (LeftChild is BooleanOperationExpression && ((BooleanOperationExpression)LeftChild).Type != OperationType.And)
 				{
@@ -64,14 +69,14 @@ namespace Weltezo.Menus.ActionScriptParser.Expressions
 						"({0}){1}{2}",
 						LeftChild.PrintTree(options),
 						op,
-						RightChild.PrintTree(options));
+						right);
 				}
 
 				return string.Format(
 					"{0}{1}{2}",
 					LeftChild.PrintTree(options),
 					op,
-					RightChild.PrintTree(options));
+					right);
 			}
 
 			var op2 = options.HasFlag(FormatOptions.NoSpaces) ? "||" : " || ";
