@@ -649,7 +649,8 @@ namespace Weltezo.Menus.ActionScriptParser
                 return;
             }
             //{(Conditional | Using | Expression ';' {Expression ';' })}
-            do
+            temp = scanner.LookAhead(new TokenType[]{TokenType.IF, TokenType.USING, TokenType.NOT, TokenType.INT, TokenType.FLOAT, TokenType.STRING, TokenType.CHARLIST, TokenType.BOOL, TokenType.NULL, TokenType.PROPERTYLINK, TokenType.ID, TokenType.OPENBRACKET});
+            while(temp.Type == TokenType.IF || temp.Type == TokenType.USING || temp.Type == TokenType.NOT || temp.Type == TokenType.INT || temp.Type == TokenType.FLOAT || temp.Type == TokenType.STRING || temp.Type == TokenType.CHARLIST || temp.Type == TokenType.BOOL || temp.Type == TokenType.NULL || temp.Type == TokenType.PROPERTYLINK || temp.Type == TokenType.ID || temp.Type == TokenType.OPENBRACKET)
             {
                 temp = scanner.LookAhead(new TokenType[]{TokenType.IF, TokenType.USING, TokenType.NOT, TokenType.INT, TokenType.FLOAT, TokenType.STRING, TokenType.CHARLIST, TokenType.BOOL, TokenType.NULL, TokenType.PROPERTYLINK, TokenType.ID, TokenType.OPENBRACKET});
                 switch(temp.Type)
@@ -698,7 +699,7 @@ namespace Weltezo.Menus.ActionScriptParser
                 // The loop ends at the first token that cannot start a Conditional, Using or
                 // Expression. Whatever that token is, it must then be CLOSEBRACE.
                 temp = scanner.LookAhead(new TokenType[]{TokenType.IF, TokenType.USING, TokenType.NOT, TokenType.INT, TokenType.FLOAT, TokenType.STRING, TokenType.CHARLIST, TokenType.BOOL, TokenType.NULL, TokenType.PROPERTYLINK, TokenType.ID, TokenType.OPENBRACKET});
-            }while(temp.Type == TokenType.IF || temp.Type == TokenType.USING || temp.Type == TokenType.NOT || temp.Type == TokenType.INT || temp.Type == TokenType.FLOAT || temp.Type == TokenType.STRING || temp.Type == TokenType.CHARLIST || temp.Type == TokenType.BOOL || temp.Type == TokenType.NULL || temp.Type == TokenType.PROPERTYLINK || temp.Type == TokenType.ID || temp.Type == TokenType.OPENBRACKET);
+            }
             //'}'
             temp = scanner.Scan(new TokenType[]{TokenType.CLOSEBRACE});
             node = result.CreateNode(temp, temp.ToString());
