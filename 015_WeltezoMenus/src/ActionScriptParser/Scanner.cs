@@ -127,7 +127,9 @@ namespace Weltezo.Menus.ActionScriptParser
             Patterns.Add(TokenType.NULL, re);
             Tokens.Add(TokenType.NULL);
 
-            re = new Regex(@"(<propertyLink.+/>)|({propertyLink.+})", RegexOptions.Compiled);
+            // A link ends at the first closing "/>" or "}" outside its quoted attribute values, so
+            // two links on one line stay two tokens and a value may hold a brace.
+            re = new Regex(@"(<propertyLink(?:'[^']*'|""[^""]*""|[^'""\n])+?/>)|({propertyLink(?:'[^']*'|""[^""]*""|[^'""\n])+?})", RegexOptions.Compiled);
             Patterns.Add(TokenType.PROPERTYLINK, re);
             Tokens.Add(TokenType.PROPERTYLINK);
 
