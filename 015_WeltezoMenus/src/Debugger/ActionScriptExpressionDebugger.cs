@@ -170,7 +170,11 @@ namespace Weltezo.Menus.Debugger
                 }
 
                 // With both sides unknown the result is taken as int; a mixed int and double
-                // expression takes the left type, e.g. 1 + 2.5 gives int.
+                // expression takes the wider type, e.g. 1 + 2.5 gives double.
+                if (leftType == typeof(double) || rightType == typeof(double))
+                    return typeof(double);
+                if (leftType == typeof(float) || rightType == typeof(float))
+                    return typeof(float);
                 return leftType != null ? leftType : (rightType != null ? rightType : typeof(int));
             }
             else if (expression is BooleanOperationExpression)
