@@ -39,7 +39,12 @@ namespace Weltezo.Menus.Debugger.CustomDebuggers
                 {
                 
                 // Check itemId is valid
-                string itemId = ActionScriptExpressionDebugger.TryEvaluate(function.Arguments[1], action, Manager).ToString();
+                object itemValue = ActionScriptExpressionDebugger.TryEvaluate(function.Arguments[1], action, Manager);
+                if (itemValue == null)
+                {
+                    return;
+                }
+                string itemId = itemValue.ToString();
                 MenuItem item;
 
                 // The id may name a menu item or a prompt; only when both lookups fail is the
