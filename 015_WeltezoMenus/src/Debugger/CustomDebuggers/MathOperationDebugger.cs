@@ -75,7 +75,7 @@ namespace Weltezo.Menus.Debugger.CustomDebuggers
             // Third operand is right hand side
 
             int p = 0;
-            if (function.Arguments.Count > 2 && function.Arguments[p] is LitteralExpression)
+            if (function.Arguments.Count > 3 && function.Arguments[p] is LitteralExpression)
             {
                 // Advance pointer - Can ignore is it's a precision parameter as it will always match
                 p++;
