@@ -16,13 +16,13 @@ namespace Weltezo.Menus.Debugger.CustomDebuggers
             ActionScriptFunctionExpression function = method as ActionScriptFunctionExpression;
 
             // Check that the function signature has one argument
-            if (function.Arguments.Count > 1)
+            if (function.Arguments.Count != 1)
             {
-                MenuDebugger.ReportError(new MenuDebugError(message, string.Format("The function {0} can not be a MathUnaryOperationDebugger as it has more than one parameter.", function.FunctionId)));
+                MenuDebugger.ReportError(new MenuDebugError(message, string.Format("The function {0} can not be a MathUnaryOperationDebugger as it does not have exactly one parameter.", function.FunctionId)));
             }
 
             // Check variables exist
-            if (function.Arguments[0] is ActionParameterExpression)
+            if (function.Arguments.Count > 0 && function.Arguments[0] is ActionParameterExpression)
             {
                 // Check the action parameter exists
                 if (ActionScriptExpressionDebugger.TryEvaluate(function.Arguments[0], action, Manager) == null)
