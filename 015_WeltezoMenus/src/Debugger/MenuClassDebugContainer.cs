@@ -196,14 +196,16 @@ namespace Weltezo.Menus.Debugger
                 else
                 {
                     var function = eventItem.CompiledScript as ActionScriptFunctionExpression;
-                    // The error is reported, yet the null expression still goes to
-                    // PassExpressionTree, which then throws.
+                    // A missing function expression is reported and not passed on to
+                    // PassExpressionTree.
                     if (function == null)
                     {
                         MenuDebugger.ReportError(new MenuDebugError(message, String.Format("The action expects an event but no event was found.")));
                     }
-
-                    ActionScriptExpressionDebugger.PassExpressionTree(function, message, eventItem, manager, (script) => CreateMethodDebugger(script, manager, this));
+                    else
+                    {
+                        ActionScriptExpressionDebugger.PassExpressionTree(function, message, eventItem, manager, (script) => CreateMethodDebugger(script, manager, this));
+                    }
                 }
             }
 
