@@ -26,7 +26,7 @@ namespace Weltezo.Menus.Language {
 
       /// <summary>
       /// Scans every loaded assembly, so marks in assemblies not yet loaded are missed; an assembly
-      /// whose types cannot all be loaded makes GetTypes throw.
+      /// whose types cannot all be loaded contributes only the types that do load.
       /// </summary>
       public static IEnumerable<UseTranslatableString> GetInvariants() {
         var resultSet = new List<IEnumerable<UseTranslatableString>>();
@@ -38,7 +38,7 @@ namespace Weltezo.Menus.Language {
         };
 
         foreach (var assembly in System.AppDomain.CurrentDomain.GetAssemblies()) {
-          foreach (var type in assembly.GetTypes()) {
+          foreach (var type in GetLoadableTypes(assembly)) {
             inspectAttribute(type);
             var binding = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
             foreach (var member in type.GetMembers(binding)) {
@@ -50,6 +50,14 @@ namespace Weltezo.Menus.Language {
         // Flattens the per-member groups, so one entry per attribute instance, with duplicates
         // kept.
         return resultSet.SelectMany(x => x);
+      }
+
+      private static IEnumerable<System.Type> GetLoadableTypes(Assembly assembly) {
+        try {
+          return assembly.GetTypes();
+        } catch (ReflectionTypeLoadException e) {
+          return e.Types.Where(t => t != null);
+        }
       }
   }
 }
