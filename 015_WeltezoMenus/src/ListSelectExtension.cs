@@ -262,9 +262,12 @@ namespace Weltezo.Menus
                         }
                     }
                 }
-                // Set even when the node has no propertyId. OnEnteringMenu then calls
-                // GetBoundProperty with a null id.
-                SelectionListMenu = true;
+                // Set only when the node has a propertyId, so OnEnteringMenu always has an id
+                // for GetBoundProperty.
+                if (propertyId != null)
+                {
+                    SelectionListMenu = true;
+                }
             }
             listNode = null;
         }
