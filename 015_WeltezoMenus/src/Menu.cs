@@ -273,10 +273,10 @@ namespace Weltezo.Menus {
                         }
                         // Matched local groups are removed from this map, so the final loop only
                         // adds groups that no inherited menu mentioned. The same id seen in two
-                        // inherited menus makes Add throw.
+                        // inherited menus keeps the group merged first.
                         mergedGroups.Add(localGroup.Id, localGroup);
                         localGroups.Remove(inheritedGroup.Id);
-                    } else {
+                    } else if (!mergedGroups.ContainsKey(inheritedGroup.Id)) {
                         mergedGroups.Add(inheritedGroup.Id, inheritedGroup);
                     }
                 }
@@ -747,13 +747,13 @@ namespace Weltezo.Menus {
         }
 
         /// <summary>
-        /// Replaces any scripts loaded earlier, including those from a previous LoadBody call.
+        /// Appends to any scripts loaded earlier, including those from a previous LoadBody call.
         /// MoveAfter and SortIndex are read from the first menuItems node for every script. When a
         /// script executor is present, the function must exist and return strings or MenuItems, or
         /// loading fails.
         /// </summary>
         private void LoadMenuItemsScript(XmlNode node, MenuLanguage language) {
-            this.MenuItemsScripts = new List<MenuItemsScript>();
+            this.MenuItemsScripts = this.MenuItemsScripts ?? new List<MenuItemsScript>();
             foreach (XmlNode itemsNode in node.SelectNodes("menuItems")) {
                 MenuItemsScript script = new MenuItemsScript();
                 foreach (XmlNode scriptNode in itemsNode.SelectNodes("text()")) {
