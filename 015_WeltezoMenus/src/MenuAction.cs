@@ -115,6 +115,11 @@ namespace Weltezo.Menus
                 writer.WriteAttributeString("condition", ConditionAction.Script);
             }
 
+            if (fireOnLoad)
+            {
+                writer.WriteAttributeString("fireOnLoad", "true");
+            }
+
             base.SaveXml(writer);
 
             // The script is written as element text after all attributes, because attributes
