@@ -142,7 +142,7 @@ namespace Weltezo.Menus
                 // This runs before the children load, so children see the joined id through
                 // ParentInputId. Parent "fader" of type "level" becomes "fader/level", and its
                 // child "a" becomes "fader/level.a/level".
-                if (this.Type != null)
+                if (this.Type != null && !String.IsNullOrEmpty(this.Id))
                     this.Id = JoinCompositeId(this.Id, this.Type);
 
                 // Get the Child Inputs
@@ -212,7 +212,7 @@ namespace Weltezo.Menus
         }
         
         public override bool PageExists(string pageName, bool exact=false) {
-            if (base.PageExists(pageName))
+            if (base.PageExists(pageName, exact))
                 return true;
             if (parent is MenuInput)
                 return (parent as MenuInput).PageExists(pageName,exact);
