@@ -95,6 +95,11 @@ namespace Weltezo.Menus
         {
             if (page != null)
             {
+                if (GetPage(page) == null)
+                {
+                    SetPage(page, new MenuCaptionPage(caption, this.Id));
+                    return;
+                }
                 if (PageValid(page))
                 {
                     GetPage(page).PageCaption.CaptionChanged -= captionWatcher;
