@@ -372,7 +372,7 @@ namespace Weltezo.Menus
                 return null;
             };
 
-            foreach (var file in Directory.GetFiles(path, "*.amx", SearchOption.AllDirectories))
+            foreach (var file in Directory.GetFiles(path, "*.amx", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
             {
                 this.LoadMenuFile(new FileInfo(file), TypeChecker);
             }
