@@ -845,13 +845,13 @@ namespace Weltezo.Menus
             }
             else if (currentMenuItem.MoveAfter == MenuMove.exitRoot || currentMenuItem.MoveAfter == MenuMove.exitRootOrLatched || currentMenuItem.MoveAfter == MenuMove.upOne)
             {
-                if (menuStack.Count > MinimumStackLevel) lock (menuStack) { Stack.Pop(); }
+                lock (menuStackLock) { if (menuStack.Count > MinimumStackLevel) Stack.Pop(); }
                 changed = true;
             }
 
             if (currentMenuItem.MoveAfter == MenuMove.exitRoot || currentMenuItem.MoveAfter == MenuMove.upRoot)
             {
-                lock (menuStack)
+                lock (menuStackLock)
                 {
                     String currentMenuIdInList = Stack.Peek();
                     while (menuStack.Count > MinimumStackLevel && !Library.IsRoot(currentMenuIdInList))
@@ -864,7 +864,7 @@ namespace Weltezo.Menus
             }
             else if (currentMenuItem.MoveAfter == MenuMove.exitRootOrLatched || (currentMenuItem.MoveAfter == MenuMove.upRootOrLatched && currentMenuItem.ChildMenuLinks.Count > 0))
             {
-                lock (menuStack)
+                lock (menuStackLock)
                 {
                     String currentMenuIdInList = Stack.Peek();
                     IMenu rm = Library[currentMenuIdInList];
@@ -879,7 +879,7 @@ namespace Weltezo.Menus
             }
             else if (currentMenuItem.MoveAfter == MenuMove.top)
             {
-                lock (menuStack)
+                lock (menuStackLock)
                 {
                     while (Stack.Count > MinimumStackLevel)
                     {
@@ -2019,8 +2019,8 @@ namespace Weltezo.Menus
                             if (MenuSystem.PluginManager.CanPushMenu(this, disabledMenus[disabledMenus.Count - 1]))
                             {
                                 Stack.Push(disabledMenus[disabledMenus.Count - 1]);
-                                disabledMenus.RemoveAt(disabledMenus.Count - 1);
                             }
+                            disabledMenus.RemoveAt(disabledMenus.Count - 1);
                         }
                     }
                     UpdateCurrentMenu(true, false);
