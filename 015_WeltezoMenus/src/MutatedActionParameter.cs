@@ -88,9 +88,9 @@ namespace Weltezo.Menus
         {
             bool changed = false;
 
-            // Nothing changes when both values are null or when Equals reports them equal, and
-            // forceChanged is not consulted here.
-            if (this.Value == null && value != null || this.Value != null && !this.Value.Equals(value))
+            // Nothing changes when both values are null or when Equals reports them equal, unless
+            // forceChanged is set.
+            if (forceChanged || this.Value == null && value != null || this.Value != null && !this.Value.Equals(value))
             {
 
                 changed = true;
@@ -104,16 +104,16 @@ namespace Weltezo.Menus
 
                 // The coerced value is written through to the parent, so the parent's own change
                 // event also fires and reaches this instance through parent_ValueChanged.
-                this.parent.SetValue(CoerceValue(value), author);
+                bool parentChanged = this.parent.SetValue(CoerceValue(value), author);
 
                 this.value = Value;
 
                 if (this.Value is IChangeNotify)
                     ((IChangeNotify)this.Value).ValueChanged += new EventHandler(this.OnChildValueChanged);
 
-                // This raises a second change notification in addition to the one passed on from
-                // the parent.
-                OnValueChanged(oldValue, author);
+                // A notification is raised here only when the parent did not report a change of its own.
+                if (!parentChanged)
+                    OnValueChanged(oldValue, author);
             }
             return changed;
         }
