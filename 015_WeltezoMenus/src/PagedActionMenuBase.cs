@@ -582,7 +582,13 @@ namespace Weltezo.Menus
                 return GetNextValue(startValue, (System.Collections.IEnumerable)GetPropertyValue(OptionBoundValueListProperty));
             } else
             {
-                Array values = Enum.GetValues(startValue.GetType());
+                Type valueType = startValue?.GetType() ?? GetProperty(OptionBoundPropertyName).GetValueType();
+                valueType = Nullable.GetUnderlyingType(valueType) ?? valueType;
+                if (valueType == typeof(bool))
+                {
+                    return GetNextValue(startValue, new object[] { false, true });
+                }
+                Array values = Enum.GetValues(valueType);
                 return GetNextValue(startValue, values);
             }
         }
