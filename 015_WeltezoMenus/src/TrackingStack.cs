@@ -148,15 +148,12 @@ namespace Weltezo.Menus
                 }
 
                 var temp = new Stack<T>();
-                // Every equal copy is removed here and only one is put back at the bottom, yet the
-                // counts are not changed.
+                // Only the top-most equal copy is moved to the bottom, so the counts are not changed.
+                _Remove(item);
                 while (Count > 0)
                 {
                     var i = base.Pop();
-                    if (!i.Equals(item))
-                    {
-                        temp.Push(i);
-                    }
+                    temp.Push(i);
                 }
 
                 base.Push(item);
