@@ -19,9 +19,9 @@ namespace Weltezo.Menus
             // A value of the wrong type throws on this cast before any validation takes place.
             var validOrNull = Validate == null || Validate((TValue)value);
 
-            // forceChanged is not passed on to the base method.
+            // forceChanged is passed on to the base method.
             if (validOrNull)
-                return base.SetValue(value, author);
+                return base.SetValue(value, author, forceChanged);
 
             return false;
         }
