@@ -259,11 +259,17 @@ namespace Weltezo.Menus.Variables
                 // Each step moves to the next enum value and keeps going while its membership in
                 // the list equals the negated flag. Without "!" it skips values not in the list;
                 // with "!" it skips values that are in it. For example, with values A,B,C, current
-                // A and filter "C", B is skipped and C is chosen. If no value passes, the loop
-                // does not end on its own unless GetNextValue returns null.
+                // A and filter "C", B is skipped and C is chosen. If no value passes, the walk
+                // stops after one full cycle and the current value is kept.
+                int remaining = enumValues.Length;
                 while ((nextEnum = PagedActionMenuBase.GetNextValue(nextEnum, enumValues)) != null && values.Contains(nextEnum.ToString()) == negated)
                 {
                     // Not allowed, skip to next                    
+                    if (--remaining <= 0)
+                    {
+                        nextEnum = enumValue;
+                        break;
+                    }
                 }
 
                 // If GetNextValue ended the walk by returning null, null is written to the
@@ -392,9 +398,9 @@ namespace Weltezo.Menus.Variables
         public bool IsDefaultPropertyValue(string propertyId)
         {
             ActionParameter property = Provider.GetProperty(propertyId);
-            // This compares references on boxed values, so two equal value-type values in separate
-            // boxes compare as not equal. Only the same instance, or both null, counts as default.
-            return property.Value == property.DefaultValue;
+            // This compares by value, so two equal value-type values in separate boxes count as
+            // default, as do two nulls.
+            return object.Equals(property.Value, property.DefaultValue);
         }
 
         /// <summary>
