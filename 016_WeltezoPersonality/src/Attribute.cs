@@ -391,18 +391,24 @@ namespace Weltezo.Personality
             }
         }
 
-        private void ValidateLocateValue(int locateFunction, float locateAtValue, bool Required = false)
+        private void ValidateLocateValue(ref int locateFunction, ref float locateAtValue, bool Required = false)
         {
             if (!Required && locateFunction == -1)
             {
                 locateAtValue = -1;
                 return;
             }
+            // An unset Locate or PowerOn stays unset, so saving writes no value the attribute
+            // did not hold.
+            if (locateFunction == -1)
+            {
+                return;
+            }
 
             var function = LookupFunction(locateFunction);
             if (function == null && Functions.Count > 0)
             {
-                function = LookupFunction(0);
+                function = Functions[0];
             }
 
             if (function != null)
@@ -925,7 +931,7 @@ namespace Weltezo.Personality
                     // One bad condition discards every condition and the else condition, and stops
                     // reading. The error is recorded as already fixed, and the attribute loads as
                     // a plain attribute without conditions.
-                    data.Errors.Add(new ParseError()
+                    if (data != null && data.Errors != null) data.Errors.Add(new ParseError()
                     {
                         Message = ex.Message,
                         IsFixable = true,
@@ -976,38 +982,38 @@ namespace Weltezo.Personality
 
             // The Locate element is always written, even when all of its attributes are left out.
             xml.WriteStartElement("Locate");
-            ValidateLocateValue(locate, locateAt, true);
+            ValidateLocateValue(ref locate, ref locateAt, true);
             // A function id of -1 leaves the XML attribute out entirely.
             if (locate != -1)
             {
                 xml.WriteAttributeString("Locate", FormatLocate(locate, locateAt));
             }
-            ValidateLocateValue(powerOn, powerOnAt, true);
+            ValidateLocateValue(ref powerOn, ref powerOnAt, true);
             if (powerOn != -1)
             {
                 xml.WriteAttributeString("PowerOn", FormatLocate(powerOn, powerOnAt));
             }
-            ValidateLocateValue(highlight, highlightAt);
+            ValidateLocateValue(ref highlight, ref highlightAt);
             if (highlight != -1)
             {
                 xml.WriteAttributeString("Highlight", FormatLocate(highlight, highlightAt));
             }
-            ValidateLocateValue(topHighlight, topHighlightAt);
+            ValidateLocateValue(ref topHighlight, ref topHighlightAt);
             if (topHighlight != -1)
             {
                 xml.WriteAttributeString("TopHighlight", FormatLocate(topHighlight, topHighlightAt));
             }
-            ValidateLocateValue(bottomHighlight, bottomHighlightAt);
+            ValidateLocateValue(ref bottomHighlight, ref bottomHighlightAt);
             if (bottomHighlight != -1)
             {
                 xml.WriteAttributeString("BottomHighlight", FormatLocate(bottomHighlight, bottomHighlightAt));
             }
-            ValidateLocateValue(lowlight, lowlightAt);
+            ValidateLocateValue(ref lowlight, ref lowlightAt);
             if (lowlight != -1)
             {
                 xml.WriteAttributeString("Lowlight", FormatLocate(lowlight, lowlightAt));
             }
-            ValidateLocateValue(clear, clearAt);
+            ValidateLocateValue(ref clear, ref clearAt);
             if (clear != -1)
             {
                 xml.WriteAttributeString("Clear", FormatLocate(clear, clearAt));
@@ -1119,43 +1125,52 @@ namespace Weltezo.Personality
         /// <summary>
         /// Renumbers functions 1, 2, 3 and so on in list order. Any Locate, PowerOn, highlight,
         /// lowlight or clear reference that matches a function's current id is moved to that
-        /// function's new id before the function is renumbered.
+        /// function's new id once all functions are renumbered.
         /// </summary>
         public void AutoAssignIds()
         {
             int id = 1;
+            int locateId = Locate, powerOnId = PowerOn, highlightId = Highlight, topHighlightId = TopHighlight,
+                bottomHighlightId = BottomHighlight, lowlightId = Lowlight, clearId = Clear;
             foreach (Function function in Functions)
             {
                 if (function.Id == Locate)
                 {
-                    Locate = id;
+                    locateId = id;
                 }
                 if (function.Id == PowerOn)
                 {
-                    PowerOn = id;
+                    powerOnId = id;
                 }
                 if (function.Id == Highlight)
                 {
-                    Highlight = id;
+                    highlightId = id;
                 }
                 if (function.Id == TopHighlight)
                 {
-                    TopHighlight = id;
+                    topHighlightId = id;
                 }
                 if (function.Id == BottomHighlight)
                 {
-                    BottomHighlight = id;
+                    bottomHighlightId = id;
                 }
                 if (function.Id == Lowlight)
                 {
-                    Lowlight = id;
+                    lowlightId = id;
                 }
                 if (function.Id == Clear)
                 {
-                    Clear = id;
+                    clearId = id;
                 }
                 function.Id = id++;
             }
+            if (locateId != Locate) { Locate = locateId; }
+            if (powerOnId != PowerOn) { PowerOn = powerOnId; }
+            if (highlightId != Highlight) { Highlight = highlightId; }
+            if (topHighlightId != TopHighlight) { TopHighlight = topHighlightId; }
+            if (bottomHighlightId != BottomHighlight) { BottomHighlight = bottomHighlightId; }
+            if (lowlightId != Lowlight) { Lowlight = lowlightId; }
+            if (clearId != Clear) { Clear = clearId; }
         }
 
         /// <summary>
