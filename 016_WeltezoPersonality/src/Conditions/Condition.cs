@@ -117,6 +117,7 @@ namespace Weltezo.Personality.Conditions
 		{
 			// Parses the saved text again and validates it against the fixture, so a stale
 			// attribute reference throws here.
+			executionContext = new ExecutionContext();
 			If = ifString;
 		}
 		
@@ -255,7 +256,7 @@ namespace Weltezo.Personality.Conditions
 				Sort();
 				functionIDs = ToString();
 
-				xml.WriteStartElement("Condition");
+				xml.WriteStartElement(IsElseCondition ? "Else" : "Condition");
 				xml.WriteAttributeString("Name", Name);
 				xml.WriteAttributeString("ID", functionIDs);
 				xml.WriteAttributeString("If", If);
