@@ -55,9 +55,8 @@ namespace Weltezo.Personality.Converters
                         value = ((double.Parse(value.ToString()) / attribute.GetMaxDmxValue()) * 100);
                     }
                     // Rounds to one decimal place for each byte of resolution, so an 8-bit value
-                    // shows as 50.2%. Parsing the double's string can throw if the string uses
-                    // exponent form.
-                    value = Math.Round(decimal.Parse(value.ToString()), (int)attribute.MaxResolution);
+                    // shows as 50.2%. The double's string is parsed allowing exponent form.
+                    value = Math.Round(decimal.Parse(value.ToString(), NumberStyles.Float), (int)attribute.MaxResolution);
                     return Convert.ToString(value) + "%";
                 case PersonalityHelper.DMXInputTypes.Hex:
                     // Pads to two hex digits per byte, so a 16-bit value 300 shows as 0x012C.
@@ -153,7 +152,7 @@ namespace Weltezo.Personality.Converters
                 // Only Attributes and Functions have DMX
                 if (tempAttribute != null)
                 {
-                    return MakeString(tempAttribute, value.ToString());
+                    return MakeString(tempAttribute, value);
                 }
             }
             return base.ConvertTo(context, culture, value, destinationType);
