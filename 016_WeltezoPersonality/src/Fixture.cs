@@ -866,9 +866,8 @@ namespace Weltezo.Personality
             xml.WriteStartElement("Mode");
             // The trailing space is written into the default mode's name as it stands.
             xml.WriteAttributeString("Name", Name + " ");
-            // This is the number of attributes, which can differ from the number of channels
-            // actually allocated below.
-            xml.WriteAttributeString("Channels", Attributes.Count.ToString());
+            // This is the number of channels actually allocated below.
+            xml.WriteAttributeString("Channels", Attributes.Sum(a => Math.Max((int)a.MaxResolution, 0)).ToString());
             Physical.WriteXml(xml);
             xml.WriteStartElement("Include");
 
