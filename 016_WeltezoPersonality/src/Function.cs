@@ -73,6 +73,7 @@ namespace Weltezo.Personality
             this.set.ListChanged += delegate(Object src, ListChangedEventArgs e) { this.RaisePropertyChanged(src, "Set"); };
             this.colour = source.colour;
             this.swatch = source.swatch;
+            this.SwatchImage = new FixtureResourceBinding<Swatch>(this.swatchLibrary, source.SwatchImage.ResourceId);
             this.goboAngle = source.goboAngle;
             this.goboSpin = source.goboSpin;
             this.zoom = source.zoom;
