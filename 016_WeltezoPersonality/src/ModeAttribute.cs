@@ -304,7 +304,7 @@ namespace Weltezo.Personality {
 			if (string.IsNullOrEmpty(wheel)) {
 				throw new PersonalityException(String.Format(" No Wheel value on Mode '{0}' Attribute '{1}.\n" +
 					". Mode Attributes must have a Wheel value. Wheel value will be set to Unassigned.",
-																		((Fixture)Parent).Name, Name));
+																		(Parent as Mode)?.Name, Name));
 			}
 
 			// Convert the wheel index to the new page, bank and wheel number representation
