@@ -5,6 +5,8 @@ namespace Weltezo.Personality
 
     public static class ModeAttributeExtensions
     {
+        [System.ThreadStatic]
+        private static HashSet<ModeAttribute> attributesInChain;
         /// <summary>
         /// Matches on any channel the attribute occupies, not just its first, so a 16-bit attribute
         /// on offsets 3 and 4 is found by either offset.
@@ -65,13 +67,27 @@ namespace Weltezo.Personality
             // attribute's first function. Placing this attribute one below it keeps it ahead of
             // that attribute; for example, offset 3 gives 30, so this attribute gets 29.
             var priorAttribute = mode.LookupAttribute(priorAttributeId, true);
-            // Stops the recursion when the chain leads back to this same attribute.
-            if(priorAttribute == null || priorAttribute == attribute)
+            // Stops the recursion when the chain leads back to an attribute already on the chain.
+            if(priorAttribute == null || priorAttribute == attribute
+                || (attributesInChain != null && attributesInChain.Contains(priorAttribute)))
             {
                 return 0;
             }
 
-            return priorAttribute.GetAttributeSortIndex() - 1;
+            if(attributesInChain == null)
+            {
+                attributesInChain = new HashSet<ModeAttribute>();
+            }
+
+            attributesInChain.Add(attribute);
+            try
+            {
+                return priorAttribute.GetAttributeSortIndex() - 1;
+            }
+            finally
+            {
+                attributesInChain.Remove(attribute);
+            }
         }
     }
 }
