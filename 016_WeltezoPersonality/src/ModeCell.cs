@@ -161,7 +161,7 @@ namespace Weltezo.Personality {
 			}
 
 			// Recurse to check that any linked cells in the mode, do not point back to the original mode parent of this cell
-			return mode.Cells.All(cell => cell.IsValidCellMode(Parent as Mode));
+			return mode.Cells.All(cell => cell.ModeLink == null || this.IsValidCellMode(cell.ModeLink));
 		}
 
 		/// <summary>
