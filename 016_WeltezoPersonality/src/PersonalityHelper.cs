@@ -131,6 +131,11 @@ namespace Weltezo.Personality
                 Result[0] = Value.Substring(0, Pointer);
                 Array.Resize(ref Result, Result.Length + 1);
             }
+            else if (Pointer == -1 && Value.Length > 0)
+            {
+                Result[0] = Value;
+                Array.Resize(ref Result, Result.Length + 1);
+            }
 
             // Each pass leaves Pointer on the next character to examine, or -1 once nothing is
             // left.
