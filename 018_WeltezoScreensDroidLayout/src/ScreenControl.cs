@@ -88,7 +88,24 @@ namespace Weltezo.Screens.Droid.Layout
 		private void properties_ChildValueChanged(object sender, ActionParameterChangedEventArgs e)
 		{
 			OnPropertiesChanged();
-			OnPropertyChanged(e.PropertyId);
+			if (Looper.MyLooper() != Looper.MainLooper)
+			{
+				if (!IsDisposed)
+				{
+					string propertyId = e.PropertyId;
+					this.Post(() =>
+					{
+						if (!IsDisposed)
+						{
+							OnPropertyChanged(propertyId);
+						}
+					});
+				}
+			}
+			else
+			{
+				OnPropertyChanged(e.PropertyId);
+			}
 		}
 
 		private void OnPropertiesChanged()
