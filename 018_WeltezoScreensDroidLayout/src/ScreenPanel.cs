@@ -166,8 +166,17 @@ namespace Weltezo.Screens.Droid.Layout
 		{
 			var index = IndexOfChild(control);
 			
+			foreach (var cell in cellPositions)
+			{
+				if (cell.Value == control)
+				{
+					index = cell.Key;
+					break;
+				}
+			}
+			
 			// Sets the slot to null instead of removing it, so the index stays known. The index
-			// comes from the current child position.
+			// is the one the control was added at.
 			cellPositions[index] = null;
 			
 			RemoveView(control);
