@@ -100,9 +100,9 @@ namespace Weltezo.Shell
 
                 _ObvolinUsb.Start(parentWindowHandle);
 
-                // There is no timeout here, so if the detector never reports that it is running,
-                // Start blocks forever and Titan is never launched.
-                while (!_ObvolinUsb.IsRunning())
+                // There is no timeout here. The wait ends when the detector reports that it is
+                // running or when its process has exited.
+                while (!_ObvolinUsb.IsRunning() && !_ObvolinUsb.HasExited())
                 {
                     System.Threading.Thread.Sleep(3000);        // Give it a moment to startup.                                  
                 }
