@@ -322,7 +322,9 @@ namespace Weltezo.Titan.Data
 
 			if (modified)
 			{
-				this.properties[propertyKey] = propertyValue;
+				Dictionary<string, string> updated = new Dictionary<string, string>(this.properties);
+				updated[propertyKey] = propertyValue;
+				Properties = updated;
 			}
 
 			// The caller always gets an empty string rather than null when there was no previous
