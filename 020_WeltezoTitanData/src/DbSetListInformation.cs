@@ -86,13 +86,16 @@ namespace Weltezo.Titan.Data
 
 
 		/// <summary>
-		/// The list is changed in place with no Update call, so the transaction argument has no
-		/// effect here.
+		/// A new list with the inserted tracks is recorded through Update, using the given
+		/// transaction.
 		/// </summary>
 		public void InsertTracks(int trackIndex, IList<int> newTracks, Transaction transaction = null)
 		{
 			// Throws ArgumentOutOfRangeException unless 0 <= trackIndex <= TrackList.Count.
-			TrackList.InsertRange(trackIndex, newTracks);
+			List<int> newTrackIds = new List<int>(trackIds);
+			newTrackIds.InsertRange(trackIndex, newTracks);
+			Update(TrackListPropertyId, trackIds, newTrackIds, transaction);
+			trackIds = newTrackIds;
 		}
 
         //Convert to info object
