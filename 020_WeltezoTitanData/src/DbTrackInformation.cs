@@ -73,9 +73,12 @@ namespace Weltezo.Titan.Data
 				}
 			}
 
-            // The whole newline-joined text is added as a single note and is not split again, so
-            // two saved notes "a" and "b" come back as one note "a\nb".
-            notes.Add(node.SelectSingleNode("Note").Value);
+            // The newline-joined text is split back into separate notes; empty text means no notes.
+            string noteText = node.SelectSingleNode("Note").Value;
+            if (noteText.Length > 0)
+            {
+                notes.AddRange(noteText.Split('\n'));
+            }
 
 		}
 
