@@ -347,9 +347,9 @@ namespace Weltezo.Titan.PixelMapper.Engine
 		protected EffectElement CreateElement(ElementInfo source)
 		{
 			EffectElement element;
-			// A pooled element is reused whatever its concrete type, and only its Source is
-			// replaced.
-			if(reusePool.Count > 0)
+			// A pooled element is reused only when its concrete type suits the source, and only
+			// its Source is replaced.
+			if(reusePool.Count > 0 && reusePool.Peek().GetType() == ElementTypeFor(source))
 			{
 				element = reusePool.Pop();
 			}
@@ -390,6 +390,39 @@ namespace Weltezo.Titan.PixelMapper.Engine
 			}
 			element.Source = source;
 			return element;
+		}
+
+		static Type ElementTypeFor(ElementInfo source)
+		{
+			if(source is StarElementInfo)
+			{
+				return typeof(EffectStarElement);
+			}
+			else if(source is SwirlElementInfo)
+			{
+				return typeof(EffectSwirlElement);
+			}
+			else if(source is SpiralElementInfo)
+			{
+				return typeof(EffectSpiralElement);
+			}
+			else if(source is TextElementInfo)
+			{
+				return typeof(EffectTextElement);
+			}
+			else if(source is PictureElementInfo)
+			{
+				return typeof(EffectPictureElement);
+			}
+			else if(source is GeometryElementInfo)
+			{
+				return typeof(EffectGeometryElement);
+			}
+			else if(source is BoundedElementInfo)
+			{
+				return typeof(EffectBoundedElement);
+			}
+			return typeof(EffectElement);
 		}
 
 		static EffectGeneratorAnimation CreateAnimation(AnimationInfo animation)
