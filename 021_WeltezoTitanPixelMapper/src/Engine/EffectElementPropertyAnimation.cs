@@ -38,7 +38,7 @@ namespace Weltezo.Titan.PixelMapper.Engine
 			double outFade = PropertyAnimationInfo.OutFade / cycleTime;
 			// Rises from 0 to 1 during the in-fade and falls back during the out-fade, clamped to
 			// 0 to 1. Progress 0.25 with inFade 0.5 gives 0.5.
-			double completion = Math.Max(Math.Min(Clock.CycleProgress <= inFade ? Clock.CycleProgress / inFade : (1.0 - Clock.CycleProgress) / outFade, 1), 0);
+			double completion = Math.Max(Math.Min(inFade > 0 && Clock.CycleProgress <= inFade ? Clock.CycleProgress / inFade : (1.0 - Clock.CycleProgress) / outFade, 1), 0);
 
 			Multiplier = PropertyAnimationInfo.Start + ((PropertyAnimationInfo.End - PropertyAnimationInfo.Start)
 				* completion);
