@@ -92,11 +92,17 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
 
         public void SetRenderer(PixelMapViewerRenderers newRenderer)
         {
+            if (newRenderer == PixelMapViewerRenderers.Auto)
+            {
+                AutoSwitchRenderer = true;
+                return;
+            }
+
             OnRendererChanged(newRenderer);
 
             currentRenderer = newRenderer;
-            // Once a renderer is chosen explicitly, automatic switching stays off for the rest of
-            // this object's life, even if Auto is requested later.
+            // Once a renderer is chosen explicitly, automatic switching stays off until Auto is
+            // requested again.
             AutoSwitchRenderer = false;
         }
 
