@@ -30,9 +30,9 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
 
                 var startColor = Color.FromScRgb((float)Info.StartAlpha, 0f, 0f, 0f);
                 var endColor = Color.FromScRgb((float)Info.EndAlpha, 0f, 0f, 0f);
-                // The middle stop holds half the gap between the two alphas. Example: start 1.0
-                // and end 0.2 give a mid alpha of 0.4.
-                var midColor = Color.FromScRgb(Info.StartAlpha > Info.EndAlpha ? (float)(Info.StartAlpha - Info.EndAlpha) / 2f : (float)(Info.EndAlpha - Info.StartAlpha) / 2f, 0f, 0f, 0f);
+                // The middle stop holds the midpoint of the two alphas. Example: start 1.0
+                // and end 0.2 give a mid alpha of 0.6.
+                var midColor = Color.FromScRgb((float)(Info.StartAlpha + Info.EndAlpha) / 2f, 0f, 0f, 0f);
 
                 b.GradientStops.Add(new GradientStop(startColor, 0d));
                 b.GradientStops.Add(new GradientStop(midColor, Info.Offset));
@@ -72,7 +72,7 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
 
                 var startColor = Color.FromScRgb((float)Info.StartAlpha, 0f, 0f, 0f);
                 var endColor = Color.FromScRgb((float)Info.EndAlpha, 0f, 0f, 0f);
-                var midColor = Color.FromScRgb(Info.StartAlpha > Info.EndAlpha ? (float)(Info.StartAlpha - Info.EndAlpha) / 2f : (float)(Info.EndAlpha - Info.StartAlpha) / 2f, 0f, 0f, 0f);
+                var midColor = Color.FromScRgb((float)(Info.StartAlpha + Info.EndAlpha) / 2f, 0f, 0f, 0f);
 
                 b.GradientStops.Add(new GradientStop(startColor, 0d));
                 b.GradientStops.Add(new GradientStop(midColor, Info.Offset));
