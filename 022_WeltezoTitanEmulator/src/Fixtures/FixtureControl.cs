@@ -93,8 +93,9 @@ namespace Weltezo.TitanEmulator.Fixtures
             };
 
             // All three levels start from separate copies of the power-on value, so changing one
-            // does not change the others.
-            Levels = new ControlValue[] { defaultValues.PowerOn.Clone(), defaultValues.PowerOn.Clone(), defaultValues.PowerOn.Clone() };
+            // does not change the others; with no power-on value they start at zero.
+            var powerOn = defaultValues.PowerOn ?? new ControlValue(0, new AcwRangeValue());
+            Levels = new ControlValue[] { powerOn.Clone(), powerOn.Clone(), powerOn.Clone() };
         }
 
         /// <summary>
