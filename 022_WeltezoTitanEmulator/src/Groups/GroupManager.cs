@@ -191,7 +191,9 @@ namespace Weltezo.TitanEmulator.Groups
 
             // The old number must be removed before the new one is added. Otherwise the group
             // would stay reachable under both numbers.
-            usernumberToGroupMap.Remove(group.UserNumber);
+            Group existing;
+            if (usernumberToGroupMap.TryGetValue(group.UserNumber, out existing) && existing == group)
+                usernumberToGroupMap.Remove(group.UserNumber);
             group.UserNumber = userNumber;
             // If another group already has this number, it is replaced in this map but keeps the
             // number itself.
