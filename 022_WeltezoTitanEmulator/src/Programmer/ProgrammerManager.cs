@@ -17,7 +17,7 @@ namespace Weltezo.TitanEmulator.Programmer
     {
         /// <summary>
         /// Keyed by the client id string. Each panel gets its collection on first request and keeps
-        /// it for the life of this manager, since Reset never clears it.
+        /// it until Reset clears it.
         /// </summary>
         private Dictionary<string, ContextProgrammerCollection> programmers = new Dictionary<string, ContextProgrammerCollection>();
 
@@ -34,6 +34,7 @@ namespace Weltezo.TitanEmulator.Programmer
 
         public void Reset()
         {
+            programmers.Clear();
         }
 
         public void Load(XPathNavigator node)
