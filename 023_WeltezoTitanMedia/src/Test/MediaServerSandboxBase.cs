@@ -79,6 +79,8 @@ namespace Weltezo.TitanMedia.Test
                 Surfaces.Add(ai);
             }
 
+            SyncSurfaceIndexes();
+
             return true;
         }
 
