@@ -144,7 +144,7 @@ namespace Weltezo.Screens.Gdi.Hud
         {
             // Raised here and lowered in the finally of CreateAllViews, so nothing paints until
             // the queued rebuild ends.
-            rebuilding++;
+            System.Threading.Interlocked.Increment(ref rebuilding);
             workQueue.Invoke(new VoidHandler(CreateAllViews));
         }
         #endregion
@@ -172,7 +172,7 @@ namespace Weltezo.Screens.Gdi.Hud
             finally
             {
                 // Lowered before Invalidate so the repaint it triggers is not skipped.
-                rebuilding--;
+                System.Threading.Interlocked.Decrement(ref rebuilding);
             }
 
             Invalidate();
@@ -368,7 +368,7 @@ namespace Weltezo.Screens.Gdi.Hud
 		
 		public void Load(XmlNode node)
 		{
-			rebuilding++;
+			System.Threading.Interlocked.Increment(ref rebuilding);
 			try
 			{
 			    // Checked before anything is changed, so a wrong node leaves the current layout
@@ -404,7 +404,7 @@ namespace Weltezo.Screens.Gdi.Hud
             {
                 // This balances the increment at the start of Load; IndexesChanged keeps its own
                 // count.
-                rebuilding--;
+                System.Threading.Interlocked.Decrement(ref rebuilding);
             }
         }
 		#endregion
