@@ -347,7 +347,7 @@ namespace Weltezo.Screens.Gdi
             uiContext.Post(delegate(object state)
             {
                 // The posted callback may run after Dispose.
-                if (!this.IsDisposed && this.MenuStack != null)
+                if (!this.IsDisposed && this.MenuStack != null && this.MenuStack.CurrentMenu != null)
                 {
                     // If we have a focused item then we scroll to that item.
                     if (this.MenuStack.CurrentMenu.FocusedItem != null)
@@ -789,7 +789,6 @@ namespace Weltezo.Screens.Gdi
         private void Animate()
         {
             uiContext.Post(delegate(object state) { ProcessAnimate(); }, null);
-            uiContext.OperationCompleted();
         }
 
         private void ProcessAnimate()
@@ -849,7 +848,7 @@ namespace Weltezo.Screens.Gdi
 
             this.ResetHide();
             // While collapsed, a press only expands the panel; no item is selected.
-            if (Expanded)
+            if (Expanded && this.MenuStack != null && this.MenuStack.CurrentMenu != null)
             {
                 if (index == this.PreviousButtonIndex)
                 {
