@@ -495,6 +495,7 @@ namespace Weltezo.Screens.Gdi.Screen
                                 FormatLinkOffset(cueInfo.LinkOffset),
                                 FormatOverlap(cueInfo.FixtureOverlap.Value),
                                 FormatLink(cueInfo.Link),
+                                string.Empty,
                                 FormatCurve(cueInfo.Curve),
                                 cueInfo.Tracking.ToString(), 
                                 FormatAutoload(cueInfo.Autoloads),
@@ -815,7 +816,7 @@ namespace Weltezo.Screens.Gdi.Screen
             if (cueIdToRowMap.TryGetValue(this.SelectedCueId, out DataGridViewRow row))
             {
                 DataGridViewCell cell = row.Cells[columnId];
-                dataGrid.CurrentCell = cell;
+                if (cell.Visible) dataGrid.CurrentCell = cell;
                 if (cell.IsInEditMode)
                 {
                     dataGrid.EndEdit();
@@ -841,7 +842,7 @@ namespace Weltezo.Screens.Gdi.Screen
             if (cueIdToRowMap.TryGetValue(this.SelectedCueId, out DataGridViewRow row))
             {
                 DataGridViewCell cell = row.Cells[columnId];
-                dataGrid.CurrentCell = cell;
+                if (cell.Visible) dataGrid.CurrentCell = cell;
                 if ((!cell.IsInEditMode) && (cell.Visible))
                 {
                     dataGrid.BeginEdit(true);
@@ -885,6 +886,11 @@ namespace Weltezo.Screens.Gdi.Screen
         [MenuAction(@"CueListView.Edit.Add", typeof(IdObjectHandler), null, false, MenuAPIVisibility.Public)]
         public void EditAdd(string columnName, object value)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new IdObjectHandler(EditAdd), columnName, value);
+                return;
+            }
             int columnIndex = dataGrid.Columns[columnName].Index;
 
             foreach (DataGridViewCell cell in dataGrid.SelectedCells)
@@ -913,6 +919,11 @@ namespace Weltezo.Screens.Gdi.Screen
         [MenuAction(@"CueListView.Edit.Subtract", typeof(IdObjectHandler), null, false, MenuAPIVisibility.Public)]
         public void EditSubtract(string columnName, object value)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new IdObjectHandler(EditSubtract), columnName, value);
+                return;
+            }
             int columnIndex = dataGrid.Columns[columnName].Index;
 
             foreach (DataGridViewCell cell in dataGrid.SelectedCells)
@@ -967,6 +978,7 @@ namespace Weltezo.Screens.Gdi.Screen
         {
             // Clearing the playback runs RefreshView, which drops the list subscription and
             // removes all rows. Clearing the provider disposes it.
+            this.CueSelection = null;
             this.ConnectedPlayback = null;
             this.Provider = null;
 
