@@ -213,7 +213,7 @@ namespace Weltezo.Screens.Gdi.Screen
 					// The tag holds the whole path/information pair, so SelectionChanged can read
 					// the path back from the row.
 					this.dataGrid.Rows[rowIndex].Tag = kvp;
-					this.dataGrid.Rows[rowIndex].Visible = true;
+					this.dataGrid.Rows[rowIndex].Visible = mask.IsMatch(filePath);
 				}
 
                 // Sort list by modified date. Latest modified first.
@@ -405,6 +405,10 @@ namespace Weltezo.Screens.Gdi.Screen
 
 		private void dataGrid_CellContentClick(object sender, System.Windows.Forms.DataGridViewCellEventArgs e)
 		{
+            if (e.RowIndex < 0)
+            {
+                return;
+            }
             System.Windows.Forms.DataGridViewRow row = this.dataGrid.Rows[e.RowIndex];
             System.Windows.Forms.DataGridViewCell cell = row.Cells[this.FileName.Name];
             if (cell != null)
