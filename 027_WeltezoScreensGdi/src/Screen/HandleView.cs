@@ -344,6 +344,7 @@ namespace Weltezo.Screens.Gdi.Screen
                         else
                         {
                             dataGrid.SelectionMode = DataGridViewSelectionMode.CellSelect;
+                            dataGrid.MultiSelect = false;
                         }
                         RefreshSelection();
                         break;
@@ -403,7 +404,18 @@ namespace Weltezo.Screens.Gdi.Screen
                 return;
             }
 
+            List<DataGridViewRow> oldRows = new List<DataGridViewRow>();
+            foreach (DataGridViewRow oldRow in dataGrid.Rows)
+            {
+                oldRows.Add(oldRow);
+            }
+
             this.dataGrid.Rows.Clear();
+
+            foreach (DataGridViewRow oldRow in oldRows)
+            {
+                oldRow.Dispose();
+            }
 
             if (FixturesVisible)
             {
@@ -795,13 +807,16 @@ namespace Weltezo.Screens.Gdi.Screen
         {
             if (e.Button == MouseButtons.Left)
             {
+                int n = 0;
                 foreach (DataGridViewRow row in dataGrid.Rows)
                 {
                     if (row.Selected)
                     {
-                        selectedRowIndex = this.dataGrid.Rows.IndexOf(row);
+                        selectedRowIndex = n;
                         break;
                     }
+                    if (row.Visible)
+                        n++;
                 }
                 SelectionWidth = dataGrid.SelectedRows.Count;
             }
@@ -1210,6 +1225,8 @@ namespace Weltezo.Screens.Gdi.Screen
                 this.BeginInvoke(new ColumnNameHandler(SetSortColumn), columnName);
                 return;
             }
+
+            SortColumn = columnName;
 
             // Data in each line changes, so sorting has to be refreshed.
             dataGrid.Sort(this);
