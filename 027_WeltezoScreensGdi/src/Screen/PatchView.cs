@@ -250,6 +250,7 @@ namespace Weltezo.Screens.Gdi.Screen
             // LastSelectedFixtureId while rows are cleared and re-added. The handler is run once
             // at the end instead.
             Refreshing = true;
+            DisposeFixtureReferences();
             dataGrid.Rows.Clear();
             int lastSelectedId = LastSelectedFixtureId;
             // With ShowSelection off, the selection is treated as already made, so nothing gets
@@ -512,7 +513,7 @@ namespace Weltezo.Screens.Gdi.Screen
             else if (wheel == wheelAllocation - 1) { MoveSelectionColumnLeft(); }
         }
 
-        [MenuAction("PathView.IndexedWheelNext", typeof(IndexedIntHandler))]
+        [MenuAction("PatchView.IndexedWheelNext", typeof(IndexedIntHandler))]
         public void IndexedWheelNext(int wheelAllocation, int wheel)
         {
             if (wheel == 0) { MoveSelectionRowDown(); }
@@ -1074,6 +1075,7 @@ namespace Weltezo.Screens.Gdi.Screen
         public void SetSortColumn(PatchViewController.ColumnNames columnName)
         {
             if (this.InvokeRequired) { BeginInvoke(new ColumnNameHandler(SetSortColumn), columnName); return; }
+            SortColumn = columnName;
             dataGrid.Sort(this);
             if (ShowSelection) { dataGrid.EnsureSelectionIsVisible(); }
         }
