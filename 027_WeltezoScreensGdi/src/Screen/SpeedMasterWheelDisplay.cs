@@ -129,7 +129,12 @@ namespace Weltezo.Screens.Gdi.Screen
             {
                 if (controller != value)
                 {
+                    if (controller != null)
+                        controller.ConnectedMasterUpdated -= masters_ConnectedMasterUpdated;
                     controller = value;
+                    if (controller != null)
+                        controller.ConnectedMasterUpdated += masters_ConnectedMasterUpdated;
+                    Invalidate();
                 }
             }
         }
