@@ -130,7 +130,7 @@ namespace Weltezo.Screens.Gdi.Screen
             // wheel drawn between them.
             Rectangle titleRect = new Rectangle(0, 0, Width, Font.Height);
             Rectangle levelRect = new Rectangle(0, Height - Font.Height, Width, Font.Height);
-            Rectangle wheelRect = new Rectangle( 0, titleRect.Bottom, Width, levelRect.Y);
+            Rectangle wheelRect = new Rectangle( 0, titleRect.Bottom, Width, levelRect.Y - titleRect.Bottom);
             g.FillRectangle(Brushes.Black, titleRect);
             g.DrawString(this.Text, this.Font, Brushes.White, titleRect);
             // Fraction of Level within the range, clamped to 0..1. Equal limits give 0.5 so there
