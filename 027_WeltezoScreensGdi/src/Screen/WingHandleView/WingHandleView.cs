@@ -56,6 +56,7 @@ namespace Weltezo.Screens.Gdi.Screen.WingHandleView
   {
    this.Handles = null;
    this.HandleGroup = null;
+   this.GroupView = null;
   }
 
   protected override void OnPropertyChanged(string propertyId)
@@ -106,6 +107,7 @@ namespace Weltezo.Screens.Gdi.Screen.WingHandleView
      // Resolving a group needs both a name and a controller. The Handles setter repeats this
      // lookup, so the two may be set in either order.
      this.HandleGroup = (string.IsNullOrEmpty(handleGroupName)||this.Handles==null) ? null : this.Handles.Group(handleGroupName);
+     this.InitialiseOrUpdateView();
      this.BeginInvoke(new VoidHandler(RefreshView));
     }
    }
@@ -132,6 +134,7 @@ namespace Weltezo.Screens.Gdi.Screen.WingHandleView
    {
     if (handleStartIndex!=value) {
      handleStartIndex = value;
+     this.InitialiseOrUpdateView();
      this.BeginInvoke(new VoidHandler(RefreshView));
     }
    }
