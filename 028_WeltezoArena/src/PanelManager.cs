@@ -156,6 +156,7 @@ namespace Weltezo.Arena
                 // Converts the Drawing icon resource into a WPF image source.
                 MemoryStream ms = new MemoryStream();
                 Weltezo.Arena.Properties.Resources.ArenaIcon.Save(ms);
+                ms.Position = 0;
                 wpfScreens.Icon = BitmapFrame.Create(ms);
                 RegisterWpfScreenControls();
                 wpfScreens.MenuSystem = MenuSystem;
