@@ -87,7 +87,7 @@ namespace Weltezo.Arena
 
         public void LoadSkin(string filename) 
         {
-            using (FileStream fileStream = new FileStream(filename, FileMode.Open))
+            using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 LoadSkin(fileStream);
             }
