@@ -169,7 +169,6 @@ namespace Weltezo.Titan.Controllers.Console
         /// </summary>
         private void OnAudioPanelConnected(object sender, EventArgs e)
         {
-            SetAllAudioTriggersState(AudioTriggersEnabled);
             SetGainLevel(GainLevel);
             SetGainState(AutoGain);
             lock (BandsInformationLock)
