@@ -1264,12 +1264,12 @@ namespace Capture
         
         internal void FormSetHidden(CCFormHandle formHandle, bool p)
         {
-            ComponentExtension.CheckResult(CCFormSetHidden(formHandle, false), "FormSetHidden");
+            ComponentExtension.CheckResult(CCFormSetHidden(formHandle, p), "FormSetHidden");
         }
         
         internal void FormSetCastsShadows(CCFormHandle formHandle, bool p)
         {
-            ComponentExtension.CheckResult(CCFormSetCastsShadows(formHandle, true), "FormSetCastsShadows");
+            ComponentExtension.CheckResult(CCFormSetCastsShadows(formHandle, p), "FormSetCastsShadows");
         }
         
         internal void FormSetTransformation(CCFormHandle formHandle, CCTransformation transform)
@@ -1434,10 +1434,8 @@ namespace Capture
         
         internal void UniverseSetLevels(CCUniverseHandle universeHandle, ushort p1, ushort p2, byte[] dmxData)
         {
-            // The levels are always written from channel 0, with the whole array length as the
-            // count, so 512 bytes go out as first channel 0 and count 512. The cast to UInt16
-            // keeps only the low 16 bits, so a 65536-byte array becomes a count of 0.
-            ComponentExtension.CheckResult(CCUniverseSetLevels(universeHandle, 0, (ushort)dmxData.Length, dmxData), "UniverseSetLevels");
+            // The levels are written from first channel p1, with p2 as the channel count.
+            ComponentExtension.CheckResult(CCUniverseSetLevels(universeHandle, p1, p2, dmxData), "UniverseSetLevels");
         }
         
         internal CCUniverseHandle UniverseCreate(CCProjectHandle projectHandle, string universeName)
