@@ -235,8 +235,8 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 
 									
 									// Rebuilds the camera position from the view's focus, the
-									// orientation angles and Zoom used as the distance.
-									ComponentExtension.CameraFocusPanTiltAndDistanceToPosition(focus, Position.OrientationX, Position.OrientationY, Position.Zoom, out position);
+									// view's pan and tilt, and Zoom used as the distance.
+									ComponentExtension.CameraFocusPanTiltAndDistanceToPosition(focus, pan, tilt, Position.Zoom, out position);
 									Position.PositionXProperty.SetValue((double)position.x, MenuPropertyAuthorCredentials.Owner);
 									Position.PositionYProperty.SetValue((double)position.y, MenuPropertyAuthorCredentials.Owner);
 									Position.PositionZProperty.SetValue((double)position.z, MenuPropertyAuthorCredentials.Owner);
