@@ -158,6 +158,9 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                 case "UserNumber":
                     data.UserNumber = (AcwUserNumber)e.NewValue;
                     break;
+                // Never stored in the entity, matching the loader.
+                case "CaptureReference":
+                    break;
                 case PresetPropertyId:
                     // The preset is stored by its name and parsed back with TryParse on load.
                     data.Properties[e.PropertyId] = e.NewValue.ToString();
