@@ -28,7 +28,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
         public Capture.Component.CCResult ErrorCode
         {
             // Only the result constructor stores a code.
-            get { return (Capture.Component.CCResult)Data["ErrorCode"]; }
+            get { return Data["ErrorCode"] is Capture.Component.CCResult code ? code : default(Capture.Component.CCResult); }
         }
 
         public Guid AtlaBaseTypeId
