@@ -125,7 +125,10 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 					handle = new CaptureBoxObjectHandle(stageObjectId, 0);
 				}
 
-				AddToHandleMap(stageObjectId, handle);
+				if (handle != null)
+				{
+					AddToHandleMap(stageObjectId, handle);
+				}
 			}
 			return handle;
 		}
