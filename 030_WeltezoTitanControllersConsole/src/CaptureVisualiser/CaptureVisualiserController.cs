@@ -1217,7 +1217,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
         public void CreateFixtureFromTitan( PhysicalInformationStateInfo physicalStateInfo, PhysicalFixtureInformation physicalInfo )
         {
             var fixtureHandle = this.Fixtures.GetFixtureHandle( physicalInfo.LinkedTitanId );
-            var fixtureStateInfo = fixtureHandle.Info;
+            var fixtureStateInfo = fixtureHandle != null ? fixtureHandle.Info : null;
             if( fixtureStateInfo != null )
             {
                 var fixtureInfo = fixtureStateInfo.FixtureInfo;
@@ -1705,7 +1705,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
         void PhysicalInfo_Changed(object sender, EventArgs e)
         {
             var stateInfo = sender as PhysicalInformationStateInfo;
-            if(stateInfo != null)
+            if(stateInfo != null && this.Project != null)
             {
                 CaptureStageObject captureStageObject;
                 if(this.Project.TryFindStageObject(stateInfo.PhysicalId, out captureStageObject))
@@ -2087,7 +2087,10 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                                         // Waits at most ShowSection.SendShowToTitanTimeout for the
                                         // upload. It stays inside the using block so the file
                                         // stream stays open for the whole transfer.
-                                        Task.WaitAll( new List< Task > (){ this.FileStreaming.SendCaptureShowToSaveAsync(request) }.ToArray(), ShowSection.SendShowToTitanTimeout);
+                                        if( Task.WaitAll( new List< Task > (){ this.FileStreaming.SendCaptureShowToSaveAsync(request) }.ToArray(), ShowSection.SendShowToTitanTimeout) == false )
+                                        {
+                                            return false;
+                                        }
 
                                     }
                                     return true;
@@ -2422,6 +2425,10 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 
 
 
+                if(this.Project == null)
+                {
+                    return;
+                }
                 this.UpdateStageObjects(token);
                 this.SynchroniseUniverses();
                 this.Provider.BeginFireEvent("Visualiser.Capture.ImportFinished");
