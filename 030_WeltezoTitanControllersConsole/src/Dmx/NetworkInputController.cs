@@ -136,6 +136,8 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
         {
             base.Dispose(disposing);
 
+            System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged -= this.NetworkChange_NetworkAddressChanged;
+
             foreach (var sAcnSocket in this.sAcnSockets)
             {
                 sAcnSocket.Dispose();
@@ -295,9 +297,9 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
 
                     foreach (var data in e.Packet.Dmx.Data)
                     {
-                        // This skips only the start-code byte of universe 0, whose key would be
-                        // -1.
-                        if (channel > 0)
+                        // This skips the start-code byte of every universe, whose key would be
+                        // the last slot of the previous universe.
+                        if (channel > e.Packet.Framing.Universe * 512)
                         {
       
 
