@@ -344,6 +344,8 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
             endpointModeSet.EndpointID = (short)id.EndpointId;
 
             var info = GetInfoItem(id) as PhysicalOutputStateInfo;
+            if (info == null || info.Socket == null || info.Endpoint == null)
+                return;
 
             var acnEndpoint = new RdmEndPoint(info.Endpoint);
             endpointModeSet.EndpointMode = mode;
@@ -361,6 +363,8 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
             endpointUniverseSet.UniverseNumber = (short)acnUniverse;
 
             var info = GetInfoItem(id) as PhysicalOutputStateInfo;
+            if (info == null || info.Socket == null || info.Endpoint == null)
+                return;
 
             var acnEndpoint = new RdmEndPoint(info.Endpoint);
 
