@@ -54,7 +54,7 @@ namespace Weltezo.Titan.Controllers.Console.PanelHardware
             this.panelItemId = source.PanelItemId;
             this.globalId = source.GlobalId;
             this.caption = source.Caption;
-            this.ledStates = new Stack<ILedState>( source.ledStates );
+            this.ledStates = new Stack<ILedState>( source.ledStates.Reverse() );
         }
 
         public PanelItem(int panelId, int panelItemId, string typename)
