@@ -410,7 +410,7 @@ namespace Weltezo.Titan.Controllers.Console
                 var delta = newLevel - currentLevel;
                 if (delta < 0)
                     delta = delta / currentLevel;
-                else
+                else if (delta > 0)
                     delta = delta / (1 - currentLevel);
 
                 Trace.WriteLine(string.Format("Current Level = {0}, Target Level = {1}, Boost = {2}, Delta={3}", ScreenBrightness, newLevel, delta, value));
@@ -761,6 +761,7 @@ namespace Weltezo.Titan.Controllers.Console
 
             // Restarts the animate timer's one-shot cycle.
             animateTimer.Change(60, Timeout.Infinite);
+            AcwConnected = true;
         }
 
         protected void RequestPanelProperties()
@@ -2309,6 +2310,8 @@ namespace Weltezo.Titan.Controllers.Console
         public void PushOverrideLedState(String className, int index)
         {
             var items = panelItemLibrary.LookupItems(className, index);
+            if (items == null)
+                return;
             foreach (PanelItem item in items)
             {
                 item.PushLedState(true);
@@ -2319,6 +2322,8 @@ namespace Weltezo.Titan.Controllers.Console
         public void PopLedState(String className, int index)
         {
             var items = panelItemLibrary.LookupItems(className, index);
+            if (items == null)
+                return;
             foreach (PanelItem item in items)
             {
                 item.PopLedState();
