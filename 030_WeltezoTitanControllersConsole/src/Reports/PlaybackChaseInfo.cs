@@ -203,14 +203,14 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 		public string ReleaseMask
 		{
 			get { return  Info.ReleaseMask.ToString(); }
-			set {  Info.ReleaseMask = (AcwRecordMask)Enum.ToObject(typeof(AcwRecordMask), value); }
+			set {  Info.ReleaseMask = (AcwRecordMask)Enum.Parse(typeof(AcwRecordMask), value); }
 		}
 
 		[XmlAttribute(AttributeName = "ShapeSizeWithLevel")]
 		public string ShapeSizeWithLevel
 		{
 			get { return  Info.ShapeSizeWithLevel.ToString(); }
-			set {  Info.ShapeSizeWithLevel = (AcwShapeSizePlaybackOption)Enum.ToObject(typeof(AcwShapeSizePlaybackOption), value); }
+			set {  Info.ShapeSizeWithLevel = (AcwShapeSizePlaybackOption)Enum.Parse(typeof(AcwShapeSizePlaybackOption), value); }
 		}
 
 		[XmlAttribute(AttributeName = "ShapeSpeedWithLevel")]
@@ -261,7 +261,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 		public string GlobalLink
 		{
 			get { return PlayChaseInfo.GlobalLink.ToString(); }
-			set { PlayChaseInfo.GlobalLink = (AcwChaseGlobalLink)Enum.ToObject(typeof(AcwChaseGlobalLink), value); }
+			set { PlayChaseInfo.GlobalLink = (AcwChaseGlobalLink)Enum.Parse(typeof(AcwChaseGlobalLink), value); }
 		}
 
 		[XmlAttribute(AttributeName = "LinkOffsetType")]
@@ -270,7 +270,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 			// LinkOffsetType and LinkOffset are two fields of the same PlayChaseInfo.LinkOffset
 			// object.
 			get { return PlayChaseInfo.LinkOffset.ValueType.ToString(); }
-			set { PlayChaseInfo.LinkOffset.ValueType = (AcwLinkOffsetType)Enum.ToObject(typeof(AcwLinkOffsetType), value); }
+			set { PlayChaseInfo.LinkOffset.ValueType = (AcwLinkOffsetType)Enum.Parse(typeof(AcwLinkOffsetType), value); }
 		}
 
 		[XmlAttribute(AttributeName = "LinkOffset")]
@@ -284,7 +284,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 		public string PlayOrder
 		{
 			get { return PlayChaseInfo.PlayOrder.ToString(); }
-			set { PlayChaseInfo.PlayOrder = (AcwChasePlayOrder)Enum.ToObject(typeof(AcwChasePlayOrder), value); }
+			set { PlayChaseInfo.PlayOrder = (AcwChasePlayOrder)Enum.Parse(typeof(AcwChasePlayOrder), value); }
 		}
 
 		[XmlAttribute(AttributeName = "StopOnFinalStep")]
