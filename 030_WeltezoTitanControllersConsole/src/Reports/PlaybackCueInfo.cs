@@ -167,14 +167,14 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 		public string ReleaseMask
 		{
 			get { return  Info.ReleaseMask.ToString(); }
-			set {  Info.ReleaseMask = (AcwRecordMask)Enum.ToObject(typeof(AcwRecordMask), value); }
+			set {  Info.ReleaseMask = (AcwRecordMask)Enum.Parse(typeof(AcwRecordMask), value); }
 		}
 
 		[XmlAttribute(AttributeName = "ShapeSizeWithLevel")]
 		public string ShapeSizeWithLevel
 		{
 			get { return  Info.ShapeSizeWithLevel.ToString(); }
-			set {  Info.ShapeSizeWithLevel = (AcwShapeSizePlaybackOption)Enum.ToObject(typeof(AcwShapeSizePlaybackOption), value); }
+			set {  Info.ShapeSizeWithLevel = (AcwShapeSizePlaybackOption)Enum.Parse(typeof(AcwShapeSizePlaybackOption), value); }
 		}
 
 		[XmlAttribute(AttributeName = "ShapeSpeedWithLevel")]
