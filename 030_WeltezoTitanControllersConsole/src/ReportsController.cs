@@ -299,7 +299,7 @@ namespace Weltezo.Titan.Controllers.Console
             // The folder name has one-second resolution. A second report within the same second
             // reuses the folder, because CreateDirectory does not fail on an existing one, and
             // FileMode.Create overwrites its files.
-            string showpath = showname + " - " + DateTime.Now.ToString("ddMMyy-HHmmss");
+            string showpath = String.Join("_", showname.Split(Path.GetInvalidFileNameChars())) + " - " + DateTime.Now.ToString("ddMMyy-HHmmss");
             destpath = Path.Combine(destpath, showpath);
 
             Directory.CreateDirectory(destpath);
