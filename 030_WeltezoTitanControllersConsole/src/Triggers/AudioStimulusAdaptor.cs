@@ -26,7 +26,7 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
             AudioBandEvent evt = (AudioBandEvent) stimulus;
 
             TriggerEventArgs arg = new TriggerEventArgs();
-            arg.RawLevel = (int) evt.Level * 512;
+            arg.RawLevel = (int) (evt.Level * 512);
             return arg;
         }
 
