@@ -42,7 +42,7 @@ namespace Weltezo.Titan.Controllers.Console
         /// <summary>
         /// Serialises the library icon as UTF-8 XML, with no byte-order mark or declaration, and
         /// stores it on the server. Returns the server id, or 0 if the library has no icon with
-        /// this id.
+        /// this id or its type cannot be saved.
         /// </summary>
         public override int StoreIconToTitan(string iconId)
         {
@@ -66,14 +66,15 @@ namespace Weltezo.Titan.Controllers.Console
                                 OmitXmlDeclaration = true
                             });
                         {
-                            // An icon type that cannot be saved is not treated as an error;
-                            // whatever was written so far is still sent.
+                            // An icon type that cannot be saved is not sent; 0 is returned
+                            // instead.
                             try
                             {
                                 icon.Save(writer);
                             }
                             catch (NotSupportedException)
                             {
+                                return 0;
                             }
                         }
                         // Closing flushes the writer's buffered output into the stream. Calling
