@@ -271,6 +271,11 @@ namespace Weltezo.Screens.Touch.Controls
         {
             ActivePlaybackOrFixtureHandleViewModel playbackToRemove = null;
 
+            if (ActivePlaybacks == null)
+            {
+                return;
+            }
+
             // Check for Existing Playback
             foreach (ActivePlaybackOrFixtureHandleViewModel playbackToCheck in ActivePlaybacks)
             {
@@ -316,8 +321,8 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         /// <summary>
-        /// Old entries are disposed before Clear so none keep their resources. Playbacks must be
-        /// set whenever the collection is non-null.
+        /// Old entries are disposed before Clear so none keep their resources. With no Playbacks
+        /// set the list is only emptied.
         /// </summary>
         public void UpdateActivePlaybacks()
         {
@@ -330,9 +335,12 @@ namespace Weltezo.Screens.Touch.Controls
                 ActivePlaybacks.Clear();
 
                 // Get the Current Active
-                foreach (PlaybackHandle playback in Playbacks.GetAllLivePlaybackHandles())
+                if (Playbacks != null)
                 {
-                    AddItem(playback);
+                    foreach (PlaybackHandle playback in Playbacks.GetAllLivePlaybackHandles())
+                    {
+                        AddItem(playback);
+                    }
                 }
 
                 OnPropertyChanged("ActivePlaybacks");
