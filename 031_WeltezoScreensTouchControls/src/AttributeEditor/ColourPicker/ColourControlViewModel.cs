@@ -145,14 +145,25 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.ColourPicker
         protected void SetHsi(HSI value)
         {
             // External updates are dropped while the user is dragging, so they do not fight the
-            // drag. The field is written directly, so ApplyColour is not called and no change
-            // notification is raised.
+            // drag. The field is written directly, so ApplyColour is not called, but change
+            // notifications are raised so bound controls show the new colour.
             if (hsi != value && !UserDrag)
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Threading.SendOrPostCallback(
                     (object a)=>
                     {
                         hsi = value;
+                        OnPropertyChanged("Hsi");
+                        OnPropertyChanged("Hue");
+                        OnPropertyChanged("Saturation");
+                        OnPropertyChanged("Intensity");
+                        OnPropertyChanged("SaturatedColor");
+                        OnPropertyChanged("Red");
+                        OnPropertyChanged("Green");
+                        OnPropertyChanged("Blue");
+                        OnPropertyChanged("Cyan");
+                        OnPropertyChanged("Magenta");
+                        OnPropertyChanged("Yellow");
                     }), value);
             }
         }
@@ -380,7 +391,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.ColourPicker
             // starts from the whole library, not from the list already shown.
             if (!String.IsNullOrEmpty(FilterSearchString))
             {
-                var selectedLibrary = filterManager.Libraries.FirstOrDefault(l => l.UserId == SelectedFilterLibrary);
+                var selectedLibrary = filterManager.Libraries.ElementAtOrDefault(SelectedFilterLibrary);
                 var preFilterList = filterManager.AllFilters;
                 // A library with UserId 0 is searched as the whole catalogue.
                 if (selectedLibrary != null && selectedLibrary.UserId != 0)
