@@ -504,6 +504,8 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl
         /// </summary>
         protected override void OnDispose()
         {
+            if (XRatioAttribute != null) XRatioAttribute.Dispose();
+            if (YRatioAttribute != null) YRatioAttribute.Dispose();
             XRatioAttribute = null;
             YRatioAttribute = null;
             base.OnDispose();
