@@ -54,7 +54,7 @@ class ImageControlAttributeModule : IWpfAttributeModule
 
 		var controlsFound = 0;
 		// Only ids 896, 897 and 898 with exactly three functions count. A repeated id counts
-		// again, and the later control replaces the earlier one.
+		// once, and the later control replaces the earlier one.
 		foreach (var control in controls)
 		{
 			switch (control.ControlId)
@@ -62,25 +62,28 @@ class ImageControlAttributeModule : IWpfAttributeModule
 				case 897:
 					if (control.Functions.Count == 3)
 					{
+						if (aiControl.AspectRatio == null)
+							controlsFound++;
 						aiControl.AspectRatio = control;
 						group.CoveredControls.Add(control);
-						controlsFound++;
 					}
 					break;
 				case 898:
 					if (control.Functions.Count == 3)
 					{
+						if (aiControl.AspectMode == null)
+							controlsFound++;
 						aiControl.AspectMode = control;
 						group.CoveredControls.Add(control);
-						controlsFound++;
 					}
 					break;
 				case 896:
 					if (control.Functions.Count == 3)
 					{
+						if (aiControl.ImageSize == null)
+							controlsFound++;
 						aiControl.ImageSize = control;
 						group.CoveredControls.Add(control);
-						controlsFound++;
 					}
 					break;
 			}
@@ -544,7 +547,8 @@ public class ImageControlViewModel : AttributeControlViewModel
 				{
 					xValue = value;
 					// Move the other value out of the way
-					YPos = 0;
+					yValue = 0;
+					OnPropertyChanged("YPos");
 					OnPropertyChanged("XPos");
 					ApplyRatioValues();
 				}
@@ -563,7 +567,8 @@ public class ImageControlViewModel : AttributeControlViewModel
 			{
 				yValue = value;
 				// Move the other value out of the way
-				XPos = 0;
+				xValue = 0;
+				OnPropertyChanged("XPos");
 				OnPropertyChanged("YPos");
 				ApplyRatioValues();
 			}
