@@ -157,8 +157,8 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.Position
                         }
                     }
                     ghostPanTilts = value;
-                    // Assigning this property does not compute GhostLocations; that happens only
-                    // when a ghost raises Updated.
+                    // Assigning a non-null sequence computes GhostLocations at once; after that it
+                    // is recomputed whenever a ghost raises Updated.
                     if (ghostPanTilts != null)
                     {
                         foreach (var group in ghostPanTilts)
@@ -168,6 +168,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.Position
                                 item.Updated += ghost_Updated;
                             }
                         }
+                        UpdateGhostValue();
                     }
                 }
             }
@@ -202,8 +203,8 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.Position
         private void UpdateGhostValue()
         {
             var locations = new List<Point>();
-            // Only reached from ghost_Updated, which is attached only while GhostPanTilts is
-            // non-null.
+            // Only reached from the GhostPanTilts setter with a non-null value, or from
+            // ghost_Updated, which is attached only while GhostPanTilts is non-null.
             foreach (var group in GhostPanTilts)
             {
                 // 32 is pan and 48 is tilt, the same ids PositionModule matches. A fixture without
