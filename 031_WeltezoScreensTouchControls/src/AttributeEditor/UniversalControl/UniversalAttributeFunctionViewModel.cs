@@ -67,6 +67,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.UniversalControl
             else
             {
                 this.SwatchInfo = null;
+                LoadSwatch();
             }
         }
 
