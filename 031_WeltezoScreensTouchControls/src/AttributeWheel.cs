@@ -383,8 +383,8 @@ namespace Weltezo.Screens.Touch.Controls
         void fixtureAttribute_SelectedFunctionChanged(object sender, EventArgs e)
         {
             // Attribute events can be raised off the UI thread, and the dependency properties may
-            // only be set on the dispatcher thread. The queued call works on this sender, not on
-            // whatever fixtureAttribute holds when it runs.
+            // only be set on the dispatcher thread. The queued call works on this sender, and only
+            // while the wheel still holds it.
             Dispatcher.BeginInvoke(DispatcherPriority.Background, new ObjectHandler(OnFixtureAttributeSelectedFunctionChanged), sender);
         }
         /// <summary>
@@ -392,8 +392,8 @@ namespace Weltezo.Screens.Touch.Controls
         /// </summary>
         private void OnFixtureAttributeSelectedFunctionChanged(object sender)
         {
-            // Anything that is not an IFixtureAttribute is ignored.
-            if (sender is IFixtureAttribute fixtureAttrib)
+            // Anything that is not the current IFixtureAttribute is ignored.
+            if (sender is IFixtureAttribute fixtureAttrib && ReferenceEquals(fixtureAttrib, fixtureAttribute))
             {
                 SelectedFunction = fixtureAttrib.SelectedFunction;
                 VisibleFunctionList = CreateVisibleFunctionList(fixtureAttrib.SelectedFunctionIndex, fixtureAttrib.Functions);
@@ -558,7 +558,7 @@ namespace Weltezo.Screens.Touch.Controls
                 VisibleFunctionList = CreateVisibleFunctionList(fixtureAttrib.SelectedFunctionIndex, fixtureAttrib.Functions);
                 // The index is used only when it falls inside Functions; otherwise the previous
                 // selection stays.
-                if (fixtureAttrib.Functions.Count > fixtureAttrib.SelectedFunctionIndex)
+                if (fixtureAttrib.Functions != null && fixtureAttrib.Functions.Count > fixtureAttrib.SelectedFunctionIndex)
                     SelectedFunction = fixtureAttrib.Functions[fixtureAttrib.SelectedFunctionIndex];
             }
         }
