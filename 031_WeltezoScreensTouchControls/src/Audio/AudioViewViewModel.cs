@@ -125,6 +125,11 @@ namespace Weltezo.Screens.Touch.Controls.Audio
 
 		private void SyncModels()
 		{
+			if (this.Audio == null)
+			{
+				return;
+			}
+
 			lock (this.Audio.BandsInformationLock)
 			{
 				// Reads under the controller's lock so the band dictionary can't change mid-sync.
