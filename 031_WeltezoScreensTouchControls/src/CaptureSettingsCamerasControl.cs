@@ -189,10 +189,12 @@ namespace Weltezo.Screens.Touch.Controls
         private void AddCameraPositionExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             // When the flag was false, setting it already fires AddCameraPosition with a
-            // finishAction through the change callback. The next line fires the event again
-            // without one.
+            // finishAction through the change callback. When it was already true, the event is
+            // fired directly without one.
+            var wasAdding = this.AddingCameraPosition;
             this.AddingCameraPosition = true;
-            this.ContextExecutor.BeginFireEvent("CaptureSettingsCamerasControls.AddCameraPosition", new ActionParameter("handle", CaptureCamerasControlViewModel.DropCameraPostion));
+            if (wasAdding)
+                this.ContextExecutor.BeginFireEvent("CaptureSettingsCamerasControls.AddCameraPosition", new ActionParameter("handle", CaptureCamerasControlViewModel.DropCameraPostion));
         }
 
         public static RoutedUICommand ResetCameraPosition = new RoutedUICommand("Reset Camera Position", "ResetCameraPosition", typeof(CaptureSettingsCamerasControl));
