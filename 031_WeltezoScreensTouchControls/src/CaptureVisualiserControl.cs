@@ -126,7 +126,7 @@ namespace Weltezo.Screens.Touch.Controls
                             // rebuilds only in single view.
                             if(refresh && !QuadViewMode)
                             {
-                                OnVisualiserOpened(null);
+                                RefreshHosts();
                             }
                             break;
                     }
@@ -235,7 +235,7 @@ namespace Weltezo.Screens.Touch.Controls
                     // it.
                     if(panels[0] != null && panels[0].Children.Count == 0)
                     {
-                        hosts[0] = new CaptureHost(AvailableCameras.Camera_None, CaptureController);
+                        hosts[0] = new CaptureHost(SelectedCamera, CaptureController);
                         panels[0].Children.Add(hosts[0]);
                     }
 
