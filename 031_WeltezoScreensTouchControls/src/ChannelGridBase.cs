@@ -525,7 +525,7 @@ namespace Weltezo.Screens.Touch.Controls
 				return;
 			}
 
-			foreach (var column in Grid.Columns)
+			foreach (var column in Grid.Columns.Skip(FixedColumnCount))
 			{
 				if (column.Visibility == Visibility.Visible)
 				{
