@@ -272,7 +272,7 @@ namespace Weltezo.Screens.Touch.Controls
         {
             get
             {
-                if (this.ControlInfo == null)
+                if (this.ControlInfo == null || this.ControlInfo.ControlInfo == null)
                 {
                     return 0;
                 }
