@@ -94,6 +94,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 		protected virtual void controlHandle_SelectedChanged( object sender, EventArgs e )
 		{
+			this.UpdateSelected();
 		}
 
 		private void OnControlUpdated( object sender, EventArgs e )
