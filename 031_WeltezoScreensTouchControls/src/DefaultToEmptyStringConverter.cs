@@ -16,7 +16,7 @@ namespace Weltezo.Screens.Touch.Controls
             }
             else
             {
-                return false;
+                return value;
             }
         }
 
