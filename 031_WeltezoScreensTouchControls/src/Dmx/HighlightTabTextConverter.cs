@@ -24,7 +24,11 @@ namespace Weltezo.Screens.Touch.Controls.Dmx
                 return DependencyProperty.UnsetValue;
             }
 
-            // values[0] must be a TitanNetSettingsViewMode, or this cast throws.
+            // values[0] must be a TitanNetSettingsViewMode, or there is nothing to convert yet.
+            if (!(values[0] is TitanNetSettingsViewMode))
+            {
+                return DependencyProperty.UnsetValue;
+            }
             TitanNetSettingsViewMode viewMode = (TitanNetSettingsViewMode)values[0];
 
             if (viewMode == TitanNetSettingsViewMode.WirelessNetworkConnections)
