@@ -876,6 +876,7 @@ namespace Weltezo.Screens.Touch.Controls
                             if (nodeUniverse != line.Line)
                             {
                                 this.ConnectNode(node, line);
+                                this.UpdateNodeAvailability();
                             }
                         }
                     }
