@@ -49,7 +49,8 @@ namespace Weltezo.Screens.Touch.Controls
 
     public DmxView()
     {
-      // Each instance gets its own collections, since these properties default to null.
+      // Each instance gets its own collections, so no collection is shared between views.
+      FixtureTypeFilters = new ObservableCollection<FixtureTypeViewModel>();
       DmxChannelsOnCurrentLine = new ObservableCollection<DmxChannelViewModel>();
       AvailableDmxLines = new ObservableCollection<DmxViewLineViewModel>();
     }
