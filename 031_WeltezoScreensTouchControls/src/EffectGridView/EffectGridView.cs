@@ -33,6 +33,7 @@ namespace Weltezo.Screens.Touch.Controls.EffectGridView
             : base()
         {
             ColumnViewModels = new List<EffectGridColumnHeaderViewModel>();
+            SetCurrentValue(EffectGroupsProperty, new ObservableCollection<EffectGroupViewModel>());
             this.FillDelegate = new VoidHandler(this.InvokeFill);
 
             // The event is registered here, before the command binding below can fire it from
