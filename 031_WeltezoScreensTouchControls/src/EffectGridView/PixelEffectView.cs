@@ -120,8 +120,8 @@ namespace Weltezo.Screens.Touch.Controls.EffectGridView
         }
 
         /// <summary>
-        /// A row-header release selects the row's component by its own Id, so layer and element
-        /// rows send their own Id. Other releases start property editing.
+        /// A row-header release selects the effect that owns the row, so layer and element
+        /// rows send their effect's Id. Other releases start property editing.
         /// </summary>
         protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
         {
@@ -134,7 +134,7 @@ namespace Weltezo.Screens.Touch.Controls.EffectGridView
                     EffectGridElementViewModel ge = gridRowHeader.Content as EffectGridElementViewModel;
                     if (ge != null)
                     {
-                        ContextExecutor.FireEvent("EffectViewControl.EffectSelected", new ActionParameter("EffectId", ge.ComponentInfo.Id));
+                        ContextExecutor.FireEvent("EffectViewControl.EffectSelected", new ActionParameter("EffectId", FindOwningEffect(ge).Id));
                     }
                 }
                 else
@@ -142,6 +142,23 @@ namespace Weltezo.Screens.Touch.Controls.EffectGridView
                     FireEditPropertyEvent();
                 }
             }
+        }
+
+        /// <summary>
+        /// Walks back from the row to the nearest effect row, since effect rows precede their children.
+        /// </summary>
+        private EffectInfoBase FindOwningEffect(EffectGridElementViewModel row)
+        {
+            int index = ElementViewModels.IndexOf(row as PixelEffectElementViewModel);
+            for (int i = index; i >= 0; i--)
+            {
+                EffectInfoBase info = ElementViewModels[i].ComponentInfo;
+                if (selectedPixelEffectHandles.Any(h => ReferenceEquals(h.Info.EffectInfo.Effect, info)))
+                {
+                    return info;
+                }
+            }
+            return row.ComponentInfo;
         }
 
         #region ElementViewModels Property
