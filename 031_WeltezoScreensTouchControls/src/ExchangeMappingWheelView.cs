@@ -410,7 +410,7 @@ namespace Weltezo.Screens.Touch.Controls
           wheel.WheelIncrement -= new AttributeWheelBase.WheelMoveHandler(this.exchangeMappingWheel_WheelIncrement);
         }
         exchangeWheels.Clear();
-        exchangeController = null;
+        ExchangeController = null;
       }
       base.Dispose();
     }
