@@ -154,7 +154,8 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     showTrackedLevels = value;
                     UpdateLiveCues();
-                    RefreshFilter();
+                    if (CurrentViewSource == DataSourceView.LiveCues || CurrentViewSource == DataSourceView.ConnectedCue)
+                        RefreshFilter();
                 }
             }
         }
@@ -561,7 +562,7 @@ namespace Weltezo.Screens.Touch.Controls
             if (CurrentViewSource == DataSourceView.ConnectedCue)
                 livePlaybackHandles = ConnectedPlayback.ToEnumerable();
             else
-                livePlaybackHandles = Playbacks.GetAllLivePlaybackHandles();
+                livePlaybackHandles = Playbacks?.GetAllLivePlaybackHandles() ?? Enumerable.Empty<PlaybackHandle>();
 
             if (ShowTrackedLevels)
                 livePlaybacks = new HashSet<int>(
