@@ -261,6 +261,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
                 if (value != playbackId && Playbacks != null)
                 {
                     playbackId = value;
+                    this.LiveCueId = 0;
 
                     if (playbackId > 0)
                     {
