@@ -283,7 +283,7 @@ namespace Weltezo.Screens.Touch.Controls {
       set {
         if (isCell != value) {
           isCell = value;
-          OnPropertyChanged(nameof(IsExtraDimmer));
+          OnPropertyChanged(nameof(IsCell));
         }
       }
     }
