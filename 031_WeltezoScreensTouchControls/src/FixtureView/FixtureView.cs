@@ -212,12 +212,13 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
             get { return fixtureInfo; }
             set
             {
-                // Null is ignored, so clearing the selection keeps the last info object; only a
-                // different non-null value rebuilds the controls.
-                if (fixtureInfo != value && value != null)
+                // Null clears the stored info object without a rebuild; only a different non-null
+                // value rebuilds the controls.
+                if (fixtureInfo != value)
                 {
                     fixtureInfo = value;
-                    SynchroniseControlsWithFixture();
+                    if (value != null)
+                        SynchroniseControlsWithFixture();
                 }
             }
         }
@@ -331,6 +332,10 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
             FixtureInformation fixture = FixtureInfo == null ? null : FixtureInfo.FixtureInfo;
             if (fixture != null)
             {
+                foreach (FixtureControlViewModel controlVM in this.ControlViewModelList)
+                {
+                    controlVM.Dispose();
+                }
                 this.ControlViewModelList.Clear();
                 // A SortedDictionary keyed by absolute DMX channel orders rows by channel; Add
                 // throws if two controls resolve to the same channel.
@@ -387,7 +392,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
                     // example, a parent at 1 with cells at 21 and 11 gives cell 0 for the parent,
                     // 1 for 11 and 2 for 21.
                     int cell = 0;
-                    foreach(FixtureHandle subFixtureHandle in mergedFixtureList.OrderBy(item => item.Info.FixtureInfo.DmxAddress.AbsoluteAddress()))
+                    foreach(FixtureHandle subFixtureHandle in mergedFixtureList.OrderBy(item => item != null ? item.Info.FixtureInfo.DmxAddress.AbsoluteAddress() : int.MaxValue))
                     {
                         // A new dictionary is used for each handle, so channel sorting applies
                         // within one cell and cells keep address order.
