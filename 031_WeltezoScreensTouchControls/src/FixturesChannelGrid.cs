@@ -281,10 +281,11 @@ namespace Weltezo.Screens.Touch.Controls
             base.SelectFixtures(startRow, endRow);
 
             List<int> fixtureIds = new List<int>();
-            // Rows from startRow to endRow are taken inclusively and capped at the view-model
-            // count. Example: rows 2 to 4 give three ids. When startRow is greater than endRow the
-            // list is empty, but the event still fires.
-            for (int i = startRow; i <= endRow && i < FixtureViewModels.Count; i++)
+            // Rows between startRow and endRow are taken inclusively, in either order, and capped
+            // at the view-model count. Example: rows 2 to 4, or 4 to 2, give three ids.
+            int firstRow = Math.Min(startRow, endRow);
+            int lastRow = Math.Max(startRow, endRow);
+            for (int i = firstRow; i <= lastRow && i < FixtureViewModels.Count; i++)
             {
                 fixtureIds.Add(((FixtureViewModel)Grid.Items[i]).Id);
             }
