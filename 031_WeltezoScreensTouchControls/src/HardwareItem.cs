@@ -26,6 +26,10 @@ namespace Weltezo.Screens.Touch.Controls
                     break;
                 case "Key":
                     Key = (string)e.NewValue;
+                    if (KeyProfileController != null)
+                    {
+                        UpdateKeyProfile(KeyProfileController.GetProfileForHandle(Handle));
+                    }
                     break;
                 case "Group":
                     Group = (string)e.NewValue;
