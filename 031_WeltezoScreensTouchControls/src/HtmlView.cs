@@ -27,6 +27,8 @@ namespace Weltezo.Screens.Touch.Controls
     {
         private IWebHost host;
 
+        private bool webHostStarted;
+
         public enum WebHostOptions
         {
             Auto = 0,
@@ -73,7 +75,7 @@ namespace Weltezo.Screens.Touch.Controls
             var useHostedWebServer = UseWebHost == WebHostOptions.Hosted;
             if (UseWebHost == WebHostOptions.Auto)
             {
-                useHostedWebServer = new Uri(WebContentUrl).IsFile;
+                useHostedWebServer = !string.IsNullOrEmpty(WebContentUrl) && new Uri(WebContentUrl).IsFile;
             }
 
             if (useHostedWebServer)
@@ -84,13 +86,14 @@ namespace Weltezo.Screens.Touch.Controls
                     throw new InvalidOperationException($"The web host is already started! You tried to restart and already started host without shutting down first.");
                 }
 
-                // Port 0 lets the operating system pick a free port on all interfaces, so the real
-                // address is read back after Start.
+                // Port 0 lets the operating system pick a free port on the loopback interface, so the
+                // real address is read back after Start.
+                // A relative WebRootUrl, such as the default "wwwroot", lies under the content root.
                 host = new WebHostBuilder()
                     .UseKestrel()
-                    .UseUrls("http://*:0")
+                    .UseUrls("http://127.0.0.1:0")
                     .UseContentRoot(new Uri(WebContentUrl).LocalPath)
-                    .UseWebRoot(new Uri(WebRootUrl).LocalPath)
+                    .UseWebRoot(Uri.TryCreate(WebRootUrl, UriKind.Absolute, out var webRoot) ? webRoot.LocalPath : WebRootUrl)
                     .UseStartup<KestrelStartup>()
                     .Build();
                 host.Start();
@@ -138,10 +141,13 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     ViewModel.SyncProperties(Properties);
 
-                    // The old root is captured first so a change can be detected. Only a change to
-                    // WebRootUrl restarts the host. Changes to WebContentUrl, Query or UseWebHost
-                    // alone do not.
+                    // The old values are captured first so a change can be detected. The host is
+                    // started on the first call and restarted when WebRootUrl, WebContentUrl, Query
+                    // or UseWebHost changes.
                     var rootDir = WebRootUrl;
+                    var contentDir = WebContentUrl;
+                    var hostMode = UseWebHost;
+                    var oldQuery = Query;
                     if (Properties.TryGetValue("UserName", out var userName))
                     {
                         requestFilter.UserName = (string)userName.Value;
@@ -175,9 +181,10 @@ namespace Weltezo.Screens.Touch.Controls
                         Query = Environment.ExpandEnvironmentVariables((string)query.Value);
                     }
 
-                    if (rootDir != WebRootUrl)
+                    if (!webHostStarted || rootDir != WebRootUrl || contentDir != WebContentUrl || hostMode != UseWebHost || oldQuery != Query)
                     {
                         // restart the web host
+                        webHostStarted = true;
                         ShutdownWebHost();
                         StartWebHost();
                     }
