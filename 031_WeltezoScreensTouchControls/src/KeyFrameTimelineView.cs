@@ -651,7 +651,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// <summary>
         /// Event raised when a keyframe captured and dragged.
         /// </summary>
-        public event RoutedEventHandler KeyFrameDrag
+        public event KeyFrameDragEventHandler KeyFrameDrag
 		{
 			add { AddHandler(KeyFrameDragEvent, value); }
 			remove { RemoveHandler(KeyFrameDragEvent, value); }
