@@ -66,6 +66,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
                 Y = location.YPosition;
                 Angle = location.Angle;
                 SubLocationScale = location.SubLocationScale;
+                CalculateCellLocations();
             }
         }
 
