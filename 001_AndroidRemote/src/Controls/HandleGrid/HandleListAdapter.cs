@@ -67,10 +67,7 @@ namespace AndroidRemote.Controls.HandleGrid
 				if (value != handleGroup)
 				{
 					handleGroup = value;
-					if (handleGroup != null)
-					{
-						RefreshList();
-					}
+					RefreshList();
 				}
 			}
 		}
