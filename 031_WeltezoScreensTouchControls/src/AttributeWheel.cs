@@ -506,6 +506,9 @@ namespace Weltezo.Screens.Touch.Controls
         /// <param name="sender"></param>
         private void OnFixtureAttributeProgrammerLevelChanged(object sender)
         {
+            // A queued event of an attribute the wheel no longer holds is ignored.
+            if (sender != null && !ReferenceEquals(sender, fixtureAttribute))
+                return;
             if (sender is IFixtureAttribute fixtureAttrib)
             {
                 IsLevelInThisProgrammer = fixtureAttrib.LevelInContextProgrammer;
@@ -551,7 +554,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// <param name="sender"></param>
         private void OnFixtureAttributeFiltredFunctionChanged(object sender)
         {
-            if (sender is IFixtureAttribute fixtureAttrib)
+            if (sender is IFixtureAttribute fixtureAttrib && ReferenceEquals(fixtureAttrib, fixtureAttribute))
             {
                 // The strip is rebuilt before the selection is read, and both use the same
                 // SelectedFunctionIndex.
