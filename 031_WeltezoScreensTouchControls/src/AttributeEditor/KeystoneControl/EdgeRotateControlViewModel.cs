@@ -459,6 +459,15 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl
             }
         }
 
+        protected override void OnDispose()
+        {
+            if (XSliderAttribute != null) XSliderAttribute.Dispose();
+            if (AllRotateAttribute != null) AllRotateAttribute.Dispose();
+            XSliderAttribute = null;
+            AllRotateAttribute = null;
+            base.OnDispose();
+        }
+
         /// <summary>
         /// OnSelectedHandleChanged runs only on a real change, so choosing the same handle again
         /// does not reassign the wheels.
