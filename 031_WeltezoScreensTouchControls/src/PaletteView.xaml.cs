@@ -314,9 +314,9 @@ namespace Weltezo.Screens.Touch.Controls
             base.SelectFixtures(startRow, endRow);
 
             List<int> fixtures = new List<int>();
-            // The end row is clipped to the loaded rows, and a start row past the end row gives an
-            // empty list. For example, rows 2 to 4 give three fixture ids.
-            for (int i = startRow; i <= endRow && i < FixtureViewModels.Count; i++)
+            // The rows are taken in either order and the end row is clipped to the loaded rows.
+            // For example, rows 2 to 4, or 4 to 2, give three fixture ids.
+            for (int i = Math.Min(startRow, endRow); i <= Math.Max(startRow, endRow) && i < FixtureViewModels.Count; i++)
             {
                 fixtures.Add(((CueFixtureViewModel)Grid.Items[i]).Id);
             }
