@@ -109,6 +109,8 @@ namespace Weltezo.Screens.Touch.Controls
 
         public PlaybackGroupsView()
         {
+            // Each instance gets its own collection; the registered default is shared by all views.
+            PlaybackGroupModels = new ObservableCollection<PlaybackGroupsViewPlaybackGroupModel>();
             RegisterInterfaces();
 
             // Add command bindings
