@@ -311,6 +311,7 @@ namespace Weltezo.Screens.Touch.Controls
             ImportedShowList = new ObservableCollection<ImportedShowViewModel>();
             FixtureTypes = new ObservableCollection<FixtureTypeViewModel>();
             ImportFixtureTypes = new ObservableCollection<FixtureTypeViewModel>();
+            ImportUsers = new ObservableCollection<UserHandleViewModel>();
             UpdateFixturesCallback = new VoidHandler(UpdateFixtures);
 
             CommandBindings.Add(new CommandBinding(SelectTab, SelectTabExecuted));
