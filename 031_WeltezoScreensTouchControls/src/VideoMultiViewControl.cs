@@ -196,6 +196,10 @@ namespace Weltezo.Screens.Touch.Controls
             // explicitly.
             LayoutMode = VideoLayoutMode.Single;
 
+            // Each instance gets its own search results; the registered default is shared by all
+            // views.
+            SearchResults = new ObservableCollection<NdiSourceViewModel>();
+
             // Template bindings resolve against the control's own dependency properties.
             this.DataContext = this;
 
