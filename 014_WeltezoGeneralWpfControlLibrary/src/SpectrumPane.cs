@@ -44,7 +44,7 @@ namespace Weltezo.General.WpfControlLibrary
 		/// Occurs when the user has changed the hue, saturation or intensity of the
 		/// selected colour.
 		/// </summary>
-		public event RoutedEventHandler HueSaturationChanged
+		public event RoutedPropertyChangedEventHandler<HSI> HueSaturationChanged
 		{
 			add { AddHandler(HueSaturationChangedEvent, value); }
 			remove { RemoveHandler(HueSaturationChangedEvent, value); }
