@@ -263,7 +263,7 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
 
         public delegate void ElementSelectedEventHandler(object sender, EffectElementSelectedEventArgs e);
 
-        public event RoutedEventHandler ElementSelected
+        public event ElementSelectedEventHandler ElementSelected
         {
             add { AddHandler(ElementSelectedEvent, value); }
             remove { RemoveHandler(ElementSelectedEvent, value); }
