@@ -405,7 +405,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
 
         public static readonly RoutedEvent FixturesSelectedEvent = EventManager.RegisterRoutedEvent("FixturesSelected", RoutingStrategy.Bubble, typeof(FixtureSelectionEventHandler), typeof(LayoutEditorGrid)); 
 
-        public event RoutedEventHandler FixturesSelected { add { AddHandler(FixturesSelectedEvent, value); } remove { RemoveHandler(FixturesSelectedEvent, value); } }
+        public event FixtureSelectionEventHandler FixturesSelected { add { AddHandler(FixturesSelectedEvent, value); } remove { RemoveHandler(FixturesSelectedEvent, value); } }
 
         private void NotifySelection(IEnumerable<FixtureHandle> selection, bool preview)
         {
