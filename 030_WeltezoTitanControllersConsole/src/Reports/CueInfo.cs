@@ -199,7 +199,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
             }
             set
             {
-                Info.AttributeGroups = (AcwRecordMask)Enum.ToObject(typeof(AcwRecordMask), value);
+                Info.AttributeGroups = (AcwRecordMask)Enum.Parse(typeof(AcwRecordMask), value);
             }
         }
 
@@ -420,7 +420,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
             }
             set
             {
-                Info.Mode = (AcwCueMode)Enum.ToObject(typeof(AcwCueMode), value);
+                Info.Mode = (AcwCueMode)Enum.Parse(typeof(AcwCueMode), value);
             }
         }
 
@@ -440,7 +440,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
                 if (Info.Mode != AcwCueMode.Tracking)
                     Info.MoveInDark = AcwMoveInDarkMode.None;
 
-                Info.MoveInDark = (AcwMoveInDarkMode)Enum.ToObject(typeof(AcwMoveInDarkMode), value);
+                Info.MoveInDark = (AcwMoveInDarkMode)Enum.Parse(typeof(AcwMoveInDarkMode), value);
             }
         }
 
@@ -549,7 +549,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
                 if (Info.Mode != AcwCueMode.Tracking)
                     Info.Tracking = AcwTrackingType.Stop;
 
-                Info.Tracking = (AcwTrackingType)Enum.ToObject(typeof(AcwTrackingType), value);
+                Info.Tracking = (AcwTrackingType)Enum.Parse(typeof(AcwTrackingType), value);
             }
         }
 
