@@ -2444,6 +2444,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
             AcwTransactionToken token = this.Session.CreateScriptToken(null, false);
             // For example, a path of D:\Shows with show "Gala" and capture "Main" gives
             // D:\Shows\Gala\Gala [Main].c2p.
+            showName = String.Join("_", showName.Split(Path.GetInvalidFileNameChars()));
             string exportPath = Path.ChangeExtension(Path.Combine(driveFilter.Path, showName, showName + " [" + captureName + "]"), ".c2p");
             this.ExportCurrentProjectTask(token, exportPath);
         }
