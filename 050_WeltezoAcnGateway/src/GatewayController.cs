@@ -314,6 +314,7 @@ namespace Weltezo.Acn.Gateway
 
         public void Dispose()
         {
+            NetworkChange.NetworkAddressChanged -= NetworkChange_NetworkAddressChanged;
             // Dispose saves settings through Stop. The worker is stopped only here.
             Stop();
             DmxBridge.Dispose();
