@@ -3,10 +3,14 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
+using Acn.Packets.sAcn;
+using Acn.Sockets;
 using Weltezo.Acw;
 using Weltezo.Acw.Events;
 using Weltezo.Acw.Panel;
@@ -21,6 +25,7 @@ using Weltezo.Remote;
 using Weltezo.Screens.Layout;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.Console;
+using Weltezo.Titan.Controllers.Console.Dmx;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
 using Weltezo.Titan.Controllers.Console.Triggers;
 using Weltezo.Titan.Controllers.Console.Ups;
@@ -123,6 +128,36 @@ namespace Weltezo.Tests
             }
         }
     
+        [Fact]
+        public void SAcnFrameRaisesStimuliForItsOwnSlotsAndNoneForItsStartCode()
+        {
+            var stimuli = new BlockingCollection<SAcnChangeEvent>();
+            EventHandler<StimulusEventArgs> onStimulus = (sender, e) => stimuli.Add((SAcnChangeEvent)e.StimulusData);
+            new MenuManager(); // a fresh menu executor: the controller registers its properties in it
+            NetworkInputController.StimulusEvent += onStimulus;
+            using (var input = new NetworkInputController())
+            using (var sender = new UdpClient())
+            {
+                try
+                {
+                    input.JoinSAcnUniverse("Test", 7);
+                    var packet = new StreamingAcnDmxPacket();
+                    packet.Framing.Universe = 7;
+                    packet.Dmx.Data = new byte[] { 0, 200 };
+                    var data = packet.ToArray();
+                    sender.Send(data, data.Length, new IPEndPoint(StreamingAcnSocket.GetUniverseAddress(7), StreamingAcnSocket.DefaultPort));
+                    Assert.True(stimuli.TryTake(out var first, 10000));
+                    Thread.Sleep(500);
+                    // Slot 1 of universe 7 only: the start code is no level 0 at slot 512 of universe 6.
+                    Assert.All(new[] { first }.Concat(stimuli), s => Assert.Equal((7, 0, 200), (s.Address.Universe, s.Address.Address, s.RawLevel)));
+                }
+                finally
+                {
+                    NetworkInputController.StimulusEvent -= onStimulus;
+                }
+            }
+        }
+
         /// <summary>The panel decoder with its panel-service clients joined as ConnectToAcw joins them.</summary>
         class Decoder : PanelItemDecoder
         {
