@@ -80,12 +80,24 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void SavingClampsLocateAndCountsDefaultModeChannels()
+        {
+            var fixture = Fixture.ParseXml(Personality("Acme", "Spot 1").Replace("1:100", "1:150"), ParseFlags.Empty, new ParseResults());
+            fixture.Modes.Clear();
+
+            var xml = fixture.ToXmlString();
+            Assert.Contains("<Locate Locate=\"1:100\" />", xml);
+            Assert.Contains("Channels=\"3\"", xml);
+        }
+
+        [Fact]
         public void LibraryIndexesFolderAndFindsByManufacturerAndName()
         {
             var folder = TempFolder();
             File.WriteAllText(Path.Combine(folder, "a.d4"), Personality("Acme", "Spot 1"));
             File.WriteAllText(Path.Combine(folder, "b.d4"), Personality("Other", "Wash"));
             File.WriteAllText(Path.Combine(folder, "broken.d4"), "<Fixture");
+            File.WriteAllText(Path.Combine(folder, "nowheel.d4"), Personality("Acme", "Spot 2").Replace(" Wheel=\"5\"", ""));
 
             var library = new PersonalityLibrary();
             library.AddSearchPath(folder);
@@ -157,6 +169,7 @@ namespace Weltezo.Tests
             Assert.All(results, e => Assert.True(e.IsFixed));
             Assert.Contains("Function ID '9'", results.First().Message);
             Assert.Empty(fixture.LookupAttribute("Prism").Conditions);
+            Assert.Empty(Fixture.ParseXml(Personality("Acme", "Spot 1", rotation), ParseFlags.Empty, null).LookupAttribute("Prism").Conditions);
 
             var attribute = fixture.LookupAttribute("GoboRot");
             var condition = attribute.Conditions.Single();
