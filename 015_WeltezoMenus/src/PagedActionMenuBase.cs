@@ -555,10 +555,17 @@ namespace Weltezo.Menus
             object value = property.Value;
             
             // Steps forward until a value passes the filter or null is reached; if the filter
-            // rejects every value this never ends.
+            // rejects every value, the walk stops when it meets a value again and the current
+            // value is kept.
+            var seen = new HashSet<object> { value };
             do
             {
                 value = GetNextSetValue(value);
+                if (value != null && !seen.Add(value))
+                {
+                    value = property.Value;
+                    break;
+                }
             } while (value != null && !ParseOptionFilter(value.ToString()));
             
             property.SetValue(value, MenuPropertyAuthorCredentials.User, property.ForceChange());
