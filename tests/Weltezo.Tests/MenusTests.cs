@@ -92,6 +92,18 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void AMenuInheritingTwoMenusWithACommonBaseTakesTheBaseGroupOnce()
+        {
+            var manager = Load(
+                "<mainMenu id='Main' stack='Primary'><inherit><menuLink id='A'/><menuLink id='B'/></inherit></mainMenu>" +
+                "<menu id='A'><inherit><menuLink id='Base'/></inherit></menu><menu id='B'><inherit><menuLink id='Base'/></inherit></menu>" +
+                "<menu id='Base'><group id='Levels' caption='Levels'><menuItem id='Up' caption='Up'/></group></menu>");
+            Assert.Empty(manager.MenuLoadErrors);
+            Assert.Equal("Main", manager.Stacks["Primary"].CurrentMenuId);
+            Assert.Equal("Levels", Assert.Single(((Menu)manager.Library["Main"]).Groups).Id);
+        }
+
+        [Fact]
         public void PropertySetThroughExecutorIsReadBackAndReportsChanges()
         {
             var executor = new ScriptExecutor();
@@ -176,6 +188,8 @@ namespace Weltezo.Tests
         [InlineData("1 == 2 || 1.5 < 2", true)]
         [InlineData("\"a\"\"b\"", "a\"b")]
         [InlineData("{ if (Test.Level > 10) { 1; } else { 2; } }", 1)]
+        [InlineData("{ if (Test.Level > 30) { } else { 2; } }", 2)]
+        [InlineData("{propertyLink id='Test.Level'} + {propertyLink id='Test.Level'}", 40)]
         public void ScriptExpressionsFollowPrecedenceAndLeftToRightOrder(string script, object expected)
         {
             var executor = new ScriptExecutor();
