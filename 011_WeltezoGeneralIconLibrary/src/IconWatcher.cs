@@ -50,11 +50,10 @@ namespace Weltezo.General.IconLibrary
             security.AddAccessRule(
                 new EventWaitHandleAccessRule(everyoneSid, EventWaitHandleRights.Modify | EventWaitHandleRights.Synchronize, 
                     AccessControlType.Allow));
-            // Opens the named event if another process created it first. With AutoReset, one
-            // Signal releases a single waiting thread, so several watchers on one category see
-            // only one of them woken.
+            // Opens the named event if another process created it first. With ManualReset, one
+            // Signal releases every waiting watcher on the category; each resets it once woken.
             EventWaitHandle updateEvent = new EventWaitHandle(false, 
-                EventResetMode.AutoReset, 
+                EventResetMode.ManualReset, 
                 BuildEventName(category),
                 out createWasCreator,
                 security);
@@ -113,6 +112,7 @@ namespace Weltezo.General.IconLibrary
                 }
 
                 // We came here for change signal 
+                handles[reason].Reset();
                 this.RaiseIconsChanged();
             }
         }
