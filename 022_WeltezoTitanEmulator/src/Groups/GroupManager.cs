@@ -204,12 +204,14 @@ namespace Weltezo.TitanEmulator.Groups
         public void SetGroupUserNumbers(AcwTransactionToken token, Dictionary<int, AcwUserNumber> idToUserNumber)
         {
             EmulatorHub.CommunicationDelay();
-            // Entries are applied one at a time, so when numbers are swapped the order of the
-            // entries decides which group ends up owning a number in the map.
+            // Entries are applied one at a time; an old number leaves the map only while it still
+            // points at that group, so numbers swapped between groups find both of them.
             foreach (var kvp in idToUserNumber)
             {
                 var group = idToGroupMap[kvp.Key];
-                usernumberToGroupMap.Remove(group.UserNumber);
+                Group existing;
+                if (usernumberToGroupMap.TryGetValue(group.UserNumber, out existing) && existing == group)
+                    usernumberToGroupMap.Remove(group.UserNumber);
                 group.UserNumber = kvp.Value;
                 usernumberToGroupMap[kvp.Value] = group;
             }
