@@ -266,7 +266,7 @@ namespace Weltezo.Data.DbProperties
                 // immutable; other types round-trip through the serializer.
                 if (FieldType == typeof(List<string>))
                 {
-                    Clone = obj => new List<string>((List<string>)obj);
+                    Clone = obj => obj == null ? null : new List<string>((List<string>)obj);
                 }
                 else
                 {
