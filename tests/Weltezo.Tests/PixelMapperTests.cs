@@ -65,6 +65,11 @@ namespace Weltezo.Tests
             Assert.Equal(0.4, Run(engine, 0.2).Single().Alpha, 6);
             Assert.Equal(0.8, Run(engine, 0.2).Single().Alpha, 6);
             Assert.Equal(0.4, Run(engine, 0.4).Single().Alpha, 6);
+
+            // with no in-fade a cycle starts at the end value
+            var flash = new GeometryElementInfo { Id = 3 };
+            flash.AddAnimation(new OpacityAnimationInfo { Id = 4, InFade = 0, OutFade = 1 });
+            Assert.Equal(1.0, Run(Engine(flash), 0).Single().Alpha, 6);
         }
 
         [Fact]
