@@ -90,16 +90,24 @@ namespace Weltezo.Tests
             // FullConnect after Disconnect runs Start and the show again on the same hub.
             hub.Start();
             hub.LoadSimpleShow();
+            hub.Programmer.GetPanelProgrammerPlaybacks(Panel);
             hub.LoadSimpleShow();
             Assert.Equal(3, hub.Fixtures.Fixtures.Count);
             Assert.Single(hub.Fixtures.FixtureModelModes);
             Assert.False(hub.Groups.DoesUserNumberExist(new AcwUserNumber(7)));
+            // a panel asks for its programmers again when a show is loaded: they are the new show's
+            Assert.True(hub.CueLibrary.PlaybackExists(hub.Programmer.GetPanelProgrammerPlaybacks(Panel).LiveProgrammer.PlaybackId));
 
             var show = "<ShowData><IDPool ID='1001' /><FixtureInfo><FixtureTypes /><FixtureData /></FixtureInfo><Playbacks><Playback ID='1001' Type='1' /></Playbacks><Groups /><acw.sections /></ShowData>";
             hub.LoadShow(new MemoryStream(Encoding.UTF8.GetBytes(show)));
             Assert.Empty(hub.Fixtures.Fixtures);
             Assert.True(hub.CueLibrary.PlaybackExists(1001));
             Assert.False(hub.CueLibrary.PlaybackExists(2001));
+
+            // an attribute without a power-on value loads, its levels at their start
+            var simple = new StreamReader(typeof(EmulatorHub).Assembly.GetManifestResourceStream("Weltezo.TitanEmulator.TestShow.simpleshow.xml")).ReadToEnd();
+            hub.LoadShow(new MemoryStream(Encoding.UTF8.GetBytes(simple.Replace(" PowerOn=\"1:0\"", ""))));
+            Assert.Equal(0f, hub.Fixtures.GetFixtureControl(1001, (int)AcwFixtureControl.Bright).LiveLevel.RangeValue.ScaledValue);
         }
 
         [Fact]
