@@ -72,7 +72,7 @@ namespace Weltezo.Tests
             connection = SqliteHelper.CreateDatabase(file);
             using (var transaction = connection.BeginTransaction())
             {
-                foreach (var type in new[] { typeof(TransactionScript), typeof(Transaction), typeof(Lamp), typeof(Dimmer), typeof(DbUserInformation), typeof(DbGroupInformation) })
+                foreach (var type in new[] { typeof(TransactionScript), typeof(Transaction), typeof(Lamp), typeof(Dimmer), typeof(DbUserInformation), typeof(DbGroupInformation), typeof(DbSetListInformation) })
                 {
                     CreateTable(DbObjectFactory.GetDbSchema(type), transaction);
                 }
@@ -191,6 +191,18 @@ namespace Weltezo.Tests
             });
             var read = (GroupInformation)Select<DbGroupInformation>(7).Single().GetInfo();
             Assert.Equal((0.6f, 2f, "3 4", 5f), (read.MasterInfo.LiveLevel.Level, read.MasterInfo.FadeIn.TotalSeconds, string.Join(" ", read.FixtureLocations.Keys), read.FixtureLocations[4].XPosition));
+        }
+
+        [Fact]
+        public void TracksInsertedIntoASetListAreStored()
+        {
+            Run(t =>
+            {
+                using (var insert = new InsertOperation(t, new DbSetListInformation())) ((DbSetListInformation)insert.NewObject).LoadInfo(new AcwSetListInformation { Id = 5, Legend = "Set" }, insert);
+            });
+            var setList = Select<DbSetListInformation>(5).Single();
+            Run(t => setList.InsertTracks(0, new[] { 8, 9 }));
+            Assert.Equal(new[] { 8, 9 }, Select<DbSetListInformation>(5).Single().TrackList);
         }
 
         [Fact]
