@@ -99,12 +99,11 @@ namespace Weltezo.Titan.Data
             Update(NotesPropertyId, previousvalue, Notes, transaction);
         }
 
-		/// <summary>
-		/// Appends in place with no Update, so the change is not recorded in the database.
-		/// </summary>
-		public void AddMacros(List<int> macroId)
+		public void AddMacros(List<int> macroId, Transaction transaction = null)
 		{
+			IList<int> previousIds = new List<int>(MacroIds);
 			MacroIds.AddRange(macroId);
+			Update(MacroIdsPropertyId, previousIds, MacroIds, transaction);
 		}
 
 		public void RemoveMacros(List<int> macroIds, Transaction transaction = null)
