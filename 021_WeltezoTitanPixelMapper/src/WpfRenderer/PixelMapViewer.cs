@@ -380,8 +380,8 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
         }
 
         /// <summary>
-        /// Any renderer value set here, including the default, turns off automatic switching in the
-        /// auto renderer.
+        /// A renderer value set here turns off automatic switching in the auto renderer; Auto turns
+        /// it on again.
         /// </summary>
         private void OnRendererChanged(DependencyPropertyChangedEventArgs e)
         {
