@@ -32,7 +32,9 @@ namespace Weltezo.General.Utilities
 				CreateNoWindow = true,
 				Arguments = string.Format("create \"{0}\" binPath= \"{1}\"", StripQuotes(serviceName), StripQuotes(executableFile))
 			};
-			Run(startInfo, log);
+			int exitCode = Run(startInfo, log);
+			if (exitCode != 0)
+				throw new InvalidOperationException(string.Format("Creating service {0} failed with exit code {1}.", serviceName, exitCode));
 		}
 
 		public static void DeleteService(string serviceName)
@@ -57,7 +59,9 @@ namespace Weltezo.General.Utilities
 
 			// The same start info is reused and only the arguments change.
 			startInfo.Arguments = string.Format("delete \"{0}\"", StripQuotes(serviceName));
-			Run(startInfo, log);
+			int exitCode = Run(startInfo, log);
+			if (exitCode != 0)
+				throw new InvalidOperationException(string.Format("Deleting service {0} failed with exit code {1}.", serviceName, exitCode));
 		}
 		private static string StripQuotes(string value)
 		{
