@@ -489,8 +489,9 @@ namespace Weltezo.General.IconLibrary
         ///<remarks>Any failure to delete a work file will be ignored.</remarks>
         public void PurgeWorkingSet()
         {
-            // Deletes files only and skips any that fail with an IO or access error. iconCache is
-            // left as is, so icons already looked up are still returned by Get.
+            // Deletes files, skipping any that fail with an IO or access error, and clears
+            // iconCache, so later lookups read icons from disk again.
+            iconCache.Clear();
             foreach (var i in Directory.GetFiles(WorkDirectoryPath))
             {
                 try
