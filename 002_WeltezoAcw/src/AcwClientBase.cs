@@ -69,6 +69,10 @@ namespace Weltezo.Acw
 			{
 				this.Abort();
 			}
+			catch (TimeoutException)
+			{
+				this.Abort();
+			}
 		}
 	}
 }
