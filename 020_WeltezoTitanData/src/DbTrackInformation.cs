@@ -73,9 +73,12 @@ namespace Weltezo.Titan.Data
 				}
 			}
 
-            // The whole newline-joined text is added as a single note and is not split again, so
-            // two saved notes "a" and "b" come back as one note "a\nb".
-            notes.Add(node.SelectSingleNode("Note").Value);
+            // The newline-joined text is split back into separate notes; empty text means no notes.
+            string noteText = node.SelectSingleNode("Note").Value;
+            if (noteText.Length > 0)
+            {
+                notes.AddRange(noteText.Split('\n'));
+            }
 
 		}
 
@@ -96,12 +99,11 @@ namespace Weltezo.Titan.Data
             Update(NotesPropertyId, previousvalue, Notes, transaction);
         }
 
-		/// <summary>
-		/// Appends in place with no Update, so the change is not recorded in the database.
-		/// </summary>
-		public void AddMacros(List<int> macroId)
+		public void AddMacros(List<int> macroId, Transaction transaction = null)
 		{
+			IList<int> previousIds = new List<int>(MacroIds);
 			MacroIds.AddRange(macroId);
+			Update(MacroIdsPropertyId, previousIds, MacroIds, transaction);
 		}
 
 		public void RemoveMacros(List<int> macroIds, Transaction transaction = null)

@@ -263,7 +263,7 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
 
         public delegate void ElementSelectedEventHandler(object sender, EffectElementSelectedEventArgs e);
 
-        public event RoutedEventHandler ElementSelected
+        public event ElementSelectedEventHandler ElementSelected
         {
             add { AddHandler(ElementSelectedEvent, value); }
             remove { RemoveHandler(ElementSelectedEvent, value); }
@@ -380,8 +380,8 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
         }
 
         /// <summary>
-        /// Any renderer value set here, including the default, turns off automatic switching in the
-        /// auto renderer.
+        /// A renderer value set here turns off automatic switching in the auto renderer; Auto turns
+        /// it on again.
         /// </summary>
         private void OnRendererChanged(DependencyPropertyChangedEventArgs e)
         {
