@@ -114,19 +114,27 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.ColourPicker
                 {
                     hsi = value;
                     ApplyColour(hsi);
-                    OnPropertyChanged("Hsi");
-                    OnPropertyChanged("Hue");
-                    OnPropertyChanged("Saturation");
-                    OnPropertyChanged("Intensity");
-                    OnPropertyChanged("SaturatedColor");
-                    OnPropertyChanged("Red");
-                    OnPropertyChanged("Green");
-                    OnPropertyChanged("Blue");
-                    OnPropertyChanged("Cyan");
-                    OnPropertyChanged("Magenta");
-                    OnPropertyChanged("Yellow");
+                    OnHsiPropertiesChanged();
                 }
             }
+        }
+
+        /// <summary>
+        /// Raises the change of hsi and of every property computed from it.
+        /// </summary>
+        void OnHsiPropertiesChanged()
+        {
+            OnPropertyChanged("Hsi");
+            OnPropertyChanged("Hue");
+            OnPropertyChanged("Saturation");
+            OnPropertyChanged("Intensity");
+            OnPropertyChanged("SaturatedColor");
+            OnPropertyChanged("Red");
+            OnPropertyChanged("Green");
+            OnPropertyChanged("Blue");
+            OnPropertyChanged("Cyan");
+            OnPropertyChanged("Magenta");
+            OnPropertyChanged("Yellow");
         }
 
         public Orientation Orientation
@@ -153,17 +161,7 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.ColourPicker
                     (object a)=>
                     {
                         hsi = value;
-                        OnPropertyChanged("Hsi");
-                        OnPropertyChanged("Hue");
-                        OnPropertyChanged("Saturation");
-                        OnPropertyChanged("Intensity");
-                        OnPropertyChanged("SaturatedColor");
-                        OnPropertyChanged("Red");
-                        OnPropertyChanged("Green");
-                        OnPropertyChanged("Blue");
-                        OnPropertyChanged("Cyan");
-                        OnPropertyChanged("Magenta");
-                        OnPropertyChanged("Yellow");
+                        OnHsiPropertiesChanged();
                     }), value);
             }
         }
