@@ -349,44 +349,14 @@ namespace Weltezo.Titan.PixelMapper.Engine
 			EffectElement element;
 			// A pooled element is reused only when its concrete type suits the source, and only
 			// its Source is replaced.
-			if(reusePool.Count > 0 && reusePool.Peek().GetType() == ElementTypeFor(source))
+			Type type = ElementTypeFor(source);
+			if(reusePool.Count > 0 && reusePool.Peek().GetType() == type)
 			{
 				element = reusePool.Pop();
 			}
 			else
 			{
-				if(source is StarElementInfo)
-				{
-					element = new EffectStarElement();
-				}
-				else if(source is SwirlElementInfo)
-				{
-					element = new EffectSwirlElement();
-				}
-				else if(source is SpiralElementInfo)
-				{
-					element = new EffectSpiralElement();
-				}
-				else if(source is TextElementInfo)
-				{
-					element = new EffectTextElement();
-				}
-				else if(source is PictureElementInfo)
-				{
-					element = new EffectPictureElement();
-				}
-				else if(source is GeometryElementInfo)
-				{
-					element = new EffectGeometryElement();
-				}
-				else if(source is BoundedElementInfo)
-				{
-					element = new EffectBoundedElement();
-				}
-				else
-				{
-					element = new EffectElement();
-				}
+				element = (EffectElement)Activator.CreateInstance(type);
 			}
 			element.Source = source;
 			return element;
