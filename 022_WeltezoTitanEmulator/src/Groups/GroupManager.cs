@@ -191,9 +191,7 @@ namespace Weltezo.TitanEmulator.Groups
 
             // The old number must be removed before the new one is added. Otherwise the group
             // would stay reachable under both numbers.
-            Group existing;
-            if (usernumberToGroupMap.TryGetValue(group.UserNumber, out existing) && existing == group)
-                usernumberToGroupMap.Remove(group.UserNumber);
+            UnmapUserNumber(group);
             group.UserNumber = userNumber;
             // If another group already has this number, it is replaced in this map but keeps the
             // number itself.
@@ -209,12 +207,20 @@ namespace Weltezo.TitanEmulator.Groups
             foreach (var kvp in idToUserNumber)
             {
                 var group = idToGroupMap[kvp.Key];
-                Group existing;
-                if (usernumberToGroupMap.TryGetValue(group.UserNumber, out existing) && existing == group)
-                    usernumberToGroupMap.Remove(group.UserNumber);
+                UnmapUserNumber(group);
                 group.UserNumber = kvp.Value;
                 usernumberToGroupMap[kvp.Value] = group;
             }
+        }
+
+        /// <summary>
+        /// Removes the group's number from the map only while it still points at that group.
+        /// </summary>
+        void UnmapUserNumber(Group group)
+        {
+            Group existing;
+            if (usernumberToGroupMap.TryGetValue(group.UserNumber, out existing) && existing == group)
+                usernumberToGroupMap.Remove(group.UserNumber);
         }
 
         public Dictionary<int, AcwUserNumber> GetSequentialUserNumberMapping(IEnumerable<int> ids, HashSet<int> idsToIgnore, ref AcwUserNumber start, bool first)
