@@ -50,6 +50,8 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             Brush b = Background;
             Brush f = Foreground;
             Pen o = Border;
+            if (ViewModel == null)
+                return;
             // Preview states take precedence over the committed selection. A preview deselection
             // keeps the normal foreground.
             if (ViewModel.PreviewSelect == Weltezo.Titan.Controllers.Handles.PreviewState.Selected)
