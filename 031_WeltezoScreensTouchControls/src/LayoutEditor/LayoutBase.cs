@@ -344,7 +344,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
 
         private void OnCollectionCleared(object sender, EventArgs args)
         {
-            RemoveVisualChildren(visualChildren);
+            RemoveVisualChildren(visualChildren.OfType<FixtureVisual>().Select(v => v.ViewModel).Distinct().ToList());
         }
 
         protected virtual void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
