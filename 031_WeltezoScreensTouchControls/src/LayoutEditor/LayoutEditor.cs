@@ -815,6 +815,11 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
 
         public void StartSearch()
         {
+            if (this.ndiHelper == null)
+            {
+                return;
+            }
+
             this.ndiHelper.SubscribeToFinder();
             if (this.ndiHelper.HasFinderInstance)
             {
@@ -826,7 +831,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
 
         public void EndSearch()
         {
-            this.ndiHelper.UnsubscribeFromFinder();
+            this.ndiHelper?.UnsubscribeFromFinder();
         }
 
         private NdiHelper ndiHelper;
