@@ -66,9 +66,22 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             }
         }
 
+        private void LayoutEditorGrid_ReLoaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= LayoutEditorGrid_ReLoaded;
+            Unloaded += LayoutEditorGrid_UnLoaded;
+
+            selectionQueue = new InvokeQueue();
+
+            AddHandler(UIElement.PreviewMouseLeftButtonDownEvent, LMB_Down);
+            AddHandler(UIElement.MouseMoveEvent, Mouse_Move);
+            AddHandler(UIElement.PreviewMouseLeftButtonUpEvent, LMB_Up);
+        }
+
         private void LayoutEditorGrid_UnLoaded(object sender, RoutedEventArgs e)
         {
             Unloaded -= LayoutEditorGrid_UnLoaded;
+            Loaded += LayoutEditorGrid_ReLoaded;
 
             // The queue is flushed before it is disposed and then set to null. DoSelection uses it
             // unchecked, so no selection must run after unload.
@@ -560,11 +573,11 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
                         // ItemsSource order decides.
                         if((item.X + Math.Round((item.DragOffset.X + moveX)/40.0)) < 0 )
                         {
-                            moveX = -item.X * 40 - item.DragOffset.X - 20;
+                            moveX = -item.X * 40 - item.DragOffset.X;
                         }
                         if ((item.Y + Math.Round((item.DragOffset.Y + moveY)/40.0)) < 0)
                         {
-                            moveY = -item.Y * 40 - item.DragOffset.Y - 20;
+                            moveY = -item.Y * 40 - item.DragOffset.Y;
                         }
                     }
                     updateOverlay = false;
