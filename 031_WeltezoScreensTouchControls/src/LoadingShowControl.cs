@@ -129,6 +129,8 @@ namespace Weltezo.Screens.Touch.Controls
                     vm.Dispose();
                 }
 
+                SectionViewModels.Clear();
+
                 if (Show != null)
                 {
                     var validSections = Show.GetValidLoadSaveShowSections(showFileVersion);
