@@ -116,10 +116,10 @@ namespace Weltezo.Screens.Touch.Controls
             totalSelectedFileSize = 0;
             foreach (var path in SelectedFiles)
             {
-                // FileInfo.Length throws if a selected file has been deleted or moved since it was
-                // picked.
+                // A selected file that has been deleted or moved since it was picked adds nothing.
                 var info = new FileInfo(path);
-                totalSelectedFileSize += (ulong)info.Length;
+                if (info.Exists)
+                    totalSelectedFileSize += (ulong)info.Length;
             }
 
             TotalFileSizeText = MediaHelper.GetFileSize(totalSelectedFileSize);
@@ -201,7 +201,7 @@ namespace Weltezo.Screens.Touch.Controls
                 foreach (var server in selection)
                 {
                     SelectedServers.Add(server.Key);
-                    bankSelectionToRestore.Add(server.Key, server.Value);
+                    bankSelectionToRestore[server.Key] = server.Value;
                 }
             }
         }
@@ -589,6 +589,10 @@ namespace Weltezo.Screens.Touch.Controls
                         model.ItemPath = info.Path;
                         model.IsConflicting = selectedFilenames.Contains(model.Name);
                     });
+                }
+                else
+                {
+                    ServerFiles.DisposeAndClear();
                 }
 
                 ShowServerFiles = true;
