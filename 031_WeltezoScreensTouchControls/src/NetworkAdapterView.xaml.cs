@@ -53,6 +53,15 @@ namespace Weltezo.Screens.Touch.Controls
 			// Subscribe to network changes. 
 			NetworkChange.NetworkAddressChanged += NetworkChange_NetworkAddressChanged;
 
+			// Listen only while the view is in the visual tree.
+			this.Loaded += ( s, e ) =>
+			{
+				NetworkChange.NetworkAddressChanged -= NetworkChange_NetworkAddressChanged;
+				NetworkChange.NetworkAddressChanged += NetworkChange_NetworkAddressChanged;
+				UpdateNetworkAdapterList();
+			};
+			this.Unloaded += ( s, e ) => NetworkChange.NetworkAddressChanged -= NetworkChange_NetworkAddressChanged;
+
 		}
 
 		protected override void OnPropertiesChanged()
