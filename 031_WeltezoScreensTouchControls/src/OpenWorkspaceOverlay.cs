@@ -210,8 +210,10 @@ namespace Weltezo.Screens.Touch.Controls
             GroupDescription desc = new PropertyGroupDescription(".", new WindowGrouping(menuSystem, this.GroupOverlay));
             // Groups are ordered by name; items inside each group are sorted by caption below.
             desc.CustomSort = new WindowGroupingSort();
+            FilteredItems.GroupDescriptions.Clear();
             FilteredItems.GroupDescriptions.Add(desc);
 
+            FilteredItems.SortDescriptions.Clear();
             FilteredItems.SortDescriptions.Add(new SortDescription("Caption", ListSortDirection.Ascending));
 		}
 
