@@ -174,7 +174,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                     if (selectedPalette != null)
                     {
-                        CueId = selectedPalette.Info != null ? selectedPalette.Info.Cue.Id : 0;
+                        CueId = selectedPalette.Info != null && selectedPalette.Info.Cue != null ? selectedPalette.Info.Cue.Id : 0;
                         SelectedPaletteInfo = selectedPalette.Info;
                     }
                     else
@@ -240,7 +240,7 @@ namespace Weltezo.Screens.Touch.Controls
                         if (cell.Item is CueFixtureViewModel model && cell.Column is ChannelGridControlColumn control)
                         {
                             CueControlViewModel controlModel = model.GetControl(control.ControlId) as CueControlViewModel;
-                            if(model != null)
+                            if(controlModel != null)
                             {
                                 FixtureHandle handle = model.Handle;
                                 paletteEditor.CueFixtureSelection.ContextFixtureHandle = handle;
