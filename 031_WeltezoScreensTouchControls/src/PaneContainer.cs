@@ -331,7 +331,7 @@ namespace Weltezo.Screens.Touch.Controls
                     distance = point;
                     if (shortestSquaredDistanceBetweenHandles.X > distance.X && shortestSquaredDistanceBetweenHandles.Y > distance.Y
                         || shortestSquaredDistanceBetweenHandles.X == distance.X && shortestSquaredDistanceBetweenHandles.Y > distance.Y
-                        || shortestSquaredDistanceBetweenHandles.X > distance.X && shortestSquaredDistanceBetweenHandles.Y == shortestSquaredDistanceBetweenHandles.Y)
+                        || shortestSquaredDistanceBetweenHandles.X > distance.X && shortestSquaredDistanceBetweenHandles.Y == distance.Y)
                     {
                         shortestSquaredDistanceBetweenHandles = distance;
                         currentHandle = h;
@@ -361,7 +361,7 @@ namespace Weltezo.Screens.Touch.Controls
                         this.handlesPerRow = (int)(this.ActualWidth / this.handleSize.Width);
                     }
 
-                    this.startHandle = handleViewModel.Handle;
+                    this.startHandle = handleViewModel?.Handle;
 
                     this.ClearPreview();
                     this.previewSelectionList = new List<HandleViewModel>();
@@ -380,7 +380,7 @@ namespace Weltezo.Screens.Touch.Controls
                 #region back button =select
                 // Only a release at exactly the press position counts as a tap on the start
                 // handle. Any movement reports a range instead.
-                if (this.selectionStartPoint.X == System.Windows.Forms.Control.MousePosition.X && this.selectionStartPoint.Y == System.Windows.Forms.Control.MousePosition.Y) {
+                if ((this.selectionStartPoint.X == System.Windows.Forms.Control.MousePosition.X && this.selectionStartPoint.Y == System.Windows.Forms.Control.MousePosition.Y) || this.selectionStartPoint == System.Windows.Input.Mouse.GetPosition(this)) {
                    this.RaiseRangeSelected(this.startHandle, this.startHandle);
                 }
                 else {
