@@ -417,7 +417,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                     // Trims the grid's selection to the current edit column, so only cells of one
                     // editable column stay selected.
-                    foreach (DataGridCellInfo cell in RdmGrid.SelectedCells.Where(cell => cell.Column.IsReadOnly || GetDisplayColumn(cell.Column) != RdmEditMode))
+                    foreach (DataGridCellInfo cell in RdmGrid.SelectedCells.Where(cell => cell.Column.IsReadOnly || GetDisplayColumn(cell.Column) != RdmEditMode).ToList())
                     {
                         RdmGrid.SelectedCells.Remove(cell);
                     }
