@@ -714,7 +714,7 @@ namespace Weltezo.Screens.Touch.Controls
                     // The change callback can revert the value to the old column or reset it to
                     // -1, and in that case only RowSelectionMode lets the header select all
                     // filtered fixtures and fire the column event.
-                    if (SelectedCurvesColumn == columnHeader.DisplayIndex || RowSelectionMode)
+                    if (columnHeader.Column != null && (SelectedCurvesColumn == columnHeader.DisplayIndex || RowSelectionMode))
                     {
                         SetCurvesSelection(FilteredFixtures, true, SelectionSource.Touch);
                         int controlId = ((CurvesDataGridTextColumn)columnHeader.Column).ControlId;
