@@ -139,7 +139,13 @@ namespace Weltezo.Screens.Touch.Controls.PhysicalOutputView
         /// </summary>
         private void info_Updated(object sender, EventArgs e)
         {
-            this.Dispatcher.BeginInvoke(new Action(this.Fill));
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (this.Info != null)
+                {
+                    this.Fill();
+                }
+            }));
         }
 
         protected override void OnDispose()
