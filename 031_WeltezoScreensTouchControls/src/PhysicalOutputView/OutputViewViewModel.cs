@@ -112,6 +112,11 @@ namespace Weltezo.Screens.Touch.Controls.PhysicalOutputView
         private void outputController_NewEndpointFound(object sender, EventArgs e)
         {
             this.Dispatcher.BeginInvoke(new Action(() => {
+                if (this.DeviceController == null)
+                {
+                    return;
+                }
+
                 this.RefreshView();
             }));
         }
