@@ -149,6 +149,7 @@ namespace Weltezo.Screens.Touch.Controls.PhysicalOutputView
         {
             // Disposing the view model stops the output controller.
             this.ViewModel.Dispose();
+            this.actionProvider?.Dispose();
             base.Dispose();
         }
     }
