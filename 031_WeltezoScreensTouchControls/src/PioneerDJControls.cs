@@ -169,13 +169,15 @@ namespace Weltezo.Screens.Touch.Controls
                             }
                         }
                     }
-                    // Only a change in length replaces these lists. New data of the same length
-                    // leaves the current list in place.
-                    if (viewModel.BigWaveform?.Count != stateInfo.Value?.BigWaveform?.Length)
+                    // A change in length or content replaces these lists. Identical data leaves
+                    // the current list in place.
+                    if (viewModel.BigWaveform?.Count != stateInfo.Value?.BigWaveform?.Length
+                        || (viewModel.BigWaveform != null && stateInfo.Value?.BigWaveform != null && !viewModel.BigWaveform.SequenceEqual(stateInfo.Value.BigWaveform)))
                     {
                         viewModel.BigWaveform = stateInfo.Value.BigWaveform;
                     }
-                    if (viewModel.BeatData?.Count != stateInfo.Value?.BeatData?.Length)
+                    if (viewModel.BeatData?.Count != stateInfo.Value?.BeatData?.Length
+                        || (viewModel.BeatData != null && stateInfo.Value?.BeatData != null && !viewModel.BeatData.SequenceEqual(stateInfo.Value.BeatData)))
                     {
                         viewModel.BeatData = stateInfo.Value.BeatData;
                     }
