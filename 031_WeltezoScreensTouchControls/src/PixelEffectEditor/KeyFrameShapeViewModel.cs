@@ -644,6 +644,12 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
             }
             finally
             {
+                if (effectStateInfo != null)
+                {
+                    effectStateInfo.Updated -= OnEffectStateInfoUpdated;
+                    effectStateInfo.PropertyBehaviourChanged -= effectStateInfo_PropertyBehaviourChanged;
+                }
+
                 base.OnDispose();
             }
         }
