@@ -188,7 +188,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
         /// </summary>
         private void OnEffectInfoChanged()
         {
-            if (this.PMStateInfo != null)
+            if (this.PMStateInfo != null && this.PMStateInfo.EffectInfo != null)
             {
 
                 this.MappedWidth = this.PMStateInfo.EffectInfo.PixelWidth;
