@@ -603,7 +603,7 @@ namespace Weltezo.Screens.Touch.Controls
             // CustomSort replaces any SortDescriptions on the view. The cast needs the default
             // view of ItemsSource to be a ListCollectionView.
             ListCollectionView sorted = (ListCollectionView)CollectionViewSource.GetDefaultView(Grid.ItemsSource);
-            SortMethod method = new SortMethod(sortValue, column, (CueFixtureViewModel)Grid.Items[column.DisplayIndex]);
+            SortMethod method = new SortMethod(sortValue, column, Grid.Items.OfType<CueFixtureViewModel>().FirstOrDefault());
             sorted.CustomSort = method;
         }
     }
