@@ -576,7 +576,8 @@ namespace Weltezo.Screens.Touch.Controls
             else
                 playbackGroupsView.RaiseForceSingularOptionsMenuEvent(true);
 
-            playbackGroupsView.SettingsMenuViewModel.IsVisible = playbackGroupsView.ViewOptionsPane;
+            if (playbackGroupsView.SettingsMenuViewModel != null)
+                playbackGroupsView.SettingsMenuViewModel.IsVisible = playbackGroupsView.ViewOptionsPane;
         }
 
         public WindowTouchMenuViewModel SettingsMenuViewModel
