@@ -49,6 +49,7 @@ namespace Weltezo.Screens.Touch.Controls
                     Match1 = Weltezo.Menus.ActionParameter.SplitStringList(filterString, true).Contains(matchvalue);
                 }
 
+                filterString = string.Empty;
                 if (values[1] is string)
                 {
                     filterString = (string)values[1];
