@@ -73,8 +73,8 @@ namespace Weltezo.Screens.Touch.Controls
         private void RegisterInterfaces()
         {
             Provider.TryRegisterEvent("Touch.PageControl.PageMenu");
-            Provider.TryRegisterEvent("Touch.Pagecontrol.PageUp");
-            Provider.TryRegisterEvent("Touch.Pagecontrol.PageDown");
+            Provider.TryRegisterEvent("Touch.PageControl.PageUp");
+            Provider.TryRegisterEvent("Touch.PageControl.PageDown");
         }
 
         public string UnfoldedPageFormatString
@@ -194,6 +194,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 if (pages != value)
                 {
+                    pages = value;
                     FillPages();
                 }
             }
@@ -455,7 +456,10 @@ namespace Weltezo.Screens.Touch.Controls
             else
             {
                 DisplayMode = PageDisplayMode.Page;
-                NameDisplay = Properties["Name"].Value as string;
+                if (Properties.ContainsKey("Name"))
+                {
+                    NameDisplay = Properties["Name"].Value as string;
+                }
             }
         }
 
@@ -754,7 +758,7 @@ namespace Weltezo.Screens.Touch.Controls
 
             SetListStateInfo setListInfo = ActiveSetList.Info;
 
-            if (setListInfo == null)
+            if (setListInfo.SetListInfo == null)
             {
                 yield break;
             }
