@@ -741,8 +741,8 @@ namespace Weltezo.Screens.Touch.Controls
 
     /// <summary>
     /// A null list means blank space was clicked. It is reported as cue id 0 of the selected
-    /// playback, so SelectedPlayback must be set. A preview passes the sequence as given; a final
-    /// selection casts it to Handle.
+    /// playback; with no playback selected nothing is reported. A preview passes the sequence as
+    /// given; a final selection casts it to Handle.
     /// </summary>
     protected void RaiseCueSelectedEvent(IEnumerable<PlaybackCueHandle> handleList, bool preview)
     {
@@ -759,7 +759,7 @@ namespace Weltezo.Screens.Touch.Controls
                                     new ActionParameter("handles", handleList.Cast<Handle>()));
         }
       }
-      else
+      else if (SelectedPlayback != null)
       {
         ContextExecutor.FireEvent(ProviderName + ".BlankSpaceSelected",
                                   new ActionParameter("handles",
@@ -970,7 +970,7 @@ namespace Weltezo.Screens.Touch.Controls
       if (e.Parameter is PlaybackViewMode)
       {
         ViewMode = (PlaybackViewMode) e.Parameter;
-        ShowDropZones = ViewMode == PlaybackViewMode.Cues ? (bool) Properties["ShowDropZones"].Value : false;
+        ShowDropZones = ViewMode == PlaybackViewMode.Cues && Properties.ContainsKey("ShowDropZones") ? (bool) Properties["ShowDropZones"].Value : false;
       }
       else
       {
