@@ -42,7 +42,7 @@ namespace Weltezo.Screens.Touch.Controls
                     parameterCollection.Remove(cueId);
                 }
             }
-            return normalColumnWidth.Value;
+            return normalColumnWidth;
         }
 
         public object[] ConvertBack(object value, Type[] targetType, object parameter, System.Globalization.CultureInfo culture)
