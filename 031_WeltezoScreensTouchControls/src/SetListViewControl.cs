@@ -332,7 +332,7 @@ namespace Weltezo.Screens.Touch.Controls
     void UpdateMacros(List<int> macroIds)
     {
       TrackMacros.Clear();
-      foreach (var macroId in macroIds.Where(x => !SelectedSetListInfo.SetListInfo.Macros.Contains(x)))
+      foreach (var macroId in macroIds.Where(x => SelectedSetListInfo == null || SelectedSetListInfo.SetListInfo == null || !SelectedSetListInfo.SetListInfo.Macros.Contains(x)))
       {
         var handle = this.Controller.UserMacros.GetHandleFromId(macroId);
 
@@ -1091,7 +1091,7 @@ namespace Weltezo.Screens.Touch.Controls
     {
       TrackViewModel viewModel = (TrackViewModel)e.Parameter;
 
-      this.ContextExecutor.FireEvent(string.Format("SetListViewControl.TrackName.Click"),
+      this.ContextExecutor.FireEvent(string.Format("SetListViewControl.Page.Click"),
         new ActionParameter("handles", viewModel.Handle.ToEnumerable()),
         new ActionParameter("handle", viewModel.Handle),
         new ActionParameter("trackId", viewModel.TrackId),
