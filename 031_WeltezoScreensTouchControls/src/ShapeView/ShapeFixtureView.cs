@@ -346,6 +346,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
                     }
                 }
                 else if (Grid.SelectedCells.Count > 0 && !Shapes.DeleteFlag) {
+                    this.SelectedFixtures.Clear();
                     foreach (var item in Grid.SelectedCells) {
                         if (((string)item.Column.Header) != "View Shape Fixtures" &&   //Dont do this for the View column
                             ((string)item.Column.Header) != "Fixture Name" &&
@@ -354,7 +355,9 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
                             
                             this.ContextShapeFixture = (ShapeFixtureViewModel)item.Item;
                             this.ContextShapeProperty = ShapeEditor.StringToShapeParametersEnum((string)item.Column.Header);
-                            this.SelectedFixtures.Add(this.ContextShapeFixture.ShapeFixtureInfo.FixtureId);
+                            if (!this.SelectedFixtures.Contains(this.ContextShapeFixture.ShapeFixtureInfo.FixtureId)) {
+                                this.SelectedFixtures.Add(this.ContextShapeFixture.ShapeFixtureInfo.FixtureId);
+                            }
                             LoadContextValue();
 
                             ContextExecutor.FireEvent("ShapeFixtureViewControl.ShapeProperty.Click");
@@ -440,11 +443,14 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
         public void EnterPress() {
             ActionParameter value;
             if (this.ContextShapeFixture != null && this.Properties.TryGetValue("ContextShapeTextboxValue", out value)) {
-                double val = double.Parse(value.Value.ToString());
+                double val;
+                if (value.Value == null || !double.TryParse(value.Value.ToString(), out val)) {
+                    return;
+                }
                 if (ContextShapeProperty == ShapeEditor.ShapeParameters.Size) {
                     val = val / 100;
                 } else if (ContextShapeProperty == ShapeEditor.ShapeParameters.Speed) {
-                    val = 60 / val;
+                    val = val != 0 ? 60 / val : 0;
                 }
 
                 this.Editor.SetShapeFixturesValue(this.Editor.Session.CreateToken(), this.ContextShapeFixture.ShapeFixtureInfo.ShapeId, val, this.ContextShapeProperty, this.SelectedFixtures);
