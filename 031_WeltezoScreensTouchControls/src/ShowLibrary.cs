@@ -1150,9 +1150,9 @@ namespace Weltezo.Screens.Touch.Controls
                 if (handlesAvailable != null)
                 {
                     // Models of the current show use the programmer selection and models of any
-                    // imported show use the library selection. The shows are told apart by name
-                    // here.
-                    string selectionId = SelectedShow.ShowName != ShowImportController.CurrentShow.ShowName ? ("ShowLibrarySelection") : ("ProgrammerSelection");
+                    // imported show use the library selection. The shows are told apart by
+                    // reference here.
+                    string selectionId = SelectedShow != ShowImportController.CurrentShow ? ("ShowLibrarySelection") : ("ProgrammerSelection");
                     SyncHandles(FilterShowHandles(handlesAvailable), Handles, DisplayHalo, selectionId, ItemsViewMode, IconController, HandleController, ImportController, SelectedShow.ShowId);
                 }
                 UpdateMappedFixtureDisplay();
