@@ -187,7 +187,7 @@ namespace Weltezo.Screens.Touch.Controls.ShowLibraryDisplay {
 			{KeyType.Black, new KeyTypeDisplayInfo("Black", "Black") },
 			{KeyType.Swop, new KeyTypeDisplayInfo("Blue", "Blue") },
 			{KeyType.Flash, new KeyTypeDisplayInfo("Grey", "Grey") },
-			{KeyType.Touch, new KeyTypeDisplayInfo("Touch", "White") }
+			{KeyType.Touch, new KeyTypeDisplayInfo("White", "Touch") }
 		};
 		public KeyProfileViewModel() {
 			// Captures the constructing thread's dispatcher. Fill results reach the UI only if
