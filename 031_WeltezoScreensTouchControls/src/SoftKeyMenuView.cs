@@ -18,6 +18,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         protected ActionProvider actionProvider = new ActionProvider();
         private bool useMenuSystem = true;
+        private bool menuOverridden = false;
 
         static SoftKeyMenuView()
         {
@@ -141,6 +142,12 @@ namespace Weltezo.Screens.Touch.Controls
                         ViewModel.Stack.Executor.DeRegisterAction($"Menu.{ViewModel.Stack.Id}.CurrentMenu.GetMenuItemHeight");
                     }
 
+                    if (this.menuOverridden)
+                    {
+                        UseMenuSystem = true;
+                        this.menuOverridden = false;
+                    }
+
                     ViewModel.SetMenuStacks(menuStack, Menu?.TouchStack);
 
                     if (ViewModel.Stack != null && UseMenuSystem == true)
@@ -158,6 +165,7 @@ namespace Weltezo.Screens.Touch.Controls
                         {
                             //Someone has overridden the CurrentMenu commands (Generally the KeyboardTest), so make sure they control the keypad actions
                             UseMenuSystem = false;
+                            this.menuOverridden = true;
                         }
                     }
                 }
