@@ -71,6 +71,7 @@ namespace Weltezo.Screens.Touch.Controls
             TitanSurfaceModels = new ObservableCollection<SynergySettingsSurfaceViewModel>();
             TitanSurfaceOutputConnections = new ObservableCollection<SynergySettingsConnectionViewModel>();
             UnmatchedSurfaces = new ObservableCollection<SynergySettingsUnmatchedSurfaceViewModel>();
+            SelectedMediaServer = new TitanNetNodeViewModel();
         }
 
         public override void OnApplyTemplate()
@@ -440,6 +441,10 @@ namespace Weltezo.Screens.Touch.Controls
         private void FillTitanSurfaces()
         {
             // Update the media surfaces with current titan surface information
+            if (TitanSurfaces == null)
+            {
+                return;
+            }
             TitanSurfaceModels.SyncModels(TitanSurfaces.GetAllSurfaceHandles().OrderBy(h => h.UserNumber),
             (handle, model) =>
             {
@@ -1062,8 +1067,8 @@ namespace Weltezo.Screens.Touch.Controls
 
         /// <summary>
         /// A WPF default value is one object shared by every instance that has not set its own
-        /// value. This control never assigns SelectedMediaServer, so its SyncData calls and the
-        /// Info reset in Dispose act on that shared TitanNetNodeViewModel.
+        /// value. This control assigns its own SelectedMediaServer in the constructor, so its
+        /// SyncData calls and the Info reset in Dispose act on that instance only.
         /// </summary>
         public static readonly DependencyProperty SelectedMediaServerProperty = DependencyProperty.Register(
             nameof(SelectedMediaServer), typeof(TitanNetNodeViewModel), typeof(SynergySettings), new UIPropertyMetadata(new TitanNetNodeViewModel()));
