@@ -125,6 +125,11 @@ namespace Weltezo.Screens.Touch.Controls
         /// </summary>
         private void Children_CollectionChanged(Object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                this.internalVisuals.Clear();
+            }
+
             if (e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
@@ -379,11 +384,11 @@ namespace Weltezo.Screens.Touch.Controls
                 // Big ticks are a quarter of the height tall, other ticks an eighth.
                 if (time.IsMultipleOf(this.BigTickInterval))
                 {
-                    pen.Thickness = this.BigTickThickness;
+                    pen = new Pen(this.BorderBrush, this.BigTickThickness);
                 }
                 else
                 {
-                    pen.Thickness = this.TickThickness;
+                    pen = new Pen(this.BorderBrush, this.TickThickness);
                     height /= 2;
                 }
 
@@ -447,7 +452,7 @@ namespace Weltezo.Screens.Touch.Controls
                 // the marker. The new position is never below 0.
                 if (Math.Abs(diff) > 5)
                 {
-                    SetPosition(this.dragObject, Math.Max(this.originalPosition + diff, 0));
+                    SetPosition(this.dragObject, Math.Max(this.originalPosition + diff * this.ViewportWidth / this.RenderSize.Width, 0));
                 }
             }
         }
