@@ -145,7 +145,7 @@ namespace Weltezo.Screens.Touch.Controls
                 this.TriggerVisual.Model = this.TriggerModel;
             }
 
-            // An empty property name isn't "TriggerType", so this redraws the visual without
+            // An empty property name isn't "TriggerGroupType", so this redraws the visual without
             // re-entering the type check.
             this.OnTriggerModelPropertyChanged(String.Empty);
         }
@@ -173,7 +173,7 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 // A changed trigger type may need a different visual class, so the visual is
                 // chosen again. Any other change only redraws.
-                if (propertyName == "TriggerType")
+                if (propertyName == "TriggerGroupType")
                 {
                     this.OnTriggerModelChanged();
                 }
