@@ -144,7 +144,7 @@ namespace Weltezo.Screens.Touch.Controls
 			Provider.TryRegisterEvent("TimelineViewControl.Timeline.Stop");
 			Provider.TryRegisterEvent("TimelineViewControl.Timeline.Reset");
 			Provider.TryRegisterEvent("TimelineViewControl.Timeline.PlayFromCursor");
-			Provider.TryRegisterEvent("TimelineViewControl.Timeline.ViewChange");
+			Provider.TryRegisterEvent("TimelineViewControl.Timeline.ViewChanged");
 
 			Provider.TryRegisterEvent("TimelineViewControl.Track.Create");
 			Provider.TryRegisterEvent("TimelineViewControl.Track.Delete");
