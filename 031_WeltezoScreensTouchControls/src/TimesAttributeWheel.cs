@@ -15,7 +15,7 @@ namespace Weltezo.Screens.Touch.Controls
     {
         public const string ItemTypeId = "TimesWheel";
 
-        public override string TypeId { get { return "ValueWheel"; } }
+        public override string TypeId { get { return ItemTypeId; } }
 
         public static readonly DependencyProperty EditDelayProperty =
             DependencyProperty.Register("EditDelay", typeof(bool), typeof(TimesAttributeWheel), new PropertyMetadata(false));
