@@ -673,9 +673,9 @@ namespace Weltezo.Screens.Touch.Controls
                     LoggingController = param.Value as EventLogController;
                 }
 
-                if (Properties["DmxController"] != null)
+                if (Properties.TryGetValue("DmxController", out param) && param != null)
                 {
-                    DmxController = Properties["DmxController"].Value as DmxController;
+                    DmxController = param.Value as DmxController;
                 }
                 if (Properties.ContainsKey("MenuManager"))
                 {
