@@ -338,7 +338,7 @@ namespace Weltezo.Screens.Touch.Controls
             LastContactTime = TimeFunctions.GetNaturalLanguageModifiedTime(Info.LastContactTime, now, true);
             LastClockSync = TimeFunctions.GetNaturalLanguageModifiedTime(Info.LastSyncClockTime, now, true);
             // This warns if the times have not synchronised in the last 2 minutes
-            IsLastClockSyncOk = (now - Info.LastContactTime) < TimeSpan.FromSeconds(120);
+            IsLastClockSyncOk = (now - Info.LastSyncClockTime) < TimeSpan.FromSeconds(120);
         }
 
         public string LastContactTime
