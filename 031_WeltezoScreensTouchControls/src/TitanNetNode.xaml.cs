@@ -16,8 +16,8 @@ namespace Weltezo.Screens.Touch.Controls
     public class TitanNetNodeViewModel : TitanNetDeviceViewModel
     {
         /// <summary>
-        /// Rebuilds the summary only when the first log id or the entry count changes. Nothing is
-        /// cleared when the node has an empty log list, because that case skips both branches.
+        /// Rebuilds the summary only when the first log id or the entry count changes. The summary
+        /// is cleared when the node has an empty log list.
         /// </summary>
         internal void SyncData(AcwDfeNodeInformation info, EventLogController loggingController)
         {
@@ -31,6 +31,11 @@ namespace Weltezo.Screens.Touch.Controls
                     // the same first id and count reuses the cached summary.
                     SetEventLogSummary(ids[0].ToString() + ids.Length.ToString(),
                         ids.Select(id => loggingController.GetLogEntry(id)));
+                }
+                else
+                {
+                    EventLogSummary = String.Empty;
+                    currentDisplayLogKey = null;
                 }
             }
             else
@@ -61,13 +66,13 @@ namespace Weltezo.Screens.Touch.Controls
                         case "Titan Server":
                         case "Titan Processing Node":
                         case "Showsafe":
-                            dmxPortsOrientation = Orientation.Vertical;
+                            DmxPortsOrientation = Orientation.Vertical;
                             PortsWrap = 2;
                             PortsOrderReverse = true;
                             foundMatch = true;
                             break;
                         case "Titan Tiger Touch":
-                            dmxPortsOrientation = Orientation.Horizontal;
+                            DmxPortsOrientation = Orientation.Horizontal;
                             PortsWrap = 2;
                             PortsOrderReverse = false;
                             foundMatch = true;
@@ -78,7 +83,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                 if (!foundMatch)
                 {
-                    dmxPortsOrientation = Orientation.Horizontal;
+                    DmxPortsOrientation = Orientation.Horizontal;
                     PortsWrap = 4;
                     PortsOrderReverse = false;
                 }
@@ -239,7 +244,7 @@ namespace Weltezo.Screens.Touch.Controls
                 if (slotCount != value)
                 {
                     slotCount = value;
-                    ProcessingSlots.SyncModels(Enumerable.Repeat(new object(), NodeInfo.ProcessingSlots), (info, model) =>
+                    ProcessingSlots.SyncModels(Enumerable.Repeat(new object(), value), (info, model) =>
                     {
                         // Nothing to do but we need the sync to work.
                     });
