@@ -185,7 +185,7 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     notes = value;
 
-                    OnPropertyChanged("Notes");
+                    OnPropertyChanged("TrackNotes");
                 }
             }
         }
