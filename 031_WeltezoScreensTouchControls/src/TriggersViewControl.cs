@@ -128,7 +128,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         public void RegisterInterfaces()
         {
-            Provider.TryRegisterEvent("TriggersView.MappingSelected");
+            Provider.TryRegisterEvent("Triggers.MappingSelected");
             Provider.TryRegisterEvent("Triggers.MappingEnableToggle");
             Provider.TryRegisterEvent("Triggers.TriggerSelected");
             Provider.TryRegisterEvent("Triggers.AddNew");
@@ -613,6 +613,7 @@ namespace Weltezo.Screens.Touch.Controls
         public override void Dispose()
         {
             this.Controller = null;
+            this.SelectedMapping = null;
             this.Provider = null;
             base.Dispose();
         }
