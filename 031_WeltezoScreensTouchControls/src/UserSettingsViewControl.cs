@@ -171,8 +171,12 @@ namespace Weltezo.Screens.Touch.Controls
 			if (this.Users != null)
 			{
 				int num = AcwGraphicId.ConvertToTitanId(this.Users.UserSettings.LockScreenImage);
-				// An id of zero or below, or one equal to the last loaded id, skips loading and
-				// falls through to the empty image.
+				// An id of zero or below skips loading and falls through to the empty image. An id
+				// equal to the last loaded id keeps the current image.
+				if (num > 0 && this.lockScreenImageId == num)
+				{
+					return;
+				}
 				if (num > 0 && this.lockScreenImageId != num)
 				{
 					WpfIconController wpfIconController = this.Icons as WpfIconController;
@@ -197,6 +201,7 @@ namespace Weltezo.Screens.Touch.Controls
 			}
 			// An empty bitmap rather than null, so the background is cleared to an image with no
 			// content.
+			this.lockScreenImageId = 0;
 			this.BackgroundImageSource = new BitmapImage();
 		}
 		/// <summary>
@@ -533,6 +538,10 @@ namespace Weltezo.Screens.Touch.Controls
 		private void LegendUserExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
 		{
 			this.ContextExecutor.BeginFireEvent("UserSettingsViewControl.RemoveMenus", new Weltezo.Menus.ActionParameter[0]);
+			if (this.CurrentUser == null)
+			{
+				return;
+			}
 			if (this.CurrentUser.UserInfo != null)
 			{
 				var info = this.CurrentUser.UserInfo.Info;
