@@ -20,10 +20,10 @@ namespace Weltezo.Screens.Touch.Controls
             {
                 if (newValue == "= Global" || newValue == "= As In")
                 {
-                    return reducedOpacity;
+                    return (double)reducedOpacity;
                 }
             }
-            return normalOpacity;
+            return (double)normalOpacity;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
