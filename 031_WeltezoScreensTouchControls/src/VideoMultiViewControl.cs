@@ -619,8 +619,13 @@ namespace Weltezo.Screens.Touch.Controls
         /// </summary>
         public void StartSearch()
         {
-            // SubscribeToFinder is always called here, and EndSearch always undoes it. Results are
-            // synced and the change handler is hooked only when a finder exists.
+            // SubscribeToFinder is called here whenever a helper exists, and EndSearch undoes it.
+            // Results are synced and the change handler is hooked only when a finder exists.
+            if (this.ndiHelper == null)
+            {
+                return;
+            }
+
             this.ndiHelper.SubscribeToFinder();
             if (this.ndiHelper.HasFinderInstance)
             {
@@ -669,6 +674,11 @@ namespace Weltezo.Screens.Touch.Controls
         {
             // The handler is unhooked before the finder is released. Removing a handler that was
             // never added has no effect.
+            if (this.ndiHelper == null)
+            {
+                return;
+            }
+
             this.ndiHelper.FoundSources.CollectionChanged -= this.FoundSources_CollectionChanged;
             this.ndiHelper.UnsubscribeFromFinder();
         }
@@ -687,7 +697,7 @@ namespace Weltezo.Screens.Touch.Controls
             this.Dispatcher.InvokeAsync(() =>
             {
                 // check that the collection was not reinitialized immediately after disposal.
-                if (!this.ndiHelper.HasFinderInstance)
+                if (this.ndiHelper != null && !this.ndiHelper.HasFinderInstance)
                 {
                     this.SearchResults.DisposeAndClear();
                 }
