@@ -139,13 +139,15 @@ namespace Weltezo.Screens.Touch.Controls
             previousTick = currentTick;
 
             // At the top or bottom of the working area the cursor jumps back to its start point,
-            // and the vertical baseline is cleared so the drag can carry on.
+            // and both baselines are cleared so the drag can carry on.
             if (System.Windows.Forms.Cursor.Position.Y <= System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Top ||
                 System.Windows.Forms.Cursor.Position.Y >= System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom)
             {
                 System.Windows.Forms.Cursor.Position = mouseSave;
                 currentVerticalDelta = 0;
                 previousVerticalDelta = 0;
+                currentHorizontalDelta = 0;
+                previousHorizontalDelta = 0;
             }
 
             if (System.Windows.Forms.Cursor.Position.X <= System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Left ||
@@ -206,11 +208,12 @@ namespace Weltezo.Screens.Touch.Controls
             }
 
             // The cast drops fractions, so 0.9 adds nothing. At ±10 one step is sent and 10 is
-            // taken off, so a single 25 sends one step and keeps 15. The direction follows this
-            // call's sign.
+            // taken off, so a single 25 sends one step and keeps 15. The direction follows the
+            // count's sign.
             this.wheelMoveCount = this.wheelMoveCount + (int)value;
             if (this.wheelMoveCount >= 10 || this.wheelMoveCount <= -10)
             {
+                flag = (this.wheelMoveCount < 0) ? -1 : 1;
                 if (flag < 0)
                 {
                     this.MenuManager.InjectInput(
