@@ -96,8 +96,13 @@ namespace Weltezo.Screens.Touch.Controls
             // when the queued action runs, not when the event fired.
             this.Dispatcher.BeginInvoke(new Action(() =>
                                {
-                                   AttributeLevel = GetAttributeLevel(attribute.SelectedFunction);
-                                   AttributeLevelDisplay = attribute.SelectedFunction.GetCaption(this.Wide);
+                                   IAttribute current = attribute;
+                                   if (current == null)
+                                   {
+                                       return;
+                                   }
+                                   AttributeLevel = GetAttributeLevel(current.SelectedFunction);
+                                   AttributeLevelDisplay = current.SelectedFunction.GetCaption(this.Wide);
                                }));
         }
 
