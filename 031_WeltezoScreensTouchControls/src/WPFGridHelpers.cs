@@ -20,13 +20,22 @@ namespace Weltezo.Screens.Touch.Controls
       {
 
         DataGridCellsPresenter presenter = rowContainer.GetVisualChild<DataGridCellsPresenter>();
+        if (presenter == null)
+        {
+          rowContainer.ApplyTemplate();
+          presenter = rowContainer.GetVisualChild<DataGridCellsPresenter>();
+        }
+        if (presenter == null)
+        {
+          return null;
+        }
 
         // try to get the cell but it may possibly be virtualized
         DataGridCell cell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
         if (cell == null)
         {
           // now try to bring into view and retreive the cell
-          gridReference.ScrollIntoView(rowContainer, gridReference.Columns[column]);
+          gridReference.ScrollIntoView(rowContainer.Item, gridReference.Columns[column]);
           cell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
         }
         return cell;
