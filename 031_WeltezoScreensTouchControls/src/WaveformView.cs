@@ -100,6 +100,12 @@ namespace Weltezo.Screens.Touch.Controls
             // to the dispatcher.
             if (Dispatcher.CheckAccess())
             {
+                if (bmp == null)
+                {
+                    WaveformImage.Source = null;
+                    return;
+                }
+
                 // Convert Renderbitmap to WPF bitmapsource so it doesn't attempt to read from the
                 // rendertarget later on.
                 var image = new BitmapImage();
