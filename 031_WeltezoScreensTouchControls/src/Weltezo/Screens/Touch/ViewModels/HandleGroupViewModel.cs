@@ -452,7 +452,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                         ((FixtureHandleViewModel)handleViewModel).ShowDmxAddress = this.ShowDmxAddress;
                         ((FixtureHandleViewModel)handleViewModel).Programmers = this.Programmers;
                     }
-                    if (handle.VirtualXmlNodeName == "cueHandle" || handle.VirtualXmlNodeName == "chaseHandle" || handle.VirtualXmlNodeName == "unfoldHandle" || handle.VirtualXmlNodeName == "cueListHandle" || handle.VirtualXmlNodeName == "unfoldCueListHandle")
+                    if (handle.VirtualXmlNodeName == "playbackHandle" || handle.VirtualXmlNodeName == "cueHandle" || handle.VirtualXmlNodeName == "chaseHandle" || handle.VirtualXmlNodeName == "unfoldHandle" || handle.VirtualXmlNodeName == "cueListHandle" || handle.VirtualXmlNodeName == "unfoldCueListHandle")
                     {
                         ((PlaybackHandleViewModel)handleViewModel).TimeCodeDisplayMode = this.TimeCodeDisplayMode;
                     }
