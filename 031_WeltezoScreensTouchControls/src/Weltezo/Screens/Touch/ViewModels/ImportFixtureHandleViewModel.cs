@@ -37,6 +37,10 @@ namespace Weltezo.Screens.Touch.ViewModels
                     }
                     this.MappedUserNumbers = mappedUserNosString;
                 }
+                else
+                {
+                    this.MappedUserNumbers = string.Empty;
+                }
             }
         }
 
