@@ -420,7 +420,7 @@ namespace Weltezo.Screens.Touch.ViewModels
 
         protected string FormatTime(PlaybackCueTimePropertyInformation time)
         {
-            // A time is blank when it is missing, driven by a negative timecode fade, not a FadeIn
+            // A time is blank when it is missing, driven by a negative timecode fade, a FadeIn
             // usage, or set to exactly zero.
             if (time == null)
             {
@@ -432,7 +432,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                 return string.Empty;
             }
 
-            if (time.Value.TimeType != AcwTimeUsage.FadeIn)
+            if (time.Value.TimeType == AcwTimeUsage.FadeIn)
             {
                 return string.Empty;
             }
