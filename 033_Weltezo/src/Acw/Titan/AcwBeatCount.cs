@@ -165,10 +165,16 @@ namespace Weltezo.Acw.Titan
         public static bool TryParse(string value, out AcwBeatCount beats)
         {
             double customCount = 0;
-            // The number is tried first, so any numeric text becomes a custom count rather than a
-            // source.
+            // The number is tried first, so positive numeric text becomes a custom count rather than a
+            // source, and zero or negative numeric text fails.
             if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out customCount))
             {
+                if (customCount <= 0)
+                {
+                    beats = new AcwBeatCount(1);
+                    return false;
+                }
+
                 beats = new AcwBeatCount(customCount);
                 return true;
             }
