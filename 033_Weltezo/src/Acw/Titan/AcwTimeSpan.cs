@@ -419,7 +419,7 @@ namespace Weltezo.Acw.Titan
 
         public override int GetHashCode()
         {
-            return TimeValue.GetHashCode() ^ (int)TimeType;
+            return TimeOrDefault.GetHashCode() ^ (int)TimeType;
         }
 
         public static bool operator ==(AcwTimeSpan a, AcwTimeSpan b)
