@@ -130,6 +130,9 @@ namespace Weltezo.Acw.Titan
         public int[] ToArray()
         {
             // Returns a copy, so changing the result leaves this number untouched.
+            if (userNumbers == null) {
+                return new int[0];
+            }
             return userNumbers.ToArray();
         }
 
