@@ -149,6 +149,9 @@ namespace Weltezo.Acw.Titan
         /// </summary>
         public int[] ToArray()
         {
+            if (userNumbers == null)
+                return new int[0];
+
             return userNumbers.ToArray();
         }
 
