@@ -12,7 +12,7 @@ namespace Weltezo.Acw.Titan.Events {
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     public class AcwEventsService<TEventId, TFilter, TNotificationContract> 
-        : IAcwEvents<TEventId, TFilter>
+        : IAcwEvents<TEventId, TFilter>, IDisposable
         where TEventId:System.IComparable
         where TFilter:IAcwEventFilter
         where TNotificationContract: IAcwEventNotify<TEventId> {
@@ -59,6 +59,11 @@ namespace Weltezo.Acw.Titan.Events {
             this.started = false;
         }
 
+        public void Dispose() {
+            this.Stop();
+            this.pulseTimer.Dispose();
+        }
+
         public void StartPulse() {
             // One-shot 25 ms with no period. Pulse rearms it after the handlers return, so ticks
             // never overlap and each interval is 25 ms plus handler time.
@@ -77,7 +82,11 @@ namespace Weltezo.Acw.Titan.Events {
             if (NewPulse != null) {
                 NewPulse(this, EventArgs.Empty);
             }
-            this.pulseTimer.Change(25, -1);
+            try {
+                this.pulseTimer.Change(25, -1);
+            }
+            catch (ObjectDisposedException) {
+            }
         }
 
         private void AcwObjectEventsService_NewPulse(object sender, EventArgs e) {
@@ -264,7 +273,9 @@ namespace Weltezo.Acw.Titan.Events {
                 this.SubscribedClient = OperationContext.Current.GetCallbackChannel<TNotificationContract>();
 
                 // initialise filters etc
-                this.eventFilters[eventId] = filter;
+                lock (this.eventData) {
+                    this.eventFilters[eventId] = filter;
+                }
             }
             catch (AcwEventNotFoundException ex) {
                 // Wrapped as a typed fault so the client gets the message as a TitanException
@@ -288,7 +299,9 @@ namespace Weltezo.Acw.Titan.Events {
                 }
 
                 // un-subscribe
-                this.eventFilters.Remove(eventId);
+                lock (this.eventData) {
+                    this.eventFilters.Remove(eventId);
+                }
 
             }
             catch (AcwEventNotFoundException ex) {
@@ -300,7 +313,9 @@ namespace Weltezo.Acw.Titan.Events {
         }
 
         public void UnSubscribeAll() {
-            this.eventFilters.Clear();
+            lock (this.eventData) {
+                this.eventFilters.Clear();
+            }
         }
 
         public void RegisterEvent(AcwEventDefinition<TEventId> newEvent) {
