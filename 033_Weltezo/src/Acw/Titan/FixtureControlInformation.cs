@@ -88,6 +88,7 @@ namespace Weltezo.Acw.Titan
             this.Tracking = fixtureControl.Tracking;
             this.CueFadeDirection = fixtureControl.CueFadeDirection;
             this.PlaybackPriority = fixtureControl.PlaybackPriority;
+            this.FunctionLegendLookup = fixtureControl.FunctionLegendLookup;
         }
         #endregion
 
