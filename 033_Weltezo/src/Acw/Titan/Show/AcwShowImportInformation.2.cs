@@ -104,6 +104,10 @@ namespace Weltezo.Acw.Titan.Show
       {
         GenericEntities = new Dictionary<string, Dictionary<int, AcwGenericEntity>>(source.GenericEntities);
       }
+      if (source.GraphicIds != null)
+      {
+        GraphicIds = new Dictionary<int, int>(source.GraphicIds);
+      }
     }
 
     /// <summary>
