@@ -54,6 +54,7 @@ namespace Weltezo.Acw.Titan.Show
             if (source.PlaybackFixtures != null) { PlaybackFixtures = new Dictionary<int, IEnumerable<int>>(source.PlaybackFixtures); }
             if (source.Users != null) { Users = new Dictionary<int, AcwUserInformation>(source.Users); }
             if (source.GenericEntities != null) { GenericEntities = new Dictionary<string, Dictionary<int, AcwGenericEntity>>(source.GenericEntities); }
+            if (source.GraphicIds != null) { GraphicIds = new Dictionary<int, int>(source.GraphicIds); }
         }
 
         private List<AcwFixtureModelInformation> fixturemodels;
