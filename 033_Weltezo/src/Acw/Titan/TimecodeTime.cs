@@ -391,7 +391,7 @@ namespace Weltezo.Acw.Titan
 						{
 							// e.g. 00:01:00.00 and 00:01:00.01 both become frame 2, while
 							// 00:10:00.00 keeps frame 0.
-							if (newTimecode.Minutes % 10 != 0)
+							if (newTimecode.Seconds == 0 && newTimecode.Minutes % 10 != 0)
 							{
 								// Returns at once so the parsed 0 or 1 is not written below.
 								newTimecode.Frames = 2;
