@@ -505,10 +505,10 @@ namespace Weltezo.Acw.Titan
             {
                 return 1;
             }
-            // Different outputs return 1 whichever side this is. Only assignments on the same
+            // Different outputs are ordered by their output value. Assignments on the same
             // output are ordered, by AbsoluteAddressAllTypes, so non-DMX outputs are still ordered
             // by position. A null other sorts first.
-            if (Output != other.Output) return 1;
+            if (Output != other.Output) return Output.CompareTo(other.Output);
             return AbsoluteAddressAllTypes().CompareTo(other.AbsoluteAddressAllTypes());
         }
 
