@@ -400,11 +400,11 @@ namespace Weltezo.Branolia.Titan
                     // Frame correction for legacy show load
                     if (frameRate == BranoliaFrameRate.Fps29DF)
                     {
-                        // For Fps29DF, frame 0 or 1 in a minute that is not a multiple of ten is
-                        // stored as frame 2. Every tenth minute keeps the parsed frame.
+                        // For Fps29DF, frame 0 or 1 at second zero of a minute that is not a multiple
+                        // of ten is stored as frame 2. Every tenth minute keeps the parsed frame.
                         if (parsedFrames == 0 || parsedFrames == 1)
                         {
-                            if ((newTimecode.Minutes % 10) != 0)
+                            if ((newTimecode.Minutes % 10) != 0 && newTimecode.Seconds == 0)
                             {
                                 newTimecode.Frames = 2;
                                 return true;
