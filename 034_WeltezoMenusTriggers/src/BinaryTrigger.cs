@@ -4,9 +4,9 @@ namespace Weltezo.Menus.Triggers
     using System.Xml;using System.Xml.XPath;
 
     /// <summary>
-    /// Runs exactly one of OffAction and Action for each stimulus, so both must be set. With
-    /// Threshold 64, RawLevel 64 takes the on branch when not inverted and the other branch when
-    /// Inverted.
+    /// Runs exactly one of OffAction and Action for each stimulus, so both must be set. As in
+    /// ActionTrigger, Threshold counts as reached both ways: with Threshold 64, RawLevel 64 runs
+    /// Action whether or not Inverted.
     /// </summary>
     public class BinaryTrigger : ActionTrigger
     {
@@ -27,7 +27,7 @@ namespace Weltezo.Menus.Triggers
             }
             else
             {
-                on = triggerData.RawLevel <= Threshold;
+                on = triggerData.RawLevel < Threshold;
             }
 
             if (on)
