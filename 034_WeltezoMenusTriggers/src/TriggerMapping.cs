@@ -161,6 +161,11 @@ namespace Weltezo.Menus.Triggers
         public void AddTrigger(string key, Trigger trigger)
         {
             trigger.Key = key;
+            if (Triggers.TryGetValue(key, out Trigger replaced) && replaced != trigger)
+            {
+                replaced.Disarm();
+            }
+
             Triggers[key] = trigger;
             if (Enabled)
             {
@@ -314,6 +319,7 @@ namespace Weltezo.Menus.Triggers
 
             foreach (var key in keysNotLoaded)
             {
+                Triggers[key].Disarm();
                 Triggers.Remove(key);
             }
         }
