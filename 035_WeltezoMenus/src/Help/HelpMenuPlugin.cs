@@ -116,6 +116,8 @@ namespace Weltezo.Menus.Help
         /// </summary>
         private void StartHelpApp(string startUrl = "")
         {
+            if (string.IsNullOrEmpty(HelpPath))
+                return;
             Process process = new Process();
             process.StartInfo.FileName = HelpPath;
             if (startUrl != String.Empty)
