@@ -69,6 +69,7 @@ namespace Weltezo.Acw.Citp
         }
 
         private IChannel connectedChannel;
+        private TChannel lastConnectedChannel;
 
         public bool Connected
         {
@@ -133,6 +134,7 @@ namespace Weltezo.Acw.Citp
                 {
                     // Cleared on every path, so the next OpenChannel creates a fresh channel.
                     this.connectedChannel = null;
+                    this.lastConnectedChannel = null;
                 }
             }
         }
@@ -147,7 +149,7 @@ namespace Weltezo.Acw.Citp
                     {
                         // Captured before subscribing so that a replaced or lost channel can be
                         // detected by reference.
-                        TChannel previousChannel = this.ConnectedChannel;
+                        TChannel previousChannel = this.lastConnectedChannel;
                         try
                         {
                             // Failures are swallowed. ConnectedChannel stays null and the next
@@ -161,6 +163,7 @@ namespace Weltezo.Acw.Citp
                         {
                         }
 
+                        this.lastConnectedChannel = this.ConnectedChannel;
                         // A one-shot timer re-armed after each attempt, so attempts never overlap.
                         this.keepAliveTimer.Change(this.PollInterval, Timeout.Infinite);
                         if (previousChannel != this.ConnectedChannel)
