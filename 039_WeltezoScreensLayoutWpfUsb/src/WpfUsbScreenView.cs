@@ -645,7 +645,11 @@ namespace Weltezo.Screens.Layout.WpfUsb
             {
                 if (rePaintRequired)
                 {
-                    if (ScreenWidth > 0 && ScreenHeight > 0)
+                    // Cleared before painting so a request made during the paint is kept for the
+                    // next tick. Also cleared when the size or buffer is not ready yet. The later
+                    // size update sets it again.
+                    rePaintRequired = false;
+                    if (ScreenWidth > 0 && ScreenHeight > 0 && backBuffer != null)
                     {
                         // Blocks the timer thread until rendering completes on the view's own
                         // thread.
@@ -664,6 +668,7 @@ namespace Weltezo.Screens.Layout.WpfUsb
                                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                                 encoder.Frames.Add(BitmapFrame.Create(viewBitmap));
                                 backBuffer.Seek(0, SeekOrigin.Begin);
+                                backBuffer.SetLength(0);
 
                                 encoder.Save(backBuffer);
                                 
@@ -683,16 +688,6 @@ namespace Weltezo.Screens.Layout.WpfUsb
                         }
 
                     }
-                    // Also cleared when the size is still unknown. The later size update sets it
-                    // again.
-                    rePaintRequired = false;
-                }
-
-                if (redrawTimer != null)
-                {
-                    // Re-armed only after this paint finishes, so device updates are at least 80
-                    // ms apart.
-                    this.redrawTimer.Change(MaxScreenRefreshPeriod, TimeSpan.Zero);
                 }
             }
             catch (TaskCanceledException)
@@ -701,6 +696,22 @@ namespace Weltezo.Screens.Layout.WpfUsb
             catch (Exception ex)
             {
                 ExceptionManager.LogException(ex, System.Diagnostics.TraceEventType.Error);
+            }
+            finally
+            {
+                try
+                {
+                    var timer = this.redrawTimer;
+                    if (timer != null)
+                    {
+                        // Re-armed only after this paint finishes, so device updates are at least 80
+                        // ms apart.
+                        timer.Change(MaxScreenRefreshPeriod, TimeSpan.Zero);
+                    }
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
         }
 
