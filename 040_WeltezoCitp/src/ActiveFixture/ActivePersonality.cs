@@ -216,18 +216,21 @@ namespace Weltezo.Citp.ActiveFixture
                         else
                         {
                             // Check to see if this update attribute has been processed before, if not remove all conditions and start again.
-                            if (!updatesAdded.Contains(updateId) && !leaveCurrent)
+                            lock (updatesAdded)
                             {
-                                lock (updateAttrib.Conditions)
+                                if (!updatesAdded.Contains(updateId) && !leaveCurrent)
                                 {
-                                    updateAttrib.Conditions.AllowRemove = true;
-                                    int removeId = 0;
-                                    while (removeId < updateAttrib.Conditions.Count)
+                                    lock (updateAttrib.Conditions)
                                     {
-                                        updateAttrib.Conditions.RemoveAt(removeId);
+                                        updateAttrib.Conditions.AllowRemove = true;
+                                        int removeId = 0;
+                                        while (removeId < updateAttrib.Conditions.Count)
+                                        {
+                                            updateAttrib.Conditions.RemoveAt(removeId);
+                                        }
+                                        updatesAdded.Add(updateId);
+                                        updateAttrib.Conditions.AllowRemove = false;
                                     }
-                                    updatesAdded.Add(updateId);
-                                    updateAttrib.Conditions.AllowRemove = false;
                                 }
                             }
 
@@ -432,7 +435,7 @@ namespace Weltezo.Citp.ActiveFixture
                 foreach (XmlNode folder in libraryNodes)
                 {
                     Attribute attribute = PersonalityData.Attributes.FirstOrDefault(x => x.Id == folder.Attributes["ID"].Value);
-                    string updatedBy = folder.Attributes["updatedBy"].Value;
+                    string updatedBy = folder.Attributes["updatedBy"] != null ? folder.Attributes["updatedBy"].Value : null;
 
                     if (attribute != null)
                     {
@@ -510,7 +513,7 @@ namespace Weltezo.Citp.ActiveFixture
                         {
                             // Find attribute
                             Attribute attribute = PersonalityData.Attributes.FirstOrDefault(x => x.Id == folder.Attributes["ID"].Value);
-                            string updatedBy = folder.Attributes["updatedBy"].Value;
+                            string updatedBy = folder.Attributes["updatedBy"] != null ? folder.Attributes["updatedBy"].Value : null;
 
                             if (attribute != null)
                             {
