@@ -669,7 +669,7 @@ namespace Weltezo.Citp.Brokers
 
                     // An incomplete personality is not sent here. FixtureCompleted sends it when
                     // the libraries finish loading.
-                    if (fixture.Personality.Complete)
+                    if (fixture.Personality != null && fixture.Personality.Complete)
                     {
                         var personalityXml = fixture.Personality.SaveXml();
                         if (!string.IsNullOrEmpty(personalityXml))
