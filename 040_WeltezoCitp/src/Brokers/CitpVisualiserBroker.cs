@@ -120,8 +120,11 @@ namespace Weltezo.Citp.Brokers
         {
             lock (this)
             {
-                // Detaches the selection handler before the base class tears the session down.
+                // Detaches the selection handler and stops the refresh timer before the base class
+                // tears the session down.
                 Selection = null;
+                universeSourcesRefreshTimer?.Dispose();
+                universeSourcesRefreshTimer = null;
                 base.Dispose();
             }
         }
@@ -187,7 +190,7 @@ namespace Weltezo.Citp.Brokers
                 }
                 else if (value.Contains("Gobo"))
                 {
-                    group = "Beams";
+                    group = "Gobos";
                     mask = AcwRecordMask.Beam | AcwRecordMask.Gobo | AcwRecordMask.Gobo;
                     force = AcwRecordMask.None;
                 }
@@ -795,7 +798,7 @@ namespace Weltezo.Citp.Brokers
                 }
                 finally
                 {
-                    universeSourcesRefreshTimer.Change(
+                    universeSourcesRefreshTimer?.Change(
                         TimeSpan.FromSeconds(30),
                         TimeSpan.Zero);
                 }
@@ -1304,7 +1307,7 @@ namespace Weltezo.Citp.Brokers
                                     modeMatch.Fixture.Model,
                                     modeMatch.Name,
                                     dmxAssignment,
-                                    AcwUserNumber.Parse(fixture.Unit));
+                                    new AcwUserNumber((int)fixture.Channel));
 
                                 // Tells the visualiser the console id now linked to its capture
                                 // instance.
