@@ -365,6 +365,13 @@ namespace Weltezo.Citp
                         {
                             broker = new CitpUnreachableBroker(acw);
                         }
+                        catch (AggregateException ex)
+                        {
+                            if (!(ex.InnerException is SocketException))
+                                throw;
+
+                            broker = new CitpUnreachableBroker(acw);
+                        }
 
                         if (broker != null)
                         {
