@@ -116,15 +116,21 @@ namespace Weltezo.Citp.DmxFilter
     private HashSet<ControlSlot> GetControlsInDmxBlock(DmxAssignment startAddress, DmxAssignment endAddress)
     {
       HashSet<ControlSlot> controls = new HashSet<ControlSlot>();
+      bool rescanned = false;
       for (DmxAssignment i = startAddress; i <= endAddress; i++)
       {
         ControlSlot slot;
         if (!fixtureControlCache.TryGetValue(i, out slot))
         {
-          // On a miss, the whole range is rescanned. Every address in the range must then belong
-          // to a patched control, or the indexer below throws KeyNotFoundException.
-          UpdateControlsInDmxBlock(startAddress, endAddress);
-          slot = fixtureControlCache[i];
+          // On the first miss, the whole range is rescanned once. Addresses that still belong to
+          // no patched control are skipped.
+          if (!rescanned)
+          {
+            UpdateControlsInDmxBlock(startAddress, endAddress);
+            rescanned = true;
+          }
+          if (!fixtureControlCache.TryGetValue(i, out slot))
+            continue;
         }
         
         controls.Add(slot);
