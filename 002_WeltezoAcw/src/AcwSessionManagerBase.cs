@@ -430,9 +430,9 @@ namespace Weltezo.Acw
 			// If the connection has an inactivity timeout this will ensure that connections do not fall idle.
 			TimeSpan keepAlive;
 
-			// A zero receive timeout gives an infinite period, so the keep-alive timer never
-			// fires.
-			if ( description.Binding.ReceiveTimeout.TotalSeconds != 0d )
+			// A zero or infinite (TimeSpan.MaxValue) receive timeout gives an infinite period, so
+			// the keep-alive timer never fires.
+			if ( description.Binding.ReceiveTimeout.TotalSeconds != 0d && description.Binding.ReceiveTimeout != TimeSpan.MaxValue )
 				keepAlive = TimeSpan.FromSeconds( description.Binding.ReceiveTimeout.TotalSeconds / 2.0d + random.NextDouble() * ( description.Binding.ReceiveTimeout.TotalSeconds / 10.0d ) );
 			else
 				keepAlive = System.Threading.Timeout.InfiniteTimeSpan;

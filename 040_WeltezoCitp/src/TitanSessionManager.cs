@@ -95,7 +95,7 @@ namespace Weltezo.Citp
 			pipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
 			// A single call may block for up to an hour before it times out.
 			pipeBinding.SendTimeout = new TimeSpan(0, 60, 0);
-			pipeBinding.ReceiveTimeout = TimeSpan.Zero;
+			pipeBinding.ReceiveTimeout = TimeSpan.MaxValue;
 			pipeBinding.MaxBufferPoolSize = int.MaxValue;
 			pipeBinding.MaxReceivedMessageSize = int.MaxValue;
 			pipeBinding.ReaderQuotas = quotas;
