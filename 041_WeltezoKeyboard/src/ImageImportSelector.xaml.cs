@@ -70,6 +70,8 @@ namespace Weltezo.Keyboard
 
         public ImageImportSelector()
         {
+            this.BaseDirectories = new ObservableCollection<BaseDirectoryItem>();
+            this.CurrentDirectoryImages = new ObservableCollection<BrowserImageItem>();
             this.InitializeComponent();
             // Built once and reused for every queued scan and every posted item.
             this.PopulateDirectoryImagesCallback = new UriHandler(PopulateDirectoryImages);
