@@ -262,6 +262,7 @@ namespace Weltezo.Branolia.UsbExpert
 		public FaderValue(FaderValue source)
             : base(source)
 		{
+			Speed = source.Speed;
 		}
 		public FaderValue(int panelId, int itemId, int value)
 			: base(panelId, itemId, value)
