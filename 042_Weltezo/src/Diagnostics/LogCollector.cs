@@ -613,6 +613,7 @@ namespace Weltezo.Diagnostics
     }
 
     // Struct to hold Smart Attribute
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 1)]
     internal struct SmartAttribute
     {
         /// <summary>
@@ -641,7 +642,7 @@ namespace Weltezo.Diagnostics
         public static bool IsDirty()
         {
             Process p = new Process();
-            p.StartInfo = new ProcessStartInfo("fsutil.exe", "dirty query");
+            p.StartInfo = new ProcessStartInfo("fsutil.exe", "dirty query C:");
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.RedirectStandardOutput = true;
             p.Start();
