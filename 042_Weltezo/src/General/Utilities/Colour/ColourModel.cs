@@ -39,6 +39,7 @@ namespace Weltezo.General.Utilities.Colour {
             foreach(var pair in this.colourComponent) {
                 clone.colourComponent[pair.Key] = new HSI(pair.Value);
             }
+            clone.UpdateComponentProperties();
 
             // Setting Target on the clone clears its outputs, so the outputs must be copied after
             // it.
@@ -334,7 +335,7 @@ namespace Weltezo.General.Utilities.Colour {
 
                 if(OverSaturate) {
                     if(overSaturationFactor < 0)
-                        overSaturationFactor = 1 / outputValue;
+                        overSaturationFactor = outputValue > 0 ? 1 / outputValue : 1;
 
                     outputValue *= overSaturationFactor;
                 }
