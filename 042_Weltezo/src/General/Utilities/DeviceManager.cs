@@ -824,10 +824,11 @@ namespace Weltezo.General.Utilities
                 if (requiredSize > 0 && requiredSize <= Marshal.SizeOf(typeof(SP_DEVICE_INTERFACE_DETAIL_DATA)))
                 {
                     var interfaceDetailData = new SP_DEVICE_INTERFACE_DETAIL_DATA();
-                    // cbSize holds the size of the fixed part plus one character, not the whole
-                    // marshalled struct, because SetupAPI checks it against the native header
-                    // size. With 4-byte cbSize and 2-byte characters this gives 6.
-                    interfaceDetailData.cbSize = (uint)(Marshal.SizeOf(interfaceDetailData.cbSize) + Marshal.SystemDefaultCharSize);
+                    // cbSize holds the native header size, not the whole marshalled struct,
+                    // because SetupAPI checks it against that size. In a 32-bit process this is
+                    // the fixed part plus one character, 6 with 2-byte characters. In a 64-bit
+                    // process the native header is padded to 8.
+                    interfaceDetailData.cbSize = IntPtr.Size == 8 ? 8u : (uint)(Marshal.SizeOf(interfaceDetailData.cbSize) + Marshal.SystemDefaultCharSize);
 
                     if (SetupDiGetDeviceInterfaceDetail(deviceInfoSet, ref interfaceData, ref interfaceDetailData, requiredSize, IntPtr.Zero, IntPtr.Zero))
                     {
