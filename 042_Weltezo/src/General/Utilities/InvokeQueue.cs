@@ -132,7 +132,10 @@ namespace Weltezo.General.Utilities
                 {
                     // The key is released before the call runs, so a UniqueInvoke arriving now
                     // queues a new item instead of changing one that is already running.
-                    uniqueInvokeItems.Remove(item.Key);
+                    if (item.Key != null)
+                    {
+                        uniqueInvokeItems.Remove(item.Key);
+                    }
                 }
 
                 if (processOnlyLastSentAction && !IsEmpty)
