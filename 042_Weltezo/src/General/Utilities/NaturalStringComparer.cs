@@ -56,8 +56,8 @@ namespace Weltezo.General.Utilities
                     return result;
                 }
             }
-            // When all shared pieces are equal, the string with fewer pieces sorts after.
-            return rightSplit.Length - leftSplit.Length;
+            // When all shared pieces are equal, the string with fewer pieces sorts before.
+            return leftSplit.Length - rightSplit.Length;
         }
     }
 }
