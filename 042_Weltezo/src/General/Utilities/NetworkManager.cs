@@ -293,7 +293,7 @@ namespace Weltezo.General.Utilities
                         xml.WriteAttributeString("LocalPort", connection.LocalEndPoint.Port.ToString());
                         xml.WriteAttributeString("State", connection.State.ToString());
                         
-                        xml.WriteElementString("State",IsUdpPortFree(connection.LocalEndPoint.Port).ToString());
+                        xml.WriteElementString("State", connection.State.ToString());
                         try
                         {
                             xml.WriteElementString("Available", IsTcpPortFree(connection.LocalEndPoint.Port).ToString());
