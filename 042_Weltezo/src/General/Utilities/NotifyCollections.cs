@@ -264,7 +264,10 @@ namespace Weltezo.General.Utilities
 
         public virtual bool Remove(T item)
         {
-            OnItemRemoved(item);
+            if (List.Contains(item))
+            {
+                OnItemRemoved(item);
+            }
             return List.Remove(item);
         }
 
