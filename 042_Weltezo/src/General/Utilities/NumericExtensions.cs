@@ -81,9 +81,9 @@ namespace Weltezo.General.Utilities
             {
                 return value - maxValue;
             }
-            else if (value <= minValue)
+            else if (value < minValue)
             {
-                return value - minValue;
+                return maxValue + (value - minValue);
             }
             else
             {
