@@ -177,7 +177,9 @@ namespace Weltezo.Tests
             Assert.False(aaa.Equals("AAA1"));
             Assert.True((ScreenManager.MonitorDevice.HardwareId)null == null);
             Assert.False(ScreenManager.MonitorDevice.HardwareId.TryParse(@"DISPLAY\AAA1", out _));
-            Assert.Throws<ArgumentException>(() => ScreenManager.MonitorDevice.HardwareId.Parse(@"MONITOR\AAA1\not-a-guid"));
+            // a key that is no class GUID, as the documented MONITOR\AAC0003\0DE130, still gives the id
+            Assert.Equal("AAC0003", ScreenManager.MonitorDevice.HardwareId.Parse(@"MONITOR\AAC0003\0DE130").Id);
+            Assert.Throws<ArgumentException>(() => ScreenManager.MonitorDevice.HardwareId.Parse(@"DISPLAY\AAA1"));
         }
 
         [Fact]

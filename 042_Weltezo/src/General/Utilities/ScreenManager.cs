@@ -330,9 +330,8 @@ namespace Weltezo.General.Utilities
 					if (parts.Length > 2)
 					{
 						Guid guid;
-						if (!Guid.TryParse(parts[2], out guid))
-							return false;
-						result.ClassGuid = guid;
+						if (Guid.TryParse(parts[2], out guid))
+							result.ClassGuid = guid;
 
 						if (parts.Length > 3)
 						{
@@ -1788,6 +1787,8 @@ namespace Weltezo.General.Utilities
 		/// <param name="flags">Flags passed on to ChangeDisplaySettingsEx</param>
 		private static bool SetDisplaySettings(DisplayDevice device, DisplaySettings settings, CDS flags)
 		{
+			if (settings == null)
+				return ChangeDisplaySettingsEx(device.Name, IntPtr.Zero, IntPtr.Zero, flags, IntPtr.Zero) == DISP_CHANGE.SUCCESSFUL;
 			var dm = settings.GetDevMode();
 			return ChangeDisplaySettingsEx(device.Name, ref dm, IntPtr.Zero, flags, IntPtr.Zero) == DISP_CHANGE.SUCCESSFUL;
 		}
