@@ -27,7 +27,8 @@ namespace Weltezo.General.Utilities
         {
             var intervalFactor = interval.Ticks * factor;
             // 7 min with a 5 min interval gives 10 min.
-            var ticks = timeSpan.Ticks - (timeSpan.Ticks % intervalFactor) + intervalFactor;
+            var remainder = timeSpan.Ticks % intervalFactor;
+            var ticks = timeSpan.Ticks - remainder + (remainder > 0 ? intervalFactor : 0);
             return TimeSpan.FromTicks(ticks);
         }
 
