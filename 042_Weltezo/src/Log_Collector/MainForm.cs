@@ -866,7 +866,8 @@ namespace Log_Collector
         }
       }
       // Next discover dmp files
-      var obvolinExesIndex = new HashSet<string>(Directory.EnumerateFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Weltezo"), @"*.exe", SearchOption.AllDirectories).Select(f => Path.GetFileName(f)));
+      var obvolinExesRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Weltezo");
+      var obvolinExesIndex = new HashSet<string>(Directory.Exists(obvolinExesRoot) ? Directory.EnumerateFiles(obvolinExesRoot, @"*.exe", SearchOption.AllDirectories).Select(f => Path.GetFileName(f)) : Enumerable.Empty<string>());
       // Strips the last dotted segment and the extension, so "D:\x\app.exe.1234.dmp" becomes
       // "D:\x\app.exe". Distinct leaves one node per exe per folder.
       var exeRegex = new Regex(@"\.[^.]+\.dmp$", RegexOptions.Compiled);
