@@ -64,12 +64,12 @@ namespace Weltezo.WebAPI.Preprocessor
                     ret = key + ":\"" + value + "\"";
                     break;
                 case "string":
-                    if (value[0] != '"')
+                    if (value.Length == 0 || value[0] != '"')
                     {
                         value = "\"" + value;
                     }
 
-                    if (value.Last() != '"')
+                    if (value.Length == 1 || value.Last() != '"')
                     {
                         value += "\"";
                     }
