@@ -16,6 +16,7 @@ namespace Weltezo.WebAPI
 
         public Uri CreateLink(string path)
         {
+            if (baseUrl == null) return null;
             return new Uri($"{baseUrl}/{path}");
         }
 
