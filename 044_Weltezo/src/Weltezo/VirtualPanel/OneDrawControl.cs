@@ -24,6 +24,7 @@ namespace Weltezo.VirtualPanel
 		private Bitmap backBitmap;
 		private Bitmap LCDBitmap;
 		private OneDrawChild child;
+		private int pendingDraws = 0;
 		
 		private Thread  workerThread = null;
 		
@@ -55,7 +56,10 @@ namespace Weltezo.VirtualPanel
 
         public void AddControl(Control newItem)
         {
-            controls.Add(newItem);
+            lock(controls)
+            {
+                controls.Add(newItem);
+            }
             newItem.Invalidated += delegate { newItem_Invalidated(newItem); };
         }
 
@@ -101,13 +105,16 @@ namespace Weltezo.VirtualPanel
 
         public void DrawControl(Control item) 
         {
-            if (dirtyFlags.ContainsKey(item))
+            lock(dirtyFlags)
             {
-                dirtyFlags[item] = int.MaxValue;
-            }
-            else
-            {
-                dirtyFlags.Add(item, int.MaxValue);
+                if (dirtyFlags.ContainsKey(item))
+                {
+                    dirtyFlags[item] = int.MaxValue;
+                }
+                else
+                {
+                    dirtyFlags.Add(item, int.MaxValue);
+                }
             }
                 
             threadSignal.Set();
@@ -134,9 +141,10 @@ namespace Weltezo.VirtualPanel
 						{
                             lock(controls)
                             {
+                                Interlocked.Exchange(ref pendingDraws, controls.Count);
                                 foreach (Control control in controls)
                                 {
-                                    ThreadPool.QueueUserWorkItem(new WaitCallback(DrawControlCallback), control);
+                                    DrawControlCallback(control);
                                 }
 
                                 // Wait for all controls to be drawn
@@ -151,7 +159,7 @@ namespace Weltezo.VirtualPanel
                                         foreach (Control control in controls)
                                         {
                                             int count;
-                                            if (dirtyFlags.TryGetValue(control, out count) && count != 0)
+                                            if (pendingDraws != 0)
                                             {
                                                 drawing = true;
                                                 Monitor.Wait(dirtyFlags);
@@ -199,6 +207,10 @@ namespace Weltezo.VirtualPanel
             if (thisControl is LCDControl)
             {
                 back = backBitmap;
+                if (LCDBitmap == null)
+                {
+                    LCDBitmap = new Bitmap(this.Width, this.Height);
+                }
                 childBack = LCDBitmap;
             }
             else
@@ -230,6 +242,7 @@ namespace Weltezo.VirtualPanel
             lock(dirtyFlags)
             {
                 dirtyFlags[thisControl] = 0;
+                Interlocked.Decrement(ref pendingDraws);
                 Monitor.PulseAll(dirtyFlags);
             }
         }
