@@ -298,7 +298,7 @@ namespace Weltezo.VirtualPanel
 					Thread.Sleep(500);
 				
 					// Wait on the thread to exit
-					if ((workerThread != null) && (workerThread.ThreadState == System.Threading.ThreadState.Running))
+					if ((workerThread != null) && workerThread.IsAlive)
 					{
                         try
                         {
