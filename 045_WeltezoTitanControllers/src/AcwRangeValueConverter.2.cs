@@ -62,9 +62,9 @@ namespace Weltezo.Titan.Controllers
                 else
                 {
                     // Values with no alias are shown as DisplayValue to two decimals plus a
-                    // percent sign, so 42.5 becomes "42.50%". The "0.00" format follows the
-                    // current culture, while ConvertBack parses with the invariant culture.
-                    return acwValue.DisplayValue.ToString("0.00") + "%";
+                    // percent sign, so 42.5 becomes "42.50%". The "0.00" format uses the
+                    // invariant culture, as ConvertBack does when it parses.
+                    return acwValue.DisplayValue.ToString("0.00", CultureInfo.InvariantCulture) + "%";
                 }
             }
             else
@@ -101,10 +101,10 @@ namespace Weltezo.Titan.Controllers
                     }
                 }
             }
-            // Text that is not a number, or that still ends with the "%" that Convert adds, makes
+            // A trailing "%" as added by Convert is removed first; text that is not a number makes
             // float.Parse throw FormatException. Null never gets this far because it fails the
             // string check above.
-            float floatValue = float.Parse((string)value, CultureInfo.InvariantCulture);
+            float floatValue = float.Parse(((string)value).TrimEnd('%'), CultureInfo.InvariantCulture);
             return new AcwRangeValue(floatValue, 0, 100, false);
         }
     }
