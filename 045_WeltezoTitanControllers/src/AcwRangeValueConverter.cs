@@ -45,7 +45,7 @@ namespace Weltezo.Titan.Controllers
                     return alias;
                 }
                 // e.g. a DisplayValue of 42.5 shows "42.50%".
-                return range.DisplayValue.ToString("0.00") + "%";
+                return range.DisplayValue.ToString("0.00", CultureInfo.InvariantCulture) + "%";
             }
             // Null or any other type shows as blank.
             return String.Empty;
