@@ -69,7 +69,7 @@ namespace Weltezo.Titan.Controllers
 			switch (groupInd)
 			{
 				case 1:
-					return AttributeBankNames.Intensity;
+					return AttributeBankNames.Shutter;
 				case 2:
 					return AttributeBankNames.Colour;
 				case 3:
