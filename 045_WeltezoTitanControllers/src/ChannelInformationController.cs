@@ -135,7 +135,7 @@ namespace Weltezo.Titan.Controllers
             // base delegate then queues a refresh.
             if (TryGetInfoItem(id, out ChannelInfo item))
             {
-                ControlChannelInformation fader = Show.Current.FaderList.Faders[id - 1];
+                ControlChannelInformation fader = Show.Current.FaderList.Faders[id];
                 fader.ActiveCount++;
                 item.Active = true;
             }
@@ -149,7 +149,7 @@ namespace Weltezo.Titan.Controllers
         {
             if (TryGetInfoItem(id, out ChannelInfo item))
             {
-                ControlChannelInformation fader = Show.Current.FaderList.Faders[id - 1];
+                ControlChannelInformation fader = Show.Current.FaderList.Faders[id];
                 fader.ActiveCount--;
                 // The clamp keeps the fader's count at zero or above when removals outnumber
                 // additions.
@@ -189,7 +189,7 @@ namespace Weltezo.Titan.Controllers
 
                 Controller.EventControl.SetAllOriginalValue();
 
-                for (int i = 0; i < Show.Current.ControlPageController.PageSize; i++)
+                for (int i = 0; i < item.Controls.Length; i++)
                 {
                     ControlInformationBag information = item.Controls[i];
                     // Bags are created lazily, so each slot exists before its fields are written.
