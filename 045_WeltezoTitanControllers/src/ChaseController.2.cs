@@ -112,6 +112,8 @@ namespace Weltezo.Titan.Controllers
             // zero and the level infinite.
             level *= 1.0f / ((acceleration) * 540f);
             
+            if (ConnectedChaseInfo == null) return;
+
             PlaybackChaseInformation chase = CueLibrary.GetPlayback(ConnectedChaseInfo.PlaybackInfo.Id) as PlaybackChaseInformation;
 
             if (SpeedUnits == TempoUnitsSettings.BPM)
@@ -139,6 +141,8 @@ namespace Weltezo.Titan.Controllers
         public void IncrementCrossFade(float level, float acceleration)
         {
             level *= 1.0f / ((acceleration) * 540f);
+
+            if (ConnectedChaseInfo == null) return;
 
             PlaybackChaseInformation chase = CueLibrary.GetPlayback(ConnectedChaseInfo.PlaybackInfo.Id) as  PlaybackChaseInformation;
             // The result passes through the cross-fade setter, which clamps it to the range 0 to 1
