@@ -85,7 +85,11 @@ namespace Weltezo.Titan.Controllers
             // Alter the control value based on the acceleration data
             level *= (1.0f / (acceleration * 540.0f));
 
-            var chase = CueLibrary.GetPlayback(ConnectedChaseInfo.PlaybackInfo.Id) as Acw.Titan.PlaybackChaseInformation;
+            var connectedInfo = ConnectedChaseInfo;
+            if (connectedInfo == null)
+                return;
+
+            var chase = CueLibrary.GetPlayback(connectedInfo.PlaybackInfo.Id) as Acw.Titan.PlaybackChaseInformation;
 
             if (SpeedUnits == TempoUnitsSettings.BPM)
             {
@@ -127,7 +131,13 @@ namespace Weltezo.Titan.Controllers
             // Alter the control value based on the acceleration data
             level *= (1.0f / (acceleration * 540.0f));
 
-            var chase = CueLibrary.GetPlayback(ConnectedChaseInfo.PlaybackInfo.Id) as Acw.Titan.PlaybackChaseInformation;
+            var connectedInfo = ConnectedChaseInfo;
+            if (connectedInfo == null)
+                return;
+
+            var chase = CueLibrary.GetPlayback(connectedInfo.PlaybackInfo.Id) as Acw.Titan.PlaybackChaseInformation;
+            if (chase == null)
+                return;
 
             // The ConnectedChaseXFade setter clamps the result to 0..1.
             ConnectedChaseXFade = chase.XFade + (level * 2.75f);
