@@ -35,13 +35,8 @@ namespace Weltezo.Titan.Controllers
 
 		public int GetHashCode(Color obj)
 		{
-			// Each channel becomes 0 to 4. For example, 100 / 64 rounds to 2.
-			double R = Math.Round(((double)obj.R) / 64);
-			double G = Math.Round(((double)obj.G) / 64);
-			double B = Math.Round(((double)obj.B) / 64);
-			double A = Math.Round(((double)obj.A) / 64);
-
-			return (int)(R + (G * 256) + (B * 65536) + (A));
+			// Matching colours can fall in different bands, so every colour shares one hash code.
+			return 0;
 		}
 
 		#endregion
