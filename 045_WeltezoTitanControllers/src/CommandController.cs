@@ -1454,11 +1454,15 @@ namespace Weltezo.Titan.Controllers
             // -1 and Remove throws. Everything from its last occurrence to the end is cut, so
             // earlier copies of the same text stay.
             string trimmedCommandLine = this.CommandLineText.Remove(this.CommandLineText.LastIndexOf(this.LastCueSelection));
+            var trimmedTree = new CommandTree();
+            this.CommandParser.Parse(trimmedCommandLine, trimmedTree);
+            trimmedCommandLine = trimmedTree.PrintCommand();
             var tree = new CommandTree();
 			this.CommandParser.Parse(this.CommandLineText, tree);
 			// Nodes are dropped one at a time and the line is regenerated after each. The loop
-			// ends only when the printed text equals the trimmed text exactly.
-			while (this.CommandLineText != trimmedCommandLine)
+			// ends when the printed text equals the printed form of the trimmed text, or when the
+			// line is empty.
+			while (this.CommandLineText != trimmedCommandLine && !string.IsNullOrEmpty(this.CommandLineText))
 			{
 				tree.RemoveLastNode();
 				this.CommandLineText = this.RunCommandTree(tree, true);
