@@ -2450,8 +2450,8 @@ namespace Weltezo.Titan.Controllers.CommandParser
             // index of the record cue object
             int playbackSelectionIndex = 1;
 
-            // The index moves past AT only when there are exactly three children.
-            if (Nodes.Count == 3 && Nodes[1].Token.Type == TokenType.AT)
+            // The index moves past AT when there are three or more children.
+            if (Nodes.Count >= 3 && Nodes[1].Token.Type == TokenType.AT)
             {
                 playbackSelectionIndex = 2;
             }
