@@ -126,7 +126,7 @@ namespace Weltezo.Titan.Controllers
 			AcwUserNumber result;
 			// The placeholder maps back to Empty; any other input must be a string that parses, or
 			// ObvolinExpertPanelException is thrown.
-			if (parameter != null && value == parameter)
+			if (parameter != null && object.Equals(value, parameter))
 			{
 				result = AcwUserNumber.Empty;
 			}
