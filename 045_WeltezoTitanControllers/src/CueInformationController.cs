@@ -192,12 +192,13 @@ namespace Weltezo.Titan.Controllers
                         || e.Action == ActionType.Load
                         || e.Action == ActionType.Update)
                     {
-                        // Go, Load and Update record the user object number, not the cue number.
-                        activePlaybackCues.Add(e.UserObject.Number);
+                        // Go, Load and Update record the cue number, as the Time action does.
+                        activePlaybackCues.Add(e.Cue.Number);
                     }
 
-                    // The handler is attached for every matching action. ThreadStateChanged
+                    // The handler is attached at most once per executor. ThreadStateChanged
                     // detaches it once the executor reports Ended.
+                    e.FunctionExecutor.Play -= this.ThreadStateChanged;
                     e.FunctionExecutor.Play += this.ThreadStateChanged;
                 }
             }
