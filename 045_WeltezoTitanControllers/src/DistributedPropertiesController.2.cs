@@ -457,7 +457,10 @@ namespace Weltezo.Titan.Controllers
                     ActionParameter parameter = ConvertAcwDistributedPropertyIntoActionParameter(args.DistributedProperty, Provider);
                     // Applied with the DistributedSystem author so OnMenuPropertyChanged does not
                     // send it back to the server.
-                    Provider.TrySetProperty(parameter.Id, parameter.Value, MenuPropertyAuthorCredentials.DistributedSystem);
+                    if (parameter != null)
+                    {
+                        Provider.TrySetProperty(parameter.Id, parameter.Value, MenuPropertyAuthorCredentials.DistributedSystem);
+                    }
                 }
             }
         }
