@@ -63,15 +63,17 @@ namespace Weltezo.Titan.Controllers
                     // digits.
                     if (int.TryParse(match.Groups[1].Value, out univ))
                     {
-                        assignment.Universe = univ - 1;
                         if (!string.IsNullOrEmpty(match.Groups[2].Value))
                         {
                             // int.Parse throws on any address part that is not numeric, such as
                             // "2.x".
-                            assignment.Address = int.Parse(match.Groups[2].Value) - 1;
+                            int address = int.Parse(match.Groups[2].Value) - 1;
+                            assignment.Universe = univ - 1;
+                            assignment.Address = address;
                         }
                         else
                         {
+                            assignment.Universe = univ - 1;
                             // "2." sets only the universe and then clears the text, so the address
                             // can be typed next.
                             targetParameter.RequestClearTextInput();
