@@ -142,7 +142,7 @@ namespace Weltezo.Titan.Controllers
             switch (nodeInfo.Type)
             {
                 case DmxNodeTypes.NetworkClient:
-                    intEntry = (int)nodePropertyDictionary["System"].Value;
+                    intEntry = nodePropertyDictionary["System"].ExplicitValue<int>();
                     currentNodeSystem.SetValue(intEntry, MenuPropertyAuthorCredentials.Owner);
                     break;
                 case DmxNodeTypes.Wendi:
@@ -409,8 +409,8 @@ namespace Weltezo.Titan.Controllers
                 try
                 {
                     TitanProperty<DmxNodeProperties> prop = nodePropertyDictionary["System"];
-                    // The System value is written to the node as a string even though it is read
-                    // back as an int in SetContextNode.
+                    // The System value is written to the node as a string; SetContextNode converts
+                    // it back to an int.
                     prop.Value = CurrentNodeSystem.ToString();
                     Dmx.SetNodeProperty(CurrentDmxNode.DfeNodeId, CurrentDmxNode.ModuleId, CurrentDmxNode.Id, prop);
                     OnNodePropertyChanged();
