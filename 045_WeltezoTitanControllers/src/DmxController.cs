@@ -131,7 +131,7 @@ namespace Weltezo.Titan.Controllers
 					currentNodeUniverse.SetValue(number, Property.MenuPropertyAuthorCredentials.Owner);
 					break;
 				case DmxNodeTypes.ArtNet:
-					number = (int)nodePropertyDictionary["System"].Value;
+					number = nodePropertyDictionary["System"].ExplicitValue<int>();
 					currentNodeSystem.SetValue(number, Property.MenuPropertyAuthorCredentials.Owner);
 					break;
 			}
@@ -399,7 +399,7 @@ namespace Weltezo.Titan.Controllers
 				try
 				{
 					var prop = nodePropertyDictionary["System"];
-					// The value is stored as its string form.
+					// The value is stored as its string form; SetContextNode converts it back.
 					prop.Value = CurrentNodeSystem.ToString();
 					Dmx.SetNodeProperty(CurrentDmxNode.DfeNodeId, CurrentDmxNode.ModuleId, CurrentDmxNode.Id, prop);
 					OnNodePropertyChanged();
