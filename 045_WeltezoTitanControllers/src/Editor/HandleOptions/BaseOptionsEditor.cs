@@ -242,7 +242,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
 							PropertyInfo linkedProperty = linkedItemProperties[property.Id];
 							// Every item is compared with the context item; one difference flags
 							// the option.
-							if ( !linkedProperty.GetValue(optionHandle).Equals(linkedProperty.GetValue(ContextInfo)) )
+							if ( !object.Equals(linkedProperty.GetValue(optionHandle), ContextInfo != null ? linkedProperty.GetValue(ContextInfo) : null) )
 								this.propertiesInValueClash.Add(property.Id);
 						}
 					}
