@@ -142,7 +142,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
         protected void SpeedMultiplier_ValueChanged(object sender, ActionParameterChangedEventArgs args)
         {
             if(args != null && args.Author != Property.MenuPropertyAuthorCredentials.Owner) {
-                SetPlaybackProperty("SpeedMultiplier", speedMultiplierProperty, SpeedMultiplier < 0 ? SpeedMultiplier * 1 : SpeedMultiplier);
+                SetPlaybackProperty("SpeedMultiplier", speedMultiplierProperty, SpeedMultiplier < 0 ? SpeedMultiplier * -1 : SpeedMultiplier);
             }
         }
     }
