@@ -71,13 +71,12 @@ namespace Weltezo.Titan.Controllers.Editor
             {
                 // The cue ids are copied into a list now, so the undo action restores this
                 // selection and not whatever the selection holds when undo runs.
-                var currentSelection = CueSelection.Select(h => h.CueId).ToList();
-                // The playback id is taken from the first selected cue only, and an empty
-                // selection stores 0. The undo treats every cue as belonging to that one playback.
-                var playbackId = CueSelection.Any() ? CueSelection.First().PlaybackId : 0;
+                var currentSelection = CueSelection.Select(h => new { h.PlaybackId, h.CueId }).ToList();
+                // Each cue keeps its own playback id, so a selection across playbacks is restored
+                // as it was.
                 // The undo calls SetSelection with preview false, which itself creates a restore
                 // point, so undoing also records the selection it replaces.
-                History.AddCustomUndoAction(() => { SetSelection(playbackId, currentSelection, false); });
+                History.AddCustomUndoAction(() => { SetSelection(currentSelection.Select(c => CueController.GetHandle(c.PlaybackId, c.CueId)).ToList(), false); });
             }
         }
 
