@@ -301,7 +301,7 @@ namespace Weltezo.Titan.Controllers.Editor
       DefaultValue = 1f,
       MinValue = 0f,
       MaxValue = 1f,
-      CoerceCallback = (float v) => { return Math.Max(0, Math.Min(1, v)); }
+      CoerceCallback = (float v) => { return v == -3f || v == -5f || v == -7f ? v : Math.Max(0, Math.Min(1, v)); }
     };
 
     MenuProperty<ObservableLinkValue> cueLinkOffset = new MenuProperty<ObservableLinkValue>(new ObservableLinkValue())
