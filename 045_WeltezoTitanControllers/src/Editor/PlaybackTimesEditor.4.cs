@@ -633,8 +633,9 @@ namespace Weltezo.Titan.Controllers.Editor {
 			if (changedArgs != null && changedArgs.Author != MenuPropertyAuthorCredentials.Owner) {
 				// One script token groups all cue updates made for this link change.
 				AcwTransactionToken tok = this.Session.CreateScriptToken();
-				foreach (PlaybackStateInfo playbackInfo in this.SelectedPlaybackInfos ) {
-					foreach (PlaybackCueHandle cue in playbackInfo.PlaybackInfo.Cues.Select( item => this.Playbacks.CueController.GetHandle( this.SelectedPlayback.PlaybackId, item ) ) ) {
+				foreach (PlaybackHandle playback in this.SelectedPlaybacks ) {
+					PlaybackStateInfo playbackInfo = playback.Info;
+					foreach (PlaybackCueHandle cue in playbackInfo.PlaybackInfo.Cues.Select( item => this.Playbacks.CueController.GetHandle( playback.PlaybackId, item ) ) ) {
 						PlaybackCueStateInfo info = cue.Info;
 						// The Link value is read from info before any update is made. So a cue
 						// raised from None to NextCue here still gets its start offset reset by
