@@ -476,8 +476,11 @@ namespace Weltezo.Titan.Controllers.Editor
 							FixtureStateInfo fixtureInfo = GetFixtureInfo(time.FixtureId);
 							// GetFixtureInfo returns null when the fixture has no handle or no
 							// info, so a fixture id in the returned times that has no handle here
-							// ends this loop with an exception.
-							fixtureInfo.Times = time;
+							// is skipped.
+							if (fixtureInfo != null)
+							{
+								fixtureInfo.Times = time;
+							}
 						}
 					}
 				}
@@ -489,7 +492,10 @@ namespace Weltezo.Titan.Controllers.Editor
 						foreach (AttributeTimes time in times)
 						{
 							FixtureStateInfo fixtureInfo = GetFixtureInfo(time.FixtureId);
-							fixtureInfo.Times = time;
+							if (fixtureInfo != null)
+							{
+								fixtureInfo.Times = time;
+							}
 						}
 					}
 				}
