@@ -569,7 +569,11 @@ namespace Weltezo.Titan.Controllers.Editor
         if (attributeGroupTimesAllFixtures != null)
         {
           foreach (AttributeTimes attributeTimes in attributeGroupTimesAllFixtures)
-            GetFixtureInfo(attributeTimes.FixtureId).Times = attributeTimes;
+          {
+            FixtureStateInfo fixtureInfo = GetFixtureInfo(attributeTimes.FixtureId);
+            if (fixtureInfo != null)
+              fixtureInfo.Times = attributeTimes;
+          }
         }
       }
       else if (ContextControlInfo != null)
@@ -578,7 +582,11 @@ namespace Weltezo.Titan.Controllers.Editor
         if (cueAttributeTimesAllFixtures != null)
         {
           foreach (AttributeTimes attributeTimes in cueAttributeTimesAllFixtures)
-            GetFixtureInfo(attributeTimes.FixtureId).Times = attributeTimes;
+          {
+            FixtureStateInfo fixtureInfo = GetFixtureInfo(attributeTimes.FixtureId);
+            if (fixtureInfo != null)
+              fixtureInfo.Times = attributeTimes;
+          }
         }
       }
       // Time groups are refreshed after the attribute times have been assigned, and this also goes
