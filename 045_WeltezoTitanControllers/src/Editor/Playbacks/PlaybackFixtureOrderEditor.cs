@@ -100,6 +100,21 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
 			if (Active)
 			{
 				EditingCueHandle = CueSelection.CueSelection.ContextHandle;
+
+				SetStepRestriction();
+			}
+		}
+
+		/// <summary>
+		/// Restricts the step selection to the fixtures in the editing cue, when its info is loaded
+		/// </summary>
+		private void SetStepRestriction()
+		{
+			var info = EditingCueHandle != null ? EditingCueHandle.Info : null;
+
+			if (info != null)
+			{
+				StepFixtureSelection.SetRestrictedSelection(info.Cue.FixturesInThisCue.Select(loc => loc.Id));
 			}
 		}
 
@@ -140,14 +155,13 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
 		{
 			if (Active)
 			{
-				// Activating requires a context cue with loaded info, because its fixtures are
-				// dereferenced below to restrict the selection.
+				// The selection is restricted to the context cue's fixtures when its info is loaded.
 				EditingCueHandle = CueSelection.CueSelection.ContextHandle;
 
 				CueSelection.CueSelection.ContextHandleChanged += CueSelection_ContextHandleChanged;
 
 				//Set the fixture selection restrictions
-				StepFixtureSelection.SetRestrictedSelection(EditingCueHandle.Info.Cue.FixturesInThisCue.Select(loc => loc.Id));
+				SetStepRestriction();
 			}
 			else
 			{
