@@ -39,6 +39,7 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
 			this.RegisterInterfaces();
 
 			this.CueSelectionEditor.CueSelection.ContextHandleChanged += ContextHandleChanged;
+			this.ContextCueHandle = this.CueSelectionEditor.CueSelection.ContextHandle;
 		}
 
 		public override void RegisterInterfaces()
