@@ -484,7 +484,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
         public void CopyLayerElementAnimation(Handle destinationHandle)
         {
             AcwTransactionToken transaction = this.Session.CreateScriptToken(null, false);
-            History.CreateRestorePoint(AcwRestoreType.PixelMapper, null);
+            History.CreateRestorePoint(AcwRestoreType.PixelMapper, transaction);
 
             //Create copy of the animation at the source and destination levels as appropriate
             Controller.CopyMoveLayerElementAnimation(
@@ -499,7 +499,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
         public void MoveLayerElementAnimation(Handle destinationHandle)
         {
             AcwTransactionToken transaction = this.Session.CreateScriptToken(null, false);
-            History.CreateRestorePoint(AcwRestoreType.PixelMapper, null);
+            History.CreateRestorePoint(AcwRestoreType.PixelMapper, transaction);
 
             //Create a copy of the animation at the destination level and delete the animation from the source
             Controller.CopyMoveLayerElementAnimation(
