@@ -334,8 +334,8 @@ namespace Weltezo.Titan.Controllers.Editor.Selection
 					// Refresh the cached Empty flag and the pattern interface only after the new
 					// source is in place, so both describe the new selection before any listener
 					// is told about the swap.
-					Empty = contextSelection.Empty;
-					PatternSelectInterface.PatternSelection = PatternFilteredSelection;
+					Empty = contextSelection != null ? contextSelection.Empty : true;
+					PatternSelectInterface.PatternSelection = contextSelection != null ? PatternFilteredSelection : null;
 					OnContextSelectionChanged ();
 
 					// These are raised with this editor as sender, because the change comes from
