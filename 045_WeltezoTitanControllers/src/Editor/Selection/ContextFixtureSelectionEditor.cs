@@ -99,8 +99,8 @@ namespace Weltezo.Titan.Controllers.Editor.Selection
 
                     // Empty and the pattern selection are refreshed before the notifications
                     // below, so handlers that read them already see the new client's state.
-                    Empty = contextSelection.Empty;
-                    PatternSelectInterface.PatternSelection = PatternFilteredSelection;
+                    Empty = contextSelection != null ? contextSelection.Empty : true;
+                    PatternSelectInterface.PatternSelection = contextSelection != null ? PatternFilteredSelection : null;
 
                     OnContextSelectionChanged();
                     // A new client can carry a different selection, master fixture, context
