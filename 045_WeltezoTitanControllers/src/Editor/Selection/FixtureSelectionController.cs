@@ -133,7 +133,11 @@ namespace Weltezo.Titan.Controllers.Editor.Selection
                     this.ContextSelection.Selection.Active = false;
                 }
 
-                newClient.Active = true;
+                if (newClient != null)
+                {
+                    newClient.Active = true;
+                }
+
                 this.ContextSelection.Selection = newClient;
 
                 // Only programmer selections also become the programmer context. Other clients
