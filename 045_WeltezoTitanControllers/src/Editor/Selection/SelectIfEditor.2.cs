@@ -614,7 +614,7 @@ namespace Weltezo.Titan.Controllers.Editor.Selection
 
             // Menu condition: true only for a chase or cue list whose step index is -1. Any other
             // handle, null included, gives false.
-            if (playbackInfo.CurrentStepIndex == -1)
+            if ((playbackInfo != null) && (playbackInfo.CurrentStepIndex == -1))
             {
                 return true;
             }
