@@ -93,8 +93,8 @@ namespace Weltezo.Titan.Controllers.Editor
 		private void Timelines_TimelineItemDeleted(object sender, TimelineController.TimelineEventArgs e)
 		{
 			// Only deletions in the context timeline matter. Deleting the timeline clears both
-			// contexts; otherwise the context group is dropped when one of the checked ids matches
-			// its id.
+			// contexts; otherwise the context group is dropped when its track is deleted or one of
+			// the other checked ids matches its id.
 			if (e.TimelineId == ContextTimelineId)
 			{
 				if (e.IsTimelineEvent)
@@ -106,7 +106,7 @@ namespace Weltezo.Titan.Controllers.Editor
 				{
 					if (ContextTriggerGroup != null)
 					{
-						if ((e.IsTrackEvent && e.TrackId == ContextTriggerGroup.TitanId) ||
+						if ((e.IsTrackEvent && e.TrackId == ContextTriggerGroup.Info?.TrackId) ||
 							((e.IsTriggerGroupEvent && e.TriggerGroupId == ContextTriggerGroup.TitanId) || e.TriggerId == ContextTriggerGroup.TitanId))
 						{
 							ContextTriggerGroup = null;
