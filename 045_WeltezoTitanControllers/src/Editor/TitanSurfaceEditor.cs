@@ -418,7 +418,7 @@ namespace Weltezo.Titan.Controllers.Editor
         public FixtureHandle ContextTitanSurfaceLayer
         {
             get { return contextTitanSurfaceLayerProperty.Value; }
-            set { contextTitanSurfaceLayerProperty.SetValue(value, MenuPropertyAuthorCredentials.Owner); }
+            set { contextTitanSurfaceLayerProperty.Value = value; }
         }
 
         /// <summary>
@@ -462,7 +462,7 @@ namespace Weltezo.Titan.Controllers.Editor
         protected void ContextTitanSurfaceLayer_ValueChanged(object sender, ActionParameterChangedEventArgs args)
         {
             // Only changes not authored by Owner rebind the layer state info. Setting
-            // ContextTitanSurfaceLayer through this class uses Owner credentials.
+            // ContextTitanSurfaceLayer through this class assigns the property value directly.
             if (args != null && args.Author != MenuPropertyAuthorCredentials.Owner)
             {
                 var handle = args.NewValue as FixtureHandle;
