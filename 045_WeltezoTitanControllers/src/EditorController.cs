@@ -402,7 +402,7 @@ namespace Weltezo.Titan.Controllers
 		{
 			titanUpdated = false;
 
-			FixtureEditor.LoadOldUserSettings(node);
+			FixtureEditor?.LoadOldUserSettings(node);
 		}
 		#region IDistributedPropertiesClient Members
 
