@@ -411,7 +411,7 @@ namespace Weltezo.Titan.Controllers
 			}
 			set
 			{
-				if (this.selectedFunctionId != value)
+				if (this.selectedFunctionId != value && (Functions.Count > 0 || FixtureController != null))
 				{
 					this.selectedFunctionId = value;
 					// When no functions are visible yet, the list is loaded from the fixture
@@ -473,7 +473,7 @@ namespace Weltezo.Titan.Controllers
 		{
 			get
 			{
-				if (Functions.Count > 0)
+				if (Functions.Count > 0 && SelectedFunctionIndex < Functions.Count)
 				{
 					// This relies on the selected index being within the bounds of Functions.
 					return Functions[SelectedFunctionIndex];
