@@ -16,6 +16,8 @@ namespace Weltezo.Titan.Controllers
             : base(fixtureId, controlId)
         {
             this.attribute = attribute;
+
+            GenerateHashCode();
         }
 
         /// <summary>
@@ -34,7 +36,7 @@ namespace Weltezo.Titan.Controllers
         public ControlAttribute Attribute
         {
             get { return this.attribute; }
-            set { this.attribute = value; }
+            set { this.attribute = value; GenerateHashCode(); }
         }
 
         /// <summary>
