@@ -102,7 +102,7 @@ namespace Weltezo.Titan.Controllers
             {
                 #region Validate patch
                 bool first = true;
-                int offset = 1;
+                int offset = 0;
                 int firstOffSetAddress = 0;
                 foreach (var target in handleList)
                 {
