@@ -372,7 +372,7 @@ namespace Weltezo.Titan.Controllers
                     // back in ascending user-number order.
                     foreach (var pair in (from cellId in stateInfo.FixtureInfo.Cells.Keys
                                           let cellUserNumber = GetUserNumberFromFixtureId(cellId)
-                                          select new { Id = cellId, UserNumber = cellUserNumber }).Where(c => c.UserNumber.Length >= 1 && cellUserNumbers.Contains(c.UserNumber[1])).OrderBy(c => c.UserNumber))
+                                          select new { Id = cellId, UserNumber = cellUserNumber }).Where(c => c.UserNumber.Length >= 2 && cellUserNumbers.Contains(c.UserNumber[1])).OrderBy(c => c.UserNumber))
                     {
                         cellIds.Add(pair.Id);
                     }
