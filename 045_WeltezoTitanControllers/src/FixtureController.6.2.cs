@@ -72,11 +72,10 @@ namespace Weltezo.Titan.Controllers
                         //We have to refetch that controls if the fixture type changed or if we put it in template mode or disable template.
                         if (fixtureInfo.ControlsInvalidated)
                         {
-                            // The flag is cleared only after the refill is issued. If the refill
-                            // throws a communication error, the flag stays set and the next update
+                            // The refill clears the flag only when it completes. If the refill
+                            // hits a communication error, the flag stays set and the next update
                             // retries.
                             FillControlsInformation(id);
-                            fixtureInfo.ControlsInvalidated = false;
                         }
                         else if (fixtureInfo.Stale)
                         {
@@ -267,6 +266,7 @@ namespace Weltezo.Titan.Controllers
                     // map or the whole new one. If an exception is thrown partway through, the old
                     // map is kept, but the group lists have already been reset.
                     fixtureInfo.ControlMap = newControlMap;
+                    fixtureInfo.ControlsInvalidated = false;
                 }
                 catch (CommunicationException communicationException)
                 {
@@ -406,10 +406,11 @@ namespace Weltezo.Titan.Controllers
                     // Get the list of control in that attibutegroup and search for another control in the programmer
                     var controlsInGroup = fixtureInfo.ControlsPerAttributeGroup[infoControl.ControlInfo.Group];
                     // The control is removed from its group list before the check, so its own old
-                    // state does not keep the bit set. This also removes the control from
-                    // ControlsPerAttributeGroup until the controls are refilled.
+                    // state does not keep the bit set. The control is added back after the
+                    // check.
                     controlsInGroup.RemoveAll(info => info.ControlId == infoControl.ControlId);
                     bool inProgrammer = controlsInGroup.Any(controlInGroup => controlInGroup.ControlInfo.ProgrammerLevel.IsInProgrammer());
+                    controlsInGroup.Add(infoControl);
                     if (!inProgrammer)
                     {
                         fixtureInfo.AttributeGroupInProgrammer &= ~infoControl.ControlInfo.Group;
