@@ -276,6 +276,7 @@ namespace Weltezo.Titan.Controllers
                         }
                         return controlInfoCache.TryGetValue(cacheFixtureTypeControlId, out cachedValues);
                     }
+                    return false;
                 }
                 return true;
             }
