@@ -509,11 +509,11 @@ namespace Weltezo.Titan.Controllers
             FixtureStateInfo fixtureInfo = GetFixtureInfo(fixtureId);
 
             // A missing entry or invalidated controls trigger a refresh. The fixtureInfo variable
-            // is not re-read afterwards, so a fixture that had no entry still returns null on this
-            // call.
+            // is re-read afterwards, so the refreshed entry is used on this call.
             if (fixtureInfo == null || fixtureInfo.ControlsInvalidated)
             {
                 UpdateInfoItem(fixtureId);
+                fixtureInfo = GetFixtureInfo(fixtureId);
             }
 
             FixtureControlStateInfo ctrlState;
