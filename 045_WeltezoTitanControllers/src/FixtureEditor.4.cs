@@ -558,7 +558,7 @@ namespace Weltezo.Titan.Controllers
             // Retrieve the attribute value range and determine the new value
             var attributeRange = fixtureAttribute.SelectedFunction;
 
-            if (attributeRange.HasRange)
+            if (attributeRange != null && attributeRange.HasRange)
             {
                 TitanFixtures.SetFixtureControlCurrentValue(Programmers.CurrentProgrammerIds, Selection.GetSelectedFixtureIds(), fixtureAttribute.ControlId, attributeRange.GetControlValueFromDisplay(displayValue), true, this.Session.ClientId);
                 this.SetLastEditedAttribute(Selection.GetSelectedFixtureIds(), fixtureAttribute.ControlId);
