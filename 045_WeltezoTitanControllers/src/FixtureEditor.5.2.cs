@@ -155,11 +155,11 @@ namespace Weltezo.Titan.Controllers
                     // attributes that already exist, matched by control id, so nothing is created
                     // or removed.
                     FixtureStateInfo info = Fixtures.GetFixtureInfo(contextFixtureHandle.FixtureId);
-                    // AcwRecordMask.None is the key whose control list is used here. When it is
+                    // AcwRecordMask.All is the key whose control list is used here. When it is
                     // absent, nothing is updated.
-                    if (info != null && info.ControlsPerAttributeGroup != null && info.ControlsPerAttributeGroup.ContainsKey(AcwRecordMask.None))
+                    if (info != null && info.ControlsPerAttributeGroup != null && info.ControlsPerAttributeGroup.ContainsKey(AcwRecordMask.All))
                     {
-                        IEnumerable<FixtureControlInformation> allControls = info.ControlsPerAttributeGroup[AcwRecordMask.None].Select(stateInfo => stateInfo.ControlInfo);
+                        IEnumerable<FixtureControlInformation> allControls = info.ControlsPerAttributeGroup[AcwRecordMask.All].Select(stateInfo => stateInfo.ControlInfo);
                         foreach (FixtureControlInformation controlInfo in allControls)
                         {
                             IAttribute fAttribute;
@@ -231,11 +231,10 @@ namespace Weltezo.Titan.Controllers
             List<MenuItem> tempList = new List<MenuItem>();
             foreach (KeyValuePair<AttributeBankNames, AttributeGroup> entry in ContextAttributeGroups)
             {
-                // The inner loop also advances i, once per wheel. Each menu item therefore takes
-                // pageStride consecutive attributes, and the outer i++ then skips one further
-                // attribute. For example, with 5 attributes and a stride of 2, the items hold
-                // [0,1] and [3,4], and attribute 2 is never listed.
-                for (int i = 0; i < entry.Value.Count; i++)
+                // The inner loop advances i, once per wheel, so each menu item takes pageStride
+                // consecutive attributes. The outer loop advances i only when pageStride is zero
+                // or less.
+                for (int i = 0; i < entry.Value.Count; i += pageStride > 0 ? 0 : 1)
                 {
                     AttributeMenuItem menuAttribute = new AttributeMenuItem();
                     menuAttribute.Caption = new MenuCaption(string.Empty);
