@@ -363,7 +363,7 @@ namespace Weltezo.Titan.Controllers
             List<MenuItem> group = new List<MenuItem>();
             foreach (var bank in ContextAttributeGroups)
             {
-                for (int i = 0; i < bank.Value.Count; i++)
+                for (int i = 0; i < bank.Value.Count; i += pageStride > 0 ? 0 : 1)
                 {
                     AttributeMenuItem item = new AttributeMenuItem();
                     item.Caption = new MenuCaption(string.Empty);
