@@ -447,6 +447,9 @@ namespace Weltezo.Titan.Controllers
                     infos.Add(fixtureInfo.PhysicalInfo.Info);
             }
 
+            if (infos.Count == 0)
+                return;
+
             // Calculate centerpoint
             double sinusX = infos.Average(l => (double)l.GetPropertyValue(linearPropertry1Id));
             double sinusY = infos.Average(l => (double)l.GetPropertyValue(linearPropertry2Id));
@@ -502,6 +505,9 @@ namespace Weltezo.Titan.Controllers
             }
 
             double increment = nudgeDown ? -degrees : degrees;
+
+            if (infos.Count == 0)
+                return;
 
             // Calculate centerpoint
             double sinusX = infos.Average(l => (double)l.GetPropertyValue(linearPropertry1Id));
