@@ -209,15 +209,14 @@ namespace Weltezo.Titan.Controllers
         [MenuPropertyChanged("Highlight")]
         private void HighlightStateChanged(object sender, EventArgs e)
         {
-            // When highlight is switched off, every selected fixture is cleared. The overload with
-            // the set is not used here.
+            // When highlight is switched off, every tracked highlighted or lowlit fixture is cleared.
             if (HighlightEnabled)
             {
                 UpdateHighlight();
             }
             else
             {
-                ClearHighlight(Selection.GetAllSelectedFixtureIds());
+                ClearHighlight();
             }
         }
 
