@@ -122,7 +122,7 @@ namespace Weltezo.Titan.Controllers
                         AttributeTimes att = new AttributeTimes(Programmers.CurrentProgrammerIds, i, attribute.ControlId);
                         // The time is kept and only its usage becomes On, so a fade switched off
                         // and on again keeps its value.
-                        AcwTimeSpan fadeSpan = (attribute.Fade == null) ? AcwTimeSpan.Off : new AcwTimeSpan(AcwTimeUsage.On, attribute.Fade.Time.HasValue ? attribute.Fade.Time.TimeValue : TimeSpan.Zero);
+                        AcwTimeSpan fadeSpan = (attribute.Fade == null) ? new AcwTimeSpan(AcwTimeUsage.On, TimeSpan.Zero) : new AcwTimeSpan(AcwTimeUsage.On, attribute.Fade.Time.HasValue ? attribute.Fade.Time.TimeValue : TimeSpan.Zero);
                         att.Fade = new AttributeTime(fadeSpan);
                       
                         attributeTimes.Add(att);
