@@ -64,7 +64,7 @@ namespace Weltezo.Titan.Controllers
                         }
 
                         // sacle all of the physicals
-                        var minVal = p.Min(l => (double)l.GetPropertyValue(attribute.AttributeId));
+                        var minVal = p.Count > 0 ? p.Min(l => (double)l.GetPropertyValue(attribute.AttributeId)) : 0d;
                         var scale = 1 + increment * 0.02; // 2% step
                         foreach (PhysicalInfo nextPhysicalObj in p)
                         {
@@ -154,6 +154,11 @@ namespace Weltezo.Titan.Controllers
                 }
             }
 
+            if (p.Count == 0)
+            {
+                return;
+            }
+
             // find center of selection
             var midPoint1 = p.Average(l => (double)l.GetPropertyValue(linearPropertry1Id)); // x axis
             var midPoint2 = p.Average(l => (double)l.GetPropertyValue(linearPropertry2Id)); // y axis
@@ -215,6 +220,10 @@ namespace Weltezo.Titan.Controllers
             }
 
             var increment = nudgeDown ? -degrees : degrees;
+            if (p.Count == 0)
+            {
+                return;
+            }
 
             // find center of selection
             var midPoint1 = p.Average(l => (double)l.GetPropertyValue(linearPropertry1Id)); // x axis
