@@ -462,9 +462,13 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("ResetMappings", "Reset Exchange Mapping", false)]
         public void ResetMappings()
         {
-            // This dereferences contextExchange without a check, so a context exchange must be set
-            // first. The result overwrites the cached entry, and MappingsRefreshed is raised with
-            // true, unlike the false raised by apply and cancel.
+            // Nothing is reset when no context exchange is set. The result overwrites the cached
+            // entry, and MappingsRefreshed is raised with true, unlike the false raised by apply
+            // and cancel.
+            if (this.contextExchange == null)
+            {
+                return;
+            }
             AcwFixtureExchangeInformation updatedExchange = this.Fixtures.TitanFixtures.ResetExchangeMapping(this.Session.CreateToken(null), this.contextExchange.Exchange.NameInformation);
             this.ExchangeCache.OverwriteCache(updatedExchange, true);
             if (ApplyResetCancelSucceeded != null)
@@ -681,6 +685,10 @@ namespace Weltezo.Titan.Controllers
         /// <param name="wheelIndex"></param>
         void NudgeExchangeWheelValueUp(int wheelIndex)
         {
+            if (this.SelectedFunction == null)
+            {
+                return;
+            }
             // Locate checker
             ControlDefaultValues locateCheck = this.Fixtures.TitanFixtures.GetExchangeControlLocateValues(this.contextExchange.NameInformation, this.SelectedFunction.DestControl);
             // A null locate result or a different destination function ends the nudge with nothing
@@ -749,6 +757,10 @@ namespace Weltezo.Titan.Controllers
         /// <param name="wheelIndex"></param>
         void NudgeExchangeWheelValueDown(int wheelIndex)
         {
+            if (this.SelectedFunction == null)
+            {
+                return;
+            }
             // Locate checker
             ControlDefaultValues locateCheck = this.Fixtures.TitanFixtures.GetExchangeControlLocateValues(this.contextExchange.NameInformation, this.SelectedFunction.DestControl);
             if (locateCheck == null || this.SelectedFunction.DestFunction != locateCheck.Locate.FunctionId)
