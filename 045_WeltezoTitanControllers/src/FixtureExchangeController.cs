@@ -425,10 +425,13 @@ namespace Weltezo.Titan.Controllers
                 AcwSpecificRangeFunctionMapping fMapping = selectedFunction as AcwSpecificRangeFunctionMapping;
 
                 // A specific-range mapping has only one value, on wheel 0. Any other wheel selects
-                // None and shows 0.
+                // None.
                 ValidSelection = wheelIndex == 0 ? RangeSelectionType.Specific : RangeSelectionType.None;
 
-                this.ContextMinRange = wheelIndex == 0 ? fMapping.DestRange : 0;
+                if (wheelIndex == 0)
+                {
+                    this.ContextMinRange = fMapping.DestRange;
+                }
             }
             else
             {
