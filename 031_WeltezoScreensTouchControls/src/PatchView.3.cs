@@ -475,7 +475,7 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     var header = (DataGridColumnHeader)dep;
 
-                    if (this.ColumnSelectionMode)
+                    if (this.ColumnSelectionMode && header.Column != null)
                     {
                         // Fire the columnSelected event so that we can update the position of the
                         // slider.
@@ -486,7 +486,7 @@ namespace Weltezo.Screens.Touch.Controls
                             this.ContextExecutor.FireEvent("PatchViewControl.ColumnSelected", new ActionParameter("column", column));
                         }
                     }
-                    else
+                    else if (!this.ColumnSelectionMode)
                     {
                         this.SelectedColumn = header.DisplayIndex;
 
