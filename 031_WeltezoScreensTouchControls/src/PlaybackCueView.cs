@@ -292,7 +292,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                             if (cell.Column is ChannelGridControlColumn ctrlCol && model != null) {
                                 var momCtrlModel = model.GetControl(ctrlCol.ControlId) as CueControlViewModel;
-                                if (momCtrlModel.ControlHandle != null) {
+                                if (momCtrlModel?.ControlHandle != null) {
                                     var stateInfo = momCtrlModel.ControlHandle.Info;
 
                                     // Only controls with a live level whose source does not
