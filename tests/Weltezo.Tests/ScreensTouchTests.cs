@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.IO;
 using System.Xml;
 using NewTek;
 using NewTek.NDI;
@@ -98,6 +99,35 @@ namespace Weltezo.Tests
             Assert.Equal(1000, level.Value, 6);
             level.EndValue = 200;
             Assert.Equal(new[] { "Value", "Value", "EndValue" }, names);
+        }
+
+        [Fact]
+        public void MediaBrowserSelectionsOutliveADeletedFileAndARepeatedRestore()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string gone = Path.Combine(folder, "gone.mov"), kept = Path.Combine(folder, "kept.mov");
+                File.WriteAllBytes(gone, new byte[10]);
+                File.WriteAllBytes(kept, new byte[3]);
+                var browser = new MediaBrowserViewModel { CurrentPath = folder };
+                browser.SelectFiles(new HashSet<string> { gone }, false);
+                File.Delete(gone);
+                browser.SelectFiles(new HashSet<string> { kept }, false);
+                Assert.Equal(2, browser.SelectedFilesCount);
+                Assert.Equal("3 Bytes", browser.TotalFileSizeText);
+
+                var restore = new Dictionary<string, string> { { "server1", "Bank 1" } };
+                browser.SetServerSelection(restore);
+                browser.ClearServerSelection();
+                browser.SetServerSelection(restore);
+                Assert.Contains("server1", browser.SelectedServers);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
