@@ -29,9 +29,9 @@ namespace Weltezo.Screens.Touch.Controls
 					break;
 				case "Order":
 				{
-						// When the given view model has no order set, every pair compares equal
-						// and rows keep their order.
-						if(cueViewModel.Order != string.Empty)
+						// When there is no view model (an empty grid) or it has no order set,
+						// every pair compares equal and rows keep their order.
+						if(cueViewModel != null && cueViewModel.Order != string.Empty)
 						{
 							compare = (a, b) => { return Convert.ToInt32(a.Order).CompareTo(Convert.ToInt32(b.Order)) * dir; };
 						}
