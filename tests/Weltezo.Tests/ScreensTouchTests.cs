@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using NewTek;
 using NewTek.NDI;
@@ -10,8 +11,11 @@ using Weltezo.Menus.Language;
 using Weltezo.Screens.Touch.Controls;
 using Weltezo.Screens.Touch.Controls.AttributeEditor;
 using Weltezo.Screens.Touch.Controls.LayoutEditor;
+using Weltezo.Screens.Touch.Controls.ShowLibraryDisplay;
 using Weltezo.Screens.Touch.Helper;
 using Weltezo.Screens.Touch.ViewModels;
+using Weltezo.Titan.Controllers;
+using Weltezo.Titan.Controllers.Info;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -148,6 +152,16 @@ namespace Weltezo.Tests
             {
                 Translate.Library = null;
             }
+        }
+
+        [Fact]
+        public void ShowLibraryKeyProfileShowsEachKeyWithItsLabelAndColour()
+        {
+            var display = new KeyProfileViewModel { Info = new KeyProfileStateInfo { Info = new KeyProfile("Default") } };
+            var cue = display.HandleProfiles.Single(p => p.HandleTypeName == "Cue").Keys;
+            var touch = cue.Single(k => k.Type == KeyType.Touch);
+            Assert.Equal("Touch", touch.Label);
+            Assert.Equal("White", touch.Colour);
         }
     }
 }
