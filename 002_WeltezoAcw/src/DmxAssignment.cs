@@ -386,8 +386,8 @@ namespace Weltezo.Acw
 		}
 
 		/// <summary>
-		/// Any difference in Output returns 1 in both directions, so this ordering is not
-		/// consistent across sinks.
+		/// Different outputs are ordered by their output value; assignments on the same output
+		/// by position.
 		/// </summary>
 		public int CompareTo(DmxAssignment other)
 		{
@@ -398,7 +398,7 @@ namespace Weltezo.Acw
 
 			if (this.Output != other.Output)
 			{
-				return 1;
+				return this.Output.CompareTo(other.Output);
 			}
 
 			return this.AbsoluteAddressAllTypes().CompareTo(other.AbsoluteAddressAllTypes());
