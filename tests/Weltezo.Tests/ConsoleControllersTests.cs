@@ -119,12 +119,12 @@ namespace Weltezo.Tests
                 var mapping = new TriggerMapping { Enabled = true };
                 var key = DmxStimulusAdaptor.GetKey(2, 1, 5);
                 mapping.AddTrigger(key, TriggerFactory.CreatePanelButtonTrigger(new DmxStimulusAdaptor(), "Go", "", 0, false, 128));
-                foreach (var level in new[] { 200, 10 })
+                foreach (var level in new[] { 200, 10, 128 })
                 {
                     mapping.Fire(new DmxChangeEvent { PanelId = 2, PortIndex = 1, Address = new DmxAssignment(1, 4), RawLevel = level });
                     manager.Executor.FlushWorkQueue(TimeSpan.FromSeconds(5));
                 }
-                Assert.Equal(new[] { 1, 0 }, target.Received);
+                Assert.Equal(new[] { 1, 0, 1 }, target.Received);
             }
         }
     
