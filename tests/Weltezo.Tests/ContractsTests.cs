@@ -83,6 +83,16 @@ namespace Weltezo.Tests
             Assert.Equal(30, AcwFrameRateConverter.GetFrameRateValue(AcwFrameRate.Fps29DF));
         }
 
+        [Theory]
+        [InlineData("00:01:00:00", 2)]
+        [InlineData("00:01:05:00", 0)]
+        [InlineData("00:10:00:01", 1)]
+        public void DropFrameTimecodeSkipsFramesOnlyAtTheStartOfAMinute(string text, int frames)
+        {
+            Assert.True(TimecodeTime.TryParse(text, AcwFrameRate.Fps29DF, out var time, out _));
+            Assert.Equal(frames, time.Frames);
+        }
+
         [Fact]
         public void AttributeTimesMarkOnlyFixedTimesInSeconds()
         {
