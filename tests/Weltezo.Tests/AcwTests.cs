@@ -131,6 +131,15 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void AssignmentsOnDifferentOutputsSortTheSameWhateverTheirOrder()
+        {
+            var dmx = new DmxAssignment(0, 5, ControlOutputSink.Dmx);
+            var media = new DmxAssignment(0, 1, ControlOutputSink.Media);
+            Assert.Equal(dmx, new[] { dmx, media }.Min());
+            Assert.Equal(dmx, new[] { media, dmx }.Min());
+        }
+
+        [Fact]
         public void ColourAndGraphicIdConvertFromStrings()
         {
             var colour = (AcwColour)TypeDescriptor.GetConverter(typeof(AcwColour)).ConvertFrom("#FF336699");
