@@ -24,6 +24,7 @@ namespace Weltezo.Acw.UsbExpert
 		int pollInterval = 5000;
 		protected EndpointAddress endpoint;
 		IChannel connectedChannel;
+		TChannel lastConnectedChannel;
 		#endregion
 
 		public event EventHandler ChannelConnected;
@@ -151,6 +152,7 @@ namespace Weltezo.Acw.UsbExpert
 				finally
 				{
 					connectedChannel = null;
+					lastConnectedChannel = null;
 				}
 			}
 		}
@@ -167,7 +169,7 @@ namespace Weltezo.Acw.UsbExpert
 				{
 					if (Connected)
 					{
-						TChannel before = ConnectedChannel;
+						TChannel before = lastConnectedChannel;
 
 						try
 						{
@@ -176,6 +178,7 @@ namespace Weltezo.Acw.UsbExpert
 						catch (CommunicationException) { }
 						catch (TimeoutException) { }
 
+						lastConnectedChannel = ConnectedChannel;
 						// One-shot rearm; a period of -1 stops the timer from overlapping itself.
 						keepAliveTimer.Change(PollInterval, -1);
 
