@@ -162,6 +162,7 @@ namespace Weltezo.Tests
     <Patch test=""l2 == 5 || l1 == 7""><Layer name=""Either"" mode=""Lite"" fileName=""server.xml"" /></Patch>
     <Patch test=""l1 == 99"" default=""true""><Layer name=""Default"" mode=""Full"" fileName=""server.xml"" /></Patch>
   </Fixture>
+  <ThumbNailInformation fileName=""server.xml""><Attribute ID=""Clip"" msexType=""Element"" /></ThumbNailInformation>
 </FixtureDefinitions>");
             var before = Registry.GetValue(LibraryKey, "FixtureLibraryPath", null);
             Registry.SetValue(LibraryKey, "FixtureLibraryPath", folder);
@@ -221,6 +222,13 @@ namespace Weltezo.Tests
                     var first = new FixtureId(broker.DeviceId, 0);
                     Assert.Equal(new[] { 2, 10, 20 }, new[] { broker.Fixtures.GetDmxUniverse(first), broker.Fixtures.GetDMXAddress(first), broker.Fixtures.GetDMXChannelCount(first) });
                     Assert.True(new DmxAssignment(0, broker.Fixtures.GetDMXAddress(new FixtureId(broker.DeviceId, 1))).IsParked());
+
+                    // the server's clips become functions of the element attribute (it names no updatedBy), and the personality completes
+                    var clips = new CitpMsexMediaElementInformation { LibraryId = new CitpMsexLibraryId(1, 0, 0, 0) };
+                    clips.Elements.Add(new CitpMsexMediaElementInformation.MediaInformation { Number = 1, DmxRangeMin = 1, DmxRangeMax = 1, MediaName = "clips/intro.mov" });
+                    broker.ProcessMediaElementInformation(clips);
+                    Assert.True(broker.Fixtures.GetFixture(first).Personality.Complete);
+                    Assert.Contains("intro.mov", broker.Fixtures.GetFixture(first).Personality.SaveXml());
                 }
                 finally
                 {
