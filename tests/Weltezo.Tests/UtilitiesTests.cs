@@ -194,9 +194,9 @@ namespace Weltezo.Tests
         [Fact]
         public void NamesSortNaturallyAndNumbersBecomeLetters()
         {
-            var names = new List<string> { "Fixture 10", "Fixture 9", "Fixture 1" };
+            var names = new List<string> { "Fixture 10", "Fixture 9", "Fixture", "Fixture 1" };
             names.Sort(new NaturalStringComparer());
-            Assert.Equal(new[] { "Fixture 1", "Fixture 9", "Fixture 10" }, names);
+            Assert.Equal(new[] { "Fixture", "Fixture 1", "Fixture 9", "Fixture 10" }, names);
             Assert.Equal("A Z AA", string.Format(new NumberToLettersFormatter(), "{0:L} {1:L} {2:L}", 0, 25, 26));
         }
 
