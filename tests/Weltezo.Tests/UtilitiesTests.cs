@@ -121,6 +121,10 @@ namespace Weltezo.Tests
             model.Target = new HSI(60, 1, 1);
             // without over-saturation the outputs share the target's intensity
             Assert.Equal(new[] { 0.5, 0.5, 0.0 }, new[] { model["red"], model["green"], model["blue"] });
+            // a copy mixes as the model does
+            var copy = model.Clone(false);
+            copy.Target = new HSI(60, 1, 1);
+            Assert.Equal(new[] { 0.5, 0.5, 0.0 }, new[] { copy["red"], copy["green"], copy["blue"] });
 
             // components that are not fully saturated take the vector path
             var pastel = new ColourModel<string>();
