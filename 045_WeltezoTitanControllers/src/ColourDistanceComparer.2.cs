@@ -60,8 +60,8 @@ namespace Weltezo.Titan.Controllers
         /// <returns></returns>
         public Int32 GetHashCode(Color obj)
         {
-            // quantise the colour down by 1/2 of the the match distance in order to get true comparisons out of the dictionaries
-            return (Int32)(Math.Round(obj.R / 64.0) + Math.Round(obj.G / 64.0) * 256 + Math.Round(obj.B / 64.0) * 65536 + Math.Round(obj.A / 64.0));
+            // Matching colours can fall in different bands, so every colour shares one hash code.
+            return 0;
         }
 
         #endregion
