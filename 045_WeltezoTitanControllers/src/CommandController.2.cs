@@ -1217,14 +1217,17 @@ namespace Weltezo.Titan.Controllers
 				return;
 			}
 			string stringBefore = CommandLineText.Remove(selectionIndex);
+			CommandTree trimmedTree = new CommandTree();
+			CommandParser.Parse(stringBefore, trimmedTree);
+			stringBefore = trimmedTree.PrintCommand();
 			CommandTree tree = new CommandTree();
 			// The tree is built from the full current text, so each RemoveLastNode call trims from
 			// the end of what the user sees.
 			CommandParser.Parse(CommandLineText, tree);
 			// Nodes are removed one at a time and the line is reprinted after each removal until
-			// the printed text equals the text before the last cue selection. This ends only if
-			// removing nodes eventually reprints exactly that prefix.
-			while (CommandLineText != stringBefore)
+			// the printed text equals the printed form of the text before the last cue selection,
+			// or the line is empty.
+			while (CommandLineText != stringBefore && !string.IsNullOrEmpty(CommandLineText))
 			{
 				tree.RemoveLastNode();
 				CommandLineText = RunCommandTree(tree, true);
