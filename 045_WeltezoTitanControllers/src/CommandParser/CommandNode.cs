@@ -2151,10 +2151,10 @@ namespace Weltezo.Titan.Controllers.CommandParser
 			{
 				return new ErrorReturnObject(new ObvolinCommandParseException("Wrong number of tokens passed into EvalRecord."));
 			}
-			// "RECORD AT cues" with three children puts the cues at index 2; every other shape
-			// reads index 1.
+			// "RECORD AT cues", with or without a trailing REPLACE, puts the cues at index 2;
+			// every other shape reads index 1.
 			int cueIndex = 1;
-			if (Nodes.Count == 3 && Nodes[1].Token.Type == TokenType.AT)
+			if (Nodes.Count >= 3 && Nodes[1].Token.Type == TokenType.AT)
 			{
 				cueIndex = 2;
 			}
