@@ -72,9 +72,9 @@ namespace Weltezo.Titan.Controllers
                 }
             }
 
-            // Parsed with invariant culture, so "." is the decimal point; text that is not a
-            // number throws FormatException.
-            return new AcwRangeValue(float.Parse((string)value, CultureInfo.InvariantCulture), 0, 100, false);
+            // A trailing "%" as added by Convert is removed first. Parsed with invariant culture,
+            // so "." is the decimal point; text that is not a number throws FormatException.
+            return new AcwRangeValue(float.Parse(((string)value).TrimEnd('%'), CultureInfo.InvariantCulture), 0, 100, false);
         }
     }
 }
