@@ -78,12 +78,11 @@ namespace Weltezo.Titan.Controllers.Editor
             {
                 // ToList takes the snapshot now; a lazy query would read the selection after the
                 // change and undo would restore the wrong state.
-                List<int> currentSelection = this.CueSelection.Select(h => h.CueId).ToList();
-                // Every handle is assumed to share the first one's playback; with an empty
-                // selection, 0 is stored and undo restores an empty selection.
-                int playbackId = this.CueSelection.Any() ? this.CueSelection.First().PlaybackId : 0;
+                // Each cue keeps its own playback id, so a selection across playbacks is restored
+                // as it was.
+                var currentSelection = this.CueSelection.Select(h => new { h.PlaybackId, h.CueId }).ToList();
                 // Undo goes through SetSelection with preview off, so it also clears any preview.
-                this.History.AddCustomUndoAction(()=> { this.SetSelection(playbackId, currentSelection, false); });
+                this.History.AddCustomUndoAction(()=> { this.SetSelection(currentSelection.Select(c => this.CueController.GetHandle(c.PlaybackId, c.CueId)).ToList(), false); });
             }
         }
 
