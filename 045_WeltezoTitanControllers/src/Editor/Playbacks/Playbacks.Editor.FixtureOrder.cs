@@ -73,6 +73,19 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
                 // Only follows cue changes while active; the handler is attached and detached in
                 // EditorActive_ValueChanged.
                 EditingCueHandle = CueSelection.CueSelection.ContextHandle;
+                SetStepRestriction();
+            }
+        }
+
+        /// <summary>
+        /// Limits what can be picked to fixtures already in the editing cue, by id, once its info
+        /// is loaded.
+        /// </summary>
+        private void SetStepRestriction()
+        {
+            if (EditingCueHandle?.Info != null)
+            {
+                StepFixtureSelection.SetRestrictedSelection(EditingCueHandle.Info.Cue.FixturesInThisCue.Select(loc => loc.Id));
             }
         }
 
@@ -105,8 +118,7 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
                 // rather than through the event.
                 EditingCueHandle = CueSelection.CueSelection.ContextHandle;
                 CueSelection.CueSelection.ContextHandleChanged += CueSelection_ContextHandleChanged;
-                // Limits what can be picked to fixtures already in the cue, by id.
-                StepFixtureSelection.SetRestrictedSelection(EditingCueHandle.Info.Cue.FixturesInThisCue.Select(loc => loc.Id));
+                SetStepRestriction();
             }
             else
             {
