@@ -68,5 +68,16 @@ namespace Weltezo.Tests
                 IpcgbesMask.FormatAttributeMaskToText(IpcgbesMask.MaskSelectionModes.Binary, binary, false),
                 IpcgbesMask.FormatAttributeMaskToText(IpcgbesMask.MaskSelectionModes.TriState, triState, false));
         }
+
+        [Fact]
+        public void AColourIconKeepsOneOfTwoColoursWithinMatchDistance()
+        {
+            // as PaletteController.GenerateColourIcon gathers them: 31 and 33 red lie either side of a band edge
+            var colours = new HashSet<System.Drawing.Color>(new ColourDistanceComparer { MatchDistance = 4 })
+            {
+                System.Drawing.Color.FromArgb(255, 31, 0, 0), System.Drawing.Color.FromArgb(255, 33, 0, 0), System.Drawing.Color.FromArgb(255, 0, 0, 255),
+            };
+            Assert.Equal(2, colours.Count);
+        }
     }
 }
