@@ -172,6 +172,10 @@ namespace Weltezo.Tests
             remote.CommandLine.RunCommand("1 THRU 2 @ 50");
             remote.CommandLine.RunCommand("1 THRU 3 @ +10");
             Assert.Equal(new[] { 0.6f, 0.6f, 0.1f }, new[] { 1001, 1002, 1003 }.Select(id => fixtures.GetFixtureControl(id, (int)AcwFixtureControl.Bright).LiveLevel.RangeValue.ScaledValue));
+
+            // the chase wheels, turned while no chase is connected, leave things as they are
+            remote.PlaybackControl.Chases.IncrementSpeed(1f, 1f);
+            remote.PlaybackControl.Chases.IncrementCrossFade(1f, 1f);
             remote.Stop();
         }
     }
