@@ -469,8 +469,8 @@ namespace Weltezo.Titan.Controllers
         {
             // Nothing changes unless the level's programmer state actually flips.
             // AttributeGroupInProgrammer is a bit mask. Example: with the mask at 0b0110, clearing
-            // group 0b0100 leaves 0b0010. A removed control stays out of ControlsPerAttributeGroup
-            // until FillControlsInformation rebuilds it.
+            // group 0b0100 leaves 0b0010. A control taken out of ControlsPerAttributeGroup for the
+            // check is added back after it.
             if (infoControl.ControlInfo.ProgrammerLevel.IsInProgrammer() != newProgrammerState)
             {
                 if (newProgrammerState)
@@ -490,6 +490,7 @@ namespace Weltezo.Titan.Controllers
                         //reset group in programmer bit
                         fixtureInfo.AttributeGroupInProgrammer &= ~infoControl.ControlInfo.Group;
                     }
+                    controlsInGroup.Add(infoControl);
                 }
             }
         }
