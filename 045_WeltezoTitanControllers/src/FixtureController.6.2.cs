@@ -162,6 +162,10 @@ namespace Weltezo.Titan.Controllers
                     // hit the cache instead of calling the engine again. The lock is held across
                     // these engine calls, so any other cache lookup waits for them to finish.
                     var attributesFunctions = TitanFixtures.GetFixtureControlFunctionsAll(fixtureId, false);
+                    if (attributesFunctions == null)
+                    {
+                        return false;
+                    }
                     foreach (var attributeFunctions in attributesFunctions)
                     {
                         cachedValues = new FixtureControlCachedValues();
