@@ -370,7 +370,7 @@ namespace Weltezo.Titan.Controllers
                             }
 
                             // Calculate minimum of all selected fixture positions
-                            double min = infos.Min(l => (double)l.GetPropertyValue(attribute.AttributeId));
+                            double min = infos.Count > 0 ? infos.Min(l => (double)l.GetPropertyValue(attribute.AttributeId)) : 0d;
 
                             // Calculate factor of increment
                             double factor = 1 + (increment * 0.02);
