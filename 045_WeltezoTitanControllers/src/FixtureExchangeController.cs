@@ -210,7 +210,11 @@ namespace Weltezo.Titan.Controllers
         [MenuActionAttribute("ResetMappings", "Reset Exchange Mapping")]
         public void ResetMappings()
         {
-            // Expects a context exchange to be set.
+            // Nothing is reset when no context exchange is set.
+            if (contextExchange == null)
+            {
+                return;
+            }
             var result = Fixtures.TitanFixtures.ResetExchangeMapping(Session.CreateToken(), contextExchange.Exchange.NameInformation);
             // The reset result replaces the cached exchanges outright, where UpdateCache only adds
             // to them. Success is announced before MappingsRefreshed(true).
