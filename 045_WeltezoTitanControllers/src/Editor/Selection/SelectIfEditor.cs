@@ -460,7 +460,7 @@ namespace Weltezo.Titan.Controllers.Editor.Selection
             var handle = this.playbackController.GetHandleFromId(lastPlaybackId);
             if (handle is ChaseHandle || handle is CueListHandle)
             {
-                if (((SteppedPlaybackHandle)handle).Info.CurrentStepIndex < 0)
+                if (((SteppedPlaybackHandle)handle).Info?.CurrentStepIndex < 0)
                 {
                     return true;
                 }
