@@ -106,6 +106,9 @@ namespace Weltezo.Tests
             RunUntil(() => value.Text == "Pan\n100%");
             Assert.Equal(new float?[] { 100f, 100f, 50f }, levels("Pan"));
             Assert.Equal(new float?[] { 50f, 50f, 0f }, levels("Dimmer"));
+            // the attribute pairs menu at a stride of one offers each attribute of each bank once
+            var pairs = (List<MenuItem>)manager.MenuSystem.Executor.GetScript("Programmer.Editor.Fixtures.AttributePairsMenuList").Run(1);
+            Assert.Equal(new[] { "Dimmer\n", "Pan\n", "Tilt\n" }, pairs.Select(p => p.Caption.Caption));
             softkey("Intensity").PerformClick();
             RunUntil(() => value.Text == "Dimmer\n50%");
             Assert.Equal("Dimmer\n50%", value.Text);
