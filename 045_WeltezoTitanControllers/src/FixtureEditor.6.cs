@@ -370,7 +370,7 @@ namespace Weltezo.Titan.Controllers
                             }
 
                             // Calculate minimum of all selected fixture positions
-                            double min = infos.Min(l => (double)l.GetPropertyValue(attribute.AttributeId));
+                            double min = infos.Count > 0 ? infos.Min(l => (double)l.GetPropertyValue(attribute.AttributeId)) : 0d;
 
                             // Calculate factor of increment
                             double factor = 1 + (increment * 0.02);
@@ -447,6 +447,9 @@ namespace Weltezo.Titan.Controllers
                     infos.Add(fixtureInfo.PhysicalInfo.Info);
             }
 
+            if (infos.Count == 0)
+                return;
+
             // Calculate centerpoint
             double sinusX = infos.Average(l => (double)l.GetPropertyValue(linearPropertry1Id));
             double sinusY = infos.Average(l => (double)l.GetPropertyValue(linearPropertry2Id));
@@ -502,6 +505,9 @@ namespace Weltezo.Titan.Controllers
             }
 
             double increment = nudgeDown ? -degrees : degrees;
+
+            if (infos.Count == 0)
+                return;
 
             // Calculate centerpoint
             double sinusX = infos.Average(l => (double)l.GetPropertyValue(linearPropertry1Id));

@@ -210,7 +210,11 @@ namespace Weltezo.Titan.Controllers
         [MenuActionAttribute("ResetMappings", "Reset Exchange Mapping")]
         public void ResetMappings()
         {
-            // Expects a context exchange to be set.
+            // Nothing is reset when no context exchange is set.
+            if (contextExchange == null)
+            {
+                return;
+            }
             var result = Fixtures.TitanFixtures.ResetExchangeMapping(Session.CreateToken(), contextExchange.Exchange.NameInformation);
             // The reset result replaces the cached exchanges outright, where UpdateCache only adds
             // to them. Success is announced before MappingsRefreshed(true).
@@ -425,10 +429,13 @@ namespace Weltezo.Titan.Controllers
                 AcwSpecificRangeFunctionMapping fMapping = selectedFunction as AcwSpecificRangeFunctionMapping;
 
                 // A specific-range mapping has only one value, on wheel 0. Any other wheel selects
-                // None and shows 0.
+                // None.
                 ValidSelection = wheelIndex == 0 ? RangeSelectionType.Specific : RangeSelectionType.None;
 
-                this.ContextMinRange = wheelIndex == 0 ? fMapping.DestRange : 0;
+                if (wheelIndex == 0)
+                {
+                    this.ContextMinRange = fMapping.DestRange;
+                }
             }
             else
             {

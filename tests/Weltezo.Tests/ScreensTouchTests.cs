@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Xml;
 using NewTek;
 using NewTek.NDI;
@@ -9,8 +11,11 @@ using Weltezo.Menus.Language;
 using Weltezo.Screens.Touch.Controls;
 using Weltezo.Screens.Touch.Controls.AttributeEditor;
 using Weltezo.Screens.Touch.Controls.LayoutEditor;
+using Weltezo.Screens.Touch.Controls.ShowLibraryDisplay;
 using Weltezo.Screens.Touch.Helper;
 using Weltezo.Screens.Touch.ViewModels;
+using Weltezo.Titan.Controllers;
+using Weltezo.Titan.Controllers.Info;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -101,6 +106,35 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void MediaBrowserSelectionsOutliveADeletedFileAndARepeatedRestore()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string gone = Path.Combine(folder, "gone.mov"), kept = Path.Combine(folder, "kept.mov");
+                File.WriteAllBytes(gone, new byte[10]);
+                File.WriteAllBytes(kept, new byte[3]);
+                var browser = new MediaBrowserViewModel { CurrentPath = folder };
+                browser.SelectFiles(new HashSet<string> { gone }, false);
+                File.Delete(gone);
+                browser.SelectFiles(new HashSet<string> { kept }, false);
+                Assert.Equal(2, browser.SelectedFilesCount);
+                Assert.Equal("3 Bytes", browser.TotalFileSizeText);
+
+                var restore = new Dictionary<string, string> { { "server1", "Bank 1" } };
+                browser.SetServerSelection(restore);
+                browser.ClearServerSelection();
+                browser.SetServerSelection(restore);
+                Assert.Contains("server1", browser.SelectedServers);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void DashboardItemShowsItsTextInTheMenuLanguage()
         {
             var xml = new XmlDocument();
@@ -118,6 +152,16 @@ namespace Weltezo.Tests
             {
                 Translate.Library = null;
             }
+        }
+
+        [Fact]
+        public void ShowLibraryKeyProfileShowsEachKeyWithItsLabelAndColour()
+        {
+            var display = new KeyProfileViewModel { Info = new KeyProfileStateInfo { Info = new KeyProfile("Default") } };
+            var cue = display.HandleProfiles.Single(p => p.HandleTypeName == "Cue").Keys;
+            var touch = cue.Single(k => k.Type == KeyType.Touch);
+            Assert.Equal("Touch", touch.Label);
+            Assert.Equal("White", touch.Colour);
         }
     }
 }

@@ -121,6 +121,10 @@ namespace Weltezo.Tests
             model.Target = new HSI(60, 1, 1);
             // without over-saturation the outputs share the target's intensity
             Assert.Equal(new[] { 0.5, 0.5, 0.0 }, new[] { model["red"], model["green"], model["blue"] });
+            // a copy mixes as the model does
+            var copy = model.Clone(false);
+            copy.Target = new HSI(60, 1, 1);
+            Assert.Equal(new[] { 0.5, 0.5, 0.0 }, new[] { copy["red"], copy["green"], copy["blue"] });
 
             // components that are not fully saturated take the vector path
             var pastel = new ColourModel<string>();
@@ -177,7 +181,9 @@ namespace Weltezo.Tests
             Assert.False(aaa.Equals("AAA1"));
             Assert.True((ScreenManager.MonitorDevice.HardwareId)null == null);
             Assert.False(ScreenManager.MonitorDevice.HardwareId.TryParse(@"DISPLAY\AAA1", out _));
-            Assert.Throws<ArgumentException>(() => ScreenManager.MonitorDevice.HardwareId.Parse(@"MONITOR\AAA1\not-a-guid"));
+            // a key that is no class GUID, as the documented MONITOR\AAC0003\0DE130, still gives the id
+            Assert.Equal("AAC0003", ScreenManager.MonitorDevice.HardwareId.Parse(@"MONITOR\AAC0003\0DE130").Id);
+            Assert.Throws<ArgumentException>(() => ScreenManager.MonitorDevice.HardwareId.Parse(@"DISPLAY\AAA1"));
         }
 
         [Fact]
@@ -192,9 +198,9 @@ namespace Weltezo.Tests
         [Fact]
         public void NamesSortNaturallyAndNumbersBecomeLetters()
         {
-            var names = new List<string> { "Fixture 10", "Fixture 9", "Fixture 1" };
+            var names = new List<string> { "Fixture 10", "Fixture 9", "Fixture", "Fixture 1" };
             names.Sort(new NaturalStringComparer());
-            Assert.Equal(new[] { "Fixture 1", "Fixture 9", "Fixture 10" }, names);
+            Assert.Equal(new[] { "Fixture", "Fixture 1", "Fixture 9", "Fixture 10" }, names);
             Assert.Equal("A Z AA", string.Format(new NumberToLettersFormatter(), "{0:L} {1:L} {2:L}", 0, 25, 26));
         }
 
