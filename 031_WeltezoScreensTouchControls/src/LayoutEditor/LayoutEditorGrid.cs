@@ -51,13 +51,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             // Handlers are attached on load, not in the constructor, and removed on Unloaded. The
             // delegates are kept in fields so RemoveHandler gets the same instances.
             Loaded -= LayoutEditorGrid_Loaded;
-            Unloaded += LayoutEditorGrid_UnLoaded;
-
-            selectionQueue = new InvokeQueue();
-
-            AddHandler(UIElement.PreviewMouseLeftButtonDownEvent, LMB_Down);
-            AddHandler(UIElement.MouseMoveEvent, Mouse_Move);
-            AddHandler(UIElement.PreviewMouseLeftButtonUpEvent, LMB_Up);
+            LayoutEditorGrid_ReLoaded(sender, e);
 
             adornerLayer = AdornerLayer.GetAdornerLayer(GridBackground);
             if (adornerLayer != null)
@@ -66,6 +60,10 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             }
         }
 
+        /// <summary>
+        /// Attaches what UnLoaded removes: on the first load and again each time the grid is loaded
+        /// after an unload. The adorner is added once, by the first load.
+        /// </summary>
         private void LayoutEditorGrid_ReLoaded(object sender, RoutedEventArgs e)
         {
             Loaded -= LayoutEditorGrid_ReLoaded;
