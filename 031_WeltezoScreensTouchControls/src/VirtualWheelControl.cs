@@ -201,19 +201,13 @@ namespace Weltezo.Screens.Touch.Controls
             var yHeight = 20;
             WheelOffset = (WheelOffset + value) % yHeight;
 
-            float flag = 1;
-            if (value < 0)
-            {
-                flag = -1;
-            }
-
             // The cast drops fractions, so 0.9 adds nothing. At ±10 one step is sent and 10 is
             // taken off, so a single 25 sends one step and keeps 15. The direction follows the
             // count's sign.
             this.wheelMoveCount = this.wheelMoveCount + (int)value;
             if (this.wheelMoveCount >= 10 || this.wheelMoveCount <= -10)
             {
-                flag = (this.wheelMoveCount < 0) ? -1 : 1;
+                float flag = (this.wheelMoveCount < 0) ? -1 : 1;
                 if (flag < 0)
                 {
                     this.MenuManager.InjectInput(
