@@ -177,7 +177,7 @@ namespace Weltezo.Screens.Touch.Controls
 				{
 					return;
 				}
-				if (num > 0 && this.lockScreenImageId != num)
+				if (num > 0)
 				{
 					WpfIconController wpfIconController = this.Icons as WpfIconController;
 					if (wpfIconController != null)
