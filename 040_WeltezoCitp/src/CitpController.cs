@@ -365,11 +365,8 @@ namespace Weltezo.Citp
                         {
                             broker = new CitpUnreachableBroker(acw);
                         }
-                        catch (AggregateException ex)
+                        catch (AggregateException ex) when (ex.InnerException is SocketException)
                         {
-                            if (!(ex.InnerException is SocketException))
-                                throw;
-
                             broker = new CitpUnreachableBroker(acw);
                         }
 
