@@ -24,7 +24,6 @@ namespace Weltezo.VirtualPanel
 		private Bitmap backBitmap;
 		private Bitmap LCDBitmap;
 		private OneDrawChild child;
-		private int pendingDraws = 0;
 		
 		private Thread  workerThread = null;
 		
@@ -141,33 +140,11 @@ namespace Weltezo.VirtualPanel
 						{
                             lock(controls)
                             {
-                                Interlocked.Exchange(ref pendingDraws, controls.Count);
+                                // Each control is drawn here, on this thread, so all are drawn
+                                // before the back buffer is shown.
                                 foreach (Control control in controls)
                                 {
                                     DrawControlCallback(control);
-                                }
-
-                                // Wait for all controls to be drawn
-                                // This is an insurance against writing into the back buffer while controls are
-                                // still being drawn
-                                lock(dirtyFlags)
-                                {
-                                    bool drawing;
-                                    do
-                                    {
-                                        drawing = false;
-                                        foreach (Control control in controls)
-                                        {
-                                            int count;
-                                            if (pendingDraws != 0)
-                                            {
-                                                drawing = true;
-                                                Monitor.Wait(dirtyFlags);
-                                                break;
-                                            }
-                                        }
-                                    }
-                                    while (drawing);
                                 }
                             }
 
@@ -242,7 +219,6 @@ namespace Weltezo.VirtualPanel
             lock(dirtyFlags)
             {
                 dirtyFlags[thisControl] = 0;
-                Interlocked.Decrement(ref pendingDraws);
                 Monitor.PulseAll(dirtyFlags);
             }
         }
