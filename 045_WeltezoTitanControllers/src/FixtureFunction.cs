@@ -118,7 +118,7 @@ namespace Weltezo.Titan.Controllers
             {
                 // The scaled value is a fraction, so it is multiplied by 100 for display. For
                 // example, 0.5 with Name "Iris" gives "Iris\n50.0%", or "Iris 50.0%" when wide.
-                float value = Range.HasScaledValue ? 0 : Range.ScaledValue * 100;
+                float value = Range.HasScaledValue ? Range.ScaledValue * 100 : 0;
 
                 string result = CFormatString.SPrintfUltraLight(Name + "\n%.1f%%", new object[] { value });
                 if (wide)
