@@ -25,7 +25,7 @@ namespace Weltezo.Titan.Controllers
             string alias;
             // Aliases are checked before the targetParameter check, so aliased values convert
             // without one.
-            if (Aliases.TryGetValue(value, out alias)) {
+            if (value != null && Aliases.TryGetValue(value, out alias)) {
                 return alias;
             }
 
@@ -35,7 +35,7 @@ namespace Weltezo.Titan.Controllers
 
             var formatString = ((MenuProperty)targetParameter.Parent).FormatString;
             var defaultValue = targetParameter.Parent.DefaultValue;
-            float floatValue = (float)value;
+            float floatValue = value != null ? (float)value : 0f;
 
             // e.g. 0.125 with format "0.0%" shows 12.5, rounded to the one decimal GetPrecision
             // finds.
@@ -45,7 +45,7 @@ namespace Weltezo.Titan.Controllers
             }
 
             if (value != null) {
-                return floatValue.ToString() + Units;
+                return floatValue.ToString(CultureInfo.InvariantCulture) + Units;
             } else {
                 return (defaultValue != null ? defaultValue.ToString() : null) + Units;
             }
