@@ -83,7 +83,7 @@ namespace Weltezo.Titan.Controllers
 			Match match = precisionPattern.Match(formatString);
 			if (match.Success && match.Groups.Count > 0)
 			{
-				return match.Groups[0].Length;
+				return match.Groups[1].Length;
 			}
 			// No decimal part in the format means a precision of 0, so Math.Round rounds to whole
 			// numbers.
