@@ -1422,6 +1422,8 @@ namespace Weltezo.Titan.Controllers
 			foreach (var groupHandle in handles.Where(item => item is GroupHandle).Cast<GroupHandle>())
 			{
 				var info = GetGroupInfoFromTitanId(groupHandle.TitanId);
+				if (info == null || info.GroupInfo == null)
+					continue;
                 if(info.GroupInfo.FixtureIds.Any())
 				    info.UserSelected = true;
                 acwFixtureLocations.AddRange(info.GroupInfo.FixtureLocations.Values);
