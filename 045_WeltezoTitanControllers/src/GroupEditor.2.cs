@@ -239,7 +239,7 @@ namespace Weltezo.Titan.Controllers
         private void EditScaleChanged(object sender, EventArgs args)
         {
             // don't set scale if group is not scale set
-            if (SelectedGroup.Info.GroupInfo.MasterInfo.Type == AcwGroupMasterType.Scale)
+            if (SelectedGroup != null && SelectedGroup.Info.GroupInfo.MasterInfo.Type == AcwGroupMasterType.Scale)
             {
                 // create a transaction used both to update the scale and to update levels to  conform to scale
                 AcwTransactionToken GroupMasterTransaction = Session.CreateScriptToken();
@@ -407,6 +407,9 @@ namespace Weltezo.Titan.Controllers
                             }
                         }
 
+                        if (list.Count == 0)
+                            return;
+
                         var minX = list.Min(l => l.XPosition);
                         var minY = list.Min(l => l.YPosition);
                         
@@ -451,6 +454,9 @@ namespace Weltezo.Titan.Controllers
                             list.Add(location);
                         }
                     }
+
+                    if (list.Count == 0)
+                        return;
 
                     var midX = list.Average(l => l.XPosition);
                     var midY = list.Average(l => l.YPosition);
