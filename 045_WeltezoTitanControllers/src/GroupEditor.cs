@@ -277,7 +277,7 @@ namespace Weltezo.Titan.Controllers
 		{
 			//{{This code is dodgy. The scale property works but is not reflected by an update in the front screen, so we have to artificially adjust fader levels instead in the M.
 
-			if (SelectedGroup.Info.GroupInfo.MasterInfo.Type == AcwGroupMasterType.ScaleMaster)
+			if (SelectedGroup != null && SelectedGroup.Info.GroupInfo.MasterInfo.Type == AcwGroupMasterType.ScaleMaster)
 			{
 				AcwTransactionToken token = Session.CreateScriptToken();
 				TitanGroups.SetGroupMasterScale(token, SelectedGroup.GroupId, EditScale);
@@ -962,16 +962,16 @@ namespace Weltezo.Titan.Controllers
 					case LayoutParameters.PositionX:
 						{
 							// The offset is measured from the PositionX readout: readout 2 and
-							// entry 5 move the selection by 5 - 1 - 2 = 2 before snapping, and the
+							// entry 5 move the selection by 5 - 2 = 3 before snapping, and the
 							// readout becomes 5.
-							IncrementFixtureOrder(value - 1 - PositionX, 0, LevelAdjust.Empty, LevelAdjust.Empty, fan, !rotateGroup, GetGroupEditorToken(0), true);
+							IncrementFixtureOrder(value - PositionX, 0, LevelAdjust.Empty, LevelAdjust.Empty, fan, !rotateGroup, GetGroupEditorToken(0), true);
 							PositionX = value;
 						}
 						break;
 
 					case LayoutParameters.PositionY:
 						{
-							IncrementFixtureOrder(0, value - 1 - PositionY, LevelAdjust.Empty, LevelAdjust.Empty, fan, !rotateGroup, GetGroupEditorToken(0), true);
+							IncrementFixtureOrder(0, value - PositionY, LevelAdjust.Empty, LevelAdjust.Empty, fan, !rotateGroup, GetGroupEditorToken(0), true);
 							PositionY = value;
 						}
 						break;
@@ -985,7 +985,7 @@ namespace Weltezo.Titan.Controllers
 
 					case LayoutParameters.Rotation:
 						{
-							IncrementFixtureOrder(0, 0, LevelAdjust.Absolute(value), LevelAdjust.Empty, fan, false, GetGroupEditorToken(0), true);
+							IncrementFixtureOrder(0, 0, LevelAdjust.Absolute(fan ? value : value - Rotation), LevelAdjust.Empty, fan, false, GetGroupEditorToken(0), true);
 							Rotation = value;
 						}
 						break;
