@@ -142,8 +142,8 @@ namespace Weltezo.Titan.Controllers
         private bool IsEntityIdValid(int titanId)
         {
             // The id is checked for a negative value before the store is called, so a negative id
-            // never costs a round trip. This assumes Store is not null.
-            return titanId >= 0 && Store.DoesItemExist(EntityId, titanId);
+            // never costs a round trip. With no store client the id is treated as not valid.
+            return titanId >= 0 && Store != null && Store.DoesItemExist(EntityId, titanId);
         }
 
         private TIdHandleType ClaimHandle(int titanId)
@@ -209,7 +209,7 @@ namespace Weltezo.Titan.Controllers
                 GenericEntityStateInfo generic = info as GenericEntityStateInfo;
                 // An empty or null legend falls back to the handle's own name. No info at all
                 // gives an empty string.
-                if (generic != null && !string.IsNullOrEmpty(generic.Info.Legend))
+                if (generic != null && generic.Info != null && !string.IsNullOrEmpty(generic.Info.Legend))
                 {
                     return generic.Info.Legend;
                 }
@@ -657,6 +657,7 @@ namespace Weltezo.Titan.Controllers
                         // Nulling the session detaches the connect and disconnect handlers before
                         // the map and the queue are disposed.
                         Session = null;
+                        EntityStoreClient = null;
                         if (handleMap != null)
                         {
                             handleMap.HandleMapChanged -= HandleMap_HandleMapChanged;
