@@ -431,9 +431,9 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 		/// <param name="sender">The handle controller.</param>
 		/// <param name="e">The handle released event args.</param>
 		protected virtual void controller_HandleReleased(object sender, HandleEventArgs e) {
-			// This tests against the group's live page, while LookupHandleViews then tests against
-			// this view's page, so a release is passed on only when both match.
-			if (this.Group != null && Group.IsMatchingPage(e.Handle.Group, e.Handle.Page, Group.Page)) {
+			// This tests against this view's page, as LookupHandleViews does, so a release reaches
+			// the view showing the handle even when it is not on the group's live page.
+			if (this.Group != null && Group.IsMatchingPage(e.Handle.Group, e.Handle.Page, Page)) {
 				foreach (HandleView view in LookupHandleViews(e.Handle)) {
 					view.HandleReleased();
 				}
