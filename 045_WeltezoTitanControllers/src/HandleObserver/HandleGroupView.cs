@@ -34,7 +34,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver
             Controller = controller;
             Group = group;
             Page = page;
-            PageName = group.PageName;
+            PageName = group.GetHandlePage(page).Name;
             this.followCurrentPage = followCurrentPage;
             this.startIndex = startIndex;
 
@@ -193,7 +193,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver
         {
             if (Group != null)
             {
-                PageName = Group.PageName;
+                PageName = Group.GetHandlePage(Page).Name;
             }
         }
 
@@ -362,7 +362,8 @@ namespace Weltezo.Titan.Controllers.HandleObserver
         {
             lock (handleViewsLock)
             {
-                return indexes.Select(index => views[index - StartIndex]);
+                return indexes.Where(index => index >= StartIndex && index < StartIndex + views.Length)
+                              .Select(index => views[index - StartIndex]);
             }
         }
 
@@ -504,7 +505,10 @@ namespace Weltezo.Titan.Controllers.HandleObserver
         {
             foreach (HandleView handleView in LookupHandleViews(e.Handle))
             {
-                handleView.HandleClaimed();
+                if (handleView != null)
+                {
+                    handleView.HandleClaimed();
+                }
             }
         }
 
