@@ -72,8 +72,8 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 			handleSelectedChangedHandler = handle_SelectedChanged;
 			heldHandleReleasedHandler = handleGroup_HeldHandleReleased;
 
-			// Ids start at 0, so Id * -1 for view 0 equals the update key 0 and the two kinds of
-			// queued work share one slot there.
+			// Ids start at 0; claim and release work uses Id * -1 - 1, so it never shares a slot
+			// with update work keyed by Id.
 			id = idCounter++;
 
 			//Set all the attributes on this view.
@@ -178,7 +178,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 					suspendDrawing = true;
 						// Held-over handles always rebuild the renderer; the normal branch
 						// rebuilds only when the bound handle changed.
-						if (followCurrentPage && Group.IsHeldOver(Page, Index)) {
+						if (followCurrentPage && Group != null && Group.IsHeldOver(Page, Index)) {
 							DisposeHandleRenderers();
 
 							// Item(Index) without a page returns the handle held over onto this
@@ -403,13 +403,13 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 
 
 		internal void HandleClaimed() {
-			// Claims and releases share the key -Id, kept apart from update work, which uses Id.
-			queue.UniqueInvoke(Id * -1,
+			// Claims and releases share the key -Id - 1, kept apart from update work, which uses Id.
+			queue.UniqueInvoke(Id * -1 - 1,
 			                   new Action(delegate { SetHandle(); }));
 		}
 
 		internal void HandleReleased() {
-			queue.UniqueInvoke(Id * -1,
+			queue.UniqueInvoke(Id * -1 - 1,
 			                   new Action(delegate { SetHandle(); }));
 		}
 
