@@ -33,7 +33,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver
 
         // Static queue, so we only have a few updates progressing in parallel.
         protected static InvokeQueue queue = new InvokeQueue();
-        protected static int idCounter = 0;
+        protected static int idCounter = 1;
 
         private int id;
         private IHandleRenderer mainRenderClient;
@@ -479,19 +479,22 @@ namespace Weltezo.Titan.Controllers.HandleObserver
         /// </summary>
         protected virtual void UpdateInfo(AcwClientId clientIdOfOrigin, bool forceChange)
         {
-            var renderClient = HeldOverHandleRenderClient ?? NormalHandleRenderClient;
-
-            if (renderClient != null)
+            lock (handleViewLock)
             {
-                renderClient.UpdateStateInfo();
+                var renderClient = HeldOverHandleRenderClient ?? NormalHandleRenderClient;
 
-                if (renderClient is HeldHandleRenderer == false)
+                if (renderClient != null)
                 {
-                    // No fader level for held handles.
-                    renderClient.UpdateFaderLevels(clientIdOfOrigin, forceChange);
-                }
+                    renderClient.UpdateStateInfo();
 
-                Invalidate();
+                    if (renderClient is HeldHandleRenderer == false)
+                    {
+                        // No fader level for held handles.
+                        renderClient.UpdateFaderLevels(clientIdOfOrigin, forceChange);
+                    }
+
+                    Invalidate();
+                }
             }
         }
 
