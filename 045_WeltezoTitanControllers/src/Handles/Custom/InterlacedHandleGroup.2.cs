@@ -143,7 +143,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 			}
 
 			HandleGroup group = GetGroup(handle);
-			if (group == this)
+			if (handle.Group == Name)
 			{
 				return handle.Page;
 			}
