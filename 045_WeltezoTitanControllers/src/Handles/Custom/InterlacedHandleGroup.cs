@@ -165,7 +165,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
             HandleGroup @group = GetGroup(handle);
             // A handle addressed by this group's name already carries an interlaced page. Any
             // other handle carries a child page that must be converted.
-            if (@group == this)
+            if (handle.Group == Name)
             {
                 return handle.Page;
             }
