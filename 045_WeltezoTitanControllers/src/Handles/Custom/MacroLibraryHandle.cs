@@ -32,6 +32,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
         public MacroLibraryHandle(MacroLibraryHandle handle) : base(handle)
         {
+            this.macroId = handle.macroId;
         }
 
         public MacroLibraryHandle(AcwHandle handle, HandleController controller) : base(handle, controller)
