@@ -117,6 +117,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
         else if ((double) this.Info.LivePlaybackInfo.CueProgress + (double) inputLevel.Level >= 1.0)
         {
           this.DeltaAdjustCooloffTriggered = true;
+          this.DeltaAdjustCooloffComplete = false;
           if (this.DeltaCooloffTimer == null)
           {
             this.DeltaCooloffTimer = new System.Timers.Timer(this.DeltaCooloffTimeout);
@@ -128,6 +129,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
                 this.DeltaAdjustCooloffComplete = true;
             });
           }
+          this.DeltaCooloffTimer.Stop();
           this.DeltaCooloffTimer.Start();
         }
       }
