@@ -125,7 +125,7 @@ namespace Weltezo.Titan.Controllers.Handles
             Dimensions = src.Dimensions;
 
             // Core props
-            Controller = src.Controller;
+            Controller = src.Controller ?? controller;
             streamStateChange = src.StreamStateChange;
             active = src.Active;
             disabled = src.Disabled;
