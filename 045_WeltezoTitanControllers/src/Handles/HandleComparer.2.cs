@@ -124,12 +124,11 @@ namespace Weltezo.Titan.Controllers.Handles
 		}
 
 		/// <summary>
-		/// Orders by descending object hash; subtraction can overflow for hashes of opposite sign
-		/// and flip the result.
+		/// Orders by descending object hash.
 		/// </summary>
 		public int Compare(Handle x, Handle y)
 		{
-			return y.ObjectHashCode - x.ObjectHashCode;
+			return y.ObjectHashCode.CompareTo(x.ObjectHashCode);
 		}
 	}
 
