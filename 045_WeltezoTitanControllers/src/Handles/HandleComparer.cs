@@ -49,7 +49,7 @@ namespace Weltezo.Titan.Controllers.Handles
             {
                 // Group is the primary key, then page, then index. The group comparison is
                 // culture-sensitive string ordering.
-                int result = (x.Group.CompareTo(y.Group));
+                int result = string.Compare(x.Group, y.Group);
 
                 if (result != 0)
                 {
