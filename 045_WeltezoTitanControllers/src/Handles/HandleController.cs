@@ -2543,7 +2543,7 @@ namespace Weltezo.Titan.Controllers.Handles
         [MenuAction("SetColourPickerToCurrentHalo")]
         public void SetColourPickerToCurrentHalo()
         {
-            Handle handle = ContextHandles.FirstOrDefault();
+            Handle handle = ContextHandles?.FirstOrDefault();
             if (handle != null)
             {
                 AcwColour halo = GetHaloColour(handle, HandleHaloView.Custom);
