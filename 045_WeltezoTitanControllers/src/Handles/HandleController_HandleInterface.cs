@@ -35,7 +35,7 @@ namespace Weltezo.Titan.Controllers.Handles
             }
 
             string path = Handle.GetHandlePath(handleType);
-            if (!string.IsNullOrEmpty(path) && handlePathToTypeMap.ContainsKey(path))
+            if (!string.IsNullOrEmpty(path) && handlePathToTypeMap.ContainsKey(path) && handlePathToTypeMap[path] != handleType)
             {
                 throw new ObvolinException(string.Format("Two handle types have been registered with the path \"{0}\".", path));
             }
@@ -449,7 +449,7 @@ namespace Weltezo.Titan.Controllers.Handles
                 }
 
                 // One script token covers every server change made during this load.
-                var version2Token = Session.CreateScriptToken("Loading Handles");
+                var version2Token = Session != null ? Session.CreateScriptToken("Loading Handles") : null;
 
                 foreach (XmlNode groupNode in node.SelectNodes("handleGroup"))
                 {
