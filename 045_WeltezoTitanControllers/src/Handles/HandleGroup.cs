@@ -318,9 +318,12 @@ namespace Weltezo.Titan.Controllers.Handles
                     {
                         // HoldHandle re-holds a handle only while HoldEnabled is true, so a
                         // backed-up handle is dropped if holding was inhibited or overridden off
-                        // in the meantime. It throws if a different handle was held at the same
-                        // index during the unfold.
-                        HoldHandle(held);
+                        // in the meantime. It is also dropped if a different handle was held at
+                        // the same index during the unfold.
+                        if (!heldHandles.ContainsKey(held.Index))
+                        {
+                            HoldHandle(held);
+                        }
                     }
 
                     // Clearing the backup makes a second restore do nothing.
@@ -759,7 +762,7 @@ namespace Weltezo.Titan.Controllers.Handles
             // Only the slot after the highest occupied index on each page is offered, and gaps
             // below it are not reused. Example: PageWidth 10, current page 2 with its highest
             // handle at 9 gives 9 + 1 = 10, which is not below 10, so page 3 is tried next.
-            while (this.MaxPages == 0 || pageIndex < this.MaxPages)
+            while (this.MaxPages <= 0 || pageIndex < this.MaxPages)
             {
                 handleIndex = this.GetMaxOccupiedIndex(pageIndex) + 1;
                 if (handleIndex < VisibleWidth)
@@ -890,10 +893,11 @@ namespace Weltezo.Titan.Controllers.Handles
 
         public virtual void PreviousPage()
         {
-            // From page 0 or any negative page, this wraps to MaxPages - 1.
+            // From page 0 or any negative page, this wraps to MaxPages - 1, or to page 0 when
+            // there is no maximum.
             if (Page <= 0)
             {
-                Page = MaxPages - 1;
+                Page = Math.Max(MaxPages - 1, 0);
             }
             else
             {
@@ -1202,7 +1206,7 @@ namespace Weltezo.Titan.Controllers.Handles
             }
 
             //Check the user has enough handles defined
-            if (MaxPages != 0)
+            if (MaxPages > 0)
             {
                 int totalHandles = PageWidth * MaxPages;
                 // This is the 1-based flat position of the last requested handle. Example:
