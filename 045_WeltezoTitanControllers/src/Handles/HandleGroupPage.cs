@@ -137,6 +137,18 @@ namespace Weltezo.Titan.Controllers.Handles
                     this.handleIndexToInstance.Remove(handleIndex);
                 }
             }
+            List<int> staleIndices=new List<int>();
+            foreach(KeyValuePair<int,Handle> entry in this.handleIndexToInstance)
+            {
+                if(removedHandles.Contains(entry.Value))
+                {
+                    staleIndices.Add(entry.Key);
+                }
+            }
+            foreach(int staleIndex in staleIndices)
+            {
+                this.handleIndexToInstance.Remove(staleIndex);
+            }
             this.pageHandles.ExceptWith(removedHandles);
         }
 
