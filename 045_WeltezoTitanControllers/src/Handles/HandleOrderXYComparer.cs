@@ -13,14 +13,14 @@ namespace Weltezo.Titan.Controllers.Handles
         public int Compare(TPair a, TPair b)
         {
             // Sorts by OrderX, and by OrderY only when the OrderX values are equal within IsZero.
-            // Differences are cut to int, e.g. OrderX 3.0 against 1.5 gives (int)1.5 = 1.
+            // Returns the sign of the difference, e.g. OrderX 3.0 against 1.5 gives 1.
             float y = a.OrderX - b.OrderX;
             if (y.IsZero())
             {
-                return (int)(a.OrderY - b.OrderY);
+                return a.OrderY.CompareTo(b.OrderY);
             }
             
-            return (int)y;
+            return y < 0f ? -1 : 1;
         }
     }
 }
