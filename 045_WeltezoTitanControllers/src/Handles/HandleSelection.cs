@@ -674,9 +674,8 @@ namespace Weltezo.Titan.Controllers.Handles
 
             if (consecutive)
             {
-                // In the consecutive branch each group must be a List<THandle>, because the
-                // foreach casts it.
-                foreach (List<THandle> group in groupedHandleSelection)
+                // In the consecutive branch each group is numbered from 0.
+                foreach (IEnumerable<THandle> group in groupedHandleSelection)
                 {
                     int groupIndex = 0;
                     foreach (THandle handle in group)
@@ -737,9 +736,9 @@ namespace Weltezo.Titan.Controllers.Handles
         /// </summary>
         public virtual void RandomiseSelectionOrder()
         {
-            // This reads the filtered view, while Clear empties the whole Selection. Items hidden
-            // by filters are therefore not restored.
-            List<HandleOrderPair<THandle>> currentSelection = new List<HandleOrderPair<THandle>>(GetHandleOrder());
+            // This reads the whole Selection, which Clear empties, so items hidden by filters are
+            // restored too.
+            List<HandleOrderPair<THandle>> currentSelection = new List<HandleOrderPair<THandle>>(GetHandleOrder(true));
             List<Pair<float, float>> lOrders = new List<Pair<float, float>>(currentSelection.Select(item => new Pair<float, float>(item.OrderX, item.OrderY)));
             // Clear(false) raises Changed before the reinsertion.
             Clear(false);
