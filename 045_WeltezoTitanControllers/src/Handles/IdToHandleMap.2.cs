@@ -51,12 +51,16 @@ namespace Weltezo.Titan.Controllers.Handles
         private void controller_HandleReleased(object sender, HandleReleasedEventArgs e)
         {
             var handle = GetTypedHandle(e.Handle);
-            // Unfold handles are never added on claim, so they are also skipped on release.
-            if (handle != null && !(handle is IUnfoldHandle))
+            // Unfold and import handles are never added on claim, so they are also skipped on release.
+            if (handle != null && !(handle is IUnfoldHandle) && !(handle is IImportHandle))
             {
                 lock (controller.SyncRoot)
                 {
-                    titanIdToHandleMap.Remove(handle.TitanId);
+                    THandle mapped;
+                    if (titanIdToHandleMap.TryGetValue(handle.TitanId, out mapped) && ReferenceEquals(mapped, handle))
+                    {
+                        titanIdToHandleMap.Remove(handle.TitanId);
+                    }
                 }
 
                 // Raised outside the lock, and even when the id was not in the map.
