@@ -302,7 +302,7 @@ namespace Weltezo.Titan.Controllers.Handles
                 List<THandle> handles;
                 if (this.titanIdToHandleListMap.TryGetValue(titanId, out handles))
                 {
-                    return handles;
+                    return new List<THandle>(handles);
                 }
                 else
                 {
@@ -318,7 +318,7 @@ namespace Weltezo.Titan.Controllers.Handles
             {
                 lock (controller.SyncRoot)
                 {
-                    return this.titanIdToHandleListMap.Values.SelectMany(x => x);
+                    return this.titanIdToHandleListMap.Values.SelectMany(x => x).ToList();
                 }
             }
         }
