@@ -132,7 +132,7 @@ namespace Weltezo.Titan.Controllers
 		{
 			// The newest available transaction comes first. With no connection or no transactions,
 			// the action is dropped.
-			var transaction = GetAvailableRestorePoints().FirstOrDefault();
+			var transaction = (GetAvailableRestorePoints() ?? Enumerable.Empty<AcwRestorePoint>()).FirstOrDefault();
 			if (transaction == null) {
 				return;
 			}
@@ -656,7 +656,7 @@ namespace Weltezo.Titan.Controllers
 				// forward. Otherwise undo steps back until the next undo is at or before the
 				// target. For example, with the target at sequence 5 and the next undo at 8, undo
 				// runs until the next undo is at 5 or lower.
-				if (nextUndo != null && tran.SequenceId > nextUndo.SequenceId)
+				if (nextUndo == null || tran.SequenceId > nextUndo.SequenceId)
 				{
 					//Move forward in time
 					var redo = TitanUndo.GetNextRedo(Session.ClientId, Session.CurrentUserId);
