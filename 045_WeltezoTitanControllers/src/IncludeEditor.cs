@@ -387,9 +387,9 @@ namespace Weltezo.Titan.Controllers
                 var state = ((SteppedPlaybackHandle)this.SelectedPlayback).Info;
                 if (state != null)
                 {
-                    // Step 0 returns LiveCue directly as the cue id. The earlier validity check is
-                    // what guarantees LiveCue is above 0 here.
-                    return this.StepNumber == 0 ? state.LivePlaybackInfo.LiveCue : state.CueNumberMap[this.StepNumber].Id;
+                    // Step 0 with a live cue above 0 returns LiveCue directly as the cue id. Any
+                    // other step was checked against CueNumberMap by the earlier validity check.
+                    return this.StepNumber == 0 && state.LivePlaybackInfo.LiveCue > 0 ? state.LivePlaybackInfo.LiveCue : state.CueNumberMap[this.StepNumber].Id;
                 }
 
                 throw new ObvolinExpertPanelException("Error getting playback info to derive include cue id");
