@@ -125,8 +125,8 @@ namespace Weltezo.Titan.Controllers.Info
         }
 
         /// <summary>
-        /// Merges one control's mode into the current fixture mode without looking at the other
-        /// controls, so once the value is Mixed it stays Mixed until UpdateFixtureTracking runs.
+        /// Recomputes the fixture mode from all controls, then merges this control's mode into it
+        /// so the sender is covered even before it is held in the map.
         /// </summary>
         private void OnCueFixtureControlUpdated(object sender, EventArgs e)
         {            
@@ -153,6 +153,8 @@ namespace Weltezo.Titan.Controllers.Info
                     {
                         newTracking = AcwTrackingType.TrackingOn;
                     }
+
+                    UpdateFixtureTracking();
 
                     if (FixtureTracking == AcwTrackingType.NotSet)
                     {
