@@ -308,7 +308,10 @@ namespace Weltezo.Titan.Controllers.Info
                     {
                         // Two cues with the same number leave only the last one enumerated in the
                         // map.
-                        newMap[pair.Value.Cue.CueNumber] = pair.Value.Cue;
+                        if( pair.Value != null )
+                        {
+                            newMap[pair.Value.Cue.CueNumber] = pair.Value.Cue;
+                        }
                     }
 
                     cueNumberMap = newMap;
@@ -349,14 +352,15 @@ namespace Weltezo.Titan.Controllers.Info
         /// <returns>All cues fittting condition.</returns>
         public IEnumerable<PlaybackCueInformation> GetCuesByNumber( float minCueNumber, float maxCueNumber )
         {
-            if( cues == null )
+            List<PlaybackCueInformation> cueList = Cues;
+            if( cueList == null )
             {
                 return Enumerable.Empty<PlaybackCueInformation>();
             }
 
             // Both ends of the range are inclusive, so a range of 2 to 2 returns cues numbered
             // exactly 2.
-            return cues.Where( cue => cue.CueNumber >= minCueNumber && cue.CueNumber <= maxCueNumber );
+            return cueList.Where( cue => cue.CueNumber >= minCueNumber && cue.CueNumber <= maxCueNumber );
         }
 
         /// <summary>
