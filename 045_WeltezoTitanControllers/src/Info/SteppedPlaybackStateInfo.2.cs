@@ -15,8 +15,8 @@ namespace Weltezo.Titan.Controllers.Info
 
         public void OnLiveCueUpdated(LivePlayBackCueInformation info)
         {
-            // The event is raised without a null check, so it throws when nothing is subscribed.
-            this.CueUpdated(this, info);
+            // The event is raised only when a handler is subscribed.
+            this.CueUpdated?.Invoke(this, info);
         }
 
         #endregion
