@@ -325,7 +325,13 @@ namespace Weltezo.Titan.Controllers
             this.EnsureItemExists(id, options);
 
             TStateInfo info = null;
-            if (this.infoMap.TryGetValue(id, out info))
+            bool found;
+            lock (this.itemMapLock)
+            {
+                found = this.infoMap.TryGetValue(id, out info);
+            }
+
+            if (found)
             {
                 // We wait for initialisation to occur so we don't get stale letter settings initially
                 if (info != null && (options & GetInfoOptions.ForceAsyncUpdate) != GetInfoOptions.ForceAsyncUpdate)
@@ -472,8 +478,14 @@ namespace Weltezo.Titan.Controllers
         protected void RemoveInfoItem(TIdType id)
         {
             TStateInfo info = null;
+            bool found;
+            lock (this.itemMapLock)
+            {
+                found = this.infoMap.TryGetValue(id, out info);
+            }
+
             // An id with no entry queues nothing.
-            if (this.infoMap.TryGetValue(id, out info))
+            if (found)
             {
                 if (info != null)
                 {
@@ -652,7 +664,13 @@ namespace Weltezo.Titan.Controllers
 
                 foreach (TIdType id in clients)
                 {
-                    if (this.infoMap.ContainsKey(id))
+                    bool exists;
+                    lock (itemMapLock)
+                    {
+                        exists = this.infoMap.ContainsKey(id);
+                    }
+
+                    if (exists)
                     {
                         if (InterestingItem(id) && PollItem(id))
                         {
@@ -691,16 +709,22 @@ namespace Weltezo.Titan.Controllers
         /// <returns>True if it is, false if it is not</returns>
         protected virtual bool InterestingItem(TIdType id)
         {
-            if (infoClients.ContainsKey(id))
+            lock (clientMapLock)
             {
-                if (infoClients[id].Count > 0)
+                lock (itemMapLock)
                 {
-                    TStateInfo infoObject = null;
-                    if (this.infoMap.TryGetValue(id, out infoObject))
+                    if (infoClients.ContainsKey(id))
                     {
-                        if (infoObject != null && !infoObject.Stale)
+                        if (infoClients[id].Count > 0)
                         {
-                            return true;
+                            TStateInfo infoObject = null;
+                            if (this.infoMap.TryGetValue(id, out infoObject))
+                            {
+                                if (infoObject != null && !infoObject.Stale)
+                                {
+                                    return true;
+                                }
+                            }
                         }
                     }
                 }
