@@ -207,7 +207,12 @@ namespace Weltezo.Titan.Controllers
         {
             EnsureItemExists(id, options);
             StateInfo item = null;
-            if (infoMap.TryGetValue(id, out item) && item != null && (options & GetInfoOptions.ForceAsyncUpdate) != GetInfoOptions.ForceAsyncUpdate)
+            bool found;
+            lock (itemMapLock)
+            {
+                found = infoMap.TryGetValue(id, out item);
+            }
+            if (found && item != null && (options & GetInfoOptions.ForceAsyncUpdate) != GetInfoOptions.ForceAsyncUpdate)
             {
                 item.WaitForInitialisation();
             }
