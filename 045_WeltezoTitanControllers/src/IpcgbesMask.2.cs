@@ -431,7 +431,7 @@ namespace Weltezo.Titan.Controllers
 			    // The not-found check runs first so that the indexer after it is only reached for
 			    // keys present in the map.
 			    if ((maskSelectionMode != MaskSelectionModes.TriState && !maskStates.ContainsKey(key)) ||
-			        maskStates[key] == MaskStates.IncludeAll)
+			        (maskStates.ContainsKey(key) && maskStates[key] == MaskStates.IncludeAll))
 			    {
 			        // An "a" prefix marks a group included for all; missing keys count as all
 			        // outside tri-state.
