@@ -399,6 +399,7 @@ namespace Weltezo.Titan.Controllers
             info.Id = TitanId;
             info.Legend = Legend;
             info.IconId = IconId;
+            info.Halo = Halo;
             info.UserNumber = UserNumber;
             foreach (var keyValue in actions)
                 info.Properties["Action;" + keyValue.Key.ToString()] = keyValue.Value.ToString();
