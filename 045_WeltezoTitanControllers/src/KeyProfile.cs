@@ -652,6 +652,7 @@ namespace Weltezo.Titan.Controllers
 			retVal.Id = TitanId;
 			retVal.Legend = Legend;
 			retVal.IconId = IconId;
+			retVal.Halo = Halo;
 			retVal.UserNumber = UserNumber;
 
 			// Add the keys
