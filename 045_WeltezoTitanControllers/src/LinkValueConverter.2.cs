@@ -73,9 +73,9 @@ namespace Weltezo.Titan.Controllers
 
             //check for the value if it is an alias and return the alias if found
             String alias;
-            // The lookup uses the boxed LinkValue as the key, so an alias matches only if the key
+            // The lookup uses the boxed offset as the key, so an alias matches only if the key
             // compares equal to it.
-            if (Aliases.TryGetValue(value, out alias))
+            if (Aliases.TryGetValue(linkValue.Offset, out alias))
                 return alias;
 
             float val = linkValue.Offset;
