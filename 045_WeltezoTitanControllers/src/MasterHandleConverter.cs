@@ -14,7 +14,7 @@ namespace Weltezo.Titan.Controllers
             if (master == null) {
                 return "None";
             }
-            return string.Format(master.HandleLocation);
+            return string.Format("{0}", master.HandleLocation);
         }
 
         public override object ConvertBack(object value, Weltezo.Menus.ConvertedActionParameter targetParameter, object parameter)
