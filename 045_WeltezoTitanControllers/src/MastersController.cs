@@ -2010,7 +2010,7 @@ namespace Weltezo.Titan.Controllers
 
         public IEnumerable<Handles.Handle> GetAllHandles(Type handleType, bool includeUnassignedHandles)
         {
-            return this.TitanIdToHandleMap.AllHandles.Where(item => item.GetType().IsAssignableFrom(handleType));
+            return this.TitanIdToHandleMap.AllHandles.Where(item => handleType.IsAssignableFrom(item.GetType()));
         }
 
         public Weltezo.Titan.Controllers.Handles.Handle GetHandleFromUserNumber(AcwUserNumber userNumber)
