@@ -366,7 +366,22 @@ namespace Weltezo.Titan.Controllers.Media
 
             // One stream serves every server for this file. It is rewound for each server and
             // disposed only after the last one.
-            using (FileStream fileReader = UploadHelper.CurrentFileReader = File.OpenRead(file))
+            FileStream fileReader;
+            try
+            {
+                fileReader = UploadHelper.CurrentFileReader = File.OpenRead(file);
+            }
+            catch (IOException ex)
+            {
+                ExceptionManager.LogException(ex, TraceEventType.Error);
+                return false;
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                ExceptionManager.LogException(ex, TraceEventType.Error);
+                return false;
+            }
+            using (fileReader)
             {
                 foreach (var server in serverMap)
                 {
