@@ -68,8 +68,8 @@ namespace Weltezo.Titan.Controllers.Media
 		{
 			lock (uploadingFilesLock)
 			{
-				// Starts from -1, so the first call yields index 0. The index advances on every
-				// call, including calls that return false.
+				// Starts from -1, so the first call yields index 0. The index advances only on
+				// calls that return true.
 				++currentUploadIndex;
 				file = string.Empty;
 
@@ -86,6 +86,7 @@ namespace Weltezo.Titan.Controllers.Media
 					return true;
 				}
 
+				--currentUploadIndex;
 				return false;
 			} // lock
 		}
