@@ -17,7 +17,7 @@ namespace Weltezo.Titan.Controllers.MenuConverters
             {
                 return value;
             }
-            else if (typeof(bool).IsAssignableFrom(value.GetType()))
+            else if (value != null && typeof(bool).IsAssignableFrom(value.GetType()))
             {
                 return System.Convert.ToBoolean(value);
             }
