@@ -23,16 +23,19 @@ namespace Weltezo.Titan.Controllers.MenuConverters
         }
 
         /// <summary>
-        /// Reads the DefaultHandle of the first attribute on the action's declaring type; the cast
-        /// throws if that attribute is not a MenuProviderAttribute, and indexing fails if there are
-        /// none.
+        /// Reads the DefaultHandle of the MenuProviderAttribute on the action's declaring type;
+        /// returns an empty string if there is none.
         /// </summary>
         public string GetDefaultHandle(MethodInfo actionInfo)
         {
             string defaultHandle = string.Empty;
 
             Type t = actionInfo.DeclaringType; 
-            var atts = t.GetCustomAttributes(false);
+            var atts = t.GetCustomAttributes(typeof(MenuProviderAttribute), false);
+            if (atts.Length == 0)
+            {
+                return defaultHandle;
+            }
             MenuProviderAttribute provider = (MenuProviderAttribute)atts[0];
             defaultHandle = provider.DefaultHandle;
             return defaultHandle;
