@@ -38,7 +38,7 @@ namespace Weltezo.Titan.Controllers
                 float rounded = (float)Math.Round(floatValue.Value, Precision, MidpointRounding.AwayFromZero);
 
                 // Values that round to zero, e.g. 0.004, also show "0%".
-                return (rounded == 0) ? zeroString : (rounded.ToString() + Units);
+                return (rounded == 0) ? zeroString : (rounded.ToString(CultureInfo.InvariantCulture) + Units);
             } catch { return zeroString; }
         }
 
