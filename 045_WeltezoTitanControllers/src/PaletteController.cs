@@ -3301,7 +3301,7 @@ namespace Weltezo.Titan.Controllers
         {
             var itemInfo = GetInfo(handle) as PaletteStateInfo;
 
-            if (itemInfo != null)
+            if (itemInfo != null && itemInfo.PaletteInfo != null)
             {
                 return itemInfo.PaletteInfo.IconId;
             }
