@@ -2375,17 +2375,19 @@ namespace Weltezo.Titan.Controllers
         /// <returns>True if the external titan is running; False if it is not</returns>
         public bool IsTitanShellRunning()
         {
-            // Asks for initial ownership of the named mutex "Titan Shell" on this thread.
-            var running = new Mutex(true, "Titan Shell");
-            // If the wait succeeds within 1 ms, the shell is taken as not running and false is
-            // returned. A timeout means another holder keeps the mutex. An abandoned mutex makes
-            // WaitOne throw instead.
-            if (running.WaitOne(1, false))
+            // Opens or creates the named mutex "Titan Shell" without asking for initial ownership.
+            using (var running = new Mutex(false, "Titan Shell"))
             {
-                running.ReleaseMutex();
-                return false;
+                // If the wait succeeds within 1 ms, the shell is taken as not running and false is
+                // returned. A timeout means another holder keeps the mutex. An abandoned mutex makes
+                // WaitOne throw instead.
+                if (running.WaitOne(1, false))
+                {
+                    running.ReleaseMutex();
+                    return false;
+                }
+                return true;
             }
-            return true;
         }
          
         /// <summary>
