@@ -2076,7 +2076,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("WaitForControllers", null, true)]
         public bool WaitForControllers(int timeout)
         {
-            var controllers = GetControllersInLoadOrder();
+            var controllers = GetControllersInLoadOrder().Where(controller => controller != null);
             // timeout is in milliseconds and is used both for each controller's own wait and for
             // WaitAll.
             var timeSpanTimeout = TimeSpan.FromMilliseconds(timeout);
