@@ -331,6 +331,7 @@ namespace Weltezo.Titan.Controllers
             if (this.TitanPhysicalInfo.DoesInformationExist(physicalId))
             {
                 this.TitanPhysicalInfo.DeleteInformation(token, physicalId);
+                RemoveInfoItem(physicalId);
             }
         }
 
