@@ -678,7 +678,10 @@ namespace Weltezo.Titan.Controllers
         public List<PhysicalInformationStateInfo> GetAllInfoItems()
         {
             // Null entries and items of another StateInfo type appear as null elements.
-            return this.infoMap.Values.Select(info => info as PhysicalInformationStateInfo).ToList();
+            lock (this.itemMapLock)
+            {
+                return this.infoMap.Values.Select(info => info as PhysicalInformationStateInfo).ToList();
+            }
         }
 
         public AcwClientId GetLastClientUpdated()
