@@ -791,9 +791,9 @@ namespace Weltezo.Titan.Controllers
 			List<int> controls = null;
 			foreach (var effect in LiveEffects)
 			{
-				// Assumes every live effect already has info loaded; a missing Info or EffectInfo
-				// throws here.
-				if (effect.Info.EffectInfo.EffectFixtureControls.TryGetValue(fixtureId, out controls) &&
+				// A live effect whose info has not yet been fetched is skipped.
+				if (effect.Info != null && effect.Info.EffectInfo != null &&
+					effect.Info.EffectInfo.EffectFixtureControls.TryGetValue(fixtureId, out controls) &&
 					controls.Contains(controlId))
 				{
 					return true;
