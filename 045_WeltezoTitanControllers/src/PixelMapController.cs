@@ -879,12 +879,13 @@ namespace Weltezo.Titan.Controllers
                 try
                 {
                     var pixelMapEffectInfo = (PixelMapEffectStateInfo)info;
+                    var pixelMapper = this.TitanPixelMapper;
 
-                    if (this.TitanPixelMapper.EffectExists(id))
+                    if (pixelMapper != null && pixelMapper.EffectExists(id))
                     {
                         // The preview is replaced as a whole on each poll, then listeners are
                         // told.
-                        pixelMapEffectInfo.Preview = this.TitanPixelMapper.GetEffectOutput(id);
+                        pixelMapEffectInfo.Preview = pixelMapper.GetEffectOutput(id);
                         pixelMapEffectInfo.OnPreviewUpdated();
                     }
                 }
@@ -1270,9 +1271,9 @@ namespace Weltezo.Titan.Controllers
             List<int> controlIds = null;
             foreach (var effect in this.LiveEffects)
             {
-                // Every live effect must have its info and EffectInfo loaded. The search stops at
+                // Effects whose info or EffectInfo is not loaded yet are skipped. The search stops at
                 // the first effect that drives this fixture control.
-                if (effect.Info.EffectInfo.EffectFixtureControls.TryGetValue(fixtureId, out controlIds) && controlIds.Contains(controlId))
+                if (effect.Info != null && effect.Info.EffectInfo != null && effect.Info.EffectInfo.EffectFixtureControls.TryGetValue(fixtureId, out controlIds) && controlIds.Contains(controlId))
                 {
                     return true;
                 }
