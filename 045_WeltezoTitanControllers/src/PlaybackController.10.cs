@@ -167,7 +167,7 @@ namespace Weltezo.Titan.Controllers
                         }
                         if (cueNumber > 0) {
                             PlaybackCueInformation cueInfo = null;
-                            if (playbackHandle.Info.CueNumberMap.TryGetValue (cueNumber, out cueInfo) && !upd.Info.Any (cue => cue.PlaybackId == cueInfo.Id)) {
+                            if (playbackHandle.Info.CueNumberMap.TryGetValue (cueNumber, out cueInfo) && !upd.Info.Any (cue => cue.CueId == cueInfo.Id)) {
                                 continue;
                             }
                         }
