@@ -640,7 +640,7 @@ namespace Weltezo.Titan.Controllers
                             return nextStep.ToString();
                         }
                     }
-                    else
+                    else if(cueHandle.Info != null)
                     {
                         return cueHandles.FirstOrDefault().Info.Cue.CueNumber.ToString();
                     }
