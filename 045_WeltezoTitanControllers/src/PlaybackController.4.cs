@@ -210,7 +210,7 @@ namespace Weltezo.Titan.Controllers
 						stateInfo.PlaybackInfo.Id,
 						new TitanProperty<PlaybackProperties>(
 							PlaybackProperties.OutputStreamExternal,
-							AcwOutputStream.All
+							AcwOutputStream.Live
 						)
 					);
 				}
