@@ -389,7 +389,7 @@ namespace Weltezo.Titan.Controllers {
 			var handleSteppedPlaybackHandle = handle as SteppedPlaybackHandle;
 			AcwTransactionToken token = Session.CreateScriptToken();
 
-			if (handle != null)
+			if (handleSteppedPlaybackHandle != null)
 			{
 				AppendOrInsertPlaybackStep(token, handleSteppedPlaybackHandle, cueNumber);
 				return EventPropergation.Handled;			// Stop the event in case this was triggered with a SoftKey label
@@ -406,7 +406,7 @@ namespace Weltezo.Titan.Controllers {
 			UpdatePlaybackInfo(handleSteppedPlaybackHandle);
 			AcwTransactionToken token = Session.CreateScriptToken();
 
-			if (handle != null)
+			if (handleSteppedPlaybackHandle != null)
 			{
 				AppendOrInsertPlaybackStep(token, handleSteppedPlaybackHandle, CalculateNextHighestIntegerStep(handleSteppedPlaybackHandle.Info.Cues));
 				return EventPropergation.Handled;			// Stop the event in case this was triggered with a SoftKey label
