@@ -141,7 +141,8 @@ namespace Weltezo.Titan.Controllers
             {
                 if (updating)
                 {
-                    currentCue = playbackHandle.Info.Cues.LastOrDefault().CueNumber;
+                    var lastCue = playbackHandle.Info.Cues.LastOrDefault();
+                    currentCue = lastCue != null ? lastCue.CueNumber : CalculateNextHighestIntegerStep(playbackHandle.Info.Cues);
                 }
                 else
                 {
@@ -168,7 +169,7 @@ namespace Weltezo.Titan.Controllers
                 float shiftingCueNumber = destCueNumber;
                 if (TimeEditHandle is SteppedPlaybackHandle)
                 {
-                    var info = (SteppedPlaybackStateInfo)GetPlaybackInfo(PlaybackEditHandle);
+                    var info = (SteppedPlaybackStateInfo)GetPlaybackInfo(TimeEditHandle);
                     if (info != null && info.Cues != null && info.CueNumberMap != null)
                     {
                         // Pre-check before any change: one destination slot per selected cue must
@@ -196,7 +197,8 @@ namespace Weltezo.Titan.Controllers
 
                     foreach (PlaybackCueHandle cue in selectedCues)
                     {
-                        TimeEditCueNumber = cue.CueId;
+                        var selectedCueInfo = info != null && info.Cues != null ? info.Cues.FirstOrDefault(c => c.Id == cue.CueId) : null;
+                        TimeEditCueNumber = selectedCueInfo != null ? selectedCueInfo.CueNumber : cue.CueId;
                         // Cues with no id are skipped and do not use up a destination number.
                         if (cue.CueId > 0)
                         {
