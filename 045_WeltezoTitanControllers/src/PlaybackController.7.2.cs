@@ -128,10 +128,9 @@ namespace Weltezo.Titan.Controllers
         {
             var steppedPlaybackHandle = handle as SteppedPlaybackHandle;
             var token = Session.CreateScriptToken();
-            if (handle != null)
+            if (steppedPlaybackHandle != null)
             {
-                // If the handle is not a stepped playback this cast gives null and reading its
-                // Info throws.
+                // Only a stepped playback handle is appended to; any other handle is ignored.
                 AppendOrInsertPlaybackStep(token, steppedPlaybackHandle, CalculateNextHighestIntegerStep(steppedPlaybackHandle.Info.Cues));
                 return EventPropergation.Suppress;
             }
@@ -491,10 +490,11 @@ namespace Weltezo.Titan.Controllers
             }
 
             // -1 means no live cue: a new record goes on the next whole step, an update goes on
-            // the last cue. With no cues, the update path throws on LastOrDefault.
+            // the last cue. With no cues, an update also goes on the next whole step.
             if (liveCueNumber == -1)
             {
-                liveCueNumber = !updating ? CalculateNextHighestIntegerStep(playback.Info.Cues) : playback.Info.Cues.LastOrDefault().CueNumber;
+                var lastCue = playback.Info.Cues.LastOrDefault();
+                liveCueNumber = !updating || lastCue == null ? CalculateNextHighestIntegerStep(playback.Info.Cues) : lastCue.CueNumber;
             }
             PlaybackEditHandle = playback;
             PlaybackEditCurrentStep = liveCueNumber;
@@ -515,7 +515,7 @@ namespace Weltezo.Titan.Controllers
 
                 if (TimeEditHandle is SteppedPlaybackHandle)
                 {
-                    var info = (SteppedPlaybackStateInfo)GetPlaybackInfo(PlaybackEditHandle);
+                    var info = TimeEditHandle.Info as SteppedPlaybackStateInfo;
                     if (info != null && info.Cues != null && info.CueNumberMap != null)
                     {
                         // Every target number, one whole step apart from the destination, must be
