@@ -506,8 +506,8 @@ namespace Weltezo.Titan.Controllers
             {
                 // `|` binds tighter than `&&`, so the group test and includeUnassignedHandles are
                 // OR-ed first and the type test is applied to the result. A handle is kept when
-                // handleType is its own type or derives from it.
-                if (ph.GetType().IsAssignableFrom(handleType) && ph.Group != "Unassigned" | includeUnassignedHandles)
+                // its own type is handleType or derives from it.
+                if (handleType.IsAssignableFrom(ph.GetType()) && ph.Group != "Unassigned" | includeUnassignedHandles)
                 {
                     result.Add(ph);
                 }
