@@ -568,13 +568,13 @@ namespace Weltezo.Titan.Controllers
             var updateHandles = new List<Handle>();
             // SelectNotNull drops playback ids that have no handle.
             updateHandles.AddRange(
-                (from update in this.AvailableUpdates
+                (from update in (this.AvailableUpdates ?? Enumerable.Empty<AvailableUpdateInformation>())
                  select update.PlaybackId).Distinct().SelectNotNull(playbackId => GetPlaybackHandle(playbackId)));
 
             // Palette ids are taken only from entries whose playback has a handle, matching what
             // FilterAvailableUpdates lists. Workspace handles stay enabled as well.
             updateHandles.AddRange(
-                (from update in this.AvailableUpdates
+                (from update in (this.AvailableUpdates ?? Enumerable.Empty<AvailableUpdateInformation>())
                  where GetPlaybackHandle(update.PlaybackId) != null
                  select update.PaletteId).Distinct().SelectNotNull(paletteId => paletteController.GetPaletteHandle(paletteId)));
 
@@ -608,7 +608,7 @@ namespace Weltezo.Titan.Controllers
             // Matches the escaped filter text case-insensitively at the start of a word or where a
             // letter meets a digit. "3" matches "Cue 3" and "Cue3" but not "Cue 13".
             Regex menuItemFilter = new Regex(@"(\b|((?<=[a-zA-Z])(?=[0-9])))" + Regex.Escape(filterText), RegexOptions.IgnoreCase);
-            foreach (AvailableUpdateInformation update in this.AvailableUpdates)
+            foreach (AvailableUpdateInformation update in this.AvailableUpdates ?? Enumerable.Empty<AvailableUpdateInformation>())
             {
                 if (filterHandle != null)
                 {
@@ -623,7 +623,7 @@ namespace Weltezo.Titan.Controllers
                         {
                             if (playbackFilterHandle.Info.CueNumberMap.TryGetValue(cueNumber, out PlaybackCueInformation cueInfo))
                             {
-                                if (update.Info.Any(cue => cue.PlaybackId == cueInfo.Id) == false) continue;
+                                if (update.Info.Any(cue => cue.CueId == cueInfo.Id) == false) continue;
                             }
                         }
                         
