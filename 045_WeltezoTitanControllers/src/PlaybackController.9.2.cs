@@ -171,9 +171,9 @@ namespace Weltezo.Titan.Controllers
             var retVal = new List<Handle>();
             foreach (var handle in this.titanIdToHandleMap.AllHandles)
             {
-                // The test runs from the stored handle's type towards the requested type, so a
-                // handle matches when handleType is its own type or a subclass of it.
-                if (handle.GetType().IsAssignableFrom(handleType))
+                // The test runs from the requested type towards the stored handle's type, so a
+                // handle matches when its own type is handleType or a subclass of it.
+                if (handleType.IsAssignableFrom(handle.GetType()))
                 {
                     if (handle.Group != "Unassigned" || includeUnassignedHandles)
                     {
