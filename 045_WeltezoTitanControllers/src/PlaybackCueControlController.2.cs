@@ -130,12 +130,13 @@ namespace Weltezo.Titan.Controllers
             PlaybackCueControlStateInfo controlInfo = (PlaybackCueControlStateInfo)info;
             try
             {
+                PlaybackCueControlInformation previousControlInfo = controlInfo.PlaybackCueControlInfo;
                 controlInfo.PlaybackCueControlInfo = TitanCueLibrary.GetCueControlInformation(key.CueId, key.FixtureId, key.ControlId);
                 if (controlInfo.Functions == null)
                 {
                     SetControlFunctions(ref controlInfo);
                 }
-                UpdateInfoPalettes(controlInfo, controlInfo.PlaybackCueControlInfo);
+                UpdateInfoPalettes(controlInfo, previousControlInfo ?? controlInfo.PlaybackCueControlInfo);
                 controlInfo.OnSelfUpdated();
             }
             catch (FaultException<TitanNotFoundException> ex)
@@ -182,7 +183,7 @@ namespace Weltezo.Titan.Controllers
                     if (cueControlInfo.PlaybackCueControlInfo.HasDelay() && cueControlInfo.PlaybackCueControlInfo.Times.Delay.PaletteIds.PlaybackId > 0)
                     {
                         int currentDelayPaletteId = cueControlInfo.PlaybackCueControlInfo.Times.Delay.PaletteIds.PlaybackId;
-                        int newDelayPaletteId = newControlInfo.Times.Delay.PaletteIds.PlaybackId;
+                        int newDelayPaletteId = newControlInfo.HasDelay() ? newControlInfo.Times.Delay.PaletteIds.PlaybackId : currentDelayPaletteId;
 
                         if (cueControlInfo.DelayPalette == null || currentDelayPaletteId != newDelayPaletteId)
                         {
@@ -196,7 +197,7 @@ namespace Weltezo.Titan.Controllers
                     if (cueControlInfo.PlaybackCueControlInfo.HasFade() && cueControlInfo.PlaybackCueControlInfo.Times.Fade.PaletteIds.PlaybackId> 0)
                     {
                         int currentFadePaletteId = cueControlInfo.PlaybackCueControlInfo.Times.Fade.PaletteIds.PlaybackId;
-                        int newFadePaletteId = newControlInfo.Times.Fade.PaletteIds.PlaybackId;
+                        int newFadePaletteId = newControlInfo.HasFade() ? newControlInfo.Times.Fade.PaletteIds.PlaybackId : currentFadePaletteId;
 
                         if (cueControlInfo.FadePalette == null || currentFadePaletteId != newFadePaletteId)
                         {
@@ -382,6 +383,7 @@ namespace Weltezo.Titan.Controllers
                     lock (fixtureInfo)
                     {
                         StateInfo info;
+                        PlaybackCueControlInformation previousControlInfo = null;
 
                         if (TryGetInfoItem(key, out info))
                         {
@@ -394,6 +396,7 @@ namespace Weltezo.Titan.Controllers
                                 SetControlFunctions(ref cueControlInfo);
                             }
 
+                            previousControlInfo = cueControlInfo.PlaybackCueControlInfo;
                             cueControlInfo.PlaybackCueControlInfo = controlInfo;
                             cueControlInfo.OnSelfUpdated();
                         }
@@ -408,7 +411,7 @@ namespace Weltezo.Titan.Controllers
                             AddInfoItem(key, cueControlInfo);
                         }
 
-                        UpdateInfoPalettes(cueControlInfo, cueControlInfo.PlaybackCueControlInfo);
+                        UpdateInfoPalettes(cueControlInfo, previousControlInfo ?? controlInfo);
 
                         fixtureInfo.ControlMap[key.ControlId] = cueControlInfo;
                         // Unmarking here keeps this control out of the removal pass below.
