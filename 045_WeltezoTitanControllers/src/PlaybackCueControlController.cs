@@ -148,6 +148,7 @@ namespace Weltezo.Titan.Controllers
             // FaultException derives from it. The C# compiler rejects the reverse order.
             try
             {
+                AT.PlaybackCueControlInformation oldControlInfo = dInfo.PlaybackCueControlInfo;
                 dInfo.PlaybackCueControlInfo = this.TitanCueLibrary.GetCueControlInformation(key.CueId, key.FixtureId, key.ControlId);
 
                 // Functions depend only on the fixture and control ids from the key, so they are
@@ -157,7 +158,7 @@ namespace Weltezo.Titan.Controllers
                     this.SetControlFunctions(ref dInfo);
                 }
 
-                this.UpdateInfoPalettes(dInfo, dInfo.PlaybackCueControlInfo);
+                this.UpdateInfoPalettes(dInfo, oldControlInfo ?? dInfo.PlaybackCueControlInfo);
                 dInfo.OnSelfUpdated();
             }
             catch(FaultException<AT.TitanNotFoundException> e)
@@ -189,7 +190,7 @@ namespace Weltezo.Titan.Controllers
                     if (cueControlInfo.PlaybackCueControlInfo.HasLiveLevel() && cueControlInfo.PlaybackCueControlInfo.LiveLevel.PaletteIds.PlaybackId > 0)
                     {
                         int playbackId = cueControlInfo.PlaybackCueControlInfo.LiveLevel.PaletteIds.PlaybackId;
-                        // If the new info has no live level, the current id is kept, so no refetch
+                        // If the previous info has no live level, the current id is kept, so no refetch
                         // is triggered.
                         int newPlaybackId = newControlInfo.HasLiveLevel() ? newControlInfo.LiveLevel.PaletteIds.PlaybackId : playbackId;
                         if (cueControlInfo.ValuePalette == null || playbackId != newPlaybackId)
@@ -202,7 +203,7 @@ namespace Weltezo.Titan.Controllers
                     if (cueControlInfo.PlaybackCueControlInfo.HasDelay() && cueControlInfo.PlaybackCueControlInfo.Times.Delay.PaletteIds.PlaybackId > 0)
                     {
                         int playbackId = cueControlInfo.PlaybackCueControlInfo.Times.Delay.PaletteIds.PlaybackId;
-                        int newPlaybackId = newControlInfo.Times.Delay.PaletteIds.PlaybackId;
+                        int newPlaybackId = newControlInfo.HasDelay() ? newControlInfo.Times.Delay.PaletteIds.PlaybackId : playbackId;
                         if (cueControlInfo.DelayPalette == null || playbackId != newPlaybackId)
                         {
                             cueControlInfo.DelayPalette = this.Palettes.GetInfo(playbackId, GetInfoOptions.ForceAsyncUpdate);
@@ -213,7 +214,7 @@ namespace Weltezo.Titan.Controllers
                     if (cueControlInfo.PlaybackCueControlInfo.HasFade() && cueControlInfo.PlaybackCueControlInfo.Times.Fade.PaletteIds.PlaybackId > 0)
                     {
                         int playbackId = cueControlInfo.PlaybackCueControlInfo.Times.Fade.PaletteIds.PlaybackId;
-                        int newPlaybackId = newControlInfo.Times.Fade.PaletteIds.PlaybackId;
+                        int newPlaybackId = newControlInfo.HasFade() ? newControlInfo.Times.Fade.PaletteIds.PlaybackId : playbackId;
                         if (cueControlInfo.FadePalette == null || playbackId != newPlaybackId)
                         {
                             cueControlInfo.FadePalette = this.Palettes.GetInfo(playbackId, GetInfoOptions.ForceAsyncUpdate);
@@ -382,6 +383,7 @@ namespace Weltezo.Titan.Controllers
                     // the same object.
                     lock(cueFixtureInfo)
                     {
+                        AT.PlaybackCueControlInformation oldControlInfo = null;
                         if(this.TryGetInfoItem(controlKey, out StateInfo outInfo))
                         {
                             info = outInfo as PlaybackCueControlStateInfo;
@@ -391,9 +393,9 @@ namespace Weltezo.Titan.Controllers
                                 this.SetControlFunctions(ref info);
                             }
 
-                            // The new server data is assigned before the palettes are updated.
-                            // Both arguments to UpdateInfoPalettes are therefore the same object,
-                            // so a palette is fetched only when none is held yet.
+                            // The previous server data is kept so UpdateInfoPalettes can compare
+                            // its palette ids against the new data.
+                            oldControlInfo = info.PlaybackCueControlInfo;
                             info.PlaybackCueControlInfo = cinfo;
                             info.OnSelfUpdated();
                         }
@@ -407,7 +409,7 @@ namespace Weltezo.Titan.Controllers
                             this.AddInfoItem(controlKey, info);
                         }
 
-                        this.UpdateInfoPalettes(info, info.PlaybackCueControlInfo);
+                        this.UpdateInfoPalettes(info, oldControlInfo ?? info.PlaybackCueControlInfo);
                         cueFixtureInfo.ControlMap[controlKey.ControlId] = info;
                         cueFixtureInfo.PendingRemove.Remove(controlKey.ControlId);
                     }
