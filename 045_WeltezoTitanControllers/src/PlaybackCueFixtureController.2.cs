@@ -41,8 +41,6 @@ namespace Weltezo.Titan.Controllers
         public PlaybackCueFixtureController()
             : this(true)
         {
-            cueControlController = new PlaybackCueControlController();
-            this.AddChildController(cueControlController);
         }
 
         /// <summary>
@@ -51,7 +49,10 @@ namespace Weltezo.Titan.Controllers
         /// <param name="startInfoThread">Whether to start the info thread</param>
         public PlaybackCueFixtureController(bool startInfoThread)
             : base(startInfoThread)
-        { }
+        {
+            cueControlController = new PlaybackCueControlController();
+            this.AddChildController(cueControlController);
+        }
 
         /// <summary>
         /// Associated fixture controller
