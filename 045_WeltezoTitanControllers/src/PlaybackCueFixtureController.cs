@@ -44,6 +44,8 @@ namespace Weltezo.Titan.Controllers
 		public PlaybackCueFixtureController(bool startInfoThread)
 			: base(startInfoThread)
 		{
+			cueControlController = new PlaybackCueControlController();
+			AddChildController(cueControlController);
 		}
 
 		public FixtureController Fixtures
@@ -457,7 +459,8 @@ namespace Weltezo.Titan.Controllers
 		{
 			// The description is the same as the fixture's
 			PlaybackCueFixtureHandle cueFixtureHandle = (PlaybackCueFixtureHandle)handle;
-			return Fixtures.GetFixtureHandle(cueFixtureHandle.FixtureId).GetDescription(shortDescription);
+			FixtureHandle fixtureHandle = Fixtures.GetFixtureHandle(cueFixtureHandle.FixtureId);
+			return fixtureHandle == null ? string.Empty : fixtureHandle.GetDescription(shortDescription);
 		}
 
 		public void Delete(AcwTransactionToken token, IEnumerable<Handle> handles)
