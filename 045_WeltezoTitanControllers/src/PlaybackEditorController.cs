@@ -322,7 +322,7 @@ namespace Weltezo.Titan.Controllers
         {
             // An existing cue selection is left untouched. The live cue is only added when nothing
             // is selected. If no playback is selected, nothing happens.
-            if (SelectedPlaybacks.Count > 0)
+            if (SelectedPlaybacks != null && SelectedPlaybacks.Count > 0)
             {
                 if (CueSelectionEditor.CueSelection.Count > 0)
                     return;
@@ -441,7 +441,7 @@ namespace Weltezo.Titan.Controllers
             // The live cue is looked up in this order. First, the live cue of a stepped playback
             // that is not Off and reports a cue above 0. Next, the programmer's own cue. Last, the
             // first cue listed for the playback. If all three fail, null is returned.
-            if (SelectedPlaybacks.Count > 0)
+            if (SelectedPlaybacks != null && SelectedPlaybacks.Count > 0)
             {
                 if (SelectedPlayback is SteppedPlaybackHandle)
                 {
