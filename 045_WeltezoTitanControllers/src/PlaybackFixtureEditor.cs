@@ -226,7 +226,7 @@ namespace Weltezo.Titan.Controllers
 						string fixtureFunctionName;
 						// A legend from the control's lookup replaces the function name for
 						// display. Filtering still uses function.Name.
-						if (controlInfo.ControlInfo.FunctionLegendLookup != null)
+						if (controlInfo.ControlInfo?.FunctionLegendLookup != null)
 						{
 							if (controlInfo.ControlInfo.FunctionLegendLookup.TryGetValue(function.Id, out var fixtureFunctionLegend))
 							{
