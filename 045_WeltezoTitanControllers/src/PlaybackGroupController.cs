@@ -519,7 +519,7 @@ namespace Weltezo.Titan.Controllers {
         #region IHandleProvider
         public IEnumerable<Handle> GetAllHandles(Type handleType, bool includeUnassignedHandles) {
             //NOTE: the includeUnassignedHandles flag is redundant in this context because withou a handle they are no longer in the index.
-            return this.TitanIdToHandleMap.AllHandles.Where(item => item.GetType().IsAssignableFrom(handleType));
+            return this.TitanIdToHandleMap.AllHandles.Where(item => handleType.IsAssignableFrom(item.GetType()));
         }
 
         public IEnumerable<PlaybackGroupHandle> GetAllPlaybackGroupHandles() {
