@@ -344,7 +344,7 @@ namespace Weltezo.Titan.Controllers
                 // Each column name is used as both id and legend. The label turns PascalCase into
                 // words, e.g. "DelayIn" becomes "Delay In".
                 var menuItem = new MenuItem(columnId, columnId, columnId.PascalCaseToNatural());
-                menuItem.Highlight = this.SelectedFilterColumns.Contains(columnId);
+                menuItem.Highlight = this.SelectedFilterColumns != null && this.SelectedFilterColumns.Contains(columnId);
                 result.Add(menuItem);
             }
 
@@ -384,7 +384,7 @@ namespace Weltezo.Titan.Controllers
         {
             // Writes the joined column text to the source filter's Columns property, then selects
             // that filter.
-            if (this.SourceFilter.FilterId != -1)
+            if (this.SourceFilter != null && this.SourceFilter.FilterId != -1)
             {
                 this.SetProperty(this.SourceFilter.FilterId, "Columns", this.SelectedFilterColumnsText);
                 this.SelectedFilterId = this.SourceFilter.FilterId;
