@@ -198,7 +198,7 @@ namespace Weltezo.Titan.Controllers
         public void UpdateFilter()
         {
             // Only a set source filter is written, but FilterReplaced is raised in both cases.
-            if (SourceFilter.FilterId != -1)
+            if ((SourceFilter != null) && (SourceFilter.FilterId != -1))
             {
                 SetProperty(SourceFilter.FilterId, PlaybackViewFilter.ColumnsPropertyId, SelectedFilterColumnsText);
                 SelectedFilterId = SourceFilter.FilterId;
