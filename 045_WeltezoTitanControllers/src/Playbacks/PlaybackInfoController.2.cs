@@ -627,7 +627,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
                 }
             }
 
-            if (abStateChanged)
+            if (abStateChanged && playbackHandle != null)
             {
                 // playbackHandle can be null here if the controller has no handle for this id.
                 playbackHandle.ABStateChange = true;
