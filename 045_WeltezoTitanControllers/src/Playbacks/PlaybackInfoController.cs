@@ -497,7 +497,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
             var playbackInfo = GetInfo(id);
             var liveInfo = playbackInfo?.LivePlaybackInfo;
 
-            bool playbackIsMacro = playbackInfo?.PlaybackInfo.Type == Weltezo.Acw.Titan.AcwPlaybackType.Macro;
+            bool playbackIsMacro = playbackInfo?.PlaybackInfo?.Type == Weltezo.Acw.Titan.AcwPlaybackType.Macro;
 
             if ((playbackInfo != null) && (liveInfo != null)) {
                 if ((liveInfo.State == LivePlaybackStates.Running) ||
@@ -738,7 +738,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
         {
             // The queue flush and the base wait each get the full timeout and run one after the
             // other, so the total wait can reach twice the timeout.
-            bool ret1 = this.lowPriorityWorkQueue.Flush((int) timeout.TotalMilliseconds);
+            bool ret1 = this.lowPriorityWorkQueue.Flush((int) Math.Min(timeout.TotalMilliseconds, int.MaxValue));
 
             bool ret2 = base.WaitForAsync(timeout);
 
