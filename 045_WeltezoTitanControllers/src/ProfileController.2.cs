@@ -909,12 +909,12 @@ namespace Weltezo.Titan.Controllers
 
         /// <summary>
         /// Enum.TryParse also accepts numeric strings such as "5", so a name made only of digits
-        /// counts as factory.
+        /// is excluded and does not count as factory.
         /// </summary>
         private static bool IsFactoryProfile(string name)
         {
             FactoryProfiles temp;
-            return Enum.TryParse(name, out temp);
+            return Enum.TryParse(name, out temp) && !name.All(char.IsDigit);
         }
 
         [MenuAction("IsProfileEditable", typeof(Func<int, bool>))]
