@@ -258,9 +258,12 @@ namespace Weltezo.Titan.Controllers
                                     selectionData = saveData;
                                     break;
                                 case CopySelectionType.RestorePreviousSelection:
-                                    // If the programmer has no stored selection, TryGetValue sets
-                                    // selectionData to null, and SetSelection then receives null.
-                                    this.programmerFixtureSelections.TryGetValue(e.Programmer, out selectionData);
+                                    // If the programmer has no stored selection, an empty
+                                    // selection is used instead.
+                                    if (!this.programmerFixtureSelections.TryGetValue(e.Programmer, out selectionData))
+                                    {
+                                        selectionData = new SelectionEditorBaseSelectionData();
+                                    }
                                     break;
                                 case CopySelectionType.CopyAndShiftSelection:
                                     selectionData = saveData;
@@ -272,9 +275,13 @@ namespace Weltezo.Titan.Controllers
                                 // Applicable for Keyframe selection only
                                 case CopySelectionType.MergeBothSelections:
                                     // Merging adds the current selection to the stored one for the
-                                    // target programmer. A missing entry leaves selectionData
-                                    // null, and the next dereference fails.
-                                    this.programmerFixtureSelections.TryGetValue(e.Programmer, out selectionData);
+                                    // target programmer. With no stored entry, the current
+                                    // selection is used as it is.
+                                    if (!this.programmerFixtureSelections.TryGetValue(e.Programmer, out selectionData))
+                                    {
+                                        selectionData = saveData;
+                                        break;
+                                    }
 
                                     // Set Startnew flag as false for second selection so that new selection is added to previous
                                     selectionData.SelectedFixtures.StartNew = false;
