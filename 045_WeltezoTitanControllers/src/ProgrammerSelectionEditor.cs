@@ -106,7 +106,10 @@ namespace Weltezo.Titan.Controllers
                             selectionData = currentSelection;
                             break;
                         case CopySelectionType.RestorePreviousSelection:
-                            programmerFixtureSelections.TryGetValue(e.Programmer, out selectionData);
+                            if (!programmerFixtureSelections.TryGetValue(e.Programmer, out selectionData))
+                            {
+                                selectionData = new SelectionEditorBaseSelectionData();
+                            }
                             break;
                         case CopySelectionType.CopyAndShiftSelection:
                             // selectionData is the same instance just stored for the previous
@@ -117,11 +120,17 @@ namespace Weltezo.Titan.Controllers
                         case CopySelectionType.None:
                             return; //Do nothing
                         case CopySelectionType.MergeBothSelections:
-                            programmerFixtureSelections.TryGetValue(e.Programmer, out selectionData);
-                            // Clearing StartNew makes the merged-in fixtures extend the restored
-                            // selection instead of replacing it.
-                            selectionData.SelectedFixtures.StartNew = false;
-                            selectionData.SelectedFixtures.Add(currentSelection.SelectedFixtures, false);
+                            if (programmerFixtureSelections.TryGetValue(e.Programmer, out selectionData))
+                            {
+                                // Clearing StartNew makes the merged-in fixtures extend the restored
+                                // selection instead of replacing it.
+                                selectionData.SelectedFixtures.StartNew = false;
+                                selectionData.SelectedFixtures.Add(currentSelection.SelectedFixtures, false);
+                            }
+                            else
+                            {
+                                selectionData = currentSelection;
+                            }
                             break;
                     }
 
