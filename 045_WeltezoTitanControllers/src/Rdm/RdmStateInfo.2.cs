@@ -73,9 +73,9 @@ namespace Weltezo.Titan.Controllers.Rdm
 		/// </summary>
 		public bool IncludeInPatch
 		{
-			// True only for a device that has a personality and is not already patched, so the
-			// value given to the setter does not affect what is read.
-			get { return HasPersonality && !IsPatched; }
+			// True only for a device that has a personality, is not already patched, and has not
+			// been excluded through the setter.
+			get { return includeInPatch && HasPersonality && !IsPatched; }
 			set { includeInPatch = value; }
 		}
 
