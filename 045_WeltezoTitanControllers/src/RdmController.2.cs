@@ -267,7 +267,7 @@ namespace Weltezo.Titan.Controllers
 					int deviceMaxAddress = deviceAddress + deviceInfo.DmxFootprint - 1;
 
 					// check if they overlap
-					if (deviceAddress < maxAbsoluteAddress && deviceMaxAddress >= absoluteAddress)
+					if (deviceAddress <= maxAbsoluteAddress && deviceMaxAddress >= absoluteAddress)
 						return false;
 
 					// check if we overlap a single channel from start of fixtures channel range
