@@ -509,7 +509,7 @@ namespace Weltezo.Titan.Controllers
 		{
 			RdmDeviceHandle firstHandle = this.Selection.FirstSelected;
 
-			if (firstHandle != null && firstHandle.Info != null && firstHandle.Info.RdmInfo != null)
+			if (firstHandle != null && firstHandle.Info != null && firstHandle.Info.RdmInfo != null && firstHandle.Info.RdmInfo.DmxAddress != null)
 			{
 				this.CurrentDmxAssignment = new ObservableDmxAssignment(firstHandle.Info.RdmInfo.DmxAddress.AbsoluteAddress());
 			}
@@ -527,7 +527,10 @@ namespace Weltezo.Titan.Controllers
 			int totalSpacing = 0;
 			foreach (RdmDeviceHandle handle in this.Selection)
 			{
-				totalSpacing += handle.Info.RdmInfo.DmxFootprint;    
+				if (handle.Info != null && handle.Info.RdmInfo != null)
+				{
+					totalSpacing += handle.Info.RdmInfo.DmxFootprint;
+				}
 			}
 
 			// The selected devices are ignored here, since they are the ones being moved.
@@ -666,7 +669,7 @@ namespace Weltezo.Titan.Controllers
 		{
 			List<MenuItem> items = new List<MenuItem>();
 			RdmDeviceHandle currentHandle = this.Selection.ContextHandle;
-			if (currentHandle != null)
+			if (currentHandle != null && currentHandle.Info != null && currentHandle.Info.RdmInfo != null)
 			{
 				// Modes are numbered from 1 to the personality count, keyed "1", "2", and so on. A
 				// count of 0 or no context handle gives an empty list.
@@ -906,17 +909,23 @@ namespace Weltezo.Titan.Controllers
 					// because afterwards the previous values are gone. On a device's first fetch
 					// RdmInfo is null, so they stay null and 0.
 					rdmInfo.RdmInfo = this.TitanRdm.GetDevice(id);
+					if (rdmInfo.RdmInfo == null)
+					{
+						this.InfoItemDeleted(id);
+						return;
+					}
 
 					// Check whether to re-validate the addresses
 					if (rdmInfo.RdmInfo.DmxAddress != oldAddress || rdmInfo.RdmInfo.DmxFootprint != oldFootprint)
 					{
-						// With no earlier address, only this device's own conflict flag can
-						// change, so only it is checked. A device that moved or changed footprint
-						// may have freed or taken channels that other devices overlap, so every
-						// device is checked again.
+						// With no earlier address, this device's own conflict flag is checked,
+						// and the others too, since its new range may overlap them. A device that
+						// moved or changed footprint may have freed or taken channels that other
+						// devices overlap, so every device is checked again.
 						if (oldAddress == null)
 						{
 							this.ValidateRdmAddress(rdmInfo);
+							this.ValidateRdmAddresses();
 						}
 						else
 						{
