@@ -216,8 +216,11 @@ namespace Weltezo.Titan.Controllers
         [MenuPropertyChanged("SetListBuildTarget")]
         void BuildTargetChanged(object sender, EventArgs args)
         {
-            // The event is raised without a null check, so it throws when no one has subscribed.
-            BuildTargetChangedEvent(sender, args);
+            // The event is raised only when someone has subscribed.
+            if (BuildTargetChangedEvent != null)
+            {
+                BuildTargetChangedEvent(sender, args);
+            }
         }
         #endregion
 
@@ -1867,10 +1870,10 @@ namespace Weltezo.Titan.Controllers
                 SetListStateInfo info = ActiveSetList.Info;
                 if (info != null)
                 {
-                    // With no active track the start index is 0, so after the increment NextTrack
-                    // begins at the second track (index 1), not the first. PreviousTrack gives -1
+                    // With no active track the start index is -1, so after the increment NextTrack
+                    // begins at the first track (index 0). PreviousTrack gives -2
                     // and fires nothing.
-                    int index = 0;
+                    int index = -1;
                     if (ActiveTrack != null)
                     {
                         // IndexOf returns -1 when the active track is not in this list, so
