@@ -120,7 +120,7 @@ namespace Weltezo.Titan.Controllers.SetLists
         {
             // Negative ids are rejected before the console is asked. Because && short-circuits, no
             // remote call is made for them.
-            return (setListId >= 0 && SetList.SetListExists(setListId));
+            return (setListId >= 0 && SetList != null && SetList.SetListExists(setListId));
         }
 
         private SetListHandle ClaimHandle(int setListId)
