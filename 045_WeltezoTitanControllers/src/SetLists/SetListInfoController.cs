@@ -172,7 +172,8 @@ namespace Weltezo.Titan.Controllers.SetLists
     private bool IsSetListIdValid(int setListId)
     {
       // The sign test comes first and short-circuits, so a negative id never causes a server call.
-      return setListId >= 0 && this.SetList.SetListExists(setListId);
+      var setList = this.SetList;
+      return setListId >= 0 && setList != null && setList.SetListExists(setListId);
     }
 
     /// <summary>
