@@ -444,7 +444,8 @@ namespace Weltezo.Titan.Controllers.SetLists
             bool ret = (trackId >= 0);
             if (ret)
             {
-                ret = SetList.TrackExists(trackId);
+                Weltezo.Acw.Titan.ISetList setList = this.SetList;
+                ret = (null != setList) && setList.TrackExists(trackId);
             }
             return ret;
         }
