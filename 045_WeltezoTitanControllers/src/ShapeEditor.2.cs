@@ -1134,6 +1134,7 @@ namespace Weltezo.Titan.Controllers
                     // Get shape fixture information
                     if (this.contextFixtureId != 0 && this.ContextShapeId != null)
                     {
+                        this.ContextShapeFixtureInfo = null;
                         IEnumerable<ShapeFixtureInformation> shapeFixtures = this.ShapeLibrary.GetShapeFixturesInfo((int)this.ContextShapeId);
                         foreach (ShapeFixtureInformation shapeFixtureInfo in shapeFixtures)
                         {
@@ -1323,6 +1324,7 @@ namespace Weltezo.Titan.Controllers
                 if (contextShapeId != value)
                 {
                     contextShapeId = value;
+                    this.ContextShapeInfo = null;
 
                     this.IsEmpty = contextShapeId == null;
 
@@ -1872,7 +1874,7 @@ namespace Weltezo.Titan.Controllers
         {
             if (ShapeLibrary != null)
             {
-                ShapeLibrary.SetShapePropertyValue(this.Session.CreateToken(), shapeId, new TitanProperty<ShapeProperties>((ShapeProperties)"MasterSpeed", speedValueToSet));
+                ShapeLibrary.SetShapePropertyValue(this.Session.CreateToken(), shapeId, new TitanProperty<ShapeProperties>((ShapeProperties)"MasterSpeed", (speedValueToSet <= 0) ? 0 : 60 / speedValueToSet));
             }
         }
 
@@ -2248,11 +2250,11 @@ namespace Weltezo.Titan.Controllers
                     ShapeLibrary.SetShapeFixturePropertyValue(token, shapeId, fixtureIds, new TitanProperty<AcwShapeFixtureProperty>(AcwShapeFixtureProperty.Size, Size_CoerceValue(newValue)));
                     break;
                 case ShapeParameters.Speed: 
-                    ShapeLibrary.SetShapeFixturePropertyValue(token, shapeId, fixtureIds, new TitanProperty<AcwShapeFixtureProperty>(AcwShapeFixtureProperty.Speed, Speed_CoerceValue(newValue)));
+                    ShapeLibrary.SetShapeFixturePropertyValue(token, shapeId, fixtureIds, new TitanProperty<AcwShapeFixtureProperty>(AcwShapeFixtureProperty.Speed, 60 / Speed_CoerceValue(newValue)));
                     break;
                 case ShapeParameters.Tempo:
                     // Tempo and Speed both write the per-light Speed property. Speed is clamped as
-                    // seconds and Tempo as BPM, but neither is converted here.
+                    // seconds and converted to BPM, and Tempo is clamped as BPM and written as is.
                     ShapeLibrary.SetShapeFixturePropertyValue(token, shapeId, fixtureIds, new TitanProperty<AcwShapeFixtureProperty>(AcwShapeFixtureProperty.Speed, BpmSpeed_CoerceValue(newValue)));
                     break;
                 case ShapeParameters.Phase: 
@@ -2695,7 +2697,7 @@ namespace Weltezo.Titan.Controllers
         {
             try
             {
-                if (info != null)
+                if (info != null && info.ShapeId == this.ContextShapeId)
                 {
                     // Reuse the current values if it has not been set
                     if (info.Speed < 0)
