@@ -2681,7 +2681,7 @@ namespace Weltezo.Titan.Controllers
                     ShapeLibrary.SetShapeFixturePropertyValue(token, shapeId, fixtureIds, new TitanProperty<AcwShapeFixtureProperty>(AcwShapeFixtureProperty.Size, Size_CoerceValue(newValue)));
                     break;
                 case ShapeParameters.Speed:
-                    ShapeLibrary.SetShapeFixturePropertyValue(token, shapeId, fixtureIds, new TitanProperty<AcwShapeFixtureProperty>(AcwShapeFixtureProperty.MasterSpeed, Speed_CoerceValue(newValue)));
+                    ShapeLibrary.SetShapeFixturePropertyValue(token, shapeId, fixtureIds, new TitanProperty<AcwShapeFixtureProperty>(AcwShapeFixtureProperty.MasterSpeed, 60 / Speed_CoerceValue(newValue)));
                     break;
                 case ShapeParameters.Tempo:
                     ShapeLibrary.SetShapeFixturePropertyValue(token, shapeId, fixtureIds, new TitanProperty<AcwShapeFixtureProperty>(AcwShapeFixtureProperty.MasterSpeed, BpmSpeed_CoerceValue(newValue)));
@@ -3404,7 +3404,7 @@ namespace Weltezo.Titan.Controllers
                     {
                         // A negative field in the event carries no new value, so the current
                         // display value is kept in its place.
-                        if (info.Speed < 0) info.Speed = Convert.ToSingle(this.CurrentSpeed);
+                        if (info.Speed < 0) info.Speed = Convert.ToSingle(this.CurrentBpmSpeed);
                         if (info.Size < 0) info.Size = Convert.ToSingle(this.CurrentSize);
                         if (info.Phase < 0) info.Phase = Convert.ToSingle(this.CurrentPhase);
                         if (info.PhaseOffset < 0) info.PhaseOffset = Convert.ToSingle(this.CurrentPhaseOffset);
