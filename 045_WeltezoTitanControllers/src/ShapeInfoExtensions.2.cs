@@ -17,20 +17,19 @@ namespace Weltezo.Titan.Controllers
 
         public static IEnumerable<int> GetGroupedFixtures(this AcwShapeEffectInformation shapeInfo)
         {
-            // Any ShapeInfo that is not ShapeInfoWithFixtures throws an InvalidCastException here,
-            // and with no default given a null shapeInfo yields null rather than an empty
-            // sequence.
-            return shapeInfo.GetPropertyOrDefault(info => ((ShapeInfoWithFixtures) info).FixtureIds.Except(((ShapeInfoWithFixtures) info).NonGroupFixtureIds));
+            // Any ShapeInfo that is not ShapeInfoWithFixtures, and a null shapeInfo, yield an
+            // empty sequence.
+            return shapeInfo.GetPropertyOrDefault(info => info is ShapeInfoWithFixtures ? ((ShapeInfoWithFixtures) info).FixtureIds.Except(((ShapeInfoWithFixtures) info).NonGroupFixtureIds) : Enumerable.Empty<int>(), Enumerable.Empty<int>());
         }
 
         public static IEnumerable<int> GetNonGroupFixtures(this AcwShapeEffectInformation shapeInfo)
         {
-            return shapeInfo.GetPropertyOrDefault(info => (IEnumerable<int>) ((ShapeInfoWithFixtures) info).NonGroupFixtureIds, Enumerable.Empty<int>());
+            return shapeInfo.GetPropertyOrDefault(info => info is ShapeInfoWithFixtures ? (IEnumerable<int>) ((ShapeInfoWithFixtures) info).NonGroupFixtureIds : Enumerable.Empty<int>(), Enumerable.Empty<int>());
         }
 
         public static IEnumerable<int> GetGroupId(this AcwShapeEffectInformation shapeInfo)
         {
-            return shapeInfo.GetPropertyOrDefault(info => (IEnumerable<int>) ((ShapeInfoWithFixtures) info).GroupIds, Enumerable.Empty<int>());
+            return shapeInfo.GetPropertyOrDefault(info => info is ShapeInfoWithFixtures ? (IEnumerable<int>) ((ShapeInfoWithFixtures) info).GroupIds : Enumerable.Empty<int>(), Enumerable.Empty<int>());
         }
 
         public static void AddNonGroupFixture(this AcwShapeEffectInformation shapeInfo, int fixtureId)
