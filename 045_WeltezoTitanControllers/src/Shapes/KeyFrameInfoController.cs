@@ -217,6 +217,10 @@ namespace Weltezo.Titan.Controllers.Shapes
 				if (keyFrameHandle != null)
 				{
 					KeyFrameShapes.DeleteKeyFrameById(token, keyFrameHandle.Info.ShapeId, keyFrameHandle.TitanId);
+					lock (HandleMap)
+					{
+						HandleMap.Remove(keyFrameHandle.TitanId);
+					}
 				}
 				Handles.ReleaseHandle(token, handle);
 			}
