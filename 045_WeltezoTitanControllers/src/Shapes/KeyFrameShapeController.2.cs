@@ -516,7 +516,7 @@ namespace Weltezo.Titan.Controllers.Shapes
             if(currentProgrammer == AcwProgrammerIdPair.Empty)
             {
                 KeyFrames.StartKeyFrameShapeRecord(this.Programmer.CurrentProgrammerIds, this.Programmer.KeyFrameProgrammerIds,
-                                    Session.ClientId, this.Programmer.ABOutputStream);
+                                    Session.ClientId, this.Programmer.BlindActive ? AcwOutputStream.Blind : this.Programmer.ABOutputStream);
                 this.SetProgrammerToKeyFrame(CopySelectionType.CopyAndShiftSelection);
             }
         }
