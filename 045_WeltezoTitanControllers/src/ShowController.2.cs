@@ -1068,7 +1068,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("SelectPrevious", typeof(VoidHandler))]
         public void SelectPrevious()
         {
-            var previousIndex = 0;
+            var previousIndex = -1;
             var previousHighlight = CurrentFiles.Find(item => ReformatShowFileExtension(item.Tag.ToString()) == ShowName);
 
             if (previousHighlight != null)
@@ -1681,6 +1681,7 @@ namespace Weltezo.Titan.Controllers
                         Directory.CreateDirectory(Path.GetDirectoryName(args.ClientFilePath)); //not a file, create if it doesn't exist
                         File.Copy(tempPath, args.ClientFilePath, true);
                     }
+                    File.Delete(tempPath);
                 }
             }
         }
