@@ -1523,6 +1523,10 @@ namespace Weltezo.Titan.Controllers
 					Directory.CreateDirectory(Path.GetDirectoryName(args.ClientFilePath));
 					File.Copy(tempFilePath, args.ClientFilePath, true);
 				}
+				if (File.Exists(tempFilePath))
+				{
+					File.Delete(tempFilePath);
+				}
 			}
 		}
 
