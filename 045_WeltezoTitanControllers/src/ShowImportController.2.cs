@@ -528,7 +528,9 @@ namespace Weltezo.Titan.Controllers
 						// ImportItems returns the created handles grouped by kind: fixtures, then
 						// groups, palettes and playbacks. Only created items appear, and the
 						// sorted queue decides the order within each kind.
-						List<Handle> Handles = ImportItems(token, HandlesToImport.Select(handle => handle.srcHandle).OrderBy(h => h, new HandleLocationAndContentComparer()));
+						foreach (HandleImport queued in HandlesToImport.OrderBy(hi => hi.srcHandle, new HandleLocationAndContentComparer()).ToList())
+						{
+						List<Handle> Handles = ImportItems(token, new List<Handle> { queued.srcHandle });
 
 						for (int i = 0; i < Handles.Count; i++)
 						{
@@ -545,9 +547,9 @@ namespace Weltezo.Titan.Controllers
 
 									handle.Group = group;
 									handle.Page = handleController.Group(group).Page;
-									// The destination index is taken from the queue entry at the
-									// same position i in HandlesToImport.
-									handle.Index = HandlesToImport[i].destIndex; ;
+									// The destination index is taken from the queue entry the
+									// handle was imported from.
+									handle.Index = queued.destIndex; ;
 
 									handleController.ClaimHandle(token, handle);
 								}
@@ -560,6 +562,7 @@ namespace Weltezo.Titan.Controllers
 								}
 
 							}
+						}
 						}
 
 						// The queue is cleared only on success. If ImportItems throws, the queued
@@ -1194,10 +1197,9 @@ namespace Weltezo.Titan.Controllers
 								string tempDir = TitanShow.GetTempDirectory();
 								UploadFileRequest request = new UploadFileRequest();
 								request.fileContents = fileStream;
-								// The uploaded file always gets the same name, so each upload
-								// replaces the last one. For example, "gig.tshow" is sent as
-								// "ShowToImport.tshow".
-								string tempFileName = "ShowToImport" + Path.GetExtension(showFilePath);
+								// The uploaded file name is derived from the source device and
+								// path, so different shows get different temp files.
+								string tempFileName = "ShowToImport" + (path.DeviceId + showFilePath).GetHashCode().ToString("X8") + Path.GetExtension(showFilePath);
 								request.fileName = tempDir + tempFileName;
 								FileStreaming.SendShowToImport(request);
 								showFilePath = request.fileName;
@@ -1205,8 +1207,7 @@ namespace Weltezo.Titan.Controllers
 						}
 						break;
 				}
-				// The same path is never catalogued twice. Because uploads share one temp name, a
-				// second remote show gets the same path and is skipped.
+				// The same path is never catalogued twice.
 				if(!showImportInfo.Any(info => info.Value.ShowPath == showFilePath))
 				{
 					var lifecyleEntry = new ObvolinLifecycleLogEntry(ApplicationLifecycleEvents.RequestTitanShowInfo,
