@@ -1317,9 +1317,10 @@ namespace Weltezo.Titan.Controllers
                         uploadRequest.fileContents = fileStream;
 
                         // set up the return parameters
-                        string fileName = "ShowToImport" + Path.GetExtension(showFilePath);
-                        // For example, a show path ending in ".show" is sent as
-                        // "ShowToImport.show" inside Titan's temporary directory.
+                        string fileName = "ShowToImport" + (path.DeviceId + "|" + path.Path).GetHashCode().ToString("X8") + Path.GetExtension(showFilePath);
+                        // For example, a show path ending in ".show" is sent as "ShowToImport",
+                        // a code for its device and path, then ".show", inside Titan's temporary
+                        // directory.
                         uploadRequest.fileName = directory + fileName;
 
                         FileStreaming.SendShowToImport(uploadRequest);
