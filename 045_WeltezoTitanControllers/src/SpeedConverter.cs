@@ -73,7 +73,7 @@ namespace Weltezo.Titan.Controllers
                     // falls through to 0.
                     if (float.TryParse((string)value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out sec)) {
                         // Typed seconds use the same MaxBpmValue bound, e.g. "0.5" stores 120 BPM.
-                        if (sec > 0.0f && sec <= this.MaxBpmValue) {
+                        if (sec > 0.0f && 60.0f / sec <= this.MaxBpmValue) {
                             return 60.0f / sec;
                         }
                     }
