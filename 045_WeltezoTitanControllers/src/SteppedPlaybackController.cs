@@ -635,7 +635,7 @@ namespace Weltezo.Titan.Controllers
             SteppedPlaybackHandle playbackHandle = handle as SteppedPlaybackHandle;
             if (playbackHandle != null)
             {
-                LivePlayback.GoBackToPlaybackPreviousCue(playbackHandle.PlaybackId, this.playbackController.Programmers.OutputStream, this.Session.ClientId);
+                LivePlayback.GoBackToPlaybackPreviousCue(playbackHandle.PlaybackId, this.playbackController.Programmers.ABOutputStream, this.Session.ClientId);
             }
         }
 
