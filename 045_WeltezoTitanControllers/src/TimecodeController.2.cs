@@ -104,11 +104,18 @@ public delegate void SetCueTimecodeHandler(Handle handle, int cueId, TimecodeTim
 				// period, so a slow TimeValue round trip can never overlap the next tick. It also
 				// keeps running after an exception, since that is caught below. A tick is roughly
 				// 200 ms plus however long the call takes.
-				updateTimer.Change(200,Timeout.Infinite);//change timer - don't want timer events to overlap
 			}
 			 catch(Exception ex)
 			{
 				ExceptionManager.LogException(ex, System.Diagnostics.TraceEventType.Error);
+			}
+			finally
+			{
+				lock (LiveTimeListeners) {
+					if (!disposed && LiveTimeListeners.Count > 0) {
+						updateTimer.Change(200,Timeout.Infinite);//change timer - don't want timer events to overlap
+					}
+				}
 			}
 		}	
 		
@@ -380,6 +387,7 @@ public delegate void SetCueTimecodeHandler(Handle handle, int cueId, TimecodeTim
 		[MenuAction("Timer.RemoveLiveTimeListener", typeof(StringHandler))]
 		public void RemoveLiveTimeListener(string listenerId)
 		{
+			lock (LiveTimeListeners) {
 			if(LiveTimeListeners.ContainsKey(listenerId)){
 				LiveTimeListeners.Remove(listenerId);
 				// Polling stops only once the last listener is gone. Removing an unknown id does
@@ -387,6 +395,7 @@ public delegate void SetCueTimecodeHandler(Handle handle, int cueId, TimecodeTim
 				if(LiveTimeListeners.Count == 0){
 					updateTimer.Change(Timeout.Infinite,Timeout.Infinite);
 				}
+			}
 			}
 		}
 
@@ -636,7 +645,10 @@ public delegate void SetCueTimecodeHandler(Handle handle, int cueId, TimecodeTim
 				// The timer is stopped only on the first explicit dispose. The base dispose still
 				// runs even if stopping the timer throws.
 				if (disposing && !disposed) {
-					updateTimer.Change(Timeout.Infinite, Timeout.Infinite);
+					lock (LiveTimeListeners) {
+						updateTimer.Change(Timeout.Infinite, Timeout.Infinite);
+						disposed = true;
+					}
 				}
 			} finally {
 				disposed = true;
