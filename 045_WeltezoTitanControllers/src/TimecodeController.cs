@@ -847,6 +847,12 @@ namespace Weltezo.Titan.Controllers
 					c.UnSubscribeAll(this.Session.ClientId.ClientId);
 				}
 			);
+
+			// Polling stopped on disconnect resumes if timer info clients are still registered.
+			if (this.infoClients.Count > 0)
+			{
+				this.StartPollTimer();
+			}
 		}
 
 		/// <summary>Called when the session disconnects</summary>
