@@ -745,16 +745,19 @@ namespace Weltezo.Titan.Controllers
 
         protected void ServerPoll(object state)
         {
-            try
+            BeginInvoke(new Action(() =>
             {
-                // A failed poll is logged as Critical. Because Connect(true) threw before
-                // re-arming, the timer stays stopped until Connect runs again.
-                Connect(true);
-            }
-            catch (Exception ex)
-            {
-                ExceptionManager.LogException(ex, System.Diagnostics.TraceEventType.Critical);
-            }
+                try
+                {
+                    // A failed poll is logged as Critical. Because Connect(true) threw before
+                    // re-arming, the timer stays stopped until Connect runs again.
+                    Connect(true);
+                }
+                catch (Exception ex)
+                {
+                    ExceptionManager.LogException(ex, System.Diagnostics.TraceEventType.Critical);
+                }
+            }));
         }
 
         private int pollInterval = 8000;
