@@ -346,11 +346,11 @@ namespace Weltezo.Titan.Controllers
 				// id and description stand for the whole selection.
 				unfoldItem.SourceHandle = null;
 
-				foreach (var child in fixtures)
+				foreach (var child in fixtures.OfType<FixtureHandle>())
 				{
 					// Cells are sorted within each fixture, and the fixtures stay in selection
 					// order, so one fixture's cells are never mixed with another's.
-					foreach (var location in ((FixtureHandle)child).Info.FixtureInfo.Cells.Values.OrderBy(cell => cell, FixtureLocation.YXComparer.Instance))
+					foreach (var location in child.Info.FixtureInfo.Cells.Values.OrderBy(cell => cell, FixtureLocation.YXComparer.Instance))
 					{
 						unfoldItem.UnfoldedFixtureIds.Add(location.Id);
 					}
