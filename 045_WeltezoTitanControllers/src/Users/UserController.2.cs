@@ -483,8 +483,8 @@ namespace Weltezo.Titan.Controllers.Users
     {
       UserStateInfo info = GetInfo(handle) as UserStateInfo;
 
-      // Only the outer info is checked here; Info itself is dereferenced as is.
-      if (info != null)
+      // Both the outer info and its fetched Info must be present before reading the number.
+      if (info != null && info.Info != null)
       {
         return info.Info.UserNumber;
       }
