@@ -673,7 +673,7 @@ namespace Weltezo.Titan.Controllers.Users
                 AcwColour colorToApply = info.Info.Halo;
                 // Only a halo with A equal to 1 is returned. Any other alpha gives
                 // AcwColour.Empty.
-                if (colorToApply.A == 1)
+                if (colorToApply != null && colorToApply.A == 1)
                 {
                     return colorToApply;
                 }
@@ -701,7 +701,7 @@ namespace Weltezo.Titan.Controllers.Users
         {
             // The cast is null for non-user handles, which get AcwUserNumber.Empty.
             UserStateInfo info = GetInfo(handle) as UserStateInfo;
-            if (info != null)
+            if (info != null && info.Info != null)
             {
                 return info.Info.UserNumber;
             }
