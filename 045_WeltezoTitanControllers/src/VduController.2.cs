@@ -402,7 +402,10 @@ namespace Weltezo.Titan.Controllers
                 this.LoadFactoryWorkspaces(workspaceXml, token);
                 // Every stream is closed by this loop after loading, including ones whose root
                 // node was missing.
-                workspaceXml.Close();
+                if (workspaceXml != null)
+                {
+                    workspaceXml.Close();
+                }
             }
         }
 
@@ -512,6 +515,10 @@ namespace Weltezo.Titan.Controllers
 
         private void ReplaceHandle(AcwTransactionToken token, WorkspaceHandle handle, AcwUserNumber userNumber, string name, bool visibleOnly, bool removeOthers)
         {
+            if (handle == null)
+            {
+                return;
+            }
             // take the name off the old handle if new name is empty
             if (string.IsNullOrEmpty(name))
             {
