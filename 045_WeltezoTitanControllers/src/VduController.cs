@@ -452,7 +452,10 @@ namespace Weltezo.Titan.Controllers
             {
                 LoadFactoryWorkspaces(workspaceXml, token);
                 // Each stream is closed after it has been read.
-                workspaceXml.Close();
+                if (workspaceXml != null)
+                {
+                    workspaceXml.Close();
+                }
             }
         }
 
@@ -1293,7 +1296,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("GetLastSelectedTargetStackRegions")]
         public string GetLastSelectedTargetStackRegions()
         {
-            return string.Join(";", LastSelectedHandleTargetStackRegions);
+            return string.Join(";", LastSelectedHandleTargetStackRegions ?? Enumerable.Empty<string>());
         }
 
         [MenuAction("WorkspaceHasSingleScreenFilter")]
