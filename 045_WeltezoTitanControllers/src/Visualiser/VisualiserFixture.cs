@@ -323,7 +323,7 @@ namespace Weltezo.Titan.Controllers.Visualiser
       csvString += GetPendingDimmerCSV();
       if (!string.IsNullOrEmpty(Extensions))
       {
-        csvString += Extensions;
+        csvString += (csvString.EndsWith(",") ? string.Empty : ",") + Extensions;
       }
 
       return csvString;
