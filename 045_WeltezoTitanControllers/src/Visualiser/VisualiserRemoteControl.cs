@@ -103,9 +103,8 @@ namespace Weltezo.Titan.Controllers.Visualiser
       get    
       { 
         UIntPtr result;
-        // The function's own return value is cast to the mode, not the out result; on timeout or
-        // failure it returns zero, which reads as Run.
-        return (VisualiserModes)SendMessageTimeout(windowHandle, getMode, 0, 0, SMTO_ABORTIFHUNG, 1000, out result); 
+        // The out result carries the mode; on timeout or failure the getter reads as Run.
+        return SendMessageTimeout(windowHandle, getMode, 0, 0, SMTO_ABORTIFHUNG, 1000, out result) != 0 ? (VisualiserModes)result.ToUInt32() : VisualiserModes.Run; 
       }
       // Setters post and return at once, so reading the property straight after may still show the
       // old value.
@@ -118,7 +117,7 @@ namespace Weltezo.Titan.Controllers.Visualiser
       {
         UIntPtr result;
         // Zero on timeout or failure reads as Plan.
-        return (VisualiserViews)SendMessageTimeout(windowHandle, getView, 0, 0, SMTO_ABORTIFHUNG, 1000, out result);
+        return SendMessageTimeout(windowHandle, getView, 0, 0, SMTO_ABORTIFHUNG, 1000, out result) != 0 ? (VisualiserViews)result.ToUInt32() : VisualiserViews.Plan;
       }
       set { PostMessage(windowHandle, setView, (uint)value, 0); }
 
@@ -185,7 +184,7 @@ namespace Weltezo.Titan.Controllers.Visualiser
       { 
         UIntPtr result;
         // A timeout returns zero and reads as rendering disabled.
-        return SendMessageTimeout(windowHandle, isRenderingEnabled, 0, 0, SMTO_ABORTIFHUNG, 1000, out result) != 0; 
+        return SendMessageTimeout(windowHandle, isRenderingEnabled, 0, 0, SMTO_ABORTIFHUNG, 1000, out result) != 0 && result.ToUInt32() != 0; 
       }
       set { PostMessage(windowHandle, enableRendering, (uint)(value ? 1 : 0), 0); }
     }
