@@ -127,7 +127,7 @@ namespace Weltezo.Titan.Controllers
                 // Registry.GetValue returns null when the key is absent, so the "as string" result
                 // is null in that case.
                 string uri = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Weltezo\Visualiser", "BaseDir", string.Empty) as string;
-                uri = Path.Combine(uri, "vis.exe");
+                uri = Path.Combine(uri ?? string.Empty, "vis.exe");
 
                 // Returns an empty path when the executable is not installed; callers test it with
                 // File.Exists, which is false for an empty path.
@@ -232,12 +232,12 @@ namespace Weltezo.Titan.Controllers
 
                         visualiserApplication = new Process();
                         visualiserApplication.StartInfo.FileName = VisualiserApplicationPath;
-                        // The path is not quoted, so a temp path that contains spaces would be
-                        // split into several arguments.
-                        visualiserApplication.StartInfo.Arguments = string.Format(@"-embed -csv {0}", PatchFile);
+                        // The path is quoted, so a temp path that contains spaces stays a single
+                        // argument.
+                        visualiserApplication.StartInfo.Arguments = string.Format(@"-embed -csv ""{0}""", PatchFile);
 
-                        // Exited is raised only when EnableRaisingEvents is true, which is never
-                        // set here.
+                        // Exited is raised only when EnableRaisingEvents is true.
+                        visualiserApplication.EnableRaisingEvents = true;
                         visualiserApplication.Exited += new EventHandler(visualiserApplication_Exited);
 
                         visualiserApplication.Start();
