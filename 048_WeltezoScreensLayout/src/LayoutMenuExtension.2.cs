@@ -192,9 +192,9 @@ namespace Weltezo.Screens.Layout
         /// </summary>
         private ScreenLayout FindScreenLayout(string layoutId, string screenGroup, int screenIndex, bool skipDefinitions, bool skipReferences)
         {
-            // The search passes a null id here, not layoutId, so matching relies on screen group,
-            // index and the skip flags.
-            ScreenLayout layout = layoutLibray.FindLayout(null, screenGroup, screenIndex, skipDefinitions, skipReferences);
+            // The search passes layoutId here, so matching uses the id, screen group, index and
+            // the skip flags.
+            ScreenLayout layout = layoutLibray.FindLayout(layoutId, screenGroup, screenIndex, skipDefinitions, skipReferences);
 
             if (layout != null)
             {
