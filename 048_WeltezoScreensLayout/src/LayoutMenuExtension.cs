@@ -175,7 +175,7 @@ namespace Weltezo.Screens.Layout
 		/// </summary>
 		ScreenLayout FindScreenLayout(string layoutId, string screenGroup, int screenIndex, bool skipDefinitions, bool skipReferences)
 		{
-			ScreenLayout layout = layoutLibray.FindLayout(null, screenGroup, screenIndex, skipDefinitions, skipReferences);
+			ScreenLayout layout = layoutLibray.FindLayout(layoutId, screenGroup, screenIndex, skipDefinitions, skipReferences);
 
 			if(layout != null)
 			{
