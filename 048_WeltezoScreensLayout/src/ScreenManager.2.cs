@@ -172,11 +172,11 @@ namespace Weltezo.Screens.Layout
                 }
 
             }
-            // Runs even when the new menu system is null, in which case reading PrimaryStack
-            // throws as soon as any screen exists.
+            // Runs even when the new menu system is null, in which case the screens are given no
+            // menu stack.
             foreach (IScreenView s in screens)
             {
-                s.MenuStack = menuSystem.PrimaryStack;
+                s.MenuStack = menuSystem != null ? menuSystem.PrimaryStack : null;
             }
         }
 
