@@ -164,7 +164,7 @@ namespace Weltezo.Screens.Layout
 
             foreach (IScreenView screen in screens)
             {
-                screen.MenuStack = menuSystem.PrimaryStack;
+                screen.MenuStack = menuSystem != null ? menuSystem.PrimaryStack : null;
             }
 
         }
