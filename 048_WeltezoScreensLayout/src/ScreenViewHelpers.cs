@@ -232,7 +232,7 @@ namespace Weltezo.Screens.Layout
                 if (guid != tag)
                 {
                     node.Remove(currentSection);
-                    UpdateControlContent(currentSection, node, parent);
+                    UpdateControlContent(currentSection, node, parentControl);
                 }
             }
         }
