@@ -28,8 +28,8 @@ namespace Weltezo.Screens.Layout.Stack
 		// Default Window properties used for un-maximising.
 		private float defaultX;
 		private float defaultY;
-		private float defaultWidth;
-		private float defaultHeight;
+		private float defaultWidth = 1.0f;
+		private float defaultHeight = 1.0f;
 
 		public static List<WindowState> AvailableLayouts = new List<WindowState>();
 		/// <summary>
