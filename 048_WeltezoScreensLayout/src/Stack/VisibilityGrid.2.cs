@@ -87,6 +87,7 @@ namespace Weltezo.Screens.Layout.Stack
 		private void ScanX()
 		{
 			var xTing = new SortedList<int, LayoutWindow>();
+			var closedBeforeOpened = new HashSet<LayoutWindow>();
 			GridSplit prev = null;
 			foreach (var edge in columnEdges) {
 				// A real gap between one window's end and the next's start forms an empty cell of
@@ -97,13 +98,20 @@ namespace Weltezo.Screens.Layout.Stack
 				}
 
 				if (edge.LeadingEdge) {
-					xTing.Add(edge.Depth, edge.Window);
+					if (!closedBeforeOpened.Contains(edge.Window)) {
+						xTing.Add(edge.Depth, edge.Window);
+					}
 					// Cells are scanned both after an edge opens and before it closes, so a cell
 					// bounded by that edge is never skipped.
 					ScanY(xTing.Values);
 				} else {
 					ScanY(xTing.Values);
-					xTing.RemoveAt(xTing.IndexOfValue(edge.Window));
+					var index = xTing.IndexOfValue(edge.Window);
+					if (index >= 0) {
+						xTing.RemoveAt(index);
+					} else {
+						closedBeforeOpened.Add(edge.Window);
+					}
 				}
 
 				prev = edge;
