@@ -441,6 +441,7 @@ namespace Weltezo.Screens.Layout.Stack
                     }
                     else
                     {
+                        actualParameter = new ActionParameter();
                         actualParameter.Copy(originalParameter, MenuPropertyAuthorCredentials.Empty, true);
                         window.Variables.Add(actualParameter);
                     }
