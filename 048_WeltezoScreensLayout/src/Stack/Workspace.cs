@@ -279,7 +279,7 @@ namespace Weltezo.Screens.Layout.Stack
                                         // A region missing from the filter, or an index past the
                                         // end of targetRegions, falls back to the first target
                                         // region.
-                                        if (regionFilter.TryGetValue(item.Region, out region_index) && (region_index < targetRegionDictionary.Count))
+                                        if (item.Region != null && regionFilter.TryGetValue(item.Region, out region_index) && (region_index < targetRegionDictionary.Count))
                                         {
                                             region = targetRegionDictionary[region_index];
                                         }
@@ -339,7 +339,7 @@ namespace Weltezo.Screens.Layout.Stack
                             IMenu window = null;
                             menuSystem.Library.TryGetValue(key, out window);
                             LayoutWindow layoutWindow = window as LayoutWindow;
-                            if (clearEverything || regionsToBeCleared.Contains(layoutWindow.RegionId))
+                            if (clearEverything || (layoutWindow != null && regionsToBeCleared.Contains(layoutWindow.RegionId)))
                             {
                                 removeItems.Add(key);
                             }
