@@ -1041,6 +1041,7 @@ namespace Weltezo.Screens.Layout.Wpf
             else if (this.CurrentActivePopup?.IsOpen == true)
             {
                 OnActivePopupClosed();
+                this.CurrentActivePopup.IsOpen = false;
                 Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action<LayoutWindow, MenuPopupInfo>(GenerateWindowPopup), layoutWindow, popupInfo);
             }
             else
