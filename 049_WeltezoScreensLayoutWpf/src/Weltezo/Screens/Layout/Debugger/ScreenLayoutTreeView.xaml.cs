@@ -12,8 +12,8 @@ namespace Weltezo.Screens.Layout.Debugger
     {
         #region Static defs
         /// <summary>
-        /// This default instance is created once at registration and shared by every
-        /// ScreenLayoutTreeView that leaves InfoTree unset; syncing mutates it in place.
+        /// This default instance is created once at registration; each ScreenLayoutTreeView
+        /// sets its own instance in its constructor, and syncing mutates that in place.
         /// </summary>
         public static DependencyProperty InfoTreeProperty
             = DependencyProperty.Register("InfoTree",
@@ -30,6 +30,7 @@ namespace Weltezo.Screens.Layout.Debugger
 
         public ScreenLayoutTreeView()
         {
+            InfoTree = new ScreenLayoutInfoNodeViewModel(null);
             InitializeComponent();
         }
 
