@@ -56,6 +56,8 @@ namespace Weltezo.Acn.Gateway
 
         object gatewayLock = new object();
 
+        object socketsLock = new object();
+
         public GatewayController()
         {
             worker.UnhandledException += new UnhandledExceptionEventHandler(worker_UnhandledException);
@@ -213,7 +215,8 @@ namespace Weltezo.Acn.Gateway
 
                 // Only sockets that opened are tracked. A failing address is logged, and the
                 // others still bind.
-                rdmNetSockets.Add(socket);
+                lock (socketsLock)
+                    rdmNetSockets.Add(socket);
             }
             catch (SocketException ex)
             {
@@ -265,11 +268,14 @@ namespace Weltezo.Acn.Gateway
         {
             // Queued messages go to every socket with a live TCP connection, and the rest are
             // skipped.
-            foreach (var rdmnetSocket in rdmNetSockets)
+            lock (socketsLock)
             {
-                if (rdmnetSocket.IsTcpConnectionAlive())
+                foreach (var rdmnetSocket in rdmNetSockets)
                 {
-                    rdmnetSocket.SendBackgroundRdm(packet);
+                    if (rdmnetSocket.IsTcpConnectionAlive())
+                    {
+                        rdmnetSocket.SendBackgroundRdm(packet);
+                    }
                 }
             }
         }
@@ -302,10 +308,13 @@ namespace Weltezo.Acn.Gateway
                     mDNSService = null;
                 }
 
-                foreach (var rdmNetSocket in rdmNetSockets)
-                    rdmNetSocket.Dispose();
+                lock (socketsLock)
+                {
+                    foreach (var rdmNetSocket in rdmNetSockets)
+                        rdmNetSocket.Dispose();
 
-                rdmNetSockets.Clear();
+                    rdmNetSockets.Clear();
+                }
 
                 // The queue stops last, after the sockets that feed it are disposed.
                 rdmNetQueue.Stop();
