@@ -47,7 +47,7 @@ namespace Weltezo.Titan.Controllers
             string alias;
             // Aliases are checked before targetParameter is validated, so an aliased value
             // converts even without a parent.
-            if (Aliases.TryGetValue(value, out alias))
+            if (value != null && Aliases.TryGetValue(value, out alias))
             {
                 return alias;
             }
@@ -61,9 +61,7 @@ namespace Weltezo.Titan.Controllers
             var property = (MenuProperty<float>)targetParameter.Parent;
             string format = property.FormatString;
             object defaultValue = property.DefaultValue;
-            // Unboxing throws on null here, so the later null check never reaches the default
-            // value.
-            float number = (float)value;
+            float number = value != null ? (float)value : 0f;
 
             //percentage formats are shown scaled by 100
             if (!string.IsNullOrEmpty(format) && format.Contains("%"))
@@ -76,7 +74,7 @@ namespace Weltezo.Titan.Controllers
 
             if (value != null)
             {
-                return string.Concat(number, Units);
+                return string.Concat(number.ToString(CultureInfo.InvariantCulture), Units);
             }
 
             return string.Concat(defaultValue, Units);
