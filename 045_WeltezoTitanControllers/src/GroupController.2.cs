@@ -1848,6 +1848,10 @@ namespace Weltezo.Titan.Controllers
 			foreach (var groupHandle in handles.Where(item => item is GroupHandle).Select(item => (GroupHandle)item))
 			{
 				GroupStateInfo info = GetGroupInfoFromTitanId(groupHandle.TitanId);
+				if (info == null || info.GroupInfo == null)
+				{
+					continue;
+				}
 
 				if (info.GroupInfo.FixtureIds.Any())
 				{
