@@ -482,8 +482,11 @@ namespace Weltezo.Titan.Controllers
 							}
 						}
 
-						// Min throws InvalidOperationException when none of the selected fixtures
-						// has a location in the group.
+						if (fixtures.Count == 0)
+						{
+							return;
+						}
+
 						float minX = fixtures.Min(l => l.XPosition);
 						float minY = fixtures.Min(l => l.YPosition);
 						foreach (AcwFixtureLocation location in fixtures)
@@ -648,8 +651,11 @@ namespace Weltezo.Titan.Controllers
 						}
 					}
 
-					// Average throws InvalidOperationException when no selected fixture has a
-					// location in the group.
+					if (fixtures.Count == 0)
+					{
+						return;
+					}
+
 					double avgX = fixtures.Average(l => l.XPosition);
 					double avgY = fixtures.Average(l => l.YPosition);
 
