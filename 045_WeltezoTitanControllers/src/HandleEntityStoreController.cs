@@ -138,7 +138,7 @@ namespace Weltezo.Titan.Controllers
         private bool IsEntityIdValid(int titanId)
         {
             // Negative ids are rejected without a call to the store.
-            return titanId >= 0 && Store.DoesItemExist(EntityId, titanId);
+            return titanId >= 0 && Store != null && Store.DoesItemExist(EntityId, titanId);
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace Weltezo.Titan.Controllers
 
                 // An empty legend falls back to the handle name. With no info at all the result is
                 // an empty string.
-                if (entityInfo != null && !string.IsNullOrEmpty(entityInfo.Info.Legend))
+                if (entityInfo != null && entityInfo.Info != null && !string.IsNullOrEmpty(entityInfo.Info.Legend))
                 {
                     return entityInfo.Info.Legend;
                 }
@@ -759,6 +759,8 @@ namespace Weltezo.Titan.Controllers
             {
                 if (!disposed && disposing)
                 {
+                    Session = null;
+                    EntityStoreClient = null;
                     if (handleMap != null)
                     {
                         handleMap.HandleMapChanged -= HandleMap_HandleMapChanged;
