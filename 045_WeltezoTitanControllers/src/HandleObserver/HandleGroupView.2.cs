@@ -28,9 +28,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 			Controller = controller;
 			this.Group = group;
 			Page = page;
-			// Takes the group's current page name; setting Page just above may already have set it
-			// from the chosen page.
-			PageName = group.PageName;
+			PageName = group.GetHandlePage(page).Name;
 			this.followCurrentPage = followCurrentPage;
 			this.startIndex = startIndex;
 
@@ -149,9 +147,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 
 		void Page_NameChanged(object sender, EventArgs e) {
 			if (Group != null) {
-				// This uses the group's page name rather than the page that raised the event, so
-				// the two differ when this view is not on the group's current page.
-				PageName = Group.PageName;
+				PageName = Group.GetHandlePage(Page).Name;
 			}
 		}
 
@@ -421,7 +417,9 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 		/// </summary>
 		protected virtual void group_HandleClaimed(object sender, HandleEventArgs e) {
 			foreach (HandleView view in LookupHandleViews(e.Handle)) {
-				view.HandleClaimed();
+				if (view != null) {
+					view.HandleClaimed();
+				}
 			}
 		}
 
