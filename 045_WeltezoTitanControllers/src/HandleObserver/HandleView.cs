@@ -244,7 +244,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver
                     // A held-over slot always rebuilds its renderers. A normal slot rebuilds only
                     // when the bound handle changes by reference, and only that case sets
                     // handleChanged.
-                    if (followCurrentPage && Group.IsHeldOver(Page, Index))
+                    if (followCurrentPage && Group != null && Group.IsHeldOver(Page, Index))
                     {
                         DisposeHandleRenderers();
 
