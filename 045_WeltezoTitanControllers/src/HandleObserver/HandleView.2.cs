@@ -199,7 +199,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 					suspendDrawing = false;
 				}
 			}
-			// Runs outside the lock so renderer updates do not hold handleViewLock.
+			// Runs after the lock is released; UpdateInfo takes it again.
 			UpdateInfo(false);
 		}
 
@@ -339,15 +339,17 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 		}
 
 		protected virtual void UpdateInfo(bool localUpdate) {
-			IHandleRenderer clientToUse = HeldOverHandleRenderClient ?? NormalHandleRenderClient;
+			lock (handleViewLock) {
+				IHandleRenderer clientToUse = HeldOverHandleRenderClient ?? NormalHandleRenderClient;
 
-			if (clientToUse != null) {
-				clientToUse.UpdateStateInfo();
-				// Held-over renderers get no fader level update.
-				if (!(clientToUse is HeldHandleRenderer)) {
-					clientToUse.UpdateFaderLevel(localUpdate);
+				if (clientToUse != null) {
+					clientToUse.UpdateStateInfo();
+					// Held-over renderers get no fader level update.
+					if (!(clientToUse is HeldHandleRenderer)) {
+						clientToUse.UpdateFaderLevel(localUpdate);
+					}
+					Invalidate();
 				}
-				Invalidate();
 			}
 		}
 
