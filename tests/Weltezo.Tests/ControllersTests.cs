@@ -8,6 +8,9 @@ using Weltezo.Menus.Property;
 using Weltezo.Menus.Providers;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.CommandParser;
+using Weltezo.Titan.Controllers.HandleObserver;
+using Weltezo.Titan.Controllers.Handles;
+using Weltezo.Titan.Controllers.Handles.Custom;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -78,6 +81,38 @@ namespace Weltezo.Tests
                 System.Drawing.Color.FromArgb(255, 31, 0, 0), System.Drawing.Color.FromArgb(255, 33, 0, 0), System.Drawing.Color.FromArgb(255, 0, 0, 255),
             };
             Assert.Equal(2, colours.Count);
+        }
+
+        [Fact]
+        public void AZoomLegendShowsItsScaledValue()
+        {
+            // as PaletteController names a shared group palette after its zoom
+            var zoom = new FixtureFunction { Name = "Zoom", HasRange = true, Range = AcwRangeValue.FromScaledValue(0.5f) };
+            Assert.Equal("Zoom 50.0%", zoom.GetScaledCaption(true));
+        }
+
+        [Fact]
+        public void AFloatWithNoValueShowsItsDefault()
+        {
+            var converter = new FloatMenuPropertyConverter { Units = "s" };
+            var parameter = new ConvertedActionParameter(new MenuProperty<float>(2f), converter);
+            Assert.Equal("2s", converter.Convert(null, parameter, null));
+        }
+
+        [Fact]
+        public void HandlePagesResolveToTheirOwnPage()
+        {
+            ProviderBase.Executor = new ScriptExecutor();
+            var group = new HandleGroup("Playbacks", 10, 20);
+            group.SetPageName(0, "Main");
+            group.SetPageName(2, "Chases");
+            var view = new HandleGroupView(null, group, 2, false, 0);
+            Assert.Equal("Chases", view.PageName);
+            group.SetPageName(2, "Effects");
+            Assert.Equal("Effects", view.PageName);
+
+            var interlaced = new InterlacedHandleGroup("All", 10, 30, group, new HandleGroup("Fx", 10, 20), new HandleGroup("Cues", 10, 20));
+            Assert.Equal(7, interlaced.GetHandlePageIndex(new MacroLibraryHandle("All", 7, 0, "m")));
         }
     }
 }
