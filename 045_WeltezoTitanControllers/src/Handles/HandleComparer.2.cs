@@ -84,9 +84,8 @@ namespace Weltezo.Titan.Controllers.Handles
 				return 1;
 			}
 
-			// Throws if x has a null group while y does not; ordering is group, then page, then
-			// index.
-			int c = x.Group.CompareTo(y.Group);
+			// Ordering is group, then page, then index.
+			int c = string.Compare(x.Group, y.Group);
 
 			if (c != 0)
 			{
