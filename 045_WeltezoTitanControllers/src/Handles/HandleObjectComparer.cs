@@ -28,7 +28,7 @@ namespace Weltezo.Titan.Controllers.Handles
 
 		public int Compare(Handle x, Handle y)
 		{
-			return y.ObjectHashCode - x.ObjectHashCode;
+			return y.ObjectHashCode.CompareTo(x.ObjectHashCode);
 		}
 
 		#endregion
