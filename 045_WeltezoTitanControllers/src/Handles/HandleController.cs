@@ -2230,10 +2230,10 @@ namespace Weltezo.Titan.Controllers.Handles
             var destination = destinationGroup.NextFreeHandle();
             foreach (var handle in handles)
             {
-                // A group with MaxPages 0 is bounded by its visible width. Otherwise the
+                // A group with MaxPages 0 or less is bounded by its visible width. Otherwise the
                 // destination page must be below MaxPages and the handle must be allowed in the
                 // group.
-                if (((destination.Index < destinationGroup.VisibleWidth) && (destinationGroup.MaxPages == 0)) || ((destinationGroup.MaxPages > destination.Page) && IsAllowedGroup(handle, group)))
+                if (((destination.Index < destinationGroup.VisibleWidth) && (destinationGroup.MaxPages <= 0)) || ((destinationGroup.MaxPages > destination.Page) && IsAllowedGroup(handle, group)))
                 {
                     Move(token, handle, group, destination.Page, destination.Index, false);
                 }
@@ -3288,7 +3288,7 @@ namespace Weltezo.Titan.Controllers.Handles
 
             // Two handle types may not share a path. A type with an empty path is still
             // registered, but cannot be found by path.
-            if (!string.IsNullOrEmpty(handlePath) && handlePathToTypeMap.ContainsKey(handlePath))
+            if (!string.IsNullOrEmpty(handlePath) && handlePathToTypeMap.ContainsKey(handlePath) && handlePathToTypeMap[handlePath] != handleType)
             {
                 throw new ObvolinException($"Two handle types have been registered with the path \"{handlePath}\".");
             }
@@ -5210,7 +5210,7 @@ namespace Weltezo.Titan.Controllers.Handles
                     this.SyncPagesWithTitan = pageSyncStatus;
                 }
 
-                AcwTransactionToken token = this.Session.CreateScriptToken("Loading Handles");
+                AcwTransactionToken token = this.Session != null ? this.Session.CreateScriptToken("Loading Handles") : null;
 
                 foreach (XmlNode groupNode in node.SelectNodes("handleGroup"))
                 {
