@@ -734,7 +734,7 @@ namespace Weltezo.Titan.Controllers.Handles
 
             foreach (Handle handle in handles)
             {
-                if ((nextFreeHandle.Index < handleGroup.VisibleWidth && handleGroup.MaxPages == 0) || (handleGroup.MaxPages > nextFreeHandle.Page && IsAllowedGroup(handle, group)))
+                if ((nextFreeHandle.Index < handleGroup.VisibleWidth && handleGroup.MaxPages <= 0) || (handleGroup.MaxPages > nextFreeHandle.Page && IsAllowedGroup(handle, group)))
                 {
                     Move(token, handle, group, nextFreeHandle.Page, nextFreeHandle.Index, false);
                 }
@@ -998,7 +998,7 @@ namespace Weltezo.Titan.Controllers.Handles
         [MenuAction("SetColourPickerToCurrentHalo")]
         public void SetColourPickerToCurrentHalo()
         {
-            Handle contextHandle = ContextHandles.FirstOrDefault();
+            Handle contextHandle = ContextHandles?.FirstOrDefault();
             if (contextHandle != null)
             {
                 AcwColour currentContextHalo = GetHaloColour(contextHandle, HandleHaloView.Custom);
