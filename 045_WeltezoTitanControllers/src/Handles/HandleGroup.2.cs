@@ -275,8 +275,8 @@ namespace Weltezo.Titan.Controllers.Handles
 
         /// <summary>
         /// Each handle goes back through HoldHandle, so it is skipped when hold is disabled or its
-        /// index is negative. It throws if a different handle was held at the same index during the
-        /// unfold.
+        /// index is negative. It is also skipped if a different handle was held at the same index
+        /// during the unfold.
         /// </summary>
         private void RestoreHeldHandles()
         {
@@ -286,7 +286,10 @@ namespace Weltezo.Titan.Controllers.Handles
                 {
                     foreach (Handle handle in this.heldHandlesBackup.Values)
                     {
-                        this.HoldHandle(handle);
+                        if (!heldHandles.ContainsKey(handle.Index))
+                        {
+                            this.HoldHandle(handle);
+                        }
                     }
                     this.heldHandlesBackup = null;
                 }
@@ -754,7 +757,7 @@ namespace Weltezo.Titan.Controllers.Handles
             // has room, the loop ends with nextPage equal to MaxPages and an index at or beyond
             // VisibleWidth.
             bool retried = false;
-            while (MaxPages == 0 || nextPage < MaxPages)
+            while (MaxPages <= 0 || nextPage < MaxPages)
             {
                 index = GetMaxOccupiedIndex(nextPage) + 1;
 
@@ -904,7 +907,7 @@ namespace Weltezo.Titan.Controllers.Handles
         }
 
         /// <summary>
-        /// Wraps around. With MaxPages 4, page 0 goes to 3. With MaxPages 0 this goes from 0 to -1.
+        /// Wraps around. With MaxPages 4, page 0 goes to 3. With MaxPages 0 this stays on page 0.
         /// </summary>
         public virtual void PreviousPage()
         {
@@ -914,7 +917,7 @@ namespace Weltezo.Titan.Controllers.Handles
             }
             else
             {
-                Page = MaxPages - 1;
+                Page = Math.Max(MaxPages - 1, 0);
             }
         }
 
@@ -1202,7 +1205,7 @@ namespace Weltezo.Titan.Controllers.Handles
         #endregion
 
         /// <summary>
-        /// With MaxPages 0 the page count is unbounded, so any range passes. Otherwise it requires
+        /// With MaxPages 0 or less the page count is unbounded, so any range passes. Otherwise it requires
         /// Page*PageWidth + firstHandle + width &lt;= PageWidth*MaxPages. Example: PageWidth 10,
         /// MaxPages 4, Page 1, firstHandle 5: width 25 ends at 16+24=40 and passes, while width 26
         /// ends at 41 and fails.
@@ -1216,7 +1219,7 @@ namespace Weltezo.Titan.Controllers.Handles
                 throw new ArgumentOutOfRangeException("firstHandle, width",
                                                       "Cannot accept a negative value for a handle index or handle range");
             }
-            if (MaxPages == 0)
+            if (MaxPages <= 0)
             {
                 rangeInBounds = true;
             }
