@@ -162,11 +162,9 @@ namespace Weltezo.Titan.Controllers.Handles
             var orderX = a.OrderX - b.OrderX;
             if (DoubleUtil.IsZero(orderX))
             {
-                // The difference is cut toward zero, so gaps below 1 count as equal: 2.5 minus 2.0
-                // gives 0.
-                return (int)(a.OrderY - b.OrderY);
+                return a.OrderY.CompareTo(b.OrderY);
             }
-            return (int)orderX;
+            return orderX < 0 ? -1 : 1;
         }
 
         #endregion
