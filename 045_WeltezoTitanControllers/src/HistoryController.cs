@@ -682,7 +682,7 @@ namespace Weltezo.Titan.Controllers
                 // A target newer than the last undo is reached by redoing. Each step queries the
                 // server again and stops once the next redo's target is newer than the goal or has
                 // no target.
-                if (lastUndo != null && goToTransaction.SequenceId > lastUndo.SequenceId)
+                if (lastUndo == null || goToTransaction.SequenceId > lastUndo.SequenceId)
                 {
                     var nextRedo = TitanUndo.GetNextRedo(Session.ClientId, Session.CurrentUserId);
                     while (nextRedo != null)
