@@ -370,7 +370,7 @@ namespace Weltezo.Titan.Controllers
                 var playbackInfo = (this.SelectedPlayback as SteppedPlaybackHandle).Info;
                 if (playbackInfo != null)
                 {
-                    if (this.StepNumber == 0)
+                    if (this.StepNumber == 0 && playbackInfo.LivePlaybackInfo.LiveCue > 0)
                     {
                         // Step 0 stands for whatever cue is live now, so the same step can include
                         // different cues at different times.
