@@ -114,5 +114,31 @@ namespace Weltezo.Tests
             var interlaced = new InterlacedHandleGroup("All", 10, 30, group, new HandleGroup("Fx", 10, 20), new HandleGroup("Cues", 10, 20));
             Assert.Equal(7, interlaced.GetHandlePageIndex(new MacroLibraryHandle("All", 7, 0, "m")));
         }
+
+        [Fact]
+        public void HandlesSortWithoutAGroupAndByFractionalGridOrder()
+        {
+            // a handle not placed yet has no group and sorts first
+            var handles = new List<Handle> { new Handle("Playbacks", 0, 1), new Handle(), new Handle("Playbacks", 0, 2) };
+            handles.Sort(new HandleComparer());
+            Assert.Null(handles[0].Group);
+
+            var grid = new HandleOrderXYComparer<HandleOrderPair<Handle>, Handle>();
+            var first = new HandleOrderPair<Handle>(new Handle("Fixtures", 0, 1)) { OrderX = 1f, OrderY = 2f };
+            var right = new HandleOrderPair<Handle>(new Handle("Fixtures", 0, 2)) { OrderX = 1.5f, OrderY = 0f };
+            var below = new HandleOrderPair<Handle>(new Handle("Fixtures", 0, 3)) { OrderX = 1f, OrderY = 2.5f };
+            Assert.True(grid.Compare(first, right) < 0);
+            Assert.True(grid.Compare(below, first) > 0);
+        }
+
+        [Fact]
+        public void AGroupWithNoPageMaximumStaysOnPageZeroAndTakesAnyRange()
+        {
+            ProviderBase.Executor = new ScriptExecutor();
+            var group = new HandleGroup("Playbacks", 10, 0);
+            group.PreviousPage();
+            Assert.Equal(0, group.Page);
+            Assert.Equal(12, new HandleGroup("Fixtures", 10, -1).GetPagedHandleReferences(0, 12).Count);
+        }
     }
 }
