@@ -329,7 +329,12 @@ namespace Weltezo.Titan.Controllers
         protected void RemoveInfoItem(TIdType id)
         {
             StateInfo item = null;
-            if (infoMap.TryGetValue(id, out item))
+            bool found;
+            lock (itemMapLock)
+            {
+                found = infoMap.TryGetValue(id, out item);
+            }
+            if (found)
             {
                 if (item != null)
                 {
@@ -429,7 +434,12 @@ namespace Weltezo.Titan.Controllers
                 {
                     // Ids come from the client snapshot, so each one is checked again against
                     // infoMap in case it has since been removed.
-                    if (infoMap.ContainsKey(id) && InterestingItem(id) && PollItem(id))
+                    bool exists;
+                    lock (itemMapLock)
+                    {
+                        exists = infoMap.ContainsKey(id);
+                    }
+                    if (exists && InterestingItem(id) && PollItem(id))
                     {
                         PollUpdateInfoItem(id);
                     }
@@ -454,12 +464,18 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         protected virtual bool InterestingItem(TIdType id)
         {
-            if (infoClients.ContainsKey(id) && infoClients[id].Count > 0)
+            lock (clientMapLock)
             {
-                StateInfo info = null;
-                if (infoMap.TryGetValue(id, out info) && info != null && !info.Stale)
+                lock (itemMapLock)
                 {
-                    return true;
+                    if (infoClients.ContainsKey(id) && infoClients[id].Count > 0)
+                    {
+                        StateInfo info = null;
+                        if (infoMap.TryGetValue(id, out info) && info != null && !info.Stale)
+                        {
+                            return true;
+                        }
+                    }
                 }
             }
             return false;
