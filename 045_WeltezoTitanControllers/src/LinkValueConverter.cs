@@ -36,8 +36,8 @@ namespace Weltezo.Titan.Controllers
                 }
             }
             string alias;
-            // The alias lookup is keyed by the whole link value, not by the offset number.
-            if (Aliases.TryGetValue(value, out alias)) {
+            // The alias lookup is keyed by the offset number, as ConvertBack reads the keys.
+            if (Aliases.TryGetValue(element.Offset, out alias)) {
                 return alias;
             }
             float offsetValue = element.Offset;
