@@ -16,11 +16,11 @@ namespace Weltezo.Titan.Controllers.MenuConverters
 
         public override object ConvertBack(object value, ConvertedActionParameter targetParameter, object parameter)
         {
-            // Value must not be null. Strings go through bool.Parse, which throws on text other
+            // Null passes through. Strings go through bool.Parse, which throws on text other
             // than true or false.
             if (value is bool) return value;
 
-            if (typeof(bool).IsAssignableFrom(value.GetType())) {
+            if (value != null && typeof(bool).IsAssignableFrom(value.GetType())) {
                 return System.Convert.ToBoolean(value);
             }
 
