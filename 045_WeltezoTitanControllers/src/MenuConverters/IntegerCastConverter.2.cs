@@ -27,7 +27,7 @@ namespace Weltezo.Titan.Controllers.MenuConverters
             {
                 return System.Convert.ToInt32(value);
             }
-            else if (typeof(int).IsAssignableFrom(value.GetType()))
+            else if (value != null && typeof(int).IsAssignableFrom(value.GetType()))
             {
                 return System.Convert.ToInt32(value);
             }
