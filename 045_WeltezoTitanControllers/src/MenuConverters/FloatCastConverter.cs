@@ -25,7 +25,7 @@ namespace Weltezo.Titan.Controllers.MenuConverters
             
             if(value is Int32) return System.Convert.ToSingle((Int32)value);
 
-            if (typeof(float).IsAssignableFrom(value.GetType())) {
+            if (value != null && typeof(float).IsAssignableFrom(value.GetType())) {
                 return System.Convert.ToSingle(value);
             }
 
