@@ -26,7 +26,7 @@ namespace Weltezo.Titan.Controllers.MenuConverters
             {
                 return System.Convert.ToSingle(value);
             }
-            else if (typeof(float).IsAssignableFrom(value.GetType()))
+            else if (value != null && typeof(float).IsAssignableFrom(value.GetType()))
             {
                 return System.Convert.ToSingle(value);
             }
