@@ -25,7 +25,7 @@ namespace Weltezo.Titan.Controllers.MenuConverters
             
             if(value is Int32) return System.Convert.ToDouble((Int32)value);
 
-            if (typeof(double).IsAssignableFrom(value.GetType())) {
+            if (value != null && typeof(double).IsAssignableFrom(value.GetType())) {
                 return System.Convert.ToDouble(value);
             }
 
