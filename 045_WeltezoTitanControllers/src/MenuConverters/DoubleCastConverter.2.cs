@@ -27,7 +27,7 @@ namespace Weltezo.Titan.Controllers.MenuConverters
             {
                 return System.Convert.ToDouble(value);
             }
-            else if (typeof(double).IsAssignableFrom(value.GetType()))
+            else if (value != null && typeof(double).IsAssignableFrom(value.GetType()))
             {
                 return System.Convert.ToDouble(value);
             }
