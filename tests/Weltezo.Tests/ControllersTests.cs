@@ -11,6 +11,7 @@ using Weltezo.Titan.Controllers.CommandParser;
 using Weltezo.Titan.Controllers.HandleObserver;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
+using Weltezo.Titan.Controllers.Info;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -139,6 +140,36 @@ namespace Weltezo.Tests
             group.PreviousPage();
             Assert.Equal(0, group.Page);
             Assert.Equal(12, new HandleGroup("Fixtures", 10, -1).GetPagedHandleReferences(0, 12).Count);
+        }
+
+        [Fact]
+        public void AFixturesCueTrackingFollowsItsOnlyControlWhenItChanges()
+        {
+            // as PlaybackCueControlController.ProcessUpdateCueControls gives a held control the server's new data
+            var control = new PlaybackCueControlStateInfo { PlaybackCueControlInfo = new PlaybackCueControlInformation { CueType = AcwPlaybackType.Cue, Tracking = AcwTrackingType.TrackingOn } };
+            var fixture = new PlaybackCueFixtureStateInfo();
+            fixture.ControlMap[1] = control;
+            control.PlaybackCueControlInfo = new PlaybackCueControlInformation { CueType = AcwPlaybackType.Cue, Tracking = AcwTrackingType.TrackingOff };
+            control.OnSelfUpdated();
+            Assert.Equal(AcwTrackingType.TrackingOff, fixture.FixtureTracking);
+        }
+
+        [Fact]
+        public void APlaybacksCuesAreFoundByNumberBesideACueWithNoInfo()
+        {
+            var playback = new CueListStateInfo();
+            playback.CuesInfo[1] = new PlaybackCueStateInfo { Cue = new PlaybackCueInformation { Id = 1, CueNumber = 1 } };
+            playback.CuesInfo[2] = new PlaybackCueStateInfo { Cue = new PlaybackCueInformation { Id = 2, CueNumber = 2 } };
+            playback.CuesInfo[3] = null; // as PlaybackCueController stores GetInfoItem's result
+            Assert.Equal(new[] { 2 }, playback.GetCuesByNumber(2, 3).Select(cue => cue.Id));
+            Assert.Equal(1, playback.GetCueByNumber(1).Id);
+        }
+
+        [Fact]
+        public void AKeyProfileKeepsItsHaloThroughItsEntity()
+        {
+            var profile = new KeyProfile("Busk") { Halo = new Weltezo.Acw.AcwColour(255, 0, 128, 255) };
+            Assert.Equal(profile.Halo, new KeyProfile(profile.Data).Halo);
         }
     }
 }
