@@ -536,7 +536,8 @@ namespace Weltezo.Titan.Controllers
                     var token = Session.CreateScriptToken();
                     foreach (var cue in selectedCues)
                     {
-                        TimeEditCueNumber = cue.CueId;
+                        var selectedCueInfo = info != null && info.Cues != null ? info.Cues.FirstOrDefault(c => c.Id == cue.CueId) : null;
+                        TimeEditCueNumber = selectedCueInfo != null ? selectedCueInfo.CueNumber : cue.CueId;
                         // A cue id of zero or less is skipped and takes no number, so the next cue
                         // gets this one.
                         if (cue.CueId > 0)
