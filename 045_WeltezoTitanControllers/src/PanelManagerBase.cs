@@ -2062,13 +2062,15 @@ namespace Weltezo.Titan.Controllers
         {
             // Any other thread or process holding the mutex named "Titan Shell" makes the 1 ms
             // wait fail, so the method returns true. Otherwise it returns false.
-            Mutex mutex = new Mutex(true, "Titan Shell");
-            if (mutex.WaitOne(1, false))
+            using (Mutex mutex = new Mutex(false, "Titan Shell"))
             {
-                mutex.ReleaseMutex();
-                return false;
+                if (mutex.WaitOne(1, false))
+                {
+                    mutex.ReleaseMutex();
+                    return false;
+                }
+                return true;
             }
-            return true;
         }
         #endregion
         #region Menus
