@@ -494,7 +494,10 @@ namespace Weltezo.Titan.Controllers
         public List<PhysicalInformationStateInfo> GetAllInfoItems()
         {
             // Entries left null by a failed fetch appear as nulls in this list.
-            return infoMap.Values.Select(info => info as PhysicalInformationStateInfo).ToList();
+            lock (itemMapLock)
+            {
+                return infoMap.Values.Select(info => info as PhysicalInformationStateInfo).ToList();
+            }
         }
 
         #endregion
