@@ -487,8 +487,12 @@ namespace Weltezo.Titan.Controllers
 				try
 				{
 					var pixInfo = ((PixelMapEffectStateInfo)info);
-					pixInfo.Preview = TitanPixelMapper.GetEffectOutput(id);
-					pixInfo.OnPreviewUpdated();
+					var pixelMapper = TitanPixelMapper;
+					if (pixelMapper != null)
+					{
+						pixInfo.Preview = pixelMapper.GetEffectOutput(id);
+						pixInfo.OnPreviewUpdated();
+					}
 				}
 				catch (FaultException<Branolia.Titan.TitanPixelMapEffectNotFoundException> e)
 				{
