@@ -251,7 +251,7 @@ namespace Weltezo.Titan.Controllers
 						PlaybackCueHandle foundCue = foundHandle.FirstOrDefault();
 
 						// A single handle without Info and with CueId 0 is the placeholder slot;
-						// any other single handle is assumed to have Info.
+						// any other single handle without Info gives an empty string.
 						if(foundCue.Info == null && foundCue.CueId == 0 ) 
 						{
 							// When you create a new stepped playback, this
@@ -282,7 +282,7 @@ namespace Weltezo.Titan.Controllers
 								return newCueNumber.ToString();
 							}
 						}
-						else
+						else if(foundCue.Info != null)
 						{
 							return foundHandle.FirstOrDefault().Info.Cue.CueNumber.ToString();
 						}
