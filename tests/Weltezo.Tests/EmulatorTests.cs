@@ -8,6 +8,7 @@ using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.Titan.Show;
 using Weltezo.General.ExceptionHandling;
+using Weltezo.Menus;
 using Weltezo.Menus.Maths;
 using Weltezo.Remote;
 using Weltezo.Titan.Controllers;
@@ -176,6 +177,17 @@ namespace Weltezo.Tests
             // the chase wheels, turned while no chase is connected, leave things as they are
             remote.PlaybackControl.Chases.IncrementSpeed(1f, 1f);
             remote.PlaybackControl.Chases.IncrementCrossFade(1f, 1f);
+            // Append Cue on a handle that is not a stepped playback passes the event on
+            Assert.Equal(EventPropergation.UnHandled, remote.PlaybackControl.AppendCue(new PaletteHandle("Palettes", 0, 0, 2002)));
+            // the controllers the remote leaves unset (Profiles, Users...) are skipped by the wait
+            Assert.True(remote.WaitForControllers(5000));
+            // a shell check leaves the shell's mutex free for the next one, on any thread
+            Assert.False(remote.IsTitanShellRunning());
+            var shellRunning = true;
+            var check = new Thread(() => shellRunning = remote.IsTitanShellRunning());
+            check.Start();
+            check.Join();
+            Assert.False(shellRunning);
             remote.Stop();
         }
     }
