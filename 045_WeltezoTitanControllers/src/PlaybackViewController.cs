@@ -127,8 +127,8 @@ namespace Weltezo.Titan.Controllers
         private readonly DistributedProperty<string> selectedFilterColumnsText = new DistributedProperty<string>(string.Empty);
 
         /// <summary>
-        /// Must be assigned before the column menu or ColumnSelected is used, since both read it
-        /// directly.
+        /// Null until a filter is selected: the column menu then highlights no column, and
+        /// ColumnSelected needs it assigned.
         /// </summary>
         public List<string> SelectedFilterColumns { get; set; }
 
@@ -150,7 +150,7 @@ namespace Weltezo.Titan.Controllers
             {
                 var item = new MenuItem(columnId, columnId, StringExtensions.PascalCaseToNatural(columnId))
                 {
-                    Highlight = SelectedFilterColumns.Contains(columnId)
+                    Highlight = (SelectedFilterColumns != null) && SelectedFilterColumns.Contains(columnId)
                 };
 
                 items.Add(item);
