@@ -598,7 +598,8 @@ namespace Weltezo.Titan.Controllers
         /// <returns></returns>
         public string GetDescription(Handle handle, bool shortDescription)
         {
-            return this.Fixtures.GetFixtureHandle(((PlaybackCueFixtureHandle)handle).FixtureId).GetDescription(shortDescription);
+            FixtureHandle fixtureHandle = this.Fixtures.GetFixtureHandle(((PlaybackCueFixtureHandle)handle).FixtureId);
+            return fixtureHandle == null ? string.Empty : fixtureHandle.GetDescription(shortDescription);
         }
 
         /// <summary>
