@@ -873,8 +873,8 @@ namespace Weltezo.Titan.Controllers
 
         public IEnumerable<Handle> GetAllHandles(Type handleType, bool includeUnassignedHandles)
         {
-            // Keeps handles whose type is handleType itself or a base of it.
-            return TitanIdToHandleMap.AllHandles.Where(item => item.GetType().IsAssignableFrom(handleType));
+            // Keeps handles whose type is handleType itself or derives from it.
+            return TitanIdToHandleMap.AllHandles.Where(item => handleType.IsAssignableFrom(item.GetType()));
         }
 
         public Handle GetHandleFromUserNumber(AcwUserNumber userNumber)
