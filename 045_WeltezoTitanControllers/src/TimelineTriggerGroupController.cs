@@ -366,8 +366,8 @@ namespace Weltezo.Titan.Controllers
 
         public IEnumerable<Handle> GetAllHandles(Type handleType, bool includeUnassignedHandles)
         {
-            // Keeps handles whose runtime type is handleType or a base class of it.
-            return TitanIdToHandleMap.AllHandles.Where(item => item.GetType().IsAssignableFrom(handleType));
+            // Keeps handles whose runtime type is handleType or a class derived from it.
+            return TitanIdToHandleMap.AllHandles.Where(item => handleType.IsAssignableFrom(item.GetType()));
         }
 
         public Handle GetHandleFromUserNumber(AcwUserNumber userNumber)
