@@ -134,7 +134,7 @@ namespace Weltezo.Titan.Controllers
             }
 
             // Process outstanding actions
-            var result = workQueue.Flush((int)timeout.TotalMilliseconds);
+            var result = workQueue.Flush((int)Math.Min(timeout.TotalMilliseconds, int.MaxValue));
 
             return success && result;
         }
