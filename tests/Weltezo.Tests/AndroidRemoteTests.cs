@@ -70,6 +70,9 @@ namespace Weltezo.Tests
             Assert.Equal(LoadStates.Loaded, load.Value);
             Assert.Equal("Remote.FixturesMenu", manager.MenuSystem.PrimaryStack.CurrentMenuId);
             Assert.Equal("Playbacks", manager.MainScreen.FindViewById<Button>(Resource.Id.softkeyButton).Text);
+            // before any playback column filter is chosen, the column menu highlights no column and the update action writes nothing
+            Assert.DoesNotContain((List<MenuItem>)manager.MenuSystem.Executor.GetScript("PlaybackView.GetFilterColumnsVisibility").Run(), item => item.Highlight);
+            manager.MenuSystem.Executor.GetScript("PlaybackView.UpdateFilter").Run();
 
             // the handle grid holds the show's spots (the panel map's Fixtures group); two taps select two of them
             var grid = manager.MainScreen.FindViewById<GridView>(Resource.Id.content);
