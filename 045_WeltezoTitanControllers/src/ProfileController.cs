@@ -811,13 +811,13 @@ namespace Weltezo.Titan.Controllers
         }
 
         /// <summary>
-        /// Enum.TryParse is case-sensitive here and also accepts numeric strings. So "3" counts as
-        /// a factory name, and GetFactoryProfileId then gives it id 3.
+        /// Enum.TryParse is case-sensitive here and also accepts numeric strings, so a name made
+        /// only of digits, such as "3", is excluded and does not count as factory.
         /// </summary>
         private static bool IsFactoryProfile(string name)
         {
             FactoryProfiles p;
-            return Enum.TryParse(name, out p);
+            return Enum.TryParse(name, out p) && !name.All(char.IsDigit);
         }
 
         [MenuAction("IsProfileEditable", typeof(Func<int, bool>))]
