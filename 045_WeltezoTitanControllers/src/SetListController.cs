@@ -1627,7 +1627,7 @@ namespace Weltezo.Titan.Controllers
 				SetListStateInfo setListInfo = ActiveSetList.Info;
 				if (setListInfo != null)
 				{
-					int index = 0;
+					int index = -1;
 					if (ActiveTrack != null)
 					{
 						// IndexOf returns -1 when the active track is not in this list. NextTrack
