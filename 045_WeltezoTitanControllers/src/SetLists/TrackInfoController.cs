@@ -98,13 +98,13 @@ namespace Weltezo.Titan.Controllers.SetLists
         }
 
         /// <summary>
-        /// Negative ids are rejected without a round trip to the server. For any other id, SetList
-        /// must be connected.
+        /// Negative ids are rejected without a round trip to the server, and so is any id while
+        /// SetList is not connected.
         /// </summary>
         private bool IsTrackIdValid(int trackId)
         {
             // Check if the track actually exists in Titan.
-            return trackId >= 0 && SetList.TrackExists(trackId);
+            return trackId >= 0 && SetList != null && SetList.TrackExists(trackId);
         }
 
         protected override StateInfo CreateInfoItem()
