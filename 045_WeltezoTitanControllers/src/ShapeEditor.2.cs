@@ -2702,7 +2702,7 @@ namespace Weltezo.Titan.Controllers
                     // Reuse the current values if it has not been set
                     if (info.Speed < 0)
                     {
-                        info.Speed = Convert.ToSingle(CurrentSpeed);
+                        info.Speed = Convert.ToSingle(CurrentBpmSpeed);
                     }
                     if (info.Size < 0)
                     {
