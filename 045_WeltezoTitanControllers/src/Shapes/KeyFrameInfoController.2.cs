@@ -298,7 +298,13 @@ namespace Weltezo.Titan.Controllers.Shapes
         {
             KeyFrameHandle keyFrameHandle = handle as KeyFrameHandle;
             if (keyFrameHandle != null)
+            {
                 KeyFrameShapes.DeleteKeyFrameById(token, keyFrameHandle.Info.ShapeId, keyFrameHandle.TitanId);
+                lock (HandleMap)
+                {
+                    HandleMap.Remove(keyFrameHandle.TitanId);
+                }
+            }
             this.Handles.ReleaseHandle(token, handle);
         }
         public void Copy(AcwTransactionToken token, Handle srcHandle, string destGroup, int destPage, int destIndex, bool copyLegend)
