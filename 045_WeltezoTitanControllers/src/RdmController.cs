@@ -549,7 +549,10 @@ namespace Weltezo.Titan.Controllers
 				// footprint. From 1 with footprints 12 and 16, the devices get 1 and 13 and the
 				// current address ends at 29. Addresses follow the selection's order.
 				this.TitanRdm.SetDmxAddress(handle.TitanId, new DmxAssignment(CurrentDmxAssignment.AbsoluteAddress()));
-				this.CurrentDmxAssignment = new ObservableDmxAssignment(CurrentDmxAssignment.AbsoluteAddress() + handle.Info.RdmInfo.DmxFootprint);
+				if (handle.Info != null && handle.Info.RdmInfo != null)
+				{
+					this.CurrentDmxAssignment = new ObservableDmxAssignment(CurrentDmxAssignment.AbsoluteAddress() + handle.Info.RdmInfo.DmxFootprint);
+				}
 			}
 
 			// One refresh for the whole selection, after all addresses have been sent.
