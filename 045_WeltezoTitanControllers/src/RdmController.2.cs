@@ -349,7 +349,11 @@ namespace Weltezo.Titan.Controllers
 		public void SetDmxAddressesFromSelectedFixture()
 		{
 			//Assuming we are dealing with a single selection
-			CurrentDmxAssignment = new ObservableDmxAssignment(this.Selection.ContextHandle.Info.RdmInfo.DmxAddress.AbsoluteAddress());
+			DmxAssignment address = this.Selection.ContextHandle.Info.RdmInfo.DmxAddress;
+			if (address != null)
+			{
+				CurrentDmxAssignment = new ObservableDmxAssignment(address.AbsoluteAddress());
+			}
 		}
 
 		/// <summary>
@@ -362,7 +366,10 @@ namespace Weltezo.Titan.Controllers
 			int selectionDmxFootprint = 0;
 			foreach (RdmDeviceHandle item in this.Selection)
 			{
-				selectionDmxFootprint += item.Info.RdmInfo.DmxFootprint;
+				if (item.Info != null && item.Info.RdmInfo != null)
+				{
+					selectionDmxFootprint += item.Info.RdmInfo.DmxFootprint;
+				}
 			}
 			string message;
 			// The selection is checked as one block as wide as the sum of its footprints. The
@@ -390,7 +397,10 @@ namespace Weltezo.Titan.Controllers
 				// device's footprint. Starting at 1 with footprints 16 and 8 gives addresses 1 and
 				// 17, and leaves the start at 25. The address is sent before it is advanced, so
 				// the order of these two lines matters.
-				this.CurrentDmxAssignment = new ObservableDmxAssignment(this.CurrentDmxAssignment.AbsoluteAddress() + device.Info.RdmInfo.DmxFootprint);
+				if (device.Info != null && device.Info.RdmInfo != null)
+				{
+					this.CurrentDmxAssignment = new ObservableDmxAssignment(this.CurrentDmxAssignment.AbsoluteAddress() + device.Info.RdmInfo.DmxFootprint);
+				}
 				
 			}
 			// Titan is asked to refresh the repatched devices once, after all of them are
@@ -486,7 +496,7 @@ namespace Weltezo.Titan.Controllers
 
 			RdmDeviceHandle currentDeviceHandle = this.Selection.ContextHandle;
 			// Without a context handle the list is empty.
-			if (currentDeviceHandle != null)
+			if (currentDeviceHandle != null && currentDeviceHandle.Info != null && currentDeviceHandle.Info.RdmInfo != null)
 			{
 				// Modes are numbered from 1. The item's value is the number as text, which
 				// ChangeDmxMode parses back.
@@ -671,6 +681,11 @@ namespace Weltezo.Titan.Controllers
 					RdmStateInfo rdmInfo = (RdmStateInfo)info;
 					//TITAN's information, without local "Additional Information"
 					rdmInfo.RdmInfo = this.TitanRdm.GetDevice(id);
+					if (rdmInfo.RdmInfo == null)
+					{
+						this.InfoItemDeleted(id);
+						return;
+					}
 					
 					// Devices without a DMX address are not checked, so DmxAddressConflict keeps
 					// its earlier value.
