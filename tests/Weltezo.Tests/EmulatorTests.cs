@@ -188,6 +188,12 @@ namespace Weltezo.Tests
             check.Start();
             check.Join();
             Assert.False(shellRunning);
+
+            // a programmer never switched to before has no selection of its own to restore or merge with
+            var programmers = remote.PlaybackControl.Programmers;
+            programmers.SetCurrentProgrammer(programmers.BlindProgrammerIds, CopySelectionType.RestorePreviousSelection);
+            programmers.SetCurrentProgrammer(programmers.ABProgrammerIds, CopySelectionType.MergeBothSelections);
+            Assert.Equal(programmers.ABProgrammerIds, programmers.CurrentProgrammerIds);
             remote.Stop();
         }
     }
