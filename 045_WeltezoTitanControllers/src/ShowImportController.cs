@@ -557,7 +557,9 @@ namespace Weltezo.Titan.Controllers
                     {
                         // 1. create the sequence of handles
                         
-                        List<Handle> newHandles = ImportItems(token, HandlesToImport.Select( handle => handle.Handle).OrderBy(handle => handle, new HandleLocationAndContentComparer()));
+                        foreach (HandleAndDestinationIndex queued in HandlesToImport.OrderBy(entry => entry.Handle, new HandleLocationAndContentComparer()))
+                        {
+                        List<Handle> newHandles = ImportItems(token, new List<Handle> { queued.Handle });
                         
                         // 2. for each handle, set group and index: assume group and index are valid
                         for (int i = 0; i < newHandles.Count; i++)
@@ -578,9 +580,9 @@ namespace Weltezo.Titan.Controllers
                                     // 3.2 set the relocation values
                                     handle.Group = group;
                                     handle.Page = handleController.Group(group).Page;
-                                    // Each created handle takes the destination index queued at
-                                    // the same position in HandlesToImport.
-                                    handle.Index = HandlesToImport[i].DestinationIndex;
+                                    // Each created handle takes the destination index of the queue
+                                    // entry it was imported from.
+                                    handle.Index = queued.DestinationIndex;
                                     // 3.3 relocate the handle
                                     handleController.ClaimHandle(token, handle);
                                 }
@@ -591,6 +593,7 @@ namespace Weltezo.Titan.Controllers
                                     ExceptionManager.LogException(ex, TraceEventType.Error);
                                 }
                             }
+                        }
                         }
 
                         // Reached only when ImportItems returns. If it throws, the queue is kept
