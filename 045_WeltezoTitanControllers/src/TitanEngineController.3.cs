@@ -876,21 +876,24 @@ namespace Weltezo.Titan.Controllers
         #region Public Methods
 
         /// <summary>
-        /// Runs on a timer thread; failures are logged as critical so the timer callback never
-        /// throws.
+        /// Runs on a timer thread and queues the poll with the SLP updates; failures are logged as
+        /// critical so the queued call never throws.
         /// </summary>
         protected void ServerPoll(object state)
         {
-            try
+            this.BeginInvoke(new Action(() =>
             {
-                // Connect(true) re-arms the one-shot timer, so polling repeats every PollInterval
-                // milliseconds until Disconnect stops it.
-                Connect(true);
-            }
-            catch (Exception ex)
-            {
-                ExceptionManager.LogException(ex, TraceEventType.Critical);
-            }
+                try
+                {
+                    // Connect(true) re-arms the one-shot timer, so polling repeats every PollInterval
+                    // milliseconds until Disconnect stops it.
+                    Connect(true);
+                }
+                catch (Exception ex)
+                {
+                    ExceptionManager.LogException(ex, TraceEventType.Critical);
+                }
+            }));
         }
 
         public int PollInterval
