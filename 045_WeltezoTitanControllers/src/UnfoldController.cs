@@ -400,11 +400,10 @@ namespace Weltezo.Titan.Controllers
                 fixtureUnfoldItem.PageChanged += this.chaseUnfold_PageChanged;
                 fixtureUnfoldItem.SourceHandle = null;
 
-                foreach (Handle handle in fixtures)
+                foreach (FixtureHandle handle in fixtures.OfType<FixtureHandle>())
                 {
-                    // Every handle in the list is cast to FixtureHandle, so a non-fixture handle
-                    // after the first one throws here.
-                    foreach (FixtureLocation cell in ((FixtureHandle)handle).Info.FixtureInfo.Cells.Values.OrderBy(cell => cell, FixtureLocation.YXComparer.Instance))
+                    // Only the fixture handles in the list give cells; other handles are skipped.
+                    foreach (FixtureLocation cell in handle.Info.FixtureInfo.Cells.Values.OrderBy(cell => cell, FixtureLocation.YXComparer.Instance))
                     {
                         fixtureUnfoldItem.UnfoldedFixtureIds.Add(cell.Id);
                     }
