@@ -470,7 +470,7 @@ namespace Weltezo.Titan.Controllers.Users
         AcwColour value = info.Info.Halo;
         // Only a halo whose alpha is exactly 1 is shown; any other alpha gives an empty colour,
         // unlike GetUserHalo which only rejects alpha 0.
-        if (value.A == 1)
+        if (value != null && value.A == 1)
         {
           return value;
         }
