@@ -1451,6 +1451,10 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         private void ReplaceHandle(AcwTransactionToken token, WorkspaceHandle handle, AcwUserNumber userNumber, string name, bool visibleOnly, bool removeOthers, string recallFilter, RecallPosition recallPosition)
         {
+            if (handle == null)
+            {
+                return;
+            }
             // If the name is not set we use the previous legend value
             if (string.IsNullOrEmpty(name))
             {
