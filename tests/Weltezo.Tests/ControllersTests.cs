@@ -171,5 +171,13 @@ namespace Weltezo.Tests
             var profile = new KeyProfile("Busk") { Halo = new Weltezo.Acw.AcwColour(255, 0, 128, 255) };
             Assert.Equal(profile.Halo, new KeyProfile(profile.Data).Halo);
         }
+
+        [Fact]
+        public void ChaseSpeedTypedInSecondsKeepsWithinTheMaximumTempo()
+        {
+            var seconds = new SpeedConverter(Weltezo.Titan.Controllers.Editor.PlaybackTimesEditor.MaxChaseSpeedValue) { OutputUnits = TempoUnitsSettings.Seconds };
+            Assert.Equal(120f, seconds.ConvertBack("0.5", (ConvertedActionParameter)null, null));
+            Assert.Equal(0f, seconds.ConvertBack("0.01", (ConvertedActionParameter)null, null));
+        }
     }
 }
