@@ -179,5 +179,14 @@ namespace Weltezo.Tests
             Assert.Equal(120f, seconds.ConvertBack("0.5", (ConvertedActionParameter)null, null));
             Assert.Equal(0f, seconds.ConvertBack("0.01", (ConvertedActionParameter)null, null));
         }
+
+        [Fact]
+        public void AVisualiserPatchRowKeepsItsPendingDimmerApartFromItsExtensions()
+        {
+            const string row = "7,Spot,A,1,12,100,200,300,90,S,1,2,3,4,5,6,7,8,10,20,30,0,B,5,gobo";
+            var fixture = new Weltezo.Titan.Controllers.Visualiser.VisualiserFixture();
+            Assert.True(fixture.TryParse(row));
+            Assert.Equal(row, fixture.ToCsvString());
+        }
     }
 }
