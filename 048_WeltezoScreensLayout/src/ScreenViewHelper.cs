@@ -217,8 +217,7 @@ namespace Weltezo.Screens.Layout
 				if (controlGuid == null || currentGuid != controlGuid)
 				{
 					node.Remove(currentSection);
-					// Uses the helper's root parent rather than parentControl.
-					UpdateControlContent(currentSection, node, parent);
+					UpdateControlContent(currentSection, node, parentControl);
 				}
 			}
 
