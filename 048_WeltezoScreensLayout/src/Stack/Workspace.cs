@@ -658,6 +658,7 @@ namespace Weltezo.Screens.Layout.Stack
                     }
                     else
                     {
+                        value = new ActionParameter();
                         value.Copy(item, MenuPropertyAuthorCredentials.Empty);
                         window.Variables.Add(value);
                     }
