@@ -140,6 +140,20 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void ScreenLayoutReferenceTakesItsMenusDefinition()
+        {
+            var menus = new MenuManager();
+            menus.PluginManager.RegisterPlugin(new LayoutMenuPlugin());
+            Load(menus, "<mainMenu id='Shared' stack='Primary'><screens>" +
+                "<screenLayout id='Split'><rows><row><screenRegion><control type='Blank'/></screenRegion></row></rows></screenLayout>" +
+                "<screenLayout id='Split' screenGroup='Side' screenIndex='0'/></screens></mainMenu>");
+            // the screen's reference names the layout; the menu's definition of that id is shown
+            var layout = ((LayoutMenuExtension)menus.Library["Shared"].Extensions[typeof(LayoutMenuPlugin)]).GetLayout("Side", 0);
+            Assert.True(layout.Definition);
+            Assert.Equal("Split", layout.Id);
+        }
+
+        [Fact]
         public void WorkspaceSavesAndRecallsAWindowPosition()
         {
             var menus = new MenuManager();
@@ -170,6 +184,14 @@ namespace Weltezo.Tests
             Assert.Equal(1f, window.DisplayX);
             Assert.Equal(0.5f, window.DisplayY);
             Assert.Contains("Patch", stack.Stack);
+
+            // a stored window with no region, recalled into given regions, goes to the first of them
+            var unplaced = new Workspace();
+            node = new XPathDocument(new StringReader(saved.ToString().Replace(" regionId=\"\"", ""))).CreateNavigator().SelectSingleNode("workspace");
+            using (var provider = new ActionProvider())
+                unplaced.Load(node, provider);
+            unplaced.Apply(menus, false, null, new[] { "Left" });
+            Assert.Equal("Left", window.RegionId);
         }
 
         [Fact]
