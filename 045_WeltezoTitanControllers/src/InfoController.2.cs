@@ -956,7 +956,7 @@ namespace Weltezo.Titan.Controllers
             // Each wait gets the full timeout, so the total can reach twice the timeout; for
             // example, 2 s can take up to about 4 s. The result is true only if both waits
             // finished.
-            bool waited = asyncWorkQueue.Flush((int)timeout.TotalMilliseconds);
+            bool waited = asyncWorkQueue.Flush((int)Math.Min(timeout.TotalMilliseconds, int.MaxValue));
             bool waited2 = base.WaitForAsync(timeout);
 
             return waited & waited2;
