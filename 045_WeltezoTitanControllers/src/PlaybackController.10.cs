@@ -125,10 +125,10 @@ namespace Weltezo.Titan.Controllers
         {
             var enabledHandles = new List <Handle> ();
 
-            enabledHandles.AddRange (AvailableUpdates.Select (update => update.PlaybackId).Distinct().SelectNotNull (playbackId => GetPlaybackHandle (playbackId)));
+            enabledHandles.AddRange ((AvailableUpdates ?? Enumerable.Empty <AvailableUpdateInformation> ()).Select (update => update.PlaybackId).Distinct().SelectNotNull (playbackId => GetPlaybackHandle (playbackId)));
             // Palettes are enabled only for updates whose playback has a local handle, which
             // matches the check FilterAvailableUpdates makes before listing a palette.
-            enabledHandles.AddRange (AvailableUpdates.Where (update => GetPlaybackHandle (update.PlaybackId) != null).Select (update => update.PaletteId).Distinct().SelectNotNull (paletteId => paletteController.GetPaletteHandle (paletteId)));
+            enabledHandles.AddRange ((AvailableUpdates ?? Enumerable.Empty <AvailableUpdateInformation> ()).Where (update => GetPlaybackHandle (update.PlaybackId) != null).Select (update => update.PaletteId).Distinct().SelectNotNull (paletteId => paletteController.GetPaletteHandle (paletteId)));
 
             // Workspace handles stay enabled so the user can still navigate while the update
             // selection is restricted.
@@ -155,7 +155,7 @@ namespace Weltezo.Titan.Controllers
             // matched literally, and a null filter is treated as empty.
             var regex = new Regex ("(\\b|((?<=[a-zA-Z])(?=[0-9])))" + Regex.Escape (filterText ?? string.Empty), RegexOptions.IgnoreCase);
 
-            foreach (var upd in AvailableUpdates) {
+            foreach (var upd in AvailableUpdates ?? Enumerable.Empty <AvailableUpdateInformation> ()) {
                 if (filterHandle != null) {
                     // With a playback handle as the filter, only updates for that playback pass.
                     // If a cue number is also given and it maps to a known cue, the update must
