@@ -951,7 +951,7 @@ namespace Weltezo.Titan.Controllers
 		[MenuAction("SelectPrevious", APIVisible = MenuAPIVisibility.Internal)]
 		public void SelectPrevious()
 		{
-			var index = 0;
+			var index = -1;
 			var current = CurrentFiles.Find(item => ReformatShowFileExtension(item.Tag.ToString()) == ShowName);
 			// With no match the index becomes -1, and the range check below leaves ShowName
 			// unchanged.
