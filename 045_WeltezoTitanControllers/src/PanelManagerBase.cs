@@ -2062,13 +2062,15 @@ namespace Weltezo.Titan.Controllers
         {
             // Any other thread or process holding the mutex named "Titan Shell" makes the 1 ms
             // wait fail, so the method returns true. Otherwise it returns false.
-            Mutex mutex = new Mutex(true, "Titan Shell");
-            if (mutex.WaitOne(1, false))
+            using (Mutex mutex = new Mutex(false, "Titan Shell"))
             {
-                mutex.ReleaseMutex();
-                return false;
+                if (mutex.WaitOne(1, false))
+                {
+                    mutex.ReleaseMutex();
+                    return false;
+                }
+                return true;
             }
-            return true;
         }
         #endregion
         #region Menus
@@ -2076,7 +2078,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("WaitForControllers", null, true)]
         public bool WaitForControllers(int timeout)
         {
-            var controllers = GetControllersInLoadOrder();
+            var controllers = GetControllersInLoadOrder().Where(controller => controller != null);
             // timeout is in milliseconds and is used both for each controller's own wait and for
             // WaitAll.
             var timeSpanTimeout = TimeSpan.FromMilliseconds(timeout);

@@ -487,8 +487,12 @@ namespace Weltezo.Titan.Controllers
 				try
 				{
 					var pixInfo = ((PixelMapEffectStateInfo)info);
-					pixInfo.Preview = TitanPixelMapper.GetEffectOutput(id);
-					pixInfo.OnPreviewUpdated();
+					var pixelMapper = TitanPixelMapper;
+					if (pixelMapper != null)
+					{
+						pixInfo.Preview = pixelMapper.GetEffectOutput(id);
+						pixInfo.OnPreviewUpdated();
+					}
 				}
 				catch (FaultException<Branolia.Titan.TitanPixelMapEffectNotFoundException> e)
 				{
@@ -791,9 +795,9 @@ namespace Weltezo.Titan.Controllers
 			List<int> controls = null;
 			foreach (var effect in LiveEffects)
 			{
-				// Assumes every live effect already has info loaded; a missing Info or EffectInfo
-				// throws here.
-				if (effect.Info.EffectInfo.EffectFixtureControls.TryGetValue(fixtureId, out controls) &&
+				// A live effect whose info has not yet been fetched is skipped.
+				if (effect.Info != null && effect.Info.EffectInfo != null &&
+					effect.Info.EffectInfo.EffectFixtureControls.TryGetValue(fixtureId, out controls) &&
 					controls.Contains(controlId))
 				{
 					return true;

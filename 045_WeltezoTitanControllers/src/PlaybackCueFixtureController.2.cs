@@ -41,8 +41,6 @@ namespace Weltezo.Titan.Controllers
         public PlaybackCueFixtureController()
             : this(true)
         {
-            cueControlController = new PlaybackCueControlController();
-            this.AddChildController(cueControlController);
         }
 
         /// <summary>
@@ -51,7 +49,10 @@ namespace Weltezo.Titan.Controllers
         /// <param name="startInfoThread">Whether to start the info thread</param>
         public PlaybackCueFixtureController(bool startInfoThread)
             : base(startInfoThread)
-        { }
+        {
+            cueControlController = new PlaybackCueControlController();
+            this.AddChildController(cueControlController);
+        }
 
         /// <summary>
         /// Associated fixture controller
@@ -597,7 +598,8 @@ namespace Weltezo.Titan.Controllers
         /// <returns></returns>
         public string GetDescription(Handle handle, bool shortDescription)
         {
-            return this.Fixtures.GetFixtureHandle(((PlaybackCueFixtureHandle)handle).FixtureId).GetDescription(shortDescription);
+            FixtureHandle fixtureHandle = this.Fixtures.GetFixtureHandle(((PlaybackCueFixtureHandle)handle).FixtureId);
+            return fixtureHandle == null ? string.Empty : fixtureHandle.GetDescription(shortDescription);
         }
 
         /// <summary>

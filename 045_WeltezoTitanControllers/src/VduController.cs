@@ -452,7 +452,10 @@ namespace Weltezo.Titan.Controllers
             {
                 LoadFactoryWorkspaces(workspaceXml, token);
                 // Each stream is closed after it has been read.
-                workspaceXml.Close();
+                if (workspaceXml != null)
+                {
+                    workspaceXml.Close();
+                }
             }
         }
 
@@ -1293,7 +1296,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("GetLastSelectedTargetStackRegions")]
         public string GetLastSelectedTargetStackRegions()
         {
-            return string.Join(";", LastSelectedHandleTargetStackRegions);
+            return string.Join(";", LastSelectedHandleTargetStackRegions ?? Enumerable.Empty<string>());
         }
 
         [MenuAction("WorkspaceHasSingleScreenFilter")]
@@ -1448,6 +1451,10 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         private void ReplaceHandle(AcwTransactionToken token, WorkspaceHandle handle, AcwUserNumber userNumber, string name, bool visibleOnly, bool removeOthers, string recallFilter, RecallPosition recallPosition)
         {
+            if (handle == null)
+            {
+                return;
+            }
             // If the name is not set we use the previous legend value
             if (string.IsNullOrEmpty(name))
             {

@@ -8,6 +8,10 @@ using Weltezo.Menus.Property;
 using Weltezo.Menus.Providers;
 using Weltezo.Titan.Controllers;
 using Weltezo.Titan.Controllers.CommandParser;
+using Weltezo.Titan.Controllers.HandleObserver;
+using Weltezo.Titan.Controllers.Handles;
+using Weltezo.Titan.Controllers.Handles.Custom;
+using Weltezo.Titan.Controllers.Info;
 using Xunit;
 
 namespace Weltezo.Tests
@@ -78,6 +82,111 @@ namespace Weltezo.Tests
                 System.Drawing.Color.FromArgb(255, 31, 0, 0), System.Drawing.Color.FromArgb(255, 33, 0, 0), System.Drawing.Color.FromArgb(255, 0, 0, 255),
             };
             Assert.Equal(2, colours.Count);
+        }
+
+        [Fact]
+        public void AZoomLegendShowsItsScaledValue()
+        {
+            // as PaletteController names a shared group palette after its zoom
+            var zoom = new FixtureFunction { Name = "Zoom", HasRange = true, Range = AcwRangeValue.FromScaledValue(0.5f) };
+            Assert.Equal("Zoom 50.0%", zoom.GetScaledCaption(true));
+        }
+
+        [Fact]
+        public void AFloatWithNoValueShowsItsDefault()
+        {
+            var converter = new FloatMenuPropertyConverter { Units = "s" };
+            var parameter = new ConvertedActionParameter(new MenuProperty<float>(2f), converter);
+            Assert.Equal("2s", converter.Convert(null, parameter, null));
+        }
+
+        [Fact]
+        public void HandlePagesResolveToTheirOwnPage()
+        {
+            ProviderBase.Executor = new ScriptExecutor();
+            var group = new HandleGroup("Playbacks", 10, 20);
+            group.SetPageName(0, "Main");
+            group.SetPageName(2, "Chases");
+            var view = new HandleGroupView(null, group, 2, false, 0);
+            Assert.Equal("Chases", view.PageName);
+            group.SetPageName(2, "Effects");
+            Assert.Equal("Effects", view.PageName);
+
+            var interlaced = new InterlacedHandleGroup("All", 10, 30, group, new HandleGroup("Fx", 10, 20), new HandleGroup("Cues", 10, 20));
+            Assert.Equal(7, interlaced.GetHandlePageIndex(new MacroLibraryHandle("All", 7, 0, "m")));
+        }
+
+        [Fact]
+        public void HandlesSortWithoutAGroupAndByFractionalGridOrder()
+        {
+            // a handle not placed yet has no group and sorts first
+            var handles = new List<Handle> { new Handle("Playbacks", 0, 1), new Handle(), new Handle("Playbacks", 0, 2) };
+            handles.Sort(new HandleComparer());
+            Assert.Null(handles[0].Group);
+
+            var grid = new HandleOrderXYComparer<HandleOrderPair<Handle>, Handle>();
+            var first = new HandleOrderPair<Handle>(new Handle("Fixtures", 0, 1)) { OrderX = 1f, OrderY = 2f };
+            var right = new HandleOrderPair<Handle>(new Handle("Fixtures", 0, 2)) { OrderX = 1.5f, OrderY = 0f };
+            var below = new HandleOrderPair<Handle>(new Handle("Fixtures", 0, 3)) { OrderX = 1f, OrderY = 2.5f };
+            Assert.True(grid.Compare(first, right) < 0);
+            Assert.True(grid.Compare(below, first) > 0);
+        }
+
+        [Fact]
+        public void AGroupWithNoPageMaximumStaysOnPageZeroAndTakesAnyRange()
+        {
+            ProviderBase.Executor = new ScriptExecutor();
+            var group = new HandleGroup("Playbacks", 10, 0);
+            group.PreviousPage();
+            Assert.Equal(0, group.Page);
+            Assert.Equal(12, new HandleGroup("Fixtures", 10, -1).GetPagedHandleReferences(0, 12).Count);
+        }
+
+        [Fact]
+        public void AFixturesCueTrackingFollowsItsOnlyControlWhenItChanges()
+        {
+            // as PlaybackCueControlController.ProcessUpdateCueControls gives a held control the server's new data
+            var control = new PlaybackCueControlStateInfo { PlaybackCueControlInfo = new PlaybackCueControlInformation { CueType = AcwPlaybackType.Cue, Tracking = AcwTrackingType.TrackingOn } };
+            var fixture = new PlaybackCueFixtureStateInfo();
+            fixture.ControlMap[1] = control;
+            control.PlaybackCueControlInfo = new PlaybackCueControlInformation { CueType = AcwPlaybackType.Cue, Tracking = AcwTrackingType.TrackingOff };
+            control.OnSelfUpdated();
+            Assert.Equal(AcwTrackingType.TrackingOff, fixture.FixtureTracking);
+        }
+
+        [Fact]
+        public void APlaybacksCuesAreFoundByNumberBesideACueWithNoInfo()
+        {
+            var playback = new CueListStateInfo();
+            playback.CuesInfo[1] = new PlaybackCueStateInfo { Cue = new PlaybackCueInformation { Id = 1, CueNumber = 1 } };
+            playback.CuesInfo[2] = new PlaybackCueStateInfo { Cue = new PlaybackCueInformation { Id = 2, CueNumber = 2 } };
+            playback.CuesInfo[3] = null; // as PlaybackCueController stores GetInfoItem's result
+            Assert.Equal(new[] { 2 }, playback.GetCuesByNumber(2, 3).Select(cue => cue.Id));
+            Assert.Equal(1, playback.GetCueByNumber(1).Id);
+        }
+
+        [Fact]
+        public void AKeyProfileKeepsItsHaloThroughItsEntity()
+        {
+            var profile = new KeyProfile("Busk") { Halo = new Weltezo.Acw.AcwColour(255, 0, 128, 255) };
+            Assert.Equal(profile.Halo, new KeyProfile(profile.Data).Halo);
+        }
+
+        [Fact]
+        public void ChaseSpeedTypedInSecondsKeepsWithinTheMaximumTempo()
+        {
+            var seconds = new SpeedConverter(Weltezo.Titan.Controllers.Editor.PlaybackTimesEditor.MaxChaseSpeedValue) { OutputUnits = TempoUnitsSettings.Seconds };
+            Assert.Equal(120f, seconds.ConvertBack("0.5", (ConvertedActionParameter)null, null));
+            Assert.Equal(0f, seconds.ConvertBack("0.01", (ConvertedActionParameter)null, null));
+        }
+
+        [Fact]
+        public void AVisualiserPatchRowKeepsItsPendingDimmerApartFromItsExtensions()
+        {
+            const string row = "7,Spot,A,1,12,100,200,300,90,S,1,2,3,4,5,6,7,8,10,20,30,0,B,5,gobo";
+            var fixture = new Weltezo.Titan.Controllers.Visualiser.VisualiserFixture();
+            Assert.True(fixture.TryParse(row));
+            Assert.Equal(row, fixture.ToCsvString());
         }
     }
 }

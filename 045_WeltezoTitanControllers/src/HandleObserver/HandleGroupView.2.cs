@@ -28,9 +28,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 			Controller = controller;
 			this.Group = group;
 			Page = page;
-			// Takes the group's current page name; setting Page just above may already have set it
-			// from the chosen page.
-			PageName = group.PageName;
+			PageName = group.GetHandlePage(page).Name;
 			this.followCurrentPage = followCurrentPage;
 			this.startIndex = startIndex;
 
@@ -149,9 +147,7 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 
 		void Page_NameChanged(object sender, EventArgs e) {
 			if (Group != null) {
-				// This uses the group's page name rather than the page that raised the event, so
-				// the two differ when this view is not on the group's current page.
-				PageName = Group.PageName;
+				PageName = Group.GetHandlePage(Page).Name;
 			}
 		}
 
@@ -421,7 +417,9 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 		/// </summary>
 		protected virtual void group_HandleClaimed(object sender, HandleEventArgs e) {
 			foreach (HandleView view in LookupHandleViews(e.Handle)) {
-				view.HandleClaimed();
+				if (view != null) {
+					view.HandleClaimed();
+				}
 			}
 		}
 
@@ -431,9 +429,9 @@ namespace Weltezo.Titan.Controllers.HandleObserver {
 		/// <param name="sender">The handle controller.</param>
 		/// <param name="e">The handle released event args.</param>
 		protected virtual void controller_HandleReleased(object sender, HandleEventArgs e) {
-			// This tests against the group's live page, while LookupHandleViews then tests against
-			// this view's page, so a release is passed on only when both match.
-			if (this.Group != null && Group.IsMatchingPage(e.Handle.Group, e.Handle.Page, Group.Page)) {
+			// This tests against this view's page, as LookupHandleViews does, so a release reaches
+			// the view showing the handle even when it is not on the group's live page.
+			if (this.Group != null && Group.IsMatchingPage(e.Handle.Group, e.Handle.Page, Page)) {
 				foreach (HandleView view in LookupHandleViews(e.Handle)) {
 					view.HandleReleased();
 				}

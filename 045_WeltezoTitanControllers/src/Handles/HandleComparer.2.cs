@@ -84,9 +84,8 @@ namespace Weltezo.Titan.Controllers.Handles
 				return 1;
 			}
 
-			// Throws if x has a null group while y does not; ordering is group, then page, then
-			// index.
-			int c = x.Group.CompareTo(y.Group);
+			// Ordering is group, then page, then index.
+			int c = string.Compare(x.Group, y.Group);
 
 			if (c != 0)
 			{
@@ -124,12 +123,11 @@ namespace Weltezo.Titan.Controllers.Handles
 		}
 
 		/// <summary>
-		/// Orders by descending object hash; subtraction can overflow for hashes of opposite sign
-		/// and flip the result.
+		/// Orders by descending object hash.
 		/// </summary>
 		public int Compare(Handle x, Handle y)
 		{
-			return y.ObjectHashCode - x.ObjectHashCode;
+			return y.ObjectHashCode.CompareTo(x.ObjectHashCode);
 		}
 	}
 

@@ -470,7 +470,7 @@ namespace Weltezo.Titan.Controllers.Users
         AcwColour value = info.Info.Halo;
         // Only a halo whose alpha is exactly 1 is shown; any other alpha gives an empty colour,
         // unlike GetUserHalo which only rejects alpha 0.
-        if (value.A == 1)
+        if (value != null && value.A == 1)
         {
           return value;
         }
@@ -483,8 +483,8 @@ namespace Weltezo.Titan.Controllers.Users
     {
       UserStateInfo info = GetInfo(handle) as UserStateInfo;
 
-      // Only the outer info is checked here; Info itself is dereferenced as is.
-      if (info != null)
+      // Both the outer info and its fetched Info must be present before reading the number.
+      if (info != null && info.Info != null)
       {
         return info.Info.UserNumber;
       }
