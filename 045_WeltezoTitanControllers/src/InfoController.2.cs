@@ -325,16 +325,10 @@ namespace Weltezo.Titan.Controllers
             this.EnsureItemExists(id, options);
 
             TStateInfo info = null;
-            bool found;
-            lock (this.itemMapLock)
-            {
-                found = this.infoMap.TryGetValue(id, out info);
-            }
-
-            if (found)
+            if (this.TryGetInfoItem(id, out info))
             {
                 // We wait for initialisation to occur so we don't get stale letter settings initially
-                if (info != null && (options & GetInfoOptions.ForceAsyncUpdate) != GetInfoOptions.ForceAsyncUpdate)
+                if ((options & GetInfoOptions.ForceAsyncUpdate) != GetInfoOptions.ForceAsyncUpdate)
                 {
                     // This wait has no timeout. With the ForceAsyncUpdate flag the caller gets the
                     // item at once, even if it is not filled yet.
@@ -664,18 +658,11 @@ namespace Weltezo.Titan.Controllers
 
                 foreach (TIdType id in clients)
                 {
-                    bool exists;
-                    lock (itemMapLock)
+                    // InterestingItem finds the id in infoMap under its lock, so an item removed
+                    // since the snapshot is skipped.
+                    if (InterestingItem(id) && PollItem(id))
                     {
-                        exists = this.infoMap.ContainsKey(id);
-                    }
-
-                    if (exists)
-                    {
-                        if (InterestingItem(id) && PollItem(id))
-                        {
-                            PollUpdateInfoItem(id);
-                        }
+                        PollUpdateInfoItem(id);
                     }
                 }
             }

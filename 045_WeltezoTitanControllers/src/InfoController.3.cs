@@ -207,12 +207,7 @@ namespace Weltezo.Titan.Controllers
         {
             EnsureItemExists(id, options);
             StateInfo item = null;
-            bool found;
-            lock (itemMapLock)
-            {
-                found = infoMap.TryGetValue(id, out item);
-            }
-            if (found && item != null && (options & GetInfoOptions.ForceAsyncUpdate) != GetInfoOptions.ForceAsyncUpdate)
+            if (TryGetInfoItem(id, out item) && (options & GetInfoOptions.ForceAsyncUpdate) != GetInfoOptions.ForceAsyncUpdate)
             {
                 item.WaitForInitialisation();
             }
@@ -432,14 +427,9 @@ namespace Weltezo.Titan.Controllers
                 }
                 foreach (TIdType id in idShortList)
                 {
-                    // Ids come from the client snapshot, so each one is checked again against
-                    // infoMap in case it has since been removed.
-                    bool exists;
-                    lock (itemMapLock)
-                    {
-                        exists = infoMap.ContainsKey(id);
-                    }
-                    if (exists && InterestingItem(id) && PollItem(id))
+                    // Ids come from the client snapshot; InterestingItem checks each one again
+                    // against infoMap, under its lock, in case it has since been removed.
+                    if (InterestingItem(id) && PollItem(id))
                     {
                         PollUpdateInfoItem(id);
                     }

@@ -921,19 +921,15 @@ namespace Weltezo.Titan.Controllers
 					// Check whether to re-validate the addresses
 					if (rdmInfo.RdmInfo.DmxAddress != oldAddress || rdmInfo.RdmInfo.DmxFootprint != oldFootprint)
 					{
-						// With no earlier address, this device's own conflict flag is checked,
-						// and the others too, since its new range may overlap them. A device that
-						// moved or changed footprint may have freed or taken channels that other
-						// devices overlap, so every device is checked again.
+						// With no earlier address, this device's own conflict flag is checked
+						// first. A device that is new, moved or changed footprint may have freed
+						// or taken channels that other devices overlap, so every device is
+						// checked again.
 						if (oldAddress == null)
 						{
 							this.ValidateRdmAddress(rdmInfo);
-							this.ValidateRdmAddresses();
 						}
-						else
-						{
-							this.ValidateRdmAddresses();
-						}
+						this.ValidateRdmAddresses();
 					}
 
 					// A device counts as having a personality if the parent or any one of its sub
