@@ -4,9 +4,9 @@ using Xunit;
 namespace Weltezo.Tests
 {
     /// <summary>
-    /// Rules written for the console parts' calls into 045.
+    /// 045's CFormatString: the number styles the cue view formats its levels with.
     /// </summary>
-    public class S045Tests
+    public class CFormatStringTests
     {
         [Fact]
         public void CueViewNumberStyleShapesFractionalLevels()
