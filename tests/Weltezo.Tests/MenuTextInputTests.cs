@@ -10,9 +10,9 @@ using Xunit;
 
 namespace Weltezo.Tests
 {
-    /// <summary>Shared gaps filled for the console parts: the keyboard's text editing, typed property changes.</summary>
+    /// <summary>The keyboard's text editing of a menu's text input, and typed property changes.</summary>
     [Collection("Menu system")]
-    public class SOtherTests
+    public class MenuTextInputTests
     {
         [MenuProvider("Login")]
         public class LoginProvider
