@@ -205,7 +205,7 @@ namespace Weltezo.Tests
                 var session = new TitanSessionManager();
                 session.Start();
                 // as the controller registers a server that announced itself
-                var broker = new CitpMediaBroker(tcp, session, null, manager) { Endpoint = new IPEndPoint(IPAddress.Loopback, 4809) };
+                var broker = new CitpMediaBroker(tcp, session, null, manager) { Endpoint = new IPEndPoint(IPAddress.Loopback, CitpMulticastSocket.Port) };
                 broker.ProcessPeerInformation(new CitpPInfPeerLocation { Name = "Server 4", Type = "MediaServer", ListeningTCPPort = 1 });
                 try
                 {
