@@ -16,16 +16,16 @@ namespace Weltezo.Personality.Converters
 
         public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, object value, System.Attribute[] attributes)
         {
-            var @base = new PropertyDescriptorCollection(null);
+            var properties = new PropertyDescriptorCollection(null);
             bool isElse = value is Condition condition && condition.IsElseCondition;
             foreach (PropertyDescriptor prop in TypeDescriptor.GetProperties(value, attributes))
             {
                 if (!isElse || (prop.Name != "Name" && prop.Name != "If"))
                 {
-                    @base.Add(prop);
+                    properties.Add(prop);
                 }
             }
-            return @base;
+            return properties;
         }
     }
 }
