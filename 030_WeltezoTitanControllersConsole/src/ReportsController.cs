@@ -598,7 +598,7 @@ namespace Weltezo.Titan.Controllers.Console
             // Build output filenames
             try
             {
-                using (var mitoxConverter = new MultiplexingConverter())
+                using (var pdfConverter = new MultiplexingConverter())
                 {
                     string htmlPath = Path.Combine(tempDirectoryPath, "HTMLReport.html");
                     string outputFile = Path.Combine(pdfFilePath, "PDFReport.pdf");
@@ -611,38 +611,38 @@ namespace Weltezo.Titan.Controllers.Console
                     int currentPhase = 1;
 
                     // Global settings
-                    mitoxConverter.GlobalSettings.Margin.Top = "10mm";
-                    mitoxConverter.GlobalSettings.Margin.Bottom = "10mm";
-                    mitoxConverter.GlobalSettings.Margin.Left = "10mm";
-                    mitoxConverter.GlobalSettings.Margin.Right = "10mm";
-                    mitoxConverter.GlobalSettings.Orientation = PdfOrientation.Landscape;
+                    pdfConverter.GlobalSettings.Margin.Top = "10mm";
+                    pdfConverter.GlobalSettings.Margin.Bottom = "10mm";
+                    pdfConverter.GlobalSettings.Margin.Left = "10mm";
+                    pdfConverter.GlobalSettings.Margin.Right = "10mm";
+                    pdfConverter.GlobalSettings.Orientation = PdfOrientation.Landscape;
 
                     // Per object settings
-                    mitoxConverter.ObjectSettings.Web.PrintMediaType = true;
-                    mitoxConverter.ObjectSettings.Web.EnablePlugins = false;
+                    pdfConverter.ObjectSettings.Web.PrintMediaType = true;
+                    pdfConverter.ObjectSettings.Web.EnablePlugins = false;
                     // With plugins and JavaScript off, the report HTML must render without
                     // scripts.
-                    mitoxConverter.ObjectSettings.Web.EnableJavascript = false;
-                    mitoxConverter.ObjectSettings.Page = htmlPath;
+                    pdfConverter.ObjectSettings.Web.EnableJavascript = false;
+                    pdfConverter.ObjectSettings.Page = htmlPath;
                     // Attach event listeners, allows following the progress of the conversion
-                    mitoxConverter.Begin += delegate(object s, EventArgs<int> e)
+                    pdfConverter.Begin += delegate(object s, EventArgs<int> e)
                     {
                         // Grows the total by the converter's reported value less one. With two
                         // sections written, the total starts at 3, and a reported value of 7 makes
                         // it 9.
                         phaseCount += e.Value - 1;
                     };
-                    mitoxConverter.ProgressChanged += delegate(object s, EventArgs<int, string> e)
+                    pdfConverter.ProgressChanged += delegate(object s, EventArgs<int, string> e)
                     {
                         this.ReportProgress = e.Value;
                     };
-                    mitoxConverter.Error += delegate(object s, EventArgs<string> e)
+                    pdfConverter.Error += delegate(object s, EventArgs<string> e)
                     {
                         // An error reported by the converter is raised as an exception. Anything
                         // reaching the catch below is rethrown with only its message.
                         throw new ApplicationException(String.Format("PDF conversion failed with error: {0}", e.Value));
                     };
-                    mitoxConverter.PhaseChanged += (s, phaseData) =>
+                    pdfConverter.PhaseChanged += (s, phaseData) =>
                     {
                         // Maps the converter's phase number onto the overall count, assuming the
                         // seven phases reserved in GenerateReport. With a total of 9, converter
@@ -655,7 +655,7 @@ namespace Weltezo.Titan.Controllers.Console
                         }
                         ReportPhase = String.Format("{0} of {1}: {2}", currentPhase, phaseCount, phaseDesc);
                     };
-                    mitoxConverter.Finished += (s, e) =>
+                    pdfConverter.Finished += (s, e) =>
                     {
                         // Adds one closing step when the last reported phase fell short of the
                         // total.
@@ -667,7 +667,7 @@ namespace Weltezo.Titan.Controllers.Console
                     };
 
                     // Do the work
-                    pdfBuffer = mitoxConverter.Convert();
+                    pdfBuffer = pdfConverter.Convert();
                     // Windows accepts forward slashes, so this writes the same file the existence
                     // check below looks for.
                     File.WriteAllBytes(outputFile.Replace(Path.DirectorySeparatorChar, '/'), pdfBuffer);
