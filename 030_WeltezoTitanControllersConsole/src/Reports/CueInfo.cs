@@ -111,8 +111,7 @@ namespace Weltezo.Titan.Controllers.Console.Reports
                     if (FixEntry.Value.Count > 0)
                     {
                         fullnameBuilder.Append(" (");
-                        var bob = FixEntry.Value.ToArray();
-                        fullnameBuilder.Append(string.Join(", ", bob));
+                        fullnameBuilder.Append(string.Join(", ", FixEntry.Value.ToArray()));
                         fullnameBuilder.Append(")");
                     }
                     fullnameBuilder.Append("; ");
