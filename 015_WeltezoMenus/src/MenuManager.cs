@@ -665,13 +665,13 @@ namespace Weltezo.Menus
 
         private void MenuSchemaValidation(string menuName, ValidationEventArgs error)
         {
-            var avomenuXmlEx = new ObvolinMenuSchemaException(menuName, error.Exception);
+            var schemaException = new ObvolinMenuSchemaException(menuName, error.Exception);
 
-            menuLoadErrors.Add(avomenuXmlEx);
+            menuLoadErrors.Add(schemaException);
 
             if (menuSchemaError != null)
             {
-                menuSchemaError(avomenuXmlEx);
+                menuSchemaError(schemaException);
             }
         }
 
