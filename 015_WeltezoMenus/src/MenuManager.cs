@@ -382,7 +382,7 @@ namespace Weltezo.Menus
         {
             using (Stream stream = new FileStream(item.FullName, FileMode.Open, FileAccess.Read))
             {
-                return LoadMenus(item.Name, (Stream)stream, typeValidator);
+                return LoadMenus(item.Name, stream, typeValidator);
             }
         }
 

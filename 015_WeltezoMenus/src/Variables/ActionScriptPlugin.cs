@@ -255,7 +255,7 @@ namespace Weltezo.Menus.Variables
                 HashSet<string> values = new HashSet<string>(ActionParameter.SplitStringList(filter.Replace("!", string.Empty), true));
 
                 System.Array enumValues = System.Enum.GetValues(enumValue.GetType());
-                object nextEnum = (object)enumValue;
+                object nextEnum = enumValue;
                 // Each step moves to the next enum value and keeps going while its membership in
                 // the list equals the negated flag. Without "!" it skips values not in the list;
                 // with "!" it skips values that are in it. For example, with values A,B,C, current
