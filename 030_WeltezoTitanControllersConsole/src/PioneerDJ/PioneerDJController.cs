@@ -344,16 +344,16 @@ namespace Weltezo.Titan.Controllers.Console.PioneerDJ
 
             var players = this.TitanPioneerDJClient.GetAllCDJsWithWaveforms();
 
-            foreach (var eye in players)
+            foreach (var player in players)
             {
-                this.EnsureItemExists(eye.Id, GetInfoOptions.GetBigWaveforms | GetInfoOptions.GetSmallWaveforms);
+                this.EnsureItemExists(player.Id, GetInfoOptions.GetBigWaveforms | GetInfoOptions.GetSmallWaveforms);
 
-                var stateInfo = this.GetInfoItem(eye.Id);
+                var stateInfo = this.GetInfoItem(player.Id);
                 var result = stateInfo as PioneerDJPlayerStateInfo;
 
                 if (result != null)
                 {
-                    CDJs[eye.Id] = result;
+                    CDJs[player.Id] = result;
                 }
             }
             PlayerUpdated?.Invoke(this, new EventArgs());
