@@ -269,7 +269,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
             object value = null;
             double doubleValue = 0;
             // Declared outside the loop. When the entity has no preset value, None is set.
-            var tpval = CaptureCameraPresetPosition.None;
+            var preset = CaptureCameraPresetPosition.None;
             foreach (ActionParameter ap in GetProperties())
             {
                 switch (ap.Id)
@@ -299,9 +299,9 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                         value = null;
                         if (data.Properties.TryGetValue(ap.Id, out value) && value != null)
                         {
-                            CaptureCameraPresetPosition.TryParse(value.ToString(), out tpval);
+                            CaptureCameraPresetPosition.TryParse(value.ToString(), out preset);
                         }
-                        ap.SetValue(tpval);
+                        ap.SetValue(preset);
                         break;
                     // Never read from the entity.
                     case "CaptureReference":
@@ -341,9 +341,9 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
         {
             if (propertyId == PresetPropertyId)
             {
-                var ctv = CaptureCameraPresetPosition.None;
-                CaptureCameraPresetPosition.TryParse(value.ToString(), out ctv);
-                presetProperty.SetValue(ctv);
+                var preset = CaptureCameraPresetPosition.None;
+                CaptureCameraPresetPosition.TryParse(value.ToString(), out preset);
+                presetProperty.SetValue(preset);
                 return;
             }
 
