@@ -1262,14 +1262,14 @@ namespace Capture
             ComponentExtension.CheckResult(CCProjectAddForm(projectHandle, handle), "ProjectAddForm");
         }
         
-        internal void FormSetHidden(CCFormHandle formHandle, bool p)
+        internal void FormSetHidden(CCFormHandle formHandle, bool hidden)
         {
-            ComponentExtension.CheckResult(CCFormSetHidden(formHandle, p), "FormSetHidden");
+            ComponentExtension.CheckResult(CCFormSetHidden(formHandle, hidden), "FormSetHidden");
         }
         
-        internal void FormSetCastsShadows(CCFormHandle formHandle, bool p)
+        internal void FormSetCastsShadows(CCFormHandle formHandle, bool castsShadows)
         {
-            ComponentExtension.CheckResult(CCFormSetCastsShadows(formHandle, p), "FormSetCastsShadows");
+            ComponentExtension.CheckResult(CCFormSetCastsShadows(formHandle, castsShadows), "FormSetCastsShadows");
         }
         
         internal void FormSetTransformation(CCFormHandle formHandle, CCTransformation transform)
@@ -1318,9 +1318,9 @@ namespace Capture
             ComponentExtension.CheckResult(CCViewSetShowDiagnostics(CCHandle, showDiagnostics),"ViewSetShowDiagnostics");
         }
         
-        internal void ViewPanorateCamera(CCViewHandle CCHandle, float p1, float p2)
+        internal void ViewPanorateCamera(CCViewHandle CCHandle, float dx, float dy)
         {
-            ComponentExtension.CheckResult(CCViewPanorateCamera(CCHandle, p1, p2), "ViewPanorateCamera");
+            ComponentExtension.CheckResult(CCViewPanorateCamera(CCHandle, dx, dy), "ViewPanorateCamera");
         }
         
         internal void ViewZoomCameraToFocus(CCViewHandle CCHandle, float increment)
@@ -1432,10 +1432,9 @@ namespace Capture
             return fileVersion;
         }
         
-        internal void UniverseSetLevels(CCUniverseHandle universeHandle, ushort p1, ushort p2, byte[] dmxData)
+        internal void UniverseSetLevels(CCUniverseHandle universeHandle, ushort firstChannel, ushort channelCount, byte[] dmxData)
         {
-            // The levels are written from first channel p1, with p2 as the channel count.
-            ComponentExtension.CheckResult(CCUniverseSetLevels(universeHandle, p1, p2, dmxData), "UniverseSetLevels");
+            ComponentExtension.CheckResult(CCUniverseSetLevels(universeHandle, firstChannel, channelCount, dmxData), "UniverseSetLevels");
         }
         
         internal CCUniverseHandle UniverseCreate(CCProjectHandle projectHandle, string universeName)
