@@ -79,9 +79,7 @@ namespace Weltezo.Titan.Controllers.Console
 			{
 				return panelIdComparison;
 			}
-			int frequencyBandMapComparison = this.frequencyBand.CompareTo(otherUniqueKey.frequencyBand);
-
-			return frequencyBandMapComparison;
+			return this.frequencyBand.CompareTo(otherUniqueKey.frequencyBand);
 		}
 
 		#endregion

@@ -150,8 +150,7 @@ namespace Weltezo.Titan.Controllers.Console
                         summaries.Add(parameter);
                     }
                 }
-                var result = new System.Collections.Generic.List<ActionParameterInformation>(summaries);
-                return result;
+                return new System.Collections.Generic.List<ActionParameterInformation>(summaries);
             });
         }
 

@@ -300,8 +300,7 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
 
         internal bool IsEnabled(AcwClientId acwClientId)
         {
-            bool bResult = this.clients.Contains(acwClientId);
-            return bResult;
+            return this.clients.Contains(acwClientId);
         }
 
         /// <summary>
@@ -334,8 +333,7 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
             {
                 // We have our own convenient mapping so no need to go through the Titan Entity which could be modified by another user
                 // i.e. we've called this on the trigger we recorded locally
-                bool bResult = this.IsEnabled(localClientId);
-                return bResult;
+                return this.IsEnabled(localClientId);
             }
         }
 
