@@ -293,13 +293,13 @@ namespace Weltezo.Titan.Controllers.Console.Dmx
                 {
                     // Slot n of universe u is keyed u * 512 + n - 1; for example, slot 1 of
                     // universe 2 gets key 1024.
-                    int channel = e.Packet.Framing.Universe * 512;
+                    int channel = e.Packet.Framing.Universe * DmxAssignment.MaxUniverseAddress;
 
                     foreach (var data in e.Packet.Dmx.Data)
                     {
                         // This skips the start-code byte of every universe, whose key would be
                         // the last slot of the previous universe.
-                        if (channel > e.Packet.Framing.Universe * 512)
+                        if (channel > e.Packet.Framing.Universe * DmxAssignment.MaxUniverseAddress)
                         {
       
 
