@@ -18,7 +18,7 @@ namespace Weltezo.Titan.Controllers.Console.PanelHardware
             {
                 if (On)
                 {
-                    return 255;
+                    return LedFullLevel;
                 }
                 // Truncates: Intensity 0.5 gives 127.
                 return (int)(255f * Intensity);                
@@ -65,7 +65,7 @@ namespace Weltezo.Titan.Controllers.Console.PanelHardware
 
                     case FlashStates.PulseOnce:
                         // Full for one read, then decays toward the static level.
-                        animateLevel = 255;
+                        animateLevel = LedFullLevel;
                         State = FlashStates.Decaying;
                         break;
 
