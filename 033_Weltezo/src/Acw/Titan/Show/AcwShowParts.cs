@@ -14,7 +14,7 @@ namespace Weltezo.Acw.Titan.Show
         Playbacks = 1 << 3,
         SharedDfeData = 1 << 4,
         DatabaseOutput = 1 << 5,
-        // the new-show options a remote keeps (001's settings)
+        // the new-show options a remote keeps in its settings; All leaves them out
         SmartFixtureHandling = 1 << 6,
         UserInterface = 1 << 7,
         Director = 1 << 8,
