@@ -22,7 +22,7 @@ namespace Weltezo.Acw.Titan.Playbacks.Events
 		/// </summary>
 		public override object BuildKey()
 		{
-			return (object)this.CueId;
+			return this.CueId;
 		}
 
         [DataMember]
