@@ -16,21 +16,21 @@ namespace Weltezo.Acw.Titan.Timeline.Events
 				{
 
 					case TimelineEvents.TimelineChanged:
-						// The cast through object lets this compile. If data doesn't match the
-						// event id, it throws InvalidCastException at runtime.
-						handler.OnTimelineChanged((AcwEventDataCollection<TimelineChangedData>)(object)data);
+						// If data doesn't match the event id, the cast throws InvalidCastException
+						// at runtime.
+						handler.OnTimelineChanged((AcwEventDataCollection<TimelineChangedData>)data);
 						return true;
 
 					case TimelineEvents.TimelineTrackChanged:
-						handler.OnTimelineTrackChanged((AcwEventDataCollection<TimelineTrackChangedData>)(object)data);
+						handler.OnTimelineTrackChanged((AcwEventDataCollection<TimelineTrackChangedData>)data);
 						return true;
 
 					case TimelineEvents.TimelineTrackTriggerGroupChanged:
-						handler.OnTimelineTrackTriggerGroupChanged((AcwEventDataCollection<TimelineTriggerGroupChangedData>)(object)data);
+						handler.OnTimelineTrackTriggerGroupChanged((AcwEventDataCollection<TimelineTriggerGroupChangedData>)data);
 						return true;
 
 					case TimelineEvents.TimelineTrackTriggerChanged:
-						handler.OnTimelineTrackTriggerChanged((AcwEventDataCollection<TimelineTrackTriggerChangedData>)(object)data);
+						handler.OnTimelineTrackTriggerChanged((AcwEventDataCollection<TimelineTrackTriggerChangedData>)data);
 						return true;
 
 					default:
