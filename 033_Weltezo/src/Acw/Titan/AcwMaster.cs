@@ -60,8 +60,7 @@ namespace Weltezo.Acw.Titan
       {
          // Type takes the low 8 bits and index sits above them. For example, type 3 with index 2
          // gives 3 | (2 << 8) = 515. This only stays distinct while type values are below 256.
-         int paramValue = (int)this.Type | this.index << 8;
-         return paramValue;
+         return (int)this.Type | this.index << 8;
       }
 
       public static int DataCost

@@ -65,9 +65,7 @@ namespace Weltezo.Acw.Titan.Fixtures
         /// </summary>
         public float GetScale(float position)
         {
-            var index = FindSectionInRange(position);
-
-            return this.FanScaler(position, index);
+            return this.FanScaler(position, FindSectionInRange(position));
         }
 
         /// <summary>
@@ -103,11 +101,10 @@ namespace Weltezo.Acw.Titan.Fixtures
             //// Evaluate the bezier curve.
             //// B(t) = [P(0)]*[(1-t)^3] + 3*[A(2)]*(1-t)^2)*t + 3*[A(3)]*(1-t)*t^2 + [P(1)]*t^3
             //// http://en.wikipedia.org/wiki/B%C3%A9zier_curve#Cubic_B.C3.A9zier_curves
-            float result = (float)(Math.Pow((1.0f - position), 3) * first.Position.Y + 
-                                   3 * Math.Pow((1.0f - position), 2) * position * first.SecondControl.Y + 
-                                   3 * (1.0f - position) * Math.Pow(position, 2) * second.FirstControl.Y +
-                                   Math.Pow(position, 3) * second.Position.Y);
-            return result;
+            return (float)(Math.Pow((1.0f - position), 3) * first.Position.Y + 
+                           3 * Math.Pow((1.0f - position), 2) * position * first.SecondControl.Y + 
+                           3 * (1.0f - position) * Math.Pow(position, 2) * second.FirstControl.Y +
+                           Math.Pow(position, 3) * second.Position.Y);
         }
 
         /// <summary>
