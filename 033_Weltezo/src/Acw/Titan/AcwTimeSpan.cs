@@ -626,7 +626,7 @@ namespace Weltezo.Acw.Titan
                 {
                     timeHours = ((int)(totalSeconds / 10000));
                     int minutesAndSeconds = (int)(totalSeconds - (timeHours * 10000));
-                    timeMinutes = (int)(minutesAndSeconds / 100);
+                    timeMinutes = minutesAndSeconds / 100;
                     timeSeconds = minutesAndSeconds - (timeMinutes * 100);
                 }
 
