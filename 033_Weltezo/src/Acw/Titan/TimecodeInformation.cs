@@ -66,7 +66,7 @@ namespace Weltezo.Acw.Titan
         public static bool IsTimecodeGlobal( int timecodeId )
         {
             // Ids 891 through 894 inclusive, four ids in all, count as global.
-            return ( timecodeId >= 891 && timecodeId <= 894 );
+            return ( timecodeId >= (int)AcwTimecodeClock.Master && timecodeId <= (int)AcwTimecodeClock.Alternate3 );
         }
 
         #endregion
