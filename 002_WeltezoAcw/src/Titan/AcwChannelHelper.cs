@@ -41,7 +41,7 @@ namespace Weltezo.Acw.Titan
                 {
                     // Reading a faulted connection replaces it, so callers may get a new client or
                     // null after this getter.
-                    if ( (object) acwClient != null )
+                    if ( acwClient != null )
                     {
                         if ( acwClient.State == CommunicationState.Faulted )
                         {
@@ -53,7 +53,7 @@ namespace Weltezo.Acw.Titan
             }
             private set
             {
-                if ( (object) acwClient != (object) value )
+                if ( acwClient != value )
                 {
                     acwClient = value;
                 }
@@ -104,7 +104,7 @@ namespace Weltezo.Acw.Titan
         {
             lock ( syncLock )
             {
-                if ( (object) acwClient != null )
+                if ( acwClient != null )
                 {
                     if ( acwClient.State == CommunicationState.Opened || acwClient.State == CommunicationState.Opening )
                     {
@@ -112,7 +112,7 @@ namespace Weltezo.Acw.Titan
                     }
                 }
 
-                if ( ( (object) acwClient == null ) || ( acwClient.State != CommunicationState.Created ) )
+                if ( ( acwClient == null ) || ( acwClient.State != CommunicationState.Created ) )
                 {
                     Disconnect();
 
@@ -154,7 +154,7 @@ namespace Weltezo.Acw.Titan
 
             lock ( syncLock )
             {
-                if ( (object) acwClient != null )
+                if ( acwClient != null )
                 {
                     try
                     {
