@@ -74,7 +74,7 @@ namespace Weltezo.General.IconLibrary
             // Ids that no longer resolve to an icon are left out, but they stay in the history
             // file.
             return this.history.Select<string, TIcon>(
-                i => this.Get(i)).Where(p => (object)p != null);
+                i => this.Get(i)).Where(p => p != null);
         }
     }
 }
