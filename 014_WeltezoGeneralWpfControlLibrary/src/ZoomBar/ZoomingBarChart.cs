@@ -38,7 +38,7 @@ namespace Weltezo.General.WpfControlLibrary.ZoomBar
             // Attached to containers or their first child; the default of 1 gives equal shares. A
             // change finds the enclosing chart and redistributes widths.
             ZoomingBarChart.WidthProportionProperty = DependencyProperty.RegisterAttached("WidthProportion", typeof(double),
-                typeof(ZoomingBarChart), new FrameworkPropertyMetadata((double)1.0, FrameworkPropertyMetadataOptions.AffectsParentMeasure, OnWidthProportionPropertyChanged));
+                typeof(ZoomingBarChart), new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsParentMeasure, OnWidthProportionPropertyChanged));
 
             ZoomingBarChart.CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius),
                 typeof(ZoomingBarChart), new FrameworkPropertyMetadata(new CornerRadius(0), FrameworkPropertyMetadataOptions.AffectsMeasure));
