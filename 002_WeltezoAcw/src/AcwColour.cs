@@ -108,10 +108,10 @@ namespace Weltezo.Acw
 		/// </summary>
 		public void Write(BinaryWriter writer)
 		{
-			writer.Write ((float)a);
-			writer.Write ((float)r);
-            writer.Write((float)g);
-            writer.Write((float)b);
+			writer.Write (a);
+			writer.Write (r);
+            writer.Write(g);
+            writer.Write(b);
 
         }
 
