@@ -176,9 +176,7 @@ namespace Weltezo.General.IconLibrary
 			if (attr != null)
 				double.TryParse(attr.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out y);
 
-			StylusPoint point = new StylusPoint(x, y);
-
-			return point;
+			return new StylusPoint(x, y);
 		}
 	}
 }
