@@ -66,8 +66,7 @@ public static class ProcessExtensions
         using var handle = new ManualResetEvent(false) { SafeWaitHandle = processHandle };
         fullWaitHandles[0] = handle;
         Array.Copy(waitHandles, 0, fullWaitHandles, 1, waitHandles.Length);
-        var result = WaitHandle.WaitAny(fullWaitHandles, milliSecondsTimeout);
-        return result;
+        return WaitHandle.WaitAny(fullWaitHandles, milliSecondsTimeout);
     }
 
     public static bool WaitForExit(this Process process, CancellationToken cancellationToken)
