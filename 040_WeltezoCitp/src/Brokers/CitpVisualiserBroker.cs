@@ -667,9 +667,9 @@ namespace Weltezo.Citp.Brokers
                 {
                     if (programmerId.IsEmpty)
                     {
-                        var blah = Acw.Programmer.GetPanelProgrammerPlaybacks(PanelId);
+                        var panelProgrammers = Acw.Programmer.GetPanelProgrammerPlaybacks(PanelId);
 
-                        programmerId = blah.LiveProgrammer;
+                        programmerId = panelProgrammers.LiveProgrammer;
                     }
                 }
                 return programmerId;
