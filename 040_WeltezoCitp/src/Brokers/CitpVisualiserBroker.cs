@@ -191,7 +191,7 @@ namespace Weltezo.Citp.Brokers
                 else if (value.Contains("Gobo"))
                 {
                     group = "Gobos";
-                    mask = AcwRecordMask.Beam | AcwRecordMask.Gobo | AcwRecordMask.Gobo;
+                    mask = AcwRecordMask.Beam | AcwRecordMask.Gobo;
                     force = AcwRecordMask.None;
                 }
                 else if (value.Contains("Colour"))
