@@ -1672,7 +1672,7 @@ namespace Weltezo.Citp.Brokers
         {
             using (var memoryStream = new MemoryStream())
             {
-                using (var jpg = (Image)Bitmap.FromStream(new MemoryStream(data)))
+                using (var jpg = Bitmap.FromStream(new MemoryStream(data)))
                 {
                     jpg.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
                     return memoryStream.GetBuffer();
