@@ -334,7 +334,7 @@ namespace Weltezo.Screens.Layout.Wpf
                     return 0;
                 }
 
-                MenuItem focusedItem = this.Stack.CurrentMenu.FocusedItem as MenuItem;
+                MenuItem focusedItem = this.Stack.CurrentMenu.FocusedItem;
                 if (focusedItem == null)
                 {
                     // When there is no focused item, the page last chosen through the Page setter
