@@ -403,7 +403,7 @@ namespace Weltezo.Screens.Layout.Wpf
 				}
 				// A bound option property that is Hidden makes the button vacant whatever
 				// its style.
-				if (((PagedActionMenuBase)Info).OptionBoundPropertyName != null && Info.TryGetProperty(((PagedActionMenuBase)Info).OptionBoundPropertyName.PropertyId, out ActionParameter boundProperty) && boundProperty is MenuProperty && ((MenuProperty)(object)boundProperty).Visible == VisibilityMode.Hidden)
+				if (((PagedActionMenuBase)Info).OptionBoundPropertyName != null && Info.TryGetProperty(((PagedActionMenuBase)Info).OptionBoundPropertyName.PropertyId, out ActionParameter boundProperty) && boundProperty is MenuProperty && ((MenuProperty)boundProperty).Visible == VisibilityMode.Hidden)
 				{
 					displayStyle = DisplayStyles.Vacant;
 				}
