@@ -35,20 +35,20 @@ namespace Weltezo.Screens.Layout.Wpf
                 "LayoutMode",
                 typeof(bool),
                 typeof(StackRegionControl),
-                new FrameworkPropertyMetadata((bool)false,
+                new FrameworkPropertyMetadata(false,
                     OnLayoutModeChanged));
 
             OpenOverlayModeProperty = DependencyProperty.Register(
                 "OpenOverlayMode",
                 typeof(bool),
                 typeof(StackRegionControl),
-                new FrameworkPropertyMetadata((bool)false));
+                new FrameworkPropertyMetadata(false));
 
             ModalWarningModeProperty = DependencyProperty.Register(
                 "ModalWarningMode",
                 typeof(bool),
                 typeof(StackRegionControl),
-                new FrameworkPropertyMetadata((bool)false));
+                new FrameworkPropertyMetadata(false));
 
             PendingSecondTapProperty = DependencyProperty.Register(
                 "PendingSecondTap",
