@@ -21,7 +21,7 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
 
             // Each element type gets its own shape. Unknown type ids fall back to a block, and the
             // cast there throws if the element is not a geometry element.
-            switch (((EffectElement)element).Source.TypeId)
+            switch (element.Source.TypeId)
             {
                 case "Circle" :
                     visualChild = new PixelMapCircleVisual();
