@@ -140,7 +140,7 @@ namespace AndroidRemote.Controls
 			string strVal;
 			if (base.TryGetPropertyString ("text", out strVal)) 
 			{
-				Content.Text = (string)strVal;
+				Content.Text = strVal;
 			}
 
 			// handle the hasLed property
