@@ -123,7 +123,7 @@ namespace Weltezo.Arena
                 this.MenuSystem.PluginManager.RegisterPlugin(this.KeyboardPlugin);
                 this.MenuSystem.PluginManager.RegisterPlugin(new HelpMenuPlugin());
 
-                this.MenuSystem.Executor.RegisterProperty("ChannelGrid.WheelsAssignToScroll", (int) 0);
+                this.MenuSystem.Executor.RegisterProperty("ChannelGrid.WheelsAssignToScroll", 0);
 
                 // Softkeys use the primary stack. The active menu stack starts empty, and the cast
                 // gives that null its MenuStack type.
