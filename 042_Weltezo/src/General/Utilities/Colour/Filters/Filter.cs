@@ -148,17 +148,15 @@ namespace Weltezo.General.Utilities.Colour.Filters
                 return RGB.Empty;
             }
 
-            var wtf = transform;
             var nPre = new CIE1931_XYZ(this.Transmission);
             // Normalising is required here because LinearSpaceTransform.To throws on input that is
             // not normalised. The result is clamped afterwards, since the matrix can give values
             // outside range.
             var clamped = nPre.Clamp();
             var normalised = clamped.Normalise();
-            RGB rgb = wtf.To(normalised);
-            RGB finalRGB = RGB.Clamp(rgb);
+            RGB rgb = transform.To(normalised);
             
-            return finalRGB;
+            return RGB.Clamp(rgb);
         }
 
         /// <summary>
