@@ -122,8 +122,7 @@ namespace Weltezo.TitanEmulator.Fixtures
             {
                 range.ScaledValue = (rangeValue - range.StartValue) / (range.EndValue - range.StartValue);
             }
-            var v = new ControlValue(functionId, range);
-            return v;
+            return new ControlValue(functionId, range);
         }
 
         FixtureControlFunction GetFunction(int functionId)
@@ -215,8 +214,7 @@ namespace Weltezo.TitanEmulator.Fixtures
         public static ControlValue Clone(this ControlValue source)
         {
             var range = source.RangeValue;
-            ControlValue clone = new ControlValue(source.FunctionId, new AcwRangeValue { ScaledValue = range.ScaledValue, StartValue = range.StartValue, EndValue = range.EndValue });
-            return clone;
+            return new ControlValue(source.FunctionId, new AcwRangeValue { ScaledValue = range.ScaledValue, StartValue = range.StartValue, EndValue = range.EndValue });
         }
     }
 }
