@@ -52,8 +52,7 @@ namespace AndroidRemote
 			AcwGraphic graphic = new AcwGraphic();
             // Here the icon id is a file path, so a missing file throws out of this method.
             graphic.Data = File.ReadAllBytes(iconId);
-            int iconNumber = TitanIcons.CreateIconFromGraphic(Session.CreateToken(null), graphic);
-            return iconNumber;
+            return TitanIcons.CreateIconFromGraphic(Session.CreateToken(null), graphic);
 		}
 	}
 

@@ -41,8 +41,7 @@ namespace Weltezo.Remote
 
         public override int StoreColourIcon(List<System.Drawing.Color> colourList)
         {
-            int iconId = TitanIcons.GenerateColourIcon(this.Session.CreateToken(null), colourList.Select(c => new AcwColour(c.ToArgb())));
-            return iconId;
+            return TitanIcons.GenerateColourIcon(this.Session.CreateToken(null), colourList.Select(c => new AcwColour(c.ToArgb())));
         }
 
         public override int CreateIconFromStream(Stream swatch)
