@@ -197,9 +197,7 @@ namespace Weltezo.Screens.Droid.Layout
 
 		protected override ScreenPanel CreatePanel()
 		{
-			var panel = new ScreenPanel(DroidParent.Context);
-
-			return panel;
+			return new ScreenPanel(DroidParent.Context);
 		}
 
 		protected override IScreenControl CreateControl(ScreenLayoutControl layoutControl)
