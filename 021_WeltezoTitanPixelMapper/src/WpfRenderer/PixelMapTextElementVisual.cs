@@ -63,8 +63,7 @@ namespace Weltezo.Titan.PixelMapper.WpfRenderer
 			if ((fontStyle & PixelMapperFontStyle.Underline) == PixelMapperFontStyle.Underline)
 				textDecorations.Add(TextDecorations.Underline);
 		
-			WpfCombinedFontStyle newStyle = new WpfCombinedFontStyle(style, weight, textDecorations);
-			return newStyle;
+			return new WpfCombinedFontStyle(style, weight, textDecorations);
 		}
 			
 		private FormattedText CreateFormattedText(Weltezo.Titan.PixelMapper.Engine.EffectTextElement Text)
