@@ -1801,8 +1801,7 @@ namespace Weltezo.General.Utilities
 		{
 			// A null device and a null DEVMODE together with RESET apply every change staged with
 			// NORESET at once.
-			var result = ChangeDisplaySettingsEx(null, IntPtr.Zero, IntPtr.Zero, CDS.RESET, IntPtr.Zero) == DISP_CHANGE.SUCCESSFUL;
-			return result;
+			return ChangeDisplaySettingsEx(null, IntPtr.Zero, IntPtr.Zero, CDS.RESET, IntPtr.Zero) == DISP_CHANGE.SUCCESSFUL;
 		}
 
 		/// <summary>
