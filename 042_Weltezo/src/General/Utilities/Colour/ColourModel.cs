@@ -361,9 +361,7 @@ namespace Weltezo.General.Utilities.Colour {
 
             double verticalAngle = value.Saturation * SaturationTheta;
             Vector3_D reference = new Vector3_D(0.0, 0.0, 1.0);
-            Vector3_D result = Vector3_D.Transform(reference, Matrix4x4_D.CreateRotationX(verticalAngle) * Matrix4x4_D.CreateRotationZ(NumericExtensions.DegreesToRadians(value.Hue)));
-
-            return result;
+            return Vector3_D.Transform(reference, Matrix4x4_D.CreateRotationX(verticalAngle) * Matrix4x4_D.CreateRotationZ(NumericExtensions.DegreesToRadians(value.Hue)));
         }
 
         private void AdjustNonWhiteHueComponentOutput(TKey key, ref double totalValue) {
