@@ -25,9 +25,7 @@ namespace Weltezo.WebAPI
             if (information == null)
                 return null;
 
-            var fx = new AcwFixtureInformationExtended() { Information = information };
-
-            return fx;
+            return new AcwFixtureInformationExtended() { Information = information };
         }
     }
 
@@ -49,9 +47,7 @@ namespace Weltezo.WebAPI
             if (information == null)
                 return null;
 
-            var cue = new AcwCueInformationExtended() { Information = information };
-
-            return cue;
+            return new AcwCueInformationExtended() { Information = information };
         }
     }
 
