@@ -42,7 +42,7 @@ namespace Weltezo.General.Utilities
 		public static string ToString(Dpi dpi, bool friendly)
 		{
 			return friendly
-				? string.Format("{0}%", (uint)dpi * 100 / 96)
+				? string.Format("{0}%", (uint)dpi * 100 / (uint)Dpi.Scale100)
 				: string.Format("{0} DPI", (uint)dpi);
 		}
 
