@@ -1,5 +1,4 @@
-// Contract values that only the emulator names; 033 holds no copy. They belong with 033's
-// contracts once another caller needs them.
+// Contract values that only the emulator names; 033's contracts hold no copy of them.
 namespace Weltezo.Acw.Titan
 {
     /// <summary>
