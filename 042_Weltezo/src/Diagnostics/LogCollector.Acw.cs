@@ -1,4 +1,4 @@
-// Copies of 007's AcwBitmap, AcwSigning and AcwSubscriberBase, moved here from LogCollector.cs: out of the build, 007's are built.
+// Copies of 007's AcwBitmap, AcwSigning and AcwSubscriberBase: out of the build, 007's are built.
 namespace Weltezo.Acw.UsbExpert
 {
     [System.Runtime.Serialization.DataContract]
