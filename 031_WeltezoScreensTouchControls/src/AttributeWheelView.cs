@@ -69,7 +69,7 @@ namespace Weltezo.Screens.Touch.Controls
             // The sender must be an AttributeWheel or the cast throws. Its place in
             // attributeWheels is the wheel index sent to the menu; a wheel not in the list sends
             // nothing.
-            int wheelIndex = attributeWheels.IndexOf((AttributeWheelBase)(AttributeWheel)sender);
+            int wheelIndex = attributeWheels.IndexOf((AttributeWheel)sender);
             if (wheelIndex > -1)
             {
                 // Down is sent before up so the menu sees one complete press.
@@ -81,7 +81,7 @@ namespace Weltezo.Screens.Touch.Controls
         protected override void AttributeWheelView_AtClick(AttributeWheelBase sender)
         {
             // Same sender rule and index lookup as the increase tap.
-            int wheelIndex = attributeWheels.IndexOf((AttributeWheelBase)(AttributeWheel)sender);
+            int wheelIndex = attributeWheels.IndexOf((AttributeWheel)sender);
             if (wheelIndex > -1)
             {
                 MenuManager.InjectInput(MenuEventTypes.OnButtonDown, this.Name, "At", wheelIndex);
@@ -92,7 +92,7 @@ namespace Weltezo.Screens.Touch.Controls
         protected override void AttributeWheelView_DecreaseClick(AttributeWheelBase sender)
         {
             // Same sender rule and index lookup as the increase tap.
-            int wheelIndex = attributeWheels.IndexOf((AttributeWheelBase)(AttributeWheel)sender);
+            int wheelIndex = attributeWheels.IndexOf((AttributeWheel)sender);
             if (wheelIndex > -1)
             {
                 MenuManager.InjectInput(MenuEventTypes.OnButtonDown, this.Name, "Decrease", wheelIndex);
@@ -102,7 +102,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         protected override void AttributeWheelView_WheelIncrement(AttributeWheelBase sender, float value, double timeStamp)
         {
-            int wheelIndex = attributeWheels.IndexOf((AttributeWheelBase)(AttributeWheel)sender);
+            int wheelIndex = attributeWheels.IndexOf((AttributeWheel)sender);
             if (wheelIndex > -1)
             {
                 // value is only +1 or -1 here, so rawValue is +10 or -10 and the direction string
@@ -116,7 +116,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         protected override void AttributeWheelView_WheelStepNext(AttributeWheelBase sender, float value, double timeStamp)
         {
-            int wheelIndex = attributeWheels.IndexOf((AttributeWheelBase)(AttributeWheel)sender);
+            int wheelIndex = attributeWheels.IndexOf((AttributeWheel)sender);
             if (wheelIndex > -1)
             {
                 // rawValue passes the mouse Delta unchanged, e.g. 120 for one notch.
@@ -130,7 +130,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         protected override void AttributeWheelView_WheelStepPrevious(AttributeWheelBase sender, float value, double timeStamp)
         {
-            int wheelIndex = attributeWheels.IndexOf((AttributeWheelBase)(AttributeWheel)sender);
+            int wheelIndex = attributeWheels.IndexOf((AttributeWheel)sender);
             if (wheelIndex > -1)
             {
                 // Only reached for a Delta of zero or less, so rawValue is zero or negative, e.g.
