@@ -158,7 +158,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         private static void OnImageSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            ((PromptImageView)(object)sender).BackgroundImageSource = (ImageSource)e.NewValue;
+            ((PromptImageView)sender).BackgroundImageSource = (ImageSource)e.NewValue;
         }
 
         public ImageSource BackgroundImageSource
@@ -198,12 +198,12 @@ namespace Weltezo.Screens.Touch.Controls
 
         private static void OnPromptVisibilityChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            ((PromptImageView)(object)sender).promptVisibility = (double)e.NewValue;
+            ((PromptImageView)sender).promptVisibility = (double)e.NewValue;
         }
 
         private static void OnDisplayTextPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            ((PromptImageView)(object)sender).DisplayText = (string)e.NewValue;
+            ((PromptImageView)sender).DisplayText = (string)e.NewValue;
 
         }
 
@@ -226,7 +226,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         private static void OnBackgroundTextPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            ((PromptImageView)(object)sender).BackgroundText = (string)e.NewValue;
+            ((PromptImageView)sender).BackgroundText = (string)e.NewValue;
 
         }
 

@@ -104,7 +104,7 @@ namespace Weltezo.Screens.Touch.Controls
 		}
 		private static void OnImageSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
 		{
-			((Weltezo.Screens.Touch.Controls.UserSettingsViewControl)(object)sender).BackgroundImageSource = (ImageSource)e.NewValue;
+			((Weltezo.Screens.Touch.Controls.UserSettingsViewControl)sender).BackgroundImageSource = (ImageSource)e.NewValue;
 		}
 
 		public ImageSource BackgroundImageSource
