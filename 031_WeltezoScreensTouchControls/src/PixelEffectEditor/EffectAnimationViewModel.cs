@@ -13,9 +13,8 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
         {
             base.OnSourceElementChanged();
 
-            // Casting to object makes this a plain reference check; with no source, Name keeps its
-            // previous value.
-            if ((object)this.Source != null)
+            // With no source, Name keeps its previous value.
+            if (this.Source != null)
             {
                 this.Name = this.Source.TypeId.PascalCaseToNatural();
             }

@@ -154,7 +154,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
             {
                 // This guy has changed from an animation to a layer or vice versa and will need to be re-generated in such a way that
                 // it can be synchronised.
-                var child = CreateViewModel((EffectInfoBase) (object) element);
+                var child = CreateViewModel(element);
                 child.SetMenuSystem(MenuEvents, IconController, WheelCount);
                 Children.Insert(index, child);
             }
@@ -168,7 +168,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
         {
             return (element is AnimationInfo)
                 ? (PixelMapElementViewModel)new EffectAnimationViewModel(element, this)
-                : new EffectLayerViewModel((LayerInfo)(object)element, this);
+                : new EffectLayerViewModel((LayerInfo)element, this);
         }
 
         // Shred the handle contents, it needs to be disposed explicitly on this object only.

@@ -565,9 +565,9 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
         {
             get
             {
-                // The cast goes through object, so only the runtime type is checked. A Source of
-                // another type throws InvalidCastException, and a null Source gives null.
-                return (Weltezo.Titan.PixelMapper.Info.Shapes.ShapeInfo)(object)Source;
+                // Only the runtime type is checked. A Source of another type throws
+                // InvalidCastException, and a null Source gives null.
+                return (Weltezo.Titan.PixelMapper.Info.Shapes.ShapeInfo)Source;
             }
         }
 

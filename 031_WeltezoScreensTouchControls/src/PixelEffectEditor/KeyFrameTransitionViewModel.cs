@@ -24,9 +24,8 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
         {
             get
             {
-                // The cast goes through object, so only the runtime type is checked; null passes
-                // through.
-                return (KeyFrameTransitionInfo)(object)Source;
+                // Only the runtime type is checked; null passes through.
+                return (KeyFrameTransitionInfo)Source;
             }
         }
 

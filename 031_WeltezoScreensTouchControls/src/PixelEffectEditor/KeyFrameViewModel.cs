@@ -277,7 +277,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
             this.MenuEvents.FireEvent("KeyFramePropertiesChanged", new ActionParameter[]
             {
                 new ActionParameter("itemPath", this.Element.Path.PushHead(transitionDesctiption.TypeId,0)),
-                new ActionParameter("properties", transitionDesctiption.GetProperties().ToDictionary(p=>p.Id,p=>(object)p.Value))
+                new ActionParameter("properties", transitionDesctiption.GetProperties().ToDictionary(p=>p.Id,p=>p.Value))
             });
         }
 

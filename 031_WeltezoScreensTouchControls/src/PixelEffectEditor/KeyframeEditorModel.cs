@@ -46,7 +46,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
             if (this.WriteBackAction != null)
             {
                 this.WriteBackAction(this.Properties
-                    .ToDictionary(p => p.Id, p => (object)p.DefaultValue));
+                    .ToDictionary(p => p.Id, p => p.DefaultValue));
             }
         }
     }
