@@ -154,7 +154,7 @@ namespace Weltezo.Screens.Touch.Controls
                                                                  });
 
                 // This is null when no camera matches SelectedCamera.
-                this.CurrentCamera = (CaptureCameraViewModel)Cameras.FirstOrDefault(info => info.IsSelected);
+                this.CurrentCamera = Cameras.FirstOrDefault(info => info.IsSelected);
             }
         }
 

@@ -675,7 +675,7 @@ namespace Weltezo.Screens.Touch.Controls
                     string nodeName = (string)nodeNameProperty.Value;
                     if (nodeName.Contains("Universe"))
                     {
-                        var separatorIndex = nodeName.IndexOf((char)':');
+                        var separatorIndex = nodeName.IndexOf(':');
                         if (separatorIndex > -1)
                         {
                             nodeName = nodeName.Substring(0, separatorIndex);

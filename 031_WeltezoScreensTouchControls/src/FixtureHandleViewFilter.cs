@@ -21,7 +21,7 @@ namespace Weltezo.Screens.Touch.Controls
 		public bool IsFiltered(FixtureHandle handle)
 		{
 			// Null handles are hidden. Only handles whose SuperId is 0 pass.
-			return (handle == null || ((FixtureHandle)handle).Info.FixtureInfo.SuperId != 0);
+			return (handle == null || handle.Info.FixtureInfo.SuperId != 0);
 		}
 	}
 

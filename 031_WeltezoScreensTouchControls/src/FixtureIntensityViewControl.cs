@@ -456,7 +456,7 @@ namespace Weltezo.Screens.Touch.Controls
 					{
 						// Without a Playbacks controller the playback stays null and only the cue
 						// term is added.
-						playback = FixtureDataSource.Playbacks.GetPlaybackHandle(cueHandle.PlaybackId, true, true) as PlaybackHandle;
+						playback = FixtureDataSource.Playbacks.GetPlaybackHandle(cueHandle.PlaybackId, true, true);
 					}
 					cueString = cueHandle.Info.Cue.GetDescription();
 					break;

@@ -144,7 +144,7 @@ namespace Weltezo.Screens.Touch.Controls
 				foreach( UnicastIPAddressInformation iPAddress in 
 					from ip in adpt.GetIPProperties().UnicastAddresses 
 					where ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork
-					orderby (int) GetNetworkAddressPriority( ip ) descending
+					orderby GetNetworkAddressPriority( ip ) descending
 					select ip
 					)
 				{

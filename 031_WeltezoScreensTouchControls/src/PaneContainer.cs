@@ -134,7 +134,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// </value>
         /// 
         /// <returns>See <see cref="System.Double"/></returns>
-        public static readonly DependencyProperty FixedColumnsWidthProperty = DependencyProperty.Register("FixedColumnsWidth", typeof(Double), typeof(PaneContainer), new UIPropertyMetadata((Double)0.0));
+        public static readonly DependencyProperty FixedColumnsWidthProperty = DependencyProperty.Register("FixedColumnsWidth", typeof(Double), typeof(PaneContainer), new UIPropertyMetadata(0.0));
 
         /// <summary>
         /// Identifies the ExtraWidthForColumns dependency property.
@@ -144,7 +144,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// </value>
         /// 
         /// <returns>See <see cref="System.Double"/></returns>
-        public static readonly DependencyProperty ExtraWidthForColumnsProperty = DependencyProperty.Register("ExtraWidthForColumns", typeof(Double), typeof(PaneContainer), new UIPropertyMetadata((Double)0.0));
+        public static readonly DependencyProperty ExtraWidthForColumnsProperty = DependencyProperty.Register("ExtraWidthForColumns", typeof(Double), typeof(PaneContainer), new UIPropertyMetadata(0.0));
 
         #endregion PaneContainer DependencyProperties
 

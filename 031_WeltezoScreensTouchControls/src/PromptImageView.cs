@@ -281,7 +281,7 @@ namespace Weltezo.Screens.Touch.Controls
             }
             set
             {
-                SetValue(PromptVisibilityChangedProperty, (double)value);
+                SetValue(PromptVisibilityChangedProperty, value);
             }
         }
 

@@ -2621,7 +2621,7 @@ namespace Weltezo.Screens.Touch.Controls
                     ContextExecutor.BeginFireEvent("ShowLibrary.SelectionChanged", new ActionParameter("handles", Enumerable.Repeat(profileModel.Handle, 1).ToList()));
                 }
 
-                SelectedImportProfileDisplay.Info = ((KeyProfileHandle)profileModel.ProfileHandle).Info;
+                SelectedImportProfileDisplay.Info = profileModel.ProfileHandle.Info;
             }
         }
 
@@ -2648,7 +2648,7 @@ namespace Weltezo.Screens.Touch.Controls
                 RefreshSelectShow();
                 UpdateImportProfiles();
 
-                var profileModel = ImportProfiles.Where(m => m.TitanId == (int)profileId).FirstOrDefault();
+                var profileModel = ImportProfiles.Where(m => m.TitanId == profileId).FirstOrDefault();
 
                 ClearImportItemsHighlight();
 
@@ -2663,7 +2663,7 @@ namespace Weltezo.Screens.Touch.Controls
 
                     ContextExecutor.BeginFireEvent("ShowLibrary.SelectionChanged", new ActionParameter("handles", Enumerable.Repeat(profileModel.Handle, 1).ToList()));
 
-                    SelectedImportProfileDisplay.Info = ((KeyProfileHandle)profileModel.ProfileHandle).Info;
+                    SelectedImportProfileDisplay.Info = profileModel.ProfileHandle.Info;
                 }
             }
         }

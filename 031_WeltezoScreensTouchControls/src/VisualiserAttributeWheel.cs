@@ -85,7 +85,7 @@ namespace Weltezo.Screens.Touch.Controls
             RangeAttributeFunction rangeFunction = function as RangeAttributeFunction;
             if (rangeFunction != null)
             {
-                return ((RangeAttributeFunction)rangeFunction).RangeValue;
+                return rangeFunction.RangeValue;
             }
             return 0f;
         }

@@ -489,7 +489,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             {
                 if ((result.VisualHit as Visual) is FixtureOutlineVisual)
                 {
-                    hitTestHit = (result.VisualHit as Visual) as FixtureOutlineVisual;
+                    hitTestHit = result.VisualHit as FixtureOutlineVisual;
                     return HitTestResultBehavior.Stop;
                 }
                 else if ((result.VisualHit as Visual) == this || (result.VisualHit as Visual) is LayoutEditor)
@@ -511,7 +511,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
                     return;
                 }
 
-                draggingItem = hitTestHit as FixtureOutlineVisual;
+                draggingItem = hitTestHit;
                 dragMovedPastClickDistance = false;
 
                 // Works on a copy of the children because the loop changes their z-order.
