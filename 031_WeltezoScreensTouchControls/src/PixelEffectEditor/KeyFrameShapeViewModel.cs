@@ -672,7 +672,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 					Phase = Element.PhaseProperty.ToString();
 					Spread = Element.SpreadProperty.ToString();
 					FixtureOverlap = Element.FixtureOverlapProperty.ToString();
-					Direction = (DirectionInfo)Element.Direction;
+					Direction = Element.Direction;
 				}
             }
             else

@@ -56,7 +56,7 @@ namespace Weltezo.Screens.Touch.ViewModels
                 if (chaseInfo != null)
                 {
                     // Keeps the default Loop until chase info is present.
-                    this.PlayOrder = (AcwChasePlayOrder)chaseInfo.PlayOrder;
+                    this.PlayOrder = chaseInfo.PlayOrder;
                 }
             }
 

@@ -15,7 +15,7 @@ namespace Weltezo.Screens.Touch.ViewModels.Cue
 
             // A source flagged Global is stored as -5, which UpdateDisplayValue shows as "Global".
             // Otherwise Info must be a PlaybackCueFloatPropertyInformation, or the cast throws.
-            FloatValue = ((AcwControlSource)Info.Source).HasFlag(AcwControlSource.Global) ? -5.0f : ((PlaybackCueFloatPropertyInformation)Info).Value;
+            FloatValue = Info.Source.HasFlag(AcwControlSource.Global) ? -5.0f : ((PlaybackCueFloatPropertyInformation)Info).Value;
         }
         
         private float floatValue = -1.0f;
