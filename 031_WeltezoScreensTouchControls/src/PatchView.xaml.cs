@@ -489,80 +489,69 @@ public partial class PatchView : SkinableScreenControl, IPatchViewFilter
             case Columns.FixtureMode:
                 ordered = list.OrderBy(delegate (FixturePatchViewModel item)
                 {
-                    string fixtureMode = item.FixtureMode;
-                    return fixtureMode;
+                    return item.FixtureMode;
                 });
                 break;
             case Columns.FixtureName:
                 ordered = list.OrderBy(delegate (FixturePatchViewModel item)
                 {
-                    string fixtureName = item.FixtureName;
-                    return fixtureName;
+                    return item.FixtureName;
                 });
                 break;
             case Columns.Frozen:
                 ordered = list.OrderBy(delegate (FixturePatchViewModel item)
                 {
-                    bool frozen = item.Frozen;
-                    return frozen;
+                    return item.Frozen;
                 });
                 break;
             case Columns.Legend:
                 ordered = list.OrderBy(delegate (FixturePatchViewModel item)
                 {
-                    string legend = item.Legend;
-                    return legend;
+                    return item.Legend;
                 });
                 break;
             case Columns.Location:
                 ordered = list.OrderBy(delegate (FixturePatchViewModel item)
                 {
-                    string location = item.Location;
-                    return location;
+                    return item.Location;
                 });
                 break;
             case Columns.PanInvert:
                 ordered = list.OrderBy(delegate (FixturePatchViewModel item)
                 {
-                    bool? panInvert = item.PanInvert;
-                    return panInvert;
+                    return item.PanInvert;
                 });
                 break;
             case Columns.PanTiltSwapped:
                 ordered = list.OrderBy(delegate (FixturePatchViewModel item)
                 {
-                    bool? panTiltSwapped = item.PanTiltSwapped;
-                    return panTiltSwapped;
+                    return item.PanTiltSwapped;
                 });
                 break;
             case Columns.TiltInvert:
                 ordered = list.OrderBy(delegate (FixturePatchViewModel item)
                 {
-                    bool? tiltInvert = item.TiltInvert;
-                    return tiltInvert;
+                    return item.TiltInvert;
                 });
                 break;
             // For user number, the only tie-break is the address.
             case Columns.UserNumber:
                 return list.OrderBy(delegate (FixturePatchViewModel item)
                 {
-                    AcwUserNumber userNumber = item.UserNumber;
-                    return userNumber;
+                    return item.UserNumber;
                 }).ThenBy((FixturePatchViewModel item) => item.DmxAddress.AbsoluteAddress());
             // Any unlisted column sorts by address first, then user number.
             default:
                 return list.OrderBy((FixturePatchViewModel item) => item.DmxAddress.AbsoluteAddress()).ThenBy(delegate (FixturePatchViewModel item)
                 {
-                    AcwUserNumber userNumber = item.UserNumber;
-                    return userNumber;
+                    return item.UserNumber;
                 });
         }
         // Ties always fall back to absolute DMX address, then user number, so the row order is
         // stable across refreshes.
         return ordered.ThenBy((FixturePatchViewModel item) => item.DmxAddress.AbsoluteAddress()).ThenBy(delegate (FixturePatchViewModel item)
         {
-            AcwUserNumber userNumber = item.UserNumber;
-            return userNumber;
+            return item.UserNumber;
         });
     }
 
