@@ -136,8 +136,7 @@ namespace Weltezo.Screens.Touch.Controls
         internal static string GetDisplayFormat(FixtureControlFunctionInformation function)
         {
             var format = function.DisplayFormat;
-            var shortFormat = Regex.Replace(Regex.Replace(format, "^([^%]|%%)*%", "%"), @"%\.[0-9]f", @"%.f");
-            return shortFormat;
+            return Regex.Replace(Regex.Replace(format, "^([^%]|%%)*%", "%"), @"%\.[0-9]f", @"%.f");
         }
 
         public ExchangeDestinationFunctionViewModel Parent { get; set; }

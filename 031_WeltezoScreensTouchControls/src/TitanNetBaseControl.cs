@@ -584,8 +584,7 @@ namespace Weltezo.Screens.Touch.Controls
 
         private TitanNetNodeViewModel GetDfeNodeViewModel(string dfeNodeId)
         {
-            TitanNetNodeViewModel dfeNodeVM = TitanNetNodes.FirstOrDefault(n => n.DeviceId == dfeNodeId);
-            return dfeNodeVM;
+            return TitanNetNodes.FirstOrDefault(n => n.DeviceId == dfeNodeId);
         }
 
         #endregion
