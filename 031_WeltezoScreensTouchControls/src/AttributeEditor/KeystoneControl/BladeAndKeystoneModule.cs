@@ -303,47 +303,47 @@ namespace Weltezo.Screens.Touch.Controls.AttributeEditor.KeystoneControl
             switch (option.OptionId)
             {
                 case OptionIdKeystoneCorner:
-                    QuadControlViewModel qcvm = new QuadControlViewModel();
-                    qcvm.ControlSetter = setter;
+                    QuadControlViewModel keystoneCornerViewModel = new QuadControlViewModel();
+                    keystoneCornerViewModel.ControlSetter = setter;
 
                     var keystoneOption = (BladeAndKeystoneEditorOption)option;
 
                     // Values also carries zoom or horizontal when those were matched.
-                    qcvm.SetControls(keystoneOption.Controls.Values);
+                    keystoneCornerViewModel.SetControls(keystoneOption.Controls.Values);
 
-                    qcvm.BladeMode = false;
-                    return qcvm;
+                    keystoneCornerViewModel.BladeMode = false;
+                    return keystoneCornerViewModel;
                 case OptionIdKeystoneEdge:
-                    EdgeRotateControlViewModel erckvm = new EdgeRotateControlViewModel();
-                    erckvm.ControlSetter = setter;
+                    EdgeRotateControlViewModel keystoneEdgeViewModel = new EdgeRotateControlViewModel();
+                    keystoneEdgeViewModel.ControlSetter = setter;
 
                     var keystoneEdgeOption = (BladeAndKeystoneEditorOption)option;
 
-                    erckvm.SetControls(keystoneEdgeOption.Controls.Values);
+                    keystoneEdgeViewModel.SetControls(keystoneEdgeOption.Controls.Values);
                     // True only when the complete rotate set was merged in MatchControls.
-                    erckvm.HasBladeRotate = keystoneEdgeOption.HasRotates;
-                    erckvm.BladeMode = false;
-                    return erckvm;
+                    keystoneEdgeViewModel.HasBladeRotate = keystoneEdgeOption.HasRotates;
+                    keystoneEdgeViewModel.BladeMode = false;
+                    return keystoneEdgeViewModel;
                 case OptionIdBladeCorner:
-                    QuadControlViewModel qcvm2 = new QuadControlViewModel();
-                    qcvm2.ControlSetter = setter;
+                    QuadControlViewModel bladeCornerViewModel = new QuadControlViewModel();
+                    bladeCornerViewModel.ControlSetter = setter;
 
                     var bladeOption = (BladeAndKeystoneEditorOption)option;
 
-                    qcvm2.SetControls(bladeOption.Controls.Values);
+                    bladeCornerViewModel.SetControls(bladeOption.Controls.Values);
 
-                    qcvm2.BladeMode = true;
-                    return qcvm2;
+                    bladeCornerViewModel.BladeMode = true;
+                    return bladeCornerViewModel;
                 case OptionIdBladeEdge:
-                    EdgeRotateControlViewModel erckvm2 = new EdgeRotateControlViewModel();
-                    erckvm2.ControlSetter = setter;
+                    EdgeRotateControlViewModel bladeEdgeViewModel = new EdgeRotateControlViewModel();
+                    bladeEdgeViewModel.ControlSetter = setter;
 
                     var bladeEdgeOption = (BladeAndKeystoneEditorOption)option;
 
-                    erckvm2.SetControls(bladeEdgeOption.Controls.Values);
-                    erckvm2.HasBladeRotate = bladeEdgeOption.HasRotates;
-                    erckvm2.BladeMode = true;
-                    return erckvm2;
+                    bladeEdgeViewModel.SetControls(bladeEdgeOption.Controls.Values);
+                    bladeEdgeViewModel.HasBladeRotate = bladeEdgeOption.HasRotates;
+                    bladeEdgeViewModel.BladeMode = true;
+                    return bladeEdgeViewModel;
                 default:
                     throw new ObvolinExpertPanelException("Unknown option id");
             }
