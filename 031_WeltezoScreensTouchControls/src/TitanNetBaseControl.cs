@@ -1112,10 +1112,10 @@ namespace Weltezo.Screens.Touch.Controls
         private static void OnSelectedTitanNetNodeChanged(
         DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            TitanNetBaseControl mdvm = (TitanNetBaseControl)d;
+            TitanNetBaseControl control = (TitanNetBaseControl)d;
             TitanNetNodeViewModel oldValue = (TitanNetNodeViewModel)e.OldValue;
-            TitanNetNodeViewModel newValue = mdvm.SelectedTitanNetNode;
-            mdvm.OnSelectedTitanNetNodeChanged(oldValue, newValue);
+            TitanNetNodeViewModel newValue = control.SelectedTitanNetNode;
+            control.OnSelectedTitanNetNodeChanged(oldValue, newValue);
         }
 
         protected virtual void OnSelectedTitanNetNodeChanged(TitanNetNodeViewModel oldSelectedTitanNetNode, TitanNetNodeViewModel newSelectedTitanNetNode)
