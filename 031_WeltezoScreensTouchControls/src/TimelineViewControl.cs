@@ -369,9 +369,9 @@ namespace Weltezo.Screens.Touch.Controls
 							viewVerticalOffset = 0;
 							_viewStateChanged = true;
 						}
-						else if (viewWidthMinutes > 1440)
+						else if (viewWidthMinutes > TimelineViewModel.MaximumMinutes)
 						{
-							viewWidthMinutes = 1440;
+							viewWidthMinutes = TimelineViewModel.MaximumMinutes;
 							_viewStateChanged = true;
 						}
 
@@ -539,9 +539,9 @@ namespace Weltezo.Screens.Touch.Controls
 		{
 			// The same 1440-minute limit as MultiplyScale applies: a scale below ActualWidth /
 			// 1440 is raised to it.
-			if (scale < TimelineScroller.ActualWidth / 1440)
+			if (scale < TimelineScroller.ActualWidth / TimelineViewModel.MaximumMinutes)
 			{
-				scale = (TimelineScroller.ActualWidth / 1440);
+				scale = (TimelineScroller.ActualWidth / TimelineViewModel.MaximumMinutes);
 			}
 
 			if (scale != TimelineViewModel.MinuteToPixelScale)
@@ -558,7 +558,7 @@ namespace Weltezo.Screens.Touch.Controls
 			double centerTime = TimelineScroller.HorizontalOffset / TimelineViewModel.MinuteToPixelScale;
 			// The scale never drops below ActualWidth / 1440, so the view never spans more than
 			// 1440 minutes. No upper limit is applied.
-			double newScale = Math.Max(TimelineViewModel.MinuteToPixelScale * factor, TimelineScroller.ActualWidth / 1440);
+			double newScale = Math.Max(TimelineViewModel.MinuteToPixelScale * factor, TimelineScroller.ActualWidth / TimelineViewModel.MaximumMinutes);
 
 			if (newScale != TimelineViewModel.MinuteToPixelScale)
 			{
