@@ -24,11 +24,11 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
         /// </summary>
         internal override void UpdateTransforms()
         {
-            PlacementTranslation.X = (Math.Round(ViewModel.X) + CellOffset) * 40 + ViewModel.DragOffset.X + GlobalOffset;
-            PlacementTranslation.Y = (Math.Round(ViewModel.Y) + CellOffset) * 40 + ViewModel.DragOffset.Y + GlobalOffset;
+            PlacementTranslation.X = (Math.Round(ViewModel.X) + CellOffset) * LayoutBase.NativeCellEdgeLength + ViewModel.DragOffset.X + GlobalOffset;
+            PlacementTranslation.Y = (Math.Round(ViewModel.Y) + CellOffset) * LayoutBase.NativeCellEdgeLength + ViewModel.DragOffset.Y + GlobalOffset;
 
-            PixelCellsTranslation.X = Math.Round(ViewModel.DragOffset.X / 40) * 40 - ViewModel.DragOffset.X;
-            PixelCellsTranslation.Y = Math.Round(ViewModel.DragOffset.Y / 40) * 40 - ViewModel.DragOffset.Y;
+            PixelCellsTranslation.X = Math.Round(ViewModel.DragOffset.X / LayoutBase.NativeCellEdgeLength) * LayoutBase.NativeCellEdgeLength - ViewModel.DragOffset.X;
+            PixelCellsTranslation.Y = Math.Round(ViewModel.DragOffset.Y / LayoutBase.NativeCellEdgeLength) * LayoutBase.NativeCellEdgeLength - ViewModel.DragOffset.Y;
         }
 
         protected override void RenderCore(Brush backgroundBrush, Pen outlinePen, Brush foregroundBrush, DrawingContext dc)
@@ -39,7 +39,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             {
                 // The 1.5 inset and the 37 size leave a gap between neighbouring cells inside each
                 // 40 px square.
-                dc.DrawRectangle(backgroundBrush, outlinePen, new Rect(Math.Round(cell.X) * 40 + 1.5, Math.Round(cell.Y) * 40 + 1.5, 37, 37));   
+                dc.DrawRectangle(backgroundBrush, outlinePen, new Rect(Math.Round(cell.X) * LayoutBase.NativeCellEdgeLength + 1.5, Math.Round(cell.Y) * LayoutBase.NativeCellEdgeLength + 1.5, 37, 37));   
             }
             dc.Pop();
             dc.Pop();

@@ -132,8 +132,8 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             
              // Example: X = 2, CellOffset = 1, DragOffset.X = 5, GlobalOffset = 3 gives (2 + 1) *
              // 40 + 5 + 3 = 128.
-             PlacementTranslation.X = ((ViewModel.X + CellOffset) * 40) + ViewModel.DragOffset.X + GlobalOffset;
-             PlacementTranslation.Y = ((ViewModel.Y + CellOffset) * 40) + ViewModel.DragOffset.Y + GlobalOffset;
+             PlacementTranslation.X = ((ViewModel.X + CellOffset) * LayoutBase.NativeCellEdgeLength) + ViewModel.DragOffset.X + GlobalOffset;
+             PlacementTranslation.Y = ((ViewModel.Y + CellOffset) * LayoutBase.NativeCellEdgeLength) + ViewModel.DragOffset.Y + GlobalOffset;
         }
    
 

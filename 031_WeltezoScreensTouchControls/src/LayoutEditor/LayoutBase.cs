@@ -596,7 +596,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
         #region NativeCellDimension
 
         /// <summary>
-        /// Pixels per grid cell. CellBackgroundVisual uses a literal 40, so a change here must be
+        /// Pixels per grid cell. FloatShadowVisual uses a literal 40, so a change here must be
         /// made there too.
         /// </summary>
         public const double NativeCellEdgeLength = 40;

@@ -569,13 +569,13 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
                         // moveX be recomputed from that fixture's own column and offset. Each such
                         // fixture overwrites the value, so with several of them the one last in
                         // ItemsSource order decides.
-                        if((item.X + Math.Round((item.DragOffset.X + moveX)/40.0)) < 0 )
+                        if((item.X + Math.Round((item.DragOffset.X + moveX)/NativeCellEdgeLength)) < 0 )
                         {
-                            moveX = -item.X * 40 - item.DragOffset.X;
+                            moveX = -item.X * NativeCellEdgeLength - item.DragOffset.X;
                         }
-                        if ((item.Y + Math.Round((item.DragOffset.Y + moveY)/40.0)) < 0)
+                        if ((item.Y + Math.Round((item.DragOffset.Y + moveY)/NativeCellEdgeLength)) < 0)
                         {
-                            moveY = -item.Y * 40 - item.DragOffset.Y;
+                            moveY = -item.Y * NativeCellEdgeLength - item.DragOffset.Y;
                         }
                     }
                     updateOverlay = false;
@@ -585,8 +585,8 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
                         item.DragOffset = new Point(item.DragOffset.X + moveX, item.DragOffset.Y + moveY);
                     }
                     dropShadow.DragDelta(moveX, moveY);
-                    var threhold = draggingItem.ViewModel.DragOffset.X / 40.0;
-                    var verticalThreshold = draggingItem.ViewModel.DragOffset.Y / 40.0;
+                    var threhold = draggingItem.ViewModel.DragOffset.X / NativeCellEdgeLength;
+                    var verticalThreshold = draggingItem.ViewModel.DragOffset.Y / NativeCellEdgeLength;
                     // Sticky for the rest of the gesture: once the dragged fixture is half a cell
                     // or more from its start on either axis (offset 20 px, 20/40 = 0.5), the
                     // release counts as a move even if it is dragged back.
@@ -595,8 +595,8 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
                     // A 1-based cell of the dragged fixture. X=3 with offset 85 gives 3 + 2 + 1 =
                     // 6. The resize handles reuse this property for a grid size in cells.
                     DraggingLocation = new Point(
-                        Math.Round(draggingItem.ViewModel.X + Math.Round(draggingItem.ViewModel.DragOffset.X / 40.0) + 1.0,2),
-                        Math.Round(draggingItem.ViewModel.Y + Math.Round(draggingItem.ViewModel.DragOffset.Y / 40.0) + 1.0,2));
+                        Math.Round(draggingItem.ViewModel.X + Math.Round(draggingItem.ViewModel.DragOffset.X / NativeCellEdgeLength) + 1.0,2),
+                        Math.Round(draggingItem.ViewModel.Y + Math.Round(draggingItem.ViewModel.DragOffset.Y / NativeCellEdgeLength) + 1.0,2));
                     e.Handled = true;
                 }
                 else if (SelectionBox != null && SelectionBox.Visibility == Visibility.Visible)
@@ -617,8 +617,8 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
         {
             if (draggingItem != null)
             {
-                double x = draggingItem.ViewModel.DragOffset.X / 40.0;
-                double y = draggingItem.ViewModel.DragOffset.Y / 40.0;
+                double x = draggingItem.ViewModel.DragOffset.X / NativeCellEdgeLength;
+                double y = draggingItem.ViewModel.DragOffset.Y / NativeCellEdgeLength;
 
                 bool hasClicked = Math.Abs(x) < 0.5 && Math.Abs(y) < 0.5;
                 var locations = new List<AcwFixtureLocation>();
@@ -934,9 +934,9 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             // The background's current excess over the model bounds carries the resize so far, so
             // each delta adds to it. The size is rounded to whole 40 px cells and never drops
             // below 1. 5 cells gives a background of 5*40+6 = 206 px.
-            var newsizex = Math.Max(1, GridModel.Width + Math.Round((moveX + matchX) / 40.0));
-            var newsizey = Math.Max(1, GridModel.Height + Math.Round((moveY + matchY) / 40.0));
-            SetBackgroundGridBounds((newsizex * 40.0) + 6, (newsizey * 40.0)+6);
+            var newsizex = Math.Max(1, GridModel.Width + Math.Round((moveX + matchX) / NativeCellEdgeLength));
+            var newsizey = Math.Max(1, GridModel.Height + Math.Round((moveY + matchY) / NativeCellEdgeLength));
+            SetBackgroundGridBounds((newsizex * NativeCellEdgeLength) + 6, (newsizey * NativeCellEdgeLength)+6);
             // During a resize this holds the proposed grid size in cells, not a position.
             DraggingLocation = new Point(newsizex,newsizey );
 
@@ -959,7 +959,7 @@ namespace Weltezo.Screens.Touch.Controls.LayoutEditor
             }
             else
             {
-                GridModel.SetGridSize((int)Math.Max(1, GridModel.Width + Math.Round(matchX / 40.0)), (int)Math.Max(1, GridModel.Height + Math.Round(matchY / 40.0)));
+                GridModel.SetGridSize((int)Math.Max(1, GridModel.Width + Math.Round(matchX / NativeCellEdgeLength)), (int)Math.Max(1, GridModel.Height + Math.Round(matchY / NativeCellEdgeLength)));
             }
 
             InvalidateMeasure();
