@@ -237,7 +237,7 @@ namespace Weltezo.Screens.Touch.Controls.HandleViews.Visuals
 			
 			// Text wraps to the given width. Lines beyond MaxTextHeight are cut rather than
 			// ellipsised.
-			return new FormattedText(text, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface("Tahoma"), fontSize, brush, VisualTreeHelper.GetDpi(this).PixelsPerDip)
+			return new FormattedText(text, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface(Constants.General.StandardFontName), fontSize, brush, VisualTreeHelper.GetDpi(this).PixelsPerDip)
 			       {
 				       Trimming = TextTrimming.None,
 				       TextAlignment = alignment,
