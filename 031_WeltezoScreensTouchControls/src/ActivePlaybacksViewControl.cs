@@ -86,7 +86,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 
 		/// <summary>
-		/// Custom means no local override, and UpdateButtonSize then falls back to
+		/// Global means no local override, and UpdateButtonSize then falls back to
 		/// GlobalButtonSize.
 		/// </summary>
 		private HandleButtonSize localButtonSize = HandleButtonSize.Global;
@@ -257,7 +257,7 @@ namespace Weltezo.Screens.Touch.Controls
 
 		private void UpdateButtonSize()
 		{
-			// Example: Local Custom with Global Large gives Large, while Local Small gives Small
+			// Example: Local Global with Global Large gives Large, while Local Small gives Small
 			// whatever the global size is.
 			ButtonScale = (LocalButtonSize == HandleButtonSize.Global) ? GlobalButtonSize : LocalButtonSize;
 		}

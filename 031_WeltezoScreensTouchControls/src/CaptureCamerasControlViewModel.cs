@@ -72,7 +72,7 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     this.displayHalo = value;
                     // The resync is deferred to the dispatcher, and it reapplies ShowHalo to every
-                    // position model. OnOff is used when halos are on, Off otherwise.
+                    // position model. Custom is used when halos are on, None otherwise.
                     this.Dispatcher.BeginInvoke(new Action(() =>
                                                                {
                                                                    SyncCameraPositions();

@@ -14,7 +14,7 @@ namespace Weltezo.Screens.Touch.Controls {
 		private bool showingParentsInfo;
 
 		/// <summary>
-		/// Neither value is known at first. UpdateTrackingColumn treats this value like None, so
+		/// Neither value is known at first. UpdateTrackingColumn treats this value like NotSet, so
 		/// the column stays empty until fixture tracking arrives.
 		/// </summary>
 		private Acw.Titan.AcwTrackingType fixtureTracking = (Acw.Titan.AcwTrackingType)255;

@@ -146,7 +146,7 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         /// <summary>
-        /// A/B mode holds only while the stream state is ATwoBTwo. Leaving it clears the A/B live
+        /// A/B mode holds only while the stream state is AB. Leaving it clears the A/B live
         /// flag; entering it clears the next-cue flag. OnParentInfoLiveUpdated then recomputes the
         /// live flags for the new mode.
         /// </summary>
@@ -219,7 +219,7 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         /// <summary>
-        /// Reacts only to this cue while it is not live (state Off), which is when a move in dark
+        /// Reacts only to this cue while it is not live (state Stopped), which is when a move in dark
         /// can run. Existing live info keeps its other fields; only the two move in dark durations
         /// are copied in.
         /// </summary>
@@ -1174,7 +1174,7 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         /// <summary>
-        /// CueStack and List playbacks each get their own calculator. For other types it is null,
+        /// Chase and CueList playbacks each get their own calculator. For other types it is null,
         /// and FillLiveCueInfo then only sets CueProgress.
         /// </summary>
         private void SetProgressCalaculator(PlaybackStateInfo stateInfo)
@@ -1208,7 +1208,7 @@ namespace Weltezo.Screens.Touch.Controls
                     return;
 
                 progressCalculator.CueStateInfo = this.PlaybackInfo;
-                // Any live state other than Off ends a move in dark indication.
+                // Any live state other than Stopped ends a move in dark indication.
                 if (this.cueInfo.LiveCueInformation.State != LivePlaybackStates.Stopped)
                     MoveInDarkStarted = false;
                 DelayInProgress = this.progressCalculator.CalculateDelayInProgress(this.cueInfo.LiveCueInformation.FadePosition, this.DelayIn);
@@ -1360,7 +1360,7 @@ namespace Weltezo.Screens.Touch.Controls
                     var liveInfo = PlaybackInfo.LivePlaybackInfos[0];
                     var abInfo = PlaybackInfo.LivePlaybackInfos[2];
 
-                    // While the playback is Off every bar is cleared. Otherwise live info is taken
+                    // While the playback is Stopped every bar is cleared. Otherwise live info is taken
                     // only from the active cue matching this cue's id; with no match, the bars are
                     // cleared.
                     if (liveInfo.State == LivePlaybackStates.Stopped)

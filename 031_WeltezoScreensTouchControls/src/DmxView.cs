@@ -510,7 +510,7 @@ namespace Weltezo.Screens.Touch.Controls
               int address = info.FixtureInfo.DmxAddress.AbsoluteAddress();
               foreach( FixtureControlStateInfo control in info.Controls )
               {
-                // A control is shown only when its group bit is set in the mask. AcwRecordAll
+                // A control is shown only when its group bit is set in the mask. AcwRecordMask.All
                 // admits every group.
                 if( SelectedAttributeFilter.HasFlag( control.ControlInfo.Group ) )
                 {

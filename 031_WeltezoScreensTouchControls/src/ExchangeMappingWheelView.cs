@@ -213,7 +213,7 @@ namespace Weltezo.Screens.Touch.Controls
         ExchangeMappingWheel rangeWheel = this.exchangeWheels[0];
         if (contextFunction is AcwSpecificRangeFunctionMapping)
         {
-          // Only Specific and Relative mapping types show a range. Every other type blanks wheel
+          // Only SpecificRangeMappingType and Relative mapping types show a range. Every other type blanks wheel
           // 0.
           if (contextFunction.MappingType == AcwExchangeMappingType.SpecificRangeMappingType || contextFunction.MappingType == AcwExchangeMappingType.Relative)
           {

@@ -304,8 +304,8 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         /// <summary>
-        /// A local size other than Default overrides the global one. For example, Local = Default
-        /// with Global = Medium gives Medium, while Local = Large gives Large.
+        /// A local size other than Global overrides the global one. For example, Local = Global
+        /// with Global = Normal gives Normal, while Local = Large gives Large.
         /// </summary>
         protected void UpdateButtonSize()
         {
@@ -884,7 +884,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// <summary>
         /// Two shapes are handled. One is a handle list with a start handle; the other is a start
         /// and end pair. A preview only sends the preview range. A committed list also sends
-        /// Selected for the start handle, even when the list is empty and no range event was sent.
+        /// OnButtonUp for the start handle, even when the list is empty and no range event was sent.
         /// </summary>
         private void handleContainer_RangeSelected(object sender, RangeSelectionEventArgs e)
         {

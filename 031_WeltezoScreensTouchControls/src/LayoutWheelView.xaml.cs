@@ -37,7 +37,7 @@ namespace Weltezo.Screens.Touch.Controls
 		}
 
 		/// <summary>
-		/// Picks the third wheel in Position mode: Rotation when true, Angle when false. A change
+		/// Picks the third wheel in PositionX mode: Rotation when true, Angle when false. A change
 		/// rebuilds LayoutWheels.
 		/// </summary>
 		private bool isRotating;
@@ -116,7 +116,7 @@ namespace Weltezo.Screens.Touch.Controls
 		}
 
 		/// <summary>
-		/// A change rebuilds LayoutWheels. Position gives X, Y and then Angle or Rotation, Scale
+		/// A change rebuilds LayoutWheels. PositionX gives X, Y and then Angle or Rotation, CellScale
 		/// gives CellScale only, and any other value gives an empty list.
 		/// </summary>
 		private LayoutParameters selectedParameter;

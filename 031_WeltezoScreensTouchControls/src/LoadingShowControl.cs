@@ -105,7 +105,7 @@ namespace Weltezo.Screens.Touch.Controls
         private void Show_LoadSaveShowProgressReceived(object sender, Titan.Controllers.Handles.EventArgs<LoadShowProgressInformation> e)
         {
             var data = e.Data;
-            // A StartingLoading message carries the show file version in Value, which the cast
+            // A NotifyVersion message carries the show file version in Value, which the cast
             // truncates to int. It rebuilds the sections instead of moving the bar.
             if (data.InfoType == AcwLoadShowProgressType.NotifyVersion)
             {
@@ -280,7 +280,7 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     loadState = value;
 
-                    // Only NewShowReady changes ShowType; other states leave it as it is.
+                    // Only NewShow changes ShowType; other states leave it as it is.
                     if (LoadStates.NewShow == loadState)
                     {
                         ShowType = LoadSaveType.NewShow;

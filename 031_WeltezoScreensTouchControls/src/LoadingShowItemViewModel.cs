@@ -33,8 +33,8 @@ namespace Weltezo.Screens.Touch.Controls {
         }
         else if (value >= 1.0f) {
           percentageComplete = 1.0f;
-          // Reaching 1 marks the section Succeeded, unless it has already ended as Complete or
-          // Warning. Those two states are kept.
+          // Reaching 1 marks the section Finished, unless it has already ended as Finished or
+          // FinishedWithWarning. Those two states are kept.
           if (SectionStatus != LoadShowProgressTypeState.Finished && SectionStatus != LoadShowProgressTypeState.FinishedWithWarning) {
             SectionStatus = LoadShowProgressTypeState.Finished;
           }
@@ -64,8 +64,8 @@ namespace Weltezo.Screens.Touch.Controls {
 
     
     /// <summary>
-    /// Resetting the percentage cannot change the status, because 0 never reaches the Succeeded
-    /// branch. The explicit Pending is what clears a finished section.
+    /// Resetting the percentage cannot change the status, because 0 never reaches the Finished
+    /// branch. The explicit NotStarted is what clears a finished section.
     /// </summary>
     public void Reset() {
       PercentageComplete = 0.0f;

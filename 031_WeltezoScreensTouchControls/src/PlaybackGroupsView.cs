@@ -74,7 +74,7 @@ namespace Weltezo.Screens.Touch.Controls
         private HandleHaloView haloView;
 
         /// <summary>
-        /// Both scales start at Extended, which matches ButtonSize's default.
+        /// Both scales start at Large, which matches ButtonSize's default.
         /// </summary>
         private HandleButtonSize globalHandleScale = HandleButtonSize.Large;
         private HandleButtonSize localHandleScale = HandleButtonSize.Large;
@@ -372,7 +372,7 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     operationMode = value;
 
-                    // Returning to Normal clears the sources through the field, not the property,
+                    // Returning to none clears the sources through the field, not the property,
                     // so UpdateDropHandleView runs once below rather than twice.
                     if (operationMode == HandleController.HandleOperations.none)
                         sourceHandles = null;
@@ -477,8 +477,8 @@ namespace Weltezo.Screens.Touch.Controls
                 if (globalHandleScale != value)
                 {
                     globalHandleScale = value;
-                    // A local scale overrides the global one unless it is Unset. For example,
-                    // local Unset with global Extended gives Extended.
+                    // A local scale overrides the global one unless it is Global. For example,
+                    // local Global with global Large gives Large.
                     ButtonSize = (LocalHandleScale == HandleButtonSize.Global ? globalHandleScale : LocalHandleScale);
                 }
             }

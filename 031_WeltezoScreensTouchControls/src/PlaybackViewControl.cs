@@ -107,7 +107,7 @@ namespace Weltezo.Screens.Touch.Controls
     #region Properties
 
     /// <summary>
-    /// Entering row mode sends Invalid, clearing any property selection.
+    /// Entering row mode sends Other, clearing any property selection.
     /// </summary>
     public bool RowSelectionMode
     {
@@ -517,7 +517,7 @@ namespace Weltezo.Screens.Touch.Controls
                                     new UIPropertyMetadata(CueProperties.Other, null, CoerceHighlightedCueProperty));
 
     /// <summary>
-    /// None is stored as Invalid, so HighlightedCueProperty never reads back as None.
+    /// None is stored as Other, so HighlightedCueProperty never reads back as None.
     /// </summary>
     public static object CoerceHighlightedCueProperty(DependencyObject dp, object value)
     {
@@ -610,7 +610,7 @@ namespace Weltezo.Screens.Touch.Controls
     }
 
     /// <summary>
-    /// The first added cells of a gesture report the property to edit: Invalid in row mode,
+    /// The first added cells of a gesture report the property to edit: Other in row mode,
     /// otherwise the column's DisplayCueProperty. SelectionStarted is set afterwards, so later
     /// changes during the same drag do not report it again. While the gesture is running, the
     /// current cells are sent as a preview selection.
@@ -644,7 +644,7 @@ namespace Weltezo.Screens.Touch.Controls
     }
 
     /// <summary>
-    /// Only None is suppressed; Invalid is sent on to mean "no property", which is how row
+    /// Only None is suppressed; Other is sent on to mean "no property", which is how row
     /// selection mode is signalled.
     /// </summary>
     protected void RaiseCuePropertySelectedEvent(CueProperties selected)
@@ -657,7 +657,7 @@ namespace Weltezo.Screens.Touch.Controls
     }
 
     /// <summary>
-    /// Keyed on HighlightedCueProperty, which coercion keeps from being None. Invalid fires
+    /// Keyed on HighlightedCueProperty, which coercion keeps from being None. Other fires
     /// nothing, and any property not listed falls to default, which opens the times editor.
     /// </summary>
     protected void RaiseSelectionEndEvent()

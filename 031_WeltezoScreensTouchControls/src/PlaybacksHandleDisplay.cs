@@ -674,9 +674,9 @@ namespace Weltezo.Screens.Touch.Controls
         }
 
         /// <summary>
-        /// A drag is turned into a range by holding two keys at once. Press sends KeyDown for the
-        /// start handle. A release on a different handle sends KeyDown for the end handle, then
-        /// KeyUp for the start, then KeyUp for the end. For example, press on 4 and release on 7
+        /// A drag is turned into a range by holding two keys at once. Press sends OnButtonDown for the
+        /// start handle. A release on a different handle sends OnButtonDown for the end handle,
+        /// then OnButtonUp for the start, then OnButtonUp for the end. For example, press on 4 and release on 7
         /// gives down 4, down 7, up 4, up 7. A tap on one handle gives just down and up for that
         /// index.
         /// </summary>

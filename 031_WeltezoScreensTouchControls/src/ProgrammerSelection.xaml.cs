@@ -35,7 +35,7 @@ namespace Weltezo.Screens.Touch.Controls
         private ReferencingPlaybacksViewModel viewModel;
 
         /// <summary>
-        /// Default here means "no local override": UpdateButtonSize then falls back to the global
+        /// Global here means "no local override": UpdateButtonSize then falls back to the global
         /// size.
         /// </summary>
         private HandleButtonSize localButtonSize = HandleButtonSize.Global;
@@ -300,7 +300,7 @@ namespace Weltezo.Screens.Touch.Controls
         /// </summary>
         private void UpdateButtonSize()
         {
-            // Example: local Default with global Small gives Small. Local Large gives Large
+            // Example: local Global with global Small gives Small. Local Large gives Large
             // whatever the global size is.
             this.ButtonScale = this.LocalButtonSize == HandleButtonSize.Global ?
                 this.GlobalButtonSize :

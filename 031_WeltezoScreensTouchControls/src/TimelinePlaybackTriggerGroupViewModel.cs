@@ -430,7 +430,7 @@ namespace Weltezo.Screens.Touch.Controls
 
     /// <summary>
     /// Updates the collection in place rather than rebuilding it, so bound views see only the items
-    /// that changed. SetLevel triggers at the group's own start time are left out. Returns true if
+    /// that changed. SetPlaybackLevel triggers at the group's own start time are left out. Returns true if
     /// anything was added, replaced or removed.
     /// </summary>
     private bool UpdateSubPositions()

@@ -360,7 +360,7 @@ namespace Weltezo.Screens.Touch.Controls
 				switch (this.ViewMode)
 				{
 					case TimelineTrackViewMode.Full:
-						// Draft mode gives each referenced playback handle its own row.
+						// Full mode gives each referenced playback handle its own row.
 						this.Rows.SyncModels(this.TrackInfo.TriggerGroups
 							.Where(g => g.Info.TriggerGroupType == TimelineTriggerTypes.Playback)
 							.OrderBy(g => g.TitanId) // sorting the triggers right here so that the code below doesn't have to

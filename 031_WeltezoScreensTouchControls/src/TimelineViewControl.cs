@@ -1154,7 +1154,7 @@ namespace Weltezo.Screens.Touch.Controls
 		{
 			if (model != null && model.ViewMode != TimelineTrackViewMode.Collapsed && !this.ViewModel.TrackModelLookup[model.TrackId].Locked)
 			{
-				// A DOWN then UP input pair acts as one press of TimelineSelect on the trigger's
+				// An OnButtonDown then OnButtonUp input pair acts as one press of TimelineSelect on the trigger's
 				// handle. Triggers that are locked, or on a locked track, are ignored.
 				this.MenuManager.BeginInjectInput(MenuEventTypes.OnButtonDown, "TimelineSelect", model.TriggerGroupHandle.Group, model.TriggerGroupHandle.Index, new ActionParameter[]{new ActionParameter("timeStamp", DateTime.Now)});
 				this.MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, "TimelineSelect", model.TriggerGroupHandle.Group, model.TriggerGroupHandle.Index, new ActionParameter[]{new ActionParameter("timeStamp", DateTime.Now)});

@@ -32,7 +32,7 @@ namespace Weltezo.Screens.Touch.Controls
         #endregion
 
         /// <summary>
-        /// The control starts on the invalid view, whose rows are all blank.
+        /// The control starts on the None view, whose rows are all blank.
         /// </summary>
         private TimelineWheelViews wheelView = TimelineWheelViews.None;
         public static DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(TimelineWheelDisplay));

@@ -26,7 +26,7 @@ namespace Weltezo.Screens.Touch.Controls
         System.Drawing.Point mouseSave = new System.Drawing.Point(0, 0);
 
         /// <summary>
-        /// Divisor for the "value" parameter of WheelAbsolute: a 27-pixel step gives 27 / 540 =
+        /// Divisor for the "value" parameter of OnValueChanged: a 27-pixel step gives 27 / 540 =
         /// 0.05.
         /// </summary>
         float valueAdjust = 540;

@@ -562,7 +562,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureIntensityView
         }
 
         /// <summary>
-        /// Blocked, Blind and Hazy always show Block. Tracking shows Tracked only above zero.
+        /// Block, Blind and Hazy always show Block. Track shows Tracked only above zero.
         /// Otherwise the fade direction decides, and any other direction gives Equal.
         /// </summary>
         private FixtureIntensityActivityType GetActivityForCue(AcwTrackingType trackingMode, AcwFadeDirection fadeDirection, float level)

@@ -45,7 +45,7 @@ namespace Weltezo.Screens.Touch.Controls.FixtureView
         public static readonly DependencyProperty ChannelGridProperty = DependencyProperty.Register("ChannelGrid", typeof(FixtureViewType), typeof(FixtureView), new UIPropertyMetadata(FixtureViewType.ChannelGridView));
 
         /// <summary>
-        /// The column's value decides what a tapped cell does: Upper and Lower open limit editing,
+        /// The column's value decides what a tapped cell does: UpperLimit and LowerLimit open limit editing,
         /// while Inverted and Frozen toggle at once.
         /// </summary>
         public static readonly DependencyProperty ControlPropertyProperty = DependencyProperty.RegisterAttached("ControlProperty", typeof(FixtureControlProperties), typeof(FixtureView), new UIPropertyMetadata(FixtureControlProperties.DmxOffset));

@@ -98,8 +98,8 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 		}
 
 		/// <summary>
-		/// Rebuilds the style flags from the WPF values. Bold weight adds kBold, italic adds
-		/// kItalic, and strike-through and underline decorations add their own flags. Assigning
+		/// Rebuilds the style flags from the WPF values. Bold weight adds Bold, italic adds
+		/// Italic, and strike-through and underline decorations add their own flags. Assigning
 		/// Style writes back only if the flags changed.
 		/// </summary>
 		private void SetStylePropertyFromWpf()

@@ -490,7 +490,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView {
         }
 
         /// <summary>
-        /// Null for Unknown or unlisted properties, and null compares unequal to -1, so it is
+        /// Null for None or unlisted properties, and null compares unequal to -1, so it is
         /// returned as is. A -1 marks mixed per-fixture values, which fall back to shape-wide
         /// values in display form.
         /// </summary>

@@ -53,7 +53,7 @@ namespace Weltezo.Screens.Touch.Controls.ShowFileBrowser
 			}
 
 			var info = this.GetVersionInformation(this.SelectedVersion);
-			// Import also needs version information whose FileType is Titan. Xml and AutoSave
+			// Import also needs version information whose FileType is Titan. XML and AutoSave
 			// versions leave ImportAvailable false.
 			this.ImportAvailable = info != null && this.LoadAndImportAvailable && info.FileType == AcwTitanShowFileType.Titan;
 
@@ -190,7 +190,7 @@ namespace Weltezo.Screens.Touch.Controls.ShowFileBrowser
 
 		protected override bool IsInFileTypesToDisplay(AcwShowVersionInformation version)
 		{
-			// Only Titan, Xml and AutoSave files are listed.
+			// Only Titan, XML and AutoSave files are listed.
 			return version.FileType == AcwTitanShowFileType.Titan ||
 					version.FileType == AcwTitanShowFileType.XML ||
 					version.FileType == AcwTitanShowFileType.AutoSave;

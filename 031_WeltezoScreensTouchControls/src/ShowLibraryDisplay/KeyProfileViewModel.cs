@@ -59,7 +59,7 @@ namespace Weltezo.Screens.Touch.Controls.ShowLibraryDisplay {
 
 		/// <summary>
 		/// Types listed in keyOrder come first, in list order. Unlisted types follow, sorted by
-		/// enum value. For example, Touch sorts after Grey.
+		/// enum value. For example, Touch sorts after Flash.
 		/// </summary>
 		private static int KeyOrderer(KeyType x, KeyType y) {
 			var idx1 = keyOrder.IndexOf(x);

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace Weltezo.Screens.Touch.Controls.AttributeEditor.MediaServer
 {
     /// <summary>
-    /// Offers one wide panel in the MISC bank when all eight media server controls are present.
+    /// Offers one wide panel in the Unclassified bank when all eight media server controls are present.
     /// </summary>
     public class MidiTimeControlAttributeModule : IWpfAttributeModule
     {

@@ -94,7 +94,7 @@ namespace Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator
 
         public override double CalulateFadeOutProgress(TimeSpan fadePosition, CueAcwTimePropertyViewModel fadeOut, CueAcwTimePropertyViewModel fadeIn, CueAcwTimePropertyViewModel delayOut, CueAcwTimePropertyViewModel delayIn)
         {
-            // A fade-out marked Fadein mirrors the fade-in progress.
+            // A fade-out marked AsIn mirrors the fade-in progress.
             if (fadeOut.TimeValue == Weltezo.Acw.Titan.AcwTimeSpan.AsIn)
             {
                 double fadeInResult = CalulateFadeInProgress(fadePosition, fadeIn, delayIn);

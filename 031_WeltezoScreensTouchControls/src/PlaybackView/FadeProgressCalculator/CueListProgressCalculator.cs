@@ -65,7 +65,7 @@ namespace Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator
             if (fadeOut.TimeValue.TotalSeconds > 0)
             {
                 // The fade-out is measured from the delay-out, or from the delay-in when the
-                // delay-out is marked Fadein.
+                // delay-out is marked AsIn.
                 var val = (fadePosition.TotalSeconds - GetCurrentDelayTime(delayOut, delayIn).TimeValue.TotalSeconds) / fadeOut.TimeValue.TotalSeconds;
                 if (!Double.IsNaN(val)) result = val;
             }
@@ -74,7 +74,7 @@ namespace Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator
                 if (fadeIn.TimeValue.TotalSeconds > 0)
                 {
                     double val = 0;
-                    // The Fadein branch below is reached only when the delay-out has negative
+                    // The AsIn branch below is reached only when the delay-out has negative
                     // TotalSeconds.
                     if (delayOut.TimeValue.TotalSeconds >= 0)
                     {
@@ -92,7 +92,7 @@ namespace Weltezo.Screens.Touch.Controls.PlaybackView.FadeProgressCalculator
         }
 
         /// <summary>
-        /// A delay-out marked Fadein defers to the delay-in.
+        /// A delay-out marked AsIn defers to the delay-in.
         /// </summary>
         protected CueAcwTimePropertyViewModel GetCurrentDelayTime(CueAcwTimePropertyViewModel delayOut, CueAcwTimePropertyViewModel delayIn)
         {

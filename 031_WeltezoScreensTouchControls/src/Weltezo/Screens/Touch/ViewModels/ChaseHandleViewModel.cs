@@ -68,7 +68,7 @@ namespace Weltezo.Screens.Touch.ViewModels
             var livePlaybackInfo = this.Info.LivePlaybackInfo;
             if (livePlaybackInfo != null)
             {
-                // The progress indicator is told the chase stopped only when the live state is Off
+                // The progress indicator is told the chase stopped only when the live state is Stopped
                 // and an indicator is attached.
                 if (livePlaybackInfo.State == LivePlaybackStates.Stopped && this.progress != null)
                 {

@@ -81,7 +81,7 @@ namespace Weltezo.Screens.Touch.ViewModels
             switch (mode)
             {
                 case HandleFaderMode.EffectSpeed:
-                    // Speed mode shows the effect speed multiplier, or 0 when the live info is not
+                    // EffectSpeed mode shows the effect speed multiplier, or 0 when the live info is not
                     // cue list live info.
                     return new StreamValueMultiplexer<float>((Info?.LivePlaybackInfo as LiveCueListInformation)?.EffectSpeedMultiplier ?? 0f);
                 case HandleFaderMode.ManualCrossfade:

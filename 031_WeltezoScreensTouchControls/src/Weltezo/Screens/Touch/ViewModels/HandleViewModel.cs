@@ -202,7 +202,7 @@ namespace Weltezo.Screens.Touch.ViewModels
             }
             public event PropertyChangedEventHandler PropertyChanged;
             /// <summary>
-            /// Disabled maps to an empty label. Any mode not listed shows "?".
+            /// Nothing maps to an empty label. Any mode not listed shows "?".
             /// </summary>
             static protected string DescribeFaderMode(HandleFaderMode mode)
             {
