@@ -52,7 +52,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "UnfoldChaseCue";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "UnfoldChaseCue");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "UnfoldChaseCue");
 
     public override string VirtualXmlNodeName => "unfoldHandle";
   }

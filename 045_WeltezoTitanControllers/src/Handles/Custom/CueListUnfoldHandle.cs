@@ -53,7 +53,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "UnfoldCueListCue";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "UnfoldCueListCue");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "UnfoldCueListCue");
 
     public override string VirtualXmlNodeName => "unfoldCueListHandle";
   }

@@ -41,7 +41,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "UnfoldFixture";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "UnfoldFixture");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "UnfoldFixture");
 
     public override string VirtualXmlNodeName => "unfoldFixtureHandle";
 

@@ -68,7 +68,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
           this.keyFrameStateInfo.Updated += new EventHandler(this.OnKeyFrameStateInfoUpdated);
         // Runs on every real change, including to null, so the list is rebuilt or emptied straight
         // away.
-        this.OnKeyFrameStateInfoUpdated((object) this, EventArgs.Empty);
+        this.OnKeyFrameStateInfoUpdated(this, EventArgs.Empty);
       }
     }
 

@@ -159,7 +159,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
     /// Each subclass appends its own segment after this one, so a stepped playback's path ends in
     /// ".Playback.SteppedPlayback".
     /// </summary>
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "Playback");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "Playback");
 
     public override string VirtualXmlNodeName => "playbackHandle";
 

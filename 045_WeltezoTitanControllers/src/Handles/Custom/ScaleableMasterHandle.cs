@@ -57,7 +57,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "Scaleable";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "Scaleable");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "Scaleable");
 
     public DateTime? TapTime
     {

@@ -38,7 +38,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "SetList";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "SetList");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "SetList");
 
     public override string VirtualXmlNodeName => "setListHandle";
   }

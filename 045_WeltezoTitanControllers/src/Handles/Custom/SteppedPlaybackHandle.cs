@@ -59,7 +59,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "SteppedPlayback";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "SteppedPlayback");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "SteppedPlayback");
 
     /// <summary>
     /// Reaching an end (1 when not inverted, 0 when inverted) arms a pending flip. The first move

@@ -47,7 +47,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "Timeline";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "Timeline");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "Timeline");
 
     public override string VirtualXmlNodeName => "timelineHandle";
 

@@ -48,7 +48,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "TimelineTriggerGroup";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "TimelineTriggerGroup");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "TimelineTriggerGroup");
 
     /// <summary>
     /// Returns the same text as XmlNodeName. Saved and loaded node names rely on the two matching.

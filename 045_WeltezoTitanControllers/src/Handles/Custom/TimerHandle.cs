@@ -41,7 +41,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "Timer";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "Timer");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "Timer");
 
     public override string VirtualXmlNodeName => "timerHandle";
   }

@@ -33,7 +33,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override string HandleName => "TitanSurface";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "TitanSurface");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "TitanSurface");
 
     public override string VirtualXmlNodeName => "titanSurfaceHandle";
 

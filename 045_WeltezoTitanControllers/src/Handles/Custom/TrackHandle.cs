@@ -43,7 +43,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 
     public override bool CanBeReleased => false;
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "Track");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "Track");
 
     public override string VirtualXmlNodeName => "trackHandle";
   }

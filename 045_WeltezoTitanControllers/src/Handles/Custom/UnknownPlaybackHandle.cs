@@ -34,7 +34,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
     /// </summary>
     public override string HandleName => "Unknown Playback";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "Unknown Playback");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "Unknown Playback");
 
     public override string VirtualXmlNodeName => "unknownPlaybackHandle";
 

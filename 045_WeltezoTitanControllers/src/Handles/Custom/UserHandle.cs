@@ -53,7 +53,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
     /// </summary>
     public override string HandleName => "Users";
 
-    protected override string BuildHandlePath() => string.Format("{0}.{1}", (object) base.BuildHandlePath(), (object) "Users");
+    protected override string BuildHandlePath() => string.Format("{0}.{1}", base.BuildHandlePath(), "Users");
 
     public override string VirtualXmlNodeName => "userHandle";
   }
