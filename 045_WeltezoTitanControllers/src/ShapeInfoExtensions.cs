@@ -107,7 +107,7 @@ namespace Weltezo.Titan.Controllers
         {
             // Here a null or mismatched shape info gives defaultValue, which is null for reference
             // types unless one is passed. The lookup runs only once the type test passes.
-            return shapeInfo?.ShapeInformation is ShapeInfo ? propertyLookup((ShapeInfo)(object)shapeInfo.ShapeInformation) : defaultValue;
+            return shapeInfo?.ShapeInformation is ShapeInfo ? propertyLookup((ShapeInfo)shapeInfo.ShapeInformation) : defaultValue;
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace Weltezo.Titan.Controllers
             // A null shape info, a null ShapeInformation or another shape type all fail the type
             // test and give an empty sequence. The lookup only runs on a matching type.
             return shapeInfo?.ShapeInformation is ShapeInfoWithFixtures
-                       ? propertyLookup((ShapeInfoWithFixtures)(object)shapeInfo.ShapeInformation)
+                       ? propertyLookup((ShapeInfoWithFixtures)shapeInfo.ShapeInformation)
                        : Enumerable.Empty<int>();
         }
 
@@ -147,8 +147,8 @@ namespace Weltezo.Titan.Controllers
         /// </param>
         public static void AddNonGroupFixture(this AcwShapeEffectInformation shapeInfo, int fixtureId)
         {
-            ((ShapeInfoWithFixtures)(object)shapeInfo.ShapeInformation).FixtureIds.Add(fixtureId);
-            ((ShapeInfoWithFixtures)(object)shapeInfo.ShapeInformation).NonGroupFixtureIds.Add(fixtureId);
+            ((ShapeInfoWithFixtures)shapeInfo.ShapeInformation).FixtureIds.Add(fixtureId);
+            ((ShapeInfoWithFixtures)shapeInfo.ShapeInformation).NonGroupFixtureIds.Add(fixtureId);
         }
 
         /// <summary>
@@ -164,9 +164,8 @@ namespace Weltezo.Titan.Controllers
         public static void AddGroupFixture(this AcwShapeEffectInformation shapeInfo, int fixtureId)
         {
             // Unlike the getters, this throws if the shape info is null or is not
-            // ShapeInfoWithFixtures. Casting through object lets the cast compile whatever
-            // ShapeInformation is declared as.
-            var info = ((ShapeInfoWithFixtures)(object)shapeInfo.ShapeInformation);
+            // ShapeInfoWithFixtures.
+            var info = ((ShapeInfoWithFixtures)shapeInfo.ShapeInformation);
 
             // A fixture already listed was added individually; the group now covers it, so it only
             // leaves the non-group list and is not listed twice.
@@ -193,8 +192,8 @@ namespace Weltezo.Titan.Controllers
         /// </param>
         public static void RemoveFixture(this AcwShapeEffectInformation shapeInfo, int fixtureId)
         {
-            ((ShapeInfoWithFixtures)(object)shapeInfo.ShapeInformation).FixtureIds.Remove(fixtureId);
-            ((ShapeInfoWithFixtures)(object)shapeInfo.ShapeInformation).NonGroupFixtureIds.Remove(fixtureId);
+            ((ShapeInfoWithFixtures)shapeInfo.ShapeInformation).FixtureIds.Remove(fixtureId);
+            ((ShapeInfoWithFixtures)shapeInfo.ShapeInformation).NonGroupFixtureIds.Remove(fixtureId);
         }
     }
 }
