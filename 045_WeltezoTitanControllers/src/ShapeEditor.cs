@@ -2187,7 +2187,7 @@ namespace Weltezo.Titan.Controllers
             if (ShapeLibrary != null)
             {
                 var shape = GetShape(shapeId);
-                ShapeLibrary.SetShapePropertyValue(CreateTokenForShape(shape.ShapeInformation), shapeId, new TitanProperty<ShapeProperties>(ShapeProperties.MasterSpeed, (object)speedValueToSet));
+                ShapeLibrary.SetShapePropertyValue(CreateTokenForShape(shape.ShapeInformation), shapeId, new TitanProperty<ShapeProperties>(ShapeProperties.MasterSpeed, speedValueToSet));
             }
         }
 
@@ -2760,7 +2760,7 @@ namespace Weltezo.Titan.Controllers
                 case ShapeParameters.BeatCount:
                     // The cast truncates toward zero, so 2.9 gives 2. Values of 1 or below become
                     // 1.
-                    ShapeLibrary.SetShapePropertyValue(token, id, new TitanProperty<ShapeProperties>(ShapeProperties.BeatsPerCycle, (object)BeatCount_CoerceAcwValue((int)newValue)));
+                    ShapeLibrary.SetShapePropertyValue(token, id, new TitanProperty<ShapeProperties>(ShapeProperties.BeatsPerCycle, BeatCount_CoerceAcwValue((int)newValue)));
                     break;
                 case ShapeParameters.Cycles:
                     ShapeLibrary.SetShapePropertyValue(token, id, new TitanProperty<ShapeProperties>(ShapeProperties.Cycles, Cycles_CoerceValue(newValue)));

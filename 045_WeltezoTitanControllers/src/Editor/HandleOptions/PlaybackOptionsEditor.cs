@@ -468,11 +468,11 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
       // Release Mask
       if (ContextInfo.ReleaseMaskLocal)
       {
-        releaseMaskTextProperty.SetValue((object)IpcgbesMask.FormatAttributeMaskToText(Playbacks.ReleaseMask.SelectionMode, Playbacks.ReleaseMask.AttributeMaskState, false), MenuPropertyAuthorCredentials.Owner, true);
+        releaseMaskTextProperty.SetValue(IpcgbesMask.FormatAttributeMaskToText(Playbacks.ReleaseMask.SelectionMode, Playbacks.ReleaseMask.AttributeMaskState, false), MenuPropertyAuthorCredentials.Owner, true);
       }
       else
       {
-        releaseMaskTextProperty.SetValue((object)"Global", MenuPropertyAuthorCredentials.Owner, true);
+        releaseMaskTextProperty.SetValue("Global", MenuPropertyAuthorCredentials.Owner, true);
       }
 
       // update speed source text
