@@ -403,7 +403,7 @@ namespace Weltezo.Titan.Controllers
         {
             get
             {
-                if (this.SelectedGroup != (AcwRecordMask)0)
+                if (this.SelectedGroup != AcwRecordMask.None)
                 {
                     return true;
                 }

@@ -520,7 +520,7 @@ namespace Weltezo.Titan.Controllers
                 // In simple mode an unset mask includes all groups. Cue times follow the
                 // ATTGROUPTIMES bit of the mask that is actually used.
                 var mask = this.includeMask.AcwAttributeMask;
-                if(mask == (AcwRecordMask)0)
+                if(mask == AcwRecordMask.None)
                 {
                     mask = AcwRecordMask.All;
                 }

@@ -78,7 +78,7 @@ namespace Weltezo.Titan.Controllers
     private readonly MenuProperty<string> maskText = new MenuProperty<string>(string.Empty);
 
     [MenuProperty("ContextGroup", false, MenuAPIVisibility.None)]
-    private readonly MenuProperty<AcwRecordMask> contextGroup = new MenuProperty<AcwRecordMask>((AcwRecordMask)511);
+    private readonly MenuProperty<AcwRecordMask> contextGroup = new MenuProperty<AcwRecordMask>(AcwRecordMask.All);
 
     [MenuProperty("IncludeIndexes", false, MenuAPIVisibility.None)]
     private readonly MenuProperty<List<int>> includeIndexes = new MenuProperty<List<int>>(null);
@@ -368,7 +368,7 @@ namespace Weltezo.Titan.Controllers
     [MenuAction("SetAllGroups", typeof(VoidHandler))]
     public void SetAllGroups()
     {
-      var allMask = (AcwRecordMask)511;
+      var allMask = AcwRecordMask.All;
       this.AcwAttributeMask = allMask;
       this.ContextGroup = allMask;
       this.RefreshAttributeMaskProperties(MenuPropertyAuthorCredentials.User);
@@ -607,8 +607,8 @@ namespace Weltezo.Titan.Controllers
         }
       }
 
-      // With exclude 0 this is (AcwRecordMask)511, the same value contextGroup starts with.
-      this.ContextGroup = (AcwRecordMask)511 & ~exclude;
+      // With exclude 0 this is AcwRecordMask.All, the same value contextGroup starts with.
+      this.ContextGroup = AcwRecordMask.All & ~exclude;
 
       this.RefreshAttributeMaskProperties(author);
     }
@@ -698,10 +698,10 @@ namespace Weltezo.Titan.Controllers
 
     public void SetAttributeMask(string stringMask)
     {
-      // An exact match to the string form of (AcwRecordMask)511 sets that mask directly.
-      if (stringMask == ((AcwRecordMask)511).ToString())
+      // An exact match to the string form of AcwRecordMask.All sets that mask directly.
+      if (stringMask == AcwRecordMask.All.ToString())
       {
-        SetAttributeMask((AcwRecordMask)511, MenuPropertyAuthorCredentials.User);
+        SetAttributeMask(AcwRecordMask.All, MenuPropertyAuthorCredentials.User);
         return;
       }
 

@@ -114,13 +114,13 @@ namespace Weltezo.Titan.Controllers
         /// The record mask of the current programmer
         /// </summary>
         [MenuProperty("ProgrammerMask", false)]
-        private readonly MenuProperty<AcwRecordMask> programmerMask = new MenuProperty<AcwRecordMask>((AcwRecordMask)0);
+        private readonly MenuProperty<AcwRecordMask> programmerMask = new MenuProperty<AcwRecordMask>(AcwRecordMask.None);
         /// <summary>
         /// Gets the constructed mask for the current attributes in the AB programmer
         /// </summary>
         /// <value>The programmer mask.</value>
         [MenuProperty("ABProgrammerMask", false)]
-        private readonly MenuProperty<AcwRecordMask> abProgrammerMask = new MenuProperty<AcwRecordMask>((AcwRecordMask)0);
+        private readonly MenuProperty<AcwRecordMask> abProgrammerMask = new MenuProperty<AcwRecordMask>(AcwRecordMask.None);
 
         /// <summary>
         /// The retore point id
