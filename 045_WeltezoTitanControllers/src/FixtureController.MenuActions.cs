@@ -178,7 +178,7 @@ namespace Weltezo.Titan.Controllers
                     {
                         var fInfo = this.GetFixtureInfo(fixtureHandle.FixtureId).FixtureInfo;
                         
-                        this.TitanFixtures.AddControlDmxChannel(token, fInfo.Id, 16, address);
+                        this.TitanFixtures.AddControlDmxChannel(token, fInfo.Id, (int)FixtureControlId.Dimmer, address);
 
                         patchController.RefreshNextPatchAddress(fixtureManufacturer, fixtureName, fixtureModel.Model);
                     }

@@ -262,18 +262,18 @@ namespace Weltezo.Titan.Controllers
             this.TitanFixtures.SetFixtureDmxAddress(token, fixtureId, address);
         }
 
-        // An external dimmer is the fixture's control DMX channel 16, as FixtureController adds it.
+        // An external dimmer is a DMX channel of the fixture's Dimmer control, as FixtureController adds it.
         public void RemoveFixtureDimmer(int fixtureId, DmxAssignment dimmerAddress)
         {
-            this.TitanFixtures.RemoveControlDmxChannel(this.Session.CreateToken(), fixtureId, 16, dimmerAddress);
+            this.TitanFixtures.RemoveControlDmxChannel(this.Session.CreateToken(), fixtureId, (int)FixtureControlId.Dimmer, dimmerAddress);
         }
 
         public void RepatchFixtureDimmer(AcwTransactionToken token, int fixtureId, DmxAssignment dimmerAddress, DmxAssignment address, bool forcePark)
         {
             if (forcePark)
                 this.ClearAddressRange(token, address, 1);
-            this.TitanFixtures.RemoveControlDmxChannel(token, fixtureId, 16, dimmerAddress);
-            this.TitanFixtures.AddControlDmxChannel(token, fixtureId, 16, address);
+            this.TitanFixtures.RemoveControlDmxChannel(token, fixtureId, (int)FixtureControlId.Dimmer, dimmerAddress);
+            this.TitanFixtures.AddControlDmxChannel(token, fixtureId, (int)FixtureControlId.Dimmer, address);
         }
 
         #region Finding fixtures
