@@ -1238,8 +1238,7 @@ namespace Weltezo.Titan.Controllers
 		private IEnumerable<int> ApplySubFixtureConversion(IEnumerable<int> fixtureIds, FixtureRange<int> fixtureRange)
 		{
 			var fixturesToConvert = this.Fixtures.GetFixtureHandles(fixtureIds);
-			var subFixtures = this.Fixtures.GetFixtureSubfixtures(fixturesToConvert, fixtureRange, false);
-			return subFixtures;
+			return this.Fixtures.GetFixtureSubfixtures(fixturesToConvert, fixtureRange, false);
 		}
 
         #region Cue Copy and Move Commands

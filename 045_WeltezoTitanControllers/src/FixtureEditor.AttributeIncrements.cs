@@ -610,8 +610,7 @@ namespace Weltezo.Titan.Controllers
             if (incrementPrecision != 0 && formatString.Contains("%"))
                 incrementPrecision = incrementPrecision / 100;
 
-            double newValue = currentValue + incrementPrecision;
-            return newValue;
+            return currentValue + incrementPrecision;
         }
 
         private static void IncrementDoubleMenuProperty(double increment, FanCurveDefinition fanCurve, int revolutions, bool useAcceleration, double wheelTicks, double var_c, double r_min, FixtureSelection selection, AcwFixtureLocation fixtureLoc, MenuProperty<double> property)

@@ -12,8 +12,7 @@ namespace Weltezo.Titan.Controllers
 
         public static MenuPropertyBoolAttribute CreateFromProperty(MenuProperty<bool> property)
         {
-            MenuPropertyBoolAttribute ret = new MenuPropertyBoolAttribute(property);
-            return ret;
+            return new MenuPropertyBoolAttribute(property);
         }
 
         public MenuPropertyBoolAttribute(MenuProperty<bool> property)
@@ -24,8 +23,7 @@ namespace Weltezo.Titan.Controllers
 
         protected override AttributeFunction CreateRelatedAttributeFunction()
         {
-            OnOffAttributeFunction function = new OnOffAttributeFunction(PropertyInfo);
-            return function;
+            return new OnOffAttributeFunction(PropertyInfo);
         }
 
         protected override void menuProperty_valueChanged(object sender, EventArgs e)

@@ -9,8 +9,7 @@ namespace Weltezo.Titan.Controllers
 
         public static MenuPropertyDoubleAttribute CreateFromProperty(MenuProperty<double> property)
         {
-            MenuPropertyDoubleAttribute ret = new MenuPropertyDoubleAttribute(property);
-            return ret;
+            return new MenuPropertyDoubleAttribute(property);
         }
 
         public MenuPropertyDoubleAttribute(MenuProperty<double> property)
@@ -22,8 +21,7 @@ namespace Weltezo.Titan.Controllers
 
         protected override AttributeFunction CreateRelatedAttributeFunction()
         {
-            RangeAttributeFunction function = new RangeAttributeFunction(PropertyInfo);
-            return function;
+            return new RangeAttributeFunction(PropertyInfo);
         }
 
         protected override void menuProperty_valueChanged(object sender, EventArgs e)

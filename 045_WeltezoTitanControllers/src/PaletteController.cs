@@ -908,8 +908,7 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         private AcwPaletteMode GetGuessSharedMode(AcwRecordMask mask, PaletteRecordMode recordMode)
         {
-            var safeMode = TitanProgrammers.GuessRecordPaletteMode(mask, GetIncludeAllMaskForRecordMode(recordMode), GetAliasMaskForRecordMode(recordMode), Programmers.CurrentProgrammerIds);
-            return safeMode;
+            return TitanProgrammers.GuessRecordPaletteMode(mask, GetIncludeAllMaskForRecordMode(recordMode), GetAliasMaskForRecordMode(recordMode), Programmers.CurrentProgrammerIds);
         }
 
 

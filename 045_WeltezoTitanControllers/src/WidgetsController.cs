@@ -36,8 +36,7 @@ namespace Weltezo.Titan.Controllers
         public List<MenuItem> WidgetWindows()
         {
 
-            var menuItems = new List<MenuItem>();
-            return menuItems;
+            return new List<MenuItem>();
         }
 
         public override string XmlNodeName

@@ -269,8 +269,7 @@ namespace Weltezo.Titan.Controllers.Handles
                     // Throws KeyNotFoundException for an unknown id, unlike TryGetValue. Returns
                     // the first handle in the order it was added.
                     var handles = this.titanIdToHandleListMap[titanId];
-                    THandle first = handles == null ? default(THandle) : handles.FirstOrDefault();
-                    return first;
+                    return handles == null ? default(THandle) : handles.FirstOrDefault();
                 }
             }
         }

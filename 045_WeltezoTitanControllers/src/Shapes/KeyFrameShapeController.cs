@@ -513,8 +513,7 @@ namespace Weltezo.Titan.Controllers.Shapes
         {
             // Returns the id of the new layer, not the super shape.
             int superShapeId = this.KeyFrames.CreateSuperShape(token, Programmer.CurrentProgrammerIds);
-            int layerId = CreateKeyFrameShapeLayer(token, superShapeId);
-            return layerId;
+            return CreateKeyFrameShapeLayer(token, superShapeId);
         }
 
         /// <summary>
@@ -752,8 +751,7 @@ namespace Weltezo.Titan.Controllers.Shapes
         public IEnumerable<Handle> GetAllHandles(Type handleType, bool includeUnassignedHandles)
         {
             // Unassigned handles are excluded unless includeUnassignedHandles is set.
-            var set = TitanIdMap.AllHandles.Where(handle => (handle != null) && (handle.Group != "Unassigned" | includeUnassignedHandles));
-            return set;
+            return TitanIdMap.AllHandles.Where(handle => (handle != null) && (handle.Group != "Unassigned" | includeUnassignedHandles));
         }
 
         public Handle GetHandleFromUserNumber(AcwUserNumber userNumber)

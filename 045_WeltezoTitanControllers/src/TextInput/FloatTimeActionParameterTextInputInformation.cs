@@ -266,8 +266,7 @@ namespace Weltezo.Titan.Controllers.TextInput
                 // Then we skip the first empty result in the match collection to remove unneeded '::' characters.
                 var match = regexFormatter.Match(tempText);
                 var matchCollection = match.Groups.Cast<re.Group>().Where(capture => capture.Length > 0).Select(capture => capture.Value);
-                var time = string.Join(":", matchCollection.Skip(1));
-                return time;
+                return string.Join(":", matchCollection.Skip(1));
             }
 
             return tempText;

@@ -699,11 +699,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
                 // programmer otherwise. ToList runs the GetHandle calls inside the try, so a
                 // CommunicationException from them is caught here too. On that failure the error
                 // is logged and an empty sequence is returned.
-                return (previousProgrammer == AcwProgrammerIdPair.Empty ? Playbacks.GetProgrammerInfo() : Playbacks.GetProgrammerInfo(this.previousProgrammer)).CueEffects.Select(id =>
-                {
-                    PixelMapEffectHandle handle = Controller.GetHandle(id);
-                    return handle;
-                }).ToList();
+                return (previousProgrammer == AcwProgrammerIdPair.Empty ? Playbacks.GetProgrammerInfo() : Playbacks.GetProgrammerInfo(this.previousProgrammer)).CueEffects.Select(id => Controller.GetHandle(id)).ToList();
             }
             catch (CommunicationException ex)
             {
@@ -724,11 +720,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
                 }
                 else
                 {
-                    effectHandles = ProgrammerCueInfo.Cue.CueEffects.Select(id =>
-                    {
-                        PixelMapEffectHandle handle = Controller.GetHandle(id);
-                        return handle;
-                    }).ToList();
+                    effectHandles = ProgrammerCueInfo.Cue.CueEffects.Select(id => Controller.GetHandle(id)).ToList();
                 }
 
                 if (effectHandles != null)
