@@ -178,10 +178,10 @@ namespace Weltezo.Titan.Controllers
 
 				if (stateInfo != null && stateInfo.PlaybackInfo != null)
 				{
-					AcwTransactionToken session = this.Session.CreateToken();
+					AcwTransactionToken token = this.Session.CreateToken();
 
 					UpdatePlaybackProperty(
-						session, 
+						token, 
 						stateInfo.PlaybackInfo.Id,
 						new TitanProperty<PlaybackProperties>(
 							PlaybackProperties.OutputStreamExternal,
@@ -203,10 +203,10 @@ namespace Weltezo.Titan.Controllers
 
 				if (stateInfo != null && stateInfo.PlaybackInfo != null && stateInfo.PlaybackInfo.Blind == true)
 				{
-					AcwTransactionToken session = this.Session.CreateToken();
+					AcwTransactionToken token = this.Session.CreateToken();
 
 					UpdatePlaybackProperty(
-						session,
+						token,
 						stateInfo.PlaybackInfo.Id,
 						new TitanProperty<PlaybackProperties>(
 							PlaybackProperties.OutputStreamExternal,
