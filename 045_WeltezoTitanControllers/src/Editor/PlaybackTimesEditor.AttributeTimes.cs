@@ -486,8 +486,8 @@ namespace Weltezo.Titan.Controllers.Editor
             // The bank enum is offset by one from the menu index, so index 0 maps to bank value 1.
             // The mask goes through its name and back. Enum.Parse also accepts comma-separated
             // flag names.
-            string foo = AttributeGroup.AcwAttributeMaskFromAttributeGroup((AttributeBankNames)(groupIndex + 1)).ToString();
-            this.CaptionText = StringEnum.GetDescription((AcwRecordMask)Enum.Parse(typeof(AcwRecordMask), foo));
+            string maskName = AttributeGroup.AcwAttributeMaskFromAttributeGroup((AttributeBankNames)(groupIndex + 1)).ToString();
+            this.CaptionText = StringEnum.GetDescription((AcwRecordMask)Enum.Parse(typeof(AcwRecordMask), maskName));
         }
         [MenuAction("UpdateCaptionTextFromMask", typeof(IndexHandler))]
         public void UpdateCaptionTextFromMask(int groupIndex)
