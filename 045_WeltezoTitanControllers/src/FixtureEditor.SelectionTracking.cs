@@ -21,8 +21,6 @@ namespace Weltezo.Titan.Controllers
     /// </summary>
     public partial class FixtureEditor : ProgrammerEditorItem, IUndoController, IDistributedMenuProperties
     {
-
-
         /// <summary>
         /// Most subscriptions are made after Reset and after every bank has an entry, so those
         /// handlers find all banks present. The two selection handlers are hooked before Reset.
@@ -669,78 +667,6 @@ namespace Weltezo.Titan.Controllers
             private set { contextAttributeIsFrozen.Value = value; }
         }
 
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-        // This lock object is shared also with AttributeGroup
-
-        /// <summary>
-        /// SortedDictionary enumerates the banks in AttributeBankNames order.
-        /// </summary>
-
-
-        /// <summary>
-        /// The last bank stashed is the first one restored.
-        /// </summary>
-
-
-
-        /// <summary>
-        /// The default id matches the "line" curve that selectedFanCurve and activeFanCurve start
-        /// with; keep them in step.
-        /// </summary>
-
-
-
-
-
-
-
-
-
-
-
-
-
-
         #endregion
-
-        #region Highlight
-
-
-        #endregion
-
-        /// <summary>
-        /// -1 is the clear value and is shown as "Disabled" rather than as a number.
-        /// </summary>
-
-        /// <summary>
-        /// Rotations are held between 0 and 360 degrees and shown as whole degrees, so 12.6
-        /// displays as "13°". DisplayIndex places X, Y and Z in that order within the Rotate group.
-        /// </summary>
-
-
     }
 }

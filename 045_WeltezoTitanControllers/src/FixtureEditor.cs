@@ -363,6 +363,8 @@ namespace Weltezo.Titan.Controllers
         /// <summary>
         /// A distributed property, unlike the plain menu properties around it. Its value is shared
         /// beyond this editor.
+        /// The default id matches the "line" curve that selectedFanCurve and activeFanCurve start
+        /// with; keep them in step.
         /// </summary>
         [MenuProperty("Fan.SelectedFanCurveId", false, MenuAPIVisibility.Hidden)]
         private readonly DistributedProperty<string> selectedFanCurveId = new DistributedProperty<string>("line")
@@ -446,6 +448,9 @@ namespace Weltezo.Titan.Controllers
         // Flags if the Highlight applies to the small orientation marker
         protected bool showHighlightOrientation;
 
+        /// <summary>
+        /// -1 is the clear value and is shown as "Disabled" rather than as a number.
+        /// </summary>
         [MenuPropertyConverter("LimitConverter")]
         private readonly FloatMenuPropertyConverter limitConverter = new FloatMenuPropertyConverter { ClearValue = -1.0f, Aliases = new Dictionary<object, string> { { -1.0f, "Disabled" } } };
 
@@ -458,6 +463,10 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         public const string RotateXPropertyId = "RotateX";
 
+        /// <summary>
+        /// Rotations are held between 0 and 360 degrees and shown as whole degrees, so 12.6
+        /// displays as "13°". DisplayIndex places X, Y and Z in that order within the Rotate group.
+        /// </summary>
         [MenuProperty("RotateX", false, MenuAPIVisibility.Hidden)]
         protected readonly MenuProperty<double> rotateXProperty = new CoercedDoubleProperty(0d, true)
         {
