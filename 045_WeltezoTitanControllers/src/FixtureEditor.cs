@@ -176,7 +176,7 @@ namespace Weltezo.Titan.Controllers
         private FixtureHandle contextFixture;
 
         [MenuProperty("SelectedViewFixtureHandle", false, MenuAPIVisibility.Hidden)]
-        private readonly MenuProperty<FixtureHandle> selectedViewFixtureHandle = new MenuProperty<Handles.Custom.FixtureHandle>(null);
+        private readonly MenuProperty<FixtureHandle> selectedViewFixtureHandle = new MenuProperty<FixtureHandle>(null);
 
         [MenuProperty("SelectedViewFixtureName", false, MenuAPIVisibility.Hidden)]
         private readonly MenuProperty<string> selectedViewFixtureNameProperty = new MenuProperty<string>(string.Empty);
