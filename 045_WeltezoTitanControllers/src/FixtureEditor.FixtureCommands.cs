@@ -381,7 +381,7 @@ namespace Weltezo.Titan.Controllers
             {
                 // Asking for all attributes replaces the mask chosen in the mask editor with every
                 // category.
-                attributeMask = (AcwRecordMask.Intensity | AcwRecordMask.Colour | AcwRecordMask.Position | AcwRecordMask.Beam | AcwRecordMask.Gobo | AcwRecordMask.Effect | AcwRecordMask.AllAttributes | AcwRecordMask.Position | AcwRecordMask.FX);
+                attributeMask = (AcwRecordMask.Intensity | AcwRecordMask.Colour | AcwRecordMask.Position | AcwRecordMask.Beam | AcwRecordMask.Gobo | AcwRecordMask.Effect | AcwRecordMask.AllAttributes | AcwRecordMask.FX);
             }
 
             history.CreateRestorePoint(AcwRestoreType.RestoreTypeLocate);
@@ -428,7 +428,7 @@ namespace Weltezo.Titan.Controllers
         [MenuAction("GuessLocateShared", typeof(StringHandler))]
         public void GuessLocateShared(string isSharedPropertyId)
         {
-            AcwPaletteMode mode = TitanProgrammers.GuessRecordPaletteMode(AcwRecordMask.Intensity|AcwRecordMask.Colour|AcwRecordMask.Position|AcwRecordMask.Beam|AcwRecordMask.Gobo|AcwRecordMask.Effect|AcwRecordMask.AllAttributes|AcwRecordMask.Position|AcwRecordMask.FX, AcwRecordMask.None, AcwRecordMask.None, Programmers.CurrentProgrammerIds);
+            AcwPaletteMode mode = TitanProgrammers.GuessRecordPaletteMode(AcwRecordMask.Intensity|AcwRecordMask.Colour|AcwRecordMask.Position|AcwRecordMask.Beam|AcwRecordMask.Gobo|AcwRecordMask.Effect|AcwRecordMask.AllAttributes|AcwRecordMask.FX, AcwRecordMask.None, AcwRecordMask.None, Programmers.CurrentProgrammerIds);
             // Any mode other than Local is reported as shared.
             Provider.SetProperty(isSharedPropertyId, !(mode == AcwPaletteMode.Local));
         }
@@ -438,7 +438,7 @@ namespace Weltezo.Titan.Controllers
         {
             // Locate is recorded for every attribute category with nothing excluded.
             TitanProgrammers.RecordLocate(Session.CreateToken(),
-                                          Weltezo.Acw.Titan.AcwRecordMask.Intensity | Weltezo.Acw.Titan.AcwRecordMask.Colour | Weltezo.Acw.Titan.AcwRecordMask.Position | Weltezo.Acw.Titan.AcwRecordMask.Beam | Weltezo.Acw.Titan.AcwRecordMask.Gobo | Weltezo.Acw.Titan.AcwRecordMask.Effect | Weltezo.Acw.Titan.AcwRecordMask.AllAttributes | Weltezo.Acw.Titan.AcwRecordMask.Position | Weltezo.Acw.Titan.AcwRecordMask.FX,
+                                          Weltezo.Acw.Titan.AcwRecordMask.Intensity | Weltezo.Acw.Titan.AcwRecordMask.Colour | Weltezo.Acw.Titan.AcwRecordMask.Position | Weltezo.Acw.Titan.AcwRecordMask.Beam | Weltezo.Acw.Titan.AcwRecordMask.Gobo | Weltezo.Acw.Titan.AcwRecordMask.Effect | Weltezo.Acw.Titan.AcwRecordMask.AllAttributes | Weltezo.Acw.Titan.AcwRecordMask.FX,
                                           Weltezo.Acw.Titan.AcwRecordMask.None,
                                           shared, Programmers.CurrentProgrammerIds, Session.ClientId);
         }
@@ -448,7 +448,7 @@ namespace Weltezo.Titan.Controllers
         {
             // Release is recorded for every attribute category with nothing excluded.
             TitanProgrammers.RecordRelease(Session.CreateToken(),
-                                            Weltezo.Acw.Titan.AcwRecordMask.Intensity | Weltezo.Acw.Titan.AcwRecordMask.Colour | Weltezo.Acw.Titan.AcwRecordMask.Position | Weltezo.Acw.Titan.AcwRecordMask.Beam | Weltezo.Acw.Titan.AcwRecordMask.Gobo | Weltezo.Acw.Titan.AcwRecordMask.Effect | Weltezo.Acw.Titan.AcwRecordMask.AllAttributes | Weltezo.Acw.Titan.AcwRecordMask.Position | Weltezo.Acw.Titan.AcwRecordMask.FX,
+                                            Weltezo.Acw.Titan.AcwRecordMask.Intensity | Weltezo.Acw.Titan.AcwRecordMask.Colour | Weltezo.Acw.Titan.AcwRecordMask.Position | Weltezo.Acw.Titan.AcwRecordMask.Beam | Weltezo.Acw.Titan.AcwRecordMask.Gobo | Weltezo.Acw.Titan.AcwRecordMask.Effect | Weltezo.Acw.Titan.AcwRecordMask.AllAttributes | Weltezo.Acw.Titan.AcwRecordMask.FX,
                                             Weltezo.Acw.Titan.AcwRecordMask.None,
                                             shared, Programmers.CurrentProgrammerIds, Session.ClientId);
         }
