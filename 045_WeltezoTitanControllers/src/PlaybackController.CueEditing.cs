@@ -80,7 +80,7 @@ namespace Weltezo.Titan.Controllers {
 			// -1 means no cue was found. Callers only treat ids above 0 as real cues.
 			return playbackCueInformation?.Id ?? -1;
 		}
-		#endregion read only forptiems
+		#endregion read only properties
 
 		#region **** Cue Control Source
 		/// <summary>

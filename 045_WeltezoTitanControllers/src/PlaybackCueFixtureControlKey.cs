@@ -34,7 +34,7 @@ namespace Weltezo.Titan.Controllers
 			set
 			{
 				cueId = value;
-				// The hash is cached in ol, so it must be regenerated on every change; a key
+				// The hash is cached in qr, so it must be regenerated on every change; a key
 				// changed while stored in a hash table will no longer be found.
 				GenerateHashCode();
 			}
