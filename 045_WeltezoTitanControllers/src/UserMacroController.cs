@@ -28,7 +28,7 @@ namespace Weltezo.Titan.Controllers
     /// </summary>
     public class UserMacroController : InfoController<int>, ITitanController, IDisposable, IHandleFunctionProvider
     {
-        // The store type of user macros: the code names it nowhere, so the handle name is used.
+        // The entity store type of user macros, named as their handle.
         public const string EntityId = "Macro";
         public const string NotesPropertyId = "Notes";
 
