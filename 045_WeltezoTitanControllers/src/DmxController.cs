@@ -492,7 +492,7 @@ namespace Weltezo.Titan.Controllers
 					if (string.IsNullOrEmpty(dfeNodeId))
 						dfeNodeId = LocalDeviceId;
 					// Enum.TryParse accepts member names and numeric strings. Anything else falls
-					// back to ExpertDmxPanel instead of failing.
+					// back to ExpertDmx instead of failing.
 					if (!Enum.TryParse(moduleId, out moduleType))
 						moduleType = DmxNodeTypes.ExpertDmx;
 				}

@@ -566,7 +566,7 @@ namespace Weltezo.Titan.Controllers
                         fixtureInfo.AttributeGroupInProgrammer &= ~infoControl.ControlInfo.Group;
                     }
                     // Removal comes after the group check above, so this control's own level state
-                    // still counts there. The TimeBit check below sees only the remaining
+                    // still counts there. The Time bit check below sees only the remaining
                     // controls.
                     controlsInGroup.RemoveAll(info => { return info.ControlId == infoControl.ControlId; });
 

@@ -248,7 +248,7 @@ namespace Weltezo.Titan.Controllers
         private void OnPixelMapLiveStateChanged(object sender, PixelMapperLiveStateChangedEventArgs e)
         {
             // This runs on the event callback. Any exception is logged rather than rethrown, and
-            // only PixelMapCreated items are forwarded. Other lifecycle types are ignored.
+            // only Create items are forwarded. Other lifecycle types are ignored.
             try
             {
                 foreach (PixelMapLifecycleEventData pixelMapLifecycle in e.EffectInfo.Items)

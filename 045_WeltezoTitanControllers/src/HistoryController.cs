@@ -57,7 +57,7 @@ namespace Weltezo.Titan.Controllers
             if(!string.IsNullOrEmpty(type))
             {
                 // An unknown name makes Enum.Parse throw, and nothing here catches it. A null or
-                // empty string falls back to ProgrammerChange.
+                // empty string falls back to RestoreTypeProgrammerChange.
                 parsed = (AcwRestoreType)Enum.Parse(typeof(AcwRestoreType), type);
             }
             CreateRestorePoint(parsed);

@@ -518,7 +518,7 @@ namespace Weltezo.Titan.Controllers
             else
             {
                 // In simple mode an unset mask includes all groups. Cue times follow the
-                // ATTGROUPTIMES bit of the mask that is actually used.
+                // Time bit of the mask that is actually used.
                 var mask = this.includeMask.AcwAttributeMask;
                 if(mask == AcwRecordMask.None)
                 {

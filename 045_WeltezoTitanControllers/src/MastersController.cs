@@ -1696,7 +1696,7 @@ namespace Weltezo.Titan.Controllers
             if (this.TitanIdToHandleMap.TryGetValue(masterId, out handle))
             {
                 // For the client that owns the AB change, the handle is active while the Storing
-                // bit is clear. ExitStoring also re-enables a handle that was disabled earlier.
+                // bit is clear. Exited also re-enables a handle that was disabled earlier.
                 if (this.Session.ClientId.ClientId == clientId)
                 {
                     // Reset in AB mode

@@ -418,8 +418,8 @@ namespace Weltezo.Titan.Controllers
                 var loadResult = AcwLoadPlaybackResults.Loaded;
                 
                 bool hasBeenLoaded = playbackHandle.ABLoaded;
-                // On ProgrammerB a playback that is already AB-loaded is not loaded again. It is
-                // only held, and the result is forced to PlaybackNoLoaded, so Playing ends up
+                // On the AB stream a playback that is already AB-loaded is not loaded again. It is
+                // only held, and the result is forced to NotLoaded, so Playing ends up
                 // false at the end of this method.
                 if (acwOutputStream == AcwOutputStream.AB && hasBeenLoaded)
                 {
@@ -434,7 +434,7 @@ namespace Weltezo.Titan.Controllers
                         if (acwOutputStream == AcwOutputStream.AB) streamStateChanged = true;
                         this.handleController.HoldHandle(playbackHandle);
                         // Activation events fire only for live-track loads. A new play on
-                        // ProgrammerB only marks the stream state change.
+                        // the AB stream only marks the stream state change.
                         if (acwOutputStream != AcwOutputStream.AB) // Only live track
                         {
                             OnPlaybackActivated(playbackHandle, true);
@@ -518,7 +518,7 @@ namespace Weltezo.Titan.Controllers
                 ClearLatchPlayback(handle);
                 TitanCueLibrary.KillPlayback(playbackHandle.PlaybackId, this.MasterReleaseTime.TotalSeconds, globalReleaseMask.AcwAttributeMask, this.ReleaseToHome, this.Programmers.ABOutputStream, Session.ClientId);
                 // Active is read after the library kill. A playback that is still active, or any
-                // kill on ProgrammerB, raises no deactivation event and keeps IsMatched.
+                // kill on the AB stream, raises no deactivation event and keeps IsMatched.
                 if (!playbackHandle.Active && Programmers.ABOutputStream != AcwOutputStream.AB)
                 {
                     playbackHandle.IsMatched = false;
@@ -528,7 +528,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     if (Programmers.ABOutputStream == AcwOutputStream.AB)
                     {
-                        // On ProgrammerB the change is only recorded as a stream state change. No
+                        // On the AB stream the change is only recorded as a stream state change. No
                         // listeners are told.
                         playbackHandle.StreamStateChange = AcwOutputStream.AB;
                     }

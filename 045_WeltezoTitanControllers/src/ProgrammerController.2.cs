@@ -226,7 +226,7 @@ namespace Weltezo.Titan.Controllers
                 ABProgrammerIds = value.ABProgrammer;
 
                 // Live, blind and presets all map to the Blind stream, key frame to KeyFrame, and
-                // AB to ABChange. Because the dictionary is keyed by id pair, two programmers with
+                // AB to AB. Because the dictionary is keyed by id pair, two programmers with
                 // equal ids share the last entry written.
                 programmerStreams[NormalProgrammerIds] = AcwOutputStream.Blind;
                 programmerStreams[BlindProgrammerIds] = AcwOutputStream.Blind;
@@ -400,7 +400,7 @@ namespace Weltezo.Titan.Controllers
                 OutputStreamChanged?.Invoke(this, ABOutputStream);
             }
             // AB mode is derived from OutputStream, not from the field, so it reads false while
-            // blind is active even if the AB stream is ABChange.
+            // blind is active even if the AB stream is AB.
             IsInABMode = OutputStream == AcwOutputStream.AB;
             // The AB mask is cleared on every raise, which includes each commit.
             ABProgrammerMask = 0;
@@ -612,12 +612,12 @@ namespace Weltezo.Titan.Controllers
 	    }
 
 	    /// <summary>
-	    /// Client-side exit only: returns to the Main stream and the normal programmer, then raises
+	    /// Client-side exit only: returns to the Live stream and the normal programmer, then raises
 	    /// ABModeStateChange. It sends nothing to the server.
 	    /// </summary>
 	    private void ExitABState(CopySelectionType selectionRestoreType)
         {
-            // Setting Main makes OutputStream stop reporting ABChange, which drops IsInABMode to
+            // Setting Live makes OutputStream stop reporting AB, which drops IsInABMode to
             // false.
             ABOutputStream = AcwOutputStream.Live;
             SetCurrentProgrammer(NormalProgrammerIds, selectionRestoreType);

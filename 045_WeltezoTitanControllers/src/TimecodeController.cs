@@ -470,7 +470,7 @@ namespace Weltezo.Titan.Controllers
 		public TimecodeTime MakeTimecodeTime(int hours, int minutes, int seconds, int frames, bool disabled, object frameRate)
 		{
 			// The frame rate goes through ParseFrameRate, so null or unrecognised text yields
-			// TwentyFive.
+			// Fps25.
 			return new TimecodeTime(hours, minutes, seconds, frames, disabled, this.ParseFrameRate(frameRate));
 		}
 
@@ -481,7 +481,7 @@ namespace Weltezo.Titan.Controllers
 		[MenuAction("MakeTimecodeTimeFromTimeSpan")]
 		public TimecodeTime MakeTimecodeTime(TimeSpan timeSpan, object frameRate)
 		{
-			// As above, a null or unknown frame rate becomes TwentyFive.
+			// As above, a null or unknown frame rate becomes Fps25.
 			return new TimecodeTime(timeSpan, this.ParseFrameRate(frameRate));
 		}
 

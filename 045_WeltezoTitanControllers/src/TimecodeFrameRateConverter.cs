@@ -14,7 +14,7 @@ namespace Weltezo.Titan.Controllers
         public override object Convert(object value, ConvertedActionParameter targetParameter, object parameter)
         {
             var timecode = value as Weltezo.Acw.Titan.TimecodeTime;
-            // Null or non-timecode values show Fr25.
+            // Null or non-timecode values show Fps25.
             return timecode != null ? timecode.FrameRate : AcwFrameRate.Fps25;
         }
 

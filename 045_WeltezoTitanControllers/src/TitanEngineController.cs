@@ -894,7 +894,7 @@ namespace Weltezo.Titan.Controllers
                     {
                         // This flag means a crash happened while show data was loading. Failsafe
                         // is requested only when the session is the local one and the engine
-                        // reports MasterBackups or SlaveBackups.
+                        // reports MasterBackups or SlaveAndBackup.
                         if (panelShutdownDataLoadFailed && ActiveSession.Id == LocalDeviceSessionId)
                         {
                             if (ActiveSession.ServerInfo.ServerMode == AcwDeviceMode.MasterBackups ||

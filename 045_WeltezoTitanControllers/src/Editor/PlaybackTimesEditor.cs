@@ -398,14 +398,14 @@ namespace Weltezo.Titan.Controllers.Editor
         protected readonly MenuProperty<CueProperties> contextCueProperty = new MenuProperty<CueProperties>( CueProperties.FadeIn ); // default to show Cue FadeIn time first
 
         /// <summary>
-        /// Starts at FADE_IN, the same as SelectedCueProperty, so before any change the previous
+        /// Starts at FadeIn, the same as SelectedCueProperty, so before any change the previous
         /// and the current selection are equal.
         /// </summary>
         [MenuProperty( "PreviousSelectedCueProperty", UseContext = false, MenuAPIVisibility = MenuAPIVisibility.None )]
         protected readonly MenuProperty<CueProperties> previousSelectedCueProperty = new MenuProperty<CueProperties>( CueProperties.FadeIn ); // default to not a GO state to start with
 
         /// <summary>
-        /// Starts at NONE, so no playback property is selected until one is chosen.
+        /// Starts at None, so no playback property is selected until one is chosen.
         /// </summary>
         [MenuProperty("SelectedPlaybackProperty", UseContext = false, MenuAPIVisibility = MenuAPIVisibility.None)]
         protected readonly MenuProperty<EditorPlaybackProperties> selectedPlaybackProperty = new MenuProperty<EditorPlaybackProperties>(EditorPlaybackProperties.None);

@@ -415,7 +415,7 @@ namespace Weltezo.Titan.Controllers.Info
         /// <param name="programmerStream">The context stream.</param>
         public void SetContextStream( AcwOutputStream programmerStream )
         {
-            // A blind playback always works against LiveFinal whatever the programmer stream is.
+            // A blind playback always works against Live whatever the programmer stream is.
             // Blind is read only here, so PlaybackInfo must be set before this call and a later
             // change of Blind needs another call.
             if( ( PlaybackInfo != null ) && ( PlaybackInfo.Blind ) )

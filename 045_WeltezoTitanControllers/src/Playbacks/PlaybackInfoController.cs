@@ -544,7 +544,7 @@ namespace Weltezo.Titan.Controllers.Playbacks
                 if (oldLiveInfo.CueProgress != newLiveInfo.CueProgress) {
                     bool raiseManualCrossfadeEvent = false;
 
-                    // Crossfade progress is reported in two cases: in ManualxFade when another
+                    // Crossfade progress is reported in two cases: in FadeManual when another
                     // client set it, and in the captured, left and right states only if the
                     // playback was captured for a manual crossfade. Other states report nothing.
                     switch (cueState)

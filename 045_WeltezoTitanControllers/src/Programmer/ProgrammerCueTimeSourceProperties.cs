@@ -51,7 +51,7 @@ namespace Weltezo.Titan.Controllers.Programmer
                                                        IsMoveInDarkDelayInProgrammer;
 
         /// <summary>
-        /// HasFlag checks only the fixtureProgrammer bits, so a source that combines it with other
+        /// HasFlag checks only the SourceProgrammer bits, so a source that combines it with other
         /// flags still counts as in the programmer.
         /// </summary>
         internal bool IsFadeTimeInProgrammer => ProgrammerFadeTimeSource.HasFlag(AcwControlSource.SourceProgrammer);

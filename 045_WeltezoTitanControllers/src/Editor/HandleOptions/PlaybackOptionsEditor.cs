@@ -293,7 +293,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
         case AcwSpeedSource.Rate2:
         case AcwSpeedSource.Rate3:
         case AcwSpeedSource.Rate4:
-          // For example, RateMaster3 gives 3 - 1 + 1 = 3, which reads "Rate Master 3".
+          // For example, Rate3 gives 3 - 1 + 1 = 3, which reads "Rate Master 3".
           return string.Format("Rate Master {0}", source - AcwSpeedSource.Rate1 + 1);
         case AcwSpeedSource.BPM1:
         case AcwSpeedSource.BPM2:
@@ -305,7 +305,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
         case AcwSpeedSource.BPM7:
         case AcwSpeedSource.BPM8:
           // TCNET masters are labelled as BPM Masters numbered on from the four real ones, so
-          // TCNETMaster1 reads "BPM Master 5" and TCNETMaster4 reads "BPM Master 8".
+          // BPM5 reads "BPM Master 5" and BPM8 reads "BPM Master 8".
           return string.Format("BPM Master {0}", source - AcwSpeedSource.BPM5 + 5);
         default:
           // Values outside the known sources produce no text.
@@ -606,7 +606,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
       ScaleableMasterHandle scaleableMasterHandle = handle as ScaleableMasterHandle;
       if (scaleableMasterHandle.Master.Type == AcwMasterType.SizeMaster)
       {
-        // Size master index 0 becomes value 1, which relies on SizeMaster1 to SizeMaster4 holding
+        // Size master index 0 becomes value 1, which relies on Size1 to Size4 holding
         // values 1 to 4 in AcwSizeSource.
         sizeSourceProperty.SetValue((AcwSizeSource)(scaleableMasterHandle.Master.Index + 1), MenuPropertyAuthorCredentials.User, sizeSourceProperty.MixedValues);
       }

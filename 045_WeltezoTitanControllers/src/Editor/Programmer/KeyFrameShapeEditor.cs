@@ -536,8 +536,8 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
             }
             catch (Exception e)
             {
-                // A failed build is logged and not rethrown. Returning Default lets the event
-                // continue to other handlers, while Stop on success ends it.
+                // A failed build is logged and not rethrown. Returning UnHandled lets the event
+                // continue to other handlers, while Handled on success ends it.
                 ExceptionManager.LogException(e, TraceEventType.Error);
                 return
                     EventPropergation.UnHandled;
