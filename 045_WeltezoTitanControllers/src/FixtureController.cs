@@ -642,7 +642,7 @@ namespace Weltezo.Titan.Controllers
                         // item stale and signals initialisation, even when the update throws.
                         try
                         {
-                            UpdateInfoItem((int)fixtureInfo.Id, fixtureInfo, false); /* skipping onadd AV-36110 */
+                            UpdateInfoItem(fixtureInfo.Id, fixtureInfo, false); /* skipping onadd AV-36110 */
                         }
                         finally
                         {
@@ -663,7 +663,7 @@ namespace Weltezo.Titan.Controllers
                             // This allows setting the current info to stale and thereby
                             // starts a process which will update the info without
                             // blocking a user interface.
-                            UpdateInfoItemAsync((int)fixtureInfo.Id);
+                            UpdateInfoItemAsync(fixtureInfo.Id);
                         }
                     }
                 }

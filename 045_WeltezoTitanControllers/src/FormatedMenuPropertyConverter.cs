@@ -88,7 +88,7 @@ namespace Weltezo.Titan.Controllers
                     if(defaultValue is float){
                         return (float)Math.Round((float)value, GetPrecision(formatString));
                     } else if(defaultValue is double){
-                        return (double)Math.Round((double)value, GetPrecision(formatString));
+                        return Math.Round((double)value, GetPrecision(formatString));
                     } else if(defaultValue is int) {
                         // Convert.ToInt32 rounds halves to even, e.g. 2.5 becomes 2.
                         return System.Convert.ToInt32(value);

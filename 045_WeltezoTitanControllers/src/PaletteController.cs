@@ -1909,7 +1909,7 @@ namespace Weltezo.Titan.Controllers
         {
             try
             {
-                return (PaletteHandle)ClaimHandle(new PaletteHandle(handleController[group],
+                return ClaimHandle(new PaletteHandle(handleController[group],
                                                                   index,
                                                                   CreateCurrentPalette(token, RecordMode)), token);
             }

@@ -239,12 +239,12 @@ namespace Weltezo.Titan.Controllers
 
             int controlId = GetControlId(controlName);
             // An attribute the fixture lacks reports false rather than throwing.
-            if (!handle.Info.ControlMap.ContainsKey((int)controlId))
+            if (!handle.Info.ControlMap.ContainsKey(controlId))
             {
                 return false;
             }
 
-            bool value = handle.Info.ControlMap[(int)controlId].ControlInfo.Inverted;
+            bool value = handle.Info.ControlMap[controlId].ControlInfo.Inverted;
             if (!String.IsNullOrEmpty(propertyId))
             {
                 // When a propertyId is given, the answer is also pushed to that menu property for
@@ -772,12 +772,12 @@ namespace Weltezo.Titan.Controllers
             }
 
             int controlId = GetControlId(controlName);
-            if (!handle.Info.ControlMap.ContainsKey((int)controlId))
+            if (!handle.Info.ControlMap.ContainsKey(controlId))
             {
                 return false;
             }
 
-            float value = handle.Info.ControlMap[(int)controlId].ControlInfo.Offset;
+            float value = handle.Info.ControlMap[controlId].ControlInfo.Offset;
             if (!String.IsNullOrEmpty(propertyId))
             {
                 Provider.SetProperty(propertyId, value);

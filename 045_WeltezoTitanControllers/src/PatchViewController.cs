@@ -161,7 +161,7 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         public int LastSelectedFixtureId
         {
-            get { return (int)(Provider.GetPropertyInteger("PatchView.LastSelectedFixtureId")); }
+            get { return Provider.GetPropertyInteger("PatchView.LastSelectedFixtureId"); }
             set { Provider.SetProperty("PatchView.LastSelectedFixtureId", value); }
         }
 

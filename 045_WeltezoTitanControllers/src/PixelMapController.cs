@@ -992,7 +992,7 @@ namespace Weltezo.Titan.Controllers
         /// <param name="effectId">Effect id to remove handles from</param>
         public void DeleteEffectHandles(AcwTransactionToken token, int effectId)
         {
-            PixelMapEffectHandle handle = (PixelMapEffectHandle)GetHandle(effectId);
+            PixelMapEffectHandle handle = GetHandle(effectId);
             // Requires the effect's info to be loaded. Layer, element and animation handles are
             // released; the effect handle itself is not, and nothing is deleted on the server.
             foreach (var layer in handle.Info.EffectInfo.Effect.Layers)
@@ -1020,7 +1020,7 @@ namespace Weltezo.Titan.Controllers
         private void DeleteAllElementsInLayer(AcwTransactionToken token, int effectId, int layerId)
         {
             // If the layer is not in the cached info, nothing is deleted.
-            var layer = ((PixelMapEffectHandle)GetHandle(effectId)).Info.EffectInfo.Effect.Layers.FirstOrDefault(l => l.Id == layerId);
+            var layer = GetHandle(effectId).Info.EffectInfo.Effect.Layers.FirstOrDefault(l => l.Id == layerId);
             if (layer != null)
             {
                 foreach (var element in layer.Elements)
@@ -1044,7 +1044,7 @@ namespace Weltezo.Titan.Controllers
         {
             // Both the layer and the element must exist in the cached info for this lookup to
             // succeed.
-            ElementInfo element = ((PixelMapEffectHandle)GetHandle(effectId)).Info.EffectInfo.Effect.Layers.FirstOrDefault(c => c.Id == layerId).Elements.FirstOrDefault(c => c.Id == elementId);
+            ElementInfo element = GetHandle(effectId).Info.EffectInfo.Effect.Layers.FirstOrDefault(c => c.Id == layerId).Elements.FirstOrDefault(c => c.Id == elementId);
             DeleteElementHandle(token, element);
         }
 

@@ -370,7 +370,7 @@ namespace Weltezo.Titan.Controllers
 					TrackStateInfo ts = newTrackHandle.Info;
 					if (ts != null && ts.TrackInfo != null)
 					{
-						ActiveSetList = GetSetListHandle(((TrackHandle)newTrackHandle).Info.TrackInfo.SetListId);
+						ActiveSetList = GetSetListHandle(newTrackHandle.Info.TrackInfo.SetListId);
 					}
 				}
 				else

@@ -127,7 +127,7 @@ namespace Weltezo.Titan.Controllers.Editor.HandleOptions
                                 Fixtures.GetFixtureHandle(output.FixtureId).ZeroedSinceClear = output.HasBeenZeroed;
                             }
 
-                            ((CustomInitStreamMultiplexer<GroupMasterLevelInfo>)group.GroupInfo.MasterInfo.Levels)[Groups.Programmers.ABOutputStream].Level = 1;
+                            group.GroupInfo.MasterInfo.Levels[Groups.Programmers.ABOutputStream].Level = 1;
                             // This is raised after the cached stream level is set to 1, so
                             // listeners see the clamped level.
                             group.OnUpdated();
