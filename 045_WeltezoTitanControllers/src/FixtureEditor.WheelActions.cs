@@ -752,8 +752,7 @@ namespace Weltezo.Titan.Controllers
 
                 foreach (var handle in fixtures)
                 {
-                    var fixtureHandle = handle as FixtureHandle;
-                    fixtureIds.Add(fixtureHandle.FixtureId);
+                    fixtureIds.Add(handle.FixtureId);
                 }
 
                 // This uses the same settings-driven release as Clear, but always for the given

@@ -315,7 +315,7 @@ namespace Weltezo.Titan.Controllers
             var cueListHandle = handle as CueListHandle;
             if (cueListHandle != null)
             {
-                PlaybackCueListInformation cueList = (this.CueLists.GetCueListInfo(cueListHandle) as CueListStateInfo).CueListInfo;
+                PlaybackCueListInformation cueList = this.CueLists.GetCueListInfo(cueListHandle).CueListInfo;
 
                 if (cueList != null)
                 {

@@ -199,7 +199,7 @@ namespace Weltezo.Titan.Controllers
 
 			foreach (PlaybackHandle playbackHandle in allPlaybackHandles)
 			{
-				PlaybackStateInfo stateInfo = playbackHandle.Info as PlaybackStateInfo;
+				PlaybackStateInfo stateInfo = playbackHandle.Info;
 
 				if (stateInfo != null && stateInfo.PlaybackInfo != null && stateInfo.PlaybackInfo.Blind == true)
 				{

@@ -197,7 +197,7 @@ namespace Weltezo.Titan.Controllers
         public void SelectProgrammer()
         {
             var handle = Programmers.GetProgrammerCueHandle();
-            var info = handle.Info as PlaybackCueStateInfo;
+            var info = handle.Info;
 
             // Sorting by XY position makes the new selection order follow the fixtures' layout in
             // the cue.
@@ -312,7 +312,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     this.maxOrder = -1;
                     var handle = Programmers.GetProgrammerCueHandle();
-                    var info = handle.Info as PlaybackCueStateInfo;
+                    var info = handle.Info;
                     if (info.Cue.FixturesInThisCue.Count > 0)
                     {
                         this.maxOrder = info.Cue.FixturesInThisCue.Max(l => l.XPosition);

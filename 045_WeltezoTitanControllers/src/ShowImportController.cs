@@ -1869,19 +1869,19 @@ namespace Weltezo.Titan.Controllers
                     {
                         if (userIds.Any())
                         {
-                            (fix as ImportFixtureHandle).IsMapped = true;
-                            (fix as ImportFixtureHandle).MappedUserNumbers = userIds.Select(id => (int)Fixtures.GetUserNumberFromFixtureId(id)).ToList();
+                            fix.IsMapped = true;
+                            fix.MappedUserNumbers = userIds.Select(id => (int)Fixtures.GetUserNumberFromFixtureId(id)).ToList();
                         }
                         else
                         {
-                            (fix as ImportFixtureHandle).IsMapped = false;
+                            fix.IsMapped = false;
                         }
                     }
                     else
                     {
-                        (fix as ImportFixtureHandle).IsMapped = false;
+                        fix.IsMapped = false;
                     }
-                    (fix as ImportFixtureHandle).RaiseImportMappingChanged();
+                    fix.RaiseImportMappingChanged();
                 }
             }
         }

@@ -290,7 +290,7 @@ namespace Weltezo.Titan.Controllers
                     // legend.
                     if (LocalDevice != null && LocalDevice.IsHubConnected && LocalDevice.State != StartupStates.Waiting)
                     {
-                        var localServerInfo = LocalDevice.ServerInfo as AcwTitanNetServerInformation;
+                        var localServerInfo = LocalDevice.ServerInfo;
                         if (localServerInfo != null)
                         {
                             LocalDeviceColour = localServerInfo.IdColour;

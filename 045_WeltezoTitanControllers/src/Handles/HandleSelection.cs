@@ -964,7 +964,7 @@ namespace Weltezo.Titan.Controllers.Handles
         public IEnumerator<THandle> GetEnumerator()
         {
             return (from i in SelectionFiltered
-                    select i.Handle as THandle).GetEnumerator();
+                    select i.Handle).GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
