@@ -280,37 +280,37 @@ namespace Weltezo.Titan.Controllers.Editor
             // Each comparer reads one cue field from every selected handle; a handle with no Info
             // contributes Global instead of a cue value, and Unused is what the property is set to
             // when the selected cues disagree, which the cue converters show as "*".
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayInTime, Info => Info.Info != null ? Info.Info.Cue.Delay.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeInTime, Info => Info.Info != null ? Info.Info.Cue.Fade.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayOutTime, Info => Info.Info != null ? Info.Info.Cue.DelayOut.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeOutTime, Info => Info.Info != null ? Info.Info.Cue.FadeOut.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayInTime, handle => handle.Info != null ? handle.Info.Cue.Delay.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeInTime, handle => handle.Info != null ? handle.Info.Cue.Fade.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueDelayOutTime, handle => handle.Info != null ? handle.Info.Cue.DelayOut.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueFadeOutTime, handle => handle.Info != null ? handle.Info.Cue.FadeOut.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
             // Float fields cannot hold an AcwTimeSpan marker, so overlap uses sentinel numbers
             // instead: -3 for a handle without Info and -7 for mixed values, matching the "Not
             // Set" and "*" aliases of overlapTestConverter.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, float>(cueFixtureOverlap, Info => Info.Info != null ? Info.Info.Cue.FixtureOverlap.Value : -3f, -7f));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, float>(cueFixtureOverlap, handle => handle.Info != null ? handle.Info.Cue.FixtureOverlap.Value : -3f, -7f));
             // As_PB is the mixed-value marker for link type, so a real As_PB link shared by all
             // selected cues shows the same as a disagreement.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwLinkType>(cueLink, Info => Info.Info != null ? Info.Info.Cue.Link : AcwLinkType.None, AcwLinkType.As_PB));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwLinkType>(cueLink, handle => handle.Info != null ? handle.Info.Cue.Link : AcwLinkType.None, AcwLinkType.As_PB));
             // Each ObservableLinkValue is built new here, so comparing them relies on the type's
             // own equality rather than on reference identity.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, ObservableLinkValue>(cueLinkOffset, Info => Info.Info != null ? new ObservableLinkValue(Info.Info.Cue.LinkOffset) : new ObservableLinkValue(), new ObservableLinkValue()));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkDelay, Info => Info.Info != null ? Info.Info.Cue.MoveInDarkDelay.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkFade, Info => Info.Info != null ? Info.Info.Cue.MoveInDarkFade.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, ObservableLinkValue>(cueLinkOffset, handle => handle.Info != null ? new ObservableLinkValue(handle.Info.Cue.LinkOffset) : new ObservableLinkValue(), new ObservableLinkValue()));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkDelay, handle => handle.Info != null ? handle.Info.Cue.MoveInDarkDelay.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueMoveInDarkFade, handle => handle.Info != null ? handle.Info.Cue.MoveInDarkFade.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
             // Unknown marks mixed move-in-dark modes; Disabled is assumed for a handle without Info.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwMoveInDarkMode>(cueMoveInDark, Info => Info.Info != null ? Info.Info.Cue.MoveInDark : AcwMoveInDarkMode.Disabled, AcwMoveInDarkMode.Unknown));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwMoveInDarkMode>(cueMoveInDark, handle => handle.Info != null ? handle.Info.Cue.MoveInDark : AcwMoveInDarkMode.Disabled, AcwMoveInDarkMode.Unknown));
             // Same -3 and -7 sentinels as overlap, so the trigger converters must keep treating
             // these values as aliases and not scale them as percentages.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, float>(cueMoveInDarkTrigger, Info => Info.Info != null ? Info.Info.Cue.MoveInDarkTrigger : -3f, -7f));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, float>(cueMoveInDarkTrigger, handle => handle.Info != null ? handle.Info.Cue.MoveInDarkTrigger : -3f, -7f));
             // Nullable bools use null as the mixed marker, which is why these properties are bool?
             // and not bool.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, bool?>(cueMoveInDarkInhibit, Info => Info.Info != null ? Info.Info.Cue.MoveInDarkInhibit : false, null));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTrackingType>(cueTracking, Info => Info.Info != null ? Info.Info.Cue.Tracking : AcwTrackingType.Block, AcwTrackingType.Default));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, bool?>(cueMoveInDarkInhibit, handle => handle.Info != null ? handle.Info.Cue.MoveInDarkInhibit : false, null));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTrackingType>(cueTracking, handle => handle.Info != null ? handle.Info.Cue.Tracking : AcwTrackingType.Block, AcwTrackingType.Default));
             // Disabled follows the bool? pattern: false without Info, null when the selection
             // disagrees.
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, bool?>(disabled, Info => Info.Info != null ? Info.Info.Cue.Disabled : false, null));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueAutoloadDelay, Info => Info.Info != null ? Info.Info.Cue.AutoloadDelay.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueAutoloadFade, Info => Info.Info != null ? Info.Info.Cue.AutoloadFade.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
-            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueAutoloadFadeOut, Info => Info.Info != null ? Info.Info.Cue.AutoloadFadeOut.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, bool?>(disabled, handle => handle.Info != null ? handle.Info.Cue.Disabled : false, null));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueAutoloadDelay, handle => handle.Info != null ? handle.Info.Cue.AutoloadDelay.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueAutoloadFade, handle => handle.Info != null ? handle.Info.Cue.AutoloadFade.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
+            actionParameterComparisors.Add(new ActionParameterTestMultipleValues<PlaybackCueHandle, AcwTimeSpan?>(cueAutoloadFadeOut, handle => handle.Info != null ? handle.Info.Cue.AutoloadFadeOut.Value : AcwTimeSpan.Global, AcwTimeSpan.Unused));
         }
 
         #region Menu Properties
