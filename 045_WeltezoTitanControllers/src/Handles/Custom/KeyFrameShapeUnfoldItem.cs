@@ -46,11 +46,11 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
           return;
         // The state info is switched along with the source, so Updated is followed only for the
         // current shape.
-        this.SourceHandle = (Handle) value;
+        this.SourceHandle = value;
         if (value != null)
           this.KeyFrameStateInfo = value.Info;
         else
-          this.KeyFrameStateInfo = (ShapeStateInfo) null;
+          this.KeyFrameStateInfo = null;
       }
     }
 
@@ -88,9 +88,9 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
         foreach (int keyFrameId in this.ShapeHandle.GetKeyFrameIds())
         {
           if (num >= this.UnfoldItems.Count)
-            this.UnfoldItems.Add((Handle) this.KeyFrameShapes.GetKeyFrameHandle(keyFrameId));
+            this.UnfoldItems.Add(this.KeyFrameShapes.GetKeyFrameHandle(keyFrameId));
           else
-            this.UnfoldItems[num] = (Handle) this.KeyFrameShapes.GetKeyFrameHandle(keyFrameId);
+            this.UnfoldItems[num] = this.KeyFrameShapes.GetKeyFrameHandle(keyFrameId);
           ++num;
         }
       }
@@ -126,7 +126,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
     public void Dispose()
     {
       this.Visible = false;
-      this.ShapeHandle = (KeyFrameShapeHandle) null;
+      this.ShapeHandle = null;
     }
 
     public bool Visible
