@@ -436,6 +436,7 @@ namespace Weltezo.Titan.Controllers
         SwapFixture = 1,
     }
 
+    // Timeline
     public enum TimelineWheelViewPropertyTypes
     {
         None,

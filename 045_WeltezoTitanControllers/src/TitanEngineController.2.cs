@@ -170,10 +170,6 @@ namespace Weltezo.Titan.Controllers
     }
 
 
-    // Timeline
-
-
-
     public enum TempoUnitsSettings
     {
         /// <summary>
