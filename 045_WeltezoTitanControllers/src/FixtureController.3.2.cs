@@ -436,7 +436,7 @@ namespace Weltezo.Titan.Controllers
                         AddressRangeInUse(token, address, 1);
                     }
 
-                    // give someone a chance to validate this request before we modify something see (also defect 2210)
+                    // give someone a chance to validate this request before we modify something
                     if (!test)
                     {
                         TitanFixtures.AssignPendingDimmerAddress(token, fixture.FixtureId, address);
@@ -480,7 +480,7 @@ namespace Weltezo.Titan.Controllers
                     AddressRangeInUse(token, address, 1);
                 }
 
-                // give someone a chance to validate this request before we modify something see (also defect 2210)
+                // give someone a chance to validate this request before we modify something
                 if (!test)
                 {
                     FixtureInformation info = GetFixtureInfo(fixture.FixtureId).FixtureInfo;

@@ -642,7 +642,7 @@ namespace Weltezo.Titan.Controllers
                         // item stale and signals initialisation, even when the update throws.
                         try
                         {
-                            UpdateInfoItem(fixtureInfo.Id, fixtureInfo, false); /* skipping onadd AV-36110 */
+                            UpdateInfoItem(fixtureInfo.Id, fixtureInfo, false); /* skipping onadd */
                         }
                         finally
                         {

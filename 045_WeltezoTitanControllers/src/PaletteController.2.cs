@@ -2675,7 +2675,7 @@ namespace Weltezo.Titan.Controllers
 			this.DeletePalette(token, ph.PaletteId);
 			// Clears the source handle after deleting its palette, so no later action targets a
 			// deleted palette.
-			this.SelectedPaletteHandle = null; // fix for TIT-1098
+			this.SelectedPaletteHandle = null;
 			this.BeginRefreshFixtureToPalettesMap();
 		}
 

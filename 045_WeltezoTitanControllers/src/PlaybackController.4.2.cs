@@ -263,7 +263,7 @@ namespace Weltezo.Titan.Controllers
                 // state unchanged.
                 if (level.Level < 1f)
                 {
-                    hdl.Latched = false;   // FIX #10077 unlatch when level drops below full
+                    hdl.Latched = false;   // unlatch when level drops below full
                 }
                 return this.TitanCueLibrary.SetPlaybackLevel(hdl.PlaybackId, level, this.Session.ClientId, this.Programmers.ABOutputStream);
             }
@@ -681,7 +681,7 @@ namespace Weltezo.Titan.Controllers
                 // The level is set to zero before the kill, and the order matters: the kill runs
                 // after the level change so the stored level is restored once latch is no longer
                 // available.
-                SetPlaybackLevel(playbackHandle, LevelAdjust.Absolute(0)); // #12985 setLevel before kill to restore level after disabled latch license  (The order here is important for MVR replay)
+                SetPlaybackLevel(playbackHandle, LevelAdjust.Absolute(0)); // setLevel before kill to restore level after disabled latch license  (The order here is important for MVR replay)
                 KillPlayback(playbackHandle);
             }
             else if (playbackHandle.Latched)
@@ -708,7 +708,7 @@ namespace Weltezo.Titan.Controllers
                 if (h.Latched)
                 {
                     // Level is zeroed only when latched; Latched is then cleared in every case.
-                    SetPlaybackLevel(h, LevelAdjust.Absolute(0)); // #12985 setLevel before kill to restore level after disabled latch license
+                    SetPlaybackLevel(h, LevelAdjust.Absolute(0)); // setLevel before kill to restore level after disabled latch license
                 }
 
                 h.Latched = false;

@@ -157,7 +157,7 @@ namespace Weltezo.Screens.Touch.Controls.UndoHistory
             // get the list of items which we want to display
             // Stop taking once we have a given number of entries
             var e = Info
-                .Where(i => (i.UserId == CurrentUserId && i.ClientId == currentClientId) || i.BlockTransaction) //only display items for this user/ EDR-377 Undo History shows other users
+                .Where(i => (i.UserId == CurrentUserId && i.ClientId == currentClientId) || i.BlockTransaction) //only display items for this user
                 .TakeWhile(i =>
                 {
                     // Only points not yet undone count toward the limit. With a limit of 2 and
@@ -243,7 +243,7 @@ namespace Weltezo.Screens.Touch.Controls.UndoHistory
                             model.IsNext = false;
                         }
 
-                        // EDR-381: Undo History should highlight the block transaction
+                        // Undo History should highlight the block transaction
                         model.IsBlockedTransaction = info.BlockTransaction;
 
                         index++;
