@@ -382,7 +382,7 @@ namespace Weltezo.Menus
         {
             using (Stream stream = new FileStream(item.FullName, FileMode.Open, FileAccess.Read))
             {
-                return LoadMenus(item.Name, (Stream)stream, typeValidator);
+                return LoadMenus(item.Name, stream, typeValidator);
             }
         }
 
@@ -665,13 +665,13 @@ namespace Weltezo.Menus
 
         private void MenuSchemaValidation(string menuName, ValidationEventArgs error)
         {
-            var avomenuXmlEx = new ObvolinMenuSchemaException(menuName, error.Exception);
+            var schemaException = new ObvolinMenuSchemaException(menuName, error.Exception);
 
-            menuLoadErrors.Add(avomenuXmlEx);
+            menuLoadErrors.Add(schemaException);
 
             if (menuSchemaError != null)
             {
-                menuSchemaError(avomenuXmlEx);
+                menuSchemaError(schemaException);
             }
         }
 

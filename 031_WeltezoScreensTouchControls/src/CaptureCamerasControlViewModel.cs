@@ -72,7 +72,7 @@ namespace Weltezo.Screens.Touch.Controls
                 {
                     this.displayHalo = value;
                     // The resync is deferred to the dispatcher, and it reapplies ShowHalo to every
-                    // position model. OnOff is used when halos are on, Off otherwise.
+                    // position model. Custom is used when halos are on, None otherwise.
                     this.Dispatcher.BeginInvoke(new Action(() =>
                                                                {
                                                                    SyncCameraPositions();
@@ -154,7 +154,7 @@ namespace Weltezo.Screens.Touch.Controls
                                                                  });
 
                 // This is null when no camera matches SelectedCamera.
-                this.CurrentCamera = (CaptureCameraViewModel)Cameras.FirstOrDefault(info => info.IsSelected);
+                this.CurrentCamera = Cameras.FirstOrDefault(info => info.IsSelected);
             }
         }
 

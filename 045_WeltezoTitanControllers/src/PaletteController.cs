@@ -908,8 +908,7 @@ namespace Weltezo.Titan.Controllers
         /// </summary>
         private AcwPaletteMode GetGuessSharedMode(AcwRecordMask mask, PaletteRecordMode recordMode)
         {
-            var safeMode = TitanProgrammers.GuessRecordPaletteMode(mask, GetIncludeAllMaskForRecordMode(recordMode), GetAliasMaskForRecordMode(recordMode), Programmers.CurrentProgrammerIds);
-            return safeMode;
+            return TitanProgrammers.GuessRecordPaletteMode(mask, GetIncludeAllMaskForRecordMode(recordMode), GetAliasMaskForRecordMode(recordMode), Programmers.CurrentProgrammerIds);
         }
 
 
@@ -1910,7 +1909,7 @@ namespace Weltezo.Titan.Controllers
         {
             try
             {
-                return (PaletteHandle)ClaimHandle(new PaletteHandle(handleController[group],
+                return ClaimHandle(new PaletteHandle(handleController[group],
                                                                   index,
                                                                   CreateCurrentPalette(token, RecordMode)), token);
             }

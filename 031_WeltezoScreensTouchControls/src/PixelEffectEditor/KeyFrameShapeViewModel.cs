@@ -565,9 +565,9 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
         {
             get
             {
-                // The cast goes through object, so only the runtime type is checked. A Source of
-                // another type throws InvalidCastException, and a null Source gives null.
-                return (Weltezo.Titan.PixelMapper.Info.Shapes.ShapeInfo)(object)Source;
+                // Only the runtime type is checked. A Source of another type throws
+                // InvalidCastException, and a null Source gives null.
+                return (Weltezo.Titan.PixelMapper.Info.Shapes.ShapeInfo)Source;
             }
         }
 
@@ -672,7 +672,7 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
 					Phase = Element.PhaseProperty.ToString();
 					Spread = Element.SpreadProperty.ToString();
 					FixtureOverlap = Element.FixtureOverlapProperty.ToString();
-					Direction = (DirectionInfo)Element.Direction;
+					Direction = Element.Direction;
 				}
             }
             else

@@ -191,7 +191,7 @@ namespace Weltezo.Citp.Brokers
                 else if (value.Contains("Gobo"))
                 {
                     group = "Gobos";
-                    mask = AcwRecordMask.Beam | AcwRecordMask.Gobo | AcwRecordMask.Gobo;
+                    mask = AcwRecordMask.Beam | AcwRecordMask.Gobo;
                     force = AcwRecordMask.None;
                 }
                 else if (value.Contains("Colour"))
@@ -667,9 +667,9 @@ namespace Weltezo.Citp.Brokers
                 {
                     if (programmerId.IsEmpty)
                     {
-                        var blah = Acw.Programmer.GetPanelProgrammerPlaybacks(PanelId);
+                        var panelProgrammers = Acw.Programmer.GetPanelProgrammerPlaybacks(PanelId);
 
-                        programmerId = blah.LiveProgrammer;
+                        programmerId = panelProgrammers.LiveProgrammer;
                     }
                 }
                 return programmerId;
@@ -1672,7 +1672,7 @@ namespace Weltezo.Citp.Brokers
         {
             using (var memoryStream = new MemoryStream())
             {
-                using (var jpg = (Image)Bitmap.FromStream(new MemoryStream(data)))
+                using (var jpg = Bitmap.FromStream(new MemoryStream(data)))
                 {
                     jpg.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
                     return memoryStream.GetBuffer();

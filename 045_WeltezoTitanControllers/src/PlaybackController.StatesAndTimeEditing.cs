@@ -178,10 +178,10 @@ namespace Weltezo.Titan.Controllers
 
 				if (stateInfo != null && stateInfo.PlaybackInfo != null)
 				{
-					AcwTransactionToken session = this.Session.CreateToken();
+					AcwTransactionToken token = this.Session.CreateToken();
 
 					UpdatePlaybackProperty(
-						session, 
+						token, 
 						stateInfo.PlaybackInfo.Id,
 						new TitanProperty<PlaybackProperties>(
 							PlaybackProperties.OutputStreamExternal,
@@ -199,14 +199,14 @@ namespace Weltezo.Titan.Controllers
 
 			foreach (PlaybackHandle playbackHandle in allPlaybackHandles)
 			{
-				PlaybackStateInfo stateInfo = playbackHandle.Info as PlaybackStateInfo;
+				PlaybackStateInfo stateInfo = playbackHandle.Info;
 
 				if (stateInfo != null && stateInfo.PlaybackInfo != null && stateInfo.PlaybackInfo.Blind == true)
 				{
-					AcwTransactionToken session = this.Session.CreateToken();
+					AcwTransactionToken token = this.Session.CreateToken();
 
 					UpdatePlaybackProperty(
-						session,
+						token,
 						stateInfo.PlaybackInfo.Id,
 						new TitanProperty<PlaybackProperties>(
 							PlaybackProperties.OutputStreamExternal,
