@@ -4,14 +4,14 @@ using Weltezo.Titan.Controllers.Handles;
 namespace Weltezo.Titan.Controllers
 {
 	/// <summary>
-	/// Key ordered by fixture, then control; its hash is cached in qr, so every field setter must
+	/// Key ordered by fixture, then control; its hash is cached in the hash field, so every field setter must
 	/// call GenerateHashCode.
 	/// </summary>
 	public class FixtureControlKey: IComparable
 	{
 		protected int fixtureId;
 		protected int controlId;
-		protected int qr;
+		protected int hash;
 		
 		protected FixtureControlKey ()
 		{
@@ -90,12 +90,12 @@ namespace Weltezo.Titan.Controllers
 		{
 			// Shift binds tighter than xor: fixture 5, control 2 gives 5 ^ 131072 = 131077. High
 			// control bits are lost in the shift.
-			qr = (fixtureId ^ controlId<<16);
+			hash = (fixtureId ^ controlId<<16);
 		}		
 		
 		public override int GetHashCode ()
 		{
-			return qr;
+			return hash;
 		}
 	}
 

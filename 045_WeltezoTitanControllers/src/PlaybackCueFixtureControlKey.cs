@@ -34,7 +34,7 @@ namespace Weltezo.Titan.Controllers
 			set
 			{
 				cueId = value;
-				// The hash is cached in qr, so it must be regenerated on every change; a key
+				// The hash is cached in the hash field, so it must be regenerated on every change; a key
 				// changed while stored in a hash table will no longer be found.
 				GenerateHashCode();
 			}
@@ -68,12 +68,12 @@ namespace Weltezo.Titan.Controllers
 		{
 			// Shifting fixture and control spreads the three IDs over the hash, e.g. cue 1,
 			// fixture 2, control 3 gives 1 ^ 2097152 ^ 12288 = 2109441.
-			qr = (cueId ^ (FixtureId << 20) ^ (ControlId << 12));
+			hash = (cueId ^ (FixtureId << 20) ^ (ControlId << 12));
 		}
 
 		public override int GetHashCode()
 		{
-			return qr;
+			return hash;
 		}
 	}
 }
