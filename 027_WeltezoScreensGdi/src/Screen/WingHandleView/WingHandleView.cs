@@ -77,12 +77,12 @@ namespace Weltezo.Screens.Gdi.Screen.WingHandleView
     this.HandleGroupName = text;
    }
 
-   int num;
-   if (base.TryGetPropertyInteger("HandleStartIndex", out num)) {
-    this.HandleStartIndex = num;
+   int value;
+   if (base.TryGetPropertyInteger("HandleStartIndex", out value)) {
+    this.HandleStartIndex = value;
    }
-   if (base.TryGetPropertyInteger("HandleCount", out num)) {
-    this.HandleCount = num;
+   if (base.TryGetPropertyInteger("HandleCount", out value)) {
+    this.HandleCount = value;
    }
 
   }
