@@ -35,15 +35,15 @@ namespace Weltezo.Screens.Touch.Controls
                 // override runs again too.
                 if (this.Dispatcher.CheckAccess() == true)
                 {
-                    bool flag;
+                    bool value;
 
-                    if (this.TryGetPropertyBoolean("stretch", out flag) == true)
+                    if (this.TryGetPropertyBoolean("stretch", out value) == true)
                     {
-                        this.Stretch = flag;
+                        this.Stretch = value;
                     }
-                    if (this.TryGetPropertyBoolean("showBackground", out flag) == true)
+                    if (this.TryGetPropertyBoolean("showBackground", out value) == true)
                     {
-                        this.ShowBackground = flag;
+                        this.ShowBackground = value;
                     }
 
                     string padding;
