@@ -191,7 +191,7 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
             // Position writes below from re-entering this handler.
             if (actionParameterChangedEventArgs != null && actionParameterChangedEventArgs.Author != MenuPropertyAuthorCredentials.Owner)
             {
-                double num = 0.0;
+                double delta = 0.0;
                 string propertyId = actionParameterChangedEventArgs.PropertyId;
                 switch (propertyId)
                 {
@@ -201,14 +201,14 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 						// The casts unbox, so both values must be boxed doubles or an
 						// InvalidCastException follows. For example, Zoom going from 10.0 to 12.5
 						// gives a delta of 2.5.
-						num = (double)actionParameterChangedEventArgs.NewValue - (double)actionParameterChangedEventArgs.OldValue;
+						delta = (double)actionParameterChangedEventArgs.NewValue - (double)actionParameterChangedEventArgs.OldValue;
 						// An Empty author replays the change as a relative move on the live view,
 						// which then writes its real state back. Any other author has already set
 						// an absolute value, so the related values are adjusted here and the
 						// result is pushed to the view.
 						if (actionParameterChangedEventArgs.Author == MenuPropertyAuthorCredentials.Empty)
 						{
-							Move(actionParameterChangedEventArgs.PropertyId, Convert.ToSingle(num));
+							Move(actionParameterChangedEventArgs.PropertyId, Convert.ToSingle(delta));
 						}
 						else
 						{
@@ -218,10 +218,10 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
 									// Moves the focus by the same delta as the position, so
 									// panning keeps the view direction. For example, PositionX 2
 									// to 3.5 shifts FocusX by 1.5.
-									Position.FocusXProperty.SetValue(Position.FocusX + num, MenuPropertyAuthorCredentials.Owner);
+									Position.FocusXProperty.SetValue(Position.FocusX + delta, MenuPropertyAuthorCredentials.Owner);
 									break;
 								case "PositionY":
-									Position.FocusYProperty.SetValue(Position.FocusY + num, MenuPropertyAuthorCredentials.Owner);
+									Position.FocusYProperty.SetValue(Position.FocusY + delta, MenuPropertyAuthorCredentials.Owner);
 									break;
 								case "Zoom":
 									CCCoordinate position;
@@ -247,10 +247,10 @@ namespace Weltezo.Titan.Controllers.Console.CaptureVisualiser
                         break;
 					case "OrientationX":
 					case "OrientationY":
-						num = (double)actionParameterChangedEventArgs.NewValue - (double)actionParameterChangedEventArgs.OldValue;
+						delta = (double)actionParameterChangedEventArgs.NewValue - (double)actionParameterChangedEventArgs.OldValue;
 						if (actionParameterChangedEventArgs.Author == MenuPropertyAuthorCredentials.Empty)
 						{
-							Rotate(actionParameterChangedEventArgs.PropertyId, Convert.ToSingle(num));
+							Rotate(actionParameterChangedEventArgs.PropertyId, Convert.ToSingle(delta));
 						}
 						else
 						{
