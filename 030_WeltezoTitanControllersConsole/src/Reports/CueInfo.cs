@@ -126,12 +126,12 @@ namespace Weltezo.Titan.Controllers.Console.Reports
 
             // Effect and shape ids are fixed here as ", "-separated text. Later changes to the
             // lists do not update them.
-            var list = playCueInfo.CueEffects.ToArray();
-            this.EffectIds = string.Join(", ", list);
+            var effectIds = playCueInfo.CueEffects.ToArray();
+            this.EffectIds = string.Join(", ", effectIds);
 
             // Legacy shapes are left out of the id list.
-            var list2 = playCueInfo.GetShapeIdsExcept(AcwShapeType.Legacy).ToArray();
-            this.ShapeIds = string.Join(", ", list2);
+            var shapeIds = playCueInfo.GetShapeIdsExcept(AcwShapeType.Legacy).ToArray();
+            this.ShapeIds = string.Join(", ", shapeIds);
         }
         #region Cue Public Properties
         [XmlAttribute(AttributeName = "CueID")]
