@@ -170,14 +170,14 @@ namespace Weltezo.Screens.Touch.Controls
 		{
 			if (this.Users != null)
 			{
-				int num = AcwGraphicId.ConvertToTitanId(this.Users.UserSettings.LockScreenImage);
+				int userSettingsImageId = AcwGraphicId.ConvertToTitanId(this.Users.UserSettings.LockScreenImage);
 				// An id of zero or below skips loading and falls through to the empty image. An id
 				// equal to the last loaded id keeps the current image.
-				if (num > 0 && this.lockScreenImageId == num)
+				if (userSettingsImageId > 0 && this.lockScreenImageId == userSettingsImageId)
 				{
 					return;
 				}
-				if (num > 0)
+				if (userSettingsImageId > 0)
 				{
 					WpfIconController wpfIconController = this.Icons as WpfIconController;
 					if (wpfIconController != null)
