@@ -207,15 +207,15 @@ namespace Weltezo.Screens.Touch.Controls
             this.wheelMoveCount = this.wheelMoveCount + (int)value;
             if (this.wheelMoveCount >= 10 || this.wheelMoveCount <= -10)
             {
-                float flag = (this.wheelMoveCount < 0) ? -1 : 1;
-                if (flag < 0)
+                float direction = (this.wheelMoveCount < 0) ? -1 : 1;
+                if (direction < 0)
                 {
                     this.MenuManager.InjectInput(
                     MenuEventTypes.OnStepPrevious,
                     String.Format("{0}.{1}", this.Key, this.Index),
                     this.Group,
                     this.Index,
-                    new ActionParameter("value", flag),
+                    new ActionParameter("value", direction),
                     new ActionParameter("oldValue", 0.0));
                 }
                 else
@@ -225,7 +225,7 @@ namespace Weltezo.Screens.Touch.Controls
                     String.Format("{0}.{1}", this.Key, this.Index),
                     this.Group,
                     this.Index,
-                    new ActionParameter("value", flag),
+                    new ActionParameter("value", direction),
                     new ActionParameter("oldValue", 0.0));
                 }
                 this.wheelMoveCount = ((this.wheelMoveCount < 0) ? (this.wheelMoveCount + 10) : (this.wheelMoveCount - 10));
