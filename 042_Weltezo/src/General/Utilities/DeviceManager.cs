@@ -876,11 +876,11 @@ namespace Weltezo.General.Utilities
                         // yields no pairs.
                         if (SetupDiGetDeviceRegistryProperty(devicesFound, ref devInfo, SPDRP.HARDWAREID, IntPtr.Zero, buffer, bufferSize, IntPtr.Zero))
                         {
-                            var str = buffer;
+                            var hardwareIdPointer = buffer;
 
                             while (true)
                             {
-                                var value = Marshal.PtrToStringAnsi(str);
+                                var value = Marshal.PtrToStringAnsi(hardwareIdPointer);
 
                                 if (string.IsNullOrEmpty(value))
                                 {
@@ -893,9 +893,9 @@ namespace Weltezo.General.Utilities
                                 // pointer moves past the string and its terminating zero. For
                                 // "abc\0de\0\0" it moves 4 bytes to "de", then 3 bytes to the
                                 // final zero, which ends the loop.
-                                str = new IntPtr(str.ToInt64() + value.Length + 1);
+                                hardwareIdPointer = new IntPtr(hardwareIdPointer.ToInt64() + value.Length + 1);
 
-                                if (Marshal.ReadByte(str) == 0)
+                                if (Marshal.ReadByte(hardwareIdPointer) == 0)
                                 {
                                     break;
                                 }
@@ -920,33 +920,33 @@ namespace Weltezo.General.Utilities
             var success = false;
             // Flags 0 without PRESENT means devices of the class that are not connected are
             // enumerated and can be acted on as well.
-            var intPtr = SetupDiGetClassDevs(ref guid, null, IntPtr.Zero, 0);
+            var deviceInfoSet = SetupDiGetClassDevs(ref guid, null, IntPtr.Zero, 0);
 
-            if (intPtr != new IntPtr(-1))
+            if (deviceInfoSet != new IntPtr(-1))
             {
                 try
                 {
                     var deviceInfoData = SP_DEVINFO_DATA.New();
 
-                    for (uint i = 0; SetupDiEnumDeviceInfo(intPtr, i, ref deviceInfoData); i++)
+                    for (uint i = 0; SetupDiEnumDeviceInfo(deviceInfoSet, i, ref deviceInfoData); i++)
                     {
                         var deviceInstanceId = new StringBuilder(0x400);
                         int size;
 
-                        SetupDiGetDeviceInstanceId(intPtr, ref deviceInfoData, deviceInstanceId, 0x400, out size);
+                        SetupDiGetDeviceInstanceId(deviceInfoSet, ref deviceInfoData, deviceInstanceId, 0x400, out size);
                         
                         // Matching is by substring against a lowercased ID, so instanceId must be
                         // lowercase. Several devices may match, and the result is true if the
                         // action succeeded on at least one.
                         if (deviceInstanceId.ToString().ToLower().Contains(instanceId))
                         {
-                            success |= action(intPtr, deviceInfoData);
+                            success |= action(deviceInfoSet, deviceInfoData);
                         }
                     }
                 }
                 finally
                 {
-                    SetupDiDestroyDeviceInfoList(intPtr);
+                    SetupDiDestroyDeviceInfoList(deviceInfoSet);
                 }
             }
 
