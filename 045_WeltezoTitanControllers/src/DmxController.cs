@@ -106,10 +106,10 @@ namespace Weltezo.Titan.Controllers
 			// own values straight back to it.
 			currentNodeName.SetValue(text, Property.MenuPropertyAuthorCredentials.Owner);
 
-			bool flag = false;
+			bool blindDmx = false;
 			if (nodePropertyDictionary.TryGetValue("Blind Dmx", out property))
-				flag = (bool)property.Value;
-			currentNodeBlind.SetValue(flag, Property.MenuPropertyAuthorCredentials.Owner);
+				blindDmx = (bool)property.Value;
+			currentNodeBlind.SetValue(blindDmx, Property.MenuPropertyAuthorCredentials.Owner);
 
 			text = string.Empty;
 			if (nodePropertyDictionary.TryGetValue("IP Address", out property))
