@@ -322,17 +322,17 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
                 if (group.IsHeld(index))
                 {
                     Handle handle = Item(page, index, false);
-                    Handle handle2 = group.HeldHandles[index];
-                    if (handle != handle2)
+                    Handle heldHandle = group.HeldHandles[index];
+                    if (handle != heldHandle)
                     {
                         return true;
                     }
                 }
-                foreach (HandleGroup group2 in Groups)
+                foreach (HandleGroup otherGroup in Groups)
                 {
-                    if (!(group2 == group) && group2.IsHeld(index))
+                    if (!(otherGroup == group) && otherGroup.IsHeld(index))
                     {
-                        if (group2.TryGetLockedHandle(index, out HandleGroup.LockedHandleSlot lockInfo))
+                        if (otherGroup.TryGetLockedHandle(index, out HandleGroup.LockedHandleSlot lockInfo))
                         {
                             switch (lockInfo.LockState)
                             {
@@ -343,7 +343,7 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
                                     }
                                     break;
                                 case HandleGroup.LockStates.FullyLocked:
-                                    if (lockInfo.Handle == group2.HeldHandles[index])
+                                    if (lockInfo.Handle == otherGroup.HeldHandles[index])
                                     {
                                         continue;
                                     }
@@ -494,20 +494,20 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
             // Page info is keyed by interlaced index, with children numbered 0, 1, ... in list
             // order. Dictionary.Add throws on a duplicate key, so each child's page indexes must
             // be distinct.
-            Dictionary<int, HandleGroupPageInfo> dictionary = new Dictionary<int, HandleGroupPageInfo>();
-            int num = 0;
+            Dictionary<int, HandleGroupPageInfo> pagesInfo = new Dictionary<int, HandleGroupPageInfo>();
+            int groupIndex = 0;
             foreach (HandleGroup group in Groups)
             {
                 foreach (HandleGroupPage page in group.Pages)
                 {
                     HandleGroupPageInfo handleGroupPageInfo = new HandleGroupPageInfo();
-                    handleGroupPageInfo.PageIndex = PageToInterlacedIndex(num, page.Index);
+                    handleGroupPageInfo.PageIndex = PageToInterlacedIndex(groupIndex, page.Index);
                     handleGroupPageInfo.PageLegend = page.Name;
-                    dictionary.Add(PageToInterlacedIndex(num, page.Index), handleGroupPageInfo);
+                    pagesInfo.Add(PageToInterlacedIndex(groupIndex, page.Index), handleGroupPageInfo);
                 }
-                num++;
+                groupIndex++;
             }
-            Provider.SetProperty($"Handles.{Name}.Pages", dictionary);
+            Provider.SetProperty($"Handles.{Name}.Pages", pagesInfo);
         }
 
         public override string GetPageName(Handle handle, PageNameFormat format)
@@ -529,11 +529,11 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
             int result = 0;
             foreach (HandleGroup group in Groups)
             {
-                int num = group.GetMaxOccupiedPage();
-                num = PageToInterlacedIndex(group, num);
-                if (num > result)
+                int maxOccupiedPage = group.GetMaxOccupiedPage();
+                maxOccupiedPage = PageToInterlacedIndex(group, maxOccupiedPage);
+                if (maxOccupiedPage > result)
                 {
-                    result = num;
+                    result = maxOccupiedPage;
                 }
             }
             return result;
