@@ -82,19 +82,19 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
     {
       // Existing slots are reused in order, extras are appended and the tail is trimmed. Example:
       // 5 items and 3 ids replace the first 3 and remove 2. With no shape, the list empties.
-      int num = 0;
+      int keyFrameCount = 0;
       if (this.ShapeHandle != null)
       {
         foreach (int keyFrameId in this.ShapeHandle.GetKeyFrameIds())
         {
-          if (num >= this.UnfoldItems.Count)
+          if (keyFrameCount >= this.UnfoldItems.Count)
             this.UnfoldItems.Add(this.KeyFrameShapes.GetKeyFrameHandle(keyFrameId));
           else
-            this.UnfoldItems[num] = this.KeyFrameShapes.GetKeyFrameHandle(keyFrameId);
-          ++num;
+            this.UnfoldItems[keyFrameCount] = this.KeyFrameShapes.GetKeyFrameHandle(keyFrameId);
+          ++keyFrameCount;
         }
       }
-      while (this.UnfoldItems.Count > num)
+      while (this.UnfoldItems.Count > keyFrameCount)
         this.UnfoldItems.RemoveAt(this.UnfoldItems.Count - 1);
       // Handles are updated only after the list has been rebuilt.
       this.workQueue.UniqueInvoke(2, new Action(this.UpdateHandles), Array.Empty<object>());
