@@ -66,11 +66,11 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
 				throw new ArgumentOutOfRangeException("firstHandle, width", "Cannot accept a negative value for a handle index or handle range");
 			}
 			bool result = true;
-			int num = base.PageWidth * base.MaxPages;
+			int handleLimit = base.PageWidth * base.MaxPages;
 			// The page offset uses RollerStride, not PageWidth. With PageWidth 12 and MaxPages 10
 			// the limit is 120; on Page 29 with stride 4, first handle 0 and width 4 give 0 + 1 +
 			// 116 + 3 = 120, which is still in range.
-			if (firstHandle + 1 + rollerStride * base.Page + (width - 1) > num)
+			if (firstHandle + 1 + rollerStride * base.Page + (width - 1) > handleLimit)
 			{
 				result = false;
 			}
