@@ -47,10 +47,10 @@ namespace Weltezo.Titan.Controllers
 				// Null and other key types both throw.
 				throw new System.ArgumentException("Can't compare non PlaybackCueFixtureControlKey");
 			}
-			int num = cueId.CompareTo(playbackCueFixtureControlKey.CueId);
-			if (num != 0)
+			int result = cueId.CompareTo(playbackCueFixtureControlKey.CueId);
+			if (result != 0)
 			{
-				return num;
+				return result;
 			}
 			return base.CompareTo(playbackCueFixtureControlKey);
 		}
