@@ -143,19 +143,19 @@ namespace Weltezo.Screens.Layout.Wpf
 			// property. Otherwise the set stays empty and ItemsColumns becomes 0.
 			if (tempInfo != null && ((PagedActionMenuBase)tempInfo).ToggleProperty && ((PagedActionMenuBase)tempInfo).PageBoundToProperty)
 			{
-				int num = 0;
+				int order = 0;
 				foreach (string page in ((PagedActionMenuBase)tempInfo).Pages)
 				{
 					// The "Else" page, the "default" page and pages rejected by the filter are
-					// skipped. num counts only the kept pages, so the orders run 0..n-1 with no
+					// skipped. order counts only the kept pages, so the orders run 0..n-1 with no
 					// gaps.
 					if (((PagedActionMenuBase)tempInfo).ParseOptionFilter(page) && !(page == "Else") && !(page == "default"))
 					{
 						MenuCaption pageCaption = tempInfo.GetPage(page).PageCaption;
 						// Dictionary.Add throws if a page name appears twice.
 						pageOptions.Add(page, pageCaption);
-						pageOrders.Add(page, num);
-						num++;
+						pageOrders.Add(page, order);
+						order++;
 					}
 				}
 			}
