@@ -162,19 +162,19 @@ namespace Weltezo.Titan.Controllers.Console.PanelHardware
         /// </summary>
         public ICollection<PanelItem> GetItemsInClassAndGroup(string className, string groupName)
         {
-            Dictionary<string, Dictionary<int, List<PanelItem>>> result1;
-            Dictionary<int, List<PanelItem>> result2;
+            Dictionary<string, Dictionary<int, List<PanelItem>>> classGroups;
+            Dictionary<int, List<PanelItem>> groupItemsByIndex;
             
-            if(getToItemMap.TryGetValue(className, out result1) && result1.TryGetValue(groupName, out result2))
+            if(getToItemMap.TryGetValue(className, out classGroups) && classGroups.TryGetValue(groupName, out groupItemsByIndex))
             {
-                List<PanelItem> result3 = new List<PanelItem>();
+                List<PanelItem> items = new List<PanelItem>();
                 
-                foreach(List<PanelItem> element in result2.Values)
+                foreach(List<PanelItem> element in groupItemsByIndex.Values)
                 {
-                    result3.AddRange(element);
+                    items.AddRange(element);
                 }
                 
-                return result3;
+                return items;
             }
 
             ExceptionManager.LogException(new ObvolinExpertPanelException("Request for unkown item class or group in panel library.\nClass: " + className + "\nGroup: " + groupName), TraceEventType.Error);
