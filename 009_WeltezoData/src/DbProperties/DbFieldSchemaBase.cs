@@ -206,13 +206,13 @@ namespace Weltezo.Data.DbProperties
                     {
                         return DBNull.Value;
                     }
-                    Dictionary<int, int> list = (Dictionary<int, int>)obj;
+                    Dictionary<int, int> dictionary = (Dictionary<int, int>)obj;
                     // Each pair takes 8 bytes, 4 for the key and 4 for the value, so 3 entries
                     // fill exactly 24 bytes.
-                    var bytes = new byte[4 * list.Count * 2];
+                    var bytes = new byte[4 * dictionary.Count * 2];
                     using (var ms = new MemoryStream(bytes))
                     using (var wr = new BinaryWriter(ms))
-                        foreach (var kvp in list)
+                        foreach (var kvp in dictionary)
                         {
                             wr.Write(kvp.Key);
                             wr.Write(kvp.Value);
