@@ -345,11 +345,11 @@ namespace Log_Collector
       this.prgCollect.Visible = true;
 
       this.cancellationSource = new CancellationTokenSource();
-      var thread = new Task(this.CollectLogFiles, nodes, this.cancellationSource.Token);
+      var collectTask = new Task(this.CollectLogFiles, nodes, this.cancellationSource.Token);
       // The continuation runs off the UI thread, which is why OnCollectLogFilesComplete marshals
       // itself with BeginInvoke.
-      thread.ContinueWith(this.OnCollectLogFilesComplete);
-      thread.Start();
+      collectTask.ContinueWith(this.OnCollectLogFilesComplete);
+      collectTask.Start();
     }
     void CollectLogFiles(object state)
     {
