@@ -361,9 +361,9 @@ namespace Log_Collector
       var targetDir = this.folderBrowserDialog1.SelectedPath;
       // The name holds the machine name and local time to the second, so repeated runs do not
       // overwrite each other.
-      var z = $"Logs_{Environment.MachineName}_{DateTime.Now.ToString("yyyyMMdd-HHmmss")}.zip";
+      var zipFileName = $"Logs_{Environment.MachineName}_{DateTime.Now.ToString("yyyyMMdd-HHmmss")}.zip";
       // Build file path name with date and time
-      var zipFile = Path.Combine(targetDir, z);
+      var zipFile = Path.Combine(targetDir, zipFileName);
       // The To date is moved to the following midnight, so files written at any time on that day
       // are included. For example, From picked at 14:20 becomes 00:00 that day, and To on day 10
       // becomes 00:00 on day 11. The upper bound is inclusive, so a file stamped exactly at that
