@@ -543,14 +543,14 @@ namespace Weltezo.Acw.Titan
     /// </summary>
     public TitanMultipleMessagesException(List<string> messages)
     {
-      var str = new System.Text.StringBuilder();
+      var builder = new System.Text.StringBuilder();
       foreach (var msg in messages)
       {
-        str.AppendLine(msg);
+        builder.AppendLine(msg);
       }
 
-      this.Message = str.ToString();
-      this.UserMessage = str.ToString();
+      this.Message = builder.ToString();
+      this.UserMessage = builder.ToString();
     }
   }
 
