@@ -40,8 +40,8 @@ namespace Weltezo.WebAPI.Preprocessor
             contentType = "application/json";
             if (param.Value == null)
             {
-                var text = Encoding.UTF8.GetBytes("null");
-                stream.Write(text, 0, text.Length);
+                var bytes = Encoding.UTF8.GetBytes("null");
+                stream.Write(bytes, 0, bytes.Length);
             }
             else
             {
