@@ -247,10 +247,9 @@ namespace Weltezo.Titan.Controllers.Handles.Custom
                     HandleGroup group = GetGroup(handle.Page);
                     if (handle != null)
                     {
-                        Handle handle2 = handle;
-                        handle2.Group = group.Name;
-                        handle2.GroupName = (string.IsNullOrEmpty(DisplayName) ? Name : DisplayName);
-                        handle2.Page = PageToGroupOffset(handle.Page);
+                        handle.Group = group.Name;
+                        handle.GroupName = (string.IsNullOrEmpty(DisplayName) ? Name : DisplayName);
+                        handle.Page = PageToGroupOffset(handle.Page);
                     }
                 }
             }
