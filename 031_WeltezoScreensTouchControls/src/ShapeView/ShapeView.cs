@@ -362,8 +362,7 @@ namespace Weltezo.Screens.Touch.Controls.ShapeView
                         {
                             if (item != null)
                             {
-                                var item2 = item;
-                                return item2.Highlighted;
+                                return item.Highlighted;
                             }
 
                             return false;
