@@ -568,39 +568,39 @@ namespace Weltezo.Titan.Controllers {
 			// Minus log10 of the fractional part measures how deep the decimals go: 0.5 gives
 			// 0.301, 0.05 gives 1.301. A whole number gives log10(0), which is negative infinity
 			// and matches no band below.
-			double o = reverse
+			double fractionDepth = reverse
 				? Math.Log10(highCueNumber - Math.Floor(highCueNumber)) * -1
 				: Math.Log10(lowCueNumber - Math.Floor(lowCueNumber)) * -1;
-			o = Math.Round(o, 3);
-			int o1 = 0;
-			     if (o > 0 && o <= 1) o1 = 1;
-			else if (o > 1 && o <= 2) o1 = 2;
-			else if (o > 2 && o <= 3) o1 = 3;
+			fractionDepth = Math.Round(fractionDepth, 3);
+			int decimalPlaces = 0;
+			     if (fractionDepth > 0 && fractionDepth <= 1) decimalPlaces = 1;
+			else if (fractionDepth > 1 && fractionDepth <= 2) decimalPlaces = 2;
+			else if (fractionDepth > 2 && fractionDepth <= 3) decimalPlaces = 3;
 			
 			// A whole-number bound starts the search at one unit, even if the band check above
 			// matched.
 			if (reverse && highCueNumber == Math.Floor(highCueNumber) || !reverse && lowCueNumber == Math.Floor(lowCueNumber)) {
-				o1 = 0;
+				decimalPlaces = 0;
 			}
 
 			var number = reverse ? (float)lowCueNumber : (float)highCueNumber;
 			// The first pass never passes the check because the number starts on the opposite
 			// bound. Each later pass tries one more decimal place, up to three. The check undoes
-			// the extra increment, so o1 ends as the decimal count used for rounding.
-			for (; o1 < 4; o1++) {
+			// the extra increment, so decimalPlaces ends as the decimal count used for rounding.
+			for (; decimalPlaces < 4; decimalPlaces++) {
 				if (!reverse && number < highCueNumber || reverse && number > lowCueNumber) {
-					o1--;
+					decimalPlaces--;
 					break;
 				}
 
 				number =
 					(float)Math.Round(
 						reverse
-							? (float)highCueNumber - 1f / (float)Math.Pow(10, o1)
-							: (float)lowCueNumber + 1f / (float)Math.Pow(10, o1), 5);
+							? (float)highCueNumber - 1f / (float)Math.Pow(10, decimalPlaces)
+							: (float)lowCueNumber + 1f / (float)Math.Pow(10, decimalPlaces), 5);
 			}
 
-			return (float)Math.Round(number, o1);
+			return (float)Math.Round(number, decimalPlaces);
 		}
 
 		/// <summary>
