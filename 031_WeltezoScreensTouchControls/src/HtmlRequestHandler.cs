@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using CefSharp;
 using System.ServiceModel;
@@ -12,6 +13,11 @@ namespace Weltezo.Screens.Touch.Controls
     {
         public string UserName { get; set; }
         public string Password { get; set; }
+
+        /// <summary>
+        /// The address the view shows. The credentials are given to its host alone.
+        /// </summary>
+        public string Url { get; set; }
 
         /// <summary>
         /// Called on the CEF IO thread before a resource request is loaded. The |browser| and |frame| values
@@ -233,6 +239,13 @@ namespace Weltezo.Screens.Touch.Controls
         /// </returns>
         public bool GetAuthCredentials(IWebBrowser chromiumWebBrowser, IBrowser browser, string originUrl, bool isProxy, string host, int port, string realm, string scheme, IAuthCallback callback)
         {
+            // A challenge from another host, a site or a proxy the browser meets, is refused: the
+            // credentials go to the configured host alone.
+            if (!Uri.TryCreate(Url, UriKind.Absolute, out var url) || !string.Equals(url.Host, host, StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+
             callback.Continue(UserName, Password);
 
             return true;

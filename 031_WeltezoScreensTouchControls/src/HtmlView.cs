@@ -187,6 +187,7 @@ namespace Weltezo.Screens.Touch.Controls
                         webHostStarted = true;
                         ShutdownWebHost();
                         StartWebHost();
+                        requestFilter.Url = ViewModel.HostedUrl;
                     }
                 }
             }
