@@ -83,8 +83,8 @@ namespace Weltezo.Screens.Touch.Controls.Shapes
 						KeyFrameModels.SyncModels(KeyFrameShapeInformationTree.KeyFrames,
 												  (info, model) =>
 												  {
-													  model.Icon = Icons.GetIconInfo(info.IconId) as WpfIconStateInfo;
 													  model.Info = info;
+													  model.Icon = Icons.GetIconInfo(info.IconId) as WpfIconStateInfo;
 												  });
 					}
 				}
