@@ -134,7 +134,7 @@ namespace Weltezo.Screens.Touch.Controls.Timeline.Visuals
         protected virtual void RenderTrigger(Brush backgroundBrush, Brush foregroundBrush, Brush borderBrush, DrawingContext dc)
         {
             // On preview tracks, everything an override draws after this call is at half opacity.
-            if (Model.ViewMode == TimelineTrackViewMode.Collapsed)
+            if (Model?.ViewMode == TimelineTrackViewMode.Collapsed)
             {
                 dc.PushOpacity(0.5);
             }
