@@ -121,11 +121,10 @@ namespace Weltezo.Acw.Ai {
         bool UpdateUnselectedPoints(IEnumerable<AcwFixtureLocation> locations);
 
         // Outputs
-        bool GetOutputName(int outputIndex, string name);
+        bool GetOutputName(int outputIndex, ref string name);
 
         /// <summary>
-        /// The getter and setter differ from every other pair in where ref sits: the getter takes
-        /// name by value and the setter by ref.
+        /// Unlike every other setter, this one takes its value by ref.
         /// </summary>
         bool SetOutputName(int outputIndex, ref string name);
 

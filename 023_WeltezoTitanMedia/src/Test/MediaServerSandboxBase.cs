@@ -370,7 +370,7 @@ namespace Weltezo.TitanMedia.Test
             return true;
         }
 
-        public bool GetOutputName(int outputIndex, string name)
+        public bool GetOutputName(int outputIndex, ref string name)
         {
             throw new NotImplementedException();
         }
