@@ -60,6 +60,8 @@ namespace Weltezo.Tests
             Assert.Equal(handle.HandleLocation, copy.HandleLocation);
             Assert.Equal("Wash", copy.Properties["Legend"]);
             Assert.Throws<NotImplementedException>(() => new AcwHandle(handle.HandleLocation, (1, 2), "Playback", 1, new Dictionary<string, string>()));
+            // a location with no group, as a default one, hashes like any other
+            Assert.Contains(default(AcwHandleLocation), new HashSet<AcwHandleLocation> { default(AcwHandleLocation) });
         }
 
         [Fact]

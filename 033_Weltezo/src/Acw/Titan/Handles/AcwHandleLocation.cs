@@ -171,7 +171,7 @@ namespace Weltezo.Acw.Titan.Handles
         public override int GetHashCode()
         {
             if (hashCode == 0)
-                hashCode = ((page << 22) + (index << 8)) ^ group.GetHashCode();
+                hashCode = ((page << 22) + (index << 8)) ^ (group?.GetHashCode() ?? 0);
 
             return hashCode;
         }
