@@ -167,7 +167,7 @@ namespace Weltezo.Citp.ActiveFixture
             return null;
         }
 
-        public bool GetFixtureManufacturer(FixtureId ID, string Manufacturer)
+        public bool GetFixtureManufacturer(FixtureId ID, ref string Manufacturer)
         {
             ActiveFixture Fixture = this.GetFixture(ID);
             if (Fixture != null)
