@@ -17,6 +17,7 @@ using Weltezo.Acw.Panel;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.UsbExpert;
+using Weltezo.Acw.UsbExpert.Midi;
 using Weltezo.Acw.UsbExpert.Ups;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
@@ -125,6 +126,27 @@ namespace Weltezo.Tests
                     manager.Executor.FlushWorkQueue(TimeSpan.FromSeconds(5));
                 }
                 Assert.Equal(new[] { 1, 0, 1 }, target.Received);
+            }
+        }
+
+        [Fact]
+        public void MidiControlChangeOverThresholdPressesThePanelButtonBoundToItsController()
+        {
+            var manager = Load("<input id='Go'><events><event type='OnButtonDown'>Remote.Apply(1)</event><event type='OnButtonUp'>Remote.Apply(0)</event></events></input>");
+            var target = new Target();
+            using (var provider = new ActionProvider())
+            {
+                provider.RegisterProvider(target);
+                var mapping = new TriggerMapping { Enabled = true };
+                // Bound to controller 7 on channel 0 (the stimulus's keys run "MIDI: B0 07 64", "MIDI: B0 07", "MIDI: B0").
+                var key = new MidiEvent { Command = new MidiCommand(1, 0, 0, MidiCommands.Continuous, new byte[] { 7, 100 }) }.Keys.ElementAt(1);
+                mapping.AddTrigger(key, TriggerFactory.CreatePanelButtonTrigger(new MidiStimulusAdaptor(), "Go", "", 0, false, 64));
+                foreach (var value in new byte[] { 100, 10 })
+                {
+                    mapping.Fire(new MidiEvent { Command = new MidiCommand(1, 0, 0, MidiCommands.Continuous, new byte[] { 7, value }) });
+                    manager.Executor.FlushWorkQueue(TimeSpan.FromSeconds(5));
+                }
+                Assert.Equal(new[] { 1, 0 }, target.Received);
             }
         }
     

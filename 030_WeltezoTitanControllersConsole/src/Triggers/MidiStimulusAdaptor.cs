@@ -82,15 +82,15 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
             switch (midiCommand.Command)
             {
                 //   Note on/off, Note Touch and Note afterTouch
+                //   and control change, whose value follows the controller number.
                 case MidiCommands.NoteOff:
                 case MidiCommands.NoteOn:
                 case MidiCommands.Aftertouch:
                 case MidiCommands.NoteAfterTouch:
+                case MidiCommands.Continuous:
                     return midiCommand.Data2;
 
-                //   Control change.
-                //   and aftertouch....
-                case MidiCommands.Continuous:
+                //   Channel aftertouch....
                 case MidiCommands.ChannelPressure:
                     return midiCommand.Data1;
 
