@@ -30,6 +30,8 @@ using Weltezo.Titan.Controllers.Console.Dmx;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
 using Weltezo.Titan.Controllers.Console.Triggers;
 using Weltezo.Titan.Controllers.Console.Ups;
+using Weltezo.Titan.Controllers.Handles;
+using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.TitanEmulator;
 using Xunit;
@@ -148,6 +150,32 @@ namespace Weltezo.Tests
                 }
                 Assert.Equal(new[] { 1, 0 }, target.Received);
             }
+        }
+
+        /// <summary>The playbacks' handle functions, as far as a handle is found by its console id.</summary>
+        class PlaybackHandles : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            readonly CueListHandle cueList;
+            public PlaybackHandles(CueListHandle cueList) : base(typeof(IHandleFunctionProvider)) { this.cueList = cueList; }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)message;
+                var found = call.MethodName == "GetHandleFromId" && cueList.TitanId.Equals(call.GetArg(0)) ? cueList : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(found, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void HandleTriggerSavedAndLoadedAgainKeepsItsTargetHandle()
+        {
+            var handles = new HandleController(new MenuManager(), null, new DistributedPropertiesController(), null);
+            var cueList = new CueListHandle("Playbacks", 0, 0, 2001);
+            handles.RegisterHandleActionsController(typeof(CueListHandle), (IHandleFunctionProvider)new PlaybackHandles(cueList).GetTransparentProxy());
+            var template = new TriggerActionTemplate { Id = "Fire", Type = TriggerTypes.Action, MacroScript = "Playbacks.PlayPlayback(targetHandle)" };
+            var trigger = TriggerFactory.CreateHandleActionTrigger(new DmxStimulusAdaptor(), cueList, template, 0, 255, 128, false);
+            TriggerFactory.HandleActionFactory.Handles = handles;
+            // Clone saves the trigger and loads it again, as its mapping is stored with the show and read back.
+            Assert.Same(cueList, ((TriggerHandleAction)trigger.Clone().Action).TargetHandle);
         }
     
         [Fact]

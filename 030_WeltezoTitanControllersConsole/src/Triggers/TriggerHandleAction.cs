@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml;
 using System.Xml.XPath;
 using Weltezo.Menus;
 using Weltezo.Menus.Macros;
@@ -32,6 +33,21 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
             get { return TypeIdString; }
         }
 
+        /// <summary>
+        /// Writes the target as Load reads it back: its handle type and console id.
+        /// </summary>
+        public override void Save(XmlWriter writer)
+        {
+            base.Save(writer);
+
+            if (TargetHandle is ITitanItemHandle target)
+            {
+                writer.WriteStartElement("targetHandle");
+                writer.WriteAttributeString("handleType", TargetHandle.VirtualXmlNodeName);
+                writer.WriteAttributeString("id", target.TitanId.ToString());
+                writer.WriteEndElement();
+            }
+        }
 
         /// <summary>
         /// The base Load runs first to read the macro and description. A missing controller,
