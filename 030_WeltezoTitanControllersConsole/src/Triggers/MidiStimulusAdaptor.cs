@@ -176,8 +176,9 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
         }
 
         /// <summary>
-        /// Only note commands add the value byte. For example, channel 1 and value 60 give
-        /// "&lt;Note header&gt; 3C", while other commands produce the header alone.
+        /// Only note and control change commands add the value byte (the note or controller
+        /// number). For example, channel 1 and value 60 give "&lt;Note header&gt; 3C", while other
+        /// commands produce the header alone.
         /// </summary>
         internal string GetKey(PanelMidiCommands command, int channel, int value)
         {
@@ -188,7 +189,8 @@ namespace Weltezo.Titan.Controllers.Console.Triggers
                 || command == PanelMidiCommands.NoteOn
                 || command == PanelMidiCommands.NoteOff
                 || command == PanelMidiCommands.Aftertouch
-                || command == PanelMidiCommands.NoteAfterTouch)
+                || command == PanelMidiCommands.NoteAfterTouch
+                || command == PanelMidiCommands.Continuous)
             {
                 byteStrings.Add(value.ToString("X2"));
             }
