@@ -65,11 +65,14 @@ namespace Weltezo.Titan.Controllers
                     {
                         if (!string.IsNullOrEmpty(match.Groups[2].Value))
                         {
-                            // int.Parse throws on any address part that is not numeric, such as
-                            // "2.x".
-                            int address = int.Parse(match.Groups[2].Value) - 1;
-                            assignment.Universe = univ - 1;
-                            assignment.Address = address;
+                            // An address part that is not numeric, such as "2.x", leaves the
+                            // assignment unchanged.
+                            int address;
+                            if (int.TryParse(match.Groups[2].Value, out address))
+                            {
+                                assignment.Universe = univ - 1;
+                                assignment.Address = address - 1;
+                            }
                         }
                         else
                         {

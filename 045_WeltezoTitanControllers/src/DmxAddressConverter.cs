@@ -37,15 +37,17 @@ namespace Weltezo.Titan.Controllers
                 if (match.Success)
                 {
                     int dmxUniverse = 1;
-                    if (int.TryParse(match.Groups[1].Value, out dmxUniverse))
+                    int dmxAddress = 0;
+                    // Text after the dot that is not a plain integer, e.g. "2.x", leaves the
+                    // assignment unchanged.
+                    if (int.TryParse(match.Groups[1].Value, out dmxUniverse)
+                        && (string.IsNullOrEmpty(match.Groups[2].Value) || int.TryParse(match.Groups[2].Value, out dmxAddress)))
                     {
                         // e.g. "2.15" sets universe 1 and address 14.
                         target.Universe = dmxUniverse - 1;
                         if (!string.IsNullOrEmpty(match.Groups[2].Value))
                         {
-                            // Text after the dot that is not a plain integer, e.g. "2.x", makes
-                            // int.Parse throw.
-                            target.Address = int.Parse(match.Groups[2].Value) - 1;
+                            target.Address = dmxAddress - 1;
                         }
                         else
                         {

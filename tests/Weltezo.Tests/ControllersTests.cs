@@ -101,6 +101,17 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void ADmxAddressTypedWithAUniverseKeepsTheAssignmentWhenTheAddressIsNoNumber()
+        {
+            var assignment = new ObservableDmxAssignment(2 * Weltezo.Acw.DmxAssignment.MaxUniverseAddress + 9);
+            var parameter = new ConvertedActionParameter(new MenuProperty<ObservableDmxAssignment>(assignment), new DmxAddressConverter());
+            parameter.Value = "4.15";
+            Assert.Equal(new[] { 3, 14 }, new[] { assignment.Universe, assignment.Address });
+            parameter.Value = "5.x";
+            Assert.Equal(new[] { 3, 14 }, new[] { assignment.Universe, assignment.Address });
+        }
+
+        [Fact]
         public void HandlePagesResolveToTheirOwnPage()
         {
             ProviderBase.Executor = new ScriptExecutor();
