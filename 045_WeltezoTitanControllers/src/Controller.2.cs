@@ -161,7 +161,7 @@ namespace Weltezo.Titan.Controllers
 
 			// value must be a boxed VisibilityMode; any other type throws InvalidCastException.
 			VisibilityMode mode = (VisibilityMode)value;
-            DisplayStyles result = DisplayStyles.Visible;
+            DisplayStyles result = DisplayStyles.Collapsed;
             if (mode == VisibilityMode.Visible)
             {
                 result = DisplayStyles.Visible;
