@@ -697,10 +697,10 @@ namespace Weltezo.Acw.Titan
         /// <param name="output"><see cref="Output"/></param>
         public DmxLineKey(int universe, ControlOutputSink output)
         {
-            // A negative universe sign-extends into the upper 32 bits and erases the output, so
-            // universe -1 packs to -1 for any output, the same value as Parked. Example: universe
-            // 3 with an output whose numeric value is 2 packs to 0x0000000200000003.
-            ulong u = (ulong)universe;
+            // Going through uint keeps a negative universe in the low word without filling the
+            // output word. Example: universe 3 with an output whose numeric value is 2 packs to
+            // 0x0000000200000003.
+            ulong u = (uint)universe;
             ulong s = (ulong)output;
             value = (Int64)(u | (s << 32)); // s u
         }

@@ -137,7 +137,6 @@ namespace Weltezo.Acw.Titan.Handles
 
 
         /// <summary>
-        /// A group built by the first constructor with null would make group.GetHashCode throw.
         /// Because + binds tighter than ^, the hash is ((page&lt;&lt;22)+(index&lt;&lt;8)) ^
         /// groupHash.
         /// </summary>
@@ -147,7 +146,7 @@ namespace Weltezo.Acw.Titan.Handles
                 // ReSharper disable NonReadonlyFieldInGetHashCode
                 hashCode = ( page << 22 )
                     + ( index << 8 )
-                    ^ ( group.GetHashCode() );
+                    ^ ( group?.GetHashCode() ?? 0 );
             // ReSharper restore NonReadonlyFieldInGetHashCode
             return hashCode;
         }
