@@ -62,9 +62,11 @@ namespace Weltezo.Tests
                 Assert.Equal("SPOT TWO", action.Run().Value);
                 Assert.Throws<ArgumentException>(() => two.TryParseUrlToWebAction(Url("script/2/Desk/Name?name=x"), null, out action));
 
-                // layer one writes the values into a script call, in their order
+                // layer one calls the script with the values, in their order, as data
                 new PresentationProcessor(menus).TryParseUrlToWebAction(Url("script/Desk/Double?value=9"), null, out action);
                 Assert.Equal(18, action.Run().Value);
+                new PresentationProcessor(menus).TryParseUrlToWebAction(Url("script/Desk/Name?text=Spot%20(front)"), null, out action);
+                Assert.Equal("SPOT (FRONT)", action.Run().Value);
 
                 Assert.True(two.GetPropertyFromURL(Url("property/2/Desk/Level"), out var path, out var level));
                 Assert.Equal("Desk.Level", path);

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Weltezo.Menus;
 
@@ -17,6 +19,7 @@ namespace Weltezo.WebAPI.Preprocessor
         {
             var callback = GetScriptFunction(url);
             var queryArgs = GetQueryArgs(url);
+            var arguments = new List<ActionParameter>();
 
             if (queryArgs.Count == 0)
             {
@@ -31,18 +34,22 @@ namespace Weltezo.WebAPI.Preprocessor
                         callback += "(";
                     }
 
-                    callback += ConvertParameter(queryArgs[i].Key, queryArgs[i].Value);
+                    callback += ConvertParameter(queryArgs[i].Key, queryArgs[i].Value, arguments);
 
                     i++;
                     callback += (i < queryArgs.Count ? "," : ")");
                 }
             }
 
-            action = new WebAPIAction(menuManager, callback);
+            action = new WebAPIAction(menuManager, callback, arguments.ToArray());
             return true;
         }
 
-        private string ConvertParameter(string key, string value)
+        /// <summary>
+        /// The script text of one argument. The value itself goes to the script as data, in
+        /// <paramref name="arguments"/>, and the text only names it, so no value is read as script.
+        /// </summary>
+        private string ConvertParameter(string key, string value, List<ActionParameter> arguments)
         {
             string ret = string.Empty;
 
@@ -57,11 +64,11 @@ namespace Weltezo.WebAPI.Preprocessor
                 case "userNumber":
                 case "dmxAssignment":
                 case "address":
-                    ret = key + ":" + value;
+                    ret = key + ":" + AddArgument(ToValue(value), arguments);
                     break;
 
                 case "colour":
-                    ret = key + ":\"" + value + "\"";
+                    ret = key + ":" + AddArgument(value, arguments);
                     break;
                 case "string":
                     if (value.Length == 0 || value[0] != '"')
@@ -74,11 +81,11 @@ namespace Weltezo.WebAPI.Preprocessor
                         value += "\"";
                     }
 
-                    ret = key + ":" + value;
+                    ret = key + ":" + AddArgument(value.Substring(1, value.Length - 2), arguments);
                     break;
 
                 case "titanId":
-                    ret = "titanId:" + value.Trim(new char[] { '{', '}' });
+                    ret = "titanId:" + AddArgument(ToValue(value.Trim(new char[] { '{', '}' })), arguments);
                     break;
 
                 case "location":
@@ -89,11 +96,11 @@ namespace Weltezo.WebAPI.Preprocessor
                     {
                         if (i == 0)
                         {
-                            locationFormated += "(\"" + args[i] + "\"";
+                            locationFormated += "(" + AddArgument(args[i], arguments);
                         }
                         else
                         {
-                            locationFormated += args[i];
+                            locationFormated += AddArgument(ToValue(args[i]), arguments);
                         }
 
                         locationFormated += (i < args.Length - 1 ? "," : ")");
@@ -103,11 +110,45 @@ namespace Weltezo.WebAPI.Preprocessor
                     break;
 
                 default:
-                    ret = value;
+                    ret = AddArgument(ToValue(value), arguments);
                     break;
             }
 
             return ret;
+        }
+
+        /// <summary>
+        /// Adds the value to the arguments and gives the script's link to it.
+        /// </summary>
+        private static string AddArgument(object value, List<ActionParameter> arguments)
+        {
+            var id = "webArgument" + arguments.Count;
+            arguments.Add(new ActionParameter(id, value));
+            return "{propertyLink id='" + id + "'}";
+        }
+
+        /// <summary>
+        /// The value that a script literal of the same text gives: a whole number, a decimal
+        /// number, true or false, else the text itself less the quotes around it.
+        /// </summary>
+        private static object ToValue(string value)
+        {
+            if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int whole))
+            {
+                return whole;
+            }
+
+            if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float fraction))
+            {
+                return fraction;
+            }
+
+            if (bool.TryParse(value, out bool flag))
+            {
+                return flag;
+            }
+
+            return value.Length > 1 && value[0] == '"' && value.Last() == '"' ? value.Substring(1, value.Length - 2) : value;
         }
     }
 
@@ -117,10 +158,13 @@ namespace Weltezo.WebAPI.Preprocessor
 
         public string Script { get; private set; }
 
-        public WebAPIAction(MenuManager menuManager, string script)
+        private ActionParameter[] arguments;
+
+        public WebAPIAction(MenuManager menuManager, string script, ActionParameter[] arguments)
         {
             this.menuManager = menuManager;
             this.Script = script;
+            this.arguments = arguments;
         }
 
         public ActionParameter Run()
@@ -128,7 +172,7 @@ namespace Weltezo.WebAPI.Preprocessor
             var action = new MenuAction();
             action.Script = Script;
 
-            var output = menuManager.PrimaryStack.Executor.Run(action, null, false);
+            var output = menuManager.PrimaryStack.Executor.Run(action, null, false, arguments);
 
             return new ActionParameter("result", output);
         }
