@@ -307,8 +307,9 @@ namespace Weltezo.WebAPI
 
         protected override void show_LoadShowFinished(object sender, EventArgs e)
         {
-            // Releases the thread blocked in ConnectToTitan during the first connect.
-            this.LoadCompleteSignal.Set();
+            // Releases the thread blocked in ConnectToTitan during the first connect. Before it no
+            // signal is made, and nothing waits.
+            this.LoadCompleteSignal?.Set();
         }
 
         protected override void ConnectToTitan(TitanEngineController.StartupStates startupState)
@@ -317,8 +318,10 @@ namespace Weltezo.WebAPI
             // Later reconnects return right after the base call.
             if (firstConnect)
             {
-                base.ConnectToTitan(startupState);
+                // Made before the base call starts the load, so a load that finishes during the
+                // call still releases the wait.
                 this.LoadCompleteSignal = new ManualResetEvent(false);
+                base.ConnectToTitan(startupState);
                 this.LoadCompleteSignal.WaitOne();
             }
             else
