@@ -1201,7 +1201,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
 			// Text that does not parse as a number is ignored and no event is fired.
 			if (int.TryParse(targetId, out groupId))
 			{
-				Provider.BeginFireEvent("Shapes.GroupHandle", new ActionParameter("groupHandle", this.Groups.GetGroupHandle(groupId)));
+				Provider.BeginFireEvent("KeyFrames.GroupHandle", new ActionParameter("groupHandle", this.Groups.GetGroupHandle(groupId)));
 			}
 		}
 
