@@ -77,8 +77,8 @@ namespace Weltezo.Titan.Controllers
         public virtual ChannelInfo GetChannelInformation(int channel)
         {
             // A missing item is created and filled before returning, or queued when
-            // ForceAsyncUpdate is set. An existing stale item is returned as it is, because only
-            // ForceSyncUpdateOnStale flags an existing item for update.
+            // ForceAsyncUpdate is set. An existing stale item is returned as it is, and a refresh
+            // of it is queued.
             return GetInfoItem(channel, GetInfoOptions.GetOnStaleTriggersAsyncUpdate);
         }
 

@@ -53,7 +53,7 @@ namespace Weltezo.Titan.Controllers
         public virtual CueInfo GetCueInformation(CueIdentifier cue)
         {
             // A missing cue is created and filled before returning. An existing stale cue is
-            // returned without a refresh being triggered here.
+            // returned as it is, and a refresh of it is queued.
             return GetInfoItem(cue, GetInfoOptions.GetOnStaleTriggersAsyncUpdate);
         }
 

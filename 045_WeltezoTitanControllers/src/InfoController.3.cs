@@ -229,7 +229,8 @@ namespace Weltezo.Titan.Controllers
         }
 
         /// <summary>
-        /// A stale item that exists is refreshed on the queue unless ForceSyncUpdateOnStale is set.
+        /// A stale item that exists is refreshed on the queue unless ForceSyncUpdateOnStale (a sync
+        /// refresh) or GetOnStaleDoesNotTriggerAsyncUpdate (none) is set.
         /// A new or null item is updated synchronously, or asynchronously when forced. In every
         /// case it is signalled initialised, even if the update throws, so waiters are released.
         /// </summary>
@@ -304,10 +305,9 @@ namespace Weltezo.Titan.Controllers
                     }
                     else
                     {
-                        // An item that exists but is stale needs an update only when the caller
-                        // asks for a synchronous refresh. Otherwise the stale value is served as
-                        // it is.
-                        needToUpdate = infoObject.Stale && (options & GetInfoOptions.ForceSyncUpdateOnStale) == GetInfoOptions.ForceSyncUpdateOnStale;
+                        // An item that exists but is stale needs an update unless the caller
+                        // asks for the stale value without one and no synchronous refresh.
+                        needToUpdate = infoObject.Stale && ((options & GetInfoOptions.ForceSyncUpdateOnStale) == GetInfoOptions.ForceSyncUpdateOnStale || (options & GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate) != GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate);
                     }
                 }
             }

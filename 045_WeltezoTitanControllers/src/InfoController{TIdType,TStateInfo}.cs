@@ -379,8 +379,6 @@ namespace Weltezo.Titan.Controllers
                 // If it already exists, update asynchronously unless a sync update is forced
                 if (exists && (options & GetInfoOptions.ForceSyncUpdateOnStale) != GetInfoOptions.ForceSyncUpdateOnStale)
                 {
-                    // This is reached only for an id mapped to null. A stale existing item needs
-                    // ForceSyncUpdateOnStale to get this far, and that flag skips this branch.
                     this.UpdateInfoItemAsync(id);
                 }
                 else if ((options & GetInfoOptions.ForceAsyncUpdate) == GetInfoOptions.ForceAsyncUpdate ||
@@ -450,7 +448,7 @@ namespace Weltezo.Titan.Controllers
                     else
                     {
                         // If it exists check for update needed
-                        needToUpdate = infoObject.Stale && (options & GetInfoOptions.ForceSyncUpdateOnStale) == GetInfoOptions.ForceSyncUpdateOnStale;
+                        needToUpdate = infoObject.Stale && ((options & GetInfoOptions.ForceSyncUpdateOnStale) == GetInfoOptions.ForceSyncUpdateOnStale || (options & GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate) != GetInfoOptions.GetOnStaleDoesNotTriggerAsyncUpdate);
                     }
                 }
             }

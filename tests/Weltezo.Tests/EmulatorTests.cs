@@ -173,6 +173,14 @@ namespace Weltezo.Tests
             remote.CommandLine.RunCommand("1 THRU 2 @ 50");
             remote.CommandLine.RunCommand("1 THRU 3 @ +10");
             Assert.Equal(new[] { 0.6f, 0.6f, 0.1f }, new[] { 1001, 1002, 1003 }.Select(id => fixtures.GetFixtureControl(id, (int)AcwFixtureControl.Bright).LiveLevel.RangeValue.ScaledValue));
+            // a stale fixture's info, got with no options, comes as it is and is refreshed in the background
+            var spot = remote.CommandLine.Fixtures.GetFixtureInfo(1001, GetInfoOptions.None);
+            spot.FixtureInfo = null;
+            spot.Stale = true;
+            Assert.Same(spot, remote.CommandLine.Fixtures.GetFixtureInfo(1001, GetInfoOptions.None));
+            wait.Restart();
+            while (spot.FixtureInfo == null && wait.ElapsedMilliseconds < 5000) Thread.Sleep(50);
+            Assert.Equal(1001, spot.FixtureInfo?.Id);
 
             // the chase wheels, turned while no chase is connected, leave things as they are
             remote.PlaybackControl.Chases.IncrementSpeed(1f, 1f);
