@@ -1118,7 +1118,7 @@ namespace Weltezo.Titan.Controllers.Editor.Programmer
             if (int.TryParse(targetId, out titanId))
             {
                 Provider.BeginFireEvent(
-                    "Shapes.GroupHandle",
+                    "KeyFrames.GroupHandle",
                     new ActionParameter("groupHandle", Groups.GetGroupHandle(titanId))
                     );
             }
