@@ -17,6 +17,7 @@ using Weltezo.Acw.Panel;
 using Weltezo.Acw.Titan;
 using Weltezo.Acw.Titan.Clients;
 using Weltezo.Acw.UsbExpert;
+using Weltezo.Acw.UsbExpert.Midi;
 using Weltezo.Acw.UsbExpert.Ups;
 using Weltezo.Menus;
 using Weltezo.Menus.Providers;
@@ -29,6 +30,8 @@ using Weltezo.Titan.Controllers.Console.Dmx;
 using Weltezo.Titan.Controllers.Console.PanelHardware;
 using Weltezo.Titan.Controllers.Console.Triggers;
 using Weltezo.Titan.Controllers.Console.Ups;
+using Weltezo.Titan.Controllers.Handles;
+using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Session;
 using Weltezo.TitanEmulator;
 using Xunit;
@@ -126,6 +129,53 @@ namespace Weltezo.Tests
                 }
                 Assert.Equal(new[] { 1, 0, 1 }, target.Received);
             }
+        }
+
+        [Fact]
+        public void MidiControlChangeOverThresholdPressesThePanelButtonBoundToItsController()
+        {
+            var manager = Load("<input id='Go'><events><event type='OnButtonDown'>Remote.Apply(1)</event><event type='OnButtonUp'>Remote.Apply(0)</event></events></input>");
+            var target = new Target();
+            using (var provider = new ActionProvider())
+            {
+                provider.RegisterProvider(target);
+                var mapping = new TriggerMapping { Enabled = true };
+                // Bound to controller 7 on channel 0 (the stimulus's keys run "MIDI: B0 07 64", "MIDI: B0 07", "MIDI: B0").
+                var key = new MidiEvent { Command = new MidiCommand(1, 0, 0, MidiCommands.Continuous, new byte[] { 7, 100 }) }.Keys.ElementAt(1);
+                mapping.AddTrigger(key, TriggerFactory.CreatePanelButtonTrigger(new MidiStimulusAdaptor(), "Go", "", 0, false, 64));
+                foreach (var value in new byte[] { 100, 10 })
+                {
+                    mapping.Fire(new MidiEvent { Command = new MidiCommand(1, 0, 0, MidiCommands.Continuous, new byte[] { 7, value }) });
+                    manager.Executor.FlushWorkQueue(TimeSpan.FromSeconds(5));
+                }
+                Assert.Equal(new[] { 1, 0 }, target.Received);
+            }
+        }
+
+        /// <summary>The playbacks' handle functions, as far as a handle is found by its console id.</summary>
+        class PlaybackHandles : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            readonly CueListHandle cueList;
+            public PlaybackHandles(CueListHandle cueList) : base(typeof(IHandleFunctionProvider)) { this.cueList = cueList; }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)message;
+                var found = call.MethodName == "GetHandleFromId" && cueList.TitanId.Equals(call.GetArg(0)) ? cueList : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(found, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void HandleTriggerSavedAndLoadedAgainKeepsItsTargetHandle()
+        {
+            var handles = new HandleController(new MenuManager(), null, new DistributedPropertiesController(), null);
+            var cueList = new CueListHandle("Playbacks", 0, 0, 2001);
+            handles.RegisterHandleActionsController(typeof(CueListHandle), (IHandleFunctionProvider)new PlaybackHandles(cueList).GetTransparentProxy());
+            var template = new TriggerActionTemplate { Id = "Fire", Type = TriggerTypes.Action, MacroScript = "Playbacks.PlayPlayback(targetHandle)" };
+            var trigger = TriggerFactory.CreateHandleActionTrigger(new DmxStimulusAdaptor(), cueList, template, 0, 255, 128, false);
+            TriggerFactory.HandleActionFactory.Handles = handles;
+            // Clone saves the trigger and loads it again, as its mapping is stored with the show and read back.
+            Assert.Same(cueList, ((TriggerHandleAction)trigger.Clone().Action).TargetHandle);
         }
     
         [Fact]
