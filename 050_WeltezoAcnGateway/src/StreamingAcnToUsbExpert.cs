@@ -365,7 +365,7 @@ namespace Weltezo.Acn.Gateway
             get
             {
                 lock (outputPorts)
-                    return outputPorts;
+                    return outputPorts.ToList();
             }
         }
 
@@ -374,7 +374,7 @@ namespace Weltezo.Acn.Gateway
             get
             {
                 lock (outputPorts)
-                    return outputPorts.Where(item => item.Available);
+                    return outputPorts.Where(item => item.Available).ToList();
             }
         }
 
@@ -452,9 +452,8 @@ namespace Weltezo.Acn.Gateway
 
                     // Sort key example: panel 2, port 3 gives (2 << 8) + 3 = 515, and panel 1,
                     // port 255 gives 511, so ports sort by panel and then by port as long as
-                    // PortId stays below 256. The list is rebuilt, so the field afterwards refers
-                    // to a new list object.
-                    outputPorts = outputPorts.OrderBy(item => (item.Settings.PanelId << 8) + item.Settings.PortId).ToList();
+                    // PortId stays below 256. The list is sorted in place, as it is the lock object.
+                    outputPorts.Sort((a, b) => ((a.Settings.PanelId << 8) + a.Settings.PortId).CompareTo((b.Settings.PanelId << 8) + b.Settings.PortId));
                 }
                 else
                 {

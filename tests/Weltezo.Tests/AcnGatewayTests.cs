@@ -168,5 +168,22 @@ namespace Weltezo.Tests
             var change = (global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Reply)gateway.Gateway.DmxBridge.ProcessPacket(controller, new global::Acn.Rdm.Packets.Net.EndpointDeviceListChange.Get { EndpointID = 4 });
             Assert.Equal(new[] { 4, gateway.Gateway.DmxBridge.EndpointDeviceListChangeNumber }, new[] { (int)change.EndpointID, change.ListChangeNumber });
         }
+
+        /// <summary>A thread that reads the ports waits for a refresh (here the first, at Start) to end.</summary>
+        [Fact]
+        public void ThePortsAreNotReadWhileARefreshChangesThem()
+        {
+            var bridge = new StreamingAcnToUsbExpert();
+            bool? readDuringRefresh = null;
+            bridge.OutputPortsChanged += (sender, e) =>
+            {
+                var reader = new Thread(() => _ = bridge.FirstPort);
+                reader.Start();
+                readDuringRefresh = readDuringRefresh ?? reader.Join(1000);
+            };
+            // no Stop(): under Mono closing its hub and DMX clients over net.tcp waits out their close timeout
+            bridge.Start();
+            Assert.False(readDuringRefresh);
+        }
     }
 }
