@@ -428,7 +428,7 @@ namespace Weltezo.WebAPI
                 {
                     if (!(item is WorkspaceHandle))
                     {
-                        if (string.IsNullOrEmpty(pageIndex) || pageIndexAsInt < 0 || handleGroup.GetHandlePageIndex(item) == pageIndexAsInt || handleGroup.GetPageName(item, HandleGroup.PageNameFormat.IndexLabelOnly) == pageIndex)
+                        if (string.IsNullOrEmpty(pageIndex) || handleGroup.GetHandlePageIndex(item) == pageIndexAsInt || handleGroup.GetPageName(item, HandleGroup.PageNameFormat.IndexLabelOnly) == pageIndex)
                         {
                             list.Add(AcwHandleExtended.FromAcwHandle(item, verbose));
                         }
