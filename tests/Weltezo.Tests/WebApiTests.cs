@@ -31,7 +31,7 @@ namespace Weltezo.Tests
         private static Uri Url(string path) => new Uri("http://localhost:" + WebAPIRestService.Port + "/titan/" + path);
 
         [Fact]
-        public void ServiceRootLinksTheHandles()
+        public void ServiceRootLinksTheHandlesAndAPreflightAllowsTheApisMethods()
         {
             var api = new WebAPIRestService(new MenuManager());
             api.Open();
@@ -39,6 +39,13 @@ namespace Weltezo.Tests
             {
                 using (var client = new WebClient())
                     Assert.Equal("{\"handles\":\"http:\\/\\/localhost:14430\\/titan\\/handles\"}", client.DownloadString(Url("")));
+
+                // a browser's CORS preflight before it sets a property
+                var preflight = WebRequest.CreateHttp(Url("property/Desk/Level"));
+                preflight.Method = "OPTIONS";
+                preflight.Headers.Add("Access-Control-Request-Method", "PUT");
+                using (var response = preflight.GetResponse())
+                    Assert.Contains("PUT", response.Headers["Access-Control-Allow-Methods"]);
             }
             finally
             {
