@@ -12,6 +12,9 @@ using Weltezo.Menus;
 using Weltezo.Menus.Maths;
 using Weltezo.Remote;
 using Weltezo.Titan.Controllers;
+using Weltezo.Titan.Controllers.Editor;
+using Weltezo.Titan.Controllers.Editor.Playbacks;
+using Weltezo.Titan.Controllers.Editor.Selection;
 using Weltezo.Titan.Controllers.Handles;
 using Weltezo.Titan.Controllers.Handles.Custom;
 using Weltezo.Titan.Controllers.Session;
@@ -137,6 +140,8 @@ namespace Weltezo.Tests
             public PlaybackController PlaybackControl => Playbacks;
             public CommandController CommandLine => Commands;
             public ITitanSession Session => Titan.Session;
+            public FixtureSelectionController SelectionControl => Selection;
+            public FixtureController FixturesControl => Fixtures;
         }
 
         [Fact]
@@ -202,6 +207,21 @@ namespace Weltezo.Tests
             programmers.SetCurrentProgrammer(programmers.BlindProgrammerIds, CopySelectionType.RestorePreviousSelection);
             programmers.SetCurrentProgrammer(programmers.ABProgrammerIds, CopySelectionType.MergeBothSelections);
             Assert.Equal(programmers.ABProgrammerIds, programmers.CurrentProgrammerIds);
+
+            // the fixture order editor, active on a cue, shows the step of the cue chosen next
+            var cueLibrary = remote.Session.GetClient<ICueLibrary>().Client;
+            cueLibrary.GetPlaybackCue(0, programmers.BlindProgrammerIds.CueId).FixturesInThisCue.Add(new AcwFixtureLocation(1001, 0, 0));
+            cueLibrary.GetPlaybackCue(0, programmers.ABProgrammerIds.CueId).FixturesInThisCue.Add(new AcwFixtureLocation(1002, 0, 0));
+            var cues = new PlaybackCueSelectionEditor("Playbacks.Editor.CueSelection", remote.FixturesControl, remote.PlaybackControl.CueController, null);
+            var order = new PlaybackFixtureOrderEditor(remote.Handles, remote.FixturesControl, remote.PlaybackControl,
+                new Titan.Controllers.CueFixtureSelectionEditor("Playbacks.Editor.Selection", remote.Handles, remote.FixturesControl, remote.PlaybackControl, null), cues, remote.SelectionControl);
+            remote.SelectionControl.SetContextSelection("PlaybackFixtureOrderStep");
+            var step = (SelectionEditorBase)remote.SelectionControl.ContextSelection.Selection;
+            cues.SetContextCue(remote.PlaybackControl.CueController.GetHandle(programmers.BlindProgrammerIds.PlaybackId, programmers.BlindProgrammerIds.CueId));
+            order.Active = true;
+            Assert.Equal(new[] { 1001 }, step.FullSelection.Select(h => h.FixtureId));
+            cues.SetContextCue(remote.PlaybackControl.CueController.GetHandle(programmers.ABProgrammerIds.PlaybackId, programmers.ABProgrammerIds.CueId));
+            Assert.Equal(new[] { 1002 }, step.FullSelection.Select(h => h.FixtureId));
             remote.Stop();
         }
     }

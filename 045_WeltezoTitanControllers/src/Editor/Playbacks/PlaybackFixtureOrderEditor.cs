@@ -298,11 +298,14 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
 					}
 
 					// Stops the SelectionChanged handler from writing this programmatic selection
-					// back as step assignments. The finally block resets it on failure.
+					// back as step assignments. The finally block resets it on failure. The
+					// restriction follows the cue first, so a previous cue's fixtures do not
+					// filter the fill, and what it drops is not written back.
 					FillingSelection = true;
 
 					try
 					{
+						SetStepRestriction();
 						StepFixtureSelection.SetNewSelection(fixturesToSelect);
 					}
 					finally

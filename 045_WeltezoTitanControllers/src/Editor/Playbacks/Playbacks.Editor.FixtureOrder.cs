@@ -249,9 +249,11 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
 		            
 		            FillingSelection = true;
 		            // The flag is reset in finally so an exception in SetNewSelection cannot leave
-		            // user edits ignored.
+		            // user edits ignored. The restriction follows the cue first, so a previous cue's
+		            // fixtures do not filter the fill, and what it drops is not written back.
 		            try
 		            {
+		                SetStepRestriction();
 		                StepFixtureSelection.SetNewSelection(handles);
 		            }
 		            finally 
