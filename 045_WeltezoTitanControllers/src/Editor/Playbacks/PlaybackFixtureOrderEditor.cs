@@ -381,8 +381,12 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
 					// Update the display quickly - not 100% accurate (might be another cue) but quick for UI responsiveness
 					fixture.Info.FixtureOrderNumber = EditingStepNumber;
 
-					// Update the Fixture/ Cue list too
-					Playbacks.CueController.GetCueInfo(CueSelection.CueSelection.ContextHandle.CueId).Cue.FixturesInThisCue.FindLast(loc => loc.Id == fixture.FixtureId).XPosition = EditingStepNumber;
+					// Update the Fixture/ Cue list too, where the cached cue holds the fixture
+					var location = Playbacks.CueController.GetCueInfo(CueSelection.CueSelection.ContextHandle.CueId).Cue.FixturesInThisCue.FindLast(loc => loc.Id == fixture.FixtureId);
+					if (location != null)
+					{
+						location.XPosition = EditingStepNumber;
+					}
 
 					if (AutoIncrementStep)
 					{

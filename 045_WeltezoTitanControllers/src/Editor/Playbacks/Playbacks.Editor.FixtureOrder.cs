@@ -321,8 +321,12 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
                     // Update our viewable info:
                     var cueInfo = Playbacks.CueController.GetCueInfo(CueSelection.CueSelection.ContextHandle.CueId);
                     // Updates the last matching location in the cached cue info so the display
-                    // agrees without a reload.
-                    cueInfo.Cue.FixturesInThisCue.FindLast(loc => loc.Id == fixture.FixtureId).XPosition = EditingStepNumber;
+                    // agrees without a reload; a fixture the cached cue does not hold has none.
+                    var location = cueInfo.Cue.FixturesInThisCue.FindLast(loc => loc.Id == fixture.FixtureId);
+                    if (location != null)
+                    {
+                        location.XPosition = EditingStepNumber;
+                    }
 
                     if (AutoIncrementStep)
                     {
