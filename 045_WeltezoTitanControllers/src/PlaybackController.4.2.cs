@@ -608,7 +608,7 @@ namespace Weltezo.Titan.Controllers
                 {
                     UpdatePlaybackProperty(this.Session.CreateToken(), 
                         info.PlaybackInfo.Id,
-                        new TitanProperty<PlaybackProperties>( PlaybackProperties.Get.OutputStreamExternal, info.PlaybackInfo.Blind ? AcwOutputStream.Programmer : AcwOutputStream.Blind ));
+                        new TitanProperty<PlaybackProperties>( PlaybackProperties.Get.OutputStreamExternal, info.PlaybackInfo.Blind ? AcwOutputStream.Normal : AcwOutputStream.Blind ));
                 }
             }
         }
@@ -624,8 +624,7 @@ namespace Weltezo.Titan.Controllers
 
                 if (info != null && info.PlaybackInfo != null && info.PlaybackInfo.Blind )
                 {
-                    // Blind playbacks are returned to Normal output, not Programmer as in the
-                    // toggle.
+                    // Blind playbacks are returned to Normal output, as the toggle does.
                     UpdatePlaybackProperty(this.Session.CreateToken(),
                         info.PlaybackInfo.Id,
                         new TitanProperty<PlaybackProperties>(PlaybackProperties.Get.OutputStreamExternal, AcwOutputStream.Normal));
