@@ -266,9 +266,12 @@ namespace Weltezo.Titan.Controllers
                                     }
                                     break;
                                 case CopySelectionType.CopyAndShiftSelection:
-                                    selectionData = saveData;
-                                    // Shifting mutates saveData, which is also the object just
-                                    // stored for the previous programmer.
+                                    // Saved data shares its pairs with the live selection, which
+                                    // takes the shift, so the entry stored for the previous
+                                    // programmer gets copies.
+                                    selectionData = this.SaveSelectionData();
+                                    saveData.SelectedFixtures = new PanelHandleSelection<FixtureHandle>(this.Handles) { SelectionState = SelectionState.None };
+                                    saveData.SelectedFixtures.Set(selectionData.SelectedFixtures);
                                     selectionData.SelectedFixtures.ShiftSelectionToBaseCoordinates();
                                     break;
 

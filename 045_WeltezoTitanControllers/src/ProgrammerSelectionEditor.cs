@@ -94,8 +94,8 @@ namespace Weltezo.Titan.Controllers
                         this.programmerFixtureSelections.Remove(e.PreviousProgrammer);
                     }
 
-                    // Saved before the switch because the copy and shift modes reuse this same
-                    // object rather than building a new one.
+                    // Saved before the switch because the copy-existing and merge modes reuse
+                    // this same object rather than building a new one.
                     var currentSelection = SaveSelectionData();
                     this.programmerFixtureSelections.Add(e.PreviousProgrammer, currentSelection);
 
@@ -112,9 +112,11 @@ namespace Weltezo.Titan.Controllers
                             }
                             break;
                         case CopySelectionType.CopyAndShiftSelection:
-                            // selectionData is the same instance just stored for the previous
-                            // programmer, so the shift below also applies to that stored entry.
-                            selectionData = currentSelection;
+                            // Saved data shares its pairs with the live selection, which takes the
+                            // shift, so the entry stored for the previous programmer gets copies.
+                            selectionData = SaveSelectionData();
+                            currentSelection.SelectedFixtures = new PanelHandleSelection<FixtureHandle>(Handles) { SelectionState = SelectionState.None };
+                            currentSelection.SelectedFixtures.Set(selectionData.SelectedFixtures);
                             selectionData.SelectedFixtures.ShiftSelectionToBaseCoordinates();
                             break;
                         case CopySelectionType.None:

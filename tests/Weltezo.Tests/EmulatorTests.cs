@@ -1,6 +1,8 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Weltezo.Acw;
@@ -207,6 +209,16 @@ namespace Weltezo.Tests
             programmers.SetCurrentProgrammer(programmers.BlindProgrammerIds, CopySelectionType.RestorePreviousSelection);
             programmers.SetCurrentProgrammer(programmers.ABProgrammerIds, CopySelectionType.MergeBothSelections);
             Assert.Equal(programmers.ABProgrammerIds, programmers.CurrentProgrammerIds);
+            // a selection copied and shifted to another programmer is restored unshifted to the one it left (on the palette's
+            // selection: the programmer's own also sends its edit fixtures, which the emulator does not take)
+            var palette = (ProgrammerSelectionEditor)typeof(PaletteController).GetProperty("UpdatePaletteSelection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(remote.PlaybackControl.Palettes);
+            Action<AcwProgrammerIdPair, AcwProgrammerIdPair, CopySelectionType> change = (to, from, copy) => typeof(ProgrammerSelectionEditor).GetMethod("OnProgrammerChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(palette, new object[] { programmers, new ProgrammerChangedEventArgs { ChangeType = ProgrammerChangeEventTypes.Select, Programmer = to, PreviousProgrammer = from, CopySelectionType = copy } });
+            palette.SelectFixturesWithTitanIds(new[] { new AcwFixtureLocation(1002, 1, 0), new AcwFixtureLocation(1003, 2, 0) }, new SelectionPattern());
+            change(programmers.BlindProgrammerIds, programmers.ABProgrammerIds, CopySelectionType.CopyAndShiftSelection);
+            Assert.Equal(new[] { 0f, 1f }, palette.FullSelection.GetSelectedItemsLocations().Select(l => l.XPosition));
+            change(programmers.ABProgrammerIds, programmers.BlindProgrammerIds, CopySelectionType.RestorePreviousSelection);
+            Assert.Equal(new[] { 1f, 2f }, palette.FullSelection.GetSelectedItemsLocations().Select(l => l.XPosition));
 
             // the fixture order editor, active on a cue, shows the step of the cue chosen next
             var cueLibrary = remote.Session.GetClient<ICueLibrary>().Client;
