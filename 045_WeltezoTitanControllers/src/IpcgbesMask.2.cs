@@ -680,8 +680,7 @@ namespace Weltezo.Titan.Controllers
 
 
         /// <summary>
-        /// Reads the map with the indexer, so every single flag needs a stored state or a
-        /// KeyNotFoundException is thrown.
+        /// A flag with no stored state is left out of the mask.
         /// </summary>
         public AcwRecordMask GetIncludeAllMask()
         {
@@ -691,7 +690,7 @@ namespace Weltezo.Titan.Controllers
             {
                 if (key != AcwScreenMasks.AttributeBanks && key != AcwRecordMask.BankGroups && key != AcwRecordMask.None)
                 {
-                    if (attributeMaskState[key] == MaskStates.IncludeAll)
+                    if (attributeMaskState.ContainsKey(key) && attributeMaskState[key] == MaskStates.IncludeAll)
                     {
                         returnValue = returnValue | key;
                     }

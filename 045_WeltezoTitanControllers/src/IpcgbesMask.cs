@@ -736,7 +736,7 @@ namespace Weltezo.Titan.Controllers
       foreach (AcwRecordMask mask in AcwRecordMaskExtensions.AllMaskEntries)
       {
         // Only entries explicitly in IncludeAll are collected.
-        if (this.attributeMaskState[mask] == MaskStates.IncludeAll)
+        if (this.attributeMaskState.ContainsKey(mask) && this.attributeMaskState[mask] == MaskStates.IncludeAll)
         {
           includeMask |= mask;
         }

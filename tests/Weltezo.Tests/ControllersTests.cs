@@ -74,6 +74,12 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void AMaskNeverResetHasNoEntryInIncludeAll()
+        {
+            Assert.Equal(AcwRecordMask.None, new IpcgbesMask().GetIncludeAllMask());
+        }
+
+        [Fact]
         public void AColourIconKeepsOneOfTwoColoursWithinMatchDistance()
         {
             // as PaletteController.GenerateColourIcon gathers them: 31 and 33 red lie either side of a band edge
