@@ -131,6 +131,14 @@ namespace Weltezo.Tests
 
             var interlaced = new InterlacedHandleGroup("All", 10, 30, group, new HandleGroup("Fx", 10, 20), new HandleGroup("Cues", 10, 20));
             Assert.Equal(7, interlaced.GetHandlePageIndex(new MacroLibraryHandle("All", 7, 0, "m")));
+
+            // a menu location [group, page, index], counted from 1, names the handle on that page
+            var handles = new HandleController(new MenuManager(), null, new DistributedPropertiesController(), null);
+            handles.AddGroup(new HandleGroup("Playbacks", 10, 20));
+            var onPage2 = new Handle("Playbacks", 1, 4);
+            handles.ClaimHandle(null, new Handle("Playbacks", 0, 4));
+            handles.ClaimHandle(null, onPage2);
+            Assert.Same(onPage2, new Weltezo.Titan.Controllers.MenuConverters.HandleLocationCastConverter(handles).ConvertBack(new List<object> { "Playbacks", 2, 5 }, null, null));
         }
 
         [Fact]

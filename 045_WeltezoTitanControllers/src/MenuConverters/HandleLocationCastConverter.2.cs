@@ -87,9 +87,8 @@ namespace Weltezo.Titan.Controllers.MenuConverters
                             }
                         }
 
-                        // The lookup uses only group and id; the user number is kept only in the
-                        // HandleReference returned when no handle is found.
-                        Handle handle = handles.GetHandle(group, id);
+                        // Without a user number the lookup is on the group's current page.
+                        Handle handle = collection.Count == 3 ? handles.GetHandle(group, userNumber, id) : handles.GetHandle(group, id);
                         if (handle == null)
                         {
                             return new HandleReference(group, userNumber, id);

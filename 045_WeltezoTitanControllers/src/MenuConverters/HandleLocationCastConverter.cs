@@ -53,9 +53,8 @@ namespace Weltezo.Titan.Controllers.MenuConverters
                            if (listVal[1] is String) locn = Int32.Parse((string)listVal[1]) - 1;
                        }
 
-                       // The lookup uses only type and location. The page is kept only in the
-                       // fallback reference.
-                       Handle h = handles.GetHandle(type, locn);
+                       // Without a page the lookup is on the group's current page.
+                       Handle h = listVal.Count == 3 ? handles.GetHandle(type, page, locn) : handles.GetHandle(type, locn);
                        return h == null ? (object)new HandleReference(type, page, locn) : h;
                    }
                }
