@@ -65,7 +65,7 @@ namespace Weltezo.Titan.Controllers
 		/// </summary>
 		private void MoveMidPoint(float translation)
 		{
-			List<FanBezierAnchor> anchors = new List<FanBezierAnchor>(FanCurve.Anchors);
+			List<FanBezierAnchor> anchors = FanCurve.FromArray(FanCurve.ToArray()).Anchors;
 			
 			foreach(var anchor in anchors)
 			{
@@ -74,7 +74,7 @@ namespace Weltezo.Titan.Controllers
 				anchor.SecondControl.X -= translation;
 			}
 			
-			Curve.Anchors = anchors;
+			Curve = new FanCurve { Anchors = anchors };
 		}
 	}
 }

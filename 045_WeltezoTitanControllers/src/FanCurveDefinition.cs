@@ -61,11 +61,11 @@ namespace Weltezo.Titan.Controllers
 
         /// <summary>
         /// The new midpoint is subtracted from each anchor X, so 0.3 moves an anchor at 0.5 to 0.2.
-        /// Only the list is copied, so FanCurve's anchor objects shift too.
+        /// The anchors are copied, so FanCurve keeps its own.
         /// </summary>
         private void MoveMidPoint(float translation)
         {
-            List <FanBezierAnchor>  fanAchors = new List<FanBezierAnchor>(FanCurve.Anchors);
+            List <FanBezierAnchor>  fanAchors = FanCurve.FromArray(FanCurve.ToArray()).Anchors;
 
             foreach (FanBezierAnchor anchor in fanAchors)
             {
@@ -74,7 +74,7 @@ namespace Weltezo.Titan.Controllers
                 anchor.SecondControl.X -= translation;
             }
 
-            Curve.Anchors = fanAchors;
+            Curve = new FanCurve { Anchors = fanAchors };
         }
     }
 

@@ -99,6 +99,17 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void AFanMidPointMovedTwiceShiftsTheCurveOnceAndLeavesItsSource()
+        {
+            var source = new[] { 0f, 1f, 0f, 1f, 0.5f, 1f };
+            var fan = new FanCurveDefinition("Arrow", "Arrow") { FanCurve = Weltezo.Acw.Titan.Fixtures.FanCurve.FromArray(source) };
+            fan.MidPoint = 1f;
+            fan.MidPoint = 0.25f;
+            Assert.Equal(source, fan.FanCurve.ToArray());
+            Assert.Equal(new[] { -0.25f, 1f, -0.25f, 1f, 0.25f, 1f }, fan.Curve.ToArray());
+        }
+
+        [Fact]
         public void AFloatWithNoValueShowsItsDefault()
         {
             var converter = new FloatMenuPropertyConverter { Units = "s" };
