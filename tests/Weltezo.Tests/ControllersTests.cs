@@ -209,6 +209,13 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void TheSystemHaloViewShowsTheSystemColour()
+        {
+            var system = new Weltezo.Acw.AcwColour(255, 0, 128, 255);
+            Assert.Same(system, HandleHaloView.System.GetDisplayHalo(new Weltezo.Acw.AcwColour(255, 255, 0, 0), system));
+        }
+
+        [Fact]
         public void ChaseSpeedTypedInSecondsKeepsWithinTheMaximumTempo()
         {
             var seconds = new SpeedConverter(Weltezo.Titan.Controllers.Editor.PlaybackTimesEditor.MaxChaseSpeedValue) { OutputUnits = TempoUnitsSettings.Seconds };

@@ -154,6 +154,10 @@ namespace Weltezo.Titan.Controllers.Handles
                     // Custom mode never falls back to the system halo.
                     return (customHalo.A == 1.0f) ? customHalo : AcwColour.Empty;
                 }
+            case HandleHaloView.System:
+                {
+                    return (systemHalo.A == 1.0f) ? systemHalo : AcwColour.Empty;
+                }
             // Any unrecognised view value draws no halo.
             case HandleHaloView.None:
             default:

@@ -22,7 +22,6 @@ namespace Weltezo.Titan.Controllers.Handles {
                         return customHalo;
                     }
                     else if ( systemHalo != null && systemHalo.A == 1.0f ) {
-                        // The system colour is used only in Auto.
                         return systemHalo;
                     }
                     else {
@@ -36,6 +35,15 @@ namespace Weltezo.Titan.Controllers.Handles {
                     }
                     else {
                         // Custom never falls back to the system colour.
+                        return BranoliaColour.Empty;
+                    }
+
+                case HandleHaloView.System:
+                    // System - Must have a system halo set
+                    if ( systemHalo != null && systemHalo.A == 1.0f ) {
+                        return systemHalo;
+                    }
+                    else {
                         return BranoliaColour.Empty;
                     }
 
