@@ -878,19 +878,19 @@ namespace Weltezo.Screens.Layout.Wpf
 								break;
 
 							case ScrollRequest.Behaviour.LineUp:
-								ContextWindowScroller.LineRight();
-								break;
-
-							case ScrollRequest.Behaviour.LineDown:
 								ContextWindowScroller.LineLeft();
 								break;
 
+							case ScrollRequest.Behaviour.LineDown:
+								ContextWindowScroller.LineRight();
+								break;
+
 							case ScrollRequest.Behaviour.PageUp:
-								ContextWindowScroller.PageRight();
+								ContextWindowScroller.PageLeft();
 								break;
 
 							case ScrollRequest.Behaviour.PageDown:
-								ContextWindowScroller.PageLeft();
+								ContextWindowScroller.PageRight();
 								break;
 						}
 						break;
