@@ -28,9 +28,9 @@ namespace Weltezo.Screens.Touch.Controls
 
 				if ( selected )
 				{
-					// A selected, stretched fader in Levels style gets a fixed 15 pixels. Any
-					// other selected case takes one star of the remaining space.
-					if ( displayStyle == ControlDisplayStyles.Levels && stretch )
+					// A selected fader in Levels style that is not stretched gets a fixed 15
+					// pixels. Any other selected case takes one star of the remaining space.
+					if ( displayStyle == ControlDisplayStyles.Levels && !stretch )
 					{
 						return new GridLength( 15, GridUnitType.Pixel );
 					}
