@@ -650,18 +650,18 @@ namespace Weltezo.Screens.Touch.Controls.PixelEffectEditor
                         prop.ResetValue();
                     }
                 }
-            }
-            else
-            {
-                FrameworkElement headerText = VisualTreeHelperExtended.FindVisualParent<ContentPresenter>((FrameworkElement)e.OriginalSource);
-                if (headerText != null)
+                else
                 {
-                    if (headerText.Name == "PART_Header")
+                    FrameworkElement headerText = VisualTreeHelperExtended.FindVisualParent<ContentPresenter>((FrameworkElement)e.OriginalSource);
+                    if (headerText != null)
                     {
-                        if (headerText.DataContext is PixelMapElementViewModel)
+                        if (headerText.Name == "PART_Header")
                         {
-                            this.SelectElement(headerText.DataContext as PixelMapElementViewModel);
-                            this.AddPaneVisible = true;
+                            if (headerText.DataContext is PixelMapElementViewModel)
+                            {
+                                this.SelectElement(headerText.DataContext as PixelMapElementViewModel);
+                                this.AddPaneVisible = true;
+                            }
                         }
                     }
                 }
