@@ -705,6 +705,11 @@ namespace Weltezo.Screens.Touch.Controls
                     // release last key
                     MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, HandleGroupName, model.Index);
                 }
+                else if (rangeStartIndex >= 0)
+                {
+                    MenuManager.BeginInjectInput(MenuEventTypes.OnButtonUp, SelectionId, HandleGroupName, rangeStartIndex);
+                    rangeStartIndex = -1;
+                }
             }
             else if (rangeStartIndex >= 0)
             {
