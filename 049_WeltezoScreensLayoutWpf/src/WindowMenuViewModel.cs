@@ -506,9 +506,9 @@ namespace Weltezo.Screens.Layout.Wpf
             if (this.CurrentMenu != null)
             {
                 var items = CurrentMenu.VisibleItems.ToList();
-                // Placeholder buttons are not counted when deciding whether paging is needed. The
-                // value -1 is never read in unlimited mode.
-                int count = UnlimitedItems ? -1 : items.Count(item => item.DisplayStyle != DisplayStyles.Vacant);
+                // Placeholder buttons are counted when deciding whether paging is needed, as in
+                // Stride and PageCount. The value -1 is never read in unlimited mode.
+                int count = UnlimitedItems ? -1 : items.Count;
 
                 lock (currentMenuItemsLock)
                 {
