@@ -102,7 +102,7 @@ namespace Weltezo.Personality
                 if (ExistingFunction.Display.Type == DisplayTextFormat.TextOnly)
                     newSetting.Level = -1;
                 else
-                    newSetting.Level = ExistingFunction.DMXStart + ((ExistingFunction.DMXEnd - ExistingFunction.DMXStart) >> 1);
+                    newSetting.Level = ExistingFunction.RangeStart + ((ExistingFunction.RangeEnd - ExistingFunction.RangeStart) / 2);
             }
             this.Add(newSetting);
         }

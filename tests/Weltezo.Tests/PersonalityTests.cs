@@ -68,6 +68,10 @@ namespace Weltezo.Tests
             var dimmer = fixture.LookupAttributeFunction("Dimmer", 1);
             Assert.Equal(DisplayTextFormat.Percentage, dimmer.Display.Type);
             Assert.Equal("Dimmer", dimmer.DisplayText);
+            // a function put in a palette without a level takes the middle of its range (0~100), not of its DMX
+            var palette = new Palette(fixture);
+            palette.AddFunction(dimmer);
+            Assert.Equal("Dimmer:1:50", palette.Code.Code);
             Assert.Equal(new byte[] { 1, 2, 3 }, fixture.LookupAttributeFunction("Gobo1", 2).SwatchImage.Resource.Data);
             Assert.Equal(100, fixture.RDMDeviceInfo.Manufacturer);
 
