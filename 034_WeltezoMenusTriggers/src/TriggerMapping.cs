@@ -322,6 +322,12 @@ namespace Weltezo.Menus.Triggers
                 Triggers[key].Disarm();
                 Triggers.Remove(key);
             }
+
+            // Loaded triggers carry new adaptors, so an enabled mapping arms them here, as AddTrigger arms one.
+            if (Enabled)
+            {
+                ArmOrDisarmTriggers();
+            }
         }
 
         /// <summary>

@@ -150,8 +150,9 @@ namespace Weltezo.Tests
         private class LevelAdaptor : ITriggerStimulusAdaptor
         {
             public TriggerEventArgs GetData(Stimulus stimulus) => new TriggerEventArgs { RawLevel = ((LevelStimulus)stimulus).Level, Level = ((LevelStimulus)stimulus).Level / 255f };
-            public void Arm(string key, ITriggerAction action) { }
-            public void Disarm(string key) { }
+            public static readonly HashSet<string> Armed = new HashSet<string>();
+            public void Arm(string key, ITriggerAction action) { Armed.Add(key); }
+            public void Disarm(string key) { Armed.Remove(key); }
             public string TypeId => "level";
             public void Save(System.Xml.XmlWriter writer) { }
             public void Load(System.Xml.XPath.XPathNavigator node) { }
@@ -172,6 +173,8 @@ namespace Weltezo.Tests
             var navigator = new System.Xml.XPath.XPathDocument(new StringReader(xml)).CreateNavigator();
             navigator.MoveToFirstChild();
             mapping.Load(navigator);
+            // the mapping is enabled, so the trigger it loads is armed
+            Assert.Contains("Fader1", LevelAdaptor.Armed);
             RecordingAction.Runs.Clear();
 
             mapping.Fire(new LevelStimulus { Level = 50 });
