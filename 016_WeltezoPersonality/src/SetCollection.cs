@@ -113,8 +113,9 @@ namespace Weltezo.Personality
         /// <returns>This SetCollection if  removal was successful, otherwise null</returns>
         public override IFixtureElement Remove()
         {
-            // Each element is removed from its own parent before the collection itself is removed.
-            foreach (IFixtureElement element in this)
+            // Each element is removed from its own parent before the collection itself is removed;
+            // a copy is walked, as a set of a palette or macro step leaves this collection.
+            foreach (IFixtureElement element in new List<Set>(this))
             {
                 element.Remove();
             }

@@ -72,6 +72,8 @@ namespace Weltezo.Tests
             var palette = new Palette(fixture);
             palette.AddFunction(dimmer);
             Assert.Equal("Dimmer:1:50", palette.Code.Code);
+            palette.Code.Remove();
+            Assert.Empty(palette.Code);
             Assert.Equal(new byte[] { 1, 2, 3 }, fixture.LookupAttributeFunction("Gobo1", 2).SwatchImage.Resource.Data);
             Assert.Equal(100, fixture.RDMDeviceInfo.Manufacturer);
 
