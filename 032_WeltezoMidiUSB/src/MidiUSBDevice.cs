@@ -66,11 +66,12 @@ namespace Weltezo.MidiUSB
         }
 
         /// <summary>
-        /// Only the output port is released here. The input port is released by StopTransfer.
+        /// Releases the output port, and the input port through StopTransfer.
         /// </summary>
         public override void Dispose()
         {
             base.Dispose();
+            StopTransfer();
 
             if (midiOutput != null)
             {

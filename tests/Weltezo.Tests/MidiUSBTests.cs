@@ -31,8 +31,15 @@ namespace Weltezo.Tests
                 device.Write(new byte[] { 0xF0, 0x7E, 0xF7, 0x00 }, 0, 3);
                 device.StopTransfer();
                 device.Write(new byte[] { 0x80, 0x40, 0x00 }, 0, 3);
+                // disposed while a transfer runs: the manager's dispose releases the input port too
+                device.StartTransfer();
             }
             Assert.Equal(new[] { new byte[] { 0x93, 0x40, 0x7F }, new byte[] { 0xC2, 0x05 }, new byte[] { 0xF0, 0x7E, 0xF7 } }, received);
+            using (var again = new MidiUSBDevice("Loopback MIDI", 0))
+            {
+                again.StartTransfer();
+                Assert.True(again.IsInUse());
+            }
             Assert.Throws<InvalidOperationException>(() => new MidiUSBManager(Guid.Empty).Start(new int[0]));
         }
     }
