@@ -35,8 +35,10 @@ namespace Weltezo.Screens.Gdi.Screen
             base.DetachEditingControl();
 
             HungryTextBoxTimecodeEditingControl hungryTextBox = DataGridView.EditingControl as HungryTextBoxTimecodeEditingControl;
-            // Releases the focus that InitializeEditingControl gave the editing control.
+            // Releases the focus and the repaint handler that InitializeEditingControl gave the
+            // editing control, which the grid keeps for the next edit.
             Focusable.RemoveFocus(hungryTextBox);
+            hungryTextBox.Invalidated -= editingControl_Invalidated;
         }
 
         private void editingControl_Invalidated(object sender, InvalidateEventArgs e)
