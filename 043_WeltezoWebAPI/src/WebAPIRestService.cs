@@ -232,7 +232,7 @@ namespace Weltezo.WebAPI
             {
                 WebOperationContext.Current.OutgoingResponse.Headers.Add("Access-Control-Allow-Origin", "*");
 
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Access-Control-Request-Method", "POST,GET,PUT,DELETE,OPTIONS");
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Access-Control-Allow-Methods", "POST,GET,PUT,DELETE,OPTIONS");
                 WebOperationContext.Current.OutgoingResponse.Headers.Add("Access-Control-Allow-Headers", "X-Requested-With,Content-Type");
             }
         }
@@ -428,7 +428,7 @@ namespace Weltezo.WebAPI
                 {
                     if (!(item is WorkspaceHandle))
                     {
-                        if (string.IsNullOrEmpty(pageIndex) || pageIndexAsInt < 0 || handleGroup.GetHandlePageIndex(item) == pageIndexAsInt || handleGroup.GetPageName(item, HandleGroup.PageNameFormat.IndexLabelOnly) == pageIndex)
+                        if (string.IsNullOrEmpty(pageIndex) || handleGroup.GetHandlePageIndex(item) == pageIndexAsInt || handleGroup.GetPageName(item, HandleGroup.PageNameFormat.IndexLabelOnly) == pageIndex)
                         {
                             list.Add(AcwHandleExtended.FromAcwHandle(item, verbose));
                         }

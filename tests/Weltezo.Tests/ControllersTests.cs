@@ -74,6 +74,12 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void AMaskNeverResetHasNoEntryInIncludeAll()
+        {
+            Assert.Equal(AcwRecordMask.None, new IpcgbesMask().GetIncludeAllMask());
+        }
+
+        [Fact]
         public void AColourIconKeepsOneOfTwoColoursWithinMatchDistance()
         {
             // as PaletteController.GenerateColourIcon gathers them: 31 and 33 red lie either side of a band edge
@@ -90,6 +96,17 @@ namespace Weltezo.Tests
             // as PaletteController names a shared group palette after its zoom
             var zoom = new FixtureFunction { Name = "Zoom", HasRange = true, Range = AcwRangeValue.FromScaledValue(0.5f) };
             Assert.Equal("Zoom 50.0%", zoom.GetScaledCaption(true));
+        }
+
+        [Fact]
+        public void AFanMidPointMovedTwiceShiftsTheCurveOnceAndLeavesItsSource()
+        {
+            var source = new[] { 0f, 1f, 0f, 1f, 0.5f, 1f };
+            var fan = new FanCurveDefinition("Arrow", "Arrow") { FanCurve = Weltezo.Acw.Titan.Fixtures.FanCurve.FromArray(source) };
+            fan.MidPoint = 1f;
+            fan.MidPoint = 0.25f;
+            Assert.Equal(source, fan.FanCurve.ToArray());
+            Assert.Equal(new[] { -0.25f, 1f, -0.25f, 1f, 0.25f, 1f }, fan.Curve.ToArray());
         }
 
         [Fact]
@@ -125,6 +142,14 @@ namespace Weltezo.Tests
 
             var interlaced = new InterlacedHandleGroup("All", 10, 30, group, new HandleGroup("Fx", 10, 20), new HandleGroup("Cues", 10, 20));
             Assert.Equal(7, interlaced.GetHandlePageIndex(new MacroLibraryHandle("All", 7, 0, "m")));
+
+            // a menu location [group, page, index], counted from 1, names the handle on that page
+            var handles = new HandleController(new MenuManager(), null, new DistributedPropertiesController(), null);
+            handles.AddGroup(new HandleGroup("Playbacks", 10, 20));
+            var onPage2 = new Handle("Playbacks", 1, 4);
+            handles.ClaimHandle(null, new Handle("Playbacks", 0, 4));
+            handles.ClaimHandle(null, onPage2);
+            Assert.Same(onPage2, new Weltezo.Titan.Controllers.MenuConverters.HandleLocationCastConverter(handles).ConvertBack(new List<object> { "Playbacks", 2, 5 }, null, null));
         }
 
         [Fact]
@@ -181,6 +206,13 @@ namespace Weltezo.Tests
         {
             var profile = new KeyProfile("Busk") { Halo = new Weltezo.Acw.AcwColour(255, 0, 128, 255) };
             Assert.Equal(profile.Halo, new KeyProfile(profile.Data).Halo);
+        }
+
+        [Fact]
+        public void TheSystemHaloViewShowsTheSystemColour()
+        {
+            var system = new Weltezo.Acw.AcwColour(255, 0, 128, 255);
+            Assert.Same(system, HandleHaloView.System.GetDisplayHalo(new Weltezo.Acw.AcwColour(255, 255, 0, 0), system));
         }
 
         [Fact]

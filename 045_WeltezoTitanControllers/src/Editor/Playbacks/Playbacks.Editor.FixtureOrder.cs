@@ -249,9 +249,11 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
 		            
 		            FillingSelection = true;
 		            // The flag is reset in finally so an exception in SetNewSelection cannot leave
-		            // user edits ignored.
+		            // user edits ignored. The restriction follows the cue first, so a previous cue's
+		            // fixtures do not filter the fill, and what it drops is not written back.
 		            try
 		            {
+		                SetStepRestriction();
 		                StepFixtureSelection.SetNewSelection(handles);
 		            }
 		            finally 
@@ -319,8 +321,12 @@ namespace Weltezo.Titan.Controllers.Editor.Playbacks
                     // Update our viewable info:
                     var cueInfo = Playbacks.CueController.GetCueInfo(CueSelection.CueSelection.ContextHandle.CueId);
                     // Updates the last matching location in the cached cue info so the display
-                    // agrees without a reload.
-                    cueInfo.Cue.FixturesInThisCue.FindLast(loc => loc.Id == fixture.FixtureId).XPosition = EditingStepNumber;
+                    // agrees without a reload; a fixture the cached cue does not hold has none.
+                    var location = cueInfo.Cue.FixturesInThisCue.FindLast(loc => loc.Id == fixture.FixtureId);
+                    if (location != null)
+                    {
+                        location.XPosition = EditingStepNumber;
+                    }
 
                     if (AutoIncrementStep)
                     {
