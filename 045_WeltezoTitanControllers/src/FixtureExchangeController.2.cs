@@ -608,11 +608,9 @@ namespace Weltezo.Titan.Controllers
                 this.ValidSelection = RangeSelectionType.None;
             }
             // An empty name covers both a cleared selection and a mapping passed with an empty
-            // name. Either way the next menu range edit raises no RangeChanged.
-            if (this.SelectedFunctionName == string.Empty)
-            {
-                this.blockUpdateEvent = true;
-            }
+            // name. Either way the next menu range edit raises no RangeChanged. A named selection
+            // clears the flag.
+            this.blockUpdateEvent = this.SelectedFunctionName == string.Empty;
             if (this.FunctionChanged != null)
             {
                 this.FunctionChanged(this, new Handles.EventArgs<AcwFunctionMappingBase>(selectedFunction));
