@@ -59,9 +59,9 @@ namespace Weltezo.Titan.Controllers
         private bool disposed;
         private FixtureExchange contextExchange;
         /// <summary>
-        /// One-shot guard set by RangeFunctionSelected when no function name is selected. Only the
-        /// two range change handlers read and clear it, at their end. A handler that returns early
-        /// leaves it set.
+        /// One-shot guard set by RangeFunctionSelected when no function name is selected, and
+        /// cleared when a named one is. The two range change handlers read and clear it, at their
+        /// end. A handler that returns early leaves it set.
         /// </summary>
         private bool blockUpdateEvent;
         private FixtureExchangeCache ExchangeCache;
@@ -376,11 +376,8 @@ namespace Weltezo.Titan.Controllers
             }
             // This runs after the setters above, so it does not hide their RangeChanged events. It
             // suppresses the event from the next change handler that reaches its end. It also
-            // applies when a mapping is selected with an empty name.
-            if (SelectedFunctionName == string.Empty)
-            {
-                blockUpdateEvent = true;
-            }
+            // applies when a mapping is selected with an empty name. A named selection clears it.
+            blockUpdateEvent = SelectedFunctionName == string.Empty;
             if (FunctionChanged != null)
             {
                 FunctionChanged(this, new EventArgs<AcwFunctionMappingBase>(selectedFunction));

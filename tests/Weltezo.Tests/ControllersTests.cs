@@ -223,6 +223,48 @@ namespace Weltezo.Tests
             Assert.Equal(0f, seconds.ConvertBack("0.01", (ConvertedActionParameter)null, null));
         }
 
+        /// <summary>The console's exchange service and session as far as one exchange goes: it lists the exchange and answers each edit with it.</summary>
+        class ExchangeEngine : System.Runtime.Remoting.Proxies.RealProxy, System.Runtime.Remoting.IRemotingTypeInfo
+        {
+            readonly AcwFixtureExchangeInformation exchange;
+            public ExchangeEngine(AcwFixtureExchangeInformation exchange) : base(typeof(IFixtures)) { this.exchange = exchange; }
+            public string TypeName { get; set; }
+            public bool CanCastTo(System.Type type, object o) { return type == typeof(IFixtures) || type == typeof(Weltezo.Titan.Controllers.Session.ITitanSession); }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)message;
+                object result = call.MethodName == "GetFixtureExchangesCompleted" ? new List<AcwFixtureExchangeInformation> { exchange } : call.MethodName == "SetFixtureExchangeMapping" ? exchange : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void ARangeEditedAfterRangeEditModeClearedTheSelectionIsAnnounced()
+        {
+            var dimmer = new AcwFunctionMapping { DestRangeMin = 0, DestRangeMax = 100 };
+            var exchange = new AcwFixtureExchangeInformation { NameInformation = new AcwExchangeNameInformation("Acme", "Spot", "Basic", 1, "Acme", "Wash", "Basic", 1) };
+            exchange.MappedControls.Add(new AcwExchangeSingleControl { MappedFunctions = { dimmer }, Destinations = { new AcwExchangeControlData() } });
+            var engine = new ExchangeEngine(exchange).GetTransparentProxy();
+            var menus = new MenuManager(); // a fresh menu executor: the controllers register their properties in it
+            var properties = new DistributedPropertiesController();
+            var fixtures = new FixtureController(new HandleController(menus, null, properties, null), new SettingsController(null, properties), new TitanEngineController(), properties);
+            fixtures.Session = (Weltezo.Titan.Controllers.Session.ITitanSession)engine;
+            fixtures.TitanFixturesClient = new Weltezo.Titan.Controllers.Session.TitanAcwClientAdaptor<IFixtures, Weltezo.Acw.INullInterface> { ClientObject = engine };
+            var controller = new FixtureExchangeController(fixtures);
+            controller.UpdateCache();
+            controller.SetContextExchange(exchange.NameInformation);
+            controller.RangeFunctionSelected("Dimmer", dimmer);
+            var announced = 0;
+            controller.RangeChanged += (sender, e) => announced++;
+
+            // as PatchView enters range edit mode, then the same function is picked again and its minimum typed in the menu
+            controller.SetRangeEditing(true);
+            controller.RangeFunctionSelected("Dimmer", dimmer);
+            ProviderBase.Executor.GetProperty("Fixtures.Exchange.ContextMinRange").Value = 20f;
+            Assert.Equal(20f, dimmer.DestRangeMin);
+            Assert.Equal(1, announced);
+        }
+
         [Fact]
         public void AVisualiserPatchRowKeepsItsPendingDimmerApartFromItsExtensions()
         {
