@@ -353,7 +353,7 @@ namespace Weltezo.Menus
             {
                 this.LoadMenuFile(file, typeValidator);
             }
-            FinalLoad();
+            FinishLoad();
         }
 
         public void LoadMenuFolder(String path, bool recursive, IEnumerable<Assembly> libraryAssemblies)

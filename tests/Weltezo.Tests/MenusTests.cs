@@ -104,6 +104,19 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void AMenuFolderBuildsItsTemplatesIntoTheMenusThatInheritThem()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "menus-" + System.Guid.NewGuid()));
+            File.WriteAllText(Path.Combine(folder.FullName, "menus.xml"),
+                "<weltezo.menus><mainMenu id='Main' stack='Primary'><inherit><template id='Shared'/></inherit></mainMenu>" +
+                "<templateMenu id='Shared'><menuItem id='Up' caption='Up'/></templateMenu></weltezo.menus>");
+            var manager = new MenuManager();
+            manager.LoadMenuFolder(folder, name => null);
+            Assert.Empty(manager.MenuLoadErrors);
+            Assert.Equal("Up", Assert.Single(manager.Library["Main"].VisibleItems).Id);
+        }
+
+        [Fact]
         public void PropertySetThroughExecutorIsReadBackAndReportsChanges()
         {
             var executor = new ScriptExecutor();
