@@ -2701,9 +2701,9 @@ namespace Weltezo.Titan.Controllers.Console
                 ActionParameter property;
                 if (Provider.TryGetProperty(propertyId, out property))
                 {
-                    if (item.Type == PanelItem.ItemNameToId("faderLevel"))
+                    if (item.Type == PanelItem.ItemNameToId("fader"))
                     {
-                        // Only items of type faderLevel are scaled to 0..1, with 255 giving 1.
+                        // Only items of type fader are scaled to 0..1, with 255 giving 1.
                         // Other items publish the raw value.
                         property.SetValue(level / (float)byte.MaxValue, MenuPropertyAuthorCredentials.Owner, forceChange);
                     }

@@ -253,6 +253,16 @@ namespace Weltezo.Tests
             }
         }
 
+        [Fact]
+        public void FaderLevelIsPublishedToTheMenuFromZeroToOne()
+        {
+            var menus = new MenuManager(); // a fresh menu executor: the decoder registers the fader's property in it
+            Decoder.Shared.PublishFaderLevelsToMenu = true;
+            Decoder.Shared.LoadItemMappingXml(new MemoryStream(Encoding.UTF8.GetBytes("<weltezo.panel><class name='Master'><fader panelId='42' itemId='7' index='1'/></class></weltezo.panel>")));
+            Decoder.Shared.SetFaderLevel("Master", 1, 1f);
+            Assert.Equal(1f, menus.Executor.GetProperty("Panel.FaderLevel.Master.1").Value);
+        }
+
         /// <summary>The console's settings as a host gives them: each number one second, the rest their defaults.</summary>
         class ConsoleSettings : System.Runtime.Remoting.Proxies.RealProxy
         {
