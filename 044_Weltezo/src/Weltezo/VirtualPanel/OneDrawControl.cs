@@ -79,7 +79,9 @@ namespace Weltezo.VirtualPanel
 		
 		void child_Invalidated(object sender, InvalidateEventArgs m)
 		{
-            backBitmap = new Bitmap(this.Width, this.Height);
+            Bitmap newBack = new Bitmap(this.Width, this.Height);
+			child.Draw(newBack, targetBounds);
+            backBitmap = newBack;
 
 			DrawControl((Control)sender);
 		}
