@@ -27,7 +27,7 @@ namespace Weltezo.VirtualPanel
 		
 		private Thread  workerThread = null;
 		
-		private AutoResetEvent threadSignal = null;
+		private AutoResetEvent threadSignal = new AutoResetEvent(false);
 		
 		private ManualResetEvent stopThread = null;
 
@@ -64,7 +64,6 @@ namespace Weltezo.VirtualPanel
 
 		protected override void OnLoad(System.EventArgs e)
 		{
-			threadSignal = new AutoResetEvent(false);
 			stopThread = new ManualResetEvent(false);
 			workerThread = new Thread(new ThreadStart(ThreadWorker));
 			workerThread.IsBackground = true;
