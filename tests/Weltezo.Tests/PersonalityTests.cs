@@ -191,6 +191,7 @@ namespace Weltezo.Tests
             Assert.Equal(condition.If, reread.LookupAttribute("GoboRot").Conditions.Single().If);
 
             Assert.Throws<PersonalityException>(() => condition.If = "'Nope' == 1");
+            Assert.Equal("'Gobo1' == 2 || 'Dimmer' > 50", condition.If);
             condition.If = "'Gobo1' != 1";
             Assert.Contains("GoboRot", fixture.LookupAttribute("Gobo1").Functions.First().Update);
         }

@@ -137,8 +137,10 @@ namespace Weltezo.Personality.Conditions
 				// Comparing against the printed tree means unchanged text is neither parsed nor
 				// validated again.
 				if (value != this.If) {
+					var oldIf = conditionIf;
 					conditionIf = ParseCondition(value);
-					ValidateCondition();
+					// Validation reads the stored tree, so the old one is put back when it fails.
+					try { ValidateCondition(); } catch { conditionIf = oldIf; throw; }
 				}
 			}
 		}
