@@ -150,10 +150,11 @@ namespace Weltezo.Titan.Controllers
             bool success = LoadThisController(doc, info, out titanUpdated);
             foreach (Controller child in childControllers)
             {
-                // success is OR-ed, so this Load returns true if any one controller loaded. Each
-                // child's call overwrites titanUpdated, so only the last controller's flag reaches
-                // the caller.
-                success |= child.LoadThisController(doc, info, out titanUpdated);
+                // One failure fails the load, and an update reported by any controller is
+                // reported.
+                bool childUpdated;
+                success &= child.LoadThisController(doc, info, out childUpdated);
+                titanUpdated |= childUpdated;
             }
 
             // Initialise, and also the child controllers
@@ -161,9 +162,9 @@ namespace Weltezo.Titan.Controllers
             foreach (Controller child in childControllers)
             {
                 // Each child is passed the running success, not its own load result.
-                // InitialiseThisController only clears that value, so one child's failure carries
-                // into later calls unless the OR brings it back.
-                success |= child.InitialiseThisController(info, success);
+                // InitialiseThisController only clears that value, so one failure carries into
+                // later calls and the result.
+                success &= child.InitialiseThisController(info, success);
             }
 
             return success;

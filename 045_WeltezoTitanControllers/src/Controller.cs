@@ -173,10 +173,12 @@ namespace Weltezo.Titan.Controllers
             var success = LoadThisController(doc, info, out titanUpdated);
 
             // Every controller is loaded before any is initialised. Only direct children are
-            // loaded here, because LoadThisController does not recurse.
+            // loaded here, because LoadThisController does not recurse. One failure fails the
+            // load, and one update reported by any of them is reported.
             foreach (var controller in childControllers)
             {
-                success |= controller.LoadThisController(doc, info, out titanUpdated);
+                success &= controller.LoadThisController(doc, info, out var childUpdated);
+                titanUpdated |= childUpdated;
             }
 
             // Now initialise the controller, including children
@@ -184,7 +186,7 @@ namespace Weltezo.Titan.Controllers
 
             foreach (var controller in childControllers)
             {
-                success |= controller.InitialiseThisController(info, success);
+                success &= controller.InitialiseThisController(info, success);
             }
 
 

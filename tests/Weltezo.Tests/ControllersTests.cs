@@ -266,6 +266,17 @@ namespace Weltezo.Tests
         }
 
         [Fact]
+        public void AShowWhoseHandlesFailToLoadIsAFailureThoughTheirCompatibilityChildLoads()
+        {
+            // as the panel loads HandleController, which registers CompatibilityController as its child
+            var handles = new HandleController(new MenuManager(), null, new DistributedPropertiesController(), null);
+            var doc = new XmlDocument();
+            doc.LoadXml("<acw.section><handleController><macroHandle/></handleController></acw.section>");
+            var info = new Weltezo.Acw.Titan.Show.NewShowInformation { NewShowType = Weltezo.Acw.Titan.Show.AcwNewShowType.DefaultShow };
+            Assert.False(handles.Load(doc, info, out _));
+        }
+
+        [Fact]
         public void AVisualiserPatchRowKeepsItsPendingDimmerApartFromItsExtensions()
         {
             const string row = "7,Spot,A,1,12,100,200,300,90,S,1,2,3,4,5,6,7,8,10,20,30,0,B,5,gobo";
